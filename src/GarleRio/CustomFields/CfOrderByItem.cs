@@ -1,0 +1,17 @@
+using System;
+
+
+namespace EvriRen.Modules.GarleRio.CustomFields
+{
+
+
+
+    /// <summary>
+    /// Carries no members of its own, so it holds only the Id and Name from Item.
+    /// </summary>
+    [Serializable]
+    public sealed class CfOrderByItem : Item
+    {
+        public CfOrderByItem() { }
+    }
+}

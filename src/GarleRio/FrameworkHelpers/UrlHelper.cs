@@ -1,0 +1,46 @@
+using System;
+using System.Web;
+
+using DotNetNuke.Entities.Portals;
+
+namespace EvriRen.Modules.GarleRio.FrameworkHelpers
+{
+    public static class UrlHelper
+    {
+        public static string GetDefaultPageUrl(HttpContext httpContext)
+        {
+
+            // Combining the request URL with an empty relative part gives the current page
+            // address.
+            Uri defaultPageUri = new Uri(httpContext.Request.Url, string.Empty);
+            string absoluteUri = defaultPageUri.AbsoluteUri;
+            return absoluteUri;
+
+        }
+
+        public static string GetResourceAbsoluteUrl(HttpContext httpContext, string relativeUri)
+        {
+
+            Uri defaultPageUri = new Uri(httpContext.Request.Url, relativeUri);
+            string absoluteUri = defaultPageUri.AbsoluteUri;
+            return absoluteUri;
+
+        }
+
+        public static string GetDefaultPageUrl(PortalSettings portalSettings)
+        {
+            // Always uses http, whatever scheme the site is served on.
+            Uri defaultPageUri = new Uri("http://" + portalSettings.DefaultPortalAlias);
+            string absoluteUri = defaultPageUri.AbsoluteUri;
+            return absoluteUri;
+        }
+
+        public static string GetResourceAbsoluteUrl(PortalSettings portalSettings, string relativeUri)
+        {
+            Uri defaultPageUri = new Uri("http://" + portalSettings.DefaultPortalAlias);
+            string absoluteUri = defaultPageUri.AbsoluteUri;
+            return absoluteUri + (relativeUri.StartsWith("/") ? relativeUri.Remove(0, 1) : relativeUri);
+        }        
+
+    }
+}

@@ -1,0 +1,230 @@
+using System;
+using System.Globalization;
+using System.Linq;
+using System.Threading;
+using System.Web;
+using System.Web.Security;
+using System.Web.SessionState;
+
+using System.Security.Cryptography;
+
+using System.IO;
+
+using System.Xml.Xsl;
+
+using System.Web.UI.WebControls;
+using DotNetNuke.Web.UI.WebControls;
+using System.Web.UI;
+using System.Web.UI.HtmlControls;
+using System.ComponentModel;
+
+using DotNetNuke.Common;
+using System.Security.Principal;
+using DotNetNuke.Security;
+using DotNetNuke.Common.Utilities;
+using DotNetNuke.Entities.Users;
+using DotNetNuke.Entities.Modules;
+using DotNetNuke.Framework;
+using DotNetNuke.Services.Syndication;
+using DotNetNuke.Services.Url.FriendlyUrl;
+using DotNetNuke.Entities.Controllers;
+using DotNetNuke.Entities.Host;
+
+using DotNetNuke.Entities.Users.Social;
+
+using DotNetNuke.Services.Localization;
+
+
+using System.Web.Script.Serialization;
+using EvriRen.Modules.GarleRio.Library;
+
+
+using System.IO.Compression;
+
+using System.Web.Http;
+using System.Security.AccessControl;
+using System.Net.Http;
+using DotNetNuke.Web.Api;
+
+using System.Data.Common;
+using EvriRen.Modules.GarleRio.Library.EventArguments;
+
+
+using DotNetNuke.Entities.Tabs;
+
+using System.Net.NetworkInformation;
+
+using DotNetNuke.Entities.Urls;
+
+using System.Timers;
+
+using EvriRen.FrameworkHelpers;
+using EvriRen.Modules.GarleRio.FrameworkHelpers;
+
+using System.Collections.Concurrent;
+using System.Linq.Expressions;
+
+using ImageProcessor;
+
+namespace EvriRen.Modules.GarleRio.ListContent.Services
+{
+    public partial class GetContentList : HttpHandlerBase, IRequiresSessionState
+    {
+        /// <summary>
+        /// Picks the request culture and the four localized resx file names. Only a specific
+        /// culture the runtime knows is accepted; null, empty or neutral names such as "en" fall
+        /// back to the portal default language.
+        /// </summary>
+        private void post563(string post1109)
+        {
+            string resourcesFolder = @"\DesktopModules\EasyDNNNews\Resources\AppLocalResources\ContentList";
+
+            if (!string.IsNullOrEmpty(post1109) && CultureInfo.GetCultures(CultureTypes.SpecificCultures).Any(culture => culture.Name == post1109))
+            {
+                // Set only when the requested culture is valid, so it stays empty on the
+                // default-language path.
+                KpTxiFbem6 = post1109;
+
+                // Only CurrentCulture is switched here; CurrentUICulture is left as it was.
+                Thread.CurrentThread.CurrentCulture = new CultureInfo(KpTxiFbem6);
+
+                // Each file is looked up first for the requested culture, then for the portal
+                // default language. If neither exists the field keeps its earlier value, so a
+                // later step can combine that value with the folder prefix again.
+                if (File.Exists(Globals.ApplicationMapPath + resourcesFolder + @"\" + KpTxiFbem6 + ".resx"))
+                {
+                    kNBYdABQ5R = @"\" + KpTxiFbem6 + ".resx";
+                }
+                else if (File.Exists(Globals.ApplicationMapPath + resourcesFolder + @"\" + portalSettings.DefaultLanguage + ".resx"))
+                {
+                    kNBYdABQ5R = @"\" + portalSettings.DefaultLanguage + ".resx";
+                }
+
+                if (File.Exists(Globals.ApplicationMapPath + resourcesFolder + @"\Success." + KpTxiFbem6 + ".resx"))
+                {
+                    OMbYEZpBdC = @"\Success." + KpTxiFbem6 + ".resx";
+                }
+                else if (File.Exists(Globals.ApplicationMapPath + resourcesFolder + @"\Success." + portalSettings.DefaultLanguage + ".resx"))
+                {
+                    OMbYEZpBdC = @"\Success." + portalSettings.DefaultLanguage + ".resx";
+                }
+
+                if (File.Exists(Globals.ApplicationMapPath + resourcesFolder + @"\Warning." + KpTxiFbem6 + ".resx"))
+                {
+                    RL4Yfdx66d = @"\Warning." + KpTxiFbem6 + ".resx";
+                }
+                else if (File.Exists(Globals.ApplicationMapPath + resourcesFolder + @"\Warning." + portalSettings.DefaultLanguage + ".resx"))
+                {
+                    RL4Yfdx66d = @"\Warning." + portalSettings.DefaultLanguage + ".resx";
+                }
+
+                if (File.Exists(Globals.ApplicationMapPath + resourcesFolder + @"\Error." + KpTxiFbem6 + ".resx"))
+                {
+                    kCCYXHnCOH = @"\Error." + KpTxiFbem6 + ".resx";
+                }
+                else if (File.Exists(Globals.ApplicationMapPath + resourcesFolder + @"\Error." + portalSettings.DefaultLanguage + ".resx"))
+                {
+                    kCCYXHnCOH = @"\Error." + portalSettings.DefaultLanguage + ".resx";
+                }
+            }
+            else
+            {
+                // The Error file is not looked up on this path, so that field keeps its earlier
+                // value.
+                Thread.CurrentThread.CurrentCulture = new CultureInfo(portalSettings.DefaultLanguage);
+
+                if (File.Exists(Globals.ApplicationMapPath + resourcesFolder + @"\Success." + portalSettings.DefaultLanguage + ".resx"))
+                {
+                    OMbYEZpBdC = @"\Success." + portalSettings.DefaultLanguage + ".resx";
+                }
+                if (File.Exists(Globals.ApplicationMapPath + resourcesFolder + @"\Warning." + portalSettings.DefaultLanguage + ".resx"))
+                {
+                    RL4Yfdx66d = @"\Warning." + portalSettings.DefaultLanguage + ".resx";
+                }
+                if (File.Exists(Globals.ApplicationMapPath + resourcesFolder + @"\" + portalSettings.DefaultLanguage + ".resx"))
+                {
+                    kNBYdABQ5R = @"\" + portalSettings.DefaultLanguage + ".resx";
+                }
+            }
+
+            // These steps always run, on both paths, and prefix the folder to whatever name each
+            // field now holds. For example, "\de-DE.resx" becomes "...\ContentList\de-DE.resx"
+            // before the helper resolves it against the custom resx folder.
+            RL4Yfdx66d = LocalizationHelper.GetResxFile(ToJYBt0WaM + RL4Yfdx66d, NewsModuleSettings.CustomResxFolder);
+            OMbYEZpBdC = LocalizationHelper.GetResxFile(ToJYBt0WaM + OMbYEZpBdC, NewsModuleSettings.CustomResxFolder);
+            kNBYdABQ5R = LocalizationHelper.GetResxFile(ToJYBt0WaM + kNBYdABQ5R, NewsModuleSettings.CustomResxFolder);
+            kCCYXHnCOH = LocalizationHelper.GetResxFile(ToJYBt0WaM + kCCYXHnCOH, NewsModuleSettings.CustomResxFolder);
+        }
+
+        /// <summary>
+        /// These folder values are only starting points. The method above replaces four of them
+        /// when a matching file exists and then prefixes them again.
+        /// </summary>
+        public GetContentList()
+        {
+            ul5YSgsQH2 = @"\DesktopModules\EasyDNNNews\Resources\AppLocalResources";
+
+            ToJYBt0WaM = @"\DesktopModules\EasyDNNNews\Resources\AppLocalResources\ContentList";
+            OMbYEZpBdC = @"\DesktopModules\EasyDNNNews\Resources\AppLocalResources\SystemMsgs";
+            kNBYdABQ5R = @"\DesktopModules\EasyDNNNews\Resources\AppLocalResources\SystemMsgs\Warning";
+            RL4Yfdx66d = @"\DesktopModules\EasyDNNNews\Resources\AppLocalResources\SystemMsgs\Success";
+            kCCYXHnCOH = @"\DesktopModules\EasyDNNNews\Resources\AppLocalResources\SystemMsgs\Error";
+            AkMYNiYbA5 = string.Empty;
+            OAGYe6urrS = string.Empty;
+            wkDYLGIVtH = null;
+            ktAYz7ynZn = new SettingsController();
+            RtIxUNngpd = string.Empty;
+            KpTxiFbem6 = string.Empty;
+            To4xkFhgiS = Host.UseFriendlyUrls;
+        }
+
+        [System.Serializable]
+        public class ResponsMeta
+        {
+            public string content { get; set; }
+            public string secondaryListContent { get; set; }
+            public int itemsRemaining { get; set; }
+            public string newActionText { get; set; }
+
+
+        }
+
+        /// <summary>
+        /// Throws InvalidOperationException when wkDYLGIVtH has no value, because Nullable.Value is
+        /// read directly.
+        /// </summary>
+        bool IsListToDisplay(Article arti)
+        {
+
+            return arti.ArticleID == XppYJB5RWG && arti.RecurringID == wkDYLGIVtH.Value;
+        }
+
+        /// <summary>
+        /// Uses the same ID and RecurringID test as IsListToDisplay, with the same requirement that
+        /// wkDYLGIVtH has a value.
+        /// </summary>
+        bool IsListToRemove(Article arti)
+        {
+
+            return arti.ArticleID == XppYJB5RWG && arti.RecurringID == wkDYLGIVtH.Value;
+        }
+        /// <summary>
+        /// Matches on ArticleID alone, so every recurring instance of the article matches.
+        /// </summary>
+        bool PreExReg(Article arti)
+        {
+            return arti.ArticleID == XppYJB5RWG;
+        }
+        bool SimpleClone(Article arti)
+        {
+            return arti.ArticleID == XppYJB5RWG;
+
+        }
+
+        static int SelectCategory(EvriRen.Modules.GarleRio.Categories.Category cat)
+        {
+            return cat.CategoryID;
+        }
+
+    }
+}

@@ -1,0 +1,15 @@
+using System.Web;
+
+namespace EvriRen.Modules.GarleRio.SocialMediaBoxLite
+{
+    public class ItemComment
+    {
+        public string backend;
+        public int count;
+        public ItemComment()
+        {
+            // Start with an empty string so backend is never null.
+            backend = "";
+        }
+    }
+}

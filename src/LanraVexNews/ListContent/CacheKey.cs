@@ -1,0 +1,20 @@
+using System.Web;
+
+namespace EvriRen.Modules.LanraVexNews.ListContent
+{
+    public struct CacheKey
+    {
+        #region Struct implementation
+
+        /// <summary>
+        /// The key holds only portal and module, so every user, request and item range shares one
+        /// cached list.
+        /// </summary>
+        public string PageContentDefault(int portalId, int moduleId)
+        {
+            return $"PageContentDefault_Default_{portalId}_{moduleId}";
+        }
+
+        #endregion Struct implementation
+    }
+}

@@ -1,0 +1,17 @@
+using System.Web;
+using EvriRen.Modules.LanraVexNews;
+using EvriRen.Modules.LanraVexNews.Entities.Custom;
+
+
+namespace EvriRen.Modules.LanraVexnews.ModuleSettings
+{
+    /// <summary>
+    /// Has no state or members beyond an empty constructor.
+    /// </summary>
+    public class FilterSettingsController
+    {
+        public FilterSettingsController()
+        {
+        }
+    }
+}
