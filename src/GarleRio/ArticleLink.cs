@@ -1,4 +1,4 @@
-namespace EvriRen.Modules.GarleRio
+namespace EvriRen.Modules.LanraVexNews
 {
     /// <summary>
     /// Holds the data needed to build a link to an article. RecurringId is null when there is no

@@ -1,4 +1,4 @@
-namespace EvriRen.Modules.GarleRio
+namespace EvriRen.Modules.LanraVexNews
 {
     /// <summary>
     /// Immutable after construction: all properties have private setters, so every value must be

@@ -1,4 +1,4 @@
-namespace EvriRen.Modules.GarleRio
+namespace EvriRen.Modules.LanraVexNews
 {
     using System;
     using System.Collections.Generic;
@@ -11,14 +11,11 @@ namespace EvriRen.Modules.GarleRio
     using DotNetNuke.Common.Utilities;
     using DotNetNuke.Entities.Portals;
     using DotNetNuke.Entities.Users;
-    using EvriRen.Modules.GarleRio.Caching;
-    using EvriRen.Modules.GarleRio.Common.View;
-    using EvriRen.Modules.GarleRio.Common.View.Subclasses;
-    using EvriRen.Modules.GarleRio.Events;
-    using EvriRen.Modules.GarleRio.Search;
-    using EvriRen.Modules.GarleRio.Tokens;
-    using EvriRen.Modules.GarleRio.Workflows;
-    using ImageProcessor.Imaging;
+    using EvriRen.Modules.LanraVexNews.Common.View;
+    using EvriRen.Modules.LanraVexNews.Events;
+    using EvriRen.Modules.LanraVexNews.Search;
+    using EvriRen.Modules.LanraVexNews.Tokens;
+    using EvriRen.Modules.LanraVexNews.Workflows;
 
     public sealed partial class ArticleList
     {

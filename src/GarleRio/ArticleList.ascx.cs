@@ -10,7 +10,7 @@ using DotNetNuke.Common.Utilities;
 using DotNetNuke.Entities.Users;
 using DotNetNuke.Entities.Modules;
 
-namespace EvriRen.Modules.GarleRio
+namespace EvriRen.Modules.LanraVexNews
 {
     public sealed partial class ArticleList
     {

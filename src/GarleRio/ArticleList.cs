@@ -5,19 +5,19 @@ using System.Web;
 using System.Data;
 using DotNetNuke.Entities.Users;
 using DotNetNuke.Entities.Portals;
-using EvriRen.Modules.GarleRio.CustomFields;
-using EvriRen.Modules.GarleRio.Common.View;
-using EvriRen.Modules.GarleRio.Events;
+using EvriRen.Modules.LanraVexNews.CustomFields;
+using EvriRen.Modules.LanraVexNews.Common.View;
+using EvriRen.Modules.LanraVexNews.Events;
 using DotNetNuke.Common;
 using DotNetNuke.Entities.Tabs;
-using EvriRen.Modules.GarleRio.Tokens;
+using EvriRen.Modules.LanraVexNews.Tokens;
 using DotNetNuke.Services.Url.FriendlyUrl;
 using DotNetNuke.Services.Localization;
-using EvriRen.Modules.GarleRio.Categories;
-using EvriRen.Modules.GarleRio.CommonHelper;
+using EvriRen.Modules.LanraVexNews.Categories;
+using EvriRen.Modules.LanraVexNews.CommonHelper;
 
 ///<summary>Manages lists of articles</summary>
-namespace EvriRen.Modules.GarleRio
+namespace EvriRen.Modules.LanraVexNews
 {
     public sealed partial class ArticleList
     {
@@ -121,7 +121,7 @@ namespace EvriRen.Modules.GarleRio
 
                 CFTokenReplacer iTokenReplacer = new CFTokenReplacer(NewsViewMode.List, N601gLyIPi, vUTFG3uX9Q, Jfl1BP1PGV.CFShowOnlyFilledItems, reFFkaBvGJ);
 
-                List<Category> tempCategoryList = null;
+                List<int> tempCategoryList = null;
 
                 var displayCategories = vJSFIr3JVx.Contains("[CATEGORIES]");
                 var showAllCategories = UdI1d1pXVM.ShowAllCategories;
@@ -363,7 +363,7 @@ namespace EvriRen.Modules.GarleRio
                                     // visible.
                                     if (tempCategoryList != null && tempCategoryList.Count > 0)
                                     {
-                                        relatedArticle.Categories = relatedArticle.Categories.Where(x => tempCategoryList.Contains(x)).ToList();
+                                        relatedArticle.Categories = relatedArticle.Categories.Where(x => tempCategoryList.Contains(x.Id)).ToList();
                                     }
 
                                     // Only the start marker of the empty-categories section is
@@ -444,7 +444,7 @@ namespace EvriRen.Modules.GarleRio
                                         }
                                         else
                                         {
-                                            string authorLinkTypeString = Jfl1BP1PGV.OpenLinksInPage == "0" ? GeI12jlaUp.NewsModuleId.ToString() : EasyDNNNews.Tokens.TokenReplace.ControlId.ToString();
+                                            string authorLinkTypeString = Jfl1BP1PGV.OpenLinksInPage == "0" ? GeI12jlaUp.NewsModuleId.ToString() : string.Empty;
                                             // OpenLinksInPage is either "0"/empty, meaning this
                                             // module's tab, or "tabId:…", where the part before
                                             // the first colon is the target tab.
@@ -483,7 +483,7 @@ namespace EvriRen.Modules.GarleRio
                                         LTTabId = Convert.ToInt32(tempStr[1]);
                                         LTControlId = Convert.ToInt32(tempStr[0]);
                                     }
-                                    temp1 = temp1.Replace("[TITLELINK]", EasyDNNNewsLinkManager.CreateArticleLink(DmP1KHRhim, lK31fhmPsB, relatedArticle.ArticleID.ToString(), relatedArticle.RecurringID, relatedArticle.Title, relatedArticle.TitleLink, relatedArticle.DetailType, relatedArticle.DetailTypeData, LTControlId, LTTabId, TBDFVl8Xia, "", null, relatedArticle.PortalID));
+                                    temp1 = temp1.Replace("[TITLELINK]", GarleRioLinkManager.CreateArticleLink(DmP1KHRhim, lK31fhmPsB, relatedArticle.ArticleID.ToString(), relatedArticle.RecurringID, relatedArticle.Title, relatedArticle.TitleLink, relatedArticle.DetailType, relatedArticle.DetailTypeData, LTControlId, LTTabId, TBDFVl8Xia, "", null, relatedArticle.PortalID));
                                     break;
                                 }
 

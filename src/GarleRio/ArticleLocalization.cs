@@ -1,4 +1,4 @@
-namespace EvriRen.Modules.GarleRio
+namespace EvriRen.Modules.LanraVexNews
 {
     /// <summary>
     /// Holds one translation of an article's text fields for a single locale.

@@ -7,7 +7,6 @@ using System.Web;
 using DotNetNuke;
 using DotNetNuke.Entities.Tabs;
 using DotNetNuke.Entities.Portals;
-using DotNetNuke.UI.UserControls;
 using DotNetNuke.Entities.Users;
 using DotNetNuke.Security.Roles;
 using DotNetNuke.Application;
@@ -17,9 +16,9 @@ using DotNetNuke.Common;
 using DotNetNuke.Services.Localization;
 using System.IO;
 using Newtonsoft.Json;
-using EvriRen.Modules.GarleRio.GalleryIntegration.Common;
+using EvriRen.Modules.LanraVexNews.GalleryIntegration.Common;
 
-namespace EvriRen.Modules.GarleRio
+namespace EvriRen.Modules.LanraVexNews
 {
     public class ChameleonData : IHttpHandler
     {
@@ -432,8 +431,8 @@ namespace EvriRen.Modules.GarleRio
                                     smb = new SocialMediaBoxController(appPath + (appPath.Length == 1 ? string.Empty : "/"), HttpsWeb);
                                     string fullFilter = "";
 
-                                    smb.loadSettingsAndPermissions(portalID: portalID, moduleID: moduleID, userID: currentUserInfo.UserID, userIsAdmin: currentUserInfo.IsSuperUser || currentUserInfo.IsInRole(ps.AdministratorRoleName),
-                                                                   dirPath: currentGCategoryID != "0" ? currentGCategoryID : "", forbiddenWords: fullFilter);
+                                    smb.loadSettingsAndPermissions(portalID: portalID, moduleID: moduleID, userID: currentUserInfo.UserID, isSuperAdmin: currentUserInfo.IsSuperUser || currentUserInfo.IsInRole(ps.AdministratorRoleName),
+                                                                   _localeCode: ps.CultureCode, resourceFile: string.Empty);
 
                                     SmbSettings smbSettings = new SmbSettings();
                                     smbSettings.AvatarProvider = 2;
@@ -1504,7 +1503,7 @@ namespace EvriRen.Modules.GarleRio
             itemInitOptions.userIDUploader = item.UploaderUserID;
             itemInitOptions.mediaPosition = position;
             itemInitOptions.articleID = chID;
-            itemInitOptions.thumbnailPath = EvriRen.Modules.GarleRio.GalleryIntegration.Common.MediaManipulation.GenerateRelativeMediaUrl(item.ThumbUrl.ToLowerInvariant(), homeFolder);
+            itemInitOptions.thumbnailPath = EvriRen.Modules.LanraVexNews.GalleryIntegration.Common.MediaManipulation.GenerateRelativeMediaUrl(item.ThumbUrl.ToLowerInvariant(), homeFolder);
 
 
             if (smb.smbMainSettings.ShowTitle)
@@ -1530,7 +1529,7 @@ namespace EvriRen.Modules.GarleRio
                     itemInitOptions.downloadUrl = MediaDataManipulation.GetLighboxImageDownURL(item.HiResVersion, item.FileName, portalID, itemInitOptions.mediaID, moduleID, chID);
                 }
 
-                itemInitOptions.itemResource = EvriRen.Modules.GarleRio.GalleryIntegration.Common.MediaManipulation.GenerateRelativeMediaUrl(item.FileName.ToLowerInvariant(), homeFolder);
+                itemInitOptions.itemResource = EvriRen.Modules.LanraVexNews.GalleryIntegration.Common.MediaManipulation.GenerateRelativeMediaUrl(item.FileName.ToLowerInvariant(), homeFolder);
                 itemInitOptions.type = "image";
 
             }
@@ -1539,7 +1538,7 @@ namespace EvriRen.Modules.GarleRio
                 itemInitOptions.type = "video";
                 itemInitOptions.videoType = "local";
 
-                string Media_URL = EvriRen.Modules.GarleRio.GalleryIntegration.Common.MediaManipulation.GenerateRelativeMediaUrl(item.FileName.ToLowerInvariant(), homeFolder);
+                string Media_URL = EvriRen.Modules.LanraVexNews.GalleryIntegration.Common.MediaManipulation.GenerateRelativeMediaUrl(item.FileName.ToLowerInvariant(), homeFolder);
                 string m_width = "600";
                 string m_height = "600";
                 if (Media_URL.Contains("?") && Media_URL.Contains("width=") && Media_URL.Contains("height="))
@@ -1562,17 +1561,17 @@ namespace EvriRen.Modules.GarleRio
                 if (item.Info == "youtube")
                 {
                     itemInitOptions.videoType = "youtube";
-                    videoID_Size = EvriRen.Modules.GarleRio.GalleryIntegration.Common.MediaManipulation.GetYouTubeCode(item.FileName);
+                    videoID_Size = EvriRen.Modules.LanraVexNews.GalleryIntegration.Common.MediaManipulation.GetYouTubeCode(item.FileName);
                 }
                 else if (item.Info == "vimeo")
                 {
                     itemInitOptions.videoType = "vimeo";
-                    videoID_Size = EvriRen.Modules.GarleRio.GalleryIntegration.Common.MediaManipulation.GetVimeoCode(item.FileName);
+                    videoID_Size = EvriRen.Modules.LanraVexNews.GalleryIntegration.Common.MediaManipulation.GetVimeoCode(item.FileName);
                 }
                 else if (item.Info.StartsWith("wistia_"))
                 {
                     itemInitOptions.videoType = "wistia";
-                    videoID_Size = EvriRen.Modules.GarleRio.GalleryIntegration.Common.MediaManipulation.GetWistiaCode(item.FileName);
+                    videoID_Size = EvriRen.Modules.LanraVexNews.GalleryIntegration.Common.MediaManipulation.GetWistiaCode(item.FileName);
                 }
                 else
                 {
@@ -1587,7 +1586,7 @@ namespace EvriRen.Modules.GarleRio
             }
             else if (item.MediaType == MediaDataManipulation.MediaType.MP3)
             {
-                itemInitOptions.itemResource = EvriRen.Modules.GarleRio.GalleryIntegration.Common.MediaManipulation.GenerateRelativeMediaUrl(item.FileName.ToLowerInvariant(), homeFolder);
+                itemInitOptions.itemResource = EvriRen.Modules.LanraVexNews.GalleryIntegration.Common.MediaManipulation.GenerateRelativeMediaUrl(item.FileName.ToLowerInvariant(), homeFolder);
                 itemInitOptions.type = "audio";
             }
 
@@ -1605,7 +1604,7 @@ namespace EvriRen.Modules.GarleRio
             }
 
             string tempMediaUrl = currentPageQueries + "ChameleonID=" + itemInitOptions.mediaID + "&";
-            itemInitOptions.mediaBackURL = EvriRen.Modules.GarleRio.GalleryIntegration.Common.MediaManipulation.GenerateMediaURL(tempMediaUrl, isHTTPS, portalID, tabID);
+            itemInitOptions.mediaBackURL = EvriRen.Modules.LanraVexNews.GalleryIntegration.Common.MediaManipulation.GenerateMediaURL(tempMediaUrl, isHTTPS, portalID, tabID);
 
 
 

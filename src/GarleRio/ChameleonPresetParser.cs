@@ -1,6 +1,6 @@
 using System;
 
-namespace EvriRen.Modules.GarleRio
+namespace EvriRen.Modules.LanraVexNews
 {
     /// <summary>
     /// Used on the backend to calculate chameleon values.

@@ -5,9 +5,9 @@ using System.Collections.Generic;
 using Newtonsoft.Json;
 using DotNetNuke.Entities.Portals;
 using System.Linq;
-using EvriRen.Modules.GarleRio.ArticleRevisions;
+using EvriRen.Modules.LanraVexNews.ArticleRevisions;
 
-namespace EvriRen.Modules.GarleRio
+namespace EvriRen.Modules.LanraVexNews
 {
     public static partial class DataAccess
     {

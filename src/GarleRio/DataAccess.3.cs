@@ -9,7 +9,7 @@ using System.Web;
 using DotNetNuke.Entities.Portals;
 using DotNetNuke.Entities.Users;
 
-namespace EvriRen.Modules.GarleRio
+namespace EvriRen.Modules.LanraVexNews
 {
 public static partial class DataAccess
 {

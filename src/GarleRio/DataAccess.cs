@@ -6,7 +6,7 @@ using System;
 
 #endregion
 
-namespace EvriRen.Modules.GarleRio
+namespace EvriRen.Modules.LanraVexNews
 {
 
     public static partial class DataAccess

@@ -7,7 +7,7 @@ using DotNetNuke.Common.Utilities;
 using DotNetNuke.Framework;
 using System.Data.SqlTypes;
 
-namespace EvriRen.Modules.GarleRio
+namespace EvriRen.Modules.LanraVexNews
 {
   
     public static partial class DataAccess

@@ -1,4 +1,4 @@
-namespace EvriRen.Modules.GarleRio
+namespace EvriRen.Modules.LanraVexNews
 {
     using DotNetNuke.Entities.Modules;
     using System;
@@ -7,9 +7,9 @@ namespace EvriRen.Modules.GarleRio
     using System.Data.SqlClient;
     using System.Linq;
 
-    public partial class EasyDNNNewsController : ModuleSearchBase, IUpgradeable, IPortable
+    public partial class LanraVexNewsController : ModuleSearchBase, IUpgradeable, IPortable
     {
-        private sealed partial class SettingSearchControllerItem
+        private sealed partial class SearchIndexContext
         {
 
             /// <summary>
@@ -17,12 +17,12 @@ namespace EvriRen.Modules.GarleRio
             /// searchable, the lists stay empty and no query runs. Any exception is logged and
             /// swallowed, so a failure can leave the lists partly filled.
             /// </summary>
-            public SettingSearchControllerItem(SettingSearchController objSetting)
+            public SearchIndexContext(ModuleSearchEntityInfo objSetting)
             {
-                ArticleIDs = new List<ArticleSearchControllerItem>();
-                EventIDs = new List<EventSearchControllerItem>();
+                ikdoUu2SFs = new List<ArticleIndexInfo>();
+                qECoqZfOOR = new List<ArticleSearchInfo>();
 
-                Setting = objSetting;
+                DBNoTRIWGv = objSetting;
 
                 string QryAlias = QuasaRiaConnectionManager.GetOwnerAndQualifier();
 
@@ -38,8 +38,8 @@ namespace EvriRen.Modules.GarleRio
                         // selected it is empty, so only the @Categories join limits the rows. The
                         // IDs are joined straight into the SQL text instead of being passed as
                         // parameters.
-                        string lst_tgs = objSetting.HasSelectedCategories()
-                            ? " AND ac.CategoryID IN (" + StringHelpers.ToString(objSetting.GetSelectedCategories(), ',') + ")"
+                        string lst_tgs = objSetting.FilterByCategories
+                            ? " AND ac.CategoryID IN (" + StringHelpers.ToString(objSetting.CategoryIds, ',') + ")"
                             : "";
 
                         // Recursive CTE that takes the module's root categories and walks
@@ -197,9 +197,9 @@ namespace EvriRen.Modules.GarleRio
                             // @ModuleOwner selects whose category configuration is used, either
                             // the source module or this module. The article rows themselves are
                             // still filtered by @ModuleId.
-                            if (objSetting.UseSourceModule())
+                            if (objSetting.UseSourceModule)
                             {
-                                db_midbcommand.Parameters.Add("@ModuleOwner", SqlDbType.Int).Value = objSetting.GetSourceModuleId();
+                                db_midbcommand.Parameters.Add("@ModuleOwner", SqlDbType.Int).Value = objSetting.SourceModuleId;
                             }
                             else
                             {
@@ -212,16 +212,16 @@ namespace EvriRen.Modules.GarleRio
                                 {
                                     while (reader.Read())
                                     {
-                                        var garratra_InfoArticuloPos = new ArticleSearchControllerItem();
+                                        var garratra_InfoArticuloPos = new ArticleIndexInfo();
 
                                         garratra_InfoArticuloPos.ArticleID = System.Convert.ToInt32(reader["ArticleID"]);
                                         if (reader["IsSendToPM"] != DBNull.Value)
                                         {
-                                            garratra_InfoArticuloPos.SetIsSendToPM(true);
+                                            garratra_InfoArticuloPos.Approved = true;
                                         }
                                         else
                                         {
-                                            garratra_InfoArticuloPos.SetIsSendToPM(false);
+                                            garratra_InfoArticuloPos.Approved = false;
                                         }
 
 
@@ -243,7 +243,7 @@ namespace EvriRen.Modules.GarleRio
                                         // the events query.
                                         garratra_InfoArticuloPos.PublishDate = (System.Convert.ToDateTime(reader["PublishDate"]));
 
-                                        ArticleIDs.Add(garratra_InfoArticuloPos);
+                                        ikdoUu2SFs.Add(garratra_InfoArticuloPos);
                                     }
 
                                 }
@@ -252,11 +252,11 @@ namespace EvriRen.Modules.GarleRio
 
                         // A TotalNumberOfPosts of 0 means no cap. For example, 120 rows with a cap
                         // of 50 keep the 50 newest.
-                        if (ArticleIDs != null && ArticleIDs.Count > 0 && objSetting.TotalNumberOfPosts != 0 && ArticleIDs.Count > objSetting.TotalNumberOfPosts)
+                        if (ikdoUu2SFs != null && ikdoUu2SFs.Count > 0 && objSetting.TotalNumberOfPosts != 0 && ikdoUu2SFs.Count > objSetting.TotalNumberOfPosts)
                         {
                             // The UPDATE statements have already run against every module row,
                             // including the rows dropped here.
-                            ArticleIDs = ArticleIDs.Take(objSetting.TotalNumberOfPosts).ToList();
+                            ikdoUu2SFs = ikdoUu2SFs.Take(objSetting.TotalNumberOfPosts).ToList();
                         }
 
                         //########################################
@@ -268,9 +268,9 @@ namespace EvriRen.Modules.GarleRio
                             db_midbcommand.CommandTimeout = 0;
                             db_midbcommand.Parameters.Add("@PortalId", SqlDbType.Int).Value = objSetting.PortalId;
                             db_midbcommand.Parameters.Add("@ModuleId", SqlDbType.Int).Value = objSetting.ModuleId;
-                            if (objSetting.UseSourceModule())
+                            if (objSetting.UseSourceModule)
                             {
-                                db_midbcommand.Parameters.Add("@ModuleOwner", SqlDbType.Int).Value = objSetting.GetSourceModuleId();
+                                db_midbcommand.Parameters.Add("@ModuleOwner", SqlDbType.Int).Value = objSetting.SourceModuleId;
                             }
                             else
                             {
@@ -283,16 +283,16 @@ namespace EvriRen.Modules.GarleRio
                                 {
                                     while (reader.Read())
                                     {
-                                        var garratra_InfoArticuloPos = new EventSearchControllerItem();
+                                        var garratra_InfoArticuloPos = new ArticleSearchInfo();
 
                                         garratra_InfoArticuloPos.ArticleID = System.Convert.ToInt32(reader["ArticleID"]);
                                         if (reader["IsSendToPM"] != DBNull.Value)
                                         {
-                                            garratra_InfoArticuloPos.SetIsSendToPM(true);
+                                            garratra_InfoArticuloPos.Approved = true;
                                         }
                                         else
                                         {
-                                            garratra_InfoArticuloPos.SetIsSendToPM(false);
+                                            garratra_InfoArticuloPos.Approved = false;
                                         }
 
 
@@ -315,7 +315,7 @@ namespace EvriRen.Modules.GarleRio
                                         // query.
                                         garratra_InfoArticuloPos.PublishDate = (System.Convert.ToDateTime(reader["PublishDate"]));
 
-                                        EventIDs.Add(garratra_InfoArticuloPos);
+                                        qECoqZfOOR.Add(garratra_InfoArticuloPos);
                                     }
 
                                 }
@@ -324,9 +324,9 @@ namespace EvriRen.Modules.GarleRio
 
                         // The same cap as for articles, applied separately. Because of the locale
                         // join, rows are counted per locale rather than per article.
-                        if (EventIDs != null && EventIDs.Count > 0 && objSetting.TotalNumberOfPosts != 0 && EventIDs.Count > objSetting.TotalNumberOfPosts)
+                        if (qECoqZfOOR != null && qECoqZfOOR.Count > 0 && objSetting.TotalNumberOfPosts != 0 && qECoqZfOOR.Count > objSetting.TotalNumberOfPosts)
                         {
-                            EventIDs = EventIDs.Take(objSetting.TotalNumberOfPosts).ToList();
+                            qECoqZfOOR = qECoqZfOOR.Take(objSetting.TotalNumberOfPosts).ToList();
                         }
                     }
                     catch (Exception ex)

@@ -8,24 +8,19 @@ using DotNetNuke;
 using DotNetNuke.Common;
 using DotNetNuke.Common.Utilities;
 using DotNetNuke.Entities.Modules;
-using DotNetNuke.Entities.Modules.Actions;
 using DotNetNuke.Services.Exceptions;
-using DotNetNuke.Entities.Content.Taxonomy;
 using DotNetNuke.Services.Search.Entities;
-using DotNetNuke.Entities.Controllers;
 using DotNetNuke.Services.Search;
-using DotNetNuke.Entities.Urls;
-using DotNetNuke.UI.Modules;
 using DotNetNuke.Entities.Portals;
 
-namespace EvriRen.Modules.GarleRio
+namespace EvriRen.Modules.LanraVexNews
 {
     /// <summary>
     /// EasyDNNnews controller - It handles all controller interactions
     /// </summary>
     /// -----------------------------------------------------------------------------
     #region Optional Interfaces
-    public partial class EasyDNNNewsController : ModuleSearchBase, IUpgradeable, IPortable
+    public partial class LanraVexNewsController : ModuleSearchBase, IUpgradeable, IPortable
     #endregion
     {
 

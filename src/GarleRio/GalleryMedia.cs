@@ -1,6 +1,6 @@
 using System;
 
-namespace EvriRen.Modules.GarleRio
+namespace EvriRen.Modules.LanraVexNews
 {
     /// <summary>
     /// Serializable so instances can be copied into session or cache stores that need binary

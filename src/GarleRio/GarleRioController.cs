@@ -11,8 +11,6 @@ using DotNetNuke.Services.Scheduling;
 using DotNetNuke.Services.Search.Entities;
 using DotNetNuke.Entities.Portals;
 using DotNetNuke.Entities.Modules;
-using DotNetNuke.Entities.Modules.Actions;
-using DotNetNuke.Entities.Modules.Definitions;
 using DotNetNuke.Services.Tokens;
 using DotNetNuke.Services.Exceptions;
 using DotNetNuke.Services.Localization;
@@ -25,9 +23,9 @@ using System.Linq;
 using DotNetNuke.Services.FileSystem;
 
 #endregion
-namespace EvriRen.Modules.GarleRio
+namespace EvriRen.Modules.LanraVexNews
 {
-    public partial class GarleRioController : ModuleSearchBase, IUpgradeable, IPortable
+    public partial class LanraVexNewsController : ModuleSearchBase, IUpgradeable, IPortable
     {
         #region Article Data Classes
 
@@ -127,7 +125,7 @@ namespace EvriRen.Modules.GarleRio
         /// <summary>
         /// Search settings of one module instance, loaded from the database when it is constructed.
         /// </summary>
-        private class ModuleSearchEntityInfo : IModuleSearchEntity
+        private class ModuleSearchEntityInfo : ISearchIndexSettings
         {
             public int ModuleId { get; set; }
             public int PortalId { get; set; }
@@ -147,6 +145,14 @@ namespace EvriRen.Modules.GarleRio
             public bool UseANDOperatorByCategory { get; set; }
             public int TotalNumberOfPosts { get; set; }
 
+            // The names the search classes read these values by: results open in the WhereToOpen
+            // module when it is valid, and the categories filter when FilterByCategories is set.
+            public bool UseSourceModule { get { return WhereToOpenIsValid; } set { WhereToOpenIsValid = value; } }
+            public int SourceModuleId { get { return WhereToOpenModuleId; } set { WhereToOpenModuleId = value; } }
+            public int SourcePortalId { get; set; }
+            public bool FilterByCategories { get { return ChangeTitle; } set { ChangeTitle = value; } }
+            public List<int> CategoryIds { get { return CategoriesList; } set { CategoriesList = value; } }
+
             /// <summary>
             /// Every field gets its default first, so a missing settings row or a failed query
             /// still leaves a usable entity.
@@ -154,6 +160,7 @@ namespace EvriRen.Modules.GarleRio
             public ModuleSearchEntityInfo(int PortalId, int ModuleId)
             {
                 this.PortalId = PortalId;
+                this.SourcePortalId = PortalId;
                 this.ModuleId = ModuleId;
                 this.IsModuleSearchable = false;
                 this.AutoAddChildCategories = false;
@@ -299,9 +306,9 @@ namespace EvriRen.Modules.GarleRio
 
         private sealed partial class SearchIndexContext
         {
-            public readonly List<ArticleIndexInfo> IndexArticles;
-            public readonly List<ArticleSearchInfo> SearchArticles;
-            private readonly ModuleSearchEntityInfo searchEntity;
+            public readonly List<ArticleIndexInfo> ikdoUu2SFs;
+            public readonly List<ArticleSearchInfo> qECoqZfOOR;
+            private readonly ModuleSearchEntityInfo DBNoTRIWGv;
         }
 
         #endregion

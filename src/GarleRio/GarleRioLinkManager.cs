@@ -6,15 +6,14 @@ using System.Linq;
 using System;
 using System.Web;
 using DotNetNuke.Entities.Users;
-using DotNetNuke.ComponentModel;
 using DotNetNuke.Services.FileSystem;
 using DotNetNuke.Entities.Modules;
 using DotNetNuke.Entities.Host;
 using DotNetNuke.Services.Url.FriendlyUrl;
 using System.Data;
-using EvriRen.Modules.GarleRio.Categories;
+using EvriRen.Modules.LanraVexNews.Categories;
 
-namespace EvriRen.Modules.GarleRio
+namespace EvriRen.Modules.LanraVexNews
 {
     public static class GarleRioLinkManager
     {
@@ -458,7 +457,7 @@ namespace EvriRen.Modules.GarleRio
             var CategoryParameter = string.Empty;
             var categoryName = string.Empty;
             // A missing or invalid module id parses to 0.
-            int.TryParse(httpRequest.QueryString[GarleRio.Parameters.NewsModuleId], out int currentMod);
+            int.TryParse(httpRequest.QueryString[Parameters.NewsModuleId], out int currentMod);
 
             if (newsModuleSettings.ArticleDisplayControl == "default")
             {
@@ -466,8 +465,8 @@ namespace EvriRen.Modules.GarleRio
                 // module and carries no valid category id and name pair.
                 if ((currentMod != newsModuleSettings.ModuleID) && newsModuleSettings.ModuleBoundToCategory != -1)
                 {
-                    if (!((httpRequest.QueryString[GarleRio.Parameters.QueryStringCategoryID] != null && int.TryParse(httpRequest.QueryString[GarleRio.Parameters.QueryStringCategoryID], out int tmpCatID))
-                        && httpRequest.QueryString[GarleRio.Parameters.QueryStringCategoryName] != null))
+                    if (!((httpRequest.QueryString[Parameters.QueryStringCategoryID] != null && int.TryParse(httpRequest.QueryString[Parameters.QueryStringCategoryID], out int tmpCatID))
+                        && httpRequest.QueryString[Parameters.QueryStringCategoryName] != null))
                     {
                         categoryName = CategoryDB.GetCategoryName(portalId, newsModuleSettings.ModuleBoundToCategory, selectedLang);
                         // Each configured character is replaced in turn, so later replacements
@@ -484,10 +483,10 @@ namespace EvriRen.Modules.GarleRio
                 // A valid category id plus a name in the request take priority and are copied
                 // through as given; otherwise this module's own requests use the article's last
                 // category, and other requests use the bound category.
-                if ((httpRequest.QueryString[GarleRio.Parameters.QueryStringCategoryID] != null && int.TryParse(httpRequest.QueryString[GarleRio.Parameters.QueryStringCategoryID], out int tmpCatID1))
-                    && httpRequest.QueryString[GarleRio.Parameters.QueryStringCategoryName] != null)
+                if ((httpRequest.QueryString[Parameters.QueryStringCategoryID] != null && int.TryParse(httpRequest.QueryString[Parameters.QueryStringCategoryID], out int tmpCatID1))
+                    && httpRequest.QueryString[Parameters.QueryStringCategoryName] != null)
                 {
-                    CategoryParameter = "/" + GarleRio.Parameters.QueryStringCategoryID + "/" + httpRequest.QueryString[GarleRio.Parameters.QueryStringCategoryID] + "/" + GarleRio.Parameters.QueryStringCategoryName + "/" + httpRequest.QueryString[GarleRio.Parameters.QueryStringCategoryName];
+                    CategoryParameter = "/" + Parameters.QueryStringCategoryID + "/" + httpRequest.QueryString[Parameters.QueryStringCategoryID] + "/" + Parameters.QueryStringCategoryName + "/" + httpRequest.QueryString[Parameters.QueryStringCategoryName];
                 }
                 else if (currentMod == moduleId)
                 {
@@ -500,13 +499,13 @@ namespace EvriRen.Modules.GarleRio
                 {
                     // If the request already held a valid pair, categoryName stays empty, but that
                     // case is taken by the first branch.
-                    CategoryParameter = "/" + GarleRio.Parameters.QueryStringCategoryID + "/" + newsModuleSettings.ModuleBoundToCategory.ToString() + "/" + GarleRio.Parameters.QueryStringCategoryName + "/" + StringHelpers.CleanNameForURLQuery(categoryName);
+                    CategoryParameter = "/" + Parameters.QueryStringCategoryID + "/" + newsModuleSettings.ModuleBoundToCategory.ToString() + "/" + Parameters.QueryStringCategoryName + "/" + StringHelpers.CleanNameForURLQuery(categoryName);
                 }
             }
-            else if (newsModuleSettings.PassCategoryID && httpRequest.QueryString[GarleRio.Parameters.QueryStringCategoryID] != null && int.TryParse(httpRequest.QueryString[GarleRio.Parameters.QueryStringCategoryID], out int tmpCatID2)
-            && httpRequest.QueryString[GarleRio.Parameters.QueryStringCategoryName] != null)
+            else if (newsModuleSettings.PassCategoryID && httpRequest.QueryString[Parameters.QueryStringCategoryID] != null && int.TryParse(httpRequest.QueryString[Parameters.QueryStringCategoryID], out int tmpCatID2)
+            && httpRequest.QueryString[Parameters.QueryStringCategoryName] != null)
             {
-                CategoryParameter = "/" + GarleRio.Parameters.QueryStringCategoryID + "/" + httpRequest.QueryString[GarleRio.Parameters.QueryStringCategoryID] + "/" + GarleRio.Parameters.QueryStringCategoryName + "/" + httpRequest.QueryString[GarleRio.Parameters.QueryStringCategoryName];
+                CategoryParameter = "/" + Parameters.QueryStringCategoryID + "/" + httpRequest.QueryString[Parameters.QueryStringCategoryID] + "/" + Parameters.QueryStringCategoryName + "/" + httpRequest.QueryString[Parameters.QueryStringCategoryName];
             }
             else if (newsModuleSettings.CategoryInArticleLink && articleCategories.Count > 0)
             {

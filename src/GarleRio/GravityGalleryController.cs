@@ -8,15 +8,8 @@ using DotNetNuke.Entities.Users;
 using DotNetNuke.Services.FileSystem;
 using DotNetNuke.Entities.Portals;
 using System.Web.Hosting;
-using DotNetNuke.Web.UI.WebControls;
-using ImageProcessor;
-using ImageProcessor.Imaging;
-using ImageProcessor.Imaging.Filters;
-using ImageProcessor.Imaging.Filters.Photo;
-using ImageProcessor.Imaging.Formats;
-using ImageProcessor.Plugins.WebP.Imaging.Formats;
 
-namespace EvriRen.Modules.GarleRio
+namespace EvriRen.Modules.LanraVexNews
 {
     /// <summary>
     /// Static entry points for gallery settings, ratings, likes and thumbnails; the data methods

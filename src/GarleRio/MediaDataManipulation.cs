@@ -1,4 +1,4 @@
-namespace EvriRen.Modules.GarleRio {
+namespace EvriRen.Modules.LanraVexNews {
     using System;
     using System.Linq;
     using System.Web;
@@ -21,6 +21,16 @@ namespace EvriRen.Modules.GarleRio {
     /// working with the media (Pictures, Video and Audio).
     /// </summary>
     public class MediaDataManipulation : System.Web.SessionState.IRequiresSessionState {
+
+        /// <summary>
+        /// Values of a gallery item's MediaType, as the gallery stores them.
+        /// </summary>
+        public static class MediaType {
+            public const string Image = "Picture";
+            public const string Video = "Video";
+            public const string MP3 = "Audio";
+            public const string Youtube = "Embedd";
+        }
 
         /// <summary>
         /// Create the URL for zooming into a picture.

@@ -1,4 +1,4 @@
-namespace EvriRen.Modules.GarleRio
+namespace EvriRen.Modules.LanraVexNews
 {
     #region Using Statements
 
@@ -122,7 +122,7 @@ namespace EvriRen.Modules.GarleRio
                 ModuleTheme = "Standard";
                 ShowAllCategories = true;
                 EventsFilterType = EventsFilterType.LimitToNumberOfDaysInPast;
-                Visibility = GarleRio.Visibility.Always;
+                Visibility = Visibility.Always;
                 ShowEmptyCategories = true;
                 // Starts as an empty list so IsPortalSharing can read Count without a null check.
                 PortalSharingIdList = new List<int>();

@@ -8,9 +8,8 @@ using System.Web.UI.HtmlControls;
 using DotNetNuke.Entities.Users;
 using System.Data.SqlClient;
 using DotNetNuke.Entities.Portals;
-using DotNetNuke.UI.Modules;
 using DotNetNuke.Entities.Modules;
-namespace EvriRen.Modules.GarleRio
+namespace EvriRen.Modules.LanraVexNews
 {
     /// <summary>
     /// Reads and writes the category menu settings row of a news module, plus the list of portals

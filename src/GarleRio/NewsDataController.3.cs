@@ -5,9 +5,9 @@ using System.Linq.Expressions;
 using System.Web;
 using System.Web.Caching;
 
-using EvriRen.Modules.GarleRio.CommonHelper;
-using EvriRen.Modules.GarleRio.Common;
-using EvriRen.Modules.GarleRio.Categories;
+using EvriRen.Modules.LanraVexNews.CommonHelper;
+using EvriRen.Modules.LanraVexNews.Common;
+using EvriRen.Modules.LanraVexNews.Categories;
 
 using DotNetNuke.Common;
 using DotNetNuke.Common.Utilities;
@@ -16,7 +16,7 @@ using DotNetNuke.Entities.Tabs;
 using DotNetNuke.Entities.Portals;
 using DotNetNuke.Framework;
 
-namespace EvriRen.Modules.GarleRio
+namespace EvriRen.Modules.LanraVexNews
 {
     public sealed partial class NewsDataController
     {
@@ -154,7 +154,7 @@ namespace EvriRen.Modules.GarleRio
             }
 
             // Recurring events are not expanded into separate occurrences in these results.
-            return Common.NewsDataDB.SearchArticlesAndEventsWithoutRecurring(PP1, this.Xdhk43XqNH);
+            return NewsDataDB.SearchArticlesAndEventsWithoutRecurring(PP1, this.Xdhk43XqNH);
         }
 
         /// <summary>
@@ -163,7 +163,7 @@ namespace EvriRen.Modules.GarleRio
         /// </summary>
         public Article GetArticle( SettingsController.NewsModuleSettings newsModuleSettings, int articleId )
         {
-            return Common.NewsDataDB.GetArticle(newsModuleSettings.ModuleID, articleId, this.NWOkv5OA1q, newsModuleSettings.IsPortalSharing, this.Xdhk43XqNH, this.jM6kYVLp5a);
+            return NewsDataDB.GetArticle(newsModuleSettings.ModuleID, articleId, this.NWOkv5OA1q, newsModuleSettings.IsPortalSharing, this.Xdhk43XqNH, this.jM6kYVLp5a);
         }
         
         public Article GetArticle(
@@ -227,7 +227,7 @@ namespace EvriRen.Modules.GarleRio
                 varArticle = GetArticle(NewsSettings, ArticleID);
             }
             else {
-                varArticle = Common.NewsDataDB.GetArticle(PP1, this.Xdhk43XqNH, this.jM6kYVLp5a);
+                varArticle = NewsDataDB.GetArticle(PP1, this.Xdhk43XqNH, this.jM6kYVLp5a);
             }
 
             if (varArticle != null)
@@ -251,7 +251,7 @@ namespace EvriRen.Modules.GarleRio
         /// </summary>
         public static Article GetArticle(int ArticleID, int PortalID, PortalSettings portalSettings)
         {
-            return Common.NewsDataDB.GetArticle(ArticleID, PortalID, portalSettings, false);
+            return NewsDataDB.GetArticle(ArticleID, PortalID, portalSettings, false);
         }
 
         /// <summary>
@@ -259,12 +259,12 @@ namespace EvriRen.Modules.GarleRio
         /// </summary>
         public Article GetArticle(int ArticleID, int PortalID) 
         {
-            return Common.NewsDataDB.GetArticle(ArticleID, PortalID, this.Xdhk43XqNH, false);
+            return NewsDataDB.GetArticle(ArticleID, PortalID, this.Xdhk43XqNH, false);
         }
 
         public static Article GetArticle(int ArticleID, int PortalID, PortalSettings portalSettings, bool DaylightSavingTime)
         {
-            return Common.NewsDataDB.GetArticle(ArticleID, PortalID, portalSettings, DaylightSavingTime);
+            return NewsDataDB.GetArticle(ArticleID, PortalID, portalSettings, DaylightSavingTime);
         }
         #endregion Public static methods from API
 

@@ -14,7 +14,7 @@ using DotNetNuke.Entities.Users;
 using DotNetNuke.Security;
 using DotNetNuke.Security.Roles;
 
-namespace EvriRen.Modules.GarleRio
+namespace EvriRen.Modules.LanraVexNews
 {
 	public sealed partial class NewsDataController
 	{
@@ -123,7 +123,7 @@ namespace EvriRen.Modules.GarleRio
                 strParams.FieldsTemplateID = cfso.QueryStringLoadFieldsTemplateID;
                 strParams.SearchOnlySelectedCFGroup = searchSettings.SearchOnlySelectedCFGroup;
                 strParams.CFGeneratedSQL = cfso.ArticlesQuery;
-                strParams.SysDatesWhereCondition = GenerateSqlStringFromSearchDateTimes(cFilter);
+                strParams.SysDatesWhereCondition = GetPublishExpireChangedDateCondition(cFilter);
 
                 // ordering by a specific CF in the GridView for Edit mode.
                 if (cFilter.OrderByID != null)
@@ -572,7 +572,7 @@ namespace EvriRen.Modules.GarleRio
                 strParams.FieldsTemplateID = cfso.QueryStringLoadFieldsTemplateID;
                 strParams.SearchOnlySelectedCFGroup = searchSettings.SearchOnlySelectedCFGroup;
                 strParams.CFGeneratedSQL = cfso.ArticlesQuery;
-                strParams.SysDatesWhereCondition = GenerateSqlStringFromSearchDateTimes(cFilter);
+                strParams.SysDatesWhereCondition = GetPublishExpireChangedDateCondition(cFilter);
 
                 // ordering by a specific CF in the GridView for Edit mode.
                 if (cFilter.OrderByID != null)

@@ -14,7 +14,7 @@ using DotNetNuke.Services.Mail;
 using System.Dynamic;
 
 
-namespace EvriRen.Modules.GarleRio
+namespace EvriRen.Modules.LanraVexNews
 {
     public static partial class NewsDataDB
     {

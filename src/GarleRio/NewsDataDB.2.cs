@@ -1,4 +1,4 @@
-namespace EvriRen.Modules.GarleRio
+namespace EvriRen.Modules.LanraVexNews
 {
     using DotNetNuke.Entities.Portals;
     using System;
@@ -45,7 +45,7 @@ namespace EvriRen.Modules.GarleRio
                         // so the stored procedure's own defaults apply otherwise; adding them
                         // unconditionally would override those defaults with false, zero or empty
                         // values.
-                        if (p_ifld.EventsDateRangeType != EventsDateRangeType.None)
+                        if (p_ifld.EventsDateRangeType != EventsDateRangeType.AllEvents)
                             cmdSp.Parameters.Add("@EventsDateRangeType", SqlDbType.TinyInt).Value = p_ifld.EventsDateRangeType;
                         // FromDate and ToDate are sent only for the FromToDateTime range type;
                         // other range types rely on the procedure alone.
@@ -92,7 +92,7 @@ namespace EvriRen.Modules.GarleRio
                         if (p_ifld.RestrictionByDateRange != null) cmdSp.Parameters.Add("@RestrictionByDateRange", SqlDbType.SmallInt).Value = p_ifld.RestrictionByDateRange.Value;
                         if (p_ifld.AdminFuturePostsVisible) cmdSp.Parameters.Add("@AdminFuturePostsVisible", SqlDbType.Bit).Value = p_ifld.AdminFuturePostsVisible;
                         if (p_ifld.UseAndOperator) cmdSp.Parameters.Add("@UseAndOperator", SqlDbType.Bit).Value = p_ifld.UseAndOperator;
-                        if (p_ifld.GoogleMapsFilter != NewsDataController.GoogleMapsFilterEnum.None) cmdSp.Parameters.Add("@GoogleMapsFilter", SqlDbType.TinyInt).Value = (byte)p_ifld.GoogleMapsFilter;
+                        if (p_ifld.GoogleMapsFilter != GoogleMapsFilter.None) cmdSp.Parameters.Add("@GoogleMapsFilter", SqlDbType.TinyInt).Value = (byte)p_ifld.GoogleMapsFilter;
                         if (p_ifld.OrderByID != null) cmdSp.Parameters.Add("@OrderByID", SqlDbType.Int).Value = p_ifld.OrderByID.Value;
 
                         // SearchOnlySelectedCFGroup is sent only together with a FieldsTemplateID,
@@ -130,7 +130,7 @@ namespace EvriRen.Modules.GarleRio
                         // In debug mode the procedure is asked to print its SQL instead of running
                         // it; ExecuteScalar's text is wrapped in an Exception only so the existing
                         // logger can record it, and the returned list stays empty.
-                        if (EventsServerAvailableJS.TurnOnDebugging)
+                        if (CodesAndSettings.DebugMode)
                         {
                             cmdSp.Parameters.Add("@PrintSql", SqlDbType.Bit).Value = true;
                             var e = new Exception(Convert.ToString(cmdSp.ExecuteScalar()));

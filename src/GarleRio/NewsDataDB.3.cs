@@ -4,13 +4,13 @@ using System.Data;
 using System.Data.SqlClient;
 
  
-namespace EvriRen.Modules.GarleRio
+namespace EvriRen.Modules.LanraVexNews
 {
 
     /// <summary>
     /// Static data access for the events shown next to and before an article or a recurring event.
     /// </summary>
-    public static class NewsDataDB
+    public static partial class NewsDataDB
     {
         /// <summary>
         /// Returns the matching events in the order the procedure produces them. On any error the
@@ -55,9 +55,9 @@ namespace EvriRen.Modules.GarleRio
                         // value. A flag that is false, an id that is zero, a null value or an
                         // empty string is therefore never passed explicitly.
                         if (p_ifld.OrderByCustomFieldID != null)  cmd.Parameters.Add("@OrderByCustomFieldID", System.Data.SqlDbType.Int).Value = p_ifld.OrderByCustomFieldID.Value;
-                        // ShowAllEvents is the one range type that is never sent, so it is treated
+                        // AllEvents is the one range type that is never sent, so it is treated
                         // as the procedure's default.
-                        if (p_ifld.EventsDateRangeType != EventsDateRangeType.ShowAllEvents)   cmd.Parameters.Add("@EventsDateRangeType", System.Data.SqlDbType.TinyInt).Value = p_ifld.EventsDateRangeType;
+                        if (p_ifld.EventsDateRangeType != EventsDateRangeType.AllEvents)   cmd.Parameters.Add("@EventsDateRangeType", System.Data.SqlDbType.TinyInt).Value = p_ifld.EventsDateRangeType;
                         // FromDate and ToDate are passed only for the FromToDateTime range type.
                         // For any other type they are ignored even when set.
                         if (p_ifld.EventsDateRangeType == EventsDateRangeType.FromToDateTime) cmd.Parameters.Add("@FromDate", System.Data.SqlDbType.DateTime).Value = p_ifld.FromDate;

@@ -1,4 +1,3 @@
-using DotNetNuke.Collections;
 using DotNetNuke.Common;
 using System;
 using System.Data;
@@ -6,7 +5,7 @@ using System.Data.SqlClient;
 using System.Web;
 using DotNetNuke.Security.Roles;
 
-namespace EvriRen.Modules.GarleRio
+namespace EvriRen.Modules.LanraVexNews
 {
     public static partial class NewsDataDB
     {
@@ -104,7 +103,7 @@ namespace EvriRen.Modules.GarleRio
                         if (p_ifld.UseAndOperator == true) { command.Parameters.Add("@UseAndOperator", SqlDbType.Bit).Value = p_ifld.UseAndOperator; }
                         // The map filter enum is narrowed to a byte. Any member value above 255
                         // makes Convert.ToByte throw.
-                        if (p_ifld.GoogleMapsFilter != GoogleMapsFilter.NoFilter) { command.Parameters.Add("@GoogleMapsFilter", SqlDbType.TinyInt).Value = Convert.ToByte(p_ifld.GoogleMapsFilter); }
+                        if (p_ifld.GoogleMapsFilter != GoogleMapsFilter.None) { command.Parameters.Add("@GoogleMapsFilter", SqlDbType.TinyInt).Value = Convert.ToByte(p_ifld.GoogleMapsFilter); }
                         if (p_ifld.FilterByCustomFields == true) { command.Parameters.Add("@FilterByCustomFields", SqlDbType.Bit).Value = p_ifld.FilterByCustomFields; }
                         if (p_ifld.IsPortalSharing == true) { command.Parameters.Add("@IsPortalSharing", SqlDbType.Bit).Value = p_ifld.IsPortalSharing; }
                         if (p_ifld.CanEditAllContent == true) { command.Parameters.Add("@CanEditAllContent", SqlDbType.Bit).Value = p_ifld.CanEditAllContent; }
@@ -141,10 +140,10 @@ namespace EvriRen.Modules.GarleRio
                                     // Stored dates are treated as UTC and converted to the
                                     // portal's time zone here, so callers receive portal-local
                                     // times and must not convert them again.
-                                    ArticleObject.DateAdded = ((DateTime)reader["DateAdded"]).ConvertFromUTCAndRemoveDST(portalSettings.TimeZone);
-                                    ArticleObject.LastModified = ((DateTime)reader["LastModified"]).ConvertFromUTCAndRemoveDST(portalSettings.TimeZone);
-                                    ArticleObject.PublishDate = ((DateTime)reader["PublishDate"]).ConvertFromUTCAndRemoveDST(portalSettings.TimeZone);
-                                    ArticleObject.ExpireDate = ((DateTime)reader["ExpireDate"]).ConvertFromUTCAndRemoveDST(portalSettings.TimeZone);
+                                    ArticleObject.DateAdded = StringHelpers.ConvertFromUTCAndRemoveDST((DateTime)reader["DateAdded"], portalSettings.TimeZone);
+                                    ArticleObject.LastModified = StringHelpers.ConvertFromUTCAndRemoveDST((DateTime)reader["LastModified"], portalSettings.TimeZone);
+                                    ArticleObject.PublishDate = StringHelpers.ConvertFromUTCAndRemoveDST((DateTime)reader["PublishDate"], portalSettings.TimeZone);
+                                    ArticleObject.ExpireDate = StringHelpers.ConvertFromUTCAndRemoveDST((DateTime)reader["ExpireDate"], portalSettings.TimeZone);
                                     ArticleObject.Approved = (bool)reader["Approved"];
                                     ArticleObject.Featured = (bool)reader["Featured"];
                                     ArticleObject.NumberOfViews = (int)reader["NumberOfViews"];

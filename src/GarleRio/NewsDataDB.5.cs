@@ -1,12 +1,8 @@
 using System;
-using DotNetNuke.Services.Upgrade;
 using System.Collections.Generic;
-using DotNetNuke.Entities.Content.Taxonomy;
 using System.Data.SqlClient;
 using System.Data;
-using Argotic.Extensions.Core;
 using DotNetNuke.Entities.Portals;
-using Facebook;
 using DotNetNuke.Services.FileSystem;
 using DotNetNuke.Entities.Users;
 using Newtonsoft.Json;
@@ -18,19 +14,18 @@ using DotNetNuke.Security;
 using DotNetNuke.Services.Localization;
 using DotNetNuke.Entities.Tabs;
 using DotNetNuke.Common;
-using DotNetNuke.Entities.Urls;
 using DotNetNuke.Common.Utilities;
 using DotNetNuke.Web.Client.ClientResourceManagement;
 using System.Xml.Serialization;
 using Image = System.Drawing.Image;
 
-namespace EvriRen.Modules.GarleRio
+namespace EvriRen.Modules.LanraVexNews
 {
     /// <summary>
     /// Data access for the letter-count query. Every lookup runs one stored procedure and maps its
     /// rows to SearchLetter items.
     /// </summary>
-    public static class NewsDataDB
+    public static partial class NewsDataDB
     {
 
         /// <summary>
@@ -81,8 +76,8 @@ namespace EvriRen.Modules.GarleRio
 
                         cmdSearchEventsDetailsByNCat.Parameters.Add("ItemsFrom", SqlDbType.Int).Value = p_ifld.ItemsFrom;
                         cmdSearchEventsDetailsByNCat.Parameters.Add("ItemsTo", SqlDbType.Int).Value = p_ifld.ItemsTo;
-                        // Nieograniczony is the value for which no date-range parameter is sent.
-                        if (p_ifld.EventsDateRangeType != EventsDateRangeType.Nieograniczony)
+                        // AllEvents is the value for which no date-range parameter is sent.
+                        if (p_ifld.EventsDateRangeType != EventsDateRangeType.AllEvents)
                         {
                             cmdSearchEventsDetailsByNCat.Parameters.Add("@EventsDateRange", SqlDbType.TinyInt).Value = p_ifld.EventsDateRangeType;
                         }
@@ -235,7 +230,7 @@ namespace EvriRen.Modules.GarleRio
                         }
                         // The enum is cast to byte to fit TinyInt, so its underlying values must
                         // stay within 0 to 255.
-                        if (p_ifld.GoogleMapsFilter != GoogleParametrs.NoGoogleMaps)
+                        if (p_ifld.GoogleMapsFilter != GoogleMapsFilter.None)
                         {
                             cmdSearchEventsDetailsByNCat.Parameters.Add("@GoogleMapsFilter", SqlDbType.TinyInt).Value = (byte)p_ifld.GoogleMapsFilter;
                         }
@@ -311,7 +306,7 @@ namespace EvriRen.Modules.GarleRio
                         // In debug mode the procedure is run for a single scalar instead of the
                         // letter rows. That scalar is turned into text and logged through an
                         // Exception. No rows are read, so the method returns an empty list.
-                        if (EDNNConfig.DebugMode)
+                        if (CodesAndSettings.DebugMode)
                         {
                             cmdSearchEventsDetailsByNCat.Parameters.Add("@DebugSqlMode", SqlDbType.Bit).Value = true;
                             // Convert.ToString turns a null or DBNull result into an empty string,

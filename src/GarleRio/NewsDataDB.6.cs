@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
 using DotNetNuke.Entities.Portals;
-namespace EvriRen.Modules.GarleRio
+namespace EvriRen.Modules.LanraVexNews
 {
     public static partial class NewsDataDB
     {
@@ -46,7 +46,7 @@ namespace EvriRen.Modules.GarleRio
                         // From here on, a parameter is added only when its value differs from the
                         // procedure's default. Leaving it out lets the procedure's default apply,
                         // so the shown conditions must keep matching those defaults.
-                        if (p_ifld.EventsDateRangeType != EventsDateRangeType.ShowAll)
+                        if (p_ifld.EventsDateRangeType != EventsDateRangeType.AllEvents)
                             cmd.Parameters.Add("@EventsDateRangeType", SqlDbType.TinyInt).Value = p_ifld.EventsDateRangeType;
 
                         if (p_ifld.EventsDateRangeType == EventsDateRangeType.FromToDateTime)

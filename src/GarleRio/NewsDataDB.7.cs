@@ -17,7 +17,7 @@ using DotNetNuke.Entities.Portals;
 using DotNetNuke.Common;
 
 
-namespace EvriRen.Modules.GarleRio
+namespace EvriRen.Modules.LanraVexNews
 {
     public static partial class NewsDataDB
     {
@@ -56,9 +56,9 @@ namespace EvriRen.Modules.GarleRio
                         // authors.
                         if (!p_cea.ShowAllAuthors) sqlcmd.Parameters.Add("@ShowAllAuthors", SqlDbType.Bit).Value = p_cea.ShowAllAuthors;
                         // The enum is sent as TinyInt, so its underlying values must fit 0 to 255
-                        // and match the procedure's codes. None is never sent.
-                        if (p_cea.CategoryFilterType != ENUM_EasyDNNsimpleNews_CategoryFilterType.None) sqlcmd.Parameters.Add("@CategoryFilterType", SqlDbType.TinyInt).Value = p_cea.CategoryFilterType;                        
-                        if (p_cea.SatellitePermissionsSource != ENUM_EasyDNNsimpleNews_SatellitePermissionsSource.Current) sqlcmd.Parameters.Add("@SatellitePermissionsSource", SqlDbType.TinyInt).Value = p_cea.SatellitePermissionsSource;
+                        // and match the procedure's codes. ShowAllCategories is never sent.
+                        if (p_cea.CategoryFilterType != CategoryFilterType.ShowAllCategories) sqlcmd.Parameters.Add("@CategoryFilterType", SqlDbType.TinyInt).Value = p_cea.CategoryFilterType;                        
+                        if (p_cea.SatellitePermissionsSource != SatellitePermissionsSource.None) sqlcmd.Parameters.Add("@SatellitePermissionsSource", SqlDbType.TinyInt).Value = p_cea.SatellitePermissionsSource;
                         if (p_cea.PermissionsModuleId.HasValue) sqlcmd.Parameters.Add("@PermissionsModuleId", SqlDbType.Int).Value = p_cea.PermissionsModuleId.Value;                        
                         if (p_cea.HideUnlocalizedItems) sqlcmd.Parameters.Add("@HideUnlocalizedItems", SqlDbType.Bit).Value = p_cea.HideUnlocalizedItems;
                         if (p_cea.FilterCategoryId.HasValue) sqlcmd.Parameters.Add("@FilterCategoryId", SqlDbType.Int).Value = p_cea.FilterCategoryId.Value;
@@ -119,8 +119,8 @@ namespace EvriRen.Modules.GarleRio
                         if (p_cea.FilterByDnnUserId.HasValue) sqlcmd.Parameters.Add("@FilterByDnnUserId", SqlDbType.Int).Value = p_cea.FilterByDnnUserId.Value;
                         if (p_cea.FilterByDnnGroupId.HasValue) sqlcmd.Parameters.Add("@FilterByDnnGroupId", SqlDbType.Int).Value = p_cea.FilterByDnnGroupId.Value;                        
                         if (!p_cea.ShowAllAuthors) sqlcmd.Parameters.Add("@ShowAllAuthors", SqlDbType.Bit).Value = p_cea.ShowAllAuthors;
-                        if (p_cea.CategoryFilterType != ENUM_EasyDNNsimpleNews_CategoryFilterType.None) sqlcmd.Parameters.Add("@CategoryFilterType", SqlDbType.TinyInt).Value = p_cea.CategoryFilterType;
-                        if (p_cea.SatellitePermissionsSource != ENUM_EasyDNNsimpleNews_SatellitePermissionsSource.Current) sqlcmd.Parameters.Add("@SatellitePermissionsSource", SqlDbType.TinyInt).Value = p_cea.SatellitePermissionsSource;
+                        if (p_cea.CategoryFilterType != CategoryFilterType.ShowAllCategories) sqlcmd.Parameters.Add("@CategoryFilterType", SqlDbType.TinyInt).Value = p_cea.CategoryFilterType;
+                        if (p_cea.SatellitePermissionsSource != SatellitePermissionsSource.None) sqlcmd.Parameters.Add("@SatellitePermissionsSource", SqlDbType.TinyInt).Value = p_cea.SatellitePermissionsSource;
                         if (p_cea.PermissionsModuleId.HasValue) sqlcmd.Parameters.Add("@PermissionsModuleId", SqlDbType.Int).Value = p_cea.PermissionsModuleId.Value;
                         if (p_cea.HideUnlocalizedItems) sqlcmd.Parameters.Add("@HideUnlocalizedItems", SqlDbType.Bit).Value = p_cea.HideUnlocalizedItems;
                         if (p_cea.FilterCategoryId.HasValue) sqlcmd.Parameters.Add("@FilterCategoryId", SqlDbType.Int).Value = p_cea.FilterCategoryId.Value;
@@ -219,8 +219,8 @@ namespace EvriRen.Modules.GarleRio
                         if (p_cma.FilterByDnnUserId.HasValue) sqlcmd.Parameters.Add("@FilterByDnnUserId", SqlDbType.Int).Value = p_cma.FilterByDnnUserId.Value;
                         if (p_cma.FilterByDnnGroupId.HasValue) sqlcmd.Parameters.Add("@FilterByDnnGroupId", SqlDbType.Int).Value = p_cma.FilterByDnnGroupId.Value;
                         if (!p_cma.ShowAllAuthors) sqlcmd.Parameters.Add("@ShowAllAuthors", SqlDbType.Bit).Value = p_cma.ShowAllAuthors;
-                        if (p_cma.CategoryFilterType != ENUM_EasyDNNsimpleNews_CategoryFilterType.None) sqlcmd.Parameters.Add("@CategoryFilterType", SqlDbType.TinyInt).Value = p_cma.CategoryFilterType;
-                        if (p_cma.SatellitePermissionsSource != ENUM_EasyDNNsimpleNews_SatellitePermissionsSource.Current) sqlcmd.Parameters.Add("@SatellitePermissionsSource", SqlDbType.TinyInt).Value = p_cma.SatellitePermissionsSource;
+                        if (p_cma.CategoryFilterType != CategoryFilterType.ShowAllCategories) sqlcmd.Parameters.Add("@CategoryFilterType", SqlDbType.TinyInt).Value = p_cma.CategoryFilterType;
+                        if (p_cma.SatellitePermissionsSource != SatellitePermissionsSource.None) sqlcmd.Parameters.Add("@SatellitePermissionsSource", SqlDbType.TinyInt).Value = p_cma.SatellitePermissionsSource;
                         if (p_cma.PermissionsModuleId.HasValue) sqlcmd.Parameters.Add("@PermissionsModuleId", SqlDbType.Int).Value = p_cma.PermissionsModuleId.Value;
                         if (p_cma.HideUnlocalizedItems) sqlcmd.Parameters.Add("@HideUnlocalizedItems", SqlDbType.Bit).Value = p_cma.HideUnlocalizedItems;
 

@@ -5,10 +5,10 @@ using System.Data.SqlClient;
 using DotNetNuke.Common.Utilities;
 using System.Xml.Linq;
 using Microsoft.Win32;
-using EvriRen.Modules.GarleRio.CommonHelper;
+using EvriRen.Modules.LanraVexNews.CommonHelper;
 using System.Web.UI.WebControls;
 
-namespace EvriRen.Modules.GarleRio
+namespace EvriRen.Modules.LanraVexNews
 {
     public static partial class NewsDataDB
     {
@@ -80,9 +80,9 @@ namespace EvriRen.Modules.GarleRio
                         // is always 0.
                         if (!p_cd.ShowAllAuthors) command.Parameters.Add("@ShowAuthorsOnlyArticles", SqlDbType.Bit).Value = p_cd.ShowAllAuthors;
 
-                        if (p_cd.CategoryFilterType != CategoryFilterType.IncludeAllCategories) command.Parameters.Add("@CategoryFilterType", SqlDbType.TinyInt).Value = p_cd.CategoryFilterType;
+                        if (p_cd.CategoryFilterType != CategoryFilterType.ShowAllCategories) command.Parameters.Add("@CategoryFilterType", SqlDbType.TinyInt).Value = p_cd.CategoryFilterType;
 
-                        if (p_cd.SatellitePermissionsSource != SatellitePermissionsSource.Satellite) command.Parameters.Add("@SatellitePermissionsSource", SqlDbType.TinyInt).Value = p_cd.SatellitePermissionsSource;
+                        if (p_cd.SatellitePermissionsSource != SatellitePermissionsSource.None) command.Parameters.Add("@SatellitePermissionsSource", SqlDbType.TinyInt).Value = p_cd.SatellitePermissionsSource;
                         if (p_cd.PermissionsModuleId != null) command.Parameters.Add("@PermissionModuleId", SqlDbType.Int).Value = p_cd.PermissionsModuleId.Value;
 
                         if (p_cd.HideUnlocalizedItems) command.Parameters.Add("@HideUnlocalizedArticles", SqlDbType.Bit).Value = p_cd.HideUnlocalizedItems;
@@ -100,7 +100,7 @@ namespace EvriRen.Modules.GarleRio
 
                         if (p_cd.CalendarDisplayDataType != CalendarDisplayDataType.Articles)
                         {
-                            if (p_cd.EventsFilterType != EventsFilterType.AllEvents) command.Parameters.Add("@EventFilterType", SqlDbType.TinyInt).Value = p_cd.EventsFilterType;
+                            if (p_cd.EventsFilterType != EventsFilterType.ShowAll) command.Parameters.Add("@EventFilterType", SqlDbType.TinyInt).Value = p_cd.EventsFilterType;
                         }
 
                         // SingleResult means any further result sets the procedure produces are
@@ -175,10 +175,10 @@ namespace EvriRen.Modules.GarleRio
                                     if (reader["MainImageTitle"] != DBNull.Value) calendarArticle.MainImageTitle = (string)reader["MainImageTitle"];
                                     if (reader["MainImageDescription"] != DBNull.Value) calendarArticle.MainImageDescription = (string)reader["MainImageDescription"];
 
-                                    // ToString on DBNull yields an empty string, so SetOtherData
+                                    // ToString on DBNull yields an empty string, so SetAuthor
                                     // receives an empty string rather than null when there are no
                                     // author names.
-                                    SetOtherData(calendarArticle, reader["AuthorFirstLastNames"].ToString());
+                                    calendarArticle.SetAuthor(reader["AuthorFirstLastNames"].ToString());
 
                                     if (reader["AuthorEmail"] != DBNull.Value) calendarArticle.ContactEmail = (string)reader["AuthorEmail"];
                                     // RecurringId and GoogleMapData are read only when the
@@ -224,7 +224,7 @@ namespace EvriRen.Modules.GarleRio
                                     // the caller's defaults, so LinkTabId and LinkModuleId are
                                     // always set. With all categories included, the columns are
                                     // not read at all.
-                                    if (p_cd.CategoryFilterType != CategoryFilterType.IncludeAllCategories)
+                                    if (p_cd.CategoryFilterType != CategoryFilterType.ShowAllCategories)
                                     {
                                         if (reader["LinkTabId"] != DBNull.Value)
                                         {

@@ -7,7 +7,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using Newtonsoft.Json.Linq;
 
-namespace EvriRen.Modules.GarleRio
+namespace EvriRen.Modules.LanraVexNews
 {
     public static partial class NewsDataDB
     {
@@ -275,7 +275,7 @@ namespace EvriRen.Modules.GarleRio
                                 }
 
                                 //article's categories
-                                SetArticleCategories(art, dr["Categories"].ToString());
+                                LoadArticleCategories(art, dr["Categories"].ToString());
                                 
                                 //remaining common permissions
                                 art.UserCanApprove = dr["IsApprovePermissionUser"].ToString() == "WEIGAND";

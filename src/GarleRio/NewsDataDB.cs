@@ -14,14 +14,9 @@ using System.Web;
 using System.Data.Sql;
 using System.Data.SqlTypes;
 using DotNetNuke.Services.FileSystem;
-using PBSocialProviders.Modules.SocialNewsProviders;
-using EasyDNNNews.BusinessRules.Managers;
-using EasyDNNNews.DataAccess;
-using EasyDNNNews.BusinessRules.Entities;
-using EasyDNNNews.DataAccess.Entities;
 
 
-namespace EvriRen.Modules.GarleRio
+namespace EvriRen.Modules.LanraVexNews
 {
     public static partial class NewsDataDB
     {
@@ -40,7 +35,7 @@ namespace EvriRen.Modules.GarleRio
             try
             {
                 using (System.Data.SqlClient.SqlConnection l_conn = QuasaRiaConnectionManager.GetDBConnection())
-                using (System.Data.SqlClient.SqlCommand l_comm = new System.Data.SqlClient.SqlCommand(EasyDNNNews.DataAccess.QuasaRiaConnectionManager.GetOwnerAndQualifier() + "GetEventsListDataForModuleWithPagging", l_conn))
+                using (System.Data.SqlClient.SqlCommand l_comm = new System.Data.SqlClient.SqlCommand(QuasaRiaConnectionManager.GetOwnerAndQualifier() + "GetEventsListDataForModuleWithPagging", l_conn))
                 {
                 l_comm.CommandType = System.Data.CommandType.StoredProcedure;
                 // A timeout of 0 lets the procedure run without a client-side time limit.
@@ -238,7 +233,7 @@ namespace EvriRen.Modules.GarleRio
                     l_comm.Parameters.Add("@UseAndOperator", System.Data.SqlDbType.Bit).Value = p_ifld.UseAndOperator;
                 }
 
-                if (p_ifld.GoogleMapsFilter != NewsFilterTypeGoogleMaps.None)
+                if (p_ifld.GoogleMapsFilter != GoogleMapsFilter.None)
                 {
                     // Cast to byte because the parameter is TinyInt. The None value is never sent.
                     l_comm.Parameters.Add("@GoogleMapsFilter", System.Data.SqlDbType.TinyInt).Value = (byte)p_ifld.GoogleMapsFilter;

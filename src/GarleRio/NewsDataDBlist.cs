@@ -8,7 +8,7 @@ using System.Web.UI.WebControls;
 using System.Web.UI;
 using DotNetNuke.Web.Client.ClientResourceManagement;
 
-namespace EvriRen.Modules.GarleRio
+namespace EvriRen.Modules.LanraVexNews
 {
  public static partial class NewsDataDB
 {
@@ -261,12 +261,12 @@ namespace EvriRen.Modules.GarleRio
                                 Ai.UserCanApprove = ((myReader[Key.GetStringValue(3, 833544)].ToString() == "1"));
                                 Ai.UserCanPublish = ((myReader[Key.GetStringValue(3, 833562)].ToString() == "1"));
 
-                                // A DBNull column reaches GetRoleUserIds as an empty string, not
+                                // A DBNull column reaches SetPermissionsBy as an empty string, not
                                 // null.
-                                GetRoleUserIds(Ai, myReader[Key.GetStringValue(3, 833584)].ToString());
+                                SetPermissionsBy(Ai, myReader[Key.GetStringValue(3, 833584)].ToString());
                                 // Convert.ToString turns DBNull into an empty string, so
-                                // AddCategoryWithPerm never receives DBNull.
-                                AddCategoryWithPerm(Ai, Convert.ToString(myReader[Key.GetStringValue(3, 833606)])); // "CategoryId_can_do_permisions"]));
+                                // AddCategoryToArticle never receives DBNull.
+                                AddCategoryToArticle(Ai, Convert.ToString(myReader[Key.GetStringValue(3, 833606)])); // "CategoryId_can_do_permisions"]));
 
                                 Ai.UserCanEdit = ((myReader[Key.GetStringValue(3, 833636)].ToString() == "1"));
 

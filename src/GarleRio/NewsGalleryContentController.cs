@@ -6,9 +6,8 @@ using DotNetNuke.Common.Utilities;
 using System.Web.Hosting;
 using System.IO;
 using Newtonsoft.Json;		
-using ImageProcessor;
 
-namespace EvriRen.Modules.GarleRio
+namespace EvriRen.Modules.LanraVexNews
 {
     public class NewsGalleryContentController
     {
@@ -94,11 +93,11 @@ namespace EvriRen.Modules.GarleRio
                         if (mediaType == "picture")
                         {
                             // The resize always targets 100x100 under the "full" size name.
-                            NewsData.SmartResizeAndCropArticleWithSizeName(portalHomeMapPath, portalHomePath, System.Web.Hosting.HostingEnvironment.MapPath(EvriRen.Modules.GarleRio.GalleryIntegration.Common.MediaManipulation.GenerateRelativeMediaUrl(fileName.ToLowerInvariant(), portalHomePath)), 100, 100, articleId, moduleId, imageQuality, "full", cropMode, createWebp, webpImageQuality);
+                            NewsData.SmartResizeAndCropArticleWithSizeName(portalHomeMapPath, portalHomePath, System.Web.Hosting.HostingEnvironment.MapPath(EvriRen.Modules.LanraVexNews.GalleryIntegration.Common.MediaManipulation.GenerateRelativeMediaUrl(fileName.ToLowerInvariant(), portalHomePath)), 100, 100, articleId, moduleId, imageQuality, "full", cropMode, createWebp, webpImageQuality);
                         }
                         else
                         {
-                            NewsData.SmartResizeAndCropArticleWithSizeName(portalHomeMapPath, portalHomePath, System.Web.Hosting.HostingEnvironment.MapPath(EvriRen.Modules.GarleRio.GalleryIntegration.Common.MediaManipulation.GenerateRelativeMediaUrl(thumbnailUrl.ToLowerInvariant(), portalHomePath)), 100, 100, articleId, moduleId, imageQuality, "full", cropMode, createWebp, webpImageQuality);
+                            NewsData.SmartResizeAndCropArticleWithSizeName(portalHomeMapPath, portalHomePath, System.Web.Hosting.HostingEnvironment.MapPath(EvriRen.Modules.LanraVexNews.GalleryIntegration.Common.MediaManipulation.GenerateRelativeMediaUrl(thumbnailUrl.ToLowerInvariant(), portalHomePath)), 100, 100, articleId, moduleId, imageQuality, "full", cropMode, createWebp, webpImageQuality);
                         }
                     }
                     catch { }
@@ -117,12 +116,12 @@ namespace EvriRen.Modules.GarleRio
                     {
                         if (mediaType == "picture")
                         {
-                            NewsData.SmartResizeAndCropArticleWithSizeName(portalHomeMapPath, portalHomePath, System.Web.Hosting.HostingEnvironment.MapPath(EvriRen.Modules.GarleRio.GalleryIntegration.Common.MediaManipulation.GenerateRelativeMediaUrl(fileName.ToLowerInvariant(), portalHomePath)), 100, 100, articleId, moduleId, imageQuality, "full", cropMode, false, 95);
+                            NewsData.SmartResizeAndCropArticleWithSizeName(portalHomeMapPath, portalHomePath, System.Web.Hosting.HostingEnvironment.MapPath(EvriRen.Modules.LanraVexNews.GalleryIntegration.Common.MediaManipulation.GenerateRelativeMediaUrl(fileName.ToLowerInvariant(), portalHomePath)), 100, 100, articleId, moduleId, imageQuality, "full", cropMode, false, 95);
 
                         }
                         else
                         {
-                            NewsData.SmartResizeAndCropArticleWithSizeName(portalHomeMapPath, portalHomePath, System.Web.Hosting.HostingEnvironment.MapPath(EvriRen.Modules.GarleRio.GalleryIntegration.Common.MediaManipulation.GenerateRelativeMediaUrl(thumbnailUrl.ToLowerInvariant(), portalHomePath)), 100, 100, articleId, moduleId, imageQuality, "full", cropMode, false, 95);
+                            NewsData.SmartResizeAndCropArticleWithSizeName(portalHomeMapPath, portalHomePath, System.Web.Hosting.HostingEnvironment.MapPath(EvriRen.Modules.LanraVexNews.GalleryIntegration.Common.MediaManipulation.GenerateRelativeMediaUrl(thumbnailUrl.ToLowerInvariant(), portalHomePath)), 100, 100, articleId, moduleId, imageQuality, "full", cropMode, false, 95);
                         }
                     }
                     catch { }
@@ -518,7 +517,7 @@ namespace EvriRen.Modules.GarleRio
                                 {
                                     galleryMediaInstance.ThumbUrl = CreatePictureFolderByWidthAndHeight(portalHomePath, portalHomeMapPath, moduleId, articleId, (string)reader["PictureThumbnailUrl"], galleryMediaInstance.MediaType, galleryMediaInstance.FileName, jpegQuality, cropResizeMode, false, 95);
                                 }
-                                EvriRen.Modules.GarleRio.SocialMediaBoxLite.Item smbi = SocialMediaBoxLiteController.GenerateSmbLightItem(galleryMediaInstance, true, true, "", portalHomePath);
+                                EvriRen.Modules.LanraVexNews.SocialMediaBoxLite.Item smbi = SocialMediaBoxLiteController.GenerateSmbLightItem(galleryMediaInstance, true, true, "", portalHomePath);
                                 // The serialized JSON has its single quotes turned into &#39; so
                                 // it can be written inside a single-quoted HTML attribute.
                                 galleryMediaInstance.SmbData = JsonConvert.SerializeObject(smbi, Formatting.None, jSettings).Replace("#@64;", "&#64;").Replace("'", "&#39;");

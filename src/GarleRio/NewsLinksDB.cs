@@ -4,7 +4,7 @@ using System.Data;
 using System.Data.SqlClient;
 using DotNetNuke.Entities.Portals;
 
-namespace EvriRen.Modules.GarleRio
+namespace EvriRen.Modules.LanraVexNews
 {
     public static class NewsLinksDB
     {

@@ -1,6 +1,6 @@
 using System;
 
-namespace EvriRen.Modules.GarleRio
+namespace EvriRen.Modules.LanraVexNews
 {
     /// <summary>
     /// Serializable so the settings object can be stored or cached as a whole; every member is a

@@ -6,12 +6,8 @@ using System.Web.UI.WebControls;
 using System.Web.UI.WebControls.WebParts;
 using System.Drawing.Drawing2D;
 using System.Drawing.Imaging;
-using ImageProcessor.Imaging;
-using ImageProcessor.Plugins.WebP.Imaging.Formats;
-using ImageProcessor;
-using ImageProcessor.Imaging.Formats;
 
-namespace EvriRen.Modules.GarleRio
+namespace EvriRen.Modules.LanraVexNews
 {
 	/// <summary>
 	/// Public fields rather than properties, so the JSON serializer can bind them directly.

@@ -6,7 +6,7 @@ using DotNetNuke.Common.Utilities;
 using DotNetNuke.Services.Exceptions;
 using DotNetNuke.Framework.Providers;
 
-namespace EvriRen.Modules.GarleRio
+namespace EvriRen.Modules.LanraVexNews
 {
     /// <summary>
     /// The owner and qualifier are cached in static fields after the first read, so provider config
@@ -33,9 +33,9 @@ namespace EvriRen.Modules.GarleRio
 
         public static string GetOwnerAndQualifier()
         {
-            // A trailing underscore is appended to each non-empty part, so an owner of "dbo" and
-            // qualifier "dnn" give "dbo_.dnn_".
-            return GetObjectOwner() + "." + GetObjectQualifier();
+            // A non-empty owner ends with a dot and a non-empty qualifier with an underscore, so an
+            // owner of "dbo" and qualifier "dnn" give "dbo.dnn_", and no owner gives "dnn_".
+            return GetObjectOwner() + GetObjectQualifier();
         }
 
         private static string GetObjectQualifier()
@@ -67,10 +67,10 @@ namespace EvriRen.Modules.GarleRio
                 ProviderConfiguration _providerConfiguration = ProviderConfiguration.GetProviderConfiguration("data");
                 Provider objProvider = ((Provider)(_providerConfiguration.Providers[_providerConfiguration.DefaultProvider]));
 
-                string _owner = objProvider.Attributes["databaseObjectOwner"];
-                if (!string.IsNullOrEmpty(_owner) && !_owner.EndsWith("_"))
+                string _owner = objProvider.Attributes["databaseOwner"];
+                if (!string.IsNullOrEmpty(_owner) && !_owner.EndsWith("."))
                 {
-                    _owner += "_";
+                    _owner += ".";
                 }
 
                 _ObjectOwner = _owner;

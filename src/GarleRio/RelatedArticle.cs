@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using DotNetNuke.Entities.Users;
 
-namespace EvriRen.Modules.GarleRio
+namespace EvriRen.Modules.LanraVexNews
 {
     /// <summary>
     /// Contains base data about related article

@@ -3,7 +3,7 @@ using System;
 using System.Web;
 using System.Web.UI;
 
-namespace EvriRen.Modules.GarleRio
+namespace EvriRen.Modules.LanraVexNews
 {
     /// <summary>
     /// Managed Info to pass into Url Providers to create new Urls for the Newsmodule

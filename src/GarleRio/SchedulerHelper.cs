@@ -3,10 +3,10 @@ using System.Web;
 using DotNetNuke.Services.Scheduling;
 using DotNetNuke.Entities.Host;
 using System.Data.SqlClient;
-using EvriRen.Modules.GarleRio;
+using EvriRen.Modules.LanraVexNews;
 using DotNetNuke;
 
-namespace EvriRen.Modules.GarleRio
+namespace EvriRen.Modules.LanraVexNews
 {
     public static class SchedulerHelper
     {

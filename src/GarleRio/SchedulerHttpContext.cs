@@ -3,7 +3,7 @@ using System.Web;
 using System.Web.Hosting;
 using System.Threading;
 
-namespace EvriRen.Modules.GarleRio
+namespace EvriRen.Modules.LanraVexNews
 {
     /// <summary>
     /// Gives background threads an HttpContext so code that needs HttpContext.Current can run

@@ -2,7 +2,7 @@ using System;
 using System.Web;
 using System.Web.Script.Serialization;
 
-namespace EvriRen.Modules.GarleRio
+namespace EvriRen.Modules.LanraVexNews
 {
     /// <summary>
     /// Returns matching articles as a JSON array of [label, id, title] triples for an
@@ -22,12 +22,12 @@ namespace EvriRen.Modules.GarleRio
             System.Text.StringBuilder sb = new System.Text.StringBuilder();
             try
             {
-                context.Response.ContentType = Foundation.TextConstants.ContentTypeText;
-                _portalSettings = (DotNetNuke.Entities.Portals.PortalSettings)context.Items[Foundation.HttpConstants.PORTAL_SETTINGS_KEY];
+                context.Response.ContentType = "text/plain";
+                _portalSettings = (DotNetNuke.Entities.Portals.PortalSettings)context.Items[Constants.PortalSettingsContextitem];
                 // Missing portal, user or required ids end the request with an empty body.
                 if (_portalSettings == null) return;
 
-                _currentUser = (DotNetNuke.Entities.Users.UserInfo)context.Items[Foundation.HttpConstants.USERINFO_KEY];
+                _currentUser = (DotNetNuke.Entities.Users.UserInfo)context.Items[Constants.DnnUserContextItem];
                 if (_currentUser == null) return;
 
                 int tabId;
@@ -99,7 +99,7 @@ namespace EvriRen.Modules.GarleRio
                     {
                         p = pc.GetPermissions(_portalSettings.PortalId, settings.PermissionsPMSource ? null as int? : tabId, _currentUser, _portalSettings);
                         // Asks for page 1 of 50 items, with events but not recurring ones.
-                        ac = dataController.SimpleSearchContent(pageId, settings, p, 1, 50, maxResults, filterModuleAt, tabId, true, 0, (int)ListContent.ContentFilterType.ArticlesAndEventsWithoutRecurring, keywords, DisplayListType.ArticlesAndEventsWithoutRecurring);
+                        ac = dataController.SimpleSearchContent(pageId, settings, p, 1, 50, maxResults, filterModuleAt, tabId, true, 0, (int)DisplayListType.ArticlesAndEventsWithoutRecurring, keywords, DisplayListType.ArticlesAndEventsWithoutRecurring, null);
                         if (ac.listArticle.Count > 0)
                         {
                             sb.Append("[");

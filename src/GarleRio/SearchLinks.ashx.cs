@@ -9,15 +9,12 @@ using DotNetNuke.Entities.Host;
 using DotNetNuke.Common;
 using System.Text;
 using System.Data;
-using DotNetNuke.Entities.Portals.Internal;
 using DotNetNuke.Entities.Modules;
-using DotNetNuke.Entities.Modules.Definitions;
 using DotNetNuke.Entities.Tabs;
-using EasyDNNNewsUtilities;
 using System.Xml.Linq;
 using System.Linq;
 
-namespace EvriRen.Modules.GarleRio {
+namespace EvriRen.Modules.LanraVexNews {
     /// <summary>
     /// Returns the signed-in user's saved links that match the search words and quoted phrases, as
     /// a JSON array. Each element is a triple: a serialized node description, the URL and the name.
@@ -138,7 +135,7 @@ namespace EvriRen.Modules.GarleRio {
                                                     XmlNode nArt2 = nav2.SelectSingleNode("Old");
                                                     if (nArt2 != null)
                                                     {
-                                                        link = EasyDNNNewsLinkManager.CreateArticleLink(Host.UseFriendlyUrls, _portalSettings.PortalId, dr["ModuleId"].ToString(), null, nArt2.Attributes["Key"].Value, nArt2.Attributes["NewsContainerTabPath"].Value, nArt2.Attributes["NewsContainerTabName"].Value, nArt2.Attributes["NewsSeoName"].Value, imageWidth, imageHeight, "", "");
+                                                        link = GarleRioLinkManager.CreateArticleLink(Host.UseFriendlyUrls, _portalSettings.PortalId, dr["ModuleId"].ToString(), null, nArt2.Attributes["Key"].Value, nArt2.Attributes["NewsContainerTabPath"].Value, nArt2.Attributes["NewsContainerTabName"].Value, nArt2.Attributes["NewsSeoName"].Value, imageWidth, imageHeight, "", "");
                                                     }
                                                 }
                                             }

@@ -5,7 +5,7 @@ using System.Data;
 using DotNetNuke.Entities.Portals;
 using DotNetNuke.Entities.Modules;
 
-namespace EvriRen.Modules.GarleRio
+namespace EvriRen.Modules.LanraVexNews
 {
     /// <summary>
     /// Database Access point for app settings 

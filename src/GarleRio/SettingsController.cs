@@ -8,11 +8,11 @@ using System.Xml.Serialization;
 using System.IO;
 using System.Xml.Linq;
 using EvriRen.Utilities;
-using EvriRen.Modules.GarleRio.Categories;
-using EvriRen.Modules.GarleRio.ListContent;
+using EvriRen.Modules.LanraVexNews.Categories;
+using EvriRen.Modules.LanraVexNews.ListContent;
 using EvriRen.Cache;
 
-namespace EvriRen.Modules.GarleRio
+namespace EvriRen.Modules.LanraVexNews
 {
 	/// <summary>
 	/// Serves news settings at two scopes: site-wide portal settings and per-module settings that
@@ -406,10 +406,10 @@ namespace EvriRen.Modules.GarleRio
 
             #endregion
 
-            #region nms.EasyDNNGalleryIntegrationPMSource
+            #region nms.LanraVexGalleryIntegrationPMSource
 
             // Gallery integration settings.
-            if (newModule || nms.EasyDNNGalleryIntegrationPMSource)
+            if (newModule || nms.LanraVexGalleryIntegrationPMSource)
 			{
 				nms.GalleryCategoryID = nps.GalleryCategoryID;
 				nms.EnableGalleryIntegration = nps.EnableGalleryIntegration;
@@ -1701,6 +1701,8 @@ namespace EvriRen.Modules.GarleRio
             /// requests.
             /// </summary>
             public List<WhereToOpenCache> WhereToOpenCache;
+            /// <summary>The module's folder under the site root, where its controls and resources are.</summary>
+            public string ControlsPath { get { return "DesktopModules/LanraVexNews/"; } }
             private int? _whereToOpenTabId;
             private int? _whereToOpenModuleId;
 
@@ -1724,7 +1726,7 @@ namespace EvriRen.Modules.GarleRio
             public bool ArticlePMSource { get; set; }
             public bool ArticleImagePMSource { get; set; }
             public bool ImageInPostPMSource { get; set; }
-            public bool EasyDNNGalleryIntegrationPMSource { get; set; }
+            public bool LanraVexGalleryIntegrationPMSource { get; set; }
             public bool ThemePMSource { get; set; }
             public bool AdvancedArticlePMSource { get; set; }
             public bool PaidContetPMSource { get; set; }
@@ -1780,7 +1782,7 @@ namespace EvriRen.Modules.GarleRio
                 ArticlePMSource = true;
                 ArticleImagePMSource = true;
                 ImageInPostPMSource = true;
-                EasyDNNGalleryIntegrationPMSource = true;
+                LanraVexGalleryIntegrationPMSource = true;
                 ThemePMSource = true;
                 AdvancedArticlePMSource = true;
                 PaidContetPMSource = true;
@@ -2063,6 +2065,10 @@ namespace EvriRen.Modules.GarleRio
             public bool EventRegistrationEmailUseAgreement { get; set; }
             public NotificationProvider NotificationProvider { get; set; }
             public string AddThisProfileId { get; set; }
+            /// <summary>Text (HTML encoded) that marks a paid registration fee.</summary>
+            public string PaymentDone { get; set; }
+            /// <summary>How ExpireDateValueType adds ExpireDateValueToAdd to the publish date.</summary>
+            public enum DiffDateTypes { Days = 0, Weeks = 1, Months = 2, Years = 3, StaticDate = 4 }
             public bool PaymentEnabled { get; set; }
             public PaymentType PaymentType { get; set; }
             public string PayPalKey { get; set; }
@@ -2426,6 +2432,7 @@ namespace EvriRen.Modules.GarleRio
                 EventRegistrationEnableCaptcha = false;
                 AddThisProfileId = string.Empty;
                 UseAdminNoSkinUrl = true;
+                PaymentDone = "Paid";
                 PaymentType = PaymentType.Offline;
                 PayPalKey = string.Empty;
                 PayPalSandBoxMode = true;

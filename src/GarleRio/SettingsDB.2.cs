@@ -2,13 +2,13 @@ using System;
 using System.Data;
 using System.Data.SqlClient;
 
-namespace EvriRen.Modules.GarleRio
+namespace EvriRen.Modules.LanraVexNews
 {
     /// <summary>
     /// Reads one module's settings row from the database and maps it onto a NewsModuleSettings
     /// object. There is no caching, so every call costs a database round trip.
     /// </summary>
-    public static class SettingsDB
+    public static partial class SettingsDB
     {
 
         #region Get Module Settings
@@ -269,7 +269,7 @@ namespace EvriRen.Modules.GarleRio
                             mySettings.ArticlePMSource = Convert.ToBoolean(reader["ArticlePMSource"]);
                             mySettings.ArticleImagePMSource = Convert.ToBoolean(reader["ArticleImagePMSource"]);
                             mySettings.ImageInPostPMSource = Convert.ToBoolean(reader["ImageInPostPMSource"]);
-                            mySettings.EasyDNNGalleryIntegrationPMSource = Convert.ToBoolean(reader["EasyDNNGalleryIntegrationPMSource"]);
+                            mySettings.LanraVexGalleryIntegrationPMSource = Convert.ToBoolean(reader["EasyDNNGalleryIntegrationPMSource"]);
                             mySettings.ThemePMSource = Convert.ToBoolean(reader["ThemePMSource"]);
                             mySettings.AdvancedArticlePMSource = Convert.ToBoolean(reader["AdvancedArticlePMSource"]);
                             mySettings.PaidContetPMSource = Convert.ToBoolean(reader["PaidContetPMSource"]);

@@ -2,13 +2,13 @@ using System;
 using System.Data;
 using System.Data.SqlClient;
 
-namespace EvriRen.Modules.GarleRio
+namespace EvriRen.Modules.LanraVexNews
 {
     /// <summary>
     /// Writes the portal-wide settings row for the news module; one row per PortalID in the
     /// easydnnnews_setting table.
     /// </summary>
-    public static class SettingsDB
+    public static partial class SettingsDB
     {
         /// <summary>
         /// Inserts a settings row for nps.PortalID only when that portal has none yet. If a row

@@ -1,5 +1,5 @@
 using System;
-namespace EvriRen.Modules.GarleRio
+namespace EvriRen.Modules.LanraVexNews
 {
     /// <summary>
     /// class to store settings of transducer(slideshow media box)

@@ -3,9 +3,9 @@ using System.Data.SqlClient;
 using System.Data.SqlTypes;
 using DotNetNuke.Common.Utilities;
 using DotNetNuke.Entities.Users;
-using EvriRen.Modules.GarleRio.FrameworkHelpers;
+using EvriRen.Modules.LanraVexNews.FrameworkHelpers;
 
-namespace EvriRen.Modules.GarleRio
+namespace EvriRen.Modules.LanraVexNews
 {
 	/// <summary>
 	/// SocialMediaBoxDB

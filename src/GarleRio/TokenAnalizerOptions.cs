@@ -1,8 +1,8 @@
 using System.Web;
 using System.Web.UI;
-using EvriRen.Modules.GarleRio.FrameworkHelpers;
+using EvriRen.Modules.LanraVexNews.FrameworkHelpers;
 
-namespace EvriRen.Modules.GarleRio
+namespace EvriRen.Modules.LanraVexNews
 {
     /// <summary>
     /// Options for token replacement. SummaryLimit is the limit used for summary content.

@@ -1,5 +1,5 @@
 using System.Web;
-namespace EvriRen.Modules.GarleRio
+namespace EvriRen.Modules.LanraVexNews
 {
     /// <summary>
     /// Permissions of a user.

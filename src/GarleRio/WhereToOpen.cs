@@ -1,6 +1,6 @@
 using System;
 
-namespace EvriRen.Modules.GarleRio
+namespace EvriRen.Modules.LanraVexNews
 {
     /// <summary>
     /// Names a target page and module as a pair; both default to zero when unset.

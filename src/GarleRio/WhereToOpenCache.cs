@@ -1,6 +1,6 @@
 using System;
 
-namespace EvriRen.Modules.GarleRio
+namespace EvriRen.Modules.LanraVexNews
 {
     /// <summary>
     /// Pairs one category with its target page and module; WhereToOpen may be null.

@@ -1,6 +1,6 @@
 using System;
 
-namespace EvriRen.Modules.GarleRio
+namespace EvriRen.Modules.LanraVexNews
 {
     public sealed partial class NewsDataController
     {
@@ -217,7 +217,7 @@ namespace EvriRen.Modules.GarleRio
             /// Stored as int rather than the enum, so the default is cast from
             /// CategoryFilterType.ModuleCategories.
             /// </summary>
-            public int CategoryFilterType = (int)EvriRen.Modules.GarleRio.CategoryFilterType.ModuleCategories;
+            public int CategoryFilterType = (int)EvriRen.Modules.LanraVexNews.CategoryFilterType.ModuleCategories;
             public bool PermissionSettingsSource = true;
             public bool FillterSettingsSource = true;
             public int OuterModuleID = -1;

@@ -9,7 +9,7 @@ using DotNetNuke.Entities.Profile;
 using Newtonsoft.Json;
 using DotNetNuke.Services.Log.EventLog;
 
-namespace EvriRen.Modules.GarleRio
+namespace EvriRen.Modules.LanraVexNews
 {
     /// <summary>
     /// Holds the thumbnail part of an upload result; url keeps whatever link was received until one

@@ -8,7 +8,6 @@ using System.IO.Compression;
 using System.Security.Cryptography;
 using System.Xml.Serialization;
 using DotNetNuke.Common;
-using DotNetNuke.Data;
 using DotNetNuke.Entities.Users;
 using DotNetNuke.Common.Utilities;
 using DotNetNuke.Security.Roles;
@@ -18,15 +17,12 @@ using DotNetNuke.Services.Scheduling;
 using DotNetNuke.Services.Exceptions;
 using EvriRen.Modules.LanraVexNews;
 using DotNetNuke.Entities.Modules;
-using EvriRen.Modules.LanraVexNews.Components;
-using EvriRen.Modules.LanraVexNews.SettingsController;
-using EvriRen.Modules.LanraVexNews.DataController;
+using static EvriRen.Modules.LanraVexNews.SettingsController;
 using EvriRen.Modules.LanraVexNews.CommonHelper;
+using RSSFeedImport = EvriRen.Modules.LanraVexNews.RSSFeedImport;
 using DotNetNuke.Framework;
 
 using Argotic.Syndication;
-using Argotic.Extensions;
-using Argotic.Common;
 using System.Data.Common;
 
 
@@ -38,7 +34,7 @@ namespace LanbeVan
 		{
 			try
 			{
-				string loggingInfo = IODhWybWcORtaWQHhK.Instance.L8lv5F1fyE();
+				string loggingInfo = IODhWybWcORtaWQHhK.Instance.Run();
 				this.ScheduleHistoryItem.Succeeded = true;
 				this.ScheduleHistoryItem.AddLogNote(loggingInfo);
 			}
@@ -92,7 +88,7 @@ namespace LanbeVan
 					// time, and if it is absent the incoming expireDate is returned unchanged.
 					case (int)NewsPortalSettings.DiffDateTypes.StaticDate:
 						if (set.ExpireDateValue != null)
-							expireDate = DateTimeHelper.ConvertDateTimeFromUTC(set.ExpireDateValue.Value, pportalSettings, ke7v2nMqX8);
+							expireDate = DateTimeHelper.ConvertDateTimeFromUTC(set.ExpireDateValue.Value, pportalSettings, LCID);
 						break;
 					// Unknown type values are treated like Years.
 					default:
@@ -164,7 +160,7 @@ namespace LanbeVan
 
 			private static volatile ImportData.IODhWybWcORtaWQHhK instance;
 			private static object instanceLock = new object();
-			private bool kPSvSoaPqj = false;
+			private bool lck = false;
 
 			public static ImportData.IODhWybWcORtaWQHhK Instance
 			{

@@ -13,7 +13,6 @@ namespace LanbeVan
     using System.Collections.Generic;
     using System.Linq;
     using DotNetNuke.Entities.Host;
-    using EvriRen.Utils.Captcha;
 
     public partial class ImportData : SchedulerClient
     {
@@ -31,87 +30,87 @@ namespace LanbeVan
         /// listed in the switch are ignored, and every case except Bit checks the value before
         /// writing.
         /// </summary>
-        static void InsertFeedCustomFields(List<MapCustomField> feedFields, int articleId, PortalSettings PortalSettings)
+        static void AddCustomFeedValues(List<CfCustomFieldValues> feedFields, int articleId, PortalSettings PortalSettings)
         {
             foreach (var customField in feedFields)
             {
-                switch (customField.customFieldType)
+                switch (customField.CFTypeId)
                 {
-                    case (byte)EvriRen.Modules.LanraVexNews.CustomFields.CustomField.LanraVexNewsCustomFieldType.Text:
+                    case (byte)EvriRen.Modules.LanraVexNews.CustomFields.CustomFieldsController.CustomField.LanraVexNewsCustomFieldType.Text:
                         {
-                            EvriRen.Modules.LanraVexNews.CustomFields.CustomFieldsDB.InsertCustomFieldText(customField.cfId, articleId, customField.cfValue);
+                            EvriRen.Modules.LanraVexNews.CustomFields.CustomFieldsDB.InsertCustomFieldText(customField.CFId, articleId, customField.CFValue);
                             break;
                         }
-                    case (byte)EvriRen.Modules.LanraVexNews.CustomFields.CustomField.LanraVexNewsCustomFieldType.RichText:
+                    case (byte)EvriRen.Modules.LanraVexNews.CustomFields.CustomFieldsController.CustomField.LanraVexNewsCustomFieldType.RichText:
                         {
-                            EvriRen.Modules.LanraVexNews.CustomFields.CustomFieldsDB.InsertUpdateCustomFieldRText(customField.cfId, articleId, customField.cfValue);
+                            EvriRen.Modules.LanraVexNews.CustomFields.CustomFieldsDB.InsertUpdateCustomFieldRText(customField.CFId, articleId, customField.CFValue);
                             break;
                         }
-                    case (byte)EvriRen.Modules.LanraVexNews.CustomFields.CustomField.LanraVexNewsCustomFieldType.Int:
+                    case (byte)EvriRen.Modules.LanraVexNews.CustomFields.CustomFieldsController.CustomField.LanraVexNewsCustomFieldType.Int:
                         {
                             int intVal;
                             // Non-numeric or out-of-range text fails TryParse and the field is
                             // simply not saved.
-                            if (int.TryParse(customField.cfValue.Trim(), out intVal))
-                                EvriRen.Modules.LanraVexNews.CustomFields.CustomFieldsDB.InsertUpdateCustomFieldInt(customField.cfId, articleId, intVal);
+                            if (int.TryParse(customField.CFValue.Trim(), out intVal))
+                                EvriRen.Modules.LanraVexNews.CustomFields.CustomFieldsDB.InsertUpdateCustomFieldInt(customField.CFId, articleId, intVal);
                             break;
                         }
-                    case (byte)EvriRen.Modules.LanraVexNews.CustomFields.CustomField.LanraVexNewsCustomFieldType.Money:
+                    case (byte)EvriRen.Modules.LanraVexNews.CustomFields.CustomFieldsController.CustomField.LanraVexNewsCustomFieldType.Money:
                         {
                             var nfi = new CultureInfo(PortalSettings.CultureCode);
                             // Both "." and "," become the portal culture's decimal separator, so
                             // "1,234.50" turns into "1.234.50" under a "." culture and then fails
                             // to parse; only one separator per value survives.
-                            customField.cfValue = customField.cfValue.Trim().Replace(".", nfi.NumberFormat.NumberDecimalSeparator).Replace(",", nfi.NumberFormat.NumberDecimalSeparator);
+                            customField.CFValue = customField.CFValue.Trim().Replace(".", nfi.NumberFormat.NumberDecimalSeparator).Replace(",", nfi.NumberFormat.NumberDecimalSeparator);
                             decimal decimalVal;
                             // A value that does not parse is skipped silently, leaving the field
                             // unset for this article rather than stopping the import.
-                            if (decimal.TryParse(customField.cfValue.Trim(), NumberStyles.Any, nfi, out decimalVal))
-                                EvriRen.Modules.LanraVexNews.CustomFields.CustomFieldsDB.InsertUpdateCustomFieldDecimal(customField.cfId, articleId, decimalVal);
+                            if (decimal.TryParse(customField.CFValue.Trim(), NumberStyles.Any, nfi, out decimalVal))
+                                EvriRen.Modules.LanraVexNews.CustomFields.CustomFieldsDB.InsertUpdateCustomFieldDecimal(customField.CFId, articleId, decimalVal);
                             break;
                         }
-                    case (byte)EvriRen.Modules.LanraVexNews.CustomFields.CustomField.LanraVexNewsCustomFieldType.Decimal:
+                    case (byte)EvriRen.Modules.LanraVexNews.CustomFields.CustomFieldsController.CustomField.LanraVexNewsCustomFieldType.Decimal:
                         {
                             var nfi = new CultureInfo(PortalSettings.CultureCode);
-                            customField.cfValue = customField.cfValue.Trim().Replace(".", nfi.NumberFormat.NumberDecimalSeparator).Replace(",", nfi.NumberFormat.NumberDecimalSeparator);
+                            customField.CFValue = customField.CFValue.Trim().Replace(".", nfi.NumberFormat.NumberDecimalSeparator).Replace(",", nfi.NumberFormat.NumberDecimalSeparator);
                             decimal decimalVal;
-                            if (decimal.TryParse(customField.cfValue.Trim(), NumberStyles.Any, nfi, out decimalVal))
-                                EvriRen.Modules.LanraVexNews.CustomFields.CustomFieldsDB.InsertUpdateCustomFieldDecimal(customField.cfId, articleId, decimalVal);
+                            if (decimal.TryParse(customField.CFValue.Trim(), NumberStyles.Any, nfi, out decimalVal))
+                                EvriRen.Modules.LanraVexNews.CustomFields.CustomFieldsDB.InsertUpdateCustomFieldDecimal(customField.CFId, articleId, decimalVal);
                             break;
                         }
-                    case (byte)EvriRen.Modules.LanraVexNews.CustomFields.CustomField.LanraVexNewsCustomFieldType.Link:
+                    case (byte)EvriRen.Modules.LanraVexNews.CustomFields.CustomFieldsController.CustomField.LanraVexNewsCustomFieldType.Link:
                         {
                             // The pattern is anchored only at the start, so a value beginning with
                             // a valid scheme and host passes even with trailing text.
-                            if (Regex.IsMatch(customField.cfValue, @"^(http|ftp|https):\/\/([\w\-_]+(?:(?:\.[\w\-_]+)+))([\w\-\.,@?^=%&amp;:/~\+#]*[\w\-\@?^=%&amp;/~\+#])?"))
-                                EvriRen.Modules.LanraVexNews.CustomFields.CustomFieldsDB.InsertUpdateCustomFieldText(customField.cfId, articleId, customField.cfValue);
+                            if (Regex.IsMatch(customField.CFValue, @"^(http|ftp|https):\/\/([\w\-_]+(?:(?:\.[\w\-_]+)+))([\w\-\.,@?^=%&amp;:/~\+#]*[\w\-\@?^=%&amp;/~\+#])?"))
+                                EvriRen.Modules.LanraVexNews.CustomFields.CustomFieldsDB.InsertUpdateCustomFieldText(customField.CFId, articleId, customField.CFValue);
                             break;
                         }
-                    case (byte)EvriRen.Modules.LanraVexNews.CustomFields.CustomField.LanraVexNewsCustomFieldType.Date:
+                    case (byte)EvriRen.Modules.LanraVexNews.CustomFields.CustomFieldsController.CustomField.LanraVexNewsCustomFieldType.Date:
                         {
                             DateTime dateTime;
                             // Parses with the current thread culture, not the portal culture, so
                             // day/month order depends on the server.
-                            if (DateTime.TryParse(customField.cfValue, out dateTime))
+                            if (DateTime.TryParse(customField.CFValue, out dateTime))
                             {
-                                EvriRen.Modules.LanraVexNews.CustomFields.CustomFieldsDB.InsertUpdateDeleteCustomFieldDateTime(customField.cfId, articleId, dateTime);
+                                EvriRen.Modules.LanraVexNews.CustomFields.CustomFieldsDB.InsertUpdateDeleteCustomFieldDateTime(customField.CFId, articleId, dateTime);
                             }
                             break;
                         }
-                    case (byte)EvriRen.Modules.LanraVexNews.CustomFields.CustomField.LanraVexNewsCustomFieldType.EmbedVideo:
+                    case (byte)EvriRen.Modules.LanraVexNews.CustomFields.CustomFieldsController.CustomField.LanraVexNewsCustomFieldType.EmbedVideo:
                         {
                             // Accepts one or more tokens of letters, digits, "_" or "-" separated
                             // by whitespace; anything else, including an empty value, is not
                             // stored.
-                            if (Regex.IsMatch(customField.cfValue, @"^[0-9a-zA-Z_-]+(\s+[0-9a-zA-Z_-]+)*$"))
+                            if (Regex.IsMatch(customField.CFValue, @"^[0-9a-zA-Z_-]+(\s+[0-9a-zA-Z_-]+)*$"))
                             {
-                                EvriRen.Modules.LanraVexNews.CustomFields.CustomFieldsDB.InsertUpdateCustomFieldText(customField.cfId, articleId, customField.cfValue);
+                                EvriRen.Modules.LanraVexNews.CustomFields.CustomFieldsDB.InsertUpdateCustomFieldText(customField.CFId, articleId, customField.CFValue);
                             }
                             break;
                         }
-                    case (byte)EvriRen.Modules.LanraVexNews.CustomFields.CustomField.LanraVexNewsCustomFieldType.Bit:
+                    case (byte)EvriRen.Modules.LanraVexNews.CustomFields.CustomFieldsController.CustomField.LanraVexNewsCustomFieldType.Bit:
                         {
-                            EvriRen.Modules.LanraVexNews.CustomFields.CustomFieldsDB.InsertUpdateCustomFieldBit(customField.cfId, articleId, EvriRen.Modules.LanraVexNews.SettingsController.ConvertToBoolean(customField.cfValue));
+                            EvriRen.Modules.LanraVexNews.CustomFields.CustomFieldsDB.InsertUpdateCustomFieldBit(customField.CFId, articleId, EvriRen.Modules.LanraVexNews.SettingsController.ConvertToBoolean(customField.CFValue));
                             break;
                         }
                 }

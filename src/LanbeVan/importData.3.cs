@@ -21,7 +21,7 @@ namespace LanbeVan
 
     public partial class ImportData : SchedulerClient
     {
-        internal partial class FeedImporter
+        internal partial class IODhWybWcORtaWQHhK
         {
             private static XmlReaderSettings CreateFeedReaderSettings()
             {
@@ -440,7 +440,7 @@ namespace LanbeVan
 
                                                         var actualexpheredate = _edsArticle.PublishDate.AddYears(1000);
 
-                                                        actualexpheredate = ImportData.ConvertToUserDateFromUTCToDate(portalSettings, portalSetting, _edsArticle.PublishDate, actualexpheredate);
+                                                        actualexpheredate = ImportData.GetExpireDateValue(portalSettings, portalSetting, _edsArticle.PublishDate, actualexpheredate);
 
                                                         _edsArticle.ExpireDate = actualexpheredate;
 
@@ -698,7 +698,7 @@ namespace LanbeVan
                                             rssIterator = rsspost;
                                             isWebfeedsDocument = true;
                                         }
-                                        else if (!ImportData.IsjsonatomLoad(rsSetting, atomFeed, ref FeedonRecord))
+                                        else if (!ImportData.AddFeedEnrty(rsSetting, atomFeed, ref FeedonRecord))
                                         {
                                             _resultString = _resultString + "<br /> ERROR LOADING - " + rsSetting.RSSURL + "  ERROR - feed not recognized as RSS, ATOM or FEED";
                                         }
@@ -881,7 +881,7 @@ namespace LanbeVan
 
                                                 var actualexpheredate = _ProcessingdateString.AddYears(1000);
 
-                                                actualexpheredate = ImportData.ConvertToUserDateFromUTCToDate(portalSettings, portalSetting, _ProcessingdateString, actualexpheredate);
+                                                actualexpheredate = ImportData.GetExpireDateValue(portalSettings, portalSetting, _ProcessingdateString, actualexpheredate);
 
                                                 _edsArticle.ExpireDate = actualexpheredate;
 
@@ -1382,7 +1382,7 @@ namespace LanbeVan
 
                                                         var actualexpheredate = _ProcessingdateString.AddYears(1000);
 
-                                                        actualexpheredate = ImportData.ConvertToUserDateFromUTCToDate(portalSettings, portalSetting, _ProcessingdateString, actualexpheredate);
+                                                        actualexpheredate = ImportData.GetExpireDateValue(portalSettings, portalSetting, _ProcessingdateString, actualexpheredate);
 
                                                         _edsArticle.ExpireDate = actualexpheredate;
 

@@ -557,7 +557,7 @@ namespace EvriRen.Modules.LanraVexNews
                                             Uri uri = new Uri("http://" + portalSettings.DefaultPortalAlias);
                                             if (openedArticle.DetailType != "NOLINK")
                                             {
-                                                html = html.Replace("[AddToCalendar]", uri.AbsoluteUri + VirtualPathUtility.ToAbsolute(LanraVexNewsLinkManager.CreateArticleEventUrl(portalId, openedArticle.ArticleID, RecurringID == 0 ? null : RecurringID, ModuleId, "LanraVexNewsView")));
+                                                html = html.Replace("[AddToCalendar]", uri.AbsoluteUri + VirtualPathUtility.ToAbsolute(GarleRioLinkManager.CreateArticleEventUrl(portalId, openedArticle.ArticleID, RecurringID == 0 ? null : RecurringID, ModuleId, "LanraVexNewsView")));
                                             }
                                             else
                                             {
@@ -575,7 +575,7 @@ namespace EvriRen.Modules.LanraVexNews
                                         {
                                             if (openedArticle.DetailType != "NOLINK")
                                             {
-                                                html = html.Replace("[AddToCalendar]", new Uri(HttpContext.Current.Request.Url, VirtualPathUtility.ToAbsolute(LanraVexNewsLinkManager.CreateArticleEventUrl(portalId, openedArticle.ArticleID, RecurringID == 0 ? null : RecurringID, ModuleId, "LanraVexNewsView"))).AbsoluteUri);
+                                                html = html.Replace("[AddToCalendar]", new Uri(HttpContext.Current.Request.Url, VirtualPathUtility.ToAbsolute(GarleRioLinkManager.CreateArticleEventUrl(portalId, openedArticle.ArticleID, RecurringID == 0 ? null : RecurringID, ModuleId, "LanraVexNewsView"))).AbsoluteUri);
                                             }
                                             else
                                             {
@@ -1374,7 +1374,7 @@ namespace EvriRen.Modules.LanraVexNews
                             {
                                 Uri uri = new Uri("http://" + portalSettings.DefaultPortalAlias);
                                 SchedulerHttpContext.setHttpContextWithSimulatedRequest();
-                                string articleUrlImageToken = LanraVexNewsLinkManager.CreateArticleLink(portalSettings.DefaultPortalAlias, true, portalSettings.PortalId, openedArticle.ArticleID.ToString(), RecurringID, openedArticle.Title, openedArticle.TitleLink, openedArticle.DetailType, openedArticle.DetailTypeData, ModuleId, TabId, EventArticleHideArticle + UserProfileParameters, ItemSmallImageField);
+                                string articleUrlImageToken = GarleRioLinkManager.CreateArticleLink(portalSettings.DefaultPortalAlias, true, portalSettings.PortalId, openedArticle.ArticleID.ToString(), RecurringID, openedArticle.Title, openedArticle.TitleLink, openedArticle.DetailType, openedArticle.DetailTypeData, ModuleId, TabId, EventArticleHideArticle + UserProfileParameters, ItemSmallImageField);
                                 HttpContext.Current = null;
                                 if (openedArticle.DetailType != "NOLINK")
                                 {
@@ -1396,7 +1396,7 @@ namespace EvriRen.Modules.LanraVexNews
                             {
                                 if (openedArticle.DetailType != "NOLINK")
                                 {
-                                    html = html.Replace("[ImageDetail:", new Uri(HttpContext.Current.Request.Url, LanraVexNewsLinkManager.CreateArticleLink(portalSettings.DefaultPortalAlias, true, portalSettings.PortalId, openedArticle.ArticleID.ToString(), RecurringID, openedArticle.Title, openedArticle.TitleLink, openedArticle.DetailType, openedArticle.DetailTypeData, ModuleId, TabId, EventArticleHideArticle + UserProfileParameters, ItemSmallImageField)).AbsoluteUri);
+                                    html = html.Replace("[ImageDetail:", new Uri(HttpContext.Current.Request.Url, GarleRioLinkManager.CreateArticleLink(portalSettings.DefaultPortalAlias, true, portalSettings.PortalId, openedArticle.ArticleID.ToString(), RecurringID, openedArticle.Title, openedArticle.TitleLink, openedArticle.DetailType, openedArticle.DetailTypeData, ModuleId, TabId, EventArticleHideArticle + UserProfileParameters, ItemSmallImageField)).AbsoluteUri);
                                 }
                                 else
                                 {

@@ -7,10 +7,8 @@ using System.Data.SqlClient;
 using System.IO;
 using System.Web;
 
-using DotNetNuke;
 using DotNetNuke.Entities.Portals;
 using DotNetNuke.Entities.Users;
-using DotNetNuke.Instrumentation;
 
 using EvriRen.Modules.LanraVexNews.Documents;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Web.UI.WebControls;
-using DotNetNuke.Modules.LanraVexnews.data;
 using System.Text;
 using System.Web;
 using DotNetNuke.Services.Exceptions;
@@ -13,16 +12,12 @@ using System.Data;
 using System.Security.Principal;
 using System.Security.Cryptography.X509Certificates;
 using DotNetNuke.Entities.Modules;
-using DotNetNuke.Modules.LanraVexnews.business_objects;
 using DotNetNuke.Entities.Portals;
 using DotNetNuke.Common;
-using EvriRen.Modules.LanraVexNews.Core.Interfaces;
 using System.IO;
-using EvriRen.Modules.LanraVexNews.Core.Helpers;
 using System.Xml.XPath;
 using System.Xml;
 using DotNetNuke.Entities.Tabs;
-using EvriRen.Modules.LanraVexNews.BLL;
 using EvriRen.Modules.LanraVexNews.Tokens;
 using EvriRen.Modules.LanraVexNews.Common.View;
 using DotNetNuke.Services.Url.FriendlyUrl;
@@ -44,7 +39,7 @@ namespace EvriRen.Modules.LanraVexNews
         {
             //load article links
             List<LinkView> links = NewsLinksDB.GetArticleLinks(a.ArticleID, a.PortalID, ___module.NewsModuleId, enableUrlLanguage, moduleSettings.ShowAllCategories,
-                (UserInfo.IsSuperUser || UserInfo.IsInRole(portalSettings.AdministratorRoleName)), DefaultOptions.PermissionsPMSource, displayLanguage, DefaultOptions.ShowAllCategories, DefaultOptions.ArticlePMSource);
+                (_UserInfo.IsSuperUser || _UserInfo.IsInRole(portalSettings.AdministratorRoleName)), DefaultOptions.PermissionsPMSource, displayLanguage, DefaultOptions.ShowAllCategories, DefaultOptions.ArticlePMSource);
             // With no links nothing is read or rendered, and the caller gets an empty string
             // instead of an empty prefix/postfix shell.
             if (links.Count == 0)
@@ -70,7 +65,7 @@ namespace EvriRen.Modules.LanraVexNews
                 string strLinksPrefix = string.Empty, strLinksMiddle = string.Empty, strLinksFragment = string.Empty, strLinksPostfix = string.Empty;
 
                 //replace static localization tokens
-                template = template.TemplateReplaceStaticLocalizations(localResourceFile);
+                template = StringHelpers.TemplateReplaceStaticLocalizations(template, localResourceFile);
 
                 // This is shared scratch for the four extractions below. Each one overwrites it
                 // before use, so their order does not matter.
@@ -362,7 +357,7 @@ namespace EvriRen.Modules.LanraVexNews
                                                     // non-numeric n leaves the full text.
                                                     if (int.TryParse(characters, out charCount) && content.Length > charCount)
                                                     {
-                                                        currentContent = currentContent.Replace(charSubstrToken + characters + "]", content.StringCut(charCount).Replace(Environment.NewLine, "<br />"));
+                                                        currentContent = currentContent.Replace(charSubstrToken + characters + "]", StringHelpers.StringCut(content, charCount).Replace(Environment.NewLine, "<br />"));
                                                     }
                                                     else
                                                     {
@@ -392,7 +387,7 @@ namespace EvriRen.Modules.LanraVexNews
                                                     int charCount = 0;
                                                     if (int.TryParse(characters, out charCount) && content.Length > charCount)
                                                     {
-                                                        currentContent = currentContent.Replace(charSubstrToken + characters + "]", content.StringCut(charCount));
+                                                        currentContent = currentContent.Replace(charSubstrToken + characters + "]", StringHelpers.StringCut(content, charCount));
                                                     }
                                                     else
                                                     {
@@ -430,7 +425,7 @@ namespace EvriRen.Modules.LanraVexNews
                                                     int charCount = 0;
                                                     if (int.TryParse(characters, out charCount) && content.Length > charCount)
                                                     {
-                                                        currentContent = currentContent.Replace(charSubstrToken + characters + "]", content.StringCut(charCount));
+                                                        currentContent = currentContent.Replace(charSubstrToken + characters + "]", StringHelpers.StringCut(content, charCount));
                                                     }
                                                     else
                                                     {
@@ -467,7 +462,7 @@ namespace EvriRen.Modules.LanraVexNews
                                                     int charCount = 0;
                                                     if (int.TryParse(characters, out charCount) && content.Length > charCount)
                                                     {
-                                                        currentContent = currentContent.Replace(charSubstrToken + characters + "]", content.StringCut(charCount));
+                                                        currentContent = currentContent.Replace(charSubstrToken + characters + "]", StringHelpers.StringCut(content, charCount));
                                                     }
                                                     else
                                                     {
@@ -500,7 +495,7 @@ namespace EvriRen.Modules.LanraVexNews
                                                 if (!string.IsNullOrEmpty(authorUserIDAttr) &&
                                                     int.TryParse(authorUserIDAttr, out authorUserID))
                                                 {
-                                                    UserInfo authorUserInfo = GetAuthorUserInfo(Convert.ToInt32(articleDataNode.Attributes["PortalID"].Value), authorUserID);
+                                                    UserInfo authorUserInfo = GetUserInfo(Convert.ToInt32(articleDataNode.Attributes["PortalID"].Value), authorUserID);
                                                     if (authorUserInfo != null)
                                                     {
                                                         ds = edsCacheManager.GetAuthorProfileAndUserInfoFromCache(authorUserInfo.UserID, Convert.ToInt32(articleDataNode.Attributes["PortalID"].Value));
@@ -568,11 +563,11 @@ namespace EvriRen.Modules.LanraVexNews
                                                                 // The friendly path carries the tab, the author
                                                                 // segment, an optional tab prefix, the user name,
                                                                 // and the cleaned display name.
-                                                                url = provider.FriendlyUrl(redirectTab, "" + neweOpenLocTabId.ToString() + "/author/" + neweOpenLocCtrId + (string.IsNullOrEmpty(NewsTabPrefix) ? "" : "tabprefix/" + NewsTabPrefix) + "/" + ds.Tables[0].Rows[0]["UserName"].ToString() + "/name/" + authorDisplayText.CleanNameForURLQuery());
+                                                                url = provider.FriendlyUrl(redirectTab, "" + neweOpenLocTabId.ToString() + "/author/" + neweOpenLocCtrId + (string.IsNullOrEmpty(NewsTabPrefix) ? "" : "tabprefix/" + NewsTabPrefix) + "/" + ds.Tables[0].Rows[0]["UserName"].ToString() + "/name/" + StringHelpers.CleanNameForURLQuery(authorDisplayText));
                                                             }
                                                             else
                                                             {
-                                                                url = Globals.NavigateURL(neweOpenLocTabId, string.Empty, new string[] { "/author/" + neweOpenLocCtrId, NewsTabPrefix, "/" + ds.Tables[0].Rows[0]["UserName"].ToString(), "/name/" + authorDisplayText.CleanNameForURLQuery() });
+                                                                url = Globals.NavigateURL(neweOpenLocTabId, string.Empty, new string[] { "/author/" + neweOpenLocCtrId, NewsTabPrefix, "/" + ds.Tables[0].Rows[0]["UserName"].ToString(), "/name/" + StringHelpers.CleanNameForURLQuery(authorDisplayText) });
                                                             }
                                                         }
 
@@ -606,7 +601,7 @@ namespace EvriRen.Modules.LanraVexNews
                                                 // The category page values are used here only.
                                                 // ArticleTitle and ArticlePin must exist, or Value
                                                 // on null throws and the block is dropped.
-                                                currentContent = currentContent.Replace("[LANRAVEX_URL]", LanraVexNewsLinkManager.CreateArticleLink(SeoFriendly, portalID, articleDataNode.Attributes["ArticleID"].Value, null, articleDataNode.Attributes["ArticleTitle"].Value, articleDataNode.Attributes["ArticlePin"].Value, articleDataNode.Attributes[""].Value, articleDataNode.Attributes[""].Value, categoriesModuleID, categoriesTabID, NewsTabPrefix, "", null, Convert.ToInt32(articleDataNode.Attributes["PortalID"].Value)));
+                                                currentContent = currentContent.Replace("[LANRAVEX_URL]", GarleRioLinkManager.CreateArticleLink(SeoFriendly, portalID, articleDataNode.Attributes["ArticleID"].Value, null, articleDataNode.Attributes["ArticleTitle"].Value, articleDataNode.Attributes["ArticlePin"].Value, articleDataNode.Attributes[""].Value, articleDataNode.Attributes[""].Value, categoriesModuleID, categoriesTabID, NewsTabPrefix, "", null, Convert.ToInt32(articleDataNode.Attributes["PortalID"].Value)));
                                             }
                                             break;
                                         case "CreatedDate":
@@ -691,7 +686,7 @@ namespace EvriRen.Modules.LanraVexNews
                                                         XmlNode articleDataNode = articleDataXmlNode.SelectSingleNode("ArticleData");
                                                         if (articleDataNode != null)
                                                         {
-                                                            url = LanraVexNewsLinkManager.CreateArticleLink(SeoFriendly, portalID, l.ArticleID.ToString(), null, articleDataNode.Attributes["ArticleTitle"].Value, articleDataNode.Attributes["ArticlePin"].Value, articleDataNode.Attributes[""].Value, articleDataNode.Attributes[""].Value, ___module.NewsModuleId, ___module.NewsModuleTabId, "", "", null, Convert.ToInt32(articleDataNode.Attributes["PortalID"].Value));
+                                                            url = GarleRioLinkManager.CreateArticleLink(SeoFriendly, portalID, l.ArticleID.ToString(), null, articleDataNode.Attributes["ArticleTitle"].Value, articleDataNode.Attributes["ArticlePin"].Value, articleDataNode.Attributes[""].Value, articleDataNode.Attributes[""].Value, ___module.NewsModuleId, ___module.NewsModuleTabId, "", "", null, Convert.ToInt32(articleDataNode.Attributes["PortalID"].Value));
                                                         }
                                                     }
                                                 }
@@ -726,7 +721,7 @@ namespace EvriRen.Modules.LanraVexNews
                                                     XmlNode articleDataNode = articleDataXmlNode.SelectSingleNode("ArticleData");
                                                     if (articleDataNode != null)
                                                     {
-                                                        linkUrl = LanraVexNewsLinkManager.CreateArticleLink(SeoFriendly, portalID, l.ArticleID.ToString(), null, articleDataNode.Attributes["ArticleTitle"].Value, articleDataNode.Attributes["ArticlePin"].Value, articleDataNode.Attributes[""].Value, articleDataNode.Attributes[""].Value, ___module.NewsModuleId, ___module.NewsModuleTabId, "", "", null, Convert.ToInt32(articleDataNode.Attributes["PortalID"].Value));
+                                                        linkUrl = GarleRioLinkManager.CreateArticleLink(SeoFriendly, portalID, l.ArticleID.ToString(), null, articleDataNode.Attributes["ArticleTitle"].Value, articleDataNode.Attributes["ArticlePin"].Value, articleDataNode.Attributes[""].Value, articleDataNode.Attributes[""].Value, ___module.NewsModuleId, ___module.NewsModuleTabId, "", "", null, Convert.ToInt32(articleDataNode.Attributes["PortalID"].Value));
                                                     }
                                                 }
                                             }

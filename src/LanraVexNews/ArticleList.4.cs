@@ -1,14 +1,118 @@
 using DotNetNuke.Services.Exceptions;
-using EvriRen.Modules.LanraVexNews.QueryStringParameters;
-using EvriRen.Modules.LanraVexNews.Plugins;
-using EvriRen.Modules.LanraVexNews.Data;
 using EvriRen.Modules.LanraVexNews.Tokens;
 using EvriRen.Modules.LanraVexNews.Documents;
 using DotNetNuke.Entities.Portals;
+using DotNetNuke.Entities.Users;
+using System.Collections.Generic;
+using System.Web;
+using EvriRen.Modules.LanraVexNews.Categories;
+using EvriRen.Modules.LanraVexNews.Common.View;
 
 namespace EvriRen.Modules.LanraVexNews
 {
     public sealed partial class ArticleList
     {
+        // The files of this class name its members in three ways; the other names read the
+        // fields that the constructor (ArticleList.cs) sets.
+        private SettingsController.NewsModuleSettings Jfl1BP1PGV => _NewsModuleSettings;
+        private SettingsController.NewsModuleSettings DefaultOptions => _NewsModuleSettings;
+        private SettingsController.NewsPortalSettings R8x1Eqqdty => _NewsSettings;
+        private PortalSettings N601gLyIPi => _PortalSettings;
+        private PortalSettings portalSettings => _PortalSettings;
+        private UserInfo fTA1cq2Q2r => _UserInfo;
+        private PermissionsController.Permissions UdI1d1pXVM => _UserPermissions;
+        private PermissionsController.Permissions moduleSettings => _UserPermissions;
+        private RequestControlMeta moduleConfiguration => _RequestControlMeta;
+        private UrlMeta GeI12jlaUp => _UrlMeta;
+        private UrlMeta ___module => _UrlMeta;
+        private HttpRequest lQO1S98Pp4 => _Request;
+        private HttpRequest currentRequest => _Request;
+        private int lK31fhmPsB => _PortalId;
+        private int portalID => _PortalId;
+        private int shB1X7cKM4 => _UserId;
+        private int enableUrlLanguage => _UserId;
+        private string vUTFG3uX9Q => _SelectedLang;
+        private string displayLanguage => _SelectedLang;
+        private string reFFkaBvGJ => _NewsModuleRootPath;
+        private string displayCulture => _NewsModuleRootPath;
+        private string smG1JJe2C7 => _ControlResxFile;
+        private string localResourceFile => _ControlResxFile;
+        private string TBDFVl8Xia => _SocialParams;
+        private string NewsTabPrefix => _SocialParams;
+        private string kYBFyGGB59 => _DefaultShrinkStyle;
+        private bool DmP1KHRhim => _UseFriendlyUrls;
+        private bool SeoFriendly => _UseFriendlyUrls;
+        private bool oRvFrefkGK => _GenerateImageAbsoluteUrl;
+        private CategoryLink fj91C2MmKR => _CategoryLink;
+        private Dictionary<int, SharingInfo> ePc150F1V7 => _sharingInfoDictionary;
+        private Dictionary<int, SharingInfo> portalSharingInfo => _sharingInfoDictionary;
+        private int? TimeZoneInfoDifference => I14Fwi553w;
+
+        // Members that only one file reads; nothing sets those that keep their defaults.
+        private int? I14Fwi553w;
+        private List<string> vJSFIr3JVx = new List<string>();
+        private int csQFMXwMTe;
+        private int jrqF8ah9tE;
+        private bool KxdFhbtYeB;
+        private bool qdGFa4lk6A;
+        private bool VFjFv3CTYw;
+        private bool Kn2FYky7L2;
+        private bool N1rFxsf1Eh;
+        private bool UsiF1DX4FL;
+        private string SUYFFJO5PY;
+        private string imageResizeType = string.Empty;
+        private bool UseTemplateCaching;
+
+        /// <summary>
+        /// Renders one article of the list: the item part of the template (the secondary-list part
+        /// for a secondary list) filled by the article tokens, the image token and the gallery
+        /// markers, and the article meta data.
+        /// </summary>
+        public string GetHTMLDisplayListBySettings(Article article, int index, UserInfo userInfo, string pageTitle, PortalSettings portalSettings, bool cacheTab)
+        {
+            var html = GetItemTemplate();
+            if (string.IsNullOrEmpty(html))
+                return string.Empty;
+
+            _ArticleIDs.Add(article.ArticleID);
+            if (!_sharingInfoDictionary.ContainsKey(article.PortalID))
+                _sharingInfoDictionary.Add(article.PortalID, new SharingInfo(article.PortalID, _Request.ApplicationPath));
+            var sharingInfo = _sharingInfoDictionary[article.PortalID];
+
+            html = ArticleDetailsTokens.GenerateArticleHtml(portalSettings, _NewsSettings, _NewsSettings, html, article, article.RecurringID, _DestinationModuleId, _DestinationTabId, article.EventUserItemId, userInfo.UserID);
+            Tokens.TokenReplace.ReplaceImageToken(_NewsModuleSettings, ref html, string.Empty, _DestinationModuleId, article.ArticleID, article.ArticleImage ?? string.Empty, _DefaultShrinkStyle, sharingInfo.HomeDirectory, sharingInfo.portalInfo.HomeDirectoryMapPath);
+            fillGravityGallery(article, ref html, NewsViewMode.List);
+
+            var articleLink = GarleRioLinkManager.CreateArticleLink(_UseFriendlyUrls, _PortalId, article.ArticleID.ToString(), article.RecurringID, article.Title, article.TitleLink, article.DetailType, article.DetailTypeData, _DestinationModuleId, _DestinationTabId, _SocialParams, string.Empty, null, article.PortalID);
+            Tokens.TokenReplace.ReplaceArticleMetaDataAtribute(article, pageTitle, portalSettings, ref html, articleLink, _NewsSettings);
+            return html;
+        }
+
+        /// <summary>
+        /// The template without its secondary-list part, or for a secondary list only that part;
+        /// the handlers mark it "[SecondaryListStart]...[SecondaryListEnd]" or
+        /// "[SECONDARY_LIST_START]...[SECONDARY_LIST_END]".
+        /// </summary>
+        private string GetItemTemplate()
+        {
+            foreach (var markers in new[] { new[] { "[SecondaryListStart]", "[SecondaryListEnd]" }, new[] { "[SECONDARY_LIST_START]", "[SECONDARY_LIST_END]" } })
+            {
+                var start = _HtmlTemplate.IndexOf(markers[0]);
+                var end = start == -1 ? -1 : _HtmlTemplate.IndexOf(markers[1], start);
+                if (end > start)
+                    return _IsSecondaryList
+                        ? _HtmlTemplate.Substring(start + markers[0].Length, end - start - markers[0].Length)
+                        : _HtmlTemplate.Remove(start, end + markers[1].Length - start);
+            }
+            return _IsSecondaryList ? string.Empty : _HtmlTemplate;
+        }
+
+        /// <summary>
+        /// The links template read once and kept in the DNN cache under its file name.
+        /// </summary>
+        private string GetCachedTemplate(string templateFile)
+        {
+            return DotNetNuke.Common.Utilities.DataCache.GetCache(templateFile) as string ?? string.Empty;
+        }
     }
 }

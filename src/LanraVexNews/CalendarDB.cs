@@ -4,6 +4,7 @@ using System.Data.SqlClient;
 using DotNetNuke;
 using DotNetNuke.Entities.Portals;
 using DotNetNuke.Entities.Modules;
+using EvriRen.Modules.LanraVexNews.Calendar;
 
 namespace EvriRen.Modules.LanraVexNews
 {

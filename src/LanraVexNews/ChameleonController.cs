@@ -1664,7 +1664,8 @@ namespace EvriRen.Modules.LanraVexNews
         { 
             Crop,
             Proportional,
-            CropHorizontalProportionalVertical
+            CropHorizontalProportionalVertical,
+            Stretched
         }
 
         public enum HeightReference

@@ -153,25 +153,6 @@ namespace EvriRen.Modules.LanraVexNews
 
         }
 
-        /// <summary>
-        /// This rebuilds a comma list so that it holds only integers written in invariant culture.
-        /// Surrounding spaces are trimmed. Entries that do not parse are dropped, so " 1, 2,x"
-        /// becomes "1,2". This is the only step between portalIds and the SQL text, so it must stay
-        /// in front of any string that is concatenated into the query.
-        /// </summary>
-        private static string ToSafeIdList(string ids)
-        {
-            List<string> safeIds = new List<string>();
-            foreach (string part in ids.Split(','))
-            {
-                int id;
-                if (int.TryParse(part.Trim(), NumberStyles.Integer, CultureInfo.InvariantCulture, out id))
-                {
-                    safeIds.Add(id.ToString(CultureInfo.InvariantCulture));
-                }
-            }
-            return string.Join(",", safeIds);
-        }
 
 
 

@@ -6,7 +6,6 @@ using DotNetNuke.Services.Localization;
 using DotNetNuke.Common.Utilities;
 using DotNetNuke.Entities.Users;
 using DotNetNuke.Entities.Modules;
-using DotNetNuke.Entities.Urls;
 using DotNetNuke.Entities.Tabs;
 using DotNetNuke.Entities.Portals;
 using System.Web.Hosting;

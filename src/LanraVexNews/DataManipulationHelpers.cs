@@ -2,7 +2,6 @@ using System.IO;
 using System.Data;
 using System.Xml;
 using System.Xml.Serialization;
-using DotNetNuke.Common.Internal;
 
 namespace EvriRen.Modules.LanraVexNews
 {

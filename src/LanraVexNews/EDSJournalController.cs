@@ -7,7 +7,6 @@ using DotNetNuke.Framework;
 using DotNetNuke.Services.Journal;
 using DotNetNuke.Entities.Portals;
 using System.Web.UI;
-using EvriRen.Modules.LanraVexNews.Modules.NewsPublish.Providers;
 using DotNetNuke.Entities.Users;
 
 namespace EvriRen.Modules.LanraVexNews
@@ -118,8 +117,8 @@ namespace EvriRen.Modules.LanraVexNews
                 }
                 if (CombinedNewsSettings.PostSummaryToJournal)
                 {
-                    ji.Summary += HttpUtility.HtmlDecode("<h6 class=\'edsnews_news_subtitle\'>" + EvriRen.Modules.LanraVexnews.Utilities.StringHelpers.RemoveTokensFromArticle(article.Summary) + "</h6>");
-                    ji.Body += HttpUtility.HtmlDecode("<h6 class=\'edsnews_news_subtitle\'>" + EvriRen.Modules.LanraVexnews.Utilities.StringHelpers.RemoveTokensFromArticle(article.Summary) + "</h6>");
+                    ji.Summary += HttpUtility.HtmlDecode("<h6 class=\'edsnews_news_subtitle\'>" + StringHelpers.RemoveTokensFromArticle(article.Summary) + "</h6>");
+                    ji.Body += HttpUtility.HtmlDecode("<h6 class=\'edsnews_news_subtitle\'>" + StringHelpers.RemoveTokensFromArticle(article.Summary) + "</h6>");
                 }
                 ji.JournalTypeId = (article.EventArticle == true ? 21 : 15);
 

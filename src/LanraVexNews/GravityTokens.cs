@@ -264,6 +264,28 @@ namespace EvriRen.Modules.LanraVexNews
 
         }
 
+        /// <summary>
+        /// Fills the item template for one media item: {filepath} becomes its thumbnail (the WebP
+        /// one when createWebp is set and it has one), {width} and {height} the gallery's
+        /// thumbnail size, {title} its title. An audio item sets loadAudioJS, as the lightbox data
+        /// does.
+        /// </summary>
+        public static string ReplaceItemTokens(string itemTemplate, GravityGalleryMedia media, List<string> tokensList, GravityGallerySettings gravitySettings,
+            ref bool JS, ref bool loadAudioJS, PermissionsController.Permissions Permissions, StringBuilder sbPageingHtml, int TabId, string localCode,
+            DotNetNuke.Entities.Portals.PortalSettings portalSettings, System.Web.HttpRequest Request, string backToUrl, bool EnableCommunityMode, int UserID,
+            bool UseFriendlyUrls, bool gWatermarkTempImageNotExists, ref bool showMediaWithEmptyResource, string gravityResourceFile, bool createWebp)
+        {
+            if (media.MediaType == "Audio")
+            {
+                loadAudioJS = true;
+            }
+            string thumbnail = createWebp && !string.IsNullOrEmpty(media.WebpThumbToView) ? media.WebpThumbToView : media.ThumbToView;
+            return itemTemplate.Replace("{filepath}", thumbnail)
+                .Replace("{width}", gravitySettings.ThumbnailWidth.ToString())
+                .Replace("{height}", gravitySettings.ThumbnailHeight.ToString())
+                .Replace("{title}", System.Web.HttpUtility.HtmlAttributeEncode(media.Title));
+        }
+
         #endregion
     }
 }

@@ -1,7 +1,6 @@
 using System.Data.Common;
 using System.Web;
 using System.Web.UI.WebControls;
-using EvriRen.Modules.LanraVexnews.Utilities;
 using EvriRen.Modules.LanraVexnews.FrameworkHelpers;
 using EvriRen.Modules.LanraVexnews.Library;
 

@@ -13,17 +13,14 @@ using DotNetNuke;
 using DotNetNuke.Entities.Users;
 using DotNetNuke.Common.Utilities;
 using DotNetNuke.Entities.Portals;
-using DotNetNuke.Entities.Modules.Definitions;
 using DotNetNuke.Entities.Tabs;
 using DotNetNuke.Entities.Modules;
 using DotNetNuke.Entities.Host;
-using DotNetNuke.Entities.Modules.Actions;
 using DotNetNuke.Services.Exceptions;
 using DotNetNuke.Services.Search;
 using DotNetNuke.Services.FileSystem;
 using DotNetNuke.Security.Roles;
 using DotNetNuke.Framework;
-using DotNetNuke.Services.Search.Internals;
 using DotNetNuke.Services.Search.Entities;
 
 
@@ -32,7 +29,7 @@ namespace EvriRen.Modules.LanraVexNews
 {
     public partial class LanraVexNewsController : ModuleSearchBase, DotNetNuke.Entities.Modules.IUpgradeable, IPortable
 	{
-        private sealed partial class TRqse19est2JhZ1tV8
+        private sealed partial class SearchIndexContext
         {
             public SearchItemInfoCollection GetArticleSearchItems()
             {
@@ -40,12 +37,12 @@ namespace EvriRen.Modules.LanraVexNews
                 try
                 {
                     // Both branches build identical entries except for the module value: this one
-                    // takes it from CFUwVKn7E2, the other from ModuleId. The same value is used in
+                    // takes it from SourceModuleId, the other from ModuleId. The same value is used in
                     // the key, the link and the module field, so they always agree within one
                     // entry.
-                    if (DBNoTRIWGv.yuyM9NnHoH())
+                    if (DBNoTRIWGv.UseSourceModule)
                     {
-                        foreach (LanraVexNewsController.eEmT2U8HnFav6TVFyt objInfo in ikdoUu2SFs)
+                        foreach (LanraVexNewsController.ArticleIndexInfo objInfo in ikdoUu2SFs)
                         {
                             // The unique key joins article id and module, so the same article
                             // shown in two modules gives two entries. The author falls back to -1
@@ -56,12 +53,12 @@ namespace EvriRen.Modules.LanraVexNews
                                 objInfo.Title,
                                 objInfo.UserID ?? -1,
                                 System.DateTime.UtcNow,
-                                DBNoTRIWGv.CFUwVKn7E2(),
-                                string.Concat(QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(965236), objInfo.ArticleID, QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(1494248), DBNoTRIWGv.CFUwVKn7E2()),
+                                DBNoTRIWGv.SourceModuleId,
+                                string.Concat(QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(965236), objInfo.ArticleID, QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(1494248), DBNoTRIWGv.SourceModuleId),
                                 objInfo.Title + ' ' + objInfo.SubTitle + ' ' + objInfo.CleanArticleData + (string.IsNullOrEmpty(objInfo.SimpleCF) ? string.Empty : ' ' + objInfo.SimpleCF) + (string.IsNullOrEmpty(objInfo.MultiCF) ? "" : ' ' + objInfo.MultiCF) + (string.IsNullOrEmpty(objInfo.Tags) ? "" : ' ' + objInfo.Tags),
-                                string.Concat(QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(768906), DBNoTRIWGv.CFUwVKn7E2(), QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(768924), objInfo.ArticleID, objInfo.vqXmxHV767() ? QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(768964) : string.Empty),
+                                string.Concat(QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(768906), DBNoTRIWGv.SourceModuleId, QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(768924), objInfo.ArticleID, objInfo.Approved ? QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(768964) : string.Empty),
                                 Null.NullInteger,
-                                DBNoTRIWGv.I8FwGRENsx());
+                                DBNoTRIWGv.SourcePortalId);
                             // The entry's date argument is the time of indexing, so the publish
                             // date is set separately here to keep search results ordered by the
                             // article's own date.
@@ -71,7 +68,7 @@ namespace EvriRen.Modules.LanraVexNews
                     }
                     else
                     {
-                        foreach (LanraVexNewsController.eEmT2U8HnFav6TVFyt objInfo in ikdoUu2SFs)
+                        foreach (LanraVexNewsController.ArticleIndexInfo objInfo in ikdoUu2SFs)
                         {
                             SearchItemInfo searchDoc = new SearchItemInfo(
                                 objInfo.Title,
@@ -81,7 +78,7 @@ namespace EvriRen.Modules.LanraVexNews
                                 DBNoTRIWGv.ModuleId,
                                 string.Concat(QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(965236), objInfo.ArticleID, QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(1494248), DBNoTRIWGv.ModuleId),
                                 objInfo.Title + ' ' + objInfo.SubTitle + ' ' + objInfo.CleanArticleData + (string.IsNullOrEmpty(objInfo.SimpleCF) ? string.Empty : ' ' + objInfo.SimpleCF) + (string.IsNullOrEmpty(objInfo.MultiCF) ? "" : ' ' + objInfo.MultiCF) + (string.IsNullOrEmpty(objInfo.Tags) ? "" : ' ' + objInfo.Tags),
-                                string.Concat(QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(768906), DBNoTRIWGv.ModuleId, QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(768924), objInfo.ArticleID, objInfo.vqXmxHV767() ? QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(768964) : string.Empty),
+                                string.Concat(QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(768906), DBNoTRIWGv.ModuleId, QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(768924), objInfo.ArticleID, objInfo.Approved ? QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(768964) : string.Empty),
                                 Null.NullInteger);
                             searchDoc.PubDate = objInfo.PublishDate;
                             searchDocCollection.Add(searchDoc);
@@ -120,7 +117,7 @@ namespace EvriRen.Modules.LanraVexNews
                                 command.Parameters[0].Value = DBNoTRIWGv.ModuleId;
                                 // With an empty article list the connection is opened and disposed
                                 // without executing anything.
-                                foreach (LanraVexNewsController.eEmT2U8HnFav6TVFyt objInfo in ikdoUu2SFs)
+                                foreach (LanraVexNewsController.ArticleIndexInfo objInfo in ikdoUu2SFs)
                                 {
                                     command.Parameters[1].Value = objInfo.ArticleID;
                                     // Each article gets its own round trip. An exception on any
@@ -147,9 +144,9 @@ namespace EvriRen.Modules.LanraVexNews
                 SearchItemInfoCollection searchDocCollection = new SearchItemInfoCollection();
                 try
                 {
-                    if (DBNoTRIWGv.yuyM9NnHoH())
+                    if (DBNoTRIWGv.UseSourceModule)
                     {
-                        foreach (LanraVexNewsController.yrl7Tpsid8N8RBEygg objInfo in qECoqZfOOR)
+                        foreach (LanraVexNewsController.ArticleSearchInfo objInfo in qECoqZfOOR)
                         {
                             // Summary and article are joined, trimmed, then HTML-decoded before
                             // tags are stripped. Decoding first means encoded markup such as
@@ -160,14 +157,14 @@ namespace EvriRen.Modules.LanraVexNews
                             // "<p>Hi</p>" becomes "Hi"; a lone "<" with no closing ">" stays in
                             // the text.
                             Content = System.Text.RegularExpressions.Regex.Replace(Content, @"<[^>]*>", string.Empty);
-                            string queryString = string.Concat(QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(768906), DBNoTRIWGv.CFUwVKn7E2(), QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(768924), objInfo.ArticleID, objInfo.lCKmeJBt7e() ? QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(768964) : string.Empty);
+                            string queryString = string.Concat(QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(768906), DBNoTRIWGv.SourceModuleId, QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(768924), objInfo.ArticleID, objInfo.Approved ? QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(768964) : string.Empty);
                             SearchItemInfo searchDoc = new SearchItemInfo(
                                 objInfo.Title,
                                 objInfo.Title,
                                 objInfo.UserID ?? -1,
                                 System.DateTime.UtcNow,
-                                DBNoTRIWGv.CFUwVKn7E2(),
-                                string.Concat(QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(965236), objInfo.ArticleID, QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(1494248), DBNoTRIWGv.CFUwVKn7E2(), objInfo.LocaleCode),
+                                DBNoTRIWGv.SourceModuleId,
+                                string.Concat(QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(965236), objInfo.ArticleID, QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(1494248), DBNoTRIWGv.SourceModuleId, objInfo.LocaleCode),
                                 objInfo.Title + ' ' + objInfo.SubTitle + ' ' + Content + (string.IsNullOrEmpty(objInfo.Tags) ? "" : ' ' + objInfo.Tags),
                                 queryString,
                                 Null.NullInteger);
@@ -177,11 +174,11 @@ namespace EvriRen.Modules.LanraVexNews
                     }
                     else
                     {
-                        foreach (LanraVexNewsController.yrl7Tpsid8N8RBEygg objInfo in qECoqZfOOR)
+                        foreach (LanraVexNewsController.ArticleSearchInfo objInfo in qECoqZfOOR)
                         {
                             string Content = HttpUtility.HtmlDecode((objInfo.Summary + ' ' + objInfo.Article).Trim());
                             Content = System.Text.RegularExpressions.Regex.Replace(Content, @"<[^>]*>", string.Empty);
-                            string queryString = string.Concat(QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(768906), DBNoTRIWGv.ModuleId, QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(768924), objInfo.ArticleID, objInfo.lCKmeJBt7e() ? QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(768964) : string.Empty);
+                            string queryString = string.Concat(QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(768906), DBNoTRIWGv.ModuleId, QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(768924), objInfo.ArticleID, objInfo.Approved ? QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(768964) : string.Empty);
                             SearchItemInfo searchDoc = new SearchItemInfo(
                                 objInfo.Title,
                                 objInfo.Title,
@@ -216,18 +213,18 @@ namespace EvriRen.Modules.LanraVexNews
                 List<SearchDocument> searchDocCollection = new List<SearchDocument>();
                 try
                 {
-                    if (DBNoTRIWGv.yuyM9NnHoH())
+                    if (DBNoTRIWGv.UseSourceModule)
                     {
-                        foreach (LanraVexNewsController.eEmT2U8HnFav6TVFyt objInfo in ikdoUu2SFs)
+                        foreach (LanraVexNewsController.ArticleIndexInfo objInfo in ikdoUu2SFs)
                         {
                             SearchDocument searchDoc = new SearchDocument {
-                                UniqueKey = string.Concat(QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(965236), objInfo.ArticleID, QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(1494248), DBNoTRIWGv.CFUwVKn7E2()),
+                                UniqueKey = string.Concat(QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(965236), objInfo.ArticleID, QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(1494248), DBNoTRIWGv.SourceModuleId),
                                 PortalId = DBNoTRIWGv.PortalId,
                                 Title = objInfo.Title,
                                 Description = objInfo.Title,
                                 AuthorUserId = objInfo.UserID ?? -1,
                                 Body = objInfo.Title + ' ' + objInfo.SubTitle + ' ' + objInfo.CleanArticleData + (string.IsNullOrEmpty(objInfo.SimpleCF) ? string.Empty : ' ' + objInfo.SimpleCF) + (string.IsNullOrEmpty(objInfo.MultiCF) ? "" : ' ' + objInfo.MultiCF) + (string.IsNullOrEmpty(objInfo.Tags) ? "" : ' ' + objInfo.Tags),
-                                QueryString = string.Concat(QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(768906), DBNoTRIWGv.CFUwVKn7E2(), QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(768924), objInfo.ArticleID, objInfo.vqXmxHV767() ? QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(768964) : string.Empty),
+                                QueryString = string.Concat(QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(768906), DBNoTRIWGv.SourceModuleId, QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(768924), objInfo.ArticleID, objInfo.Approved ? QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(768964) : string.Empty),
                                 ModifiedTimeUtc = objInfo.PublishDate
                             };
                             searchDocCollection.Add(searchDoc);
@@ -235,7 +232,7 @@ namespace EvriRen.Modules.LanraVexNews
                     }
                     else
                     {
-                        foreach (LanraVexNewsController.eEmT2U8HnFav6TVFyt objInfo in ikdoUu2SFs)
+                        foreach (LanraVexNewsController.ArticleIndexInfo objInfo in ikdoUu2SFs)
                         {
                             SearchDocument searchDoc = new SearchDocument {
                                 UniqueKey = string.Concat(QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(965236), objInfo.ArticleID, QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(1494248), DBNoTRIWGv.ModuleId),
@@ -244,7 +241,7 @@ namespace EvriRen.Modules.LanraVexNews
                                 AuthorUserId = objInfo.UserID ?? -1,
                                 Description = objInfo.Title,
                                 Body = objInfo.Title + ' ' + objInfo.SubTitle + ' ' + objInfo.CleanArticleData + (string.IsNullOrEmpty(objInfo.SimpleCF) ? string.Empty : ' ' + objInfo.SimpleCF) + (string.IsNullOrEmpty(objInfo.MultiCF) ? "" : ' ' + objInfo.MultiCF) + (string.IsNullOrEmpty(objInfo.Tags) ? "" : ' ' + objInfo.Tags),
-                                QueryString = string.Concat(QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(768906), DBNoTRIWGv.ModuleId, QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(768924), objInfo.ArticleID, objInfo.vqXmxHV767() ? QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(768964) : string.Empty),
+                                QueryString = string.Concat(QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(768906), DBNoTRIWGv.ModuleId, QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(768924), objInfo.ArticleID, objInfo.Approved ? QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(768964) : string.Empty),
                                 ModifiedTimeUtc = objInfo.PublishDate
                             };
                             searchDocCollection.Add(searchDoc);
@@ -273,7 +270,7 @@ namespace EvriRen.Modules.LanraVexNews
                                 command.Parameters[0].Value = DBNoTRIWGv.ModuleId;
                                 // Only plain articles are recorded here; the localized methods
                                 // never write this table.
-                                foreach (LanraVexNewsController.eEmT2U8HnFav6TVFyt objInfo in ikdoUu2SFs)
+                                foreach (LanraVexNewsController.ArticleIndexInfo objInfo in ikdoUu2SFs)
                                 {
                                     command.Parameters[1].Value = objInfo.ArticleID;
                                     command.ExecuteNonQuery();
@@ -299,22 +296,22 @@ namespace EvriRen.Modules.LanraVexNews
                 List<SearchDocument> searchDocCollection = new List<SearchDocument>();
                 try
                 {
-                    if (DBNoTRIWGv.yuyM9NnHoH())
+                    if (DBNoTRIWGv.UseSourceModule)
                     {
-                        foreach (LanraVexNewsController.yrl7Tpsid8N8RBEygg objInfo in qECoqZfOOR)
+                        foreach (LanraVexNewsController.ArticleSearchInfo objInfo in qECoqZfOOR)
                         {
                             // Decode before stripping so encoded tags are removed too, as in the
                             // item-based method.
                             string Content = HttpUtility.HtmlDecode((objInfo.Summary + ' ' + objInfo.Article).Trim());
                             Content = System.Text.RegularExpressions.Regex.Replace(Content, @"<[^>]*>", string.Empty);
                             SearchDocument searchDoc = new SearchDocument {
-                                UniqueKey = string.Concat(QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(965236), objInfo.ArticleID, QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(1494248), DBNoTRIWGv.CFUwVKn7E2(), objInfo.LocaleCode),
+                                UniqueKey = string.Concat(QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(965236), objInfo.ArticleID, QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(1494248), DBNoTRIWGv.SourceModuleId, objInfo.LocaleCode),
                                 PortalId = DBNoTRIWGv.PortalId,
                                 Title = objInfo.Title,
                                 Description = objInfo.Title,
                                 AuthorUserId = objInfo.UserID ?? -1,
                                 Body = objInfo.Title + ' ' + objInfo.SubTitle + ' ' + Content + (string.IsNullOrEmpty(objInfo.Tags) ? "" : ' ' + objInfo.Tags),
-                                QueryString = string.Concat(QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(768906), DBNoTRIWGv.CFUwVKn7E2(), QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(768924), objInfo.ArticleID, objInfo.lCKmeJBt7e() ? QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(768964) : string.Empty),
+                                QueryString = string.Concat(QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(768906), DBNoTRIWGv.SourceModuleId, QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(768924), objInfo.ArticleID, objInfo.Approved ? QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(768964) : string.Empty),
                                 ModifiedTimeUtc = objInfo.PublishDate
                             };
                             searchDocCollection.Add(searchDoc);
@@ -322,7 +319,7 @@ namespace EvriRen.Modules.LanraVexNews
                     }
                     else
                     {
-                        foreach (LanraVexNewsController.yrl7Tpsid8N8RBEygg objInfo in qECoqZfOOR)
+                        foreach (LanraVexNewsController.ArticleSearchInfo objInfo in qECoqZfOOR)
                         {
                             string Content = HttpUtility.HtmlDecode((objInfo.Summary + ' ' + objInfo.Article).Trim());
                             Content = System.Text.RegularExpressions.Regex.Replace(Content, @"<[^>]*>", string.Empty);
@@ -333,7 +330,7 @@ namespace EvriRen.Modules.LanraVexNews
                                 Description = objInfo.Title,
                                 AuthorUserId = objInfo.UserID ?? -1,
                                 Body = objInfo.Title + ' ' + objInfo.SubTitle + ' ' + Content + (string.IsNullOrEmpty(objInfo.Tags) ? "" : ' ' + objInfo.Tags),
-                                QueryString = string.Concat(QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(768906), DBNoTRIWGv.ModuleId, QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(768924), objInfo.ArticleID, objInfo.lCKmeJBt7e() ? QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(768964) : string.Empty),
+                                QueryString = string.Concat(QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(768906), DBNoTRIWGv.ModuleId, QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(768924), objInfo.ArticleID, objInfo.Approved ? QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(768964) : string.Empty),
                                 ModifiedTimeUtc = objInfo.PublishDate
                             };
                             searchDocCollection.Add(searchDoc);
@@ -354,9 +351,9 @@ namespace EvriRen.Modules.LanraVexNews
             /// These lists are readonly references, so the lists themselves can still be filled or
             /// cleared; only the reference cannot be reassigned.
             /// </summary>
-            public readonly List<LanraVexNewsController.QCSfBCSw56vDFwns4F> ArticleItems;
-            public readonly List<LanraVexNewsController.OyhiFgvbTY7GJMKXP7> LocalizedItems;
-            private readonly LanraVexNewsController.QIXnndM9apqlRoAIQh indexingContext;
+            public readonly List<LanraVexNewsController.ModuleSearchContentInfo> RY5oRcJDER;
+            public readonly List<LanraVexNewsController.ModuleSearchInfo> QW6opuCp97;
+            private readonly LanraVexNewsController.ModuleSearchEntityInfo p36otnvaGb;
         }
     }
 

@@ -2,7 +2,6 @@ using DotNetNuke.Entities.Modules;
 using System.Collections.Generic;
 using System.Data;
 using DotNetNuke.Services.FileSystem;
-using DotNetNuke.Entities.Modules.Actions;
 using DotNetNuke.Common;
 using DotNetNuke.Common.Utilities;
 using System;
@@ -25,10 +24,10 @@ namespace EvriRen.Modules.LanraVexNews
             /// Loads all categories and all live articles once, at construction, so the Get methods
             /// only shape the cached rows and never touch the database.
             /// </summary>
-            public Bd1XqChVq5CE1ToI4g(QIXnndM9apqlRoAIQh settings)
+            public Bd1XqChVq5CE1ToI4g(ModuleSearchEntityInfo settings)
             {
-                RY5oRcJDER = new List<QCSfBCSw56vDFwns4F>();
-                QW6opuCp97 = new List<OyhiFgvbTY7GJMKXP7>();
+                RY5oRcJDER = new List<ModuleSearchContentInfo>();
+                QW6opuCp97 = new List<ModuleSearchInfo>();
                 p36otnvaGb = settings;
 
                 // The owner-and-qualifier prefix goes in front of every table and function name,
@@ -50,10 +49,10 @@ namespace EvriRen.Modules.LanraVexNews
                         {
                             // The IN list is joined straight into the SQL text, so only the
                             // PortalID and ModuleID values travel as parameters. The list must not
-                            // be empty when KkywFFDm85() is true, or "IN ()" is a syntax error
+                            // be empty when FilterByCategories is true, or "IN ()" is a syntax error
                             // that the catch below logs.
                             spCommand = string.Format("SELECT CategoryID, CategoryName, CategoryDescription, '' AS CategoryLocaleCode FROM {0}LanraVexnews_cat AS EDNC WHERE EDNC.PortalID = @PortalID AND EDNC.ModuleID = @ModuleID {1}", user,
-                                settings.KkywFFDm85() ? (" AND CategoryID IN (" + StringHelpers.ToString(settings.nbswaOnaHt(), ',') + ")") : string.Empty);
+                                settings.FilterByCategories ? (" AND CategoryID IN (" + StringHelpers.ToString(settings.CategoryIds, ',') + ")") : string.Empty);
                         }
                         else
                         {
@@ -70,7 +69,7 @@ namespace EvriRen.Modules.LanraVexNews
                                 else
                                 {
                                     spCommand = string.Format("CREATE TABLE #CatTemp (CatID int, OrderID float); INSERT INTO #CatTemp (CatID, OrderID) SELECT EDNC.CategoryID AS CatID, EDNC.CategoryOrderKey AS OrderID FROM {0}LanraVexnews_cat AS EDNC WHERE EDNC.ParentCategoryID = {1}AllCatsOptionValue AND EDNC.ModuleID = @ModuleID {2}", user, user,
-                                        settings.KkywFFDm85() ? (" AND EDNC.CategoryID IN(" + StringHelpers.ToString(settings.nbswaOnaHt(), ',') + ")") : string.Empty);
+                                        settings.FilterByCategories ? (" AND EDNC.CategoryID IN(" + StringHelpers.ToString(settings.CategoryIds, ',') + ")") : string.Empty);
                                 }
 
                                 // The recursive CTE walks down from every seeded category through
@@ -81,7 +80,7 @@ namespace EvriRen.Modules.LanraVexNews
                                 // it with an error, which the catch below logs, leaving the
                                 // category list empty.
                                 spCommand += string.Format("; WITH TempTbl(CatID, OrderID) AS (SELECT CatID, OrderID FROM #CatTemp UNION ALL SELECT E.CategoryID AS CatID, TempTbl.OrderID + E.CategoryOrderKey AS OrderID FROM {0}LanraVexNews_Cat as E INNER JOIN TempTbl ON E.ParentCategoryID = TempTbl.CatID) SELECT EDNC.CategoryID, EDNC.CategoryName, EDNC.CategoryDescription, '' AS CategoryLocaleCode FROM TempTbl AS FIT INNER JOIN {0}LanraVexnews_cat AS EDNC ON EDNC.CategoryID = FIT.CatID WHERE EDNC.PortalID = @PortalID AND EDNC.ModuleID = @ModuleID {1} DROP TABLE #CatTemp", user,
-                                    settings.KkywFFDm85() ? (" AND EDNC.CategoryID IN(" + StringHelpers.ToString(settings.nbswaOnaHt(), ',') + ")") : string.Empty);
+                                    settings.FilterByCategories ? (" AND EDNC.CategoryID IN(" + StringHelpers.ToString(settings.CategoryIds, ',') + ")") : string.Empty);
                             }
                             else
                             {
@@ -90,7 +89,7 @@ namespace EvriRen.Modules.LanraVexNews
                                 // produces.
                                 spCommand = string.Format("SELECT EDNC.CategoryID, EDNC.CategoryName, EDNC.CategoryDescription, '' AS CategoryLocaleCode FROM {0}LanraVexnews_cat AS EDNC WHERE EDNC.PortalID = @PortalID AND EDNC.ModuleID = @ModuleID {1} {2} ORDER BY EDNC.CategoryOrderKey",
                                     user, settings.ArticlePMSource ? ("AND EDNC.CategoryID = " + user + "DefaultAPMCategory") : string.Empty,
-                                    settings.KkywFFDm85() ? (" AND EDNC.CategoryID IN(" + StringHelpers.ToString(settings.nbswaOnaHt(), ',') + ")") : string.Empty);
+                                    settings.FilterByCategories ? (" AND EDNC.CategoryID IN(" + StringHelpers.ToString(settings.CategoryIds, ',') + ")") : string.Empty);
                             }
                         }
 
@@ -113,7 +112,7 @@ namespace EvriRen.Modules.LanraVexNews
                                             // Column 3 is the constant empty CategoryLocaleCode,
                                             // so SearchableText is always an empty string for
                                             // categories.
-                                            RY5oRcJDER.Add(new QCSfBCSw56vDFwns4F()
+                                            RY5oRcJDER.Add(new ModuleSearchContentInfo()
                                             {
                                                 Id = (int)objDataReader[0],
                                                 Name = Convert.ToString(objDataReader[1]),
@@ -147,7 +146,7 @@ namespace EvriRen.Modules.LanraVexNews
                             // articles whose publish time has passed and whose expiry time is
                             // still ahead, both in UTC, are returned.
                             spCommand = string.Format("SELECT NewsArticleID, NewsArticleTitle, '' AS LocaleCode, NewsArticleContent FROM {0}LanraVexnews_main AS ENM INNER JOIN DesktopModules AS DM ON DM.DesktopModuleID=154 WHERE ENM.PortalID = @PortalID AND ENM.ModuleID = @ModuleID AND ENM.ArticleApproved = 1 AND ENM.ArticlePublishDateTime <= GetUTCDate() AND ENM.ArticleExpireDateTime > GetUTCDate() {1}", user,
-                                settings.KkywFFDm85() ? (" AND NewsCategoryID IN (" + StringHelpers.ToString(settings.nbswaOnaHt(), ',') + ")") : string.Empty);
+                                settings.FilterByCategories ? (" AND NewsCategoryID IN (" + StringHelpers.ToString(settings.CategoryIds, ',') + ")") : string.Empty);
                         }
                         else
                         {
@@ -160,20 +159,20 @@ namespace EvriRen.Modules.LanraVexNews
                                 else
                                 {
                                     spCommand = string.Format("CREATE TABLE #CatTemp (CatID int, OrderID float); INSERT INTO #CatTemp (CatID, OrderID) SELECT EDNC.CategoryID AS CatID, EDNC.CategoryOrderKey AS OrderID FROM {0}LanraVexnews_cat AS EDNC WHERE EDNC.ParentCategoryID = {1}AllCatsOptionValue AND EDNC.ModuleID = @ModuleID {2}", user, user,
-                                        settings.KkywFFDm85() ? (" AND EDNC.CategoryID IN(" + StringHelpers.ToString(settings.nbswaOnaHt(), ',') + ")") : string.Empty);
+                                        settings.FilterByCategories ? (" AND EDNC.CategoryID IN(" + StringHelpers.ToString(settings.CategoryIds, ',') + ")") : string.Empty);
                                 }
 
                                 // Articles are matched to the category tree on NewsCategoryID, so
                                 // only articles in a seeded category or one of its descendants are
                                 // returned.
                                 spCommand += string.Format("; WITH TempTbl(CatID, OrderID) AS (SELECT CatID, OrderID FROM #CatTemp UNION ALL SELECT E.CategoryID AS CatID, TempTbl.OrderID + E.CategoryOrderKey AS OrderID FROM {0}LanraVexNews_Cat as E INNER JOIN TempTbl ON E.ParentCategoryID = TempTbl.CatID) SELECT ENM.NewsArticleID, ENM.NewsArticleTitle, '' AS LocaleCode, ENM.NewsArticleContent FROM TempTbl AS FIT INNER JOIN {0}LanraVexnews_main AS ENM ON ENM.NewsCategoryID = FIT.CatID INNER JOIN DesktopModules AS DM ON DM.DesktopModuleID=154 WHERE ENM.PortalID=@PortalID AND ENM.ModuleID=@ModuleID AND ENM.ArticleApproved = 1 AND ENM.ArticlePublishDateTime <= GetUTCDate() AND ENM.ArticleExpireDateTime > GetUTCDate() {1} DROP TABLE #CatTemp", user,
-                                    settings.KkywFFDm85() ? (" AND NewsCategoryID IN (" + StringHelpers.ToString(settings.nbswaOnaHt(), ',') + ")") : string.Empty);
+                                    settings.FilterByCategories ? (" AND NewsCategoryID IN (" + StringHelpers.ToString(settings.CategoryIds, ',') + ")") : string.Empty);
                             }
                             else
                             {
                                 spCommand = string.Format("SELECT ENM.NewsArticleID, ENM.NewsArticleTitle, '' AS LocaleCode, ENM.NewsArticleContent FROM {0}LanraVexnews_main AS ENM INNER JOIN DesktopModules AS DM ON DM.DesktopModuleID=154  WHERE ENM.PortalID = @PortalID AND ENM.ModuleID = @ModuleID AND ENM.ArticleApproved = 1 AND ENM.ArticlePublishDateTime <= GetUTCDate() AND ENM.ArticleExpireDateTime > GetUTCDate() {1} {2}",
                                     user, settings.ArticlePMSource ? ("AND NewsCategoryID = " + user + "DefaultAPMCategory") : string.Empty,
-                                    settings.KkywFFDm85() ? (" AND NewsCategoryID IN (" + StringHelpers.ToString(settings.nbswaOnaHt(), ',') + ")") : string.Empty);
+                                    settings.FilterByCategories ? (" AND NewsCategoryID IN (" + StringHelpers.ToString(settings.CategoryIds, ',') + ")") : string.Empty);
                             }
                         }
 
@@ -195,7 +194,7 @@ namespace EvriRen.Modules.LanraVexNews
                                             // Description and SearchableText both take
                                             // NewsArticleContent, so the full content is both the
                                             // shown description and the indexed body.
-                                            QW6opuCp97.Add(new OyhiFgvbTY7GJMKXP7()
+                                            QW6opuCp97.Add(new ModuleSearchInfo()
                                             {
                                                 Id = (int)objDataReader[0],
                                                 LocaleCode = Convert.ToString(objDataReader[2]),
@@ -223,8 +222,8 @@ namespace EvriRen.Modules.LanraVexNews
             }
 
             /// <summary>
-            /// Builds entries for the older search API. The yuyM9NnHoH() branch adds a locale and a
-            /// fixed portalid=0 to the key and uses CFUwVKn7E2() as the module id in place of
+            /// Builds entries for the older search API. The UseSourceModule branch adds a locale and a
+            /// fixed portalid=0 to the key and uses SourceModuleId as the module id in place of
             /// ModuleId.
             /// </summary>
             public SearchItemInfoCollection GetCategorySearchItems()
@@ -232,19 +231,19 @@ namespace EvriRen.Modules.LanraVexNews
                 SearchItemInfoCollection searchItems = new SearchItemInfoCollection();
                 try
                 {
-                    if (p36otnvaGb.yuyM9NnHoH())
+                    if (p36otnvaGb.UseSourceModule)
                     {
-                        foreach (QCSfBCSw56vDFwns4F category in RY5oRcJDER)
+                        foreach (ModuleSearchContentInfo category in RY5oRcJDER)
                         {
                             // The category description is HTML-decoded before indexing; an empty
                             // or null description becomes an empty string.
-                            SearchItemInfo searchItem = new SearchItemInfo(category.Name, string.IsNullOrEmpty(category.Description) ? string.Empty : HttpUtility.HtmlDecode(category.Description), -1, DateTime.UtcNow, p36otnvaGb.CFUwVKn7E2(), "catid=" + category.Id + "&locale=" + p36otnvaGb.I8FwGRENsx() + "&portalid=0&tmid=" + p36otnvaGb.CFUwVKn7E2() + "&page=br", category.SearchableText, "articlecat/" + p36otnvaGb.CFUwVKn7E2() + "/n?catid=" + category.Id + "&parentcatname=" + StringHelpers.CleanNameForURLQuery(category.Name), Null.NullInteger, p36otnvaGb.I8FwGRENsx());
+                            SearchItemInfo searchItem = new SearchItemInfo(category.Name, string.IsNullOrEmpty(category.Description) ? string.Empty : HttpUtility.HtmlDecode(category.Description), -1, DateTime.UtcNow, p36otnvaGb.SourceModuleId, "catid=" + category.Id + "&locale=" + p36otnvaGb.SourcePortalId + "&portalid=0&tmid=" + p36otnvaGb.SourceModuleId + "&page=br", category.SearchableText, "articlecat/" + p36otnvaGb.SourceModuleId + "/n?catid=" + category.Id + "&parentcatname=" + StringHelpers.CleanNameForURLQuery(category.Name), Null.NullInteger, p36otnvaGb.SourcePortalId);
                             searchItems.Add(searchItem);
                         }
                     }
                     else
                     {
-                        foreach (QCSfBCSw56vDFwns4F category in RY5oRcJDER)
+                        foreach (ModuleSearchContentInfo category in RY5oRcJDER)
                         {
                             SearchItemInfo searchItem = new SearchItemInfo(category.Name, string.IsNullOrEmpty(category.Description) ? string.Empty : HttpUtility.HtmlDecode(category.Description), -1, DateTime.UtcNow, p36otnvaGb.ModuleId, "catid=" + category.Id + "&tmid=" + p36otnvaGb.ModuleId + "&page=br", category.SearchableText, "articlecat/" + p36otnvaGb.ModuleId + "/n?catid=" + category.Id + "&parentcatname=" + StringHelpers.CleanNameForURLQuery(category.Name), Null.NullInteger);
                             searchItems.Add(searchItem);
@@ -271,19 +270,19 @@ namespace EvriRen.Modules.LanraVexNews
                 SearchItemInfoCollection searchItems = new SearchItemInfoCollection();
                 try
                 {
-                    if (p36otnvaGb.yuyM9NnHoH())
+                    if (p36otnvaGb.UseSourceModule)
                     {
-                        foreach (OyhiFgvbTY7GJMKXP7 article in QW6opuCp97)
+                        foreach (ModuleSearchInfo article in QW6opuCp97)
                         {
                             // Because the id goes into the "catid" parameter, an article and a
                             // category that share an id produce the same key.
-                            SearchItemInfo searchItem = new SearchItemInfo(article.Name, (string.IsNullOrEmpty(article.Description)) ? string.Empty : HttpUtility.HtmlDecode(article.Description), -1, DateTime.UtcNow, p36otnvaGb.CFUwVKn7E2(), "catid=" + article.Id + "&locale=" + p36otnvaGb.I8FwGRENsx() + "&portalid=0&tmid=" + p36otnvaGb.CFUwVKn7E2() + "&page=br" + article.LocaleCode, article.SearchableText, "articlecat/" + p36otnvaGb.CFUwVKn7E2() + "/n?catid=" + article.Id + "&parentcatname=" + StringHelpers.CleanNameForURLQuery(article.Name), Null.NullInteger, p36otnvaGb.I8FwGRENsx());
+                            SearchItemInfo searchItem = new SearchItemInfo(article.Name, (string.IsNullOrEmpty(article.Description)) ? string.Empty : HttpUtility.HtmlDecode(article.Description), -1, DateTime.UtcNow, p36otnvaGb.SourceModuleId, "catid=" + article.Id + "&locale=" + p36otnvaGb.SourcePortalId + "&portalid=0&tmid=" + p36otnvaGb.SourceModuleId + "&page=br" + article.LocaleCode, article.SearchableText, "articlecat/" + p36otnvaGb.SourceModuleId + "/n?catid=" + article.Id + "&parentcatname=" + StringHelpers.CleanNameForURLQuery(article.Name), Null.NullInteger, p36otnvaGb.SourcePortalId);
                             searchItems.Add(searchItem);
                         }
                     }
                     else
                     {
-                        foreach (OyhiFgvbTY7GJMKXP7 article in QW6opuCp97)
+                        foreach (ModuleSearchInfo article in QW6opuCp97)
                         {
                             SearchItemInfo searchItem = new SearchItemInfo(article.Name, (string.IsNullOrEmpty(article.Description)) ? string.Empty : HttpUtility.HtmlDecode(article.Description), -1, DateTime.UtcNow, p36otnvaGb.ModuleId, "catid=" + article.Id + "&tmid=" + p36otnvaGb.ModuleId + "&page=br" + article.LocaleCode, article.SearchableText, "articlecat/" + p36otnvaGb.ModuleId + "/n?catid=" + article.Id + "&parentcatname=" + StringHelpers.CleanNameForURLQuery(article.Name), Null.NullInteger);
                             searchItems.Add(searchItem);
@@ -308,19 +307,19 @@ namespace EvriRen.Modules.LanraVexNews
                 List<SearchDocument> searchDocuments = new List<SearchDocument>();
                 try
                 {
-                    if(p36otnvaGb.yuyM9NnHoH())
+                    if(p36otnvaGb.UseSourceModule)
                     {
-                        foreach (QCSfBCSw56vDFwns4F category in RY5oRcJDER)
+                        foreach (ModuleSearchContentInfo category in RY5oRcJDER)
                         {
 
                             SearchDocument searchDocument = new SearchDocument()
                             {
-                                UniqueKey = "catid=" + category.Id + "&locale=" + p36otnvaGb.I8FwGRENsx() + "&portalid=0&tmid=" + p36otnvaGb.CFUwVKn7E2() + "&page=br",
+                                UniqueKey = "catid=" + category.Id + "&locale=" + p36otnvaGb.SourcePortalId + "&portalid=0&tmid=" + p36otnvaGb.SourceModuleId + "&page=br",
                                 PortalId = p36otnvaGb.PortalId,
                                 Title = category.Name,
                                 Description = string.IsNullOrEmpty(category.Description) ? string.Empty : HttpUtility.HtmlDecode(category.Description),
                                 Body = category.SearchableText,
-                                QueryString = "articlecat/" + p36otnvaGb.CFUwVKn7E2() + "/n?catid=" + category.Id + "&parentcatname=" + StringHelpers.CleanNameForURLQuery(category.Name),
+                                QueryString = "articlecat/" + p36otnvaGb.SourceModuleId + "/n?catid=" + category.Id + "&parentcatname=" + StringHelpers.CleanNameForURLQuery(category.Name),
                                 ModifiedTimeUtc = DateTime.UtcNow
                             };
 
@@ -330,7 +329,7 @@ namespace EvriRen.Modules.LanraVexNews
                     }
                     else
                     {
-                        foreach (QCSfBCSw56vDFwns4F category in RY5oRcJDER)
+                        foreach (ModuleSearchContentInfo category in RY5oRcJDER)
                         {
 
                             // In this branch the key always carries locale=0, so keys from the two

@@ -20,40 +20,29 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Xml;
 using DotNetNuke.Common.Lists;
-using DotNetNuke.UI.WebControls.Internal;
 
 
 using System.IO;
 
-using DotNetNuke.Entities.Icons;
 using DotNetNuke.Web.Client;
 
 using System.Runtime.Serialization.Json;
 using Newtonsoft.Json;
 
 using System.Xml.Linq;
-using XmlRpcServices;
 using DotNetNuke.Security.Roles;
 using System.Web.Script.Serialization;
 using System.Web.UI;
 using DotNetNuke.Framework;
-using DotNetNuke.UI.Utilities;
-using DotNetNuke.Instrumentation;
 
 using System.Drawing.Imaging;
 using System.Drawing.Design;
-using Facebook;
 
 using DataAccess = EvriRen.Modules.LanraVexNews.DataAccess;
 
-using EvriRen.Modules.LanraVexNews.Exif;
-using EvriRen.Modules.LanraVexNews.DAL2;
-using EvriRen.Modules.LanraVexNews.Exceptions;
 
 using ImageProcessor;
 using ImageProcessor.Imaging;
-using ImageProcessor.Imaging.Colors;
-using ImageProcessor.Imaging.Filters.Photo;
 using ImageProcessor.Plugins.WebP.Imaging.Formats;
 using ImageProcessor.Imaging.Formats;
 
@@ -69,7 +58,7 @@ using EvriRen.Modules.LanraVexNews.CustomFields;
 
 namespace EvriRen.Modules.LanraVexNews
 {
-    public class LanraVexNewsController : ModuleSearchBase, IUpgradeable, IPortable
+    public partial class LanraVexNewsController : ModuleSearchBase, IUpgradeable, IPortable
     {
 
         #region "IPortable Members"

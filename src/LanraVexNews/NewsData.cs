@@ -17,7 +17,6 @@ using DotNetNuke.Common.Lists;
 using DotNetNuke.Entities.Tabs;
 using ImageProcessor;
 using ImageProcessor.Plugins.WebP.Imaging.Formats;
-using DotNetNuke.Entities.Tabs.TabVersions;
 using DotNetNuke.Common.Utilities;
 using System.Collections.Concurrent;
 

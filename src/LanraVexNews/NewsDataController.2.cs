@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using DotNetNuke.Entities.Portals;
 using DotNetNuke.Entities.Users;
-using EvriRen.Modules.LanraVexNews.AdminContent;
 using EvriRen.Modules.LanraVexNews.Categories;
 using EvriRen.Modules.LanraVexNews.CommonHelper;
 using EvriRen.Modules.LanraVexNews.CustomFields;
@@ -67,7 +66,7 @@ namespace EvriRen.Modules.LanraVexNews
                 searchParameters.CFGeneratedSQL = advancedSearch.ArticlesQuery;
                 // The date conditions for the custom fields are built from the same filter object
                 // as the custom field SQL, so both must describe the same request.
-                searchParameters.SysDatesWhereCondition = GetCFWhereSQLCondition(customFieldFilters);
+                searchParameters.SysDatesWhereCondition = GetPublishExpireChangedDateCondition(customFieldFilters);
                 if (customFieldFilters.OrderByID != null)
                 {
                     searchParameters.OrderByID = customFieldFilters.OrderByID.Value;
@@ -352,11 +351,11 @@ namespace EvriRen.Modules.LanraVexNews
 
             // The enum value is copied across. Any value other than Cascade or ShowAll becomes
             // NoneCascade.
-            if (commonModuleParameters.CategoryFilterType  == CategoryFilterType.Cascade)
+            if (commonModuleParameters.CategoryFilterType  == ListContent.CategoryFilterType.Cascade)
             {
                 parameters.CategoryFilterType = (int)CategoryFilterType.Cascade;
             }
-            else if (commonModuleParameters.CategoryFilterType == CategoryFilterType.ShowAll)
+            else if (commonModuleParameters.CategoryFilterType == ListContent.CategoryFilterType.AllCategories)
             {
                 parameters.CategoryFilterType = (int)CategoryFilterType.ShowAll;
             }
@@ -598,7 +597,7 @@ namespace EvriRen.Modules.LanraVexNews
                 searchParameters.FieldsTemplateID = advancedSearch.QueryStringLoadFieldsTemplateID;
                 searchParameters.SearchOnlySelectedCFGroup = searchSettings.SearchOnlySelectedCFGroup;
                 searchParameters.CFGeneratedSQL = advancedSearch.ArticlesQuery;
-                searchParameters.SysDatesWhereCondition = GetCFWhereSQLCondition(customFieldFilters);
+                searchParameters.SysDatesWhereCondition = GetPublishExpireChangedDateCondition(customFieldFilters);
                 if (customFieldFilters.OrderByID != null)
                 {
                     searchParameters.OrderByID = customFieldFilters.OrderByID.Value;

@@ -90,7 +90,7 @@ namespace EvriRen.Modules.LanraVexNews
                 oParams.FieldsTemplateID = searchOptions.QueryStringLoadFieldsTemplateID;
                 oParams.SearchOnlySelectedCFGroup = searchSettings.SearchOnlySelectedCFGroup;
                 oParams.CFGeneratedSQL = searchOptions.ArticlesQuery;
-                oParams.SysDatesWhereCondition = GetCusomDatesWhereConditionIfSpecified(customFieldsFilter);
+                oParams.SysDatesWhereCondition = GetPublishExpireChangedDateCondition(customFieldsFilter);
 
                 if (customFieldsFilter.OrderByID != null) { oParams.OrderByID = customFieldsFilter.OrderByID.Value; }
                 // Ordering by a custom field takes priority over every column-based order. The
@@ -201,7 +201,7 @@ namespace EvriRen.Modules.LanraVexNews
             {
                 return SearchAllContent(PortalID, CombinedNewsSettings, UserPermissions, searchSettings, customFieldsFilter, CustomFieldsSearchOptions);
             }
-            if (searchSettings.SearchEvents) { return SearchEvents(PortalID, CombinedNewsSettings, UserPermissions, searchSettings, customFieldsFilter, CustomFieldsSearchOptions); }
+            if (searchSettings.SearchEvents) { return SearchEventsList(PortalID, CombinedNewsSettings, UserPermissions, searchSettings, customFieldsFilter, CustomFieldsSearchOptions); }
             return SearchArticles(PortalID, CombinedNewsSettings, UserPermissions, searchSettings, customFieldsFilter, CustomFieldsSearchOptions);
         }
 
@@ -219,9 +219,9 @@ namespace EvriRen.Modules.LanraVexNews
             }
             if (searchSettings.SearchEvents)
             {
-                return SearchGroupedLettrEvents(portalId, combinedNewsSettings, permissions, searchSettings, customFieldsFilter, customFieldsSearchOptions);
+                return SearchEventsByLetters(portalId, combinedNewsSettings, permissions, searchSettings, customFieldsFilter, customFieldsSearchOptions);
             }
-            return SearchGroupedLettrArticles(portalId, combinedNewsSettings, permissions, searchSettings, customFieldsFilter, customFieldsSearchOptions);
+            return SearchLettersList(portalId, combinedNewsSettings, permissions, searchSettings, customFieldsFilter, customFieldsSearchOptions);
         }
 
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 
 using System.Linq;
 using System.Web;
-using LanraVexNews.DAL2;
 using DotNetNuke.Entities.Portals;
 using DotNetNuke.Entities.Users;
 

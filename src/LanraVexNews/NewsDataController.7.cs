@@ -4,19 +4,14 @@ using System.Data.SqlClient;
 using DotNetNuke;
 using DotNetNuke.Common;
 using DotNetNuke.Entities.Users;
-using DotNetNuke.Entities.Controllers;
 using DotNetNuke.Entities.Modules;
 using DotNetNuke.Entities.Portals;
 using DotNetNuke.Framework.Providers;
 using DotNetNuke.Security.Permissions;
 using DotNetNuke.Services.Log.EventLog;
 using DotNetNuke.Common.Utilities;
-using DotNetNuke.Entities.Icons;
 using DotNetNuke.Framework;
-using DotNetNuke.Instrumentation;
-using DotNetNuke.Data;
 using DotNetNuke.Services.FileSystem;
-using DotNetNuke.Services.Social.Messaging.Internal;
 
 
 namespace EvriRen.Modules.LanraVexNews

@@ -8,41 +8,30 @@ using System.Security.Cryptography;
 using System.Net.NetworkInformation;
 using System.Web.UI.WebControls;
 using System.Web.UI;
-using DotNetNuke.UI.Utilities;
 
 using System.Security.Cryptography.X509Certificates;
 using System.Web.UI.HtmlControls;
 using DotNetNuke.Framework;
-using DotNetNuke.Framework.JavaScriptLibraries;
 using DotNetNuke.Framework.Providers;
 using DotNetNuke.Common;
 using DotNetNuke.Common.Utilities;
-using DotNetNuke.Entities.Controllers;
 using DotNetNuke.Entities.Modules;
 using DotNetNuke.Entities.Portals;
 using DotNetNuke.Entities.Profile;
 using DotNetNuke.Entities.Users;
 using DotNetNuke.Entities.Host;
 
-using DotNetNuke.Data;
 using DotNetNuke.Services.Exceptions;
 using DotNetNuke.Services.Localization;
 using DotNetNuke.Services.Log.EventLog;
-using DotNetNuke.Framework.JavaScriptLibraries;
-using DotNetNuke.Services.Cache;
 
-using DotNetNuke.UI.Utilities;
-using DotNetNuke.UI.WebControls;
 
 using DotNetNuke.Security;
 using DotNetNuke.Security.Permissions;
-using DotNetNuke.Security.Membership;
-using DotNetNuke.Services.ClientDependency;
 using DotNetNuke.Web.Client.ClientResourceManagement;
 
 using DotNetNuke.Web.Client;
 using DotNetNuke.Web.Client.ClientResourceManagement;
-using ClientDependency.Core;
 
 
 using Newtonsoft.Json;

@@ -1,6 +1,5 @@
 #region " References "
 
-using ClientDependency.Core;
 using DotNetNuke.Entities.Host;
 using DotNetNuke.Entities.Portals;
 using DotNetNuke.Entities.Users;
@@ -18,7 +17,6 @@ using EvriRen.Modules.LanraVexNews.Categories;
 using DotNetNuke.Common;
 using EvriRen.Modules.LanraVexNews.Common;
 using DotNetNuke.Services.Search;
-using DotNetNuke.Data;
 using EvriRen.Modules.LanraVexNews.Utilities;
 using System.Linq;
 #endregion
@@ -63,6 +61,7 @@ namespace EvriRen.Modules.LanraVexNews
         {
             objPortalSettings = _ps;
             objCurrentUser = _ui;
+            DaylightSavingTime = _DaylightSavingTime;
 
             int numberOfLanguages = new DotNetNuke.Services.Localization.LocaleController().GetLocales(objPortalSettings.PortalId).Count;
 

@@ -282,7 +282,7 @@ namespace EvriRen.Modules.LanraVexNews
                                 myArticle.SimpleForumTopicId = (int)myDataReader["SimpleForumTopicId"];
                             }
                             // C_Names
-                            AddCategorieIdsToArticle(myArticle, myDataReader["C_Names"].ToString());
+                            AddCategoryToArticle(myArticle, myDataReader["C_Names"].ToString());
                         }
                     }
                 }

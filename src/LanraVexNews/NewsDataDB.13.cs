@@ -225,7 +225,7 @@ namespace EvriRen.Modules.LanraVexNews
                                     {
                                         if (dr["ArticleCategories"] != System.DBNull.Value)
                                         {
-                                            SetArticleCategories(objArticle, dr["ArticleCategories"].ToString());
+                                            LoadArticleCategories(objArticle, dr["ArticleCategories"].ToString());
                                         }
                                     }
 

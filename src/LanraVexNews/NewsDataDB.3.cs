@@ -4,12 +4,10 @@ using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Data.SqlTypes;
 using DotNetNuke.Entities.Portals;
-using EvriRen.Framework;
 
-using EvriRen.Framework.DNN.Obsolete6;
 namespace EvriRen.Modules.LanraVexNews
 {
-    public static class NewsDataDB
+    public static partial class NewsDataDB
     {
         #region "Begin Data Functions Block"
 
@@ -79,7 +77,7 @@ cmd.Parameters.Add("@EditOnlyAsOwner",SqlDbType.Bit).Value= p_ifld.EditOnlyAsOwn
 if(p_ifld.UserCanApprove) {
 cmd.Parameters.Add("@UserCanApprove",SqlDbType.Bit).Value= p_ifld.UserCanApprove;
 }
-if(!p_ifld.LocaleCode.NullOrEmpty()) {
+if(!string.IsNullOrEmpty(p_ifld.LocaleCode)) {
 cmd.Parameters.Add("@LocaleCode",SqlDbType.NVarChar,20).Value= p_ifld.LocaleCode;
 }
 if(p_ifld.IsSocialInstance) {
@@ -128,7 +126,7 @@ cmd.Parameters.Add("@AdminFuturePostsVisible",SqlDbType.Bit).Value= p_ifld.Admin
 if(p_ifld.UseAndOperator) {
 cmd.Parameters.Add("@UseAndOperator",SqlDbType.Bit).Value= p_ifld.UseAndOperator;
 }
-if(p_ifld.GoogleMapsFilter!= NewsDataController.GMapsFilter.None) {
+if(p_ifld.GoogleMapsFilter!= GoogleMapsFilter.None) {
 // The enum is cast to byte to fit the TinyInt parameter. None is left out entirely.
 cmd.Parameters.Add("@GoogleMapsFilter",SqlDbType.TinyInt).Value= (byte)p_ifld.GoogleMapsFilter;
 }
@@ -182,7 +180,7 @@ if(!String.IsNullOrEmpty( p_ifld.PartialSql )) {
 cmd.Parameters.Add("@PartialSql",SqlDbType.NVarChar,-1).Value= p_ifld.PartialSql;
 }
 #pragma warning restore CS0618
-if(Common.IsTrueForSql) {
+if(CodesAndSettings.DebugMode) {
 // In this mode the procedure returns the statement text instead of running it.
 cmd.Parameters.Add("@RunAndReturnStatementString",SqlDbType.Bit).Value=true;
 // The SQL text is logged as an exception with code 27, and no rows are read. The caller then

@@ -13,7 +13,6 @@ using DotNetNuke.Security;
 using DotNetNuke.Entities.Tabs;
 using DotNetNuke.Entities.Portals;
 using DotNetNuke.Security.Roles;
-using DotNetNuke.Security.Roles.Internal;
 using DotNetNuke.Common;
 using System.Security.Cryptography;
 using DotNetNuke.Services.Exceptions;
@@ -21,11 +20,10 @@ using DotNetNuke.Entities.Host;
 using DotNetNuke.Services.Search;
 using System.Web.Caching;
 using DotNetNuke.Common.Lists;
-using DotNetNuke.Instrumentation;
 
 namespace EvriRen.Modules.LanraVexNews
 {
-    public static class NewsDataDB
+    public static partial class NewsDataDB
     {
         /// <summary>
         /// Returns link data for the articles next to the given article in a listing built from the

@@ -2,7 +2,6 @@ using System;
 using System.Data;
 using System.Data.SqlClient;
 using DotNetNuke.Entities.Portals;
-using EvriRen.Library;
 
 namespace EvriRen.Modules.LanraVexNews
 {

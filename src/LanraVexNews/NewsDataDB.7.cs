@@ -49,10 +49,10 @@ namespace EvriRen.Modules.LanraVexNews
                         cmd.Parameters.Add("@ItemsFrom", SqlDbType.Int).Value = p_ifld.ItemsFrom;
                         cmd.Parameters.Add("@ItemsTo", SqlDbType.Int).Value = p_ifld.ItemsTo;
 
-                        // The range type is left out when it is None. From and to dates are added
+                        // The range type is left out when it is AllEvents. From and to dates are added
                         // only for FromToDateTime, and @FromToDateTimeType carries that same range
                         // type value.
-                        if (p_ifld.EventsDateRangeType != EventsDateRangeType.None)
+                        if (p_ifld.EventsDateRangeType != EventsDateRangeType.AllEvents)
                             cmd.Parameters.Add("@EventsDateRangeType", SqlDbType.TinyInt).Value = p_ifld.EventsDateRangeType;
 
                         if (p_ifld.EventsDateRangeType == EventsDateRangeType.FromToDateTime)

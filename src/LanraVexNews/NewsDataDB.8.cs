@@ -5,7 +5,6 @@ using System.Security.Principal;
 using System.Web.Configuration;
 using System.Data.SqlClient;
 using System.Data.Sql;
-using EvriRen.Localization;
 using System.Data;
 using System.Xml.Linq;
 using DotNetNuke.Entities.Users;
@@ -118,10 +117,10 @@ namespace EvriRen.Modules.LanraVexNews
                                     // converted to the portal time zone. These columns are cast
                                     // without a null check, so a null value throws and ends the
                                     // whole search.
-                                    article.DateAdded = EvriRen.StringHelpers.ConvertFromUTCAndRemoveDST((DateTime)reader["DateAdded"], portalSettings.TimeZone);
-                                    article.LastModified = EvriRen.StringHelpers.ConvertFromUTCAndRemoveDST((DateTime)reader["LastModified"], portalSettings.TimeZone);
-                                    article.PublishDate = EvriRen.StringHelpers.ConvertFromUTCAndRemoveDST((DateTime)reader["PublishDate"], portalSettings.TimeZone);
-                                    article.ExpireDate = EvriRen.StringHelpers.ConvertFromUTCAndRemoveDST((DateTime)reader["ExpireDate"], portalSettings.TimeZone);
+                                    article.DateAdded = StringHelpers.ConvertFromUTCAndRemoveDST((DateTime)reader["DateAdded"], portalSettings.TimeZone);
+                                    article.LastModified = StringHelpers.ConvertFromUTCAndRemoveDST((DateTime)reader["LastModified"], portalSettings.TimeZone);
+                                    article.PublishDate = StringHelpers.ConvertFromUTCAndRemoveDST((DateTime)reader["PublishDate"], portalSettings.TimeZone);
+                                    article.ExpireDate = StringHelpers.ConvertFromUTCAndRemoveDST((DateTime)reader["ExpireDate"], portalSettings.TimeZone);
 
                                     article.Approved = (bool)reader["Approved"];
                                     article.Featured = (bool)reader["Featured"];

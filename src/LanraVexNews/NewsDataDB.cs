@@ -74,7 +74,7 @@ namespace EvriRen.Modules.LanraVexNews
             {
                 // The error is logged against the portal of the current request, not against the
                 // PortalID argument.
-                DataAccess.LogException(ex, @"NewsDataDB.GetArticlesCategories", DNNTraceErrorSeverity.Error, PortalController.GetCurrentPortalSettings());
+                DataAccess.LogException(ex, @"NewsDataDB.GetArticlesCategories", DataAccess.NewsLogType.Error, PortalController.GetCurrentPortalSettings());
             }
         }
     }

@@ -1,9 +1,7 @@
 using System;
 using System.Data;
 using System.Linq;
-using DotNetNuke.Collections;
 using DotNetNuke.Common.Utilities;
-using DotNetNuke.Entities.Content;
 using DotNetNuke.Entities.Host;
 using DotNetNuke.Entities.Portals;
 using DotNetNuke.Entities.Users;

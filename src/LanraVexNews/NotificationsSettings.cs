@@ -13,7 +13,6 @@ using DotNetNuke.Entities.Portals;
 using DotNetNuke.Services.Localization;
 using DotNetNuke.Entities.Tabs;
 using EvriRen.Modules.LanraVexnews.Library;
-using EvriRen.Modules.LanraVexSimpleForum;
 
 
 namespace EvriRen.Modules.LanraVexNews

@@ -11,9 +11,7 @@ namespace EvriRen.Modules.LanraVexNews
     using System.Web.UI.WebControls;
     using System.ServiceModel;
     using System.Web.UI.HtmlControls;
-    using EvriRen.Modules.LanraVexNews.Entities;
     using System;
-    using DotNetNuke.UI.UserControls;
     using DotNetNuke.Entities.Portals;
     using DotNetNuke.Entities.Users;
     using System.Data;

@@ -11,7 +11,6 @@ using System.Data.SqlClient;
 using DotNetNuke.Common;
 using DotNetNuke.Common.Utilities;
 using DotNetNuke.Entities.Modules;
-using DotNetNuke.Entities.Modules.Actions;
 using DotNetNuke.Entities.Tabs;
 
 namespace EvriRen.Modules.LanraVexNews

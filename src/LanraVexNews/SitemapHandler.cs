@@ -1,5 +1,4 @@
 using DotNetNuke.Common.Utilities;
-using DotNetNuke.Entities.Content.Taxonomy;
 using DotNetNuke.Entities.Portals;
 using DotNetNuke.Entities.Users;
 using DotNetNuke.Services.Localization;
@@ -252,7 +251,7 @@ namespace EvriRen.Modules.LanraVexNews
             string catParameter = "&" + Constants.NewsCategorySettingName + "=" + category.Id + "&"
                                       + Constants.NewsCategoryNameParameter + "=" + StringHelpers.CompressEmptySpace(catTitle.Replace("?", "")).Replace(" ", "-");
 
-            return LanraVexNewsLinkManager.CreateArticleLink(PagesFriendlyURL, ps.PortalId, aItem.ArticleID.ToString(), aItem.RecurringID, aItem.Title, aItem.TitleLink, aItem.DetailType, aItem.DetailTypeData,
+            return GarleRioLinkManager.CreateArticleLink(PagesFriendlyURL, ps.PortalId, aItem.ArticleID.ToString(), aItem.RecurringID, aItem.Title, aItem.TitleLink, aItem.DetailType, aItem.DetailTypeData,
                                                             moduleId, tabId, link + articleLogActionUrl, catParameter);
         }
 
@@ -527,7 +526,7 @@ namespace EvriRen.Modules.LanraVexNews
                                                     catParameter = aItem.Categories.Last().GetURLParameters(charactersToReplace);
                                                 }
 
-                                                string Newlink = LanraVexNewsLinkManager.CreateArticleLink(useFriendlyUrls, ps.PortalId, aItem.ArticleID.ToString(), aItem.RecurringID, aItem.Title, aItem.TitleLink, aItem.DetailType, aItem.DetailTypeData,
+                                                string Newlink = GarleRioLinkManager.CreateArticleLink(useFriendlyUrls, ps.PortalId, aItem.ArticleID.ToString(), aItem.RecurringID, aItem.Title, aItem.TitleLink, aItem.DetailType, aItem.DetailTypeData,
                                                                 openInModIdParameter, openInTabIdParameter, articleLogActionUrl + useId, catParameter);
 
                                                 this.WriteSingleItemWithImage(writer, aItem.ArticleID, aItem.Title, Newlink, aItem.PublishDate,
@@ -595,7 +594,7 @@ namespace EvriRen.Modules.LanraVexNews
                                                     catParameter = aItem.Categories.Last().GetURLParameters(charactersToReplace);
                                                 }
 
-                                                string Newlink = LanraVexNewsLinkManager.CreateArticleLink(useFriendlyUrls, ps.PortalId, aItem.ArticleID.ToString(), aItem.RecurringID, aItem.Title, aItem.TitleLink, aItem.DetailType, aItem.DetailTypeData,
+                                                string Newlink = GarleRioLinkManager.CreateArticleLink(useFriendlyUrls, ps.PortalId, aItem.ArticleID.ToString(), aItem.RecurringID, aItem.Title, aItem.TitleLink, aItem.DetailType, aItem.DetailTypeData,
                                                                    openInModIdParameter, openInTabIdParameter, articleLogActionUrl + useId, catParameter);
                                                 this.WriteChildItem(writer, aItem.Title, Newlink, aItem.LastModified);
                                             }

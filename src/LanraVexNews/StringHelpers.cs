@@ -14,7 +14,7 @@ using System.Threading;
 
 namespace EvriRen.Modules.LanraVexNews
 {
-	public static class StringHelpers
+	public static partial class StringHelpers
 	{
 		#region replace wildcards
 		public static string ReplaceFirst(string text, string search, string replace)

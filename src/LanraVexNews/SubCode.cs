@@ -70,7 +70,11 @@ namespace EvriRen.Modules.LanraVexNews
     NewsAuthorsGroups = 301,
     NewsDate = 302,
     SearchField = 303,
-    SortField = 304
+    SortField = 304,
+    /// <summary>
+    /// A from-to filter on a number field (its filter rows are stored as 'ValRangeInteger').
+    /// </summary>
+    ValueRange = 305
   }
 
   /// <summary>
@@ -143,7 +147,37 @@ namespace EvriRen.Modules.LanraVexNews
   {
     ShowAllCategories = 0,
     Selection = 1,
-    AutoSubCategoriesSelection = 2
+    AutoSubCategoriesSelection = 2,
+    // The same codes under the names the list queries use (ListContent.CategoryFilterType has
+    // the same numbers); 1, the module's own categories, is the procedures' default.
+    ShowAll = ShowAllCategories,
+    ModuleCategories = Selection,
+    NoneCascade = Selection,
+    Cascade = AutoSubCategoriesSelection,
+    // Related articles: no category filter, the module's categories, the article's categories.
+    IgnoreCategory = ShowAllCategories,
+    FilterByModuleSettings = Selection,
+    FilterByArticlesCategories = AutoSubCategoriesSelection
+  }
+
+  /// <summary>
+  /// The category filter codes as plain numbers, for the int parameters that take them.
+  /// </summary>
+  public static class CategoryFilter
+  {
+    public const int DisplayAllCategories = (int)CategoryFilterType.ShowAllCategories;
+    public const int ThisCategoryOnly = (int)CategoryFilterType.Selection;
+    public const int SelectedCategoryOnly = (int)CategoryFilterType.AutoSubCategoriesSelection;
+  }
+
+  /// <summary>
+  /// Where the permissions of a query come from (settings values 0, 1 and 2).
+  /// </summary>
+  public static class ArticlePermissionsSource
+  {
+    public const byte None = 0;
+    public const byte Portal = 1;
+    public const byte Module = 2;
   }
 
   [DefaultValue(CropResizeMode.Left)]
@@ -234,6 +268,7 @@ namespace EvriRen.Modules.LanraVexNews
   public enum EventsFilterType
   {
     ShowAll = 0,
+    AllEvents = ShowAll,
     ShowOnlyPastEvents = 1,
     LimitToNumberOfDaysInPast = 2,
     CurrentAndUpcoming = 3
@@ -389,7 +424,9 @@ namespace EvriRen.Modules.LanraVexNews
     ContentBlocks = 2,
     LatestArticles = 3,
     CalendarTooltip = 4,
-    MyEvents = 5
+    MyEvents = 5,
+    /// <summary>The news view, which shows the article details.</summary>
+    ArticleDetails = View
   }
 
   [DefaultValue(NewsViewMode.List)]
@@ -487,7 +524,11 @@ namespace EvriRen.Modules.LanraVexNews
     Twitter = 1,
     GroupActivity = 2,
     UserActivity = 3,
-    LinkedIn = 4
+    LinkedIn = 4,
+    /// <summary>A link that is posted to no network.</summary>
+    None = -1,
+    /// <summary>A journal post; its group (or none, for the author's own feed) picks group or user activity.</summary>
+    Journal = GroupActivity
   }
 
   [DefaultValue(SystemOrderBy.PublishDate)]

@@ -11,7 +11,6 @@ using DotNetNuke.Services.Localization;
 using DotNetNuke.Entities.Users;
 using DotNetNuke.Entities.Modules;
 using DotNetNuke.Entities.Tabs;
-using DotNetNuke.Instrumentation;
 
 
 namespace EvriRen.Modules.LanraVexNews

@@ -18,6 +18,11 @@ namespace EvriRen.Modules.LanraVexNews
     /// </summary>
     public static class edsCacheManager
     {
+        /// <summary>
+        /// The module's cache key prefix, for keys that are not portal-scoped.
+        /// </summary>
+        public const string CachePrefix = "edsNews";
+
         public static void SetCache(string cacheKey, object cacheValue)
         {
             // Lifetime scales with the host performance setting. For example, a setting of 3 gives

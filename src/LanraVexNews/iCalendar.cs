@@ -351,9 +351,9 @@ namespace EvriRen.Modules.LanraVexNews
                                 {
                                     foreach (var e in upcomingEvents)
                                     {
-                                        DateTime start = DateTimeHelper.ConvertDateTimeToUTC(e.StartDate, portalSettings);
+                                        DateTime start = DateTimeHelper.ConvertDateTimeToUTC(e.StartDate, portalSettings, null);
 
-                                        DateTime end = DateTimeHelper.ConvertDateTimeToUTC(e.EndDate, portalSettings);
+                                        DateTime end = DateTimeHelper.ConvertDateTimeToUTC(e.EndDate, portalSettings, null);
 
                                         context.Response.Write("\r\n");
                                         context.Response.Write("BEGIN:VEVENT");

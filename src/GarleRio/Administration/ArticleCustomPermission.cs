@@ -1,4 +1,4 @@
-namespace EvriRen.Modules.GarleRio.Administration
+namespace EvriRen.Modules.LanraVexNews.Administration
 {
     /// <summary>
     /// Shared permission flags for one article; the subclasses tie them either to a role or to a

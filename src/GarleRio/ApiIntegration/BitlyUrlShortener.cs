@@ -3,7 +3,7 @@ using System.Net;
 using System.Web;
 using Newtonsoft.Json;
 
-namespace EvriRen.Modules.GarleRio.ApiIntegration
+namespace EvriRen.Modules.LanraVexNews.ApiIntegration
 {
     /// <summary>
     /// Shortens links through the Bitly v3 shorten endpoint.

@@ -4,7 +4,7 @@ using DotNetNuke.Entities.Modules;
 using DotNetNuke.Entities.Users;
 using DotNetNuke.Framework;
 
-namespace EvriRen.Modules.GarleRio.ApiIntegration
+namespace EvriRen.Modules.LanraVexNews.ApiIntegration
 {
 	public static class DNNSharpMyTokens
 	{

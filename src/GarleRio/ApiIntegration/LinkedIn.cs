@@ -12,7 +12,7 @@ using System.Xml.Linq;
 using System.Runtime.Serialization.Json;
 using System.Web.Script.Serialization;
 
-namespace EvriRen.Modules.GarleRio.ApiIntegration
+namespace EvriRen.Modules.LanraVexNews.ApiIntegration
 {
     public static class LinkedIn
     {

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace EvriRen.Modules.GarleRio.ApiIntegration
+namespace EvriRen.Modules.LanraVexNews.ApiIntegration
 {
     /// <summary>
     /// Holds a captcha check result: a success flag and its error codes.

@@ -3,7 +3,7 @@ using System.IO;
 using System.Collections.Generic;
 using System.Web.Hosting;
 
-namespace EvriRen.Modules.GarleRio.ApiIntegration
+namespace EvriRen.Modules.LanraVexNews.ApiIntegration
 {
     /// <summary>
     /// Static helper that posts a new article as a status update, optionally with its image
@@ -47,7 +47,7 @@ namespace EvriRen.Modules.GarleRio.ApiIntegration
 				// The image is read from the article's folder under the portal home, not from
 				// fullImageURL; the URL only decides whether to attach media.
 				if (!string.IsNullOrEmpty(fullImageURL)) {
-					FileStream fileStream = new FileStream (HostingEnvironment.MapPath (portalSettings.HomeDirectory + EvriRen.Modules.GarleRio.Defaults.Articles.ImagesFolder + article.ArticleID + '/' + article.ArticleImage), FileMode.Open, FileAccess.Read);
+					FileStream fileStream = new FileStream (HostingEnvironment.MapPath (portalSettings.HomeDirectory + EvriRen.Modules.LanraVexNews.Defaults.Articles.ImagesFolder + article.ArticleID + '/' + article.ArticleImage), FileMode.Open, FileAccess.Read);
 					Dictionary<string, Stream> dictionary = new Dictionary<string, Stream> ();
 					dictionary.Add(article.ArticleImage, fileStream);
 					twitterStatus = service.SendTweetWithMedia(new TweetSharp.SendTweetWithMediaOptions { 
@@ -66,7 +66,7 @@ namespace EvriRen.Modules.GarleRio.ApiIntegration
 
 					try {
 						// Event articles are recorded with 21, other articles with 15.
-						DataAccess.InsertSocialNetworkPostStatistic (article.ArticleID, article.UserID, (short)EvriRen.Modules.GarleRio.SocialNetwork.Twitter, twitterStatus.User.Id.ToString (), twitterStatus.User.ScreenName, (article.EventArticle ? 21 : 15), DateTime.UtcNow);
+						DataAccess.InsertSocialNetworkPostStatistic (article.ArticleID, article.UserID, (short)EvriRen.Modules.LanraVexNews.SocialNetworkType.Twitter, twitterStatus.User.Id.ToString (), twitterStatus.User.ScreenName, (article.EventArticle ? 21 : 15), DateTime.UtcNow);
 					} catch { 
 					}
 

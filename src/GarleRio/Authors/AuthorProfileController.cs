@@ -1,7 +1,7 @@
 using DotNetNuke.Services.Log.EventLog;
 using System.Collections.Generic;
 
-namespace EvriRen.Modules.GarleRio.Authors
+namespace EvriRen.Modules.LanraVexNews.Authors
 {
     /// <summary>
     /// Thin pass-through to AuthorsDB; each call maps one to one with no added checks.

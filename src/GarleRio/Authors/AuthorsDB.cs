@@ -4,7 +4,7 @@ using System.Web;
 using System.Data;
 using System.Data.SqlClient;
 
-namespace EvriRen.Modules.GarleRio.Authors
+namespace EvriRen.Modules.LanraVexNews.Authors
 {
     public static class AuthorsDB
     {

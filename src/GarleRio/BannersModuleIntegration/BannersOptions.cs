@@ -1,6 +1,6 @@
 using System;
 
-namespace EvriRen.Modules.GarleRio.BannersModuleIntegration
+namespace EvriRen.Modules.LanraVexNews.BannersModuleIntegration
 {
     /// <summary>
     /// Display options for banners. The constructor sets the defaults.

@@ -3,7 +3,7 @@ using DotNetNuke.Common.Utilities;
 using DotNetNuke.Entities.Host;
 using System.Web;
 
-namespace EvriRen.Modules.GarleRio.Cache
+namespace EvriRen.Modules.LanraVexNews.Cache
 {
     public static class CacheManager
     {

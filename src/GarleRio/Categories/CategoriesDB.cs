@@ -15,7 +15,7 @@ using DotNetNuke.Entities.Users;
 
 
 
-namespace EvriRen.Modules.GarleRio.Categories
+namespace EvriRen.Modules.LanraVexNews.Categories
 {
     public class CategoriesDB : ICategoriesRepository
     {

@@ -1,4 +1,4 @@
-namespace EvriRen.Modules.GarleRio.Categories
+namespace EvriRen.Modules.LanraVexNews.Categories
 {
     using System.Collections.Generic;
     using System.Data;
@@ -10,8 +10,6 @@ namespace EvriRen.Modules.GarleRio.Categories
     using DotNetNuke.Entities.Users;
     using DotNetNuke.Services.Localization;
 
-    using EvriRen.Modules.GarleRio.Permissions;
-    using EvriRen.Modules.GarleRio.Settings;
 
     /// <summary>
     /// Wraps the category data access: lookups by portal and locale, HTML filter lists, menu
@@ -426,7 +424,7 @@ namespace EvriRen.Modules.GarleRio.Categories
 
         }
 
-        public static List<Category> ItemsForCategoryNewsFilteringWidget(PortalSettings portalSettings, UserInfo userInfo, EvriRen.Modules.GarleRio.Widgets.FilterMenu.FilterMenuController.FilterMenuSettings filterMenuSettings, int tabIdToOpenResult, int moduleIdToOpenResult, bool countItems, int dnnUserId, int dnnGroupId, string localeCode)
+        public static List<Category> ItemsForCategoryNewsFilteringWidget(PortalSettings portalSettings, UserInfo userInfo, EvriRen.Modules.LanraVexNews.Widgets.FilterMenu.FilterMenuController.FilterMenuSettings filterMenuSettings, int tabIdToOpenResult, int moduleIdToOpenResult, bool countItems, int dnnUserId, int dnnGroupId, string localeCode)
         {
             StoredProcedure_Parameters procedureParams = new StoredProcedure_Parameters(portalSettings, userInfo);
             procedureParams.MenuModuleID = filterMenuSettings.ModuleID;

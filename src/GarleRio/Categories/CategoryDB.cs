@@ -1,15 +1,16 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using EvriRen.Modules.GarleRio.Administration.Services;
-using EvriRen.Modules.GarleRio;
+using EvriRen.Modules.LanraVexNews.Administration.Services;
+using EvriRen.Modules.LanraVexNews;
 using System.Data.SqlClient;
 using System.Data;
 using System.Collections.Specialized;
 using DotNetNuke.Entities.Portals;
 using DotNetNuke.Common.Utilities;
+using EvriRen.Modules.LanraVexnews.Administration.Services;
 
-namespace EvriRen.Modules.GarleRio.Categories
+namespace EvriRen.Modules.LanraVexNews.Categories
 {
     /// <summary>
     /// Static data access for news categories and their translations. Most methods open their own
@@ -969,12 +970,12 @@ namespace EvriRen.Modules.GarleRio.Categories
                         if (!p_mc.ShowAllAuthors)
                         { objCmd.Parameters.Add("@AuthorCheck", SqlDbType.Bit).Value = p_mc.ShowAllAuthors; }
 
-                        if (p_mc.CategoryFilterType != CategoryFilterType.ShowAll)
+                        if (p_mc.CategoryFilterType != CategoryFilterTypes.All)
                         {
                             objCmd.Parameters.Add("@CategoryFilterType", SqlDbType.TinyInt).Value = p_mc.CategoryFilterType;
                         }
 
-                        if (p_mc.PermissionSettingsSource != PermissionSettingsSource.Local)
+                        if (p_mc.PermissionSettingsSource != PermissionSetting.None)
                         { objCmd.Parameters.Add("@PermissionSettingsSource", SqlDbType.TinyInt).Value = p_mc.PermissionSettingsSource; }
 
                         if (p_mc.PermissionsModuleID != 0)
@@ -1069,12 +1070,12 @@ namespace EvriRen.Modules.GarleRio.Categories
                             objCmd.Parameters.Add("@LocaleCode", SqlDbType.NVarChar, 20).Value = p_mc.LocaleCode;
                         }
 
-                        if (p_mc.CategoryFilterType != CategoryFilterType.ShowAll)
+                        if (p_mc.CategoryFilterType != CategoryFilterTypes.All)
                         {
                             objCmd.Parameters.Add("@CategoryFilterType", SqlDbType.TinyInt).Value = p_mc.CategoryFilterType;
                         }
 
-                        if (p_mc.PermissionSettingsSource != PermissionSettingsSource.Local)
+                        if (p_mc.PermissionSettingsSource != PermissionSetting.None)
                         { objCmd.Parameters.Add("@PermissionSettingsSource", SqlDbType.TinyInt).Value = p_mc.PermissionSettingsSource; }
 
                         if (p_mc.PermissionsModuleID != 0)

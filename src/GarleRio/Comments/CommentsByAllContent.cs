@@ -1,7 +1,6 @@
-namespace EvriRen.Modules.GarleRio.Comments
+namespace EvriRen.Modules.LanraVexNews.Comments
 {
-    using EasyDNNNews;
-    using EvriRen.Modules.GarleRio.Widgets.RecentComments;
+    using EvriRen.Modules.LanraVexNews.Widgets.RecentComments;
     using System;
     using System.Collections.Generic;
 

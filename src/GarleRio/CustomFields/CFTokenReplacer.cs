@@ -6,13 +6,13 @@ using System.Text;
 using System.Web;
 using System.Xml.Linq;
 using DotNetNuke.Entities.Portals;
-using EvriRen.Modules.GarleRio.Common.View;
-using EvriRen.Modules.GarleRio.CommonHelper;
-using EvriRen.Modules.GarleRio.FrameworkHelpers;
-using EvriRen.Modules.GarleRio.Tokens;
+using EvriRen.Modules.LanraVexNews.Common.View;
+using EvriRen.Modules.LanraVexNews.CommonHelper;
+using EvriRen.Modules.LanraVexNews.FrameworkHelpers;
+using EvriRen.Modules.LanraVexNews.Tokens;
 using Exception = System.Exception;
 
-namespace EvriRen.Modules.GarleRio.CustomFields
+namespace EvriRen.Modules.LanraVexNews.CustomFields
 {
     /// <summary>
     /// The token replacer class for replacing Custom Fields on news details page
@@ -369,12 +369,12 @@ namespace EvriRen.Modules.GarleRio.CustomFields
                                     if (cfValues[i].Options != null && cfValues[i].Options.Root.Element("WithTimePicker") != null && !Convert.ToBoolean(cfValues[i].Options.Root.Element("WithTimePicker").Value))
                                     {
                                         ReplaceTokensWithValues(cfValues[i].Token, cfValues[i].LabelValue,
-                                            DateTimeHelper.ConvertDateTimeFromUTC(cfValues[i].DateTime.Value, _portalSettings).ToShortDateString(), cfValues[i].IconURL, ref template);
+                                            DateTimeHelper.ConvertDateTimeFromUTC(cfValues[i].DateTime.Value, _portalSettings, null).ToShortDateString(), cfValues[i].IconURL, ref template);
                                     }
                                     else
                                     {
                                         ReplaceTokensWithValues(cfValues[i].Token, cfValues[i].LabelValue,
-                                            DateTimeHelper.ConvertDateTimeFromUTC(cfValues[i].DateTime.Value, _portalSettings).ToString(), cfValues[i].IconURL, ref template);
+                                            DateTimeHelper.ConvertDateTimeFromUTC(cfValues[i].DateTime.Value, _portalSettings, null).ToString(), cfValues[i].IconURL, ref template);
                                     }
                                 }
                                 else
@@ -689,7 +689,7 @@ namespace EvriRen.Modules.GarleRio.CustomFields
                         }
                         break;
                     case CFControlType.DateTimePicker:
-                        if (expressionInfo.ExpressionCompareResult(DateTimeHelper.ConvertDateTimeFromUTC(field.DateTime.Value, _portalSettings)))
+                        if (expressionInfo.ExpressionCompareResult(DateTimeHelper.ConvertDateTimeFromUTC(field.DateTime.Value, _portalSettings, null)))
                         {
                             StringHelpers.RemoveOnlyAsPairTokens(expressionInfo.Token, expressionInfo.EndToken, ref template); // result true so only remove tokens [IF][/IF] but inner content will remain
                         }
@@ -857,11 +857,11 @@ namespace EvriRen.Modules.GarleRio.CustomFields
                             case CFControlType.DateTimePicker:
                                 if (cfValues[i].Options != null && cfValues[i].Options.Root.Element("WithTimePicker") != null && !Convert.ToBoolean(cfValues[i].Options.Root.Element("WithTimePicker").Value))
                                 {
-                                    elm = "<strong>" + DateTimeHelper.ConvertDateTimeFromUTC(cfValues[i].DateTime.Value, _portalSettings).ToShortDateString() + "</strong>";
+                                    elm = "<strong>" + DateTimeHelper.ConvertDateTimeFromUTC(cfValues[i].DateTime.Value, _portalSettings, null).ToShortDateString() + "</strong>";
                                 }
                                 else
                                 {
-                                    elm = "<strong>" + DateTimeHelper.ConvertDateTimeFromUTC(cfValues[i].DateTime.Value, _portalSettings) + "</strong>";
+                                    elm = "<strong>" + DateTimeHelper.ConvertDateTimeFromUTC(cfValues[i].DateTime.Value, _portalSettings, null) + "</strong>";
                                 }
                                 break;
                             case CFControlType.Hyperlink:
@@ -1792,7 +1792,7 @@ namespace EvriRen.Modules.GarleRio.CustomFields
                     break;
                 case CFControlType.DateTimePicker:
                     HandleTokenDate(ref tokenTemplate, fields[0].Token, fields[0].LabelValue,
-                        DateTimeHelper.ConvertDateTimeFromUTC(fields[0].DateTime.Value, _portalSettings), fields[0].IconURL, ref template,
+                        DateTimeHelper.ConvertDateTimeFromUTC(fields[0].DateTime.Value, _portalSettings, null), fields[0].IconURL, ref template,
                         fields[0].Options != null && fields[0].Options.Root.Element("WithTimePicker") != null && Convert.ToBoolean(fields[0].Options.Root.Element("WithTimePicker").Value));
                     break;
                 case CFControlType.Hyperlink:

@@ -1,7 +1,7 @@
 using System;
 
 
-namespace EvriRen.Modules.GarleRio.CustomFields
+namespace EvriRen.Modules.LanraVexNews.CustomFields
 {
 
 

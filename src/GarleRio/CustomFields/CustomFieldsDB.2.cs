@@ -4,7 +4,7 @@ using System.Data.SqlClient;
 using DotNetNuke.Entities.Portals;
 using EvriRen;
 
-namespace EvriRen.Modules.GarleRio.CustomFields
+namespace EvriRen.Modules.LanraVexNews.CustomFields
 {
     public static partial class CustomFieldsDB
     {

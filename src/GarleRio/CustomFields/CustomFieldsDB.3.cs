@@ -10,13 +10,11 @@ using DotNetNuke.Services.Search;
 using DotNetNuke.Entities.Users;
 using System.Data;
 using DotNetNuke.Common.Utilities;
-using DotNetNuke.Data;
 using System.Data.SqlClient;
 using System.Globalization;
 using System.Web;
-using DotNetNuke.Common.Internal;
 
-namespace EvriRen.Modules.GarleRio.CustomFields
+namespace EvriRen.Modules.LanraVexNews.CustomFields
 {
     /// <summary>
     /// Container class for all methods which access the database directly.

@@ -1,6 +1,5 @@
 using DotNetNuke.Common.Utilities;
 using DotNetNuke.Entities.Modules;
-using DotNetNuke.ExtensionPoints;
 using DotNetNuke.Security.Permissions;
 using DotNetNuke.Services.Localization;
 using System;
@@ -10,7 +9,7 @@ using System.Data.SqlTypes;
 using System.Linq;
 using System.Web.UI.WebControls;
 
-namespace EvriRen.Modules.GarleRio.CustomFields {
+namespace EvriRen.Modules.LanraVexNews.CustomFields {
 	public static partial class CustomFieldsDB {
 
 		/// <summary>

@@ -5,7 +5,7 @@ using System.Data.SqlClient;
 using DotNetNuke.Entities.Portals;
 using DotNetNuke.Services.Log.EventLog;
 
-namespace EvriRen.Modules.GarleRio.CustomFields
+namespace EvriRen.Modules.LanraVexNews.CustomFields
 {
     public static partial class CustomFieldsDB
     {
@@ -227,7 +227,7 @@ namespace EvriRen.Modules.GarleRio.CustomFields
                 // The log name given here is that of the other overload, so entries from both
                 // methods appear under one name.
                 DataAccess.LogException(exc, "GetMultiControlsElementsByParent",
-                    ExceptionLogController.ExceptionLogType.MODULE_LOAD_EXCEPTION,
+                    (int)ExceptionLogController.ExceptionLogType.MODULE_LOAD_EXCEPTION,
                     PortalController.GetCurrentPortalSettings());
             }
 
@@ -283,7 +283,7 @@ namespace EvriRen.Modules.GarleRio.CustomFields
             catch (Exception exc)
             {
                 DataAccess.LogException(exc, "GetMultiControlsElementsByParent",
-                    ExceptionLogController.ExceptionLogType.MODULE_LOAD_EXCEPTION,
+                    (int)ExceptionLogController.ExceptionLogType.MODULE_LOAD_EXCEPTION,
                     PortalController.GetCurrentPortalSettings());
             }
 
@@ -322,7 +322,7 @@ namespace EvriRen.Modules.GarleRio.CustomFields
             catch (Exception exc)  // Module failed to load
             {
                 DataAccess.LogException(exc, "GetMultiControlsElementsByCustomFieldByParent",
-                    ExceptionLogController.ExceptionLogType.MODULE_LOAD_EXCEPTION,
+                    (int)ExceptionLogController.ExceptionLogType.MODULE_LOAD_EXCEPTION,
                     PortalController.GetCurrentPortalSettings());
             }
 
@@ -396,7 +396,7 @@ namespace EvriRen.Modules.GarleRio.CustomFields
                 // Errors are logged and not rethrown, so a failed save looks like a successful one
                 // to the caller.
                 DataAccess.LogException(exc, "InsertUpdateFieldLabelLocalization",
-                    ExceptionLogController.ExceptionLogType.MODULE_LOAD_EXCEPTION,
+                    (int)ExceptionLogController.ExceptionLogType.MODULE_LOAD_EXCEPTION,
                     PortalController.GetCurrentPortalSettings());
             }
         }
@@ -433,7 +433,7 @@ namespace EvriRen.Modules.GarleRio.CustomFields
             catch (Exception exc)  // Module failed to load
             {
                 DataAccess.LogException(exc, "InsertUpdateValidationLocalization",
-                    ExceptionLogController.ExceptionLogType.MODULE_LOAD_EXCEPTION,
+                    (int)ExceptionLogController.ExceptionLogType.MODULE_LOAD_EXCEPTION,
                     PortalController.GetCurrentPortalSettings());
             }
         }

@@ -5,9 +5,9 @@ using System.Data.SqlClient;
 using DotNetNuke.Entities.Portals;
 using System.Xml.Linq;
 
-namespace EvriRen.Modules.GarleRio.CustomFields
+namespace EvriRen.Modules.LanraVexNews.CustomFields
 {
-    public static class CustomFieldsDB
+    public static partial class CustomFieldsDB
     {
 
         /// <summary>

@@ -3,11 +3,11 @@ using System.Linq;
 using System.Data;
 using System.Data.SqlClient;
 using System.Data.SqlTypes;
-using EvriRen.Modules.GarleRio.CustomFields;
+using EvriRen.Modules.LanraVexNews.CustomFields;
 using DotNetNuke.Entities.Portals;
 using System.Xml.Linq;
 
-namespace EvriRen.Modules.GarleRio.CustomFields
+namespace EvriRen.Modules.LanraVexNews.CustomFields
 {
     public static partial class CustomFieldsDB
     {

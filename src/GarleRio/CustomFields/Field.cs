@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Xml.Linq;
 
-namespace EvriRen.Modules.GarleRio.CustomFields
+namespace EvriRen.Modules.LanraVexNews.CustomFields
 {
     /// <summary>
     /// Holds one custom field's definition together with its value. Only one of the typed value
@@ -207,6 +207,7 @@ namespace EvriRen.Modules.GarleRio.CustomFields
         public XDocument Values { get; set; }
         public string Token { get; set; }
         public string LogicalOperator { get; set; }
+        public string DataType { get; set; }
 
         public CFFilter()
         {

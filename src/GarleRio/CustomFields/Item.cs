@@ -1,7 +1,7 @@
 using System;
 
 
-namespace EvriRen.Modules.GarleRio.CustomFields
+namespace EvriRen.Modules.LanraVexNews.CustomFields
 {
     /// <summary>
     /// Base ID and name pair for custom-field list items; marked Serializable so the subclasses can

@@ -7,10 +7,10 @@ using System.Web.UI.WebControls;
 using System.Data;
 using System.Xml.Linq;
 using DotNetNuke.Entities.Portals;
-using EvriRen.Modules.GarleRio.CommonHelper;
-using EvriRen.Modules.GarleRio;
+using EvriRen.Modules.LanraVexNews.CommonHelper;
+using EvriRen.Modules.LanraVexNews;
 
-namespace EvriRen.Modules.GarleRio.CustomFields
+namespace EvriRen.Modules.LanraVexNews.CustomFields
 {
     /// <summary>
     /// Runs all checks once, in the constructor; callers read IsValid and Info afterwards and the

@@ -1,5 +1,5 @@
 // ReSharper disable once CheckNamespace
-namespace EvriRen.Modules.GarleRio.DetailsContent
+namespace EvriRen.Modules.LanraVexNews.DetailsContent
 {
     /// <summary>
     /// Base class for displaying details.

@@ -1,6 +1,6 @@
-namespace EvriRen.Modules.GarleRio.Documents
+namespace EvriRen.Modules.LanraVexNews.Documents
 {
-    using EvriRen.Modules.GarleRio.FrameworkHelpers;
+    using EvriRen.Modules.LanraVexNews.FrameworkHelpers;
     using System;
     using System.Globalization;
     using System.IO;

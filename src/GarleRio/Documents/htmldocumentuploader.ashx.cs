@@ -8,14 +8,14 @@ using System.Net;
 using System.Web;
 using DotNetNuke.Entities.Portals;
 using DotNetNuke.Entities.Users;
-using EvriRen.Modules.GarleRio.ArticleRevisions;
-using EvriRen.Modules.GarleRio.Events;
-using EvriRen.Modules.GarleRio.Workflows;
+using EvriRen.Modules.LanraVexNews.ArticleRevisions;
+using EvriRen.Modules.LanraVexNews.Events;
+using EvriRen.Modules.LanraVexNews.Workflows;
 using Newtonsoft.Json;
 
 #endregion
 
-namespace EvriRen.Modules.GarleRio.Documents
+namespace EvriRen.Modules.LanraVexNews.Documents
 {
     public class htmldocumentuploader : IHttpHandler
     {

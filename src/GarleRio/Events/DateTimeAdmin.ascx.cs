@@ -1,12 +1,12 @@
 using System;
 using System.Collections.Generic;
  
-using EvriRen.Modules.GarleRio;
+using EvriRen.Modules.LanraVexNews;
 using System.Runtime.Serialization;
 using System.Runtime.Serialization.Json;
 using System.Xml.Linq;
 
-namespace EvriRen.Modules.GarleRio.Events
+namespace EvriRen.Modules.LanraVexNews.Events
 {
     /// <summary>
     /// Serialized with lower-camel member names, such as "articleId", for the data attributes of
@@ -262,6 +262,11 @@ namespace EvriRen.Modules.GarleRio.Events
 
         public bool EnableCancelRegistrations { get; set; }
 
+        // Localized names of a registration's status (0 to 2, and above that the waiting list).
+        public string NotRegisteredString { get { return Translate.Key("NotRegistered"); } }
+        public string RegisteredString { get { return Translate.Key("Registered"); } }
+        public string AssistantString { get { return Translate.Key("Assistant"); } }
+        public string WaitingListString { get { return Translate.Key("WaitingList"); } }
 
         public List<EventRegistredUserInfo> RegistratedUsers
         {

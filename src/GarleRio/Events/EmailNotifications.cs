@@ -10,7 +10,7 @@ using System.Xml.Linq;
 using System.Security.Cryptography;
 using System.IO;
 
-using EvriRen.Modules.GarleRio.Tokens;
+using EvriRen.Modules.LanraVexNews.Tokens;
 
 using DotNetNuke;
 using DotNetNuke.Common;
@@ -18,12 +18,11 @@ using DotNetNuke.Entities.Modules;
 using DotNetNuke.Entities.Users;
 using DotNetNuke.Entities.Profile;
 using System.Globalization;
-using DotNetNuke.Entities.Controllers;
 using DotNetNuke.Entities.Portals;
 using DotNetNuke.Entities.Host;
 using DotNetNuke.Services.Mail;
 
-namespace EvriRen.Modules.GarleRio.Events
+namespace EvriRen.Modules.LanraVexNews.Events
 {
     public sealed class EmailNotifications
     {
@@ -799,8 +798,8 @@ namespace EvriRen.Modules.GarleRio.Events
         private string ProcessEmailPartTokens(string part)
         {
             part = part.Replace("%%EventUserId%%", eventUserData.Id.ToString());
-            EvriRen.Modules.GarleRio.Tokens.TokenReplace.ReplacePortalLogoToken(ref part, _portalSettings);
-            EvriRen.Modules.GarleRio.Tokens.TokenReplace.ReplacePortalNameToken(ref part, _portalSettings);
+            EvriRen.Modules.LanraVexNews.Tokens.TokenReplace.ReplacePortalLogoToken(ref part, _portalSettings);
+            EvriRen.Modules.LanraVexNews.Tokens.TokenReplace.ReplacePortalNameToken(ref part, _portalSettings);
             part = part.Replace("%%PortalEmail%%", _portalSettings.Email);
             try
             {
@@ -818,7 +817,7 @@ namespace EvriRen.Modules.GarleRio.Events
 
             if (part.Contains("[PaymentFormStart]") && part.Contains("[PaymentFormEnd]"))
             {
-                if (UserAction == NotificationContentType.Verify)
+                if (UserAction == NotificationContentType.Registration)
                     StringHelpers.RemoveOnlyTokens("[PaymentFormStart]", "[PaymentFormEnd]", ref part);
                 else if (UserAction == NotificationContentType.CancelRegistration)
                     StringHelpers.RemovePartTokens("[PaymentFormStart]", "[PaymentFormEnd]", ref part);
@@ -826,14 +825,14 @@ namespace EvriRen.Modules.GarleRio.Events
 
             if (part.Contains("[PaymentFormStart2]") && part.Contains("[PaymentFormEnd2]"))
             {
-                if (UserAction == NotificationContentType.Verify)
+                if (UserAction == NotificationContentType.Registration)
                     StringHelpers.RemovePartTokens("[PaymentFormStart2]", "[PaymentFormEnd2]", ref part);
                 else if (UserAction == NotificationContentType.CancelRegistration)
                     StringHelpers.RemoveOnlyTokens("[PaymentFormStart2]", "[PaymentFormEnd2]", ref part);
             }
 
 
-            return Tokens.ArticleDetailsTokens.GenerateArticleHtml(_portalSettings, settingsEvents, settingsEvents, part, article, eventUserData.RecurringID, DetailModuleID, DetailTabID, eventUserData.Id, UserId);
+            return ArticleDetailsTokens.GenerateArticleHtml(_portalSettings, settingsEvents, settingsEvents, part, article, eventUserData.RecurringID, DetailModuleID, DetailTabID, eventUserData.Id, UserId);
         }
 
         private void ProcessPaymentStatusToken(ref string part, XDocument xmlBillData)

@@ -1,6 +1,6 @@
 using System;
 
-namespace EvriRen.Modules.GarleRio.Events
+namespace EvriRen.Modules.LanraVexNews.Events
 {
     /// <summary>
     /// Carries the same post fields as EventPostSettings plus the article, category and optional

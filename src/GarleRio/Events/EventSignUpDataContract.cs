@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-namespace EvriRen.Modules.GarleRio.Events
+namespace EvriRen.Modules.LanraVexNews.Events
 {
     /// <summary>
     /// RecurringID is null when the sign-up is for the article as a whole rather than one

@@ -5,7 +5,7 @@ using DotNetNuke.Services.Log.EventLog;
 using DotNetNuke.Common.Utilities;
 using System.Web;
 
-namespace EvriRen.Modules.GarleRio.Events
+namespace EvriRen.Modules.LanraVexNews.Events
 {
     public static partial class EventsDataDB
     {

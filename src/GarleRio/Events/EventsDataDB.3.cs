@@ -4,7 +4,7 @@ using System.Data;
 using System.Data.SqlClient;
 using DotNetNuke.Entities.Portals;
 
-namespace EvriRen.Modules.GarleRio.Events
+namespace EvriRen.Modules.LanraVexNews.Events
 {
     public static partial class EventsDataDB
     {

@@ -7,9 +7,8 @@ using System.Data.SqlClient;
 using DotNetNuke.Common.Utilities;
 using DotNetNuke.Entities.Portals;
 using System.Xml.Serialization;
-using DotNetNuke.Entities.Icons;
 
-namespace EvriRen.Modules.GarleRio.Events
+namespace EvriRen.Modules.LanraVexNews.Events
 {
     public static partial class EventsDataDB
     {

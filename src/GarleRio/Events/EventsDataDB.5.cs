@@ -5,19 +5,10 @@ using System.Xml;
 using System.Xml.Serialization;
 using System.Data.SqlClient;
 using System.Data.SqlTypes;
-using EasyDNNNews.Helper;
-using EasyDNNNews.ViewModels;
-using EasyDNNNews.ViewModels.Article;
-using EasyDNNNews.Sql2005;
-using EasyDNNNews.Manager;
-using EasyDNNNews.Metadata;
 using System.Web;
-using EasyDNNNews.ExtendedProperty;
 using DotNetNuke.Entities.Portals;
-using EasyDNNNews.ViewModels.Events;
-using EasyDNNNews.ViewModels.Profile;
 
-namespace EvriRen.Modules.GarleRio.Events
+namespace EvriRen.Modules.LanraVexNews.Events
 {
     /// <summary>
     /// Performs database operations related to EasyDNNnews Events

@@ -6,7 +6,7 @@ using System.Data.SqlClient;
 using System.Data;
 using System.Globalization;
 
-namespace EvriRen.Modules.GarleRio.Events
+namespace EvriRen.Modules.LanraVexNews.Events
 {
     public static partial class EventsDataDB
     {

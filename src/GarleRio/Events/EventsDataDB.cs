@@ -8,7 +8,7 @@ using DotNetNuke.Entities.Users;
 using DotNetNuke.Entities.Host;
 using DotNetNuke.Entities.Modules;
 
-namespace EvriRen.Modules.GarleRio.Events
+namespace EvriRen.Modules.LanraVexNews.Events
 {
     static public partial class EventsDataDB
     {

@@ -1,4 +1,4 @@
-namespace EvriRen.Modules.GarleRio.Events
+namespace EvriRen.Modules.LanraVexNews.Events
 {
     /// <summary>
     /// Exists tells whether a schedule is present; when false, Summary carries no meaning.

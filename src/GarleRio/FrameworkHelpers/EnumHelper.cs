@@ -3,10 +3,10 @@ using System.Collections.Generic;
 using System.Text;
 
 using DotNetNuke.Services.Localization;
-using EvriRen.Modules.GarleRio.Administration.Services;
+using EvriRen.Modules.LanraVexNews.Administration.Services;
 using System.Web.UI.WebControls;
 
-namespace EvriRen.Modules.GarleRio.FrameworkHelpers
+namespace EvriRen.Modules.LanraVexNews.FrameworkHelpers
 {
     /// <summary>
     /// Turns enumerations into lookup tables and display lists, and parses strings into enumeration

@@ -2,7 +2,7 @@ using System;
 using System.Globalization;
 using System.Collections.Generic;
 
-namespace EvriRen.Modules.GarleRio.FrameworkHelpers
+namespace EvriRen.Modules.LanraVexNews.FrameworkHelpers
 {
     public static class CurrencyHelper
     {

@@ -6,9 +6,9 @@ using DotNetNuke.Common.Utilities;
 using DotNetNuke.Services.Localization;
 using DotNetNuke.Entities.Users;
 using DotNetNuke.Entities.Portals;
-using EvriRen.Modules.GarleRio;
+using EvriRen.Modules.LanraVexNews;
 
-namespace EvriRen.Modules.GarleRio.FrameworkHelpers
+namespace EvriRen.Modules.LanraVexNews.FrameworkHelpers
 {
     public static class LocalizationHelper
     {

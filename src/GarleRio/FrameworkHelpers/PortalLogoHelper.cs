@@ -1,4 +1,4 @@
-namespace EvriRen.Modules.GarleRio.FrameworkHelpers
+namespace EvriRen.Modules.LanraVexNews.FrameworkHelpers
 {
     #region Using Statements
 

@@ -3,7 +3,7 @@ using System.Web;
 
 using DotNetNuke.Entities.Portals;
 
-namespace EvriRen.Modules.GarleRio.FrameworkHelpers
+namespace EvriRen.Modules.LanraVexNews.FrameworkHelpers
 {
     public static class UrlHelper
     {

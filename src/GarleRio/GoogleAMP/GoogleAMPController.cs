@@ -3,7 +3,7 @@ using System.IO;
 using System.Collections.Generic;
 using System.Web.Hosting;
 
-namespace EvriRen.Modules.GarleRio.GoogleAMP
+namespace EvriRen.Modules.LanraVexNews.GoogleAMP
 {
     public sealed class GoogleAMPController
     {

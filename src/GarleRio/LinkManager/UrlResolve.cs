@@ -10,7 +10,7 @@ using DotNetNuke.Entities.Users;
 using DotNetNuke.Security;
 using DotNetNuke.Security.Roles;
 
-namespace EvriRen.Modules.GarleRio.LinkManager
+namespace EvriRen.Modules.LanraVexNews.LinkManager
 {
 	public static class UrlResolve
 	{

@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 
 // ReSharper disable once CheckNamespace
-namespace EvriRen.Modules.GarleRio.ListContent
+namespace EvriRen.Modules.LanraVexNews.ListContent
 {
 	/// <summary>
 	/// Common parameters for getting list of content items (articles or events)

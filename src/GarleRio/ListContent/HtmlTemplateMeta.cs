@@ -1,6 +1,6 @@
 using System;
 
-namespace EvriRen.Modules.GarleRio.ListContent
+namespace EvriRen.Modules.LanraVexNews.ListContent
 {
     /// <summary>
     /// Serializable so it can be stored or cached together with the serializable settings.

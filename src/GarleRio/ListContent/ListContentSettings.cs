@@ -1,7 +1,7 @@
 using System;
 
 // ReSharper disable once CheckNamespace
-namespace EvriRen.Modules.GarleRio.ListContent
+namespace EvriRen.Modules.LanraVexNews.ListContent
 {
     /// <summary>
     /// The base class for content display settings

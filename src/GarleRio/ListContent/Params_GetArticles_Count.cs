@@ -3,7 +3,7 @@ using DotNetNuke.Services.Localization;
 using System.Linq;
 
 // ReSharper disable once CheckNamespace
-namespace EvriRen.Modules.GarleRio.ListContent
+namespace EvriRen.Modules.LanraVexNews.ListContent
 {
     /// <summary>
     /// Object for sending parameters defining conditions for getting count of articles

@@ -3,7 +3,7 @@ using System.Linq;
 using DotNetNuke.Entities.Portals;
 
 // ReSharper disable once CheckNamespace
-namespace EvriRen.Modules.GarleRio.ListContent
+namespace EvriRen.Modules.LanraVexNews.ListContent
 {
     /// <summary>
     /// Object for sending parameters defining conditions for getting list of events

@@ -1,4 +1,4 @@
-namespace EvriRen.Modules.GarleRio.ListContent 
+namespace EvriRen.Modules.LanraVexNews.ListContent 
 {
     /// <summary>
     /// Object for sending parameters defining conditions for getting count of events

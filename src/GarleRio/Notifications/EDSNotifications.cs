@@ -11,27 +11,25 @@ using System.Web.UI.WebControls;
 using DotNetNuke.Entities.Portals;
 using DotNetNuke.Entities.Users;
 using DotNetNuke.Services.Social.Notifications;
-using EvriRen.Modules.GarleRio;
+using EvriRen.Modules.LanraVexNews;
 using DotNetNuke.Entities.Tabs;
 using DotNetNuke.Common;
 using DotNetNuke.Entities.Modules;
 using DotNetNuke.Services.FileSystem;
 using DotNetNuke.Common.Utilities;
-using EvriRen.Modules.GarleRio.Events;
-using EvriRen.Modules.GarleRio.ApiIntegration;
-using Dnn.Modules.Vendors;
+using EvriRen.Modules.LanraVexNews.Events;
+using EvriRen.Modules.LanraVexNews.ApiIntegration;
 using System.Net.Mail;
 using Facebook235;
 using DotNetNuke.Services.Localization;
-using DotNetNuke.Services.Social.Messaging;
 using DotNetNuke.Security;
 using DotNetNuke.Security.Roles;
 using TweetSharp;
-using EvriRen.Modules.GarleRio.SettingsController;
-using EvriRen.Modules.GarleRio.PermissionsController;
-using EvriRen.Modules.GarleRio.Workflows;
+using static EvriRen.Modules.LanraVexNews.SettingsController;
+using static EvriRen.Modules.LanraVexNews.PermissionsController;
+using EvriRen.Modules.LanraVexNews.Workflows;
 
-namespace EvriRen.Modules.GarleRio.Notifications
+namespace EvriRen.Modules.LanraVexNews.Notifications
 {
     /// <summary>
     /// Static-only entry point for article and comment alerts. Every path reads
@@ -157,7 +155,7 @@ namespace EvriRen.Modules.GarleRio.Notifications
                             }
                             // Workflow type "non" and ContentStaging skip the approval
                             // confirmation to the author; only the other workflow types send it.
-                            if (workflow != null && workflow.WorkflowType != GarleRio.Workflows.Workflowtype.non && workflow.WorkflowType != Workflows.Workflowtype.ContentStaging)
+                            if (workflow != null && workflow.WorkflowType != Workflows.Workflowtype.DirectPublish && workflow.WorkflowType != Workflows.Workflowtype.ContentStaging)
                             {
                                 // The article is reloaded by ID inside this call, so it sees the
                                 // stored Approved state, not the in-memory one.
@@ -188,7 +186,7 @@ namespace EvriRen.Modules.GarleRio.Notifications
                             }
                             // This repeats the edit branch, so a first publish in edit mode also
                             // sends the approval confirmation to the author.
-                            if (workflow != null && workflow.WorkflowType != GarleRio.Workflows.Workflowtype.non && workflow.WorkflowType != Workflows.Workflowtype.ContentStaging)
+                            if (workflow != null && workflow.WorkflowType != Workflows.Workflowtype.DirectPublish && workflow.WorkflowType != Workflows.Workflowtype.ContentStaging)
                             {
                                 SendNotificationAfterArticleApproveToggle(page, portalSettings, userInfo, newsPortalSettings, newsModuleSettings, permissions, portalSettings.PortalId, whereToOpenTabId, whereToOpenModuleId, article.ArticleID, sharedResxFile, socialParams, useFriendlyUrls);
                             }

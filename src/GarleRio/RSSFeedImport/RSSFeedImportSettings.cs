@@ -1,4 +1,4 @@
-namespace EvriRen.Modules.GarleRio.RSSFeedImport
+namespace EvriRen.Modules.LanraVexNews.RSSFeedImport
 {
     using System.Collections.Generic;
 

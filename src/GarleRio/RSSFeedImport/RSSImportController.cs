@@ -10,15 +10,13 @@ using System.IO;
 using System.Xml.Serialization;
 using System.Security;
 using System.Xml.Schema;
-using Argotic.Common;
 using Argotic.Syndication;
 using Argotic.Syndication.Specialized;
-using Argotic.Configuration;
 using System.Net.Cache;
 using System.Security.Cryptography;
 #endregion
 
-namespace EvriRen.Modules.GarleRio.RSSFeedImport
+namespace EvriRen.Modules.LanraVexNews.RSSFeedImport
 {
     public sealed class RSSImportController
     {

@@ -1,4 +1,4 @@
-namespace EvriRen.Modules.GarleRio.Repositories
+namespace EvriRen.Modules.LanraVexNews.Repositories
 {
     /// <summary>
     /// Stub source for detail data.

@@ -5,9 +5,9 @@ using System.Data.SqlClient;
 
 using DotNetNuke.Entities.Portals;
 
-using EvriRen.Modules.GarleRio.ListContent;
+using EvriRen.Modules.LanraVexNews.ListContent;
 
-namespace EvriRen.Modules.GarleRio.Repositories
+namespace EvriRen.Modules.LanraVexNews.Repositories
 {
     public class ListContentDB : IListContentRepository
     {
@@ -80,7 +80,7 @@ namespace EvriRen.Modules.GarleRio.Repositories
                         // WithCurrent is never sent and depends on the procedure default. Any
                         // other enum member goes across as its byte value, so its numeric value
                         // must fit TinyInt (0–255) and match what the procedure expects.
-                        if (sqlParams.CategoryFilterType != DataType.CategoryFilterType.WithCurrent) { Cmd.Parameters.Add("CategoryFilterType", System.Data.SqlDbType.TinyInt).Value = (byte)sqlParams.CategoryFilterType; }
+                        if (sqlParams.CategoryFilterType != ListContent.CategoryFilterType.WithCurrent) { Cmd.Parameters.Add("CategoryFilterType", System.Data.SqlDbType.TinyInt).Value = (byte)sqlParams.CategoryFilterType; }
                         if (sqlParams.HideUnlocalizedItems) { Cmd.Parameters.Add("HideUnlocalizedItems", System.Data.SqlDbType.Bit).Value = sqlParams.HideUnlocalizedItems; }
                         if (sqlParams.FilterByEventsLimitByDays != null) { Cmd.Parameters.Add("FilterByEventsLimitByDays", System.Data.SqlDbType.Int).Value = sqlParams.FilterByEventsLimitByDays.Value; }
                         // SmallInt limits the value to -32768..32767. A larger value fails when
@@ -239,7 +239,7 @@ namespace EvriRen.Modules.GarleRio.Repositories
                         if (sqlParams.FilterByDnnGroupId != null) { Cmd.Parameters.Add("FilterByDnnGroupId", System.Data.SqlDbType.Int).Value = sqlParams.FilterByDnnGroupId.Value; }
                         if (!string.IsNullOrEmpty(sqlParams.LocaleCode)) { Cmd.Parameters.Add("LocaleCode", System.Data.SqlDbType.NVarChar, 20).Value = sqlParams.LocaleCode; }
                         if (sqlParams.IsSocialInstance) { Cmd.Parameters.Add("IsSocialInstance", System.Data.SqlDbType.Bit).Value = sqlParams.IsSocialInstance; }
-                        if (sqlParams.CategoryFilterType != DataType.CategoryFilterType.WithCurrent) { Cmd.Parameters.Add("CategoryFilterType", System.Data.SqlDbType.TinyInt).Value = (byte)sqlParams.CategoryFilterType; }
+                        if (sqlParams.CategoryFilterType != ListContent.CategoryFilterType.WithCurrent) { Cmd.Parameters.Add("CategoryFilterType", System.Data.SqlDbType.TinyInt).Value = (byte)sqlParams.CategoryFilterType; }
                         if (sqlParams.HideUnlocalizedItems) { Cmd.Parameters.Add("HideUnlocalizedItems", System.Data.SqlDbType.Bit).Value = sqlParams.HideUnlocalizedItems; }
                         if (sqlParams.FilterByEventsLimitByDays != null) { Cmd.Parameters.Add("FilterByEventsLimitByDays", System.Data.SqlDbType.Int).Value = sqlParams.FilterByEventsLimitByDays.Value; }
                         if (sqlParams.RestrictionByDateRange != null) { Cmd.Parameters.Add("RestrictionByDateRange", System.Data.SqlDbType.SmallInt).Value = sqlParams.RestrictionByDateRange.Value; }
@@ -312,7 +312,7 @@ namespace EvriRen.Modules.GarleRio.Repositories
                         if (!string.IsNullOrEmpty(sqlParams.LocaleCode)) { Cmd.Parameters.Add("LocaleCode", System.Data.SqlDbType.NVarChar, 20).Value = sqlParams.LocaleCode; }
                         if (sqlParams.IsSocialInstance) { Cmd.Parameters.Add("IsSocialInstance", System.Data.SqlDbType.Bit).Value = sqlParams.IsSocialInstance; }
                         if (!string.IsNullOrEmpty(sqlParams.FirstOrderBy)) { Cmd.Parameters.Add("FirstOrderBy", System.Data.SqlDbType.NVarChar, 20).Value = sqlParams.FirstOrderBy; }
-                        if (sqlParams.CategoryFilterType != DataType.CategoryFilterType.WithCurrent) { Cmd.Parameters.Add("CategoryFilterType", System.Data.SqlDbType.TinyInt).Value = (byte)sqlParams.CategoryFilterType; }
+                        if (sqlParams.CategoryFilterType != ListContent.CategoryFilterType.WithCurrent) { Cmd.Parameters.Add("CategoryFilterType", System.Data.SqlDbType.TinyInt).Value = (byte)sqlParams.CategoryFilterType; }
                         if (sqlParams.HideUnlocalizedItems) { Cmd.Parameters.Add("HideUnlocalizedItems", System.Data.SqlDbType.Bit).Value = sqlParams.HideUnlocalizedItems; }
                         // RestrictionByDateRange is sent as SmallInt here too, so values outside
                         // -32768..32767 fail when the command runs.
@@ -444,7 +444,7 @@ namespace EvriRen.Modules.GarleRio.Repositories
                         if (sqlParams.FilterByDnnGroupId != null) { Cmd.Parameters.Add("FilterByDnnGroupId", System.Data.SqlDbType.Int).Value = sqlParams.FilterByDnnGroupId.Value; }
                         if (!string.IsNullOrEmpty(sqlParams.LocaleCode)) { Cmd.Parameters.Add("LocaleCode", System.Data.SqlDbType.NVarChar, 20).Value = sqlParams.LocaleCode; }
                         if (sqlParams.IsSocialInstance) { Cmd.Parameters.Add("IsSocialInstance", System.Data.SqlDbType.Bit).Value = sqlParams.IsSocialInstance; }
-                        if (sqlParams.CategoryFilterType != DataType.CategoryFilterType.WithCurrent) { Cmd.Parameters.Add("CategoryFilterType", System.Data.SqlDbType.TinyInt).Value = (byte)sqlParams.CategoryFilterType; }
+                        if (sqlParams.CategoryFilterType != ListContent.CategoryFilterType.WithCurrent) { Cmd.Parameters.Add("CategoryFilterType", System.Data.SqlDbType.TinyInt).Value = (byte)sqlParams.CategoryFilterType; }
                         if (sqlParams.HideUnlocalizedItems) { Cmd.Parameters.Add("HideUnlocalizedItems", System.Data.SqlDbType.Bit).Value = sqlParams.HideUnlocalizedItems; }
                         if (sqlParams.RestrictionByDateRange != null) { Cmd.Parameters.Add("RestrictionByDateRange", System.Data.SqlDbType.SmallInt).Value = sqlParams.RestrictionByDateRange.Value; }
 
@@ -514,7 +514,7 @@ namespace EvriRen.Modules.GarleRio.Repositories
                         if (!string.IsNullOrEmpty(sqlParams.LocaleCode)) { Cmd.Parameters.Add("LocaleCode", System.Data.SqlDbType.NVarChar, 20).Value = sqlParams.LocaleCode; }
                         if (sqlParams.IsSocialInstance) { Cmd.Parameters.Add("IsSocialInstance", System.Data.SqlDbType.Bit).Value = sqlParams.IsSocialInstance; }
                         if (!string.IsNullOrEmpty(sqlParams.FirstOrderBy)) { Cmd.Parameters.Add("FirstOrderBy", System.Data.SqlDbType.NVarChar, 20).Value = sqlParams.FirstOrderBy; }
-                        if (sqlParams.CategoryFilterType != DataType.CategoryFilterType.WithCurrent) { Cmd.Parameters.Add("CategoryFilterType", System.Data.SqlDbType.TinyInt).Value = (byte)sqlParams.CategoryFilterType; }
+                        if (sqlParams.CategoryFilterType != ListContent.CategoryFilterType.WithCurrent) { Cmd.Parameters.Add("CategoryFilterType", System.Data.SqlDbType.TinyInt).Value = (byte)sqlParams.CategoryFilterType; }
                         if (sqlParams.HideUnlocalizedItems) { Cmd.Parameters.Add("HideUnlocalizedItems", System.Data.SqlDbType.Bit).Value = sqlParams.HideUnlocalizedItems; }
                         // Sent only when a day limit is set. Without it, the procedure's default
                         // decides how far ahead events are included.
@@ -651,7 +651,7 @@ namespace EvriRen.Modules.GarleRio.Repositories
                         if (sqlParams.FilterByDnnGroupId != null) { Cmd.Parameters.Add("FilterByDnnGroupId", System.Data.SqlDbType.Int).Value = sqlParams.FilterByDnnGroupId.Value; }
                         if (!string.IsNullOrEmpty(sqlParams.LocaleCode)) { Cmd.Parameters.Add("LocaleCode", System.Data.SqlDbType.NVarChar, 20).Value = sqlParams.LocaleCode; }
                         if (sqlParams.IsSocialInstance) { Cmd.Parameters.Add("IsSocialInstance", System.Data.SqlDbType.Bit).Value = sqlParams.IsSocialInstance; }
-                        if (sqlParams.CategoryFilterType != DataType.CategoryFilterType.WithCurrent) { Cmd.Parameters.Add("CategoryFilterType", System.Data.SqlDbType.TinyInt).Value = (byte)sqlParams.CategoryFilterType; }
+                        if (sqlParams.CategoryFilterType != ListContent.CategoryFilterType.WithCurrent) { Cmd.Parameters.Add("CategoryFilterType", System.Data.SqlDbType.TinyInt).Value = (byte)sqlParams.CategoryFilterType; }
                         if (sqlParams.HideUnlocalizedItems) { Cmd.Parameters.Add("HideUnlocalizedItems", System.Data.SqlDbType.Bit).Value = sqlParams.HideUnlocalizedItems; }
                         if (sqlParams.FilterByEventsLimitByDays != null) { Cmd.Parameters.Add("FilterByEventsLimitByDays", System.Data.SqlDbType.Int).Value = sqlParams.FilterByEventsLimitByDays.Value; }
                         if (sqlParams.RestrictionByDateRange != null) { Cmd.Parameters.Add("RestrictionByDateRange", System.Data.SqlDbType.SmallInt).Value = sqlParams.RestrictionByDateRange.Value; }

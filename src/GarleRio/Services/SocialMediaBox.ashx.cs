@@ -3,8 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Web;
 using System.Web.SessionState;
-using EvriRen.Modules.GarleRio;
-using EvriRen.Modules.GarleRio.FrameworkHelpers;
+using EvriRen.Modules.LanraVexNews;
+using EvriRen.Modules.LanraVexNews.FrameworkHelpers;
 using System.Data;
 using System.IO;
 using System.Web.Security;
@@ -19,7 +19,7 @@ using System.Xml;
 using System.Threading;
 using Newtonsoft.Json;
 
-namespace EvriRen.Modules.GarleRio.Services
+namespace EvriRen.Modules.LanraVexNews.Services
 {
     /// <summary>
     /// Summary description for SocialMediaBox

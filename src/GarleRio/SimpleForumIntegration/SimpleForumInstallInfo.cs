@@ -1,6 +1,6 @@
 using System.Web;
 
-namespace EvriRen.Modules.GarleRio.SimpleForumIntegration
+namespace EvriRen.Modules.LanraVexNews.SimpleForumIntegration
 {
     public class SimpleForumInstallInfo
     {

@@ -1,10 +1,10 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Data.SqlClient;
-using EvriRen.Modules.GarleRio;
-using EvriRen.Modules.GarleRio.Common.Settings;
+using EvriRen.Modules.LanraVexNews;
+using EvriRen.Modules.LanraVexNews.Common.Settings;
 
-namespace EvriRen.Modules.GarleRio.SimpleForumIntegration
+namespace EvriRen.Modules.LanraVexNews.SimpleForumIntegration
 {
     /// <summary>
     /// Data access for links between news categories and forum categories, kept per module or per

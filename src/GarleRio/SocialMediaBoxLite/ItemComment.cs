@@ -1,6 +1,6 @@
 using System.Web;
 
-namespace EvriRen.Modules.GarleRio.SocialMediaBoxLite
+namespace EvriRen.Modules.LanraVexNews.SocialMediaBoxLite
 {
     public class ItemComment
     {

@@ -1,4 +1,4 @@
-namespace EvriRen.Modules.GarleRio.SocialMediaBoxLite
+namespace EvriRen.Modules.LanraVexNews.SocialMediaBoxLite
 {
     /// <summary>
     /// Holds the like state of one item for the current user.

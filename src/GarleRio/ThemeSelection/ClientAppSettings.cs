@@ -3,7 +3,7 @@ using DotNetNuke.Common;
 using DotNetNuke.Entities.Portals;
 using DotNetNuke.Entities.Users;
 
-namespace EvriRen.Modules.GarleRio.ThemeSelection
+namespace EvriRen.Modules.LanraVexNews.ThemeSelection
 {
     /// <summary>
     /// Carries the theme selection screen's state to the browser; the DataMember names form the

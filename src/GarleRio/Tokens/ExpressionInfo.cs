@@ -4,7 +4,7 @@ using System.Globalization;
 using System.Linq;
 using System.Web;
 
-namespace EvriRen.Modules.GarleRio.Tokens
+namespace EvriRen.Modules.LanraVexNews.Tokens
 {
     /// <summary>
     /// used in templates to expree sections or ececute raw html only if a condition is true

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Web.UI;
 
-namespace EvriRen.Modules.GarleRio.Tokens
+namespace EvriRen.Modules.LanraVexNews.Tokens
 {
     /// <summary>
     /// Collects the condition tokens of a template and strips the condition markers from it.

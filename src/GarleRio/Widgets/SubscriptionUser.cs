@@ -1,9 +1,9 @@
 using System;
 using System.Web;
 using System.Data.SqlClient;
-using EvriRen.Modules.GarleRio.Utilities;
+using EvriRen.Modules.LanraVexNews.Utilities;
 
-namespace EvriRen.Modules.GarleRio.Widgets
+namespace EvriRen.Modules.LanraVexNews.Widgets
 {
     /// <summary>
     /// Newsletter subscriber record; DNNUserID is null when the subscriber is not tied to a site

@@ -1,4 +1,4 @@
-namespace EvriRen.Modules.GarleRio.Widgets
+namespace EvriRen.Modules.LanraVexNews.Widgets
 {
     /// <summary>
     /// Settings for the subscription widget, kept as plain public read/write properties so the

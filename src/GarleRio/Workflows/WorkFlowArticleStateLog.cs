@@ -1,4 +1,4 @@
-namespace EvriRen.Modules.GarleRio.Workflows
+namespace EvriRen.Modules.LanraVexNews.Workflows
 {
     [System.Serializable]
     public class WorkflowArticleStateLog

@@ -1,6 +1,6 @@
 using System;
 
-namespace EvriRen.Modules.GarleRio.Workflows
+namespace EvriRen.Modules.LanraVexNews.Workflows
 {
     [Serializable]
     public class WorkflowArticleState

@@ -5,9 +5,9 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using DotNetNuke.Entities.Portals;
 using DotNetNuke.Entities.Users;
-using EvriRen.Modules.GarleRio.CommonHelper;
+using EvriRen.Modules.LanraVexNews.CommonHelper;
 
-namespace EvriRen.Modules.GarleRio.Workflows
+namespace EvriRen.Modules.LanraVexNews.Workflows
 {
     /// <summary>
     /// Public Static Class
@@ -41,7 +41,7 @@ namespace EvriRen.Modules.GarleRio.Workflows
         /// <summary>
         /// Insert a new workflow.
         /// </summary>
-        public static int InsertWorkflow(EvriRen.Modules.GarleRio.Workflows.Workflow workflow)
+        public static int InsertWorkflow(EvriRen.Modules.LanraVexNews.Workflows.Workflow workflow)
         {
             return WorkflowsDB.InsertWorkflow(workflow);
         }
@@ -82,7 +82,7 @@ namespace EvriRen.Modules.GarleRio.Workflows
         /// <summary>
         /// Insert a new workflow State.
         /// </summary>
-        public static int InsertWorkflowState(EvriRen.Modules.GarleRio.Workflows.WorkflowState workflow)
+        public static int InsertWorkflowState(EvriRen.Modules.LanraVexNews.Workflows.WorkflowState workflow)
         {
             return WorkflowsDB.InsertWorkflowState(workflow);
         }

@@ -58,9 +58,9 @@ namespace EvriRen.Modules.LanraVexNews.ArticleRevisions
                             // insert fails. Calling it twice with the same instance converts the
                             // dates twice. When portalSettings is null the dates are stored
                             // exactly as given.
-                            article.PublishDate = DateTimeHelper.ConvertDateTimeToUTC(article.PublishDate, portalSettings);
-                            article.LastModified = DateTimeHelper.ConvertDateTimeToUTC(article.LastModified, portalSettings);
-                            article.ExpireDate = DateTimeHelper.ConvertDateTimeToUTC(article.ExpireDate, portalSettings);
+                            article.PublishDate = DateTimeHelper.ConvertDateTimeToUTC(article.PublishDate, portalSettings, null);
+                            article.LastModified = DateTimeHelper.ConvertDateTimeToUTC(article.LastModified, portalSettings, null);
+                            article.ExpireDate = DateTimeHelper.ConvertDateTimeToUTC(article.ExpireDate, portalSettings, null);
                         }
                         spExecuteCommand.Parameters.Add("@ArticleID", SqlDbType.Int).Value = article.ArticleID;
                         spExecuteCommand.Parameters.Add("@RevisionHistoryEntryID", SqlDbType.Int).Value = article.RevisionHistoryEntryID;

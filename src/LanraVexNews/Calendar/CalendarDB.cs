@@ -288,7 +288,7 @@ namespace EvriRen.Modules.LanraVexNews.Calendar
                         // -1 declares the parameter as nvarchar(max), so the serialized text is
                         // not truncated.
                         if (calSettings.ShowCalendarArchive && calSettings.CalendarType == 3)
-                            cmd.Parameters.Add("FullCalendarSettings", System.Data.SqlDbType.NVarChar, -1).Value = Modules.LanraVexnews.JsonHelper.Serialize(calSettings.FullCalendarSettings);
+                            cmd.Parameters.Add("FullCalendarSettings", System.Data.SqlDbType.NVarChar, -1).Value = Modules.LanraVexNews.JsonHelper.Serialize(calSettings.FullCalendarSettings);
                         else
                             cmd.Parameters.Add("FullCalendarSettings", System.Data.SqlDbType.NVarChar, -1).Value = System.DBNull.Value;
                         // An empty or null file name is stored as NULL rather than as an empty

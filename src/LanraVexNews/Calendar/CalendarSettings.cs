@@ -32,6 +32,15 @@ namespace EvriRen.Modules.LanraVexNews.Calendar
         public int PastEventsLimitDays { get; set; }
         public string PastEventsLimit { get; set; }
         /// <summary>
+        /// The PastEventsLimit values the calendar branches on (the third, "ShowAll", shows every
+        /// past event).
+        /// </summary>
+        public static class PastEventsLimitTypeName
+        {
+            public const string NearestUpcomingEvent = "ShowOnlyPastEvents";
+            public const string DaysFromToday = "LimitToNumberOfDaysInPast";
+        }
+        /// <summary>
         /// Maps the PastEventsLimit string onto the enum; the comparison is exact and
         /// case-sensitive, so any other text, including null or empty, becomes ShowAll.
         /// </summary>
@@ -112,7 +121,7 @@ namespace EvriRen.Modules.LanraVexNews.Calendar
                     {
                         // If deserialization yields null, the field stays null and the next read
                         // parses again.
-                        _fullCalendarSettings = EvriRen.Modules.LanraVexnews.JsonHelper.Deserialize<FullCalendarSettings>(FullCalendarSettingsJson);
+                        _fullCalendarSettings = EvriRen.Modules.LanraVexNews.JsonHelper.Deserialize<FullCalendarSettings>(FullCalendarSettingsJson);
                     }
                 }
 

@@ -1,8 +1,8 @@
-using DotNetNuke.Collections;
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using DotNetNuke.Entities.Portals;
+using EvriRen.Modules.LanraVexNews.Categories.View;
 
 namespace EvriRen.Modules.LanraVexNews.Categories
 {

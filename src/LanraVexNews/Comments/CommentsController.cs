@@ -66,7 +66,7 @@ namespace EvriRen.Modules.LanraVexNews.Comments
         /// </summary>
         private int _commentsPageSize = 5;
 
-        public CommentsController(HttpContext httpContext, DotNetNuke.Entities.Portals.PortalSettings portalSettings, SettingsController.NewsModuleSettings combinedNewsSettings, SettingsController.NewsPortalSettings newsPortalSettings, PermissionsController.Permissions permissions, Article article, int? offsetMinutes, int moduleId, int userId, string resourceFile, string templatePath)
+        public CommentsController(HttpContext httpContext, DotNetNuke.Entities.Portals.PortalSettings portalSettings, SettingsController.NewsModuleSettings combinedNewsSettings, SettingsController.NewsPortalSettings newsPortalSettings, PermissionsController.Permissions permissions, Article article, int moduleId, int userId, string resx, string templatePath, int? offsetMinutes = null)
         {
             _portalSettings = portalSettings;
             _combinedNewsSettings = combinedNewsSettings;
@@ -74,7 +74,7 @@ namespace EvriRen.Modules.LanraVexNews.Comments
             _offsetMinutes = offsetMinutes;
             _moduleId = moduleId;
             _userId = userId;
-            _resourceFile = resourceFile;
+            _resourceFile = resx;
             _templatePath = templatePath;
             _permissions = permissions;
             _article = article;
@@ -935,12 +935,12 @@ namespace EvriRen.Modules.LanraVexNews.Comments
                                 // out.
                                 if (_httpContext.Session["CommentVote" + comment.CommentID.ToString()].ToString() == "250")
                                 {
-                                    CommonHelper.StringHelpers.RemoveOnlyTokens("[HTML_VOTE_YES]", "[/HTML_VOTE_YES]", ref inputHtml);
+                                    StringHelpers.RemoveOnlyTokens("[HTML_VOTE_YES]", "[/HTML_VOTE_YES]", ref inputHtml);
                                     break;
                                 }
                             }
 
-                            CommonHelper.StringHelpers.RemovePartTokens("[HTML_VOTE_YES]", "[/HTML_VOTE_YES]", ref inputHtml);
+                            StringHelpers.RemovePartTokens("[HTML_VOTE_YES]", "[/HTML_VOTE_YES]", ref inputHtml);
                         }
                         break;
 
@@ -951,11 +951,11 @@ namespace EvriRen.Modules.LanraVexNews.Comments
                             {
                                 if (_httpContext.Session["CommentVote" + comment.CommentID.ToString()].ToString() == "37062")
                                 {
-                                    CommonHelper.StringHelpers.RemoveOnlyTokens("[HTML_VOTE_NO]", "[/HTML_VOTE_NO]", ref inputHtml);
+                                    StringHelpers.RemoveOnlyTokens("[HTML_VOTE_NO]", "[/HTML_VOTE_NO]", ref inputHtml);
                                     break;
                                 }
                             }
-                            CommonHelper.StringHelpers.RemovePartTokens("[HTML_VOTE_NO]", "[/HTML_VOTE_NO]", ref inputHtml);
+                            StringHelpers.RemovePartTokens("[HTML_VOTE_NO]", "[/HTML_VOTE_NO]", ref inputHtml);
                         }
                         break;
                     case ("HTML_APPROVED"):

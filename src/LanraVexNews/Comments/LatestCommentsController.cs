@@ -65,7 +65,7 @@ public class RecentComment : Comment
 	public string GetLink(bool useFriendlyUrls, string socialParams, string userIDParameter, string categoryURLParameter)
 	{
 
-		return LanraVexNewsLinkManager.CreateArticleLink(
+		return GarleRioLinkManager.CreateArticleLink(
 			useFriendlyUrls,
 			this.ArticleLink.PortalId,
 			this.ArticleLink.ArticleId.ToString(),

@@ -9,7 +9,6 @@ using DotNetNuke.Entities.Modules;
 using DotNetNuke.Entities.Portals;
 using DotNetNuke.Entities.Users;
 using DotNetNuke.Common;
-using DotNetNuke.Entities.Users.Profile;
 using DotNetNuke.Services.Localization;
 using DotNetNuke.Entities;
 using EvriRen.Modules.LanraVexNews;

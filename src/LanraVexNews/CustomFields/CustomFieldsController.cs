@@ -88,6 +88,23 @@ namespace EvriRen.Modules.LanraVexNews.CustomFields
                 // The search operator starts at 1 rather than at the byte default of 0.
                 SearchLogicalOperator = 1;
             }
+
+            /// <summary>
+            /// The field types a feed value can be stored under, numbered as CFControlType. No
+            /// control type holds an embedded video yet; it takes the next free number.
+            /// </summary>
+            public enum LanraVexNewsCustomFieldType : byte
+            {
+                Text = CFControlType.Text,
+                RichText = CFControlType.HTML,
+                Int = CFControlType.Integer,
+                Decimal = CFControlType.Decimal,
+                Money = CFControlType.Money,
+                Date = CFControlType.DateTimePicker,
+                Link = CFControlType.Hyperlink,
+                EmbedVideo = 11,
+                Bit = CFControlType.CheckBox
+            }
         }
         
         /// <summary>

@@ -1,5 +1,4 @@
 using EvriRen.Modules.LanraVexNews.Common;
-using Facebook;
 using System;
 using System.Data;
 using System.Data.SqlClient;

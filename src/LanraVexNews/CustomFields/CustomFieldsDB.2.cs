@@ -12,7 +12,7 @@ namespace EvriRen.Modules.LanraVexNews.CustomFields
     /// connection. Most writers log errors and return normally, while the read and hierarchy
     /// methods let exceptions through.
     /// </summary>
-    public static class CustomFieldsDB
+    public static partial class CustomFieldsDB
     {
         /// <summary>
         /// A null DateTime deletes the article's row for this field. Otherwise an existing row is

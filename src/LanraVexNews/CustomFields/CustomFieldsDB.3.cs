@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Data;
 using System.Xml.Linq;
-using Lib=EvriRen.Modules.LanraVexNews.LanraVexNewsUtilsDAL;
+using Lib=EvriRen.Modules.LanraVexNews;
 
 namespace EvriRen.Modules.LanraVexNews.CustomFields{
 	public static partial class CustomFieldsDB{

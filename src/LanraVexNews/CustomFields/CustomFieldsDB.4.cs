@@ -1,6 +1,3 @@
-using EvriRen.Framework.Globals;
-using EvriRen.Modules.LanraVexNews.Installation;
-using EvriRen.Utils;
 using DotNetNuke.Entities.Portals;
 using System;
 using System.Collections.Generic;
@@ -17,7 +14,7 @@ namespace EvriRen.Modules.LanraVexNews.CustomFields
     /// Data access for custom field templates and their field definitions. Each method opens its
     /// own connection and disposes it before returning.
     /// </summary>
-    public static class CustomFieldsDB
+    public static partial class CustomFieldsDB
     {
         /// <summary>
         /// Inserts a template row and returns its new FieldsTemplateID. Returns 0 if the insert

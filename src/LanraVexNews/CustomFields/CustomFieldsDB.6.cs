@@ -7,7 +7,6 @@ using DotNetNuke.Entities.Portals;
 using DotNetNuke.Common.Utilities;
 using DotNetNuke.Services.Log.EventLog;
 using DotNetNuke.Entities.Users;
-using DotNetNuke.Security.Membership;
 using System.Web.Mail;
 using System.Net.Mail;
 using System.Data.SqlTypes;

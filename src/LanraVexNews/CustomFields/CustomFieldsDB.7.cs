@@ -5,6 +5,7 @@ using System.Data;
 using System;
 using System.Linq;
 using System.Xml.Linq;
+using EvriRen.Modules.LanraVexNews.FrameworkHelpers;
 
 namespace EvriRen.Modules.LanraVexNews.CustomFields
 {

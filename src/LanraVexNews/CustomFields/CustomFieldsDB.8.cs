@@ -250,7 +250,7 @@ namespace EvriRen.Modules.LanraVexNews.CustomFields
                 if (CFFilterList != null && CFFilterList.Count > 0 && CFFilterList.Any(cff => cff.DataType == "decimal" || cff.DataType == "int"))
                 {
                     // Both "decimal" and "int" fields keep their rules in the decimal table.
-                    List<int> cfids = CFFilterList.Where(cff => cff.DataType == "decimal" || cff.DataType == "int").Select(cff => cff.ID).ToList();
+                    List<int> cfids = CFFilterList.Where(cff => cff.DataType == "decimal" || cff.DataType == "int").Select(cff => cff.CustomFieldID).ToList();
                     if (cfids.Count() > 0)
                     {
                         // The IDs are joined into a comma list for NOT IN. For example, IDs 3 and
@@ -267,7 +267,7 @@ namespace EvriRen.Modules.LanraVexNews.CustomFields
                     }
                     // Within this branch, a table whose type has no entry in the list gets no
                     // DELETE, so its rules are left in place.
-                    cfids = CFFilterList.Where(cff => cff.DataType == "datetime").Select(cff => cff.ID).ToList();
+                    cfids = CFFilterList.Where(cff => cff.DataType == "datetime").Select(cff => cff.CustomFieldID).ToList();
                     if (cfids.Count() > 0)
                     {
                         string ids = string.Empty;
@@ -279,7 +279,7 @@ namespace EvriRen.Modules.LanraVexNews.CustomFields
                     }
                     // The bit table is handled the same way, keeping only rules for the listed
                     // "bit" fields.
-                    cfids = CFFilterList.Where(cff => cff.DataType == "bit").Select(cff => cff.ID).ToList();
+                    cfids = CFFilterList.Where(cff => cff.DataType == "bit").Select(cff => cff.CustomFieldID).ToList();
                     if (cfids.Count() > 0)
                     {
                         string ids = string.Empty;

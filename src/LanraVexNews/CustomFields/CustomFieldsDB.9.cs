@@ -6,7 +6,7 @@ using System.Data.SqlClient;
 
 namespace EvriRen.Modules.LanraVexNews.CustomFields
 {
-    public static class CustomFieldsDB
+    public static partial class CustomFieldsDB
     {
         /// <summary>
         /// Seeds the shared currency list. Rows with PortalID -1 are not tied to a site, and a code

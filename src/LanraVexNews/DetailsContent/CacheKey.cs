@@ -7,11 +7,9 @@ using System.Net.NetworkInformation;
 
 using System.Security.Cryptography.X509Certificates;
 using DotNetNuke.Framework;
-using DotNetNuke.Framework.JavaScriptLibraries;
 using DotNetNuke.Framework.Providers;
 using DotNetNuke.Common;
 using DotNetNuke.Common.Utilities;
-using DotNetNuke.Entities.Controllers;
 using DotNetNuke.Entities.Modules;
 using DotNetNuke.Entities.Portals;
 using DotNetNuke.Entities.Profile;
@@ -20,23 +18,16 @@ using DotNetNuke.Entities.Host;
 
 using DotNetNuke.Security;
 
-using DotNetNuke.Data;
 using DotNetNuke.Services.Exceptions;
 using DotNetNuke.Services.Localization;
 using DotNetNuke.Services.Log.EventLog;
-using DotNetNuke.Framework.JavaScriptLibraries;
-using DotNetNuke.Services.Cache;
 
 
 using System.Xml.XPath;
 
-using DotNetNuke.UI.Utilities;
-using DotNetNuke.UI.WebControls;
 
 using DotNetNuke.Security;
 using DotNetNuke.Security.Permissions;
-using DotNetNuke.Security.Membership;
-using DotNetNuke.Services.ClientDependency;
 using DotNetNuke.Web.Client.ClientResourceManagement;
 
 namespace EvriRen.Modules.LanraVexNews.DetailsContent

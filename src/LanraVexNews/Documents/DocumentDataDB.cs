@@ -4,7 +4,6 @@ using System.Data.SqlClient;
 using System.Collections.Generic;
 using System.Linq;
 using DotNetNuke.Services.Log.EventLog;
-using DotNetNuke.Data;
 using DotNetNuke.Entities.Portals;
 
 namespace EvriRen.Modules.LanraVexNews.Documents

@@ -8,6 +8,7 @@ using System.Runtime.Serialization;
 using EvriRen.Modules.LanraVexNews.CommonHelper;
 using System.Globalization;
 using EvriRen.Modules.LanraVexnews.FrameworkHelpers;
+using EvriRen.Modules.LanraVexNews.FrameworkHelpers;
 namespace EvriRen.Modules.LanraVexNews.Events
 {
     public class DateRestrictionPayment
@@ -180,7 +181,7 @@ namespace EvriRen.Modules.LanraVexNews.Events
         {
             get
             {
-                return EvriRen.Modules.LanraVexnews.JsonHelper.Serialize(this.GetI18nDictionary());
+                return EvriRen.Modules.LanraVexNews.JsonHelper.Serialize(this.GetI18nDictionary());
             }
         }
 

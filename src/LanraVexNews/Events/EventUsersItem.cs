@@ -1,5 +1,4 @@
 using System;
-using EvriRen.Modules.LanraVexNews.DataProvider;
 
 namespace EvriRen.Modules.LanraVexNews.Events {
     /// <summary>
@@ -173,7 +172,7 @@ namespace EvriRen.Modules.LanraVexNews.Events {
             catch (Exception ex) {
                 // Errors are logged against the current portal and swallowed, so callers see only
                 // the 0 id.
-                DataProvider.DataAccess.LogException(ex, "Insert User", 1, DotNetNuke.Entities.Portals.PortalController.GetCurrentPortalSettings());
+                DataAccess.LogException(ex, "Insert User", 1, DotNetNuke.Entities.Portals.PortalController.GetCurrentPortalSettings());
             }
             return userId;
         }

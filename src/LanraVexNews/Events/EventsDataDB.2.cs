@@ -10,7 +10,7 @@ namespace EvriRen.Modules.LanraVexNews.Events
     /// <summary>
     /// Data access for the event details stored with news articles.
     /// </summary>
-    public static class EventsDataDB
+    public static partial class EventsDataDB
     {
         #region "Save Update and Delete"
         /// <summary>

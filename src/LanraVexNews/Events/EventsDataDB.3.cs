@@ -1,4 +1,3 @@
-using EvriRen.Modules.LanraVexNews.Data;
 using System;
 using System.Data.SqlClient;
 using System.Xml.Linq;

@@ -9,7 +9,7 @@ using System.Xml.Linq;
 
 namespace EvriRen.Modules.LanraVexNews.Events
 {
-    public static class EventsDataDB
+    public static partial class EventsDataDB
     {
         /// <summary>
         /// Returns null when no article row matches, or when an exception occurs before the first

@@ -4,8 +4,6 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Linq;
 using System.Web.UI.WebControls;
-using EvriRen.Modules.LanraVexNews.Entities;
-using EvriRen.Modules.LanraVexNews.Services.Exceptions;
 using EvriRen.Modules.LanraVexNews.Tokens;
 
 

@@ -24,5 +24,18 @@ namespace EvriRen.Modules.LanraVexnews.FrameworkHelpers
             stream.Close();
             return Encoding.UTF8.GetString(json, 0, json.Length);
         }
+
+        /// <summary>
+        /// As Serialize&lt;T&gt;, with the object's own type as the contract.
+        /// </summary>
+        public static string Serialize(this object objectClass)
+        {
+            MemoryStream stream = new MemoryStream();
+            DataContractJsonSerializer ser = new DataContractJsonSerializer(objectClass.GetType());
+            ser.WriteObject(stream, objectClass);
+            byte[] json = stream.ToArray();
+            stream.Close();
+            return Encoding.UTF8.GetString(json, 0, json.Length);
+        }
     }
 }

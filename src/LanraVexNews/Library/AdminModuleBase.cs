@@ -11,7 +11,6 @@ using DotNetNuke.Entities.Tabs;
 using DotNetNuke.Entities.Users;
 using DotNetNuke.Entities.Portals;
 using DotNetNuke.Security.Permissions;
-using DotNetNuke.Security.Permissions.Controls;
 using DotNetNuke.Services.Localization;
 using DotNetNuke.Security.Roles;
 using DotNetNuke.Framework;

@@ -7,6 +7,7 @@ namespace EvriRen.Modules.LanraVexNews.ListContent
     {
         AllCategories = 0,
         Selection = 1,
-        Cascade = 2
+        Cascade = 2,
+        WithCurrent = 3
     }
 }

@@ -34,7 +34,7 @@ namespace EvriRen.Modules.LanraVexNews.ListHelpers
             this.pagingEnabled = true;
             this.currentPageIdx = 1;
 
-            if (newsModuleSettings.ShowPaging == false || (SettingsController.PaginationType)newsModuleSettings.MainNewsPaginationType != SettingsController.PaginationType.PageNoAndNextAndPrevious)
+            if (newsModuleSettings.ShowPaging == false || newsModuleSettings.MainNewsPaginationType != MainNewsPaginationType.NormalPagination)
             {
                 this.pagingEnabled = false;
             }
@@ -63,14 +63,14 @@ namespace EvriRen.Modules.LanraVexNews.ListHelpers
                 {
                     // Rebuilt links drop the module's own routing keys and the key that equals the
                     // tab name with spaces removed. Keys that fail the XSS check are dropped too.
-                    if (key != null && key.ToLowerInvariant() != "module" && key.ToLowerInvariant() != "tl" && key.ToLowerInvariant() != "c" && key.ToLowerInvariant() != "mi" && !CMSHelpers.StringHelpers.IsXSSAttack(key) &&
+                    if (key != null && key.ToLowerInvariant() != "module" && key.ToLowerInvariant() != "tl" && key.ToLowerInvariant() != "c" && key.ToLowerInvariant() != "mi" && !StringHelpers.IsXSSAttack(key) &&
                        key.ToLowerInvariant() != tabName.ToLowerInvariant().Replace(" ", ""))
 
                     {
                         var k = collection[key];
                         // A value that fails the XSS check drops the whole pair, not just the
                         // value.
-                        if (!CMSHelpers.StringHelpers.IsXSSAttack(k))
+                        if (!StringHelpers.IsXSSAttack(k))
                         {
                             // Key and value are both URL-encoded, and every pair ends in '&' so
                             // pairs can be appended without checking position.

@@ -1,8 +1,6 @@
 using System;
 using System.Web;
-using EvriRen.Modules.LanraVexNews.Obj;
 
-using EvriRen.Modules.LanraVexNews.Entities;
 using EvriRen.Modules.LanraVexNews.Services;
 using EvriRen.Modules.LanraVexNews.ListContent;
 

@@ -1,6 +1,5 @@
 using System.Web;
 using EvriRen.Modules.LanraVexNews;
-using EvriRen.Modules.LanraVexNews.Entities.Custom;
 
 
 namespace EvriRen.Modules.LanraVexnews.ModuleSettings

@@ -117,7 +117,7 @@ namespace EvriRen.Modules.LanraVexNews.Notifications
         /// </summary>
         public SmtpSystemNotifications(PortalSettings portalSettings, SettingsController.NewsPortalSettings newsPortalSettings,
             SettingsController.NewsModuleSettings newsModuleSettings, Article article, NotificationType notificationType, int moduleId, int tabId,
-            string mailSubject = null, string mailBody = null, bool articleApproval = false,
+            string mailSubject = null, string rejectMessage = null, bool isApproveRequired = false,
             EvriRen.Modules.LanraVexNews.Workflows.WorkflowStateViewMeta workflowStateViewMeta = null)
         {
             this.ourResx = "ned_news_notifications";
@@ -131,13 +131,13 @@ namespace EvriRen.Modules.LanraVexNews.Notifications
             this.article = article;
             this.workflowStateViewMeta = workflowStateViewMeta;
             this.notificationType = notificationType;
-            ArticleApproval = articleApproval;
+            ArticleApproval = isApproveRequired;
 
             if (!string.IsNullOrEmpty(mailSubject))
                 this.mailSubjectOverrride = mailSubject;
 
-            if (!string.IsNullOrEmpty(mailBody))
-                this.mailBodyOveride = mailBody;
+            if (!string.IsNullOrEmpty(rejectMessage))
+                this.mailBodyOveride = rejectMessage;
 
             LoadDetailsUrlSettings();
         }

@@ -175,7 +175,7 @@ namespace EvriRen.Modules.LanraVexNews.Scheduler
                                                 filterName = "LANRAVEX-USERGROUP-" + article["PostToGroup"].ToString();
                                         }
 
-                                        string n_url = LanraVexNewsLinkManager.CreateSocialArticleLink(portalSettings,
+                                        string n_url = GarleRioLinkManager.CreateSocialArticleLink(portalSettings,
                                                                                                       thisArticle,
                                                                                                       Convert.ToInt32(article["PostToGroup"]),
                                                                                                       SocialNetworkType.Facebook,
@@ -213,7 +213,7 @@ namespace EvriRen.Modules.LanraVexNews.Scheduler
                                                 filterName = "LANRAVEX-USERGROUP-" + article["PostToGroup"].ToString();
                                         }
 
-                                        string n_url = LanraVexNewsLinkManager.CreateSocialArticleLink(portalSettings,
+                                        string n_url = GarleRioLinkManager.CreateSocialArticleLink(portalSettings,
                                                                                                       thisArticle,
                                                                                                       Convert.ToInt32(article["PostToGroup"]),
                                                                                                       SocialNetworkType.Twitter,
@@ -246,7 +246,7 @@ namespace EvriRen.Modules.LanraVexNews.Scheduler
                                                                                portalID,
                                                                                tabId,
                                                                                DateTime.UtcNow,
-                                                                               LanraVexNewsLinkManager.CreateSocialArticleLink(portalSettings,
+                                                                               GarleRioLinkManager.CreateSocialArticleLink(portalSettings,
                                                                                                                               thisArticle,
                                                                                                                               Convert.ToInt32(article["PostToGroup"]),
                                                                                                                               SocialNetworkType.GroupActivity,
@@ -273,7 +273,7 @@ namespace EvriRen.Modules.LanraVexNews.Scheduler
                                                                                portalID,
                                                                                tabId,
                                                                                DateTime.UtcNow,
-                                                                               LanraVexNewsLinkManager.CreateSocialArticleLink(portalSettings,
+                                                                               GarleRioLinkManager.CreateSocialArticleLink(portalSettings,
                                                                                                                               thisArticle,
                                                                                                                               0,
                                                                                                                               SocialNetworkType.UserActivity,
@@ -305,7 +305,7 @@ namespace EvriRen.Modules.LanraVexNews.Scheduler
                                             filterName2 = "LANRAVEX-USERGROUP-" + article["PostToGroup"].ToString();
                                     }
 
-                                    string n_url2 = LanraVexNewsLinkManager.CreateSocialArticleLink(portalSettings,
+                                    string n_url2 = GarleRioLinkManager.CreateSocialArticleLink(portalSettings,
                                                                                                   thisArticle,
                                                                                                   Convert.ToInt32(article["PostToGroup"]),
                                                                                                   SocialNetworkType.LinkedIn,

@@ -184,7 +184,7 @@ public class SearchAutoComplete : IHttpHandler
 					
 					// JavaScriptSerializer quotes and escapes the title and URL, so they are safe
 					// to embed as JSON string literals.
-					sb.Append("{\"value\":" + new System.Web.Script.Serialization.JavaScriptSerializer().Serialize(a.Title) + ",\"url\":" + new System.Web.Script.Serialization.JavaScriptSerializer().Serialize(LanraVexNewsLinkManager.CreateArticleLink(DotNetNuke.Entities.Host.Host.UseFriendlyUrls, portalSettings.PortalId, a.ArticleID.ToString(), a.RecurringID, a.Title, a.TitleLink, a.DetailType, a.DetailTypeData, moduleIdToOpen, tabIdToOpen, "", "")) + "},");
+					sb.Append("{\"value\":" + new System.Web.Script.Serialization.JavaScriptSerializer().Serialize(a.Title) + ",\"url\":" + new System.Web.Script.Serialization.JavaScriptSerializer().Serialize(GarleRioLinkManager.CreateArticleLink(DotNetNuke.Entities.Host.Host.UseFriendlyUrls, portalSettings.PortalId, a.ArticleID.ToString(), a.RecurringID, a.Title, a.TitleLink, a.DetailType, a.DetailTypeData, moduleIdToOpen, tabIdToOpen, "", "")) + "},");
 				}
 				// Drops the trailing comma after the last object. This runs only when the list is
 				// non-empty, so the buffer always ends with "},".

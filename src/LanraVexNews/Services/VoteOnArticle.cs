@@ -73,7 +73,7 @@ namespace EvriRen.Modules.LanraVexNews.Services
                 }
                 // The cache is cleared after the vote is stored so cached article and rotator
                 // views do not keep showing the old count.
-                this.edsCacheManager.ClearNewsArticleAndRotatorCacheByPortal(this.portalId, this.itemId);
+                edsCacheManager.ClearNewsArticleAndRotatorCacheByPortal(this.portalId, this.itemId);
                 // Expires of -1 stops clients from reusing a cached vote response.
                 context.Response.Expires = -1;
                 context.Response.StatusCode = 200;

@@ -85,7 +85,7 @@ namespace EvriRen.Modules.LanraVexNews.SimpleForumIntegration
             {
                 return false;
             }
-            SimpleForumCheck.InstallValidationData installData = EvriRen.Modules.LanraVexnews.JsonHelper.Deserialize<SimpleForumCheck.InstallValidationData>(str);
+            SimpleForumCheck.InstallValidationData installData = EvriRen.Modules.LanraVexNews.JsonHelper.Deserialize<SimpleForumCheck.InstallValidationData>(str);
             if (installData.HostGuid == key && (installData.DatabaseCheck && installData.DatabaseID.ToString() == strings[1] || !installData.DatabaseCheck))
             {
                 bool domainActivated = false;
@@ -110,7 +110,7 @@ namespace EvriRen.Modules.LanraVexNews.SimpleForumIntegration
                         {
                             return false;
                         }
-                        SimpleForumCheck.StandardInstallValidationData standardData = EvriRen.Modules.LanraVexnews.JsonHelper.Deserialize<SimpleForumCheck.StandardInstallValidationData>(standardJson);
+                        SimpleForumCheck.StandardInstallValidationData standardData = EvriRen.Modules.LanraVexNews.JsonHelper.Deserialize<SimpleForumCheck.StandardInstallValidationData>(standardJson);
                         if (standardData.PortalGuid == DotNetNuke.Entities.Portals.PortalSettings.Current.GUID.ToString() && standardData.HostGuid == key)
                         {
                             flag = true;

@@ -14,12 +14,8 @@ using DotNetNuke.Security;
 using DotNetNuke.Security.Roles;
 using DotNetNuke.UI;
 using DotNetNuke.UI.Skins;
-using DotNetNuke.UI.Utilities;
-using DotNetNuke.UI.Skins.Controls;
 using DotNetNuke.Entities.Users;
 using DotNetNuke.Entities.Modules;
-using DotNetNuke.Modules.NavigationProvider;
-using DotNetNuke.Modules.Actions;
 
 namespace EvriRen.Modules.LanraVexNews.ThemeSelection
 {

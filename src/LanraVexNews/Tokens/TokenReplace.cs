@@ -28,7 +28,6 @@ using System.IO.Compression;
 using EvriRen.Modules.LanraVexNews.Documents;
 using EvriRen.Modules.LanraVexNews.CommonHelper;
 using System.Web.UI.HtmlControls;
-using DotNetNuke.Instrumentation;
 using System.Xml.Linq;
 using Newtonsoft.Json;
 
@@ -526,7 +525,7 @@ namespace EvriRen.Modules.LanraVexNews.Tokens
                         string htmlReplaceTokenWithPageURL = StringHelpers.PageLinkStart
                             + (enableLightBox ? StringHelpers.LightBoxDataAttribute + JsonConvert.SerializeObject(smbItem, Newtonsoft.Json.Formatting.None, jsonSettings)
                                                     .Replace(StringHelpers.AttributeDelimiter, StringHelpers.EscapedAttributeDelimiter)
-                                                    .Replace(StringHelpers.QuoteCharacter, StringHelpers.EscapedQuoteCharacter) : "")
+                                                    .Replace(StringHelpers.QuoteCharacter, StringHelpers.EscapedQuoteCharacter) + StringHelpers.AttributeDelimiter : "")
                             + StringHelpers.PageLinkEnd;
 
                         string htmlReplaceTokenWithImageURL = StringHelpers.ImageLinkStart + altTitle + StringHelpers.ImageLinkEnd;
@@ -1032,7 +1031,7 @@ namespace EvriRen.Modules.LanraVexNews.Tokens
                                         XmlNode eachTab = myParent.SelectSingleNode(StringHelpers.ArticleDataNode);
                                         if (eachTab != null)
                                         {
-                                            linkUrl = LanraVexNewsLinkManager.CreateArticleLink
+                                            linkUrl = GarleRioLinkManager.CreateArticleLink
                                                 (UseFriendlyUrls, PortalID, link.ArticleID.ToString(), null,
                                                 eachTab.Attributes[StringHelpers.ArticleDataFirstAttribute].Value,
                                                 eachTab.Attributes[StringHelpers.ArticleDataSecondAttribute].Value,

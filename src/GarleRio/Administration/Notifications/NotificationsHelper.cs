@@ -4,11 +4,10 @@ using System.Data.SqlClient;
 using System.Linq;
 using System.Web;
 #region Using DNN Usings
-using DotNetNuke.Modules.HTMLEditorProvider;
 #endregion
-using EvriRen.Modules.GarleRio.Categories;
+using EvriRen.Modules.LanraVexNews.Categories;
 
-namespace EvriRen.Modules.GarleRio.Administration.Notifications
+namespace EvriRen.Modules.LanraVexNews.Administration.Notifications
 {
     /// <summary>
     /// Flag set shared by role and user notification rows; each flag mirrors a bit column of the

@@ -1,7 +1,8 @@
 using System.Runtime.Serialization;
 using System.Collections.Generic;
+using EvriRen.Modules.LanraVexnews.Administration.Services;
 
-namespace EvriRen.Modules.GarleRio.Administration.Services
+namespace EvriRen.Modules.LanraVexNews.Administration.Services
 {
     /// <summary>
     /// JSON names are set explicitly in camel case, so renaming a property does not change the wire

@@ -1,12 +1,11 @@
 using DotNetNuke.Entities.Portals;
 using DotNetNuke.Entities.Tabs;
 using DotNetNuke.Services.Url.FriendlyUrl;
-using EvriRen.Modules.GarleRio.Library;
-using EvriRen.Modules.GarleRio;
-using EvriRen.Modules.GarleRio.Calendar;
-using EvriRen.Modules.GarleRio.Categories;
-using EvriRen.Modules.GarleRio.Common.View;
-using EvriRen.Modules.GarleRio.Events;
+using EvriRen.Modules.LanraVexNews;
+using EvriRen.Modules.LanraVexNews.Calendar;
+using EvriRen.Modules.LanraVexNews.Categories;
+using EvriRen.Modules.LanraVexNews.Common.View;
+using EvriRen.Modules.LanraVexNews.Events;
 using System;
 using System.Collections.Generic;
 using System.Data.SqlTypes;
@@ -18,8 +17,9 @@ using System.Text;
 using System.Threading;
 using System.Web;
 using System.Web.SessionState;
+using EvriRen.Modules.LanraVexnews.Library;
 
-namespace EvriRen.Modules.GarleRio.Calendar.Services
+namespace EvriRen.Modules.LanraVexNews.Calendar.Services
 {
     public class GetCalendarContent : HttpHandlerBase, IRequiresSessionState
     {
@@ -450,7 +450,7 @@ namespace EvriRen.Modules.GarleRio.Calendar.Services
             // A user id is only added to the link when no detail-view filter is set, the setting
             // asks for it and the id is present. Otherwise the filter, which may be empty, is
             // passed through.
-            return EvriRen.Modules.GarleRio.GarleRioLinkManager.CreateArticleLink(DotNetNuke.Entities.Host.Host.UseFriendlyUrls, portalId, articleId, string.IsNullOrEmpty(recurringId) ? (int?)null : Convert.ToInt32(recurringId), string.Empty, titleLink, detailType, detailTypeData, linkModuleId, linkTabId, string.IsNullOrEmpty(_detailViewUserFilter) && userIdInLink && !string.IsNullOrEmpty(userId) ? "&userid=" + userId : _detailViewUserFilter, string.Empty);
+            return EvriRen.Modules.LanraVexNews.GarleRioLinkManager.CreateArticleLink(DotNetNuke.Entities.Host.Host.UseFriendlyUrls, portalId, articleId, string.IsNullOrEmpty(recurringId) ? (int?)null : Convert.ToInt32(recurringId), string.Empty, titleLink, detailType, detailTypeData, linkModuleId, linkTabId, string.IsNullOrEmpty(_detailViewUserFilter) && userIdInLink && !string.IsNullOrEmpty(userId) ? "&userid=" + userId : _detailViewUserFilter, string.Empty);
         }
 
         /// <summary>
@@ -469,7 +469,7 @@ namespace EvriRen.Modules.GarleRio.Calendar.Services
             {
                 DateTime tempDate;
                 var result = DateTime.TryParse(value, null, DateTimeStyles.RoundtripKind, out tempDate);
-                if (result && EvriRen.Modules.GarleRio.CommonHelper.DateTimeHelper.SqlValidDateTime(tempDate))
+                if (result && EvriRen.Modules.LanraVexNews.CommonHelper.DateTimeHelper.SqlValidDateTime(tempDate))
                 {
                     date = tempDate;
                     return true;
@@ -497,7 +497,7 @@ namespace EvriRen.Modules.GarleRio.Calendar.Services
                                 date = DateTime.SpecifyKind(new DateTime(year, month, day, 0, 0, 0), DateTimeKind.Unspecified);
                                 // Dates that fit DateTime can still be rejected here if they fall
                                 // outside the SQL range checked by SqlValidDateTime.
-                                if (EvriRen.Modules.GarleRio.CommonHelper.DateTimeHelper.SqlValidDateTime(date))
+                                if (EvriRen.Modules.LanraVexNews.CommonHelper.DateTimeHelper.SqlValidDateTime(date))
                                 {
                                     return true;
                                 }
@@ -658,14 +658,14 @@ namespace EvriRen.Modules.GarleRio.Calendar.Services
                     // response is an empty array even though articles were found.
                     if (_portalSettings != null && _moduleSettings != null)
                     {
-                        TextHtmlDetails = EvriRen.Modules.GarleRio.FrameworkHelpers.LocalizationHelper.GetResxFile(TextHtmlDetails, _moduleSettings.CustomResxFolder);
-                        sdcURLHtmlDetails = EvriRen.Modules.GarleRio.FrameworkHelpers.LocalizationHelper.GetResxFile(sdcURLHtmlDetails, _moduleSettings.CustomResxFolder);
-                        ContentHtmlDetails = EvriRen.Modules.GarleRio.FrameworkHelpers.LocalizationHelper.GetResxFile(ContentHtmlDetails, _moduleSettings.CustomResxFolder);
-                        ArticleDetailsPath = EvriRen.Modules.GarleRio.FrameworkHelpers.LocalizationHelper.GetResxFile(ArticleDetailsPath, _moduleSettings.CustomResxFolder);
+                        TextHtmlDetails = EvriRen.Modules.LanraVexNews.FrameworkHelpers.LocalizationHelper.GetResxFile(TextHtmlDetails, _moduleSettings.CustomResxFolder);
+                        sdcURLHtmlDetails = EvriRen.Modules.LanraVexNews.FrameworkHelpers.LocalizationHelper.GetResxFile(sdcURLHtmlDetails, _moduleSettings.CustomResxFolder);
+                        ContentHtmlDetails = EvriRen.Modules.LanraVexNews.FrameworkHelpers.LocalizationHelper.GetResxFile(ContentHtmlDetails, _moduleSettings.CustomResxFolder);
+                        ArticleDetailsPath = EvriRen.Modules.LanraVexNews.FrameworkHelpers.LocalizationHelper.GetResxFile(ArticleDetailsPath, _moduleSettings.CustomResxFolder);
 
-                        var _userInfo = new EvriRen.Modules.GarleRio.PermissionsController().GetPermissions(portalSettings, userInfo, _moduleSettings);
+                        var _userInfo = new EvriRen.Modules.LanraVexNews.PermissionsController().GetPermissions(portalSettings, userInfo, _moduleSettings);
                         var _defaultPage = new DotNetNuke.Framework.CDefault();
-                        var _sb = new ArticleList(_request, portalSettings, userInfo, _portalSettings, _moduleSettings, _userInfo, new EvriRen.Modules.GarleRio.UrlMeta(_detailsTabId, _detailsModuleId), new EvriRen.Modules.GarleRio.RequestControlMeta(EvriRen.Modules.GarleRio.NewsControlType.CalendarTooltip, tabId, moduleId, _settings.ShowAllCategories),
+                        var _sb = new ArticleList(_request, portalSettings, userInfo, _portalSettings, _moduleSettings, _userInfo, new EvriRen.Modules.LanraVexNews.UrlMeta(_detailsTabId, _detailsModuleId), new EvriRen.Modules.LanraVexNews.RequestControlMeta(EvriRen.Modules.LanraVexNews.NewsControlType.CalendarTooltip, tabId, moduleId, _settings.ShowAllCategories),
                             _settings.CalendarTooltipTokenAnalizerOptions(), string.Empty, _fileNameCalendarTooltip, calendarList.Count, localeCode, _detailViewUserFilter, TextHtmlDetails, sdcURLHtmlDetails, ContentHtmlDetails, ArticleDetailsPath, false, _settings.TemplateInfo.CalendarTooltipDetailsHtml);
 
                         foreach (var calendarItem in calendarList)
@@ -886,14 +886,14 @@ namespace EvriRen.Modules.GarleRio.Calendar.Services
                     var cachedCacheNum = DotNetNuke.Common.Utilities.DataCache.GetCache(UserCacheCountKey);
                     if (cachedCacheNum == null)
                     {
-                        GarleRio.edsCacheManager.SetCache(UserCacheCountKey, 1);
+                        edsCacheManager.SetCache(UserCacheCountKey, 1);
                     }
                     else
                     {
-                        GarleRio.edsCacheManager.SetCache(UserCacheCountKey, ((int)cachedCacheNum) + 1);
+                        edsCacheManager.SetCache(UserCacheCountKey, ((int)cachedCacheNum) + 1);
                     }
                     var jsonString = JsonHelper.Serialize(GetCalendarContentToDisplay());
-                    GarleRio.edsCacheManager.SetCache(CacheKey, jsonString);
+                    edsCacheManager.SetCache(CacheKey, jsonString);
                     context.Response.Write(jsonString);
                 }
                 else

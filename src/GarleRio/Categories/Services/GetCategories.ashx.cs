@@ -1,11 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Web;
-using EvriRen.Modules.GarleRio.Library;
-using EvriRen.Modules.GarleRio.Categories;
-using EvriRen.Modules.GarleRio;
+using EvriRen.Modules.LanraVexNews.Categories;
+using EvriRen.Modules.LanraVexNews;
+using EvriRen.Modules.LanraVexnews.Library;
 
-namespace EvriRen.Modules.GarleRio.Categories.Services
+namespace EvriRen.Modules.LanraVexNews.Categories.Services
 {
     public class GetCategories : HttpHandlerBase
     {

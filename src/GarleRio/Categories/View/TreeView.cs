@@ -5,11 +5,12 @@ using System.Text;
 using System.Web;
 using System.Web.Hosting;
 using System.IO;
-using EvriRen.Modules.GarleRio;
-using EvriRen.Modules.GarleRio.Categories;
-using EvriRen.Modules.GarleRio.Common.View;
+using EvriRen.Modules.LanraVexNews;
+using EvriRen.Modules.LanraVexNews.Categories;
+using EvriRen.Modules.LanraVexNews.Common.View;
+using EvriRen.Modules.LanraVexnews.Categories.View;
 
-namespace EvriRen.Modules.GarleRio.Categories.View
+namespace EvriRen.Modules.LanraVexNews.Categories.View
 {
     public class TreeView
     {

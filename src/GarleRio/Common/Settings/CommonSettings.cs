@@ -4,37 +4,24 @@ using System.Linq;
 using System.Text;
 using System.Web;
 using System.Web.UI;
-using Argotic.Common;
 using DotNetNuke;
-using DotNetNuke.Entities.Content;
-using DotNetNuke.Entities.Content.Taxonomy;
-using DotNetNuke.Entities.Controllers;
 using DotNetNuke.Entities.Modules;
 using DotNetNuke.Entities.Portals;
 using DotNetNuke.Entities.Tabs;
 using DotNetNuke.Entities.Users;
 using DotNetNuke.Security.Permissions;
 using DotNetNuke.Security.Roles;
-using DotNetNuke.Services.Cache;
 using DotNetNuke.Services.Exceptions;
 using DotNetNuke.Services.FileSystem;
 using DotNetNuke.Services.Journal;
 using DotNetNuke.Services.Localization;
 using DotNetNuke.Services.Social.Notifications;
-using EvriRen.Modules.GarleRio.Comments;
-using EvriRen.Modules.GarleRio.CustomFields;
-using EvriRen.Modules.GarleRio.News;
-using EvriRen.Modules.GarleRio.NewsDetails.NewsPhotoGallery;
-using EvriRen.Modules.GarleRio.Tips;
-using EvriRen.Modules.GarleRio.Alerts;
+using EvriRen.Modules.LanraVexNews.Comments;
+using EvriRen.Modules.LanraVexNews.CustomFields;
 using System.Web.UI.WebControls;
-using EvriRen.Modules.GarleRio.NewsDetails;
-using DotNetNuke.Instrumentation;
 using DotNetNuke.Services.Search.Entities;
-using DotNetNuke.Services.Search.Internals;
-using DotNetNuke.Services.Search.Controllers;
 
-namespace EvriRen.Modules.GarleRio.Common.Settings
+namespace EvriRen.Modules.LanraVexNews.Common.Settings
 {
     /// <summary>
     /// An immutable module and page pair where an article can open. It is built from news instance

@@ -1,4 +1,4 @@
-namespace EvriRen.Modules.GarleRio.GalleryIntegration.Common
+namespace EvriRen.Modules.LanraVexNews.GalleryIntegration.Common
 {
     #region Using Statements
     using System;

@@ -2,7 +2,7 @@ using System;
 using System.Globalization;
 using System.Linq;
 
-namespace EvriRen.Modules.GarleRio.Library.Core {
+namespace EvriRen.Modules.LanraVexNews.Library.Core {
     using System;
     using System.Linq;
     using System.Text;
@@ -22,7 +22,7 @@ namespace EvriRen.Modules.GarleRio.Library.Core {
     using DotNetNuke.Security.Permissions;
     using DotNetNuke.Services.Localization;
 
-    using EvriRen.Modules.GarleRio;
+    using EvriRen.Modules.LanraVexNews;
 
     /// <summary>
     /// A custom base mater for all modules

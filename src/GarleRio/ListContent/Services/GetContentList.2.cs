@@ -13,7 +13,6 @@ using System.IO;
 using System.Xml.Xsl;
 
 using System.Web.UI.WebControls;
-using DotNetNuke.Web.UI.WebControls;
 using System.Web.UI;
 using System.Web.UI.HtmlControls;
 using System.ComponentModel;
@@ -25,9 +24,7 @@ using DotNetNuke.Common.Utilities;
 using DotNetNuke.Entities.Users;
 using DotNetNuke.Entities.Modules;
 using DotNetNuke.Framework;
-using DotNetNuke.Services.Syndication;
 using DotNetNuke.Services.Url.FriendlyUrl;
-using DotNetNuke.Entities.Controllers;
 using DotNetNuke.Entities.Host;
 
 using DotNetNuke.Entities.Users.Social;
@@ -36,37 +33,32 @@ using DotNetNuke.Services.Localization;
 
 
 using System.Web.Script.Serialization;
-using EvriRen.Modules.GarleRio.Library;
 
 
 using System.IO.Compression;
 
-using System.Web.Http;
 using System.Security.AccessControl;
 using System.Net.Http;
-using DotNetNuke.Web.Api;
 
 using System.Data.Common;
-using EvriRen.Modules.GarleRio.Library.EventArguments;
 
 
 using DotNetNuke.Entities.Tabs;
 
 using System.Net.NetworkInformation;
 
-using DotNetNuke.Entities.Urls;
 
 using System.Timers;
 
-using EvriRen.FrameworkHelpers;
-using EvriRen.Modules.GarleRio.FrameworkHelpers;
+using EvriRen.Modules.LanraVexNews.FrameworkHelpers;
 
 using System.Collections.Concurrent;
 using System.Linq.Expressions;
 
 using ImageProcessor;
+using EvriRen.Modules.LanraVexnews.Library;
 
-namespace EvriRen.Modules.GarleRio.ListContent.Services
+namespace EvriRen.Modules.LanraVexNews.ListContent.Services
 {
     public partial class GetContentList : HttpHandlerBase, IRequiresSessionState
     {
@@ -172,7 +164,7 @@ namespace EvriRen.Modules.GarleRio.ListContent.Services
             AkMYNiYbA5 = string.Empty;
             OAGYe6urrS = string.Empty;
             wkDYLGIVtH = null;
-            ktAYz7ynZn = new SettingsController();
+            settings = new SettingsController();
             RtIxUNngpd = string.Empty;
             KpTxiFbem6 = string.Empty;
             To4xkFhgiS = Host.UseFriendlyUrls;
@@ -221,7 +213,7 @@ namespace EvriRen.Modules.GarleRio.ListContent.Services
 
         }
 
-        static int SelectCategory(EvriRen.Modules.GarleRio.Categories.Category cat)
+        static int SelectCategory(EvriRen.Modules.LanraVexNews.Categories.Category cat)
         {
             return cat.CategoryID;
         }

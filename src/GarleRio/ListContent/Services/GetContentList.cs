@@ -4,13 +4,13 @@ using System.Data.SqlTypes;
 using System.Linq;
 using System.Text;
 using System.Web;
-using EvriRen.Modules.GarleRio.Library;
-using EvriRen.Modules.GarleRio.ListHelpers;
-using EvriRen.Modules.GarleRio.Widgets.FilterMenu;
-using EvriRen.Modules.GarleRio.CustomFields;
-using EvriRen.Modules.GarleRio.CommonHelper;
+using EvriRen.Modules.LanraVexNews.ListHelpers;
+using EvriRen.Modules.LanraVexNews.Widgets.FilterMenu;
+using EvriRen.Modules.LanraVexNews.CustomFields;
+using EvriRen.Modules.LanraVexNews.CommonHelper;
+using EvriRen.Modules.LanraVexnews.Library;
 
-namespace EvriRen.Modules.GarleRio.ListContent.Services {
+namespace EvriRen.Modules.LanraVexNews.ListContent.Services {
     public partial class GetContentList : HttpHandlerBase, System.Web.SessionState.IRequiresSessionState {
 	private NewsDataController.NewsArticles GetNewsContentList(HttpRequest request, CalculateListArticlesFromTo calculateList, ref int itemsNumber, ref bool recommendArticles) {
 	    NewsDataController dbcon = new NewsDataController(portalSettings, userInfo, NewsPortalSettings.DaylightSavingTime);
@@ -496,7 +496,7 @@ namespace EvriRen.Modules.GarleRio.ListContent.Services {
 				    searchOptions.ItemsFrom = CornerOfList;
 				    searchOptions.ItemsTo = CornerOfList + itemsNumber - 1;
 				    searchOptions.NumberOfItemsToList = itemsNumber;
-				    searchOptions.LocaleCode = cultureCodeCurrentCulture;
+				    searchOptions.LocaleCode = currentCulture;
 				    searchOptions.DaylightSavingTime = NewsPortalSettings.DaylightSavingTime;
 
 				    if (portaluserid > 0) {
@@ -704,8 +704,8 @@ namespace EvriRen.Modules.GarleRio.ListContent.Services {
 					if (arrConditions.Any(condition => condition.Contains(calendarColumn)))
 					    break;
 
-					DateTime? strCalendar_min = EvriRen.Modules.GarleRio.CommonHelper.DateTimeHelper.GetValidatedValue(HttpUtility.UrlDecode(request.QueryString["Calendar_min_" + key_cfid[1]]));
-					DateTime? strCalendar_max = EvriRen.Modules.GarleRio.CommonHelper.DateTimeHelper.GetValidatedValue(HttpUtility.UrlDecode(request.QueryString["Calendar_max_" + key_cfid[1]]));
+					DateTime? strCalendar_min = EvriRen.Modules.LanraVexNews.CommonHelper.DateTimeHelper.GetValidatedValue(HttpUtility.UrlDecode(request.QueryString["Calendar_min_" + key_cfid[1]]));
+					DateTime? strCalendar_max = EvriRen.Modules.LanraVexNews.CommonHelper.DateTimeHelper.GetValidatedValue(HttpUtility.UrlDecode(request.QueryString["Calendar_max_" + key_cfid[1]]));
 					if (strCalendar_min != null || strCalendar_max != null) {
 					    if ((strCalendar_min != null && strCalendar_max != null)) {
 						if (strCalendar_min.Value <= strCalendar_max.Value) {
@@ -827,8 +827,8 @@ namespace EvriRen.Modules.GarleRio.ListContent.Services {
 					if (!string.IsNullOrEmpty(advancedSearchFilters.ByNewsPublishDate))
 					    break;
 
-					DateTime? dtDate_news_pub_time_param = EvriRen.Modules.GarleRio.CommonHelper.DateTimeHelper.GetValidatedValue(HttpUtility.UrlDecode(request.QueryString["advanced_by_news_published_" + key_cfid[1]]));
-					DateTime? dtDate_news_pub_time_param_max = EvriRen.Modules.GarleRio.CommonHelper.DateTimeHelper.GetValidatedValue(HttpUtility.UrlDecode(request.QueryString["advanced_by_news_published_max_" + key_cfid[1]]));
+					DateTime? dtDate_news_pub_time_param = EvriRen.Modules.LanraVexNews.CommonHelper.DateTimeHelper.GetValidatedValue(HttpUtility.UrlDecode(request.QueryString["advanced_by_news_published_" + key_cfid[1]]));
+					DateTime? dtDate_news_pub_time_param_max = EvriRen.Modules.LanraVexNews.CommonHelper.DateTimeHelper.GetValidatedValue(HttpUtility.UrlDecode(request.QueryString["advanced_by_news_published_max_" + key_cfid[1]]));
 					if (dtDate_news_pub_time_param != null || dtDate_news_pub_time_param_max != null) {
 					    if (dtDate_news_pub_time_param != null && dtDate_news_pub_time_param_max != null) {
 						if (dtDate_news_pub_time_param <= dtDate_news_pub_time_param_max) {
@@ -862,8 +862,8 @@ namespace EvriRen.Modules.GarleRio.ListContent.Services {
 					if (!string.IsNullOrEmpty(advancedSearchFilters.ByNewsDateAdded))
 					    break;
 
-					DateTime? dtDate_news_added_time_param = EvriRen.Modules.GarleRio.CommonHelper.DateTimeHelper.GetValidatedValue(HttpUtility.UrlDecode(request.QueryString["advanced_by_news_added_" + key_cfid[1]]));
-					DateTime? dtDate_news_added_time_param_max = EvriRen.Modules.GarleRio.CommonHelper.DateTimeHelper.GetValidatedValue(HttpUtility.UrlDecode(request.QueryString["advanced_by_news_added_max_" + key_cfid[1]]));
+					DateTime? dtDate_news_added_time_param = EvriRen.Modules.LanraVexNews.CommonHelper.DateTimeHelper.GetValidatedValue(HttpUtility.UrlDecode(request.QueryString["advanced_by_news_added_" + key_cfid[1]]));
+					DateTime? dtDate_news_added_time_param_max = EvriRen.Modules.LanraVexNews.CommonHelper.DateTimeHelper.GetValidatedValue(HttpUtility.UrlDecode(request.QueryString["advanced_by_news_added_max_" + key_cfid[1]]));
 					if (dtDate_news_added_time_param != null || dtDate_news_added_time_param_max != null) {
 					    if (dtDate_news_added_time_param != null && dtDate_news_added_time_param_max != null) {
 						if (dtDate_news_added_time_param <= dtDate_news_added_time_param_max) {
@@ -897,8 +897,8 @@ namespace EvriRen.Modules.GarleRio.ListContent.Services {
 					if (!string.IsNullOrEmpty(advancedSearchFilters.ByNewsExpireDate))
 					    break;
 
-					DateTime? dtDate_news_expire_time_param = EvriRen.Modules.GarleRio.CommonHelper.DateTimeHelper.GetValidatedValue(HttpUtility.UrlDecode(request.QueryString["advanced_by_news_expire_" + key_cfid[1]]));
-					DateTime? dtDate_news_expire_time_param_max = EvriRen.Modules.GarleRio.CommonHelper.DateTimeHelper.GetValidatedValue(HttpUtility.UrlDecode(request.QueryString["advanced_by_news_expire_max_" + key_cfid[1]]));
+					DateTime? dtDate_news_expire_time_param = EvriRen.Modules.LanraVexNews.CommonHelper.DateTimeHelper.GetValidatedValue(HttpUtility.UrlDecode(request.QueryString["advanced_by_news_expire_" + key_cfid[1]]));
+					DateTime? dtDate_news_expire_time_param_max = EvriRen.Modules.LanraVexNews.CommonHelper.DateTimeHelper.GetValidatedValue(HttpUtility.UrlDecode(request.QueryString["advanced_by_news_expire_max_" + key_cfid[1]]));
 					if (dtDate_news_expire_time_param != null || dtDate_news_expire_time_param_max != null) {
 					    if (dtDate_news_expire_time_param != null && dtDate_news_expire_time_param_max != null) {
 						if (dtDate_news_expire_time_param <= dtDate_news_expire_time_param_max) {
@@ -932,8 +932,8 @@ namespace EvriRen.Modules.GarleRio.ListContent.Services {
 					if (!string.IsNullOrEmpty(advancedSearchFilters.ByNewsLastModified))
 					    break;
 
-					DateTime? dtDate_news_modified_time_param = EvriRen.Modules.GarleRio.CommonHelper.DateTimeHelper.GetValidatedValue(HttpUtility.UrlDecode(request.QueryString["advanced_by_news_modified_" + key_cfid[1]]));
-					DateTime? dtDate_news_modified_time_param_max = EvriRen.Modules.GarleRio.CommonHelper.DateTimeHelper.GetValidatedValue(HttpUtility.UrlDecode(request.QueryString["advanced_by_news_modified_max_" + key_cfid[1]]));
+					DateTime? dtDate_news_modified_time_param = EvriRen.Modules.LanraVexNews.CommonHelper.DateTimeHelper.GetValidatedValue(HttpUtility.UrlDecode(request.QueryString["advanced_by_news_modified_" + key_cfid[1]]));
+					DateTime? dtDate_news_modified_time_param_max = EvriRen.Modules.LanraVexNews.CommonHelper.DateTimeHelper.GetValidatedValue(HttpUtility.UrlDecode(request.QueryString["advanced_by_news_modified_max_" + key_cfid[1]]));
 					if (dtDate_news_modified_time_param != null || dtDate_news_modified_time_param_max != null) {
 					    if (dtDate_news_modified_time_param != null && dtDate_news_modified_time_param_max != null) {
 						if (dtDate_news_modified_time_param <= dtDate_news_modified_time_param_max) {
@@ -965,8 +965,8 @@ namespace EvriRen.Modules.GarleRio.ListContent.Services {
 				    case "advanced_by_events_date":
 				    case "advanced_by_events_date_max":
 					if (!advancedSearchFilters.ByEventStartDate && searchSettings.SearchEvents) {
-					    DateTime? dtDate_param = EvriRen.Modules.GarleRio.CommonHelper.DateTimeHelper.GetValidatedValue(HttpUtility.UrlDecode(request.QueryString["advanced_by_events_date_" + key_cfid[1]]));
-					    DateTime? dtDate_param_max = EvriRen.Modules.GarleRio.CommonHelper.DateTimeHelper.GetValidatedValue(HttpUtility.UrlDecode(request.QueryString["advanced_by_events_date_max_" + key_cfid[1]]));
+					    DateTime? dtDate_param = EvriRen.Modules.LanraVexNews.CommonHelper.DateTimeHelper.GetValidatedValue(HttpUtility.UrlDecode(request.QueryString["advanced_by_events_date_" + key_cfid[1]]));
+					    DateTime? dtDate_param_max = EvriRen.Modules.LanraVexNews.CommonHelper.DateTimeHelper.GetValidatedValue(HttpUtility.UrlDecode(request.QueryString["advanced_by_events_date_max_" + key_cfid[1]]));
 					    if (dtDate_param != null || dtDate_param_max != null) {
 						if (dtDate_param != null && dtDate_param_max != null) {
 						    if (dtDate_param <= dtDate_param_max) {
@@ -1062,7 +1062,7 @@ namespace EvriRen.Modules.GarleRio.ListContent.Services {
 				searchOptions.ItemsFrom = CornerOfList;
 				searchOptions.ItemsTo = CornerOfList + itemsNumber - 1;
 				searchOptions.NumberOfItemsToList = itemsNumber;
-				searchOptions.LocaleCode = cultureCodeCurrentCulture;
+				searchOptions.LocaleCode = currentCulture;
 				searchOptions.DaylightSavingTime = NewsPortalSettings.DaylightSavingTime;
 				if (portaluserid > 0) {
 				    searchOptions.DNNUserID = portaluserid;
@@ -1167,7 +1167,7 @@ namespace EvriRen.Modules.GarleRio.ListContent.Services {
 			    DataAccess.LogMessage("GetNewsContentList in GetContentList.cs: " + ex.Message + " Inner info: " + ex.InnerException + " .", "ID = 281", this.userInfo.UserID, this.curmoduleid, portalSettings);
 			}
 		    } else {
-			RetrieveNewsList(dbcon, ref list, ref CornerOfList, ref itemsNumber);
+			GetPaginatedArticles(dbcon, ref list, ref itemsFrom, ref itemsNumber);
 		    }
 		}
 	    }

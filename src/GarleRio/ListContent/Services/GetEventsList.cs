@@ -6,16 +6,17 @@ using System.ServiceModel;
 using System.Text;
 using System.Web;
 using System.Web.Script.Serialization;
-using EvriRen.Modules.GarleRio.Library;
-using EvriRen.Modules.GarleRio.FrameworkHelpers;
+using EvriRen.Modules.LanraVexNews.FrameworkHelpers;
 using DotNetNuke.Entities.Users;
 using System.Web.SessionState;
 using System.Threading;
 using System.Globalization;
-using EvriRen.Modules.GarleRio.Widgets.MyEvents;
-using EvriRen.Modules.GarleRio.Tokens;
+using EvriRen.Modules.LanraVexNews.Widgets.MyEvents;
+using EvriRen.Modules.LanraVexNews.Tokens;
+using EvriRen.Modules.LanraVexnews.Library;
+using EvriRen.Modules.LanraVexnews.FrameworkHelpers;
 
-namespace EvriRen.Modules.GarleRio.ListContent.Services
+namespace EvriRen.Modules.LanraVexNews.ListContent.Services
 {
     /// <summary>
     /// Handler for events.. List Widget module to load page with appropriate data.
@@ -140,7 +141,7 @@ namespace EvriRen.Modules.GarleRio.ListContent.Services
                 // object taken from the settings, so it may persist if those settings are shared.
                 if (context.Request["EventView"] != null && context.Request["EventView"] == "All")
                 {
-                    commonModuleParameters.EventsFilterType = Widgets.MyEvents.EventsFilterType.ShowAll;
+                    commonModuleParameters.EventsFilterType = EventsFilterType.ShowAll;
                 }
 
                 var totalItemsCount = new int?(0);

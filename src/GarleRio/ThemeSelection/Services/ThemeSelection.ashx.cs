@@ -9,7 +9,7 @@ using Newtonsoft.Json;
 using DotNetNuke.Services.Localization;
 using System.Web.Hosting;
 
-namespace EvriRen.Modules.GarleRio.ThemeSelection.Services
+namespace EvriRen.Modules.LanraVexNews.ThemeSelection.Services
 {
     public class ThemeSelection : APIHttpHandlerBase
     {
@@ -643,7 +643,7 @@ namespace EvriRen.Modules.GarleRio.ThemeSelection.Services
                                     newsModuleSettings.ListCommentsTemplate = items.selectedCommentsTemplate.Value;
                                 }
                                 newsModuleSettings.InsertUpdateNewsModuleSettings(newsModuleSettings);
-                                GarleRioUtilities.edsCacheManager.ClearNewsAndRotatorCacheByPortal(this.PortalId);
+                                edsCacheManager.ClearNewsAndRotatorCacheByPortal(this.PortalId);
                                 context.Response.ContentType = "text/plain; charset=utf-8";
                                 ResponseInfo response = new ResponseInfo();
                                 response.Status = "success";
@@ -683,7 +683,7 @@ namespace EvriRen.Modules.GarleRio.ThemeSelection.Services
                             newsModuleSettings.CommentsTheme = items.selectedCommentsTemplate.Value;
                             newsModuleSettings.ArticleCommentsTemplate = items.selectedCommentsTemplate.Value;
                             newsModuleSettings.InsertUpdateNewsModuleSettings(newsModuleSettings);
-                            GarleRioUtilities.edsCacheManager.ClearNewsAndRotatorCacheByPortal(this.PortalId);
+                            edsCacheManager.ClearNewsAndRotatorCacheByPortal(this.PortalId);
                             context.Response.ContentType = "text/plain; charset=utf-8";
                             ResponseInfo response = new ResponseInfo();
                             response.Status = "success";

@@ -4,7 +4,7 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Web;
 
-namespace EvriRen.Modules.GarleRio.Widgets.FilterMenu
+namespace EvriRen.Modules.LanraVexNews.Widgets.FilterMenu
 {
     /// <summary>
     /// Reads and writes filter menu settings through inline parameterized SQL; the table owner

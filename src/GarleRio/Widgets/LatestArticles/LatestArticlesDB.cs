@@ -3,7 +3,7 @@ using System.Data;
 using System.Data.SqlClient;
 using DotNetNuke.Entities.Portals;
 
-namespace EvriRen.Modules.GarleRio.Widgets.LatestArticles
+namespace EvriRen.Modules.LanraVexNews.Widgets.LatestArticles
 {
     public class LatestArticlesDB : ILatestArticlesRepository
     {

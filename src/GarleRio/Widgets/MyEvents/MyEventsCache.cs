@@ -2,7 +2,7 @@ using System;
 using DotNetNuke.Common.Utilities;
 using System.Web.Caching;
 
-namespace EvriRen.Modules.GarleRio.Widgets.MyEvents
+namespace EvriRen.Modules.LanraVexNews.Widgets.MyEvents
 {
     /// <summary>
     /// Cached rendered HTML for one widget page, with whether a masonry template was used.
@@ -19,7 +19,7 @@ namespace EvriRen.Modules.GarleRio.Widgets.MyEvents
         /// </summary>
         public static string GetHtmlPrefixCacheKey(int portalId, int moduleId)
         {
-            return EvriRen.Modules.GarleRio.Defaults.ModuleCache.CacheKey + portalId + "_" + moduleId + "_";
+            return EvriRen.Modules.LanraVexNews.Defaults.ModuleCache.CacheKey + portalId + "_" + moduleId + "_";
         }
 
         public static string GetHtmlCacheKey(int portalId, int moduleId, int? categoryId, string filterEventsBy, int pageIndex, string localeCode)

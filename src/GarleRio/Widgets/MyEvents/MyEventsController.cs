@@ -1,7 +1,7 @@
 using DotNetNuke.Common.Utilities;
 using System.Web.Caching;
 
-namespace EvriRen.Modules.GarleRio.Widgets.MyEvents
+namespace EvriRen.Modules.LanraVexNews.Widgets.MyEvents
 {
     public class MyEventsController
     {
@@ -46,7 +46,7 @@ namespace EvriRen.Modules.GarleRio.Widgets.MyEvents
 
         private static string MyEventsCacheKeyPrefix(int portalId, int moduleId)
         {
-            return Modules.GarleRio.Defaults.ModuleCache.CacheKey + portalId + "_" + moduleId + "_";
+            return Modules.LanraVexNews.Defaults.ModuleCache.CacheKey + portalId + "_" + moduleId + "_";
         }
     }
 }

@@ -1,4 +1,4 @@
-namespace EvriRen.Modules.GarleRio.Widgets.MyEvents
+namespace EvriRen.Modules.LanraVexNews.Widgets.MyEvents
 {
     /// <summary>
     /// Reads and writes the settings of one "my events" module, keyed by module id. Both methods

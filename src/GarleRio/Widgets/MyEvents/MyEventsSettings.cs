@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace EvriRen.Modules.GarleRio.Widgets.MyEvents
+namespace EvriRen.Modules.LanraVexNews.Widgets.MyEvents
 {
     /// <summary>
     /// Serializable because instances are stored in the data cache.

@@ -1,4 +1,3 @@
-using EasyDNN.Core;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -6,11 +5,10 @@ using System.Data.SqlClient;
 using System.Data;
 using DotNetNuke.Entities.Portals;
 using DotNetNuke.Entities.Users;
-using EvriRen.Modules.GarleRio.Comments;
-using ExifLib;
-using EvriRen.Modules.GarleRio.Utilities;
+using EvriRen.Modules.LanraVexNews.Comments;
+using EvriRen.Modules.LanraVexNews.Utilities;
 
-namespace EvriRen.Modules.GarleRio.Widgets.RecentComments
+namespace EvriRen.Modules.LanraVexNews.Widgets.RecentComments
 {
     /// <summary>
     /// Data access for the recent-comments widget: per-module settings and paged comment queries.
@@ -306,7 +304,7 @@ namespace EvriRen.Modules.GarleRio.Widgets.RecentComments
                         if (commentsByArticles.sqlParams.UseAndOperator)
                         { cmd.Parameters.Add("@UseAndOperator", System.Data.SqlDbType.Bit).Value = commentsByArticles.sqlParams.UseAndOperator; }
                         
-                        if (commentsByArticles.sqlParams.GoogleMapsFilter != GARRATRAUtilities.EasyMapsFilterType.Disable)
+                        if (commentsByArticles.sqlParams.GoogleMapsFilter != GoogleMapsFilter.None)
                         { cmd.Parameters.Add("@GoogleMapsFilter", System.Data.SqlDbType.TinyInt).Value = (byte)commentsByArticles.sqlParams.GoogleMapsFilter; }
 
                         if (commentsByArticles.sqlParams.OrderByID != null)
@@ -437,7 +435,7 @@ namespace EvriRen.Modules.GarleRio.Widgets.RecentComments
 
                         // The range type is sent only when it is not All, leaving All as the
                         // procedure default.
-                        if (commentsByEvents.sqlParams.EventsDateRangeType != EventsDateRangeType.All)
+                        if (commentsByEvents.sqlParams.EventsDateRangeType != EventsDateRangeType.AllEvents)
                         { cmd.Parameters.Add("@EventsDateRangeType", System.Data.SqlDbType.TinyInt).Value = commentsByEvents.sqlParams.EventsDateRangeType; }
 
                         // FromDate and ToDate are passed only for an explicit from/to range; for
@@ -533,7 +531,7 @@ namespace EvriRen.Modules.GarleRio.Widgets.RecentComments
                         if (commentsByEvents.sqlParams.UseAndOperator)
                         { cmd.Parameters.Add("@UseAndOperator", System.Data.SqlDbType.Bit).Value = commentsByEvents.sqlParams.UseAndOperator; }
 
-                        if (commentsByEvents.sqlParams.GoogleMapsFilter != GARRATRAUtilities.EasyMapsFilterType.Disable)
+                        if (commentsByEvents.sqlParams.GoogleMapsFilter != GoogleMapsFilter.None)
                         { cmd.Parameters.Add("@GoogleMapsFilter", System.Data.SqlDbType.TinyInt).Value = (byte)commentsByEvents.sqlParams.GoogleMapsFilter; }
 
                         if (commentsByEvents.sqlParams.FilterByCustomFields)
@@ -631,7 +629,7 @@ namespace EvriRen.Modules.GarleRio.Widgets.RecentComments
 
                         // The range type is sent only when it is not All, leaving All as the
                         // procedure default.
-                        if (commentsByAllContent.sqlParams.EventsDateRangeType != EventsDateRangeType.All)
+                        if (commentsByAllContent.sqlParams.EventsDateRangeType != EventsDateRangeType.AllEvents)
                         { cmd.Parameters.Add("@EventsDateRangeType", System.Data.SqlDbType.TinyInt).Value = commentsByAllContent.sqlParams.EventsDateRangeType; }
 
                         // FromDate and ToDate are passed only for an explicit from/to range; for
@@ -724,7 +722,7 @@ namespace EvriRen.Modules.GarleRio.Widgets.RecentComments
                         if (commentsByAllContent.sqlParams.UseAndOperator)
                         { cmd.Parameters.Add("@UseAndOperator", System.Data.SqlDbType.Bit).Value = commentsByAllContent.sqlParams.UseAndOperator; }
 
-                        if (commentsByAllContent.sqlParams.GoogleMapsFilter != GARRATRAUtilities.EasyMapsFilterType.Disable)
+                        if (commentsByAllContent.sqlParams.GoogleMapsFilter != GoogleMapsFilter.None)
                         { cmd.Parameters.Add("@GoogleMapsFilter", System.Data.SqlDbType.TinyInt).Value = (byte)commentsByAllContent.sqlParams.GoogleMapsFilter; }
 
                         if (commentsByAllContent.sqlParams.FilterByCustomFields)

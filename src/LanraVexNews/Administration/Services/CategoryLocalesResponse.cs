@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Runtime.Serialization;
+using EvriRen.Modules.LanraVexNews.Administration.Services;
 
 namespace EvriRen.Modules.LanraVexnews.Administration.Services
 {

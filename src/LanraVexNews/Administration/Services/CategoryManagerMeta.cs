@@ -1,6 +1,7 @@
 using EvriRen.Modules.LanraVexNews.Categories;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
+using EvriRen.Modules.LanraVexNews.Administration.Services;
 
 namespace EvriRen.Modules.LanraVexnews.Administration.Services
 {
@@ -35,7 +36,7 @@ namespace EvriRen.Modules.LanraVexnews.Administration.Services
         public CategoryManagerMeta(DotNetNuke.Entities.Portals.PortalSettings portalSettings)
         {
             //get standard category selection options
-            this.CategoryLinkTypeOptions = EvriRen.Modules.LanraVexnews.FrameworkHelpers.EnumHelper.ConvertToLocalizedList<CategoryLinkType>("CategoryLinkType");
+            this.CategoryLinkTypeOptions = EvriRen.Modules.LanraVexNews.FrameworkHelpers.EnumHelper.ConvertToLocalizedList<CategoryLinkType>("CategoryLinkType");
 
             //get portal tabs
             var portalTabsAsTabInfo = DotNetNuke.Entities.Tabs.TabController.GetPortalTabs(DotNetNuke.Entities.Tabs.TabController.GetTabsBySortOrder(portalSettings.PortalId, portalSettings.DefaultLanguage, true), DotNetNuke.Common.Utilities.Null.NullInteger, false, string.Empty, true, false, false, true, false);

@@ -11,6 +11,7 @@ using EvriRen.Modules.LanraVexNews;
 using EvriRen.Modules.LanraVexNews.Categories;
 using EvriRen.Modules.LanraVexnews.Library;
 using EvriRen.Modules.LanraVexnews.FrameworkHelpers;
+using EvriRen.Modules.LanraVexNews.Administration.Services;
 
 namespace EvriRen.Modules.LanraVexnews.Administration.Services
 {
@@ -281,7 +282,7 @@ namespace EvriRen.Modules.LanraVexnews.Administration.Services
                 {
                     // With no URL stored yet, every existing localization gets the same new link,
                     // a page number as text or the custom URL.
-                    if (categoryDto.CategoryLinkType != CategoryLinkType.NoLink)
+                    if (categoryDto.CategoryLinkType != CategoryLinkType.None)
                     {
                         string url = string.Empty;
 
@@ -303,7 +304,7 @@ namespace EvriRen.Modules.LanraVexnews.Administration.Services
                 }
                 else
                 {
-                    if (categoryDto.CategoryLinkType == CategoryLinkType.NoLink)
+                    if (categoryDto.CategoryLinkType == CategoryLinkType.None)
                     {
                         foreach (var categoryLocalization in CategoryDB.GetCategoryLocalizations(categoryDto.CategoryID.Value))
                         {

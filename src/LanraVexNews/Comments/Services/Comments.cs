@@ -11,7 +11,6 @@ using Newtonsoft.Json;
 using EvriRen.Modules.LanraVexnews.Library;
 using EvriRen.Modules.LanraVexNews;
 using EvriRen.Modules.LanraVexNews.ApiIntegration;
-using EvriRen.Modules.LanraVexNews.Caching;
 using EvriRen.Modules.LanraVexNews.FrameworkHelpers;
 using DotNetNuke.Common;
 

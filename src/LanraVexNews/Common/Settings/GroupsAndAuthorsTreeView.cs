@@ -1,4 +1,3 @@
-using EvriRen.Modules.LanraVexNews.Common.Logging;
 using System;
 using System.Collections.Generic;
 using System.Linq;

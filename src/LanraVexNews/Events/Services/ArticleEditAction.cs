@@ -19,9 +19,9 @@ namespace EvriRen.Modules.LanraVexNews.Events.Services {
     /// </summary>
     public class ArticleEditAction : EvriRen.Modules.LanraVexnews.Library.HttpHandlerBase {
         #region Globals
-        private EvriRen.Modules.LanraVexnews.SettingsController.NewsPortalSettings newsPortalSettings = null;
-        private EvriRen.Modules.LanraVexnews.SettingsController.NewsModuleSettings forumModuleSettings = null;
-        private EvriRen.Modules.LanraVexnews.PermissionsController.Permissions forumPermissions = null;
+        private EvriRen.Modules.LanraVexNews.SettingsController.NewsPortalSettings newsPortalSettings = null;
+        private EvriRen.Modules.LanraVexNews.SettingsController.NewsModuleSettings forumModuleSettings = null;
+        private EvriRen.Modules.LanraVexNews.PermissionsController.Permissions forumPermissions = null;
         private HttpContext context = null;
         #endregion
 
@@ -45,7 +45,7 @@ namespace EvriRen.Modules.LanraVexNews.Events.Services {
         /// forumPermissions being set.
         /// </summary>
         protected override bool CustomValidate(HttpContext context) {
-            EvriRen.Modules.LanraVexnews.SettingsController controller = new EvriRen.Modules.LanraVexnews.SettingsController();
+            EvriRen.Modules.LanraVexNews.SettingsController controller = new EvriRen.Modules.LanraVexNews.SettingsController();
             this.newsPortalSettings = controller.GetPortalSettings(portalId);
             if (this.newsPortalSettings == null) { return true; }
 
@@ -55,7 +55,7 @@ namespace EvriRen.Modules.LanraVexNews.Events.Services {
         if (string.IsNullOrEmpty(context.Request["action"])) { return true; }
 
 
-            this.forumPermissions = new EvriRen.Modules.LanraVexnews.PermissionsController().GetPermissions(portalSettings, userInfo, this.forumModuleSettings);
+            this.forumPermissions = new EvriRen.Modules.LanraVexNews.PermissionsController().GetPermissions(portalSettings, userInfo, this.forumModuleSettings);
 
 
             return false;
@@ -71,7 +71,7 @@ namespace EvriRen.Modules.LanraVexNews.Events.Services {
                 _edit = true;
             }
             else {
-                var _cat = EvriRen.Modules.LanraVexnews.Permissions.PermissionsDB.GetEditCategoriesForLevelFix(this.portalSettings.PortalId, base.moduleId, base.userInfo.UserID, base.userInfo.IsSuperUser || base.userInfo.IsInRole(portalSettings.AdministratorRoleName), DateTime.UtcNow, "");
+                var _cat = EvriRen.Modules.LanraVexNews.PermissionsDB.GetEditCategoriesForLevelFix(this.portalSettings.PortalId, base.moduleId, base.userInfo.UserID, base.userInfo.IsSuperUser || base.userInfo.IsInRole(portalSettings.AdministratorRoleName), DateTime.UtcNow, "");
                 CategoryController.FixCategoryLevels(_cat);
                 if (_cat.Count() > 0) {
                     _edit = true;
@@ -130,7 +130,7 @@ namespace EvriRen.Modules.LanraVexNews.Events.Services {
                 _edit = true;
             }
             else {
-                var _cat = EvriRen.Modules.LanraVexnews.Permissions.PermissionsDB.GetEditCategoriesForLevelFix(this.portalSettings.PortalId, base.moduleId, base.userInfo.UserID, base.userInfo.IsSuperUser || base.userInfo.IsInRole(portalSettings.AdministratorRoleName), DateTime.UtcNow, "");
+                var _cat = EvriRen.Modules.LanraVexNews.PermissionsDB.GetEditCategoriesForLevelFix(this.portalSettings.PortalId, base.moduleId, base.userInfo.UserID, base.userInfo.IsSuperUser || base.userInfo.IsInRole(portalSettings.AdministratorRoleName), DateTime.UtcNow, "");
                 CategoryController.FixCategoryLevels(_cat);
                 if (_cat.Count() > 0) {
                     _edit = true;

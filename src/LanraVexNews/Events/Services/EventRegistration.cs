@@ -13,11 +13,9 @@ using DotNetNuke.Entities.Modules;
 using DotNetNuke.Entities.Portals;
 using DotNetNuke.Entities.Users;
 using DotNetNuke.Framework;
-using DotNetNuke.Instrumentation;
 using DotNetNuke.Security;
 using DotNetNuke.Security.Roles;
 using DotNetNuke.Services.Localization;
-using DotNetNuke.Web.Client;
 using DotNetNuke.Web.Client.ClientResourceManagement;
 
 namespace EvriRen.Modules.LanraVexNews.Events.Services
@@ -193,7 +191,7 @@ namespace EvriRen.Modules.LanraVexNews.Events.Services
 									// cancellation; any other value falls through to the failure
 									// reply.
 									var ret = EventsDataDB.UnregisterEventUser( article.ArticleID, article.EventInfo.RecurringID, eventUser.EventUserID,
-										eventUserId, article.EventInfo.RegistrationApproval ? IsDeletedStatus.DeletedUnregisteredByAdmin : IsDeletedStatus.DeletedUnregistered, true );
+										eventUserId, article.EventInfo.RegistrationApproval ? IsDeletedStatus.WaitingForApproval : IsDeletedStatus.Deleted, true );
 									if ( ret == 1 )
 									{
 										success = true;

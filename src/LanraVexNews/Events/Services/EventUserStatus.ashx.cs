@@ -101,7 +101,7 @@ namespace EvriRen.Modules.LanraVexNews.Events.Services {
 
                 if (_statusValid) {
 
-                    DataContracts.EventSignUpSPReturnData _results = DataProvider.EventsDataDB.AddSocialRegistratedUserToEvent(_parameters);
+                    EventSignUpSPReturnData _results = EventsDataDB.AddSocialRegistratedUserToEvent(_parameters);
 
                     if (_parameters.UserStatus == 1) {
                         // Return codes 0 and -1 mean a first registration or a status change;

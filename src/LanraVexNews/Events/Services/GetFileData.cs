@@ -60,6 +60,9 @@ namespace EvriRen.Modules.LanraVexNews.Events.Services
 
         private HttpContext _ctx;
 
+        // The module's own folder, from which the template files are read.
+        private string physicalAppPath => HostingEnvironment.MapPath("~/DesktopModules/LanraVexNews/");
+
         private void GetFileContent()
         {
             bool _allow = false;

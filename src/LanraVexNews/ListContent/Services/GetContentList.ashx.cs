@@ -7,6 +7,7 @@ using EvriRen.Modules.LanraVexNews;
 using EvriRen.Modules.LanraVexNews.Categories;
 using System.Collections.Generic;
 using System.Web.Security;
+using System.Web;
 
 namespace EvriRen.Modules.LanraVexNews.ListContent.Services
 {
@@ -26,7 +27,6 @@ namespace EvriRen.Modules.LanraVexNews.ListContent.Services
         private int? optionalFilterId;
         private SettingsController settingsController;
         private int listModuleId;
-        private int tabId;
         private string extraWhere;
         private int socialGroupId;
         private int userModuleId;
@@ -34,6 +34,53 @@ namespace EvriRen.Modules.LanraVexNews.ListContent.Services
         private bool addLinksToDetailItems;
         private int pageIndex;
         private NewsControlType newsControlType;
+        private SettingsController settings;
+        private NewsControlType controlType;
+        private int currentModuleId;
+        private int portalTabModuleId;
+        private int itemsFrom;
+        private int articleId;
+        private int eventId;
+        private int iArticleId;
+        private int? excludedArticleId;
+        private int EntryNumber;
+        private string ShowDescriptionMode;
+        private int? ci_TimeZoneID;
+        private string currentCulture = string.Empty;
+        private string extraParams = string.Empty;
+        private string cacheKey;
+        private bool cacheResult;
+        private string baseUrl = string.Empty;
+        private string imagesRootRedirectPath = "DesktopModules/LanraVexNews/";
+        private string imagesRootDisplayPath = "DesktopModules/LanraVexNews/";
+        private string localResourceFile = string.Empty;
+        private string requestFiltering = string.Empty;
+        private string filterQuery = string.Empty;
+        private string listOptions = string.Empty;
+        private int GPSxqx3o3U;
+        private int v1QxT0LpAh;
+        private string ul5YSgsQH2;
+        private string ToJYBt0WaM;
+        private string OMbYEZpBdC;
+        private string RL4Yfdx66d;
+        private string kCCYXHnCOH;
+        private string AkMYNiYbA5;
+        private string OAGYe6urrS;
+        private string RtIxUNngpd;
+        private bool To4xkFhgiS;
+
+        // The other files of this class name some of these fields differently.
+        private int CornerOfList { get => itemsFrom; set => itemsFrom = value; }
+        private int m4KY3wc9e0 => itemsFrom;
+        private int curmoduleid => currentModuleId;
+        private int portaluserid => userModuleId;
+        private int groupId => socialGroupId;
+        private NewsControlType DisplayMode => controlType;
+        private int XppYJB5RWG => iArticleId;
+        private int? wkDYLGIVtH { get => excludedArticleId; set => excludedArticleId = value; }
+        private string KpTxiFbem6 { get => currentCulture; set => currentCulture = value; }
+        private PermissionsController.Permissions cultureCodeCurrentCulture => permissions;
+        private string kNBYdABQ5R { get => localResourceFile; set => localResourceFile = value; }
                 
         #region Properties
 
@@ -55,6 +102,19 @@ namespace EvriRen.Modules.LanraVexNews.ListContent.Services
         private SettingsController.NewsModuleSettings NewsModuleSettings { get; set; }
 
         private PermissionsController.Permissions permissions { get; set; }
+
+        /// <summary>
+        /// Narrows the list to the category or the tag that the request's "catid" or "tagid"
+        /// names (the values that also key the cache); filterBy says which: "category" or "tag".
+        /// </summary>
+        private void SetFilterBy(string filterBy)
+        {
+            var queryString = HttpContext.Current.Request.QueryString;
+            if (filterBy == "category")
+                int.TryParse(queryString["catid"], out GPSxqx3o3U);
+            else if (filterBy == "tag")
+                int.TryParse(queryString["tagid"], out v1QxT0LpAh);
+        }
 
         #endregion
         /// <summary>

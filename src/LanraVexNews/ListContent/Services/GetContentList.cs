@@ -4,7 +4,6 @@ using DotNetNuke.Entities.Tabs;
 using DotNetNuke.Security.Permissions;
 using DotNetNuke.Services.Localization;
 using EvriRen.Modules.LanraVexNews.BannersModuleIntegration;
-using EvriRen.Modules.LanraVexNews.Library;
 using EvriRen.Modules.LanraVexNews.ListHelpers;
 using EvriRen.Modules.LanraVexNews.Tokens;
 using EvriRen.Modules.LanraVexNews.Widgets.LatestArticles;
@@ -81,7 +80,9 @@ namespace EvriRen.Modules.LanraVexNews.ListContent.Services
                 }
 
                 var permissionsController = new PermissionsController();
-                SetPermissions(permissionsController.GetPermissions(portalSettings, userInfo, NewsModuleSettings));
+                permissions = permissionsController.GetPermissions(portalSettings, userInfo, NewsModuleSettings);
+                // The request's culture and the list's resource files (GetContentList.2.cs).
+                post563(context.Request["language"]);
 
                 context.Response.Expires = -1;
                 context.Response.StatusCode = 200;
@@ -241,7 +242,7 @@ namespace EvriRen.Modules.LanraVexNews.ListContent.Services
                             templatePath = HttpContext.Current.Server.MapPath("~/DesktopModules/LanraVexNews/Templates/" + NewsModuleSettings.TemplatesFolder + "/ArticleList/" + NewsModuleSettings.ArticleListTheme).ToLower();
                             urlMeta = new UrlMeta(tabId, portalTabModuleId);
                             listFromTo = new CalculateListArticlesFromTo(portalTabModuleId, context.Request.QueryString, NewsModuleSettings);
-                            articles = GetNewsArticles(context.Request, listFromTo, ref numberOfItemsPerPage, ref hasExtraItems);
+                            articles = GetNewsContentList(context.Request, listFromTo, ref numberOfItemsPerPage, ref hasExtraItems);
                             break;
                         case NewsControlType.LatestArticles:
                             LatestArticlesSettings latestArticlesSettings = new LatestArticlesController().GetSettings(portalId, currentModuleId);
@@ -259,7 +260,7 @@ namespace EvriRen.Modules.LanraVexNews.ListContent.Services
                             urlMeta = new UrlMeta(latestArticlesSettings.OpenInTabId, latestArticlesSettings.OpenInModuleId);
                             templatePath = HttpContext.Current.Server.MapPath("~/DesktopModules/LanraVexNews/Templates/" + latestArticlesSettings.TemplatesFolder + "/ArticleList/" + latestArticlesSettings.HtmlTemplate).ToLower();
                             listFromTo = new CalculateListArticlesFromTo(latestArticlesSettings.ModuleId, context.Request.QueryString, latestArticlesSettings);
-                            articles = GetLatestArticles(listFromTo, latestArticlesSettings.CommonModuleParameters, ref numberOfItemsPerPage, latestArticlesSettings);
+                            articles = ProcessArticles(listFromTo, latestArticlesSettings.CommonModuleParameters, ref numberOfItemsPerPage, latestArticlesSettings);
                             break;
                     }
 
@@ -288,16 +289,16 @@ namespace EvriRen.Modules.LanraVexNews.ListContent.Services
                             // The excluded article is preferred as the item to drop, so it never
                             // shows in the list; otherwise the current article, otherwise simply
                             // the first item.
-                            if (excludedArticleId.HasValue && articles.listArticle.Any(MatchesExcludedArticle))
+                            if (excludedArticleId.HasValue && articles.listArticle.Any(IsListToDisplay))
                             {
-                                articles.listArticle.Remove(articles.listArticle.FirstOrDefault(SelectExcludedArticle));
+                                articles.listArticle.Remove(articles.listArticle.FirstOrDefault(IsListToRemove));
                                 // The trailing extra item is removed after the leading one, so
                                 // Count - 1 is computed on the already shortened list.
                                 articles.listArticle.RemoveAt(articles.listArticle.Count - 1);
                             }
-                            else if (articles.listArticle.Any(MatchesCurrentArticle))
+                            else if (articles.listArticle.Any(PreExReg))
                             {
-                                articles.listArticle.Remove(articles.listArticle.FirstOrDefault(SelectCurrentArticle));
+                                articles.listArticle.Remove(articles.listArticle.FirstOrDefault(SimpleClone));
                                 articles.listArticle.RemoveAt(articles.listArticle.Count - 1);
                             }
                             else
@@ -308,7 +309,7 @@ namespace EvriRen.Modules.LanraVexNews.ListContent.Services
                         }
 
                         int index = 0;
-                        var articleList = new ArticleList(context.Request, portalSettings, userInfo, NewsPortalSettings, NewsModuleSettings, GetUserPermissions(), urlMeta, new RequestControlMeta(controlType, tabId, portalTabModuleId, NewsModuleSettings.ShowAllCategories), NewsModuleSettings.TokenAnalizerOptions(), baseUrl, imagesRootRedirectPath, articles.listArticle.Count, currentCulture, extraParams, requestFiltering, filterQuery, localResourceFile, listOptions, false, template);
+                        var articleList = new ArticleList(context.Request, portalSettings, userInfo, NewsPortalSettings, NewsModuleSettings, permissions, urlMeta, new RequestControlMeta(controlType, tabId, portalTabModuleId, NewsModuleSettings.ShowAllCategories), NewsModuleSettings.TokenAnalizerOptions(), baseUrl, imagesRootRedirectPath, articles.listArticle.Count, currentCulture, extraParams, requestFiltering, filterQuery, localResourceFile, listOptions, false, template);
                         foreach (Article article in articles.listArticle)
                         {
                             // A failure on one article writes an inline error and logs it, but the
@@ -334,7 +335,7 @@ namespace EvriRen.Modules.LanraVexNews.ListContent.Services
                         {
                             // The secondary list uses currentModuleId rather than
                             // portalTabModuleId in its control metadata.
-                            articleList = new ArticleList(context.Request, portalSettings, userInfo, NewsPortalSettings, NewsModuleSettings, GetUserPermissions(), urlMeta, new RequestControlMeta(controlType, tabId, currentModuleId, NewsModuleSettings.ShowAllCategories), NewsModuleSettings.TokenAnalizerOptions(), baseUrl, imagesRootRedirectPath, articles.listArticle.Count, currentCulture, extraParams, requestFiltering, filterQuery, localResourceFile, listOptions, true, template);
+                            articleList = new ArticleList(context.Request, portalSettings, userInfo, NewsPortalSettings, NewsModuleSettings, permissions, urlMeta, new RequestControlMeta(controlType, tabId, currentModuleId, NewsModuleSettings.ShowAllCategories), NewsModuleSettings.TokenAnalizerOptions(), baseUrl, imagesRootRedirectPath, articles.listArticle.Count, currentCulture, extraParams, requestFiltering, filterQuery, localResourceFile, listOptions, true, template);
                             int secondaryIndex = 0;
                             foreach (Article article in articles.listArticle)
                             {
@@ -406,7 +407,7 @@ namespace EvriRen.Modules.LanraVexNews.ListContent.Services
 
                 if (responseMeta != null)
                 {
-                    context.Response.Write(LanraVexnews.JsonHelper.Serialize(responseMeta));
+                    context.Response.Write(JsonHelper.Serialize(responseMeta));
                 }
                 else
                 {

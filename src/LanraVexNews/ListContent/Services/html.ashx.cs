@@ -14,7 +14,6 @@ using EvriRen.Modules.LanraVexNews.Categories;
 using EvriRen.Modules.LanraVexNews.CommonHelper;
 using EvriRen.Modules.LanraVexnews;
 using EvriRen.Modules.LanraVexnews.Library;
-using EvriRen.Modules.LanraVexNews.ListContent.Permissions;
 using EvriRen.Modules.LanraVexNews.Tokens;
 using EvriRen.Modules.LanraVexNews.Widgets.ContentBlocks;
 

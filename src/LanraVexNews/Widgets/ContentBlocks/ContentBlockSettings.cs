@@ -4,6 +4,8 @@ using EvriRen.Modules.LanraVexNews.ListContent;
 
 namespace EvriRen.Modules.LanraVexNews.Widgets.ContentBlocks
 {
+    using CategoryFilterType = EvriRen.Modules.LanraVexNews.ListContent.CategoryFilterType;
+
     [Serializable]
     public class ContentBlockSettings : IListPaging
     {

@@ -1,9 +1,6 @@
 using System;
 using System.Collections.Generic;
 using DotNetNuke.Common.Utilities;
-using EvriRen.Utilities;
-using LanraVexsimpleForum.Utilities;
-using LanraVex.Modules.LanraVexNews.Business.Widgets.FilterMenu;
 
 
 namespace EvriRen.Modules.LanraVexNews.Widgets.FilterMenu

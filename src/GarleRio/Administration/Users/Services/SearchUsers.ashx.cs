@@ -3,9 +3,10 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Web;
-using EvriRen.Modules.GarleRio.Library;
+using EvriRen.Modules.LanraVexnews.Library;
+using EvriRen.Modules.LanraVexnews.Administration.Users;
 
-namespace EvriRen.Modules.GarleRio.Administration.Users.Services
+namespace EvriRen.Modules.LanraVexNews.Administration.Users.Services
 {
     /// <summary>
     /// Returns users that match the "search" query as a JSON array of arrays, each holding three
@@ -31,7 +32,7 @@ namespace EvriRen.Modules.GarleRio.Administration.Users.Services
             try
             {
                 // If the phrase breaks down into no words, the response is "[]".
-                List<string> words = EvriRen.Modules.GarleRio.StringHelpers.GetSearchConditionPhrase(context.Request["search"]);
+                List<string> words = EvriRen.Modules.LanraVexNews.StringHelpers.GetSearchConditionPhrase(context.Request["search"]);
                 if (words.Count == 0)
                 {
                     context.Response.Write(@"[]");
@@ -46,7 +47,7 @@ namespace EvriRen.Modules.GarleRio.Administration.Users.Services
                     searchQuery += @" " + word;
                 }
 
-                List<UserListItem> users = EvriRen.Modules.GarleRio.SearchDB.SearchUsers(portalId, searchQuery);
+                List<UserListItem> users = EvriRen.Modules.LanraVexNews.SearchDB.SearchUsers(portalId, searchQuery);
 
                 if (users.Count > 0)
                 {
@@ -71,7 +72,7 @@ namespace EvriRen.Modules.GarleRio.Administration.Users.Services
             {
                 // The exception is logged and not rethrown. Whatever is in sb at that point is
                 // still written.
-                EvriRen.Modules.GarleRio.DataAccess.LogException(exc, @"SearchUsers", 1, portalSettings);
+                EvriRen.Modules.LanraVexNews.DataAccess.LogException(exc, @"SearchUsers", 1, portalSettings);
             }
 
 

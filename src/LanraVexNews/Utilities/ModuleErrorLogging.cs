@@ -1,0 +1,15 @@
+namespace EvriRen.Modules.LanraVexNews.Utilities
+{
+    /// <summary>
+    /// Levels the widgets' data code passes with a logged exception.
+    /// </summary>
+    public static class ModuleErrorLogging
+    {
+        public enum ErrorLevel : byte
+        {
+            INFO = 0,
+            WARNING = 1,
+            ERROR = 2
+        }
+    }
+}

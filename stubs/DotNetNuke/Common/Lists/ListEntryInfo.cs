@@ -1,0 +1,11 @@
+// Stand-in for DNN (the host program; plain stand-in): only what the module calls.
+namespace DotNetNuke.Common.Lists
+{
+    public class ListEntryInfo
+    {
+        public int EntryID { get; set; }
+        public string Value { get; set; }
+        public string Text { get; set; }
+        public int SortOrder { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+// Stand-in for DNN (the host program; plain stand-in): only what the module calls.
+namespace DotNetNuke.Services.Journal.Internal
+{
+    public interface IInternalJournalController
+    {
+    }
+}

@@ -1,0 +1,10 @@
+// Stand-in for the maker's forum module (another assembly; plain stand-in: no forum is installed here): only what the module calls.
+namespace EvriRen.WebApi.LanraVexsimpleForum.Models
+{
+    public class CommentMeta
+    {
+        public string AuthorName { get; set; }
+        public System.DateTime DateAddedUtc { get; set; }
+        public string FormatedCommentText { get; set; }
+    }
+}

@@ -1,0 +1,10 @@
+// Stand-in for the maker's forum module (another assembly; plain stand-in: no forum is installed here): only what the module calls.
+namespace EvriRen.WebApi.LanraVexsimpleForum.Models
+{
+    public class PaginationFilter
+    {
+        public int Index { get; set; }
+        public int Limit { get; set; }
+        public int Offset { get; set; }
+    }
+}

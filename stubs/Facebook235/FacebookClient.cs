@@ -1,0 +1,21 @@
+// Stand-in for the Facebook client (a remote service; plain stand-in that sends nothing): only what the module calls.
+using System.Threading.Tasks;
+
+namespace Facebook235
+{
+    /// <summary>
+    /// A Facebook Graph client for one access token. It sends nothing: a post completes at once
+    /// with no result.
+    /// </summary>
+    public class FacebookClient
+    {
+        public FacebookClient(string accessToken)
+        {
+        }
+
+        public Task<object> PostAsync(string path, object parameters)
+        {
+            return Task.FromResult<object>(null);
+        }
+    }
+}
