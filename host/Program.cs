@@ -12,7 +12,7 @@ namespace Host
     public static class Program
     {
         public const string Usage =
-            "usage: Host.exe <handler path>[?query] | export | import <file> | search | upgrade <version> | <scheduler task>";
+            "usage: Host.exe <handler path>[?query] [<content type> <file to post>] | export | import <file> | search | upgrade <version> | <scheduler task>";
 
         public static int Main(string[] args)
         {

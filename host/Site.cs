@@ -35,20 +35,21 @@ namespace Host
                 .FirstOrDefault(t => t.Name == args[0] && typeof(SchedulerClient).IsAssignableFrom(t));
             if (task != null)
                 return RunTask(task);
-            return Request(args[0]);
+            return args.Length > 2 ? Request(args[0], args[1], File.ReadAllBytes(args[2])) : Request(args[0]);
         }
 
         /// <summary>
-        /// Serves one request ("path?query") through ASP.NET and the site's web.config.
+        /// Serves one request ("path?query") through ASP.NET and the site's web.config; with a body
+        /// (of the given content type) it is a POST.
         /// </summary>
-        public string Request(string pathAndQuery)
+        public string Request(string pathAndQuery, string contentType = null, byte[] body = null)
         {
             SiteSetup.EnsureSetUp();
             int q = pathAndQuery.IndexOf('?');
             string page = q < 0 ? pathAndQuery : pathAndQuery.Substring(0, q);
             string query = q < 0 ? string.Empty : pathAndQuery.Substring(q + 1);
             var output = new StringWriter();
-            HttpRuntime.ProcessRequest(new SiteRequest(page, query, output));
+            HttpRuntime.ProcessRequest(new SiteRequest(page, query, output, contentType, body));
             output.Flush();
             return output.ToString();
         }

@@ -34,8 +34,14 @@ namespace Host
                 var portal = new PortalInfo { PortalID = PortalId, PortalName = "Example", Email = "admin@example.invalid" };
                 Portal = PortalController.AddPortal(portal, "localhost");
                 Directory.CreateDirectory(portal.HomeDirectoryMapPath);
-                TabController.AddTab(new TabInfo { TabID = TabId, PortalID = PortalId, TabName = "Home" });
-                Module = new ModuleInfo { ModuleID = ModuleId, TabModuleID = ModuleId, TabID = TabId, PortalID = PortalId, ModuleTitle = "News" };
+                var tab = new TabInfo { TabID = TabId, PortalID = PortalId, TabName = "Home" };
+                TabController.AddTab(tab);
+                Portal.ActiveTab = tab;
+                Module = new ModuleInfo
+                {
+                    ModuleID = ModuleId, TabModuleID = ModuleId, TabID = TabId, PortalID = PortalId, ModuleTitle = "News",
+                    DesktopModule = new DesktopModuleInfo { ModuleName = EvriRen.Modules.LanraVexNews.Library.Core.NewsBase._NewsModuleName, Version = ModuleVersion }
+                };
                 ModuleController.AddModule(Module);
                 RoleController.AddRole(new RoleInfo { RoleID = 0, PortalID = PortalId, RoleName = portal.AdministratorRoleName });
                 User = new UserInfo
