@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Web;
+using System.Web.Hosting;
 using DotNetNuke.Entities.Modules;
 using DotNetNuke.Services.Scheduling;
 
@@ -61,6 +62,9 @@ namespace Host
         {
             var history = new ScheduleHistoryItem();
             var client = (SchedulerClient)Activator.CreateInstance(task, history);
+            // DNN's scheduler threads map site paths without a request; Mono's HostingEnvironment
+            // maps them only with a current HttpContext, so the task gets an empty one.
+            HttpContext.Current = new HttpContext(new SimpleWorkerRequest(string.Empty, string.Empty, TextWriter.Null));
             client.DoWork();
             return (history.Succeeded ? "succeeded" : "failed") + Environment.NewLine + history.LogNotes + Environment.NewLine;
         }

@@ -12,9 +12,9 @@ namespace Tests
         private static readonly Lazy<Site> site = new Lazy<Site>(() =>
             Program.Start(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "Host")));
 
-        public static string Request(string pathAndQuery)
+        public static string Request(string pathAndQuery, string contentType = null, byte[] body = null)
         {
-            return site.Value.Request(pathAndQuery);
+            return site.Value.Request(pathAndQuery, contentType, body);
         }
 
         public static string Run(params string[] args)

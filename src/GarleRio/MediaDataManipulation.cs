@@ -26,10 +26,10 @@ namespace EvriRen.Modules.LanraVexNews {
         /// Values of a gallery item's MediaType, as the gallery stores them.
         /// </summary>
         public static class MediaType {
-            public const string Image = "Picture";
-            public const string Video = "Video";
-            public const string MP3 = "Audio";
-            public const string Youtube = "Embedd";
+            public const string Image = "image";
+            public const string Video = "video";
+            public const string MP3 = "audio";
+            public const string Youtube = "embedded_video";
         }
 
         /// <summary>

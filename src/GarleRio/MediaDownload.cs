@@ -97,7 +97,7 @@ namespace EvriRen.Modules.LanraVexNews
                                             filePath = filePath.Substring(0, filePath.IndexOf(".webp"));
                                         }
 
-                                        if (filePath.ToLower().Contains("//") && filePath.ToLower().Contains("https:") && filePath.ToLower().Contains("http:"))
+                                        if (filePath.ToLower().Contains("//") && (filePath.ToLower().Contains("https:") || filePath.ToLower().Contains("http:")))
                                         {
                                             // The download is recorded before the response is
                                             // sent.

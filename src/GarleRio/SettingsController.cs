@@ -61,9 +61,9 @@ namespace EvriRen.Modules.LanraVexNews
                 if (loaded == null)
                 {
                     //get specific module settings
-                    SettingsController.NewsModuleSettings nms = SettingsDB.GetNewsModuleSettings(moduleId);
-                    // SettingsDB.GetNewsModuleSettings never returns null in the shown code, so
-                    // this check only guards against a different data layer.
+                    // SettingsDB.GetNewsModuleSettings returns null for a module without a settings
+                    // row; a new default instance stands in for it.
+                    SettingsController.NewsModuleSettings nms = SettingsDB.GetNewsModuleSettings(moduleId) ?? new SettingsController.NewsModuleSettings();
                     if (nms != null)
                     {
                         //remove module specific portalSharingIdList item created by constructor createing new object
@@ -82,8 +82,6 @@ namespace EvriRen.Modules.LanraVexNews
                         edsCacheManager.SetCache(cacheKey, nms);
                     }
 
-                    // Null is returned without caching, so a missing record is looked up again on
-                    // every call.
                     return nms;
                 }
 
@@ -92,7 +90,7 @@ namespace EvriRen.Modules.LanraVexNews
             }
 
             //get specific module settings
-            SettingsController.NewsModuleSettings nmSettings = SettingsDB.GetNewsModuleSettings(moduleId);
+            SettingsController.NewsModuleSettings nmSettings = SettingsDB.GetNewsModuleSettings(moduleId) ?? new SettingsController.NewsModuleSettings();
             // Uncached path. The object is rebuilt from the database on each call and never
             // stored, so it can be changed without affecting other requests.
             if (nmSettings != null)

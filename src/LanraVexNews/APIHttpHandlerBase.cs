@@ -30,8 +30,8 @@ namespace EvriRen.Modules.LanraVexNews
         public void ProcessRequest(HttpContext context)
         {
             // Action must match one of these names exactly, including case, or the request is
-            // marked invalid.
-            List<string> Actions = new List<string>() { "UploadFileFleuploader", "RemoveFleuploader" };
+            // marked invalid; ThemeSelection, the handler built on this base, reads the last two.
+            List<string> Actions = new List<string>() { "UploadFileFleuploader", "RemoveFleuploader", "getthemes", "savetheme" };
 
             //*** RETRIEVE DNN CONTEXT OBJECTS FROM CURRENT USER CONTEXT ***//
             PortalSettings = context.Items["PortalSettings"] as PortalSettings;

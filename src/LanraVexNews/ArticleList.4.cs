@@ -108,7 +108,8 @@ namespace EvriRen.Modules.LanraVexNews
         }
 
         /// <summary>
-        /// The links template read once and kept in the DNN cache under its file name.
+        /// The links template as the DNN cache holds it under its file name (empty when it does
+        /// not).
         /// </summary>
         private string GetCachedTemplate(string templateFile)
         {

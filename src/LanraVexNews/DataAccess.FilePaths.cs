@@ -15,11 +15,12 @@ namespace EvriRen.Modules.LanraVexNews
         }
 
         /// <summary>
-        /// The part of the users' content folder that holds the files of authenticated users.
+        /// The folder of the files that signed-in users add: the users' content folder, the only
+        /// one the code names.
         /// </summary>
         public static string GetAuthenticatedUsersFilesPhysicalPath(int portalId)
         {
-            return Path.Combine(GetUsersContentPhysicalPath(portalId), "Authenticated");
+            return GetUsersContentPhysicalPath(portalId);
         }
     }
 }

@@ -133,9 +133,12 @@ namespace EvriRen.Modules.LanraVexNews
             {
                 _returnStr = "{\"error\":" + JsonConvert.SerializeObject(exception.Message) + "}";
             }
-            context.Response.ContentType = "text/plain";
-            context.Response.ContentEncoding = Encoding.UTF8;
-            context.Response.Write(_returnStr);
+            finally
+            {
+                context.Response.ContentType = "text/plain";
+                context.Response.ContentEncoding = Encoding.UTF8;
+                context.Response.Write(_returnStr);
+            }
         }
         public bool IsReusable
         {

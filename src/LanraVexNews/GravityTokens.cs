@@ -151,7 +151,7 @@ namespace EvriRen.Modules.LanraVexNews
                         }
                         else
                         {
-                            StringHelpers.RemovePartTokens("[ENDIF-NOT-ALL-IMAGES]", "[IF-NOT-ALL-IMAGES]", ref mediaHtml);
+                            StringHelpers.RemovePartTokens("[IF-NOT-ALL-IMAGES]", "[ENDIF-NOT-ALL-IMAGES]", ref mediaHtml);
                         }
                         break;
 

@@ -28,7 +28,7 @@ namespace EvriRen.Modules.LanraVexNews
             if (_portalSettings != null)
             {
 
-                UserInfo currentUser = (UserInfo)context.Items["CurrentUser"];
+                UserInfo currentUser = (UserInfo)context.Items["UserInfo"];
 
                 if (currentUser != null)
                 {

@@ -98,7 +98,7 @@ namespace EvriRen.Modules.LanraVexNews
 
             try
             {
-                user = ((UserInfo)context.Items["User"]);
+                user = ((UserInfo)context.Items["UserInfo"]);
 
                 portalSettings = ((PortalSettings)context.Items["PortalSettings"]);
 
@@ -259,17 +259,14 @@ namespace EvriRen.Modules.LanraVexNews
 
                                             foreach (string s in temp)
                                             {
-                                                // Every part gets ", " appended, then 4 characters
-                                                // are cut. Example: "A, B, " (6 long) becomes "A,";
-                                                // a single part "Paris, " becomes "Par".
+                                                // Every part gets ", " appended; the last
+                                                // separator is cut below ("A, B, " becomes "A, B").
                                                 locations += s + ", ";
                                             }
 
-                                            // Lists of 4 characters or fewer are left with their
-                                            // trailing separator.
-                                            if (locations.Length > 4)
+                                            if (locations.Length > 2)
                                             {
-                                                locations = locations.Substring(0, locations.Length - 4);
+                                                locations = locations.Substring(0, locations.Length - 2);
                                             }
 
                                             context.Response.Write("\r\n");
@@ -398,9 +395,9 @@ namespace EvriRen.Modules.LanraVexNews
                                                 locationsgl += s + ", ";
                                             }
 
-                                            if (locationsgl.Length > 4)
+                                            if (locationsgl.Length > 2)
                                             {
-                                                locationsgl = locationsgl.Substring(0, locationsgl.Length - 4);
+                                                locationsgl = locationsgl.Substring(0, locationsgl.Length - 2);
                                             }
 
                                             context.Response.Write("\r\n");

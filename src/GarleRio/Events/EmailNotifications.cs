@@ -637,7 +637,9 @@ namespace EvriRen.Modules.LanraVexNews.Events
             }
 
             if (string.IsNullOrEmpty(template) || !template.Contains("%%Message%%"))
-                template = Translate.Key("ET_EMAIL_COMPLETE") + Environment.NewLine + GetCustomPostURLToken(eventEmailUserVerify, ModuleID, TabID);
+                template = Translate.Key("ET_EMAIL_COMPLETE") + Environment.NewLine + GetCustomPostURLToken(eventEmailUserVerify, localModuleID, localTabID);
+            else
+                template = template.Replace("%%Message%%", GetCustomPostURLToken(eventEmailUserVerify, localModuleID, localTabID));
 
             try
             {

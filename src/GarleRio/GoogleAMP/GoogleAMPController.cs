@@ -43,9 +43,7 @@ namespace EvriRen.Modules.LanraVexNews.GoogleAMP
                 int wordPosition = articleContent.IndexOf(startingWord);
                 while (wordPosition != -1)
                 {
-                    // Skips past the marker; with its 27 characters against a skip of 24, the kept
-                    // text starts with 'f="', so the value added has that prefix.
-                    articleContent = articleContent.Substring(wordPosition + 24);
+                    articleContent = articleContent.Substring(wordPosition + startingWord.Length);
                     int endingWordPosition = articleContent.IndexOf(finalWord);
                     // An unterminated href ends the scan.
                     if (endingWordPosition != -1)

@@ -35,7 +35,7 @@ public class SearchAutoComplete : IHttpHandler
 			// get the context items
 			portalSettings = (PortalSettings)context.Items["PortalSettings"];
 			if (portalSettings == null) return;
-			currentUser = (UserInfo)context.Items["CurrentUser"];
+			currentUser = (UserInfo)context.Items["UserInfo"];
 			if (currentUser == null) return;
 			
 			int expire;

@@ -6,15 +6,15 @@ namespace EvriRen.Modules.LanraVexNews.Services
     /// </summary>
     public static class GarratraStrings
     {
-        // Request keys.
+        // Request keys; "language" and "journalid" as the handler's own links name them.
         public const string PortalId = "PortalId";
         public const string ModuleId = "ModuleId";
-        public const string Culture = "culture";
+        public const string Culture = "language";
         public const string Method = "method";
         public const string Action = "action";
         public const string PictureID = "pictureID";
         public const string MediaID = "mediaId";
-        public const string JournalItemID = "journalItemID";
+        public const string JournalItemID = "journalid";
         public const string JournalModuleId = "journalModuleId";
         public const string IsJournal = "isJournal";
         public const string NewComment = "newComment";
@@ -32,8 +32,9 @@ namespace EvriRen.Modules.LanraVexNews.Services
         public const string Down = "down";
         public const string ResultDown = "result-";
 
-        // Likes in a DNN journal item's XML: <likes><u uid="..."/></likes>.
-        public const string LikeAddNote = "//likes/u";
-        public const string UserIdEn = "uid";
+        // Likes in a journal item's XML, as SocialMediaBoxController reads them: likeUserID
+        // nodes with the user id in their Value attribute.
+        public const string LikeAddNote = "likeUserID";
+        public const string UserIdEn = "Value";
     }
 }

@@ -180,7 +180,7 @@ namespace EvriRen.Modules.LanraVexNews
         #region document and link tokens
         public const string DocumentTokenStart = "[ARTICLE-DOCUMENT-ID:";
         public const string DocumentLinkStart = "<a href='";
-        public const string DocumentPortalParam = "DesktopModules/LanraVexNews/DocumentDownload.ashx?PortalId=";
+        public const string DocumentPortalParam = "DesktopModules/GarleRio/Documents/DocumentDownload.ashx?PortalId=";
         public const string DocumentModuleParam = "&TabId=";
         public const string DocumentArticleParam = "&ArticleId=";
         public const string DocumentIdParam = "&DocEntryID=";

@@ -28,15 +28,15 @@ namespace EvriRen.Modules.LanraVexNews.Events.Services {
 
                 context.Response.ContentType = "application/json";
 
-                // Portal and user come from request items set earlier in the pipeline, not from
-                // the query string.
-                _ps = context.Items["lanraVexnews_SES_PortalSettings"] as PortalSettings;
+                // Portal and user come from the request items that DNN sets, not from the query
+                // string.
+                _ps = context.Items["PortalSettings"] as PortalSettings;
 
                 if (_ps == null) {
                     return;
                 }
 
-                UserInfo _ui = context.Items["lanraVexnews_SES_UserInfo"] as UserInfo;
+                UserInfo _ui = context.Items["UserInfo"] as UserInfo;
 
                 if (_ui == null || _ui.UserID == -1) {
                     return;

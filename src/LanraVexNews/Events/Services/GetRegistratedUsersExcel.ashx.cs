@@ -36,14 +36,14 @@ namespace EvriRen.Modules.LanraVexNews.Events.Services
                 {
                     return;
                 }
-                UserInfo currentUser = context.Items["CurrentUser"] as UserInfo;
+                UserInfo currentUser = context.Items["UserInfo"] as UserInfo;
                 if (currentUser == null || currentUser.UserID == Null.NullInteger)
                 {
                     return;
                 }
                 int mid, pid, moduleId, articleId;
                 int? cfArticleId = null;
-                if (!Int32.TryParse(context.Request["mid"], out mid) || !Int32.TryParse(context.Request["pid"], out moduleId) || !Int32.TryParse(context.Request["moduleid"], out pid) || !Int32.TryParse(context.Request["articleid"], out articleId))
+                if (!Int32.TryParse(context.Request["mid"], out mid) || !Int32.TryParse(context.Request["pid"], out pid) || !Int32.TryParse(context.Request["moduleid"], out moduleId) || !Int32.TryParse(context.Request["articleid"], out articleId))
                 {
                     context.Response.Write("-1");
                     return;

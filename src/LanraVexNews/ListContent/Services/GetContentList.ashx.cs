@@ -104,15 +104,13 @@ namespace EvriRen.Modules.LanraVexNews.ListContent.Services
         private PermissionsController.Permissions permissions { get; set; }
 
         /// <summary>
-        /// Narrows the list to the category or the tag that the request's "catid" or "tagid"
-        /// names (the values that also key the cache); filterBy says which: "category" or "tag".
+        /// The list's category or tag filter: the request's "catid", else its "tagid", the ids
+        /// that also key the cache.
         /// </summary>
         private void SetFilterBy(string filterBy)
         {
             var queryString = HttpContext.Current.Request.QueryString;
-            if (filterBy == "category")
-                int.TryParse(queryString["catid"], out GPSxqx3o3U);
-            else if (filterBy == "tag")
+            if (!int.TryParse(queryString["catid"], out GPSxqx3o3U))
                 int.TryParse(queryString["tagid"], out v1QxT0LpAh);
         }
 

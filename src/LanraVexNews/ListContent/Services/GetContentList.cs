@@ -81,8 +81,6 @@ namespace EvriRen.Modules.LanraVexNews.ListContent.Services
 
                 var permissionsController = new PermissionsController();
                 permissions = permissionsController.GetPermissions(portalSettings, userInfo, NewsModuleSettings);
-                // The request's culture and the list's resource files (GetContentList.2.cs).
-                post563(context.Request["language"]);
 
                 context.Response.Expires = -1;
                 context.Response.StatusCode = 200;

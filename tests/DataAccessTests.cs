@@ -1,0 +1,104 @@
+using System.Collections.Generic;
+using System.Data;
+using System.Linq;
+using System.Reflection;
+using EvriRen.Modules.LanraVexNews;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// The rules the data classes compute without SQL Server. The owner and qualifier come from
+    /// tests/app.config (Tests.dll.config): databaseOwner "dbo", objectQualifier "dnn". Private
+    /// methods are called by reflection only where every public caller opens the connection first.
+    /// </summary>
+    public class DataAccessTests
+    {
+        private static object CallPrivate(System.Type type, string name, params object[] args)
+        {
+            return type.GetMethod(name, BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, args);
+        }
+
+        // Owner and qualifier prefixes
+
+        [Fact]
+        public void OwnerEndsWithADotAndQualifierWithAnUnderscore()
+        {
+            Assert.Equal("dbo.dnn_", QuasaRiaConnectionManager.GetOwnerAndQualifier());
+            Assert.Equal("dnn_", QuasaRiaConnectionManager.dbObjectQualifier());
+        }
+
+        // Id lists and filters written into the SQL text
+
+        [Theory]
+        [InlineData("12, 7", "12,7")]
+        [InlineData(" 012,abc,,-3", "12,-3")]
+        [InlineData("x,", "NULL")]
+        [InlineData(null, "NULL")]
+        public void SafeIdListKeepsOnlyIntegers(string ids, string expected)
+        {
+            Assert.Equal(expected, CallPrivate(typeof(DataAccess), "ToSafeIdList", ids));
+        }
+
+        [Fact]
+        public void HistoryColumnsAreQuotedOneByOne()
+        {
+            Assert.Equal("[Title], [a]]b], *", CallPrivate(typeof(DataAccess), "BuildHistoryColumnList", "[Title], a]b ,*"));
+        }
+
+        [Theory]
+        [InlineData(" ")]
+        [InlineData("Title,,Body")]
+        public void ArchiveWithABlankColumnRunsNoQuery(string columns)
+        {
+            Assert.Empty(DataAccess.GetArchiveArticles(1, columns).Tables);
+        }
+
+        [Fact]
+        public void NoCategoryIdsMeansNoCategoryExists()
+        {
+            Assert.False(DataAccess.ExistsAtLeastOneCategory(0, new List<int>()));
+        }
+
+        // Mapping of the row values the readers hand on
+
+        [Fact]
+        public void ColumnIsFoundInAnyCase()
+        {
+            var table = new DataTable();
+            table.Columns.Add("ArticleCategories");
+            using (var reader = table.CreateDataReader())
+            {
+                Assert.True((bool)CallPrivate(typeof(NewsDataDB), "IsDataReaderColumnExists", reader, "articlecategories"));
+                Assert.False((bool)CallPrivate(typeof(NewsDataDB), "IsDataReaderColumnExists", reader, "Tags"));
+            }
+        }
+
+        [Fact]
+        public void CategoryIdsBecomeCategoriesOfTheArticlesPortal()
+        {
+            var article = new Article { PortalID = 2 };
+            CallPrivate(typeof(NewsDataDB), "AddCategoryToArticle", article, "3, x,7");
+            Assert.Equal(new[] { 3, 7 }, article.Categories.Select(c => c.Id));
+            Assert.All(article.Categories, c => Assert.Equal(2, c.PortalID));
+        }
+
+        [Fact]
+        public void FirstEmailPossibilityIsTheContactAddress()
+        {
+            var article = new Article();
+            CallPrivate(typeof(NewsDataDB), "ConvertEmailPossibilities", article, " a@example.org ;b@example.org");
+            Assert.Equal("a@example.org", article.ContactEmail);
+        }
+
+        // Error path: the permission read when the database can't be reached
+
+        [Theory]
+        [InlineData(true, true)]
+        [InlineData(false, false)]
+        public void DocumentDownloadIsAllowedToAdminsOnlyWithoutTheDatabase(bool isAdmin, bool expected)
+        {
+            Assert.Equal(expected, PermissionsDB.HasDocumentDownloadPermissionsByArtilcePermissions(0, 1, 2, isAdmin));
+        }
+    }
+}

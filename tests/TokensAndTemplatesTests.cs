@@ -1,0 +1,180 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Text;
+using System.Xml.Serialization;
+using DotNetNuke.Common.Utilities;
+using EvriRen.Modules.LanraVexNews;
+using EvriRen.Modules.LanraVexNews.Common.View;
+using EvriRen.Modules.LanraVexNews.CustomFields;
+using EvriRen.Modules.LanraVexNews.Tokens;
+using Host;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// Part E: the ChameleonData handler, token replacement on templates and articles made here,
+    /// and the Chameleon preset parser.
+    /// </summary>
+    public class TokensAndTemplatesTests
+    {
+        /// <summary>
+        /// The token code that reads the portal or the database runs in a domain set up as the
+        /// site's: the site's web.config, the DNN stand-in's portal, the application's virtual
+        /// path "/" (ArticleDetailsTokens resolves "~") and what a warm cache holds for the portal
+        /// (its SEO characters). The provider settings are read first: on Mono, configuration is
+        /// looked up as a web application's once System.Web's runtime starts, which is also why
+        /// none of this runs in the tests' own domain.
+        /// </summary>
+        private sealed class SiteDomain : MarshalByRefObject
+        {
+            public SiteDomain()
+            {
+                QuasaRiaConnectionManager.GetOwnerAndQualifier();
+                SiteSetup.EnsureSetUp();
+                AppDomain.CurrentDomain.SetData(".appVPath", "/");
+                DataCache.SetCache("edsNews-0-SEO_ReplaceCharacters", new Dictionary<string, string>(), TimeSpan.FromHours(1));
+            }
+
+            public string Run(Func<string> job)
+            {
+                return job();
+            }
+        }
+
+        private static readonly Lazy<SiteDomain> site = new Lazy<SiteDomain>(() =>
+        {
+            string bin = AppDomain.CurrentDomain.BaseDirectory;
+            AppDomain domain = AppDomain.CreateDomain("TokensAndTemplates", null, new AppDomainSetup
+            {
+                ApplicationBase = bin, ConfigurationFile = Path.GetFullPath(Path.Combine(bin, "..", "Host", "web.config"))
+            });
+            return (SiteDomain)domain.CreateInstanceAndUnwrap(typeof(SiteDomain).Assembly.FullName, typeof(SiteDomain).FullName);
+        });
+
+        private static string GenerateArticleHtml(string template, int? cfGroupId)
+        {
+            return ArticleDetailsTokens.GenerateArticleHtml(SiteSetup.Portal, new SettingsController.NewsPortalSettings(),
+                new SettingsController.NewsPortalSettings(), template, MakeArticle(cfGroupId), null, 1, 1, null, 1);
+        }
+
+        private static Article MakeArticle(int? cfGroupId = null)
+        {
+            return new Article
+            {
+                ArticleID = 42, PortalID = 0, CFGroupeID = cfGroupId, Title = "Spring <fair>",
+                Summary = "<b>Opening</b> day of the fair", ArticleText = "<p>The fair opens on Monday.</p>",
+                PublishDate = new DateTime(2024, 5, 1)
+            };
+        }
+
+        [Theory]
+        [InlineData("", "")]
+        [InlineData("?ChameleonID=42&portalid=0&moduleid=1&tabid=1&UL=true", "[]")]
+        public void ChameleonDataAnswersNothingWithoutIdsAndAnEmptyListWhenItsSettingsCannotBeRead(string query, string expected)
+        {
+            Assert.Equal(expected, TestSite.Request("DesktopModules/LanraVexNews/ChameleonData.ashx" + query).Trim());
+        }
+
+        [Fact]
+        public void TokenReplaceFillsTheSummaryBlocksAndTheCleanTextFromTheArticle()
+        {
+            Assert.Equal("<p>Opening...</p>|The fair...", site.Value.Run(() =>
+            {
+                Article article = MakeArticle();
+                string html = "[IF:ARTICLE-HAS-SUMMARY]<p>[SUMMARY:LENGTH:10:STRIPHTML]</p>[ENDIF:ARTICLE-HAS-SUMMARY]"
+                    + "[IF:ARTICLE-HAS-NO-SUMMARY]none[ENDIF:ARTICLE-HAS-SUMMARY]|[CLEAN-ARTICLE-TEXT|LENGTH|12]";
+                TokenReplace.ReplaceSummaryToken(SiteSetup.Portal, article.ArticleID, 1, 1, 1, false, "", "/", "/Portals/0/", ref html, article.Summary, 0);
+                TokenReplace.ReplaceCleanArtickeTextToken(ref html, article);
+                return html;
+            }));
+        }
+
+        [Fact]
+        public void TokenReplaceLeavesAGalleryTokenWhoseMediaCannotBeLoadedAndStillFillsTheSummary()
+        {
+            Assert.Equal("[GALLERY-ITEMID:7|width|100]Opening day", site.Value.Run(() =>
+            {
+                string html = "[GALLERY-ITEMID:7|width|100][SUMMARY]";
+                TokenReplace.ReplaceSummaryToken(SiteSetup.Portal, 42, 1, 1, 1, false, "", "/", "/Portals/0/", ref html, "Opening day", 0);
+                return html;
+            }));
+        }
+
+        [Fact]
+        public void CFTokenReplacerRemovesTheFieldTokensOfAnArticleWithoutAFieldGroup()
+        {
+            Assert.Equal("abnone", site.Value.Run(() => new CFTokenReplacer(NewsViewMode.List, SiteSetup.Portal, "", false, "/")
+                .ArticleTokenReplace("a[CF:Price]b[EXISTS:Price]has[/EXISTS]Price][MISSING:Color]none[/EXISTS]Color]", 42, MakeArticle().CFGroupeID, new SharingInfo(0), "")));
+        }
+
+        [Fact]
+        public void ArticleDetailsTokensRendersTheArticleIntoTheTemplate()
+        {
+            Assert.Equal("42|Spring &lt;fair&gt;|Anonymous|2024-05-01|",
+                site.Value.Run(() => GenerateArticleHtml("[ArticleID]|[Title]|[AuthorLink]|[PublishDateFormat:yyyy-MM-dd]|[CF:Price]", null)));
+        }
+
+        [Fact]
+        public void ArticleDetailsTokensReturnsTheTemplateUnfilledWhenTheArticlesCustomFieldsCannotBeRead()
+        {
+            Assert.Equal("[ArticleID]|[CF:Price]", site.Value.Run(() => GenerateArticleHtml("[ArticleID]|[CF:Price]", 3)));
+        }
+
+        [Fact]
+        public void GravityTokensScanFindsEachGalleryPlaceholderOfTheTemplate()
+        {
+            var tokens = new List<string>();
+            GravityTokens.ScanTemplateGravitiyGalleryTokens("[TOP-MEDIAGALLERY:5--x]<div>[capped-mediagallery:3]</div>[featured-mediagallery:2]", ref tokens);
+            Assert.Equal(new[] { ":5", "[top-mediagallery:3", "[featured-mediagallery:2" }, tokens);
+        }
+
+        [Fact]
+        public void GravityTokensDropTheGalleryLinkAndItsSectionWithoutAGalleryModule()
+        {
+            string html = GravityTokens.ReplaceItemHeaderFooterTokens("<a href='[IMAGE-URL]'>[GALLERY-TITLE]</a>[IF-NOT-ALL-IMAGES]more[ENDIF-NOT-ALL-IMAGES]|[MODULEID]",
+                new List<string> { "[IMAGE-URL]", "[GALLERY-TITLE]", "[IF-NOT-ALL-IMAGES]", "[MODULEID]" }, false, new GalleryInfo { Title = "Fair" },
+                false, 1, 0, new StringBuilder(), new GravityGallerySettings { ModuleID = 1 }, "", 1, true, "");
+            Assert.Equal("<a href=''></a>|1", html);
+        }
+
+        [Fact]
+        public void GravityTokensFillTheItemTemplateFromTheMedia()
+        {
+            bool js = false, audio = false, showEmpty = false;
+            var media = new GravityGalleryMedia { Title = "Fair & games", MediaType = "Audio", ThumbToView = "/Portals/0/tn_fair.jpg" };
+            string html = GravityTokens.ReplaceItemTokens("<img src='{filepath}' width='{width}' height='{height}' alt='{title}' />", media, new List<string>(),
+                new GravityGallerySettings { ThumbnailWidth = 120, ThumbnailHeight = 90 }, ref js, ref audio, null, new StringBuilder(), 1, "", null,
+                null, "", false, 1, false, false, ref showEmpty, "", false);
+            Assert.Equal("<img src='/Portals/0/tn_fair.jpg' width='120' height='90' alt='Fair &amp; games' />", html);
+            Assert.True(audio);
+        }
+
+        private const string Preset = "<GallerySettings><SSImageWidth>800</SSImageWidth><SSImageHeight>600</SSImageHeight>"
+            + "<ThumbPanelInOut>outside</ThumbPanelInOut><ThumbPanelLRTB>right</ThumbPanelLRTB><ThumbPanelWidth>150</ThumbPanelWidth></GallerySettings>";
+
+        private static ChameleonController.ChameleonSettings CalculatePreset(string preset)
+        {
+            // As ChameleonController.CalculateAndSaveSettings does: two copies of the preset read.
+            var serializer = new XmlSerializer(typeof(ChameleonPresetParser.GallerySettings));
+            var settings = new ChameleonController.ChameleonSettings();
+            return ChameleonPresetParser.calculateChameleon((ChameleonPresetParser.GallerySettings)serializer.Deserialize(new StringReader(preset)),
+                (ChameleonPresetParser.GallerySettings)serializer.Deserialize(new StringReader(preset)), ref settings);
+        }
+
+        [Fact]
+        public void ChameleonPresetParserPlacesAnOutsideThumbnailPanelBesideTheImage()
+        {
+            ChameleonController.ChameleonSettings settings = CalculatePreset(Preset);
+            Assert.Equal(new object[] { 650, 600, 650, 150, 600, "vertical" },
+                new object[] { settings.ImapgePanelWidth, settings.ImapgePanelHeight, settings.ThumbPanelX, settings.ThumbPanelWidth, settings.ThumbPanelHeight, settings.ThumbDirection });
+        }
+
+        [Fact]
+        public void ChameleonPresetParserRefusesASizeThatIsNotAWholeNumber()
+        {
+            Assert.Throws<FormatException>(() => CalculatePreset(Preset.Replace("150", "150px")));
+        }
+    }
+}
