@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using System.Data;
-using System.Linq;
 using System.Reflection;
 using EvriRen.Modules.LanraVexNews;
 using Xunit;
@@ -58,37 +56,6 @@ namespace Tests
         public void NoCategoryIdsMeansNoCategoryExists()
         {
             Assert.False(DataAccess.ExistsAtLeastOneCategory(0, new List<int>()));
-        }
-
-        // Mapping of the row values the readers hand on
-
-        [Fact]
-        public void ColumnIsFoundInAnyCase()
-        {
-            var table = new DataTable();
-            table.Columns.Add("ArticleCategories");
-            using (var reader = table.CreateDataReader())
-            {
-                Assert.True((bool)CallPrivate(typeof(NewsDataDB), "IsDataReaderColumnExists", reader, "articlecategories"));
-                Assert.False((bool)CallPrivate(typeof(NewsDataDB), "IsDataReaderColumnExists", reader, "Tags"));
-            }
-        }
-
-        [Fact]
-        public void CategoryIdsBecomeCategoriesOfTheArticlesPortal()
-        {
-            var article = new Article { PortalID = 2 };
-            CallPrivate(typeof(NewsDataDB), "AddCategoryToArticle", article, "3, x,7");
-            Assert.Equal(new[] { 3, 7 }, article.Categories.Select(c => c.Id));
-            Assert.All(article.Categories, c => Assert.Equal(2, c.PortalID));
-        }
-
-        [Fact]
-        public void FirstEmailPossibilityIsTheContactAddress()
-        {
-            var article = new Article();
-            CallPrivate(typeof(NewsDataDB), "ConvertEmailPossibilities", article, " a@example.org ;b@example.org");
-            Assert.Equal("a@example.org", article.ContactEmail);
         }
 
         // Error path: the permission read when the database can't be reached

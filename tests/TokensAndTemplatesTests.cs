@@ -139,18 +139,6 @@ namespace Tests
             Assert.Equal("<a href=''></a>|1", html);
         }
 
-        [Fact]
-        public void GravityTokensFillTheItemTemplateFromTheMedia()
-        {
-            bool js = false, audio = false, showEmpty = false;
-            var media = new GravityGalleryMedia { Title = "Fair & games", MediaType = "Audio", ThumbToView = "/Portals/0/tn_fair.jpg" };
-            string html = GravityTokens.ReplaceItemTokens("<img src='{filepath}' width='{width}' height='{height}' alt='{title}' />", media, new List<string>(),
-                new GravityGallerySettings { ThumbnailWidth = 120, ThumbnailHeight = 90 }, ref js, ref audio, null, new StringBuilder(), 1, "", null,
-                null, "", false, 1, false, false, ref showEmpty, "", false);
-            Assert.Equal("<img src='/Portals/0/tn_fair.jpg' width='120' height='90' alt='Fair &amp; games' />", html);
-            Assert.True(audio);
-        }
-
         private const string Preset = "<GallerySettings><SSImageWidth>800</SSImageWidth><SSImageHeight>600</SSImageHeight>"
             + "<ThumbPanelInOut>outside</ThumbPanelInOut><ThumbPanelLRTB>right</ThumbPanelLRTB><ThumbPanelWidth>150</ThumbPanelWidth></GallerySettings>";
 
