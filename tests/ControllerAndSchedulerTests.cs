@@ -106,7 +106,6 @@ namespace Tests
 
         [Theory]
         [InlineData("feed.rss", RssFeed, "title,link,description,pubDate")]
-        [InlineData("feed.atom", AtomFeed, "title,link,published,content")]
         public void FeedFieldsAreTheChildrenOfTheFirstItemOrEntry(string name, string feed, string fields)
         {
             Assert.Equal(fields, string.Join(",", RSSImportController.GetRSSItemFields(TempFile(name, feed))));

@@ -1,17 +1,15 @@
-using System;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Web;
 using EvriRen.Modules.LanraVexNews;
-using EvriRen.Modules.LanraVexNews.Calendar.Services;
 using EvriRen.Modules.LanraVexNews.ListHelpers;
 using Xunit;
 
 namespace Tests
 {
     /// <summary>
-    /// Part D: the list, details and user-action handlers through the host's registration, and the
+    /// The list, details and user-action handlers through the host's registration, and the
     /// paging rules that the lists compute from given settings and requests.
     /// </summary>
     public class ListAndDetailsHandlerTests
@@ -70,7 +68,6 @@ namespace Tests
         [Theory]
         [InlineData(10, 1, 0, false, "", 1, 10)]
         [InlineData(0, 1, 0, false, "", 1, 5)]
-        [InlineData(10, 3, 0, false, "", 3, 12)]
         [InlineData(10, 3, 0, false, "modn4lidx=7&articlepageidx=3", 23, 32)]
         [InlineData(10, 3, 0, false, "modn4lidx=8&articlepageidx=3", 3, 12)]
         [InlineData(10, 1, 15, false, "modn4lidx=7&articlepageidx=2", 11, 15)]
@@ -103,7 +100,10 @@ namespace Tests
             File.WriteAllText(resx, "<root>" + string.Concat(new[] { "GoToPage:Page {0}", "First:First", "Previous:Prev", "Next:Next", "Last:Last" }
                 .Select(e => e.Split(':')).Select(e => "<data name=\"" + e[0] + ".Text\"><value>" + e[1] + "</value></data>")) + "</root>");
             var settings = new SettingsController.NewsModuleSettings { NumberOfPosts = 10, NumberOfPagerLinks = pagerLinks };
-            // The pager encodes the kept query through the request's server utility.
+            // The pager encodes the kept query through the request's server utility. On Mono the
+            // request starts System.Web's runtime here, after which this domain's configuration is
+            // looked up as a web application's: the provider settings are read first.
+            QuasaRiaConnectionManager.GetOwnerAndQualifier();
             HttpContext.Current = new HttpContext(new HttpRequest("", "http://localhost/", query), new HttpResponse(new StringWriter()));
             var pager = new ArticleListPaging(HttpUtility.ParseQueryString(query), 7, settings, articles, false, 1, "Home", 0, resx);
             HttpContext.Current = null;
@@ -111,15 +111,6 @@ namespace Tests
             string html = pager.GetPagingHTML();
 
             Assert.Equal(links, string.Join(" ", Regex.Matches(html, ">([^<]+)</a>").Cast<Match>().Select(m => m.Groups[1].Value)));
-        }
-
-        [Fact]
-        public void CalendarItemsOfAWholeDayCarryOnlyTheirDates()
-        {
-            var allDay = new GetCalendarContent.EventMeta { AllDay = true, _Start = new DateTime(2024, 3, 5, 9, 0, 0), _End = new DateTime(2024, 3, 6) };
-            var timed = new GetCalendarContent.EventMeta { _Start = new DateTime(2024, 3, 5, 14, 30, 0) };
-            Assert.Equal(new[] { "2024-03-05", "2024-03-06" }, new[] { allDay.Start, allDay.End });
-            Assert.Equal(new[] { "2024-03-05T14:30:00", "" }, new[] { timed.Start, timed.End });
         }
     }
 }

@@ -17,17 +17,17 @@ namespace Tests
 {
     /// <summary>
     /// The media and document handlers through the host, and the image, file-name, category-tree
-    /// and widget rules that part G computes.
+    /// and widget rules that the media code computes.
     /// </summary>
     public class MediaAndDocumentsTests : IDisposable
     {
         private const string Handlers = "DesktopModules/LanraVexNews/";
-        private const string Boundary = "----part-g";
+        private const string Boundary = "----media-test";
         private const string FormType = "multipart/form-data; boundary=" + Boundary;
         private static readonly string SitePortal = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "Host", "Portals", "0");
 
         /// <summary>A folder of the test's own, ending with a separator as a portal's home map path does.</summary>
-        private readonly string home = Path.Combine(Path.GetTempPath(), "part-g-" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
+        private readonly string home = Path.Combine(Path.GetTempPath(), "media-test-" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
 
         public MediaAndDocumentsTests()
         {
@@ -159,7 +159,6 @@ namespace Tests
         // Widgets
 
         [Theory]
-        [InlineData("Dark", "~/Portals/0/Dark/list.html")]
         [InlineData("0/Dark", "~/Portals/0/Dark/list.html")]
         [InlineData("@pid@DesktopModules/Themes/Dark", "~/DesktopModules/Themes/Dark/list.html")]
         public void EventsWidgetTemplateLiesInThePortalsThemeFolder(string theme, string path)

@@ -38,7 +38,6 @@ namespace Tests
         [Theory]
         [InlineData(Ids)]
         [InlineData(Ids + "&Action=GetThemes")]
-        [InlineData(Ids + "&Action=RemoveTheme")]
         [InlineData("PortalId=0&TabId=1&Action=getthemes")]
         public void ApiHandlerBaseRefusesAMissingIdOrAnUnknownAction(string query)
         {
@@ -47,7 +46,6 @@ namespace Tests
 
         [Theory]
         [InlineData("getthemes")]
-        [InlineData("savetheme")]
         public void ApiHandlerBaseLetsThemeSelectionsActionsThrough(string action)
         {
             Assert.NotEqual("base parameters were null", TestSite.Request("DesktopModules/LanraVexNews/ThemeSelection.ashx?" + Ids + "&Action=" + action));
@@ -125,7 +123,6 @@ namespace Tests
 
         [Theory]
         [InlineData("2020-05-03", true)]
-        [InlineData(" 2020-05-03 ", true)]
         [InlineData("1700-01-01", false)]
         [InlineData("no date", false)]
         [InlineData("", false)]

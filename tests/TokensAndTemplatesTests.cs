@@ -14,7 +14,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// Part E: the ChameleonData handler, token replacement on templates and articles made here,
+    /// The ChameleonData handler, token replacement on templates and articles made here,
     /// and the Chameleon preset parser.
     /// </summary>
     public class TokensAndTemplatesTests

@@ -7,7 +7,6 @@ namespace EvriRen.Modules.LanraVexNews.RSSFeedImport
     {
         public enum RSSFeedTypes
         {
-            RSS = 0,
             Atom = 1,
             ICal = 2,
             JSON = 3,

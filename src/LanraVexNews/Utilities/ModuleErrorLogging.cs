@@ -7,8 +7,6 @@ namespace EvriRen.Modules.LanraVexNews.Utilities
     {
         public enum ErrorLevel : byte
         {
-            INFO = 0,
-            WARNING = 1,
             ERROR = 2
         }
     }

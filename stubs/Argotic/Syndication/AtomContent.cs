@@ -2,17 +2,15 @@
 namespace Argotic.Syndication
 {
     /// <summary>
-    /// The content of an Atom entry and its content type.
+    /// The content of an Atom entry.
     /// </summary>
     public class AtomContent
     {
-        public AtomContent(string content, string contentType)
+        public AtomContent(string content)
         {
             Content = content;
-            ContentType = contentType;
         }
 
         public string Content { get; set; }
-        public string ContentType { get; set; }
     }
 }

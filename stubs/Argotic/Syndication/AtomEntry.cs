@@ -39,7 +39,7 @@ namespace Argotic.Syndication
             XElement content = element.Element(Atom + "content");
             if (title != null) entry.Title = new AtomTextConstruct(title.Value);
             if (summary != null) entry.Summary = new AtomTextConstruct(summary.Value);
-            if (content != null) entry.Content = new AtomContent(content.Value, (string)content.Attribute("type"));
+            if (content != null) entry.Content = new AtomContent(content.Value);
 
             XElement published = element.Element(Atom + "published") ?? element.Element(Atom + "updated");
             DateTime publishedOn;

@@ -15,10 +15,6 @@ namespace DotNetNuke.Common
     {
         public enum PerformanceSettings
         {
-            NoCaching = 0,
-            LightCaching = 1,
-            ModerateCaching = 3,
-            HeavyCaching = 6
         }
 
         public const string glbDefaultPage = "Default.aspx";

@@ -3,9 +3,7 @@ namespace DotNetNuke.Common.Lists
 {
     public class ListEntryInfo
     {
-        public int EntryID { get; set; }
         public string Value { get; set; }
         public string Text { get; set; }
-        public int SortOrder { get; set; }
     }
 }

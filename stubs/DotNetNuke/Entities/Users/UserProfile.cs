@@ -15,14 +15,5 @@ namespace DotNetNuke.Entities.Users
         {
             return _properties.FirstOrDefault(p => string.Equals(p.PropertyName, propertyName, StringComparison.OrdinalIgnoreCase));
         }
-
-        /// <summary>Sets a property's value (the host example may fill a profile with it).</summary>
-        public void SetProfileProperty(string propertyName, string propertyValue)
-        {
-            var property = GetProperty(propertyName);
-            if (property == null)
-                _properties.Add(property = new ProfilePropertyDefinition { PropertyName = propertyName });
-            property.PropertyValue = propertyValue;
-        }
     }
 }

@@ -3,6 +3,5 @@ namespace EvriRen.WebApi.LanraVexsimpleForum.Models
 {
     public enum NativeDnnCommentsOrderBy
     {
-        CreatedOn
     }
 }
