@@ -131,11 +131,14 @@ namespace Tests
         }
 
         [Fact]
-        public void WebPCopyIsWrittenThroughTheImageFactory()
+        public void WebPCopyIsARealWebPOfTheImagesSize()
         {
             File.WriteAllBytes(home + "photo.jpg", Jpeg(64, 48));
             NewsData.CreateWebPImage(home + "photo.jpg", home + "photo.webp");
-            AssertSize(home + "photo.webp", 64, 48);
+            byte[] webp = File.ReadAllBytes(home + "photo.webp");
+            Assert.Equal("RIFF WEBP", Encoding.ASCII.GetString(webp, 0, 4) + " " + Encoding.ASCII.GetString(webp, 8, 4));
+            SixLabors.ImageSharp.IImageInfo info = SixLabors.ImageSharp.Image.Identify(home + "photo.webp");
+            Assert.Equal(new Size(64, 48), new Size(info.Width, info.Height));
         }
 
         // The category tree

@@ -267,8 +267,10 @@ namespace EvriRen.Modules.LanraVexNews
         /// <summary>
         /// Fills the item template for one media item: {filepath} becomes its thumbnail (the WebP
         /// one when createWebp is set and it has one), {width} and {height} the gallery's
-        /// thumbnail size, {title} its title. An audio item sets loadAudioJS, as the lightbox data
-        /// does.
+        /// thumbnail size, {title} its title. The tokens of tokensList that an item gets the values
+        /// for ([IF-NOT-ALL-IMAGES], [LOCALIZE], [MODULEID], [PAGEING]) are filled as in the header
+        /// and footer; the others there need the gallery's own info, which an item does not get.
+        /// An audio item sets loadAudioJS, as the lightbox data does.
         /// </summary>
         public static string ReplaceItemTokens(string itemTemplate, GravityGalleryMedia media, List<string> tokensList, GravityGallerySettings gravitySettings,
             ref bool JS, ref bool loadAudioJS, PermissionsController.Permissions Permissions, StringBuilder sbPageingHtml, int TabId, string localCode,
@@ -280,6 +282,8 @@ namespace EvriRen.Modules.LanraVexNews
                 loadAudioJS = true;
             }
             string thumbnail = createWebp && !string.IsNullOrEmpty(media.WebpThumbToView) ? media.WebpThumbToView : media.ThumbToView;
+            itemTemplate = ReplaceItemHeaderFooterTokens(itemTemplate, tokensList.FindAll(token => token == "[IF-NOT-ALL-IMAGES]" || token == "[LOCALIZE]" || token == "[MODULEID]" || token == "[PAGEING]"),
+                false, null, UseFriendlyUrls, gravitySettings.ModuleID.GetValueOrDefault(), portalSettings.PortalId, sbPageingHtml, gravitySettings, backToUrl, UserID, false, gravityResourceFile);
             return itemTemplate.Replace("{filepath}", thumbnail)
                 .Replace("{width}", gravitySettings.ThumbnailWidth.ToString())
                 .Replace("{height}", gravitySettings.ThumbnailHeight.ToString())
