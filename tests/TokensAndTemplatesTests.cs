@@ -123,6 +123,24 @@ namespace Tests
         }
 
         [Fact]
+        public void ListItemCallsForTheGravityGalleryOnlyWhenItsArticleHasAGallery()
+        {
+            Assert.Equal("False|True", site.Value.Run(() =>
+            {
+                var request = new System.Web.HttpContext(new System.Web.Hosting.SimpleWorkerRequest("/", AppDomain.CurrentDomain.BaseDirectory, "", "", new StringWriter())).Request;
+                var list = new ArticleList(request, SiteSetup.Portal, SiteSetup.User, new SettingsController.NewsPortalSettings(),
+                    new SettingsController.NewsModuleSettings { OpenInTab = "-1", OpenLinksInPage = "-1" }, new PermissionsController.Permissions(), new UrlMeta(1, 1),
+                    new RequestControlMeta(NewsControlType.View, 1, 1, false), "", "/", 1, "", "", "", "", "", "", false, "<!--android5-->");
+                Article article = MakeArticle();
+                list.GetHTMLDisplayListBySettings(article, 0, SiteSetup.User, "", SiteSetup.Portal, false);
+                bool withoutGallery = list.initGravityGallery;
+                article.ArticleGalleryID = 3;
+                list.GetHTMLDisplayListBySettings(article, 1, SiteSetup.User, "", SiteSetup.Portal, false);
+                return withoutGallery + "|" + list.initGravityGallery;
+            }));
+        }
+
+        [Fact]
         public void GravityTokensScanFindsEachGalleryPlaceholderOfTheTemplate()
         {
             var tokens = new List<string>();

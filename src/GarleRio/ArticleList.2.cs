@@ -27,6 +27,7 @@ namespace EvriRen.Modules.LanraVexNews
             {
                 if (a.ArticleGalleryID != null)
                 {
+                    initGravityGallery = true;
                     try
                     {
                         // SharingInfo is built once per portal and then reused from this

@@ -444,7 +444,7 @@ namespace EvriRen.Modules.LanraVexNews
                                         }
                                         else
                                         {
-                                            string authorLinkTypeString = Jfl1BP1PGV.OpenLinksInPage == "0" ? GeI12jlaUp.NewsModuleId.ToString() : string.Empty;
+                                            string authorLinkTypeString = Jfl1BP1PGV.OpenLinksInPage == "0" ? GeI12jlaUp.NewsModuleId.ToString() : moduleConfiguration.ModuleId.ToString();
                                             // OpenLinksInPage is either "0"/empty, meaning this
                                             // module's tab, or "tabId:…", where the part before
                                             // the first colon is the target tab.

@@ -63,7 +63,7 @@ namespace EvriRen.Modules.LanraVexNews
         public const string DnnUserContextItem = "UserInfo";
         public const string PortalSettingsContextitem = "PortalSettings";
         public const string ModuleIdSettingName = "moduleid";
-        public const string NewsCategorySettingName = "category";
+        public const string NewsCategorySettingName = "cat";
         public const string NewsCategoryNameParameter = "CategoryName";
 
         // Folders of one article under the portal home directory, followed by the article id.
