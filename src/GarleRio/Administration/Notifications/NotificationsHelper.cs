@@ -107,10 +107,10 @@ namespace EvriRen.Modules.LanraVexNews.Administration.Notifications
             string ownerAndQualifer = QuasaRiaConnectionManager.GetOwnerAndQualifier();
             using (SqlConnection con = QuasaRiaConnectionManager.GetDBConnection())
             {
-                // Users are matched to the portal on both UserID and PortalID, but the join to
-                // Notifications uses UserID alone, so a user's settings rows from other portals
-                // are not filtered out here.
-                using (SqlCommand com = new SqlCommand("select u.UserID,u.Username,n.NewArticle,n.NewEvent,n.EditArticle,n.ApproveArticle,n.NewComment,n.ApproveComment,n.SendToAllCategories,n.EventRegistration,(select nc.CategoryID from " + ownerAndQualifer + "NotificationsCategories nc where nc.UserID = u.UserID for xml raw ('CategoryListItem'), root ('ArrayOfCategoryListItem')) as Json from " + ownerAndQualifer + "Users u inner join " + ownerAndQualifer + "UsersPortals up on u.UserID = up.UserID and u.PortalID = up.PortalID inner join " + ownerAndQualifer + "Notifications n on n.UserID = u.UserID where up.PortalID = @PortalId AND (n.NewArticle = 1 OR  n.NewEvent = 1 OR  n.EditArticle = 1 OR  n.ApproveArticle = 1 OR  n.NewComment = 1 OR  n.ApproveComment = 1 OR  n.SendToAllCategories = 1 OR  n.EventRegistration = 1) ORDER BY u.Username", con))
+                // Users are matched to the portal on both UserID and PortalID, and the join to
+                // Notifications also matches PortalID, so a user's settings rows from other portals
+                // are filtered out here.
+                using (SqlCommand com = new SqlCommand("select u.UserID,u.Username,n.NewArticle,n.NewEvent,n.EditArticle,n.ApproveArticle,n.NewComment,n.ApproveComment,n.SendToAllCategories,n.EventRegistration,(select nc.CategoryID from " + ownerAndQualifer + "NotificationsCategories nc where nc.UserID = u.UserID for xml raw ('CategoryListItem'), root ('ArrayOfCategoryListItem')) as Json from " + ownerAndQualifer + "Users u inner join " + ownerAndQualifer + "UsersPortals up on u.UserID = up.UserID and u.PortalID = up.PortalID inner join " + ownerAndQualifer + "Notifications n on n.UserID = u.UserID and n.PortalID = up.PortalID where up.PortalID = @PortalId AND (n.NewArticle = 1 OR  n.NewEvent = 1 OR  n.EditArticle = 1 OR  n.ApproveArticle = 1 OR  n.NewComment = 1 OR  n.ApproveComment = 1 OR  n.SendToAllCategories = 1 OR  n.EventRegistration = 1) ORDER BY u.Username", con))
                 {
                     // Users without a Notifications row are excluded by the inner join.
                     com.Parameters.Add("@PortalId", System.Data.SqlDbType.Int).Value = portalId;
