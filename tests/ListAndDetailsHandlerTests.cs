@@ -44,7 +44,7 @@ namespace Tests
 
         [Theory]
         [InlineData("GetContentList.ashx?" + Ids + "&QUlNFkhLTBFCQVc%3D=1&QBAeIBUf=1&QBAeHxQAHzU%3D=10", "An error occurred.")]
-        [InlineData("SearchUsers.ashx?" + Ids + "&search=ann", "")]
+        [InlineData("SearchUsers.ashx?" + Ids + "&search=ann", "[]")]
         [InlineData("SocialMediaBox.ashx?" + Ids + "&method=ListComments", "{\"success\":false,\"message\":\"")]
         [InlineData("Comments.ashx?" + Ids + "&ArticleID=5&Command=loadComments", "SqlException")]
         [InlineData("ArticleEditAction.ashx?" + Ids + "&action=get&articleId=5", "SqlException")]

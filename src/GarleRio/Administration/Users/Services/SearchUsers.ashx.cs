@@ -66,18 +66,20 @@ namespace EvriRen.Modules.LanraVexNews.Administration.Users.Services
 
                     sb.Append(@"]");
                 }
+                else
+                {
+                    sb.Append(@"[]");
+                }
 
             }
             catch (Exception exc)
             {
-                // The exception is logged and not rethrown. Whatever is in sb at that point is
-                // still written.
+                // The exception is logged and not rethrown; the reply is an empty array.
                 EvriRen.Modules.LanraVexNews.DataAccess.LogException(exc, @"SearchUsers", 1, portalSettings);
+                sb.Clear().Append(@"[]");
             }
 
 
-            // When no users match, or the search throws before the closing bracket is added, this
-            // writes whatever sb holds, which may be empty, rather than "[]".
             context.Response.Write(sb.ToString());
         }
     }
