@@ -21,7 +21,7 @@ namespace EvriRen.Modules.LanraVexNews.ApiIntegration
 			try {
 				// Widens the allowed protocols for all outgoing connections in the process; a
 				// failure here is swallowed so the post is still attempted.
-				System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Ssl3 | System.Net.SecurityProtocolType.Tls | System.Net.SecurityProtocolType.Tls11 | System.Net.SecurityProtocolType.Tls12;
+				System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Tls | System.Net.SecurityProtocolType.Tls11 | System.Net.SecurityProtocolType.Tls12;
 			} catch {
 			}
 			string shortUrl = BitlyUrlShortener.ShortenUrl (articleLink);
