@@ -119,7 +119,7 @@ namespace EvriRen.Modules.LanraVexNews
                                     csQFMXwMTe = r.IndexOf(startKey);
                                     if (csQFMXwMTe != -1)
                                     {
-                                        jrqF8ah9tE = r.IndexOf(endKey, csQFMXwMTe);
+                                        jrqF8ah9tE = r.IndexOf(endKey, csQFMXwMTe + startKey.Length);
                                         if (jrqF8ah9tE != -1)
                                         {
                                             // The end key is removed before the start key because
@@ -233,9 +233,12 @@ namespace EvriRen.Modules.LanraVexNews
                                                     startKey = "<!--anig" + drGalPicture["NewsGalleryContentID"] + "##";
                                                     endKey = "-->";
                                                     csQFMXwMTe = r.IndexOf(startKey);
-                                                    jrqF8ah9tE = r.IndexOf(endKey, csQFMXwMTe);
-                                                    r = r.Remove(csQFMXwMTe, jrqF8ah9tE + endKey.Length - csQFMXwMTe);
-                                                    r = r.Insert(csQFMXwMTe, gal);
+                                                    if (csQFMXwMTe != -1)
+                                                    {
+                                                        jrqF8ah9tE = r.IndexOf(endKey, csQFMXwMTe);
+                                                        r = r.Remove(csQFMXwMTe, jrqF8ah9tE + endKey.Length - csQFMXwMTe);
+                                                        r = r.Insert(csQFMXwMTe, gal);
+                                                    }
                                                 }
                                             }
                                         }

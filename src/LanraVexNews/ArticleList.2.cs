@@ -178,7 +178,7 @@ namespace EvriRen.Modules.LanraVexNews
 
                 if (sTemplate.Contains("<begin_parts_footer>") && sTemplate.Contains("<end_parts_footer>"))
                 {
-                    iTagStarter = sTemplate.IndexOf("<begin_parts_footer>") + 21;
+                    iTagStarter = sTemplate.IndexOf("<begin_parts_footer>") + "<begin_parts_footer>".Length;
                     sDocumentsListFooter = sTemplate.Substring(iTagStarter, sTemplate.IndexOf("<end_parts_footer>") - iTagStarter);
                 }
 
