@@ -79,7 +79,7 @@ namespace EvriRen.Modules.LanraVexNews
                 {
                     // Query keys are lowercased before this test, so parameterKey must be passed
                     // in lower case or the old value is carried over.
-                    if ((!includeParameter) && (parameterKey == key.ToLowerInvariant())) continue;
+                    if (parameterKey == key.ToLowerInvariant()) continue;
                     var value = lQO1S98Pp4.QueryString[key];
                     if (!StringHelpers.IsXSSAttack(value))
                         newParameters += HttpContext.Current.Server.UrlEncode(key) + '=' + HttpContext.Current.Server.UrlEncode(value) + '&';
@@ -103,12 +103,12 @@ namespace EvriRen.Modules.LanraVexNews
 
         private string WrapTag(string tag, string text)
         {
-            return "<" + text + ">" + tag + "</>";
+            return "<" + tag + ">" + text + "</" + tag + ">";
         }
 
         private string GetContactLink(string s)
         {
-            return "<a href='mailto:" + s + "'></a>";
+            return "<a href='mailto:" + s + "'>" + s + "</a>";
         }
         #endregion
     }
