@@ -27,7 +27,7 @@ namespace EvriRen.Modules.LanraVexNews.Authors
                     // This is a single batch that inserts or updates, keyed on UserID and PortalID
                     // together. The insert branch returns the new key through SCOPE_IDENTITY().
                     // The update branch returns AuthorProfileID from a SELECT filtered on UserID
-                    // alone. ProfileImage is written only when inserting; the update branch leaves
+                    // and PortalID. ProfileImage is written only when inserting; the update branch leaves
                     // it unchanged, so images are set through UpdateAuthorProfileImage.
                     using (SqlCommand cmd = new SqlCommand("IF NOT EXISTS(SELECT * FROM " + owenerAndQualifier + "GarleRioAuthorProfile WHERE UserID = @UserID AND PortalID = @PortalID) BEGIN INSERT INTO " + QuasaRiaConnectionManager.GetOwnerAndQualifier() 
                             + "GarleRioAuthorProfile (PortalID, UserID, ProfileImage, ShortInfo, FullInfo, FacebookURL, TwitterURL, "
@@ -48,7 +48,7 @@ namespace EvriRen.Modules.LanraVexNews.Authors
                     "InstagramURL = @InstagramURL," +
                     "WebsiteURL = @WebsiteURL " +
                     "WHERE UserID = @UserID AND PortalID = @PortalID " +
-                    "SELECT AuthorProfileID FROM " + owenerAndQualifier + "GarleRioAuthorProfile WHERE UserID = @UserID END", conn))
+                    "SELECT AuthorProfileID FROM " + owenerAndQualifier + "GarleRioAuthorProfile WHERE UserID = @UserID AND PortalID = @PortalID END", conn))
                     {
                         cmd.Parameters.Add("@PortalID", SqlDbType.Int).Value = authorProfile.PortalID;
                         cmd.Parameters.Add("@UserID", SqlDbType.Int).Value = authorProfile.UserID;
@@ -662,19 +662,20 @@ namespace EvriRen.Modules.LanraVexNews.Authors
             string owenerAndQualifier = QuasaRiaConnectionManager.GetOwnerAndQualifier();
             using (SqlConnection conn = QuasaRiaConnectionManager.GetDBConnection())
             {
-                // SELECT @var = ... with no ORDER BY leaves the chosen row unspecified when
-                // several match. Parent = @currParent never matches a NULL Parent, so a group with
-                // no Parent finds no sibling and @newPosition stays 0.
+                // The adjacent sibling is taken with TOP 1 and ORDER BY; the fallback SELECT @var =
+                // ... with no ORDER BY leaves the chosen row unspecified when several match.
+                // Parent = @currParent never matches a NULL Parent, so a group with no Parent finds
+                // no sibling and @newPosition stays 0.
                 SqlCommand cmd = new SqlCommand("DECLARE @currPosition INT, @currParent INT, @newPosition INT, @newParent INT, @currLevel INT, @newLevel INT "
                         + "SET @newPosition = 0 SELECT @currPosition = Position, @currParent=Parent,@currLevel=Level "
                         + "FROM " + owenerAndQualifier + "GarleRioAuthorProfileGroup WHERE GroupID = @GroupID IF @CommandType = 0 BEGIN "
-                        + "SELECT @newPosition=Position, @newParent=Parent, @newLevel=Level FROM "
+                        + "SELECT TOP 1 @newPosition=Position, @newParent=Parent, @newLevel=Level FROM "
                         + owenerAndQualifier +  "GarleRioAuthorProfileGroup "
-                        + "WHERE Position < @currPosition AND Parent = @currParent AND PortalID = @PortalID IF @newPosition = 0 BEGIN SELECT @newPosition=Position, "
+                        + "WHERE Position < @currPosition AND Parent = @currParent AND PortalID = @PortalID ORDER BY Position DESC IF @newPosition = 0 BEGIN SELECT @newPosition=Position, "
                         + "@newParent=Parent, @newLevel=Level FROM " + owenerAndQualifier + "GarleRioAuthorProfileGroup "
-                        + "WHERE Parent = @currParent AND PortalID = @PortalID END END ELSE BEGIN SELECT @newPosition=Position,"
+                        + "WHERE Parent = @currParent AND PortalID = @PortalID END END ELSE BEGIN SELECT TOP 1 @newPosition=Position,"
                         + "@newParent=Parent, @newLevel=Level FROM " + owenerAndQualifier + "GarleRioAuthorProfileGroup "
-                        + "WHERE Position > @currPosition AND Parent = @currParent AND PortalID = @PortalID IF @newPosition = 0 "
+                        + "WHERE Position > @currPosition AND Parent = @currParent AND PortalID = @PortalID ORDER BY Position IF @newPosition = 0 "
                         + "BEGIN SELECT @newPosition=Position,@newParent=Parent, @newLevel=Level FROM "
                         + owenerAndQualifier + "GarleRioAuthorProfileGroup "
                         + "WHERE Parent = @currParent AND PortalID = @PortalID END END IF @newPosition > 0 "
