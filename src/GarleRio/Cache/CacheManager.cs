@@ -16,7 +16,13 @@ namespace EvriRen.Modules.LanraVexNews.Cache
         {
             // Lifetime is 20 minutes per step of the host performance setting, so a setting of 3
             // caches for 60 minutes and 0 expires at once.
-            DataCache.SetCache(key, value, TimeSpan.FromMinutes((20 * Convert.ToInt32(Host.PerformanceSetting))));
+            int minutes = 20 * Convert.ToInt32(Host.PerformanceSetting);
+            if (minutes <= 0)
+            {
+                DataCache.RemoveCache(key);
+                return;
+            }
+            DataCache.SetCache(key, value, TimeSpan.FromMinutes(minutes));
         }
     }
 }

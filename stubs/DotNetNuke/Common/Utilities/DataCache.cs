@@ -30,6 +30,11 @@ namespace DotNetNuke.Common.Utilities
                 HttpRuntime.Cache.Insert(cacheKey, value, null, Cache.NoAbsoluteExpiration, slidingExpiration);
         }
 
+        public static void RemoveCache(string cacheKey)
+        {
+            HttpRuntime.Cache.Remove(cacheKey);
+        }
+
         /// <summary>Removes every key that starts with the prefix.</summary>
         public static void ClearCache(string cachePrefix)
         {
