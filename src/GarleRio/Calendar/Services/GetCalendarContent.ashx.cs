@@ -67,14 +67,14 @@ namespace EvriRen.Modules.LanraVexNews.Calendar.Services
 
         /// <summary>
         /// Every input that changes the output for an anonymous visitor must be part of this key:
-        /// portal, module, CacheTab, both requested dates and the page locale. Leaving one out
+        /// portal, module, CacheTab, both requested dates, the page locale and the requested locale. Leaving one out
         /// would serve one range's or language's JSON for another.
         /// </summary>
         private string CacheKey
         {
             get
             {
-                return string.Concat(new object[] { "CalendarContent_p", portalId, "_m", moduleId, "_c", CacheTab, "_", _requestFromDate, "_", _requestToDate, "_", DotNetNuke.Services.Localization.Localization.GetPageLocale(portalSettings).Name });
+                return string.Concat(new object[] { "CalendarContent_p", portalId, "_m", moduleId, "_c", CacheTab, "_", _requestFromDate, "_", _requestToDate, "_", DotNetNuke.Services.Localization.Localization.GetPageLocale(portalSettings).Name, "_", localeCode });
             }
         }
 
@@ -523,14 +523,23 @@ namespace EvriRen.Modules.LanraVexNews.Calendar.Services
             }
 
             /// <summary>
-            /// Treats the stored values as portal local time. Unspecified-kind values, which
+            /// Values with Utc or Local kind are converted by their kind. Unspecified-kind values, which
             /// OptionalParseDate yields for plain dates, are converted from
             /// portalSettings.TimeZone.
             /// </summary>
             public void ConvertToUTC(PortalSettings portalSettings)
             {
-                ToDate = TimeZoneInfo.ConvertTimeToUtc(ToDate, portalSettings.TimeZone);
-                FromDate = TimeZoneInfo.ConvertTimeToUtc(FromDate, portalSettings.TimeZone);
+                ToDate = ToUtc(ToDate, portalSettings.TimeZone);
+                FromDate = ToUtc(FromDate, portalSettings.TimeZone);
+            }
+
+            private static DateTime ToUtc(DateTime value, TimeZoneInfo zone)
+            {
+                if (value.Kind == DateTimeKind.Unspecified)
+                {
+                    return TimeZoneInfo.ConvertTimeToUtc(value, zone);
+                }
+                return value.ToUniversalTime();
             }
 
             public bool IsValidSqlDates
@@ -784,6 +793,18 @@ namespace EvriRen.Modules.LanraVexNews.Calendar.Services
                     CacheTab = true;
                 }
 
+                #region Initialize
+                var applicationPath = context.Request.ApplicationPath;
+                // At the site root ApplicationPath is "/" and is used unchanged. A virtual
+                // directory such as "/app" becomes "/app/" so the relative resource paths join
+                // correctly.
+                if (applicationPath.Length > 1) applicationPath = applicationPath + "/";
+                _fileNameCalendarTooltip = applicationPath + _fileNameCalendarTooltip;
+                _globalResourcesPath = applicationPath + _globalResourcesPath;
+                _localResourcesPath = applicationPath + _localResourcesPath;
+
+                #endregion
+
                 // The culture and resource file names are fixed before the settings are loaded.
                 // The "locale" value is used only if it names a specific culture known to .NET,
                 // and otherwise the portal default language is used.
@@ -833,18 +854,6 @@ namespace EvriRen.Modules.LanraVexNews.Calendar.Services
                 // data for each range.
                 context.Response.Expires = -1;
                 context.Response.StatusCode = 200;
-
-                #region Initialize
-                var applicationPath = context.Request.ApplicationPath;
-                // At the site root ApplicationPath is "/" and is used unchanged. A virtual
-                // directory such as "/app" becomes "/app/" so the relative resource paths join
-                // correctly.
-                if (applicationPath.Length > 1) applicationPath = applicationPath + "/";
-                _fileNameCalendarTooltip = applicationPath + _fileNameCalendarTooltip;
-                _globalResourcesPath = applicationPath + _globalResourcesPath;
-                _localResourcesPath = applicationPath + _localResourcesPath;
-
-                #endregion
 
                 #region Cache
                 if (CanUseCache)
