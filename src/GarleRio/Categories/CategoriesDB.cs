@@ -95,7 +95,7 @@ namespace EvriRen.Modules.LanraVexNews.Categories
                             selectCommandText = @"SELECT c.[CategoryID] ,c.[CategoryName],c.[Position],c.[ParentCategoryID],[Level] ,c.[Color],c.[Show]
                                               FROM " + QuasaRiaConnectionManager.GetOwnerAndQualifier() + @"EasyDNNNews_Categories c 
                                               INNER JOIN "+ QuasaRiaConnectionManager.GetOwnerAndQualifier() +@"EasyDNNNews_PortalCategory pc ON pc.CategoryID = c.CategoryID 
-                                              WHERE pc.PortalID = @P1 AND ModuleID = @P2 OR ModuleID = 0 ORDER BY Position";
+                                              WHERE pc.PortalID = @P1 AND (ModuleID = @P2 OR ModuleID = 0) ORDER BY Position";
                         }
                         else
                         {
@@ -107,7 +107,7 @@ namespace EvriRen.Modules.LanraVexNews.Categories
                                               INNER JOIN " + QuasaRiaConnectionManager.GetOwnerAndQualifier() + @"EasyDNNNews_PortalCategory pc ON pc.CategoryID = c.CategoryID 
                                               inner join " + QuasaRiaConnectionManager.GetOwnerAndQualifier() + @"LanguagePacks as lp on lp.LanguageID = c.LanguageID 
                                               LEFT JOIN " + QuasaRiaConnectionManager.GetOwnerAndQualifier() + @"Languages as l on l.Locale = lp.Language 
-                                              WHERE pc.PortalID = @P1 AND ModuleID = @P2 OR ModuleID = 0 AND (l.CultureCode = @P3 ) ORDER BY Position";
+                                              WHERE pc.PortalID = @P1 AND (ModuleID = @P2 OR ModuleID = 0) AND (l.CultureCode = @P3 ) ORDER BY Position";
                         }
                     }
                     else
@@ -117,7 +117,7 @@ namespace EvriRen.Modules.LanraVexNews.Categories
                             selectCommandText = @"SELECT c.[CategoryID] ,c.[CategoryName],c.[Position],c.[ParentCategoryID],[Level] ,c.[Color],c.[Show]
                                               FROM " + QuasaRiaConnectionManager.GetOwnerAndQualifier() + @"EasyDNNNews_Categories c 
                                               INNER JOIN " + QuasaRiaConnectionManager.GetOwnerAndQualifier() + @"EasyDNNNews_PortalCategory pc ON pc.CategoryID = c.CategoryID 
-                                              WHERE pc.PortalID = @P1 AND ModuleID = @P2 OR  (ModuleID = 0 AND c.ParentCategoryID = -1) ORDER BY Position";
+                                              WHERE pc.PortalID = @P1 AND (ModuleID = @P2 OR  (ModuleID = 0 AND c.ParentCategoryID = -1)) ORDER BY Position";
                         }
                         else
                         {
@@ -126,7 +126,7 @@ namespace EvriRen.Modules.LanraVexNews.Categories
                                               INNER JOIN " + QuasaRiaConnectionManager.GetOwnerAndQualifier() + @"EasyDNNNews_PortalCategory pc ON pc.CategoryID = c.CategoryID 
                                               inner join " + QuasaRiaConnectionManager.GetOwnerAndQualifier() + @"LanguagePacks as lp on lp.LanguageID = c.LanguageID 
                                               LEFT JOIN " + QuasaRiaConnectionManager.GetOwnerAndQualifier() + @"Languages as l on l.Locale = lp.Language 
-                                              WHERE pc.PortalID = @P1 AND ModuleID = @P2 OR  ( ModuleID = 0 AND (l.CultureCode = @P3 )  AND c.ParentCategoryID = -1) ORDER BY Position";
+                                              WHERE pc.PortalID = @P1 AND (ModuleID = @P2 OR  ( ModuleID = 0 AND c.ParentCategoryID = -1)) AND (l.CultureCode = @P3 ) ORDER BY Position";
                         }
                     }
 
@@ -165,7 +165,7 @@ namespace EvriRen.Modules.LanraVexNews.Categories
                             selectCommandText = @"SELECT c.[CategoryID] ,c.[CategoryName],c.[Position],c.[ParentCategoryID],[Level] ,c.[Color],c.[Show]
                                               FROM " + QuasaRiaConnectionManager.GetOwnerAndQualifier() + @"EasyDNNNews_Categories c 
                                               INNER JOIN " + QuasaRiaConnectionManager.GetOwnerAndQualifier() + @"EasyDNNNews_PortalCategory pc ON pc.CategoryID = c.CategoryID 
-                                              WHERE pc.PortalID in (" + StringHelpers.ToString(portalIdLIst, ',') + @") AND ModuleID = @P2 OR ModuleID = 0 ORDER BY Position";
+                                              WHERE pc.PortalID in (" + StringHelpers.ToString(portalIdLIst, ',') + @") AND (ModuleID = @P2 OR ModuleID = 0) ORDER BY Position";
                         }
                         else
                         {
@@ -174,7 +174,7 @@ namespace EvriRen.Modules.LanraVexNews.Categories
                                               INNER JOIN " + QuasaRiaConnectionManager.GetOwnerAndQualifier() + @"EasyDNNNews_PortalCategory pc ON pc.CategoryID = c.CategoryID 
                                               inner join " + QuasaRiaConnectionManager.GetOwnerAndQualifier() + @"LanguagePacks as lp on lp.LanguageID = c.LanguageID 
                                               LEFT JOIN " + QuasaRiaConnectionManager.GetOwnerAndQualifier() + @"Languages as l on l.Locale = lp.Language 
-                                              WHERE pc.PortalID in (" + StringHelpers.ToString(portalIdLIst, ',') + @") AND ModuleID = @P2 OR ModuleID = 0 AND (l.CultureCode = @P3 ) ORDER BY Position";
+                                              WHERE pc.PortalID in (" + StringHelpers.ToString(portalIdLIst, ',') + @") AND (ModuleID = @P2 OR ModuleID = 0) AND (l.CultureCode = @P3 ) ORDER BY Position";
                         }
                     }
                     else
@@ -186,7 +186,7 @@ namespace EvriRen.Modules.LanraVexNews.Categories
                             selectCommandText = @"SELECT c.[CategoryID] ,c.[CategoryName],c.[Position],c.[ParentCategoryID],[Level] ,c.[Color],c.[Show]
                                               FROM " + QuasaRiaConnectionManager.GetOwnerAndQualifier() + @"EasyDNNNews_Categories c 
                                               INNER JOIN " + QuasaRiaConnectionManager.GetOwnerAndQualifier() + @"EasyDNNNews_PortalCategory pc ON pc.CategoryID = c.CategoryID 
-                                              WHERE pc.PortalID in (" + StringHelpers.ToString(portalIdLIst, ',') + @") AND ModuleID = @P2 OR  (ModuleID = 0 AND c.ParentCategoryID = -1) ORDER BY Position";
+                                              WHERE pc.PortalID in (" + StringHelpers.ToString(portalIdLIst, ',') + @") AND (ModuleID = @P2 OR  (ModuleID = 0 AND c.ParentCategoryID = -1)) ORDER BY Position";
                         }
                         else
                         {
@@ -195,7 +195,7 @@ namespace EvriRen.Modules.LanraVexNews.Categories
                                               INNER JOIN " + QuasaRiaConnectionManager.GetOwnerAndQualifier() + @"EasyDNNNews_PortalCategory pc ON pc.CategoryID = c.CategoryID 
                                               inner join " + QuasaRiaConnectionManager.GetOwnerAndQualifier() + @"LanguagePacks as lp on lp.LanguageID = c.LanguageID 
                                               LEFT JOIN " + QuasaRiaConnectionManager.GetOwnerAndQualifier() + @"Languages as l on l.Locale = lp.Language 
-                                              WHERE pc.PortalID in (" + StringHelpers.ToString(portalIdLIst, ',') + @") AND ModuleID = @P2 OR  ( ModuleID = 0 AND (l.CultureCode = @P3 )  AND c.ParentCategoryID = -1) ORDER BY Position";
+                                              WHERE pc.PortalID in (" + StringHelpers.ToString(portalIdLIst, ',') + @") AND (ModuleID = @P2 OR  ( ModuleID = 0 AND c.ParentCategoryID = -1)) AND (l.CultureCode = @P3 ) ORDER BY Position";
 
                         }
                     }
