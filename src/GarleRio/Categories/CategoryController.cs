@@ -22,6 +22,11 @@ namespace EvriRen.Modules.LanraVexNews.Categories
         private string localeCodeToUse;
 
         /// <summary>
+        /// The full category list being rendered by CreateUnorderedListHtml.
+        /// </summary>
+        private IList<Category> unorderedListSource;
+
+        /// <summary>
         /// Static, so every controller instance in the application domain shares one repository
         /// object.
         /// </summary>
@@ -143,15 +148,15 @@ namespace EvriRen.Modules.LanraVexNews.Categories
 
                 if (sbListStarted)
                 {
-                    // Category.Color goes into the style attribute without encoding, while the
+                    // Category.Color goes into the style attribute attribute-encoded, while the
                     // name is passed through CleanCssClassName for the class and HtmlEncode for
                     // the text.
-                    linkStyle = "class=\"easyNewsFilter CatBackground_" + StringHelpers.CleanCssClassName(category.CategoryName) + "\" style=\"color:" + category.Color + ";\"";
+                    linkStyle = "class=\"easyNewsFilter CatBackground_" + StringHelpers.CleanCssClassName(category.CategoryName) + "\" style=\"color:" + HttpUtility.HtmlAttributeEncode(category.Color) + ";\"";
                     sbListStarted = false;
                 }
                 else
                 {
-                    linkStyle = "class=\"easyNewsFilter CatForeground_" + StringHelpers.CleanCssClassName(category.CategoryName) + "\" style=\"color:" + category.Color + ";\"";
+                    linkStyle = "class=\"easyNewsFilter CatForeground_" + StringHelpers.CleanCssClassName(category.CategoryName) + "\" style=\"color:" + HttpUtility.HtmlAttributeEncode(category.Color) + ";\"";
                 }
 
                 // The data-category-id attribute carries the category ID on each link; the "all
@@ -177,6 +182,7 @@ namespace EvriRen.Modules.LanraVexNews.Categories
 
             StringBuilder sb = new StringBuilder();
             sb.AppendLine("<ul class=\"garleRio filterList filtrable\">");
+            this.unorderedListSource = categoriesList;
 
             // Only categories with ParentCategoryID 0 start a branch, so a category whose parent
             // is not in the list is never rendered.
@@ -210,10 +216,8 @@ namespace EvriRen.Modules.LanraVexNews.Categories
             {
                 sb.AppendLine("  <li>" + HttpUtility.HtmlEncode(category.CategoryName));
 
-                // The grandchildren are searched only within childCategories, the list of
-                // siblings, not the full category list. A category there whose parent is its
-                // sibling gets a nested list and is also listed at the current level.
-                AppendCategoriesUL(sb, childCategories.Where(c => c.ParentCategoryID == category.CategoryID).ToList()); 
+                // The grandchildren are searched within the full category list being rendered.
+                AppendCategoriesUL(sb, (this.unorderedListSource ?? childCategories).Where(c => c.ParentCategoryID == category.CategoryID).ToList()); 
                 
                 sb.AppendLine("  </li>");
             }
