@@ -246,7 +246,7 @@ namespace EvriRen.Modules.LanraVexNews.Categories
                       "INSERT INTO @ChildeCategories SELECT CategoryID from ChildeCategories; " +
 
                       "SELECT COUNT (*) from " + owner_qualifier + "garratra_News_Article_Categories " +
-                      "where CategoryID in (select CategoryID from @ChildeCategories)"
+                      "where NewsCategoryID in (select CategoryID from @ChildeCategories)"
 
                    , sqlCon))
                 {
@@ -286,7 +286,7 @@ namespace EvriRen.Modules.LanraVexNews.Categories
                       "INSERT INTO @ChildeCategories SELECT CategoryID from ChildeCategories; " +
 
                       "SELECT CAST(CASE WHEN EXISTS (SELECT 1 from " + owner_qualifier + "garratra_News_Article_Categories " +
-                      "where CategoryID in (select CategoryID from @ChildeCategories)) THEN 1 ELSE 0 END AS bit)"
+                      "where NewsCategoryID in (select CategoryID from @ChildeCategories)) THEN 1 ELSE 0 END AS bit)"
 
                    , sqlCon))
                 {
@@ -366,7 +366,7 @@ namespace EvriRen.Modules.LanraVexNews.Categories
                         "DECLARE @Result TABLE (CategoryID int); " +
                         "INSERT INTO @Result SELECT " +
                               "CASE WHEN (SELECT COUNT (ArticleID) FROM @ArticesWithoutCategory) >= 1 THEN (-5) ELSE( " +
-                                    "(SELECT CategoryID FROM " + owner_qualifier + "garratra_News_Category " +
+                                    "(SELECT TOP 1 CategoryID FROM " + owner_qualifier + "garratra_News_Category " +
                                     "WHERE PortalID = @PortalID AND ParentCategory = 0 AND CategoryID <> @CategoryID)) END AS CategoryID; " +
 
                         "DECLARE @RemainedCategory int=ISNULL((SELECT TOP 1 CategoryID FROM @Result),-5) " +
@@ -381,7 +381,7 @@ namespace EvriRen.Modules.LanraVexNews.Categories
                                         "AND ac.NewsArticleID NOT IN (SELECT ac.NewsArticleID " +
                                                                      "FROM " + owner_qualifier + "garratra_News_Article_Categories ac " +
                                                                      "INNER JOIN " + owner_qualifier + "garratra_News_Articles a ON (ac.NewsArticleID = a.ArticleID AND a.PortalID = @PortalID) " +
-                                                                     "WHERE ac.NewsCategoryID = @RemainedCategory AND ac.NewsCategoryID IN (SELECT CategoryID FROM @CategoriesForDelition));" +
+                                                                     "WHERE ac.NewsCategoryID = @RemainedCategory);" +
 
                              "DELETE ac FROM " + owner_qualifier + "garratra_News_Article_Categories ac " +
                                   "INNER JOIN " + owner_qualifier + "garratra_News_Articles a ON ac.NewsArticleID = a.ArticleID " +
@@ -391,7 +391,7 @@ namespace EvriRen.Modules.LanraVexNews.Categories
                                         "AND ac.NewsArticleID IN (SELECT ac.NewsArticleID " +
                                                                  "FROM " + owner_qualifier + "garratra_News_Article_Categories ac " +
                                                                  "INNER JOIN " + owner_qualifier + "garratra_News_Articles a ON (ac.NewsArticleID = a.ArticleID AND a.PortalID = @PortalID) " +
-                                                                 "WHERE ac.NewsCategoryID = @RemainedCategory AND ac.NewsCategoryID IN (SELECT CategoryID FROM @CategoriesForDelition));" +
+                                                                 "WHERE ac.NewsCategoryID = @RemainedCategory);" +
 
                              "DELETE " + owner_qualifier + "garratra_News_Category " +
                                   "WHERE PortalID = @PortalID " +
@@ -1875,23 +1875,26 @@ namespace EvriRen.Modules.LanraVexNews.Categories
             string owner_qualifier = QuasaRiaConnectionManager.GetOwnerAndQualifier();
             if (string.IsNullOrEmpty(LocaleCode))
             {
-                query = "select * from " + owner_qualifier + "garratra_News_Category" +
+                query = "WITH BreadCrumb AS (" +
+                        "select * from " + owner_qualifier + "garratra_News_Category" +
                         " WHERE PortalID = @PortalID AND CategoryID = @CategoryID" +
                         " UNION ALL" +
                         " SELECT C2.* FROM " + owner_qualifier + "garratra_News_Category AS C2 INNER JOIN BreadCrumb AS BC ON C2.ParentCategory = BC.CategoryID" +
-                        ")";
+                        ") SELECT * FROM BreadCrumb";
             }
             else
             {
-                query = "select c.CategoryID, c.PortalID, l.CategoryName, c.Position, c.ParentCategory, c.Level, " +
-                            "case when ((l.CategoryURL = '') or (l.CategoryURL is null)) then c.CategoryURL else l.CategoryURL end as CategoryURL, " +
-                            "c.CategoryImage, l.CategoryText from " + owner_qualifier + "garratra_News_Category AS C2 " +
-                        "inner join " + owner_qualifier + "garratra_News_Category_Localization l on c.CategoryID = l.CategoryID " +
+                query = "WITH BreadCrumb AS (" +
+                        "select * from " + owner_qualifier + "garratra_News_Category" +
                          " WHERE PortalID = @PortalID AND CategoryID = @CategoryID" +
                         " UNION ALL" +
-                        " SELECT C2.* FROM garratra_News_Category AS C2 INNER JOIN BreadCrumb AS BC ON C2.ParentCategory = BC.CategoryID" +
-                        " where c.CategoryID=@CategoryID and l.LocaleCode=@LocaleCode" +
-                            ")";
+                        " SELECT C2.* FROM " + owner_qualifier + "garratra_News_Category AS C2 INNER JOIN BreadCrumb AS BC ON C2.ParentCategory = BC.CategoryID" +
+                        ") " +
+                        "select c.CategoryID, c.PortalID, l.CategoryName, c.Position, c.ParentCategory, c.Level, " +
+                            "case when ((l.CategoryURL = '') or (l.CategoryURL is null)) then c.CategoryURL else l.CategoryURL end as CategoryURL, " +
+                            "c.CategoryImage, l.CategoryText from BreadCrumb c " +
+                        "inner join " + owner_qualifier + "garratra_News_Category_Localization l on c.CategoryID = l.CategoryID " +
+                        " where l.LocaleCode=@LocaleCode";
             }
 
             using (SqlConnection sqlCon = QuasaRiaConnectionManager.GetDBConnection())
