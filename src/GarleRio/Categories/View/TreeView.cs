@@ -211,7 +211,7 @@ namespace EvriRen.Modules.LanraVexNews.Categories.View
                                                                     , socialParams
                                                                     , eventsQueryString));
                         break;
-                    case TemplateHelper.Count:
+                    case "Count":
                         template = template.Replace(TemplateHelper.Count, cat.Count.ToString());
                         break;
                     case TemplateHelper.Image:
