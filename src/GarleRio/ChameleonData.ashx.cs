@@ -677,7 +677,7 @@ namespace EvriRen.Modules.LanraVexNews
 
                                                     if (result.Contains("controls"))
                                                     {
-                                                        replacePlace2 = result.IndexOf("controls") + 6;
+                                                        replacePlace2 = result.IndexOf("controls");
                                                         result = result.Insert(replacePlace2, "webkit-playsinline ");
                                                     }
 
@@ -954,14 +954,20 @@ namespace EvriRen.Modules.LanraVexNews
                                         {
                                             string jsonSmbItem = GenerateSmbDataItem(moduleID, portalID, tabID, chameleonId, smb, itemInitOptions, currentPageQueries, mediaPositionInGallery, itemImg, isHTTPS, HttpsWeb, homeFolder);
                                             portalStrBuilder.Append(",\"smbData\":" + jsonSmbItem);
-                                            mediaPositionInGallery++;
                                         }
 
                                         mediaPositionInGallery++;
                                         portalStrBuilder.Append("},");
                                     }
-                                    portalStrBuilder.Length = portalStrBuilder.Length - 1; //remove last comma 
-                                    portalStrBuilder.Append("]}]"); //close array item list and json array
+                                    if (galleryImages.Count > 0)
+                                    {
+                                        portalStrBuilder.Length = portalStrBuilder.Length - 1; //remove last comma 
+                                        portalStrBuilder.Append("]}]"); //close array item list and json array
+                                    }
+                                    else
+                                    {
+                                        portalStrBuilder.Append("]");
+                                    }
 
 
                                 }
@@ -1170,7 +1176,7 @@ namespace EvriRen.Modules.LanraVexNews
 
                                                         if (result.Contains("controls"))
                                                         {
-                                                            replacePlace2 = result.IndexOf("controls") + 6;
+                                                            replacePlace2 = result.IndexOf("controls");
                                                             result = result.Insert(replacePlace2, "webkit-playsinline ");
                                                         }
 
@@ -1456,7 +1462,6 @@ namespace EvriRen.Modules.LanraVexNews
                                             {
                                                 string jsonSmbItem = GenerateSmbDataItem(moduleID, portalID, tabID, chameleonId, smb, itemInitOptions, currentPageQueries, mediaPositionInGallery, itemImg, isHTTPS, HttpsWeb, homeFolder);
                                                 portalStrBuilder.Append(",\"smbData\":" + jsonSmbItem);
-                                                mediaPositionInGallery++;
                                             }
 
                                             mediaPositionInGallery++;
