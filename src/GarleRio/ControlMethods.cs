@@ -45,6 +45,16 @@ namespace EvriRen.Modules.LanraVexNews
 
             if (string.IsNullOrEmpty(buttonID))
             {
+                // LinkButtons post through __EVENTTARGET instead of a form key of their own.
+                string eventTarget = page.Request.Params.Get("__EVENTTARGET");
+                if (!string.IsNullOrEmpty(eventTarget) && eventTarget.EndsWith(ID))
+                {
+                    buttonID = eventTarget;
+                }
+            }
+
+            if (string.IsNullOrEmpty(buttonID))
+            {
                 return false;
             }
 
