@@ -659,8 +659,8 @@ namespace EvriRen.Modules.LanraVexNews.CustomFields
                         }
                         break;
                     case CFControlType.Integer:
-                        // Int, DateTime and Bit are read with .Value, so this assumes the row for
-                        // these control types carries a value.
+                        // Int and Bit are read with .Value, so this assumes the row for these
+                        // control types carries a value.
                         if (expressionInfo.ExpressionCompareResult(field.Int.Value))
                         {
                             StringHelpers.RemoveOnlyAsPairTokens(expressionInfo.Token, expressionInfo.EndToken, ref template); // result true so only remove tokens [IF][/IF] but inner content will remain
@@ -689,7 +689,7 @@ namespace EvriRen.Modules.LanraVexNews.CustomFields
                         }
                         break;
                     case CFControlType.DateTimePicker:
-                        if (expressionInfo.ExpressionCompareResult(DateTimeHelper.ConvertDateTimeFromUTC(field.DateTime.Value, _portalSettings, null)))
+                        if (field.DateTime != null && expressionInfo.ExpressionCompareResult(DateTimeHelper.ConvertDateTimeFromUTC(field.DateTime.Value, _portalSettings, null)))
                         {
                             StringHelpers.RemoveOnlyAsPairTokens(expressionInfo.Token, expressionInfo.EndToken, ref template); // result true so only remove tokens [IF][/IF] but inner content will remain
                         }
@@ -855,7 +855,11 @@ namespace EvriRen.Modules.LanraVexNews.CustomFields
                                 elm = "<strong>" + HttpUtility.HtmlEncode(cfValues[i].Text) + "</strong>";
                                 break;
                             case CFControlType.DateTimePicker:
-                                if (cfValues[i].Options != null && cfValues[i].Options.Root.Element("WithTimePicker") != null && !Convert.ToBoolean(cfValues[i].Options.Root.Element("WithTimePicker").Value))
+                                if (cfValues[i].DateTime == null)
+                                {
+                                    elm = "<strong></strong>";
+                                }
+                                else if (cfValues[i].Options != null && cfValues[i].Options.Root.Element("WithTimePicker") != null && !Convert.ToBoolean(cfValues[i].Options.Root.Element("WithTimePicker").Value))
                                 {
                                     elm = "<strong>" + DateTimeHelper.ConvertDateTimeFromUTC(cfValues[i].DateTime.Value, _portalSettings, null).ToShortDateString() + "</strong>";
                                 }
@@ -922,7 +926,7 @@ namespace EvriRen.Modules.LanraVexNews.CustomFields
                                         sharingInfo.HomeDirectory + "TokenResources/" + articleId + "/" + eventUserId.Value + @"/" + cfValues[i].Text);
                                 }
                                 var strFileUrl = string.Empty;
-                                if (cfValues[i].Options.Root.Element("ShowImage").Value == "True")
+                                if (cfValues[i].Options.Root.Element("ShowImage").Value != "True")
                                 {
                                     strFileUrl = "<a rel=\"nofollow\" href=\"" + HttpUtility.HtmlEncode(fileUrl) + "\">" + HttpUtility.HtmlEncode(cfValues[i].Text) + "</a>";
                                 }
@@ -1791,6 +1795,11 @@ namespace EvriRen.Modules.LanraVexNews.CustomFields
                     ReplaceIfTokensWithValues(fields[0].Token, fields[0].LabelValue, HttpUtility.HtmlEncode(fields[0].Text), fields[0].IconURL, ref template);
                     break;
                 case CFControlType.DateTimePicker:
+                    if (fields[0].DateTime == null)
+                    {
+                        ReplaceIfTokensWithValues(fields[0].Token, fields[0].LabelValue, string.Empty, fields[0].IconURL, ref template);
+                        break;
+                    }
                     HandleTokenDate(ref tokenTemplate, fields[0].Token, fields[0].LabelValue,
                         DateTimeHelper.ConvertDateTimeFromUTC(fields[0].DateTime.Value, _portalSettings, null), fields[0].IconURL, ref template,
                         fields[0].Options != null && fields[0].Options.Root.Element("WithTimePicker") != null && Convert.ToBoolean(fields[0].Options.Root.Element("WithTimePicker").Value));
