@@ -162,13 +162,13 @@ namespace EvriRen.Modules.LanraVexNews.CustomFields
                                 {
                                     try
                                     {
-                                        if (rdrMinMax["MinValue"] != System.DBNull.Value) { minMaxValue.MinValue = Convert.ToDecimal(rdrMinMax["MinValue"]).ToString("yyyy/MM/dd", CultureInfo.InvariantCulture); }
-                                        if (rdrMinMax["MaxValue"] != System.DBNull.Value) { minMaxValue.MaxValue = Convert.ToDecimal(rdrMinMax["MaxValue"]).ToString("yyyy/MM/dd", CultureInfo.InvariantCulture); }
+                                        if (rdrMinMax["MinValue"] != System.DBNull.Value) { minMaxValue.MinValue = Convert.ToDateTime(rdrMinMax["MinValue"], CultureInfo.InvariantCulture).ToString("yyyy/MM/dd", CultureInfo.InvariantCulture); }
+                                        if (rdrMinMax["MaxValue"] != System.DBNull.Value) { minMaxValue.MaxValue = Convert.ToDateTime(rdrMinMax["MaxValue"], CultureInfo.InvariantCulture).ToString("yyyy/MM/dd", CultureInfo.InvariantCulture); }
                                         // When every value is the same, the minimum is replaced
-                                        // with the formatted zero, so the filter shows a range
+                                        // with the formatted earliest date, so the filter shows a range
                                         // rather than a single point.
                                         if (rdrMinMax["MinValue"] != System.DBNull.Value && rdrMinMax["MaxValue"] != System.DBNull.Value && minMaxValue.MinValue == minMaxValue.MaxValue)
-                                        { minMaxValue.MinValue = Convert.ToDecimal("0").ToString("yyyy/MM/dd", CultureInfo.InvariantCulture); }
+                                        { minMaxValue.MinValue = DateTime.MinValue.ToString("yyyy/MM/dd", CultureInfo.InvariantCulture); }
                                     }
                                     catch (Exception exc)
                                     {
