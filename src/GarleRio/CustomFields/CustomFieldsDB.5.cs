@@ -212,7 +212,7 @@ namespace EvriRen.Modules.LanraVexNews.CustomFields
             {
                 // C.* must include a column named Text, Position and DefSelected, because the
                 // reader below reads those names from both query shapes.
-                strSelect = "SELECT C.*, CAST(CASE WHEN (CC.FieldElementID IS NULL) THEN 0 ELSE 1 end AS BIT) AS HasChildes FROM " + OwnerQualifier + "EasyDNNNews_CustomFieldsMultiSelect C LEFT JOIN (SELECT DISTINCT(CFM2.FEParentID), CFM2.FieldElementID FROM " + OwnerQualifier + "EasyDNNNews_CustomFieldsMultiSelect CFM2 WHERE CFM2.FEParentID IS NOT NULL) CC ON C.FieldElementID = CC.FieldElementID WHERE C.CustomFieldID = @CustomFieldID ORDER BY C.CustomFieldID, C.FEParentID, C.Position, C.FieldElementID";
+                strSelect = "SELECT C.*, CAST(CASE WHEN (CC.FEParentID IS NULL) THEN 0 ELSE 1 end AS BIT) AS HasChildes FROM " + OwnerQualifier + "EasyDNNNews_CustomFieldsMultiSelect C LEFT JOIN (SELECT DISTINCT(CFM2.FEParentID) FROM " + OwnerQualifier + "EasyDNNNews_CustomFieldsMultiSelect CFM2 WHERE CFM2.FEParentID IS NOT NULL) CC ON C.FieldElementID = CC.FEParentID WHERE C.CustomFieldID = @CustomFieldID ORDER BY C.CustomFieldID, C.FEParentID, C.Position, C.FieldElementID";
             }
             else
             {

@@ -421,7 +421,9 @@ namespace EvriRen.Modules.LanraVexNews.CustomFields
                         cmd.Parameters.Add("@CustomFieldID", SqlDbType.Int).Value = CustomFieldID;
                         // The list is split on ';', so "3;8;12" links three author profiles.
                         cmd.Parameters.Add("@CategoryList", SqlDbType.NVarChar, -1).Value = AuthorsList;
+                        cmd.Transaction = con.BeginTransaction();
                         cmd.ExecuteNonQuery();
+                        cmd.Transaction.Commit();
                     }
                     finally
                     {
@@ -455,7 +457,9 @@ namespace EvriRen.Modules.LanraVexNews.CustomFields
                         // Plain numeric IDs are expected here. The "Group-" prefix from
                         // GetSelectedGroups would have to be removed before saving.
                         cmd.Parameters.Add("@CategoryList", SqlDbType.NVarChar, -1).Value = AuthorGroupsList;
+                        cmd.Transaction = con.BeginTransaction();
                         cmd.ExecuteNonQuery();
+                        cmd.Transaction.Commit();
                     }
                     finally
                     {
