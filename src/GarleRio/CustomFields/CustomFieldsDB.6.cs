@@ -24,16 +24,16 @@ namespace EvriRen.Modules.LanraVexNews.CustomFields
                 // The article value and text tables are LEFT JOINed, so an option the article has
                 // not selected still comes back, with a DBNull Text that ToString turns into an
                 // empty string.
-                SqlCommand dbCommand = new SqlCommand("SELECT FieldElementID, CustomFieldID, FEParentID " +
+                SqlCommand dbCommand = new SqlCommand("SELECT FieldElementID, CustomFieldID, MultiControlsElements.FEParentID " +
                     ", ArticleFieldElementTexts.Text " +
                     ", [Position] " +
                     ", DefSelected " +
                     ", HasChildes " +
                     ", ArticleFieldElementValues.FEParentID " +
-                    "FROM " + OwnerAndQualifier + "EasyDNNnews_MultiControlsElements " +
+                    "FROM " + OwnerAndQualifier + "EasyDNNnews_MultiControlsElements AS MultiControlsElements " +
                     "LEFT JOIN " + OwnerAndQualifier + "EasyDNNnews_ArticleFieldElementValues AS ArticleFieldElementValues ON FieldElementID = ArticleFieldElementValues.FEValueID AND ArticleFieldElementValues.ArticleID = @ArticleID " +
                     "LEFT JOIN " + OwnerAndQualifier + "EasyDNNnews_ArticleFieldElementTexts AS ArticleFieldElementTexts ON ArticleFieldElementValues.FEValueID = ArticleFieldElementTexts.FEValueID AND ArticleFieldElementTexts.LocaleCode = @LocaleCode" +
-                    " WHERE FEParentID IN (SELECT * FROM " + OwnerAndQualifier + "GetIntTableFromStrIntListNotNull(@parentElementIds))", conn);
+                    " WHERE MultiControlsElements.FEParentID IN (SELECT * FROM " + OwnerAndQualifier + "GetIntTableFromStrIntListNotNull(@parentElementIds))", conn);
                 try
                 {
                     dbCommand.Parameters.Add("@CustomFieldID", SqlDbType.Int).Value = customFieldId;
