@@ -237,9 +237,13 @@ namespace EvriRen.Modules.LanraVexNews.CustomFields
                                             }
                                         }
                                     }
-                                    // Hours and minutes go straight into the DateTime constructor,
-                                    // so parsed values outside 0-23 or 0-59 throw here rather than
-                                    // setting Info.
+                                    // Parsed values outside 0-23 or 0-59 mark the field invalid
+                                    // before they reach the DateTime constructor.
+                                    if (Hours < 0 || Hours > 23 || Minutes < 0 || Minutes > 59)
+                                    {
+                                        Info = dr["sFieldName"].ToString() + " is Invalid";
+                                        return false;
+                                    }
                                     dtDate = new DateTime(dtDate.Value.Year, dtDate.Value.Month, dtDate.Value.Day, Hours, Minutes, 0);
                                     if (!DateTimeHelper.IsInValidSqlRange(DateTimeHelper.ConvertDateTimeToUTC(dtDate.Value, portalSettings, timeOffsetMinutes)))
                                     {
@@ -263,10 +267,9 @@ namespace EvriRen.Modules.LanraVexNews.CustomFields
                                 // "|||||" separator.
                                 if (hfFileUploadFieldsState.Contains("|||||" + dr["nFieldID"].ToString() + ":"))
                                 {
-                                    // The offset adds 2 to the field id length and IndexOf points
-                                    // at the first of five bars, so the start lands partway
-                                    // through the marker rather than after the colon.
-                                    FileName = hfFileUploadFieldsState.Substring(hfFileUploadFieldsState.IndexOf("|||||" + dr["nFieldID"].ToString() + ":") + 2 + dr["nFieldID"].ToString().Length);
+                                    // The offset skips the five bars, the field id and the colon,
+                                    // so the start lands right after the colon.
+                                    FileName = hfFileUploadFieldsState.Substring(hfFileUploadFieldsState.IndexOf("|||||" + dr["nFieldID"].ToString() + ":") + 6 + dr["nFieldID"].ToString().Length);
                                     if (FileName.Contains("|||||"))
                                         FileName = FileName.Substring(0, FileName.IndexOf("|||||"));
                                 }
@@ -298,7 +301,7 @@ namespace EvriRen.Modules.LanraVexNews.CustomFields
                                     if (extension.StartsWith("."))
                                         extension = extension.Remove(0, 1);
                                     string strFileName = HttpUtility.UrlDecode(StringHelpers.RemoveInvalidFileNameCharacters(System.IO.Path.GetFileNameWithoutExtension(fujQuickAddFile.FileName)));
-                                    if (!xdoc.Root.Element("AllowedExtensions").Elements().Any(a => a.Name == extension))
+                                    if (!xdoc.Root.Element("AllowedExtensions").Elements().Any(a => a.Name.LocalName == extension))
                                     {
                                         Info =  dr["sFieldName"].ToString() + " file type is not Allowed.";
                                         return false;
