@@ -121,7 +121,7 @@ namespace EvriRen.Modules.LanraVexNews
                                 galleryImage.Description = (string)myReader["Description"];
                             }                                
 
-                            galleryImage.ThumbUrl = (string)myReader["ThumbUrl"];
+                            galleryImage.ThumbUrl = myReader["ThumbUrl"] as string;
                             galleryImage.MediaType = (string)myReader["MediaType"];
 
                             if (myReader["ThumbUrl"] != DBNull.Value)
@@ -286,7 +286,7 @@ namespace EvriRen.Modules.LanraVexNews
                                                     ORDER BY n.NewPosition;
                                                     UPDATE p SET p.PictureID=d.PictureID, p.FileName=d.FileName,p.Title=d.Title,
                                                     p.Description=d.Description,p.GalleryID=d.GalleryID,p.ThumbUrl=d.ThumbUrl,p.MediaType=d.MediaType,p.ShowMedia=d.ShowMedia 
-                                                    FROM @AllDirectPictures AS d INNER JOIN " + dbOwner + @"EasyDNNnewsGalleryMedia AS p ON d.NewPosition = p.Position
+                                                    FROM @AllDirectPictures AS d INNER JOIN @AllDirectPictureIDs AS o ON d.NewPosition = o.OldPosition INNER JOIN " + dbOwner + @"EasyDNNnewsGalleryMedia AS p ON o.PictureID = p.PictureID
                                                     WHERE p.GalleryID=@GalleryID;
                                                     UPDATE " + dbOwner + @"EasyDNNnewsGalleryMedia SET Position=(d.NewPosition-1) FROM @AllDirectPictures AS d INNER JOIN " + dbOwner + @"EasyDNNnewsGalleryMedia AS p ON d.PictureID = p.PictureID 
                                                     WHERE p.GalleryID=@GalleryID;"
