@@ -292,7 +292,7 @@ public static DataSet GetAllFilterTagsByTagIDList(string TagIDList)
                 string query = @"SELECT T.TagName, FT.InstanceModuleID, FT.TagID
 FROM "+QuasaRiaConnectionManager.GetOwnerAndQualifier()+@"EasyDNNnewsTags AS T INNER JOIN
 "+QuasaRiaConnectionManager.GetOwnerAndQualifier()+@"EasyDNNnewsFilterTags AS FT ON T.TagID = FT.TagID
-WHERE FT.TagID IN (" + string.Join(",", tagParameters) + ")";
+WHERE FT.TagID IN (" + (tagParameters.Count > 0 ? string.Join(",", tagParameters) : "NULL") + ")";
 
                 command.CommandText = query;
                 // The command was created without a connection so that parameters could be added
