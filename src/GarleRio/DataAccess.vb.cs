@@ -125,8 +125,8 @@ namespace EvriRen.Modules.LanraVexNews
 
         #region Check Authorization
         /// <summary>
-        /// Returns true only when the single value read back is exactly 1. The user's direct grant
-        /// and the user's role grants are counted separately.
+        /// Returns true only when the single value read back is exactly 1. The value is 1 when the
+        /// user has a direct grant or belongs to at least one granted role.
         /// </summary>
         public static bool CanUserEditArticleByArticlePermission(int UserID, int ArticleID)
         {
@@ -135,18 +135,17 @@ namespace EvriRen.Modules.LanraVexNews
             string ds = QuasaRiaConnectionManager.GetOwnerAndQualifier();
             using (SqlConnection conn = QuasaRiaConnectionManager.GetDBConnection())
             {
-                // UNION removes duplicate rows, so two equal counts become one row and two
-                // different counts give two rows. ExecuteScalar reads only the first column of the
-                // first row, and the order of those rows is not fixed by any ORDER BY.
-                using(SqlCommand cmd = new SqlCommand("SELECT Count(ArticleID) FROM " + ds + "EasyDNNNews_ArticlesToUsers WHERE ArticleID = @ArticleID AND UserID = @UserID " +
-                                                    " UNION " +
-                                                    "SELECT Count(ArticleID) FROM " + ds + "EasyDNNNews_ArticlesToRoles WHERE ArticleID = @ArticleID AND RoleID IN (SELECT RoleId FROM " + ds + "UserRoles WHERE UserId = @UserID)", conn
+                // The query returns a single row: 1 when either grant exists and 0 otherwise.
+                // ExecuteScalar reads only the first column of that row.
+                using(SqlCommand cmd = new SqlCommand("SELECT CASE WHEN EXISTS (SELECT ArticleID FROM " + ds + "EasyDNNNews_ArticlesToUsers WHERE ArticleID = @ArticleID AND UserID = @UserID) " +
+                                                    " OR EXISTS " +
+                                                    "(SELECT ArticleID FROM " + ds + "EasyDNNNews_ArticlesToRoles WHERE ArticleID = @ArticleID AND RoleID IN (SELECT RoleId FROM " + ds + "UserRoles WHERE UserId = @UserID)) THEN 1 ELSE 0 END", conn
                     ))
                 {
                     cmd.Parameters.Add("@ArticleID", System.Data.SqlDbType.Int).Value = ArticleID;
                     cmd.Parameters.Add("@UserID", System.Data.SqlDbType.Int).Value = UserID;
-                    // The cast to int assumes COUNT returns a non-null value, which it does even
-                    // when no rows match (the count is 0).
+                    // The cast to int assumes the CASE returns a non-null value, which it does even
+                    // when no rows match (the value is 0).
                     result = ((int)cmd.ExecuteScalar() == 1);
                 }
             }
