@@ -77,7 +77,10 @@ namespace EvriRen.Modules.LanraVexNews.Documents
                                 _appPath = (_appPath + "/");
                             }
                             ResXFolder = (_appPath + ResXFolder);
-                            LocalResourceFile = (ResXFolder + LocalResourceFile);
+                            if (!LocalResourceFile.StartsWith("~/"))
+                            {
+                                LocalResourceFile = (ResXFolder + LocalResourceFile);
+                            }
 
                             // now get the settings we need...
                             SettingsController sController = new SettingsController();
