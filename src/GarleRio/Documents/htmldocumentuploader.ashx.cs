@@ -111,20 +111,20 @@ namespace EvriRen.Modules.LanraVexNews.Documents
                                 else if ((articleId != 0 && recurringId != null &&
                                      permissions.DocumentLimit != null) && DocumentDataDB.GetRecurringEventDocumentsCount(articleId, (int) recurringId) >= permissions.DocumentLimit && permissions.DocumentLimit != null)
                                 {
-                                    response.Add("success", true);
+                                    response.Add("success", false);
                                     response.Add("messsage", "Attachment Failed <br/>Limit Reached");
                                 }
 
                                 else if (articleId != 0 && DocumentDataDB.GetArticleDocumentsCount(articleId) >= permissions.DocumentLimit && permissions.DocumentLimit != null)
                                 {
-                                    response.Add("success", true);
+                                    response.Add("success", false);
                                     response.Add("messsage", "Attachment Failed <br/>Limit Reached");
                                 }
 
                                 else if (articleId == 0 && Directory.GetFiles(path, "*.*").Count() >=
                                          permissions.DocumentLimit && permissions.DocumentLimit != null)
                                 {
-                                    response.Add("success", true);
+                                    response.Add("success", false);
                                     response.Add("messsage", "Attachment Failed <br/>Limit Reached");
                                 }
                                 else
