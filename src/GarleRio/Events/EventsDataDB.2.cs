@@ -98,7 +98,7 @@ namespace EvriRen.Modules.LanraVexNews.Events
                         "SELECT SCOPE_IDENTITY() EUID " +
 
                         "UPDATE " + ownerQualifier + "[EasyDNNNews_ArticleEvents] SET EmailUserRSVPCount += 1 WHERE ArticleID = @ArticleID AND @LimitExceeded = 0;" +
-                        "IF(@RecurringID != null) " +
+                        "IF(@RecurringID IS NOT NULL) " +
                         "UPDATE " + ownerQualifier + "[EasyDNNNews_RecurringArticleEvents] SET EmailUserRSVPCount += 1 WHERE ArticleID = @ArticleID AND ID = @RecurringID AND @LimitExceeded = 0;", OpenCon))
                     {
                         cmd.Parameters.Add(@"ArticleID", SqlDbType.Int).Value = eventUserItem.ArticleID;
@@ -121,6 +121,7 @@ namespace EvriRen.Modules.LanraVexNews.Events
                         cmd.Parameters.Add(@"LastName", SqlDbType.NVarChar, 50).Value = user.LastName;
                         cmd.Parameters.Add(@"IPAddress", SqlDbType.NVarChar, 50).Value = user.IPAddress;
                         cmd.Parameters.Add(@"DoubleOptIn", SqlDbType.Bit).Value = newsPortalSettings.DoubleOptInUserVerification;
+                        cmd.Parameters.Add(@"LimitExceeded", SqlDbType.Bit).Value = false;
                         // SingleRow keeps the read to the first row of the first result set.
                         using (SqlDataReader rdr = cmd.ExecuteReader(CommandBehavior.SingleRow))
                         {
@@ -219,7 +220,7 @@ namespace EvriRen.Modules.LanraVexNews.Events
                         "ON AU.[ID] = EU.[AspNetUsersID] INNER JOIN " + ownerQualifier + "[EasyDNNNews_EventUserArticleEvents] AS E " +
                         "ON EU.[ID] = E.[EventUserID] INNER JOIN " + ownerQualifier + "[EasyDNNNews_EventUserItem] AS EI " +
                         "ON [E].[EventUserItemID] = [EI].ID " +
-                        "WHERE U.[UserID] = @DNNUserID AND EI.ArticleID = @ArticleID AND EI.RecurringID = @RecurringID", OpenCon))
+                        "WHERE U.[UserID] = @DNNUserID AND EI.ArticleID = @ArticleID AND (EI.RecurringID = @RecurringID OR (EI.RecurringID IS NULL AND @RecurringID IS NULL))", OpenCon))
                     {
                         cmd.Parameters.Add(@"DNNUserID", SqlDbType.Int).Value = dnnUserId;
                         cmd.Parameters.Add(@"ArticleID", SqlDbType.Int).Value = articleId;
