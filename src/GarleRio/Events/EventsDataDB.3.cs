@@ -232,8 +232,8 @@ namespace EvriRen.Modules.LanraVexNews.Events
             try
             {
                 using (SqlConnection cn = QuasaRiaConnectionManager.GetDBConnection())
-                using (SqlCommand cmd = new SqlCommand(@"declare @Id as integer   
-                                                         set @Id = @ID
+                using (SqlCommand cmd = new SqlCommand(@"declare @RowId as integer   
+                                                         set @RowId = @ID
                                                          if not exists (select Id from [" + OwnerAndQualifier + @"EasyDNNnewsEventPostSettings] WITH (NOLOCK) where [Id] = @ID)
                                                         begin
                                                         INSERT INTO [" + OwnerAndQualifier + @"EasyDNNnewsEventPostSettings]
@@ -258,7 +258,7 @@ namespace EvriRen.Modules.LanraVexNews.Events
                                                                 ,@SendType
                                                                 ,@SendIntervalValue
                                                                 ,@Active)
-                                                        SET @Id = SCOPE_IDENTITY()
+                                                        SET @RowId = SCOPE_IDENTITY()
                                                      end
                                                      else
                                                      begin
@@ -272,9 +272,9 @@ namespace EvriRen.Modules.LanraVexNews.Events
                                                                 ,[SendType] = @SendType
                                                                 ,[SendIntervalValue] = @SendIntervalValue
                                                                 ,[Active] = @Active
-                                                            WHERE Id  = @Id 
+                                                            WHERE Id  = @RowId 
 		                                            end
-                                        SELECT    @Id", cn))
+                                        SELECT    @RowId", cn))
                 {
                     cmd.Parameters.Add("@ID", SqlDbType.Int).Value = eventPostSettings.Id;
                     cmd.Parameters.Add("@PortalID", SqlDbType.Int).Value = eventPostSettings.PortalID;
@@ -290,7 +290,7 @@ namespace EvriRen.Modules.LanraVexNews.Events
                     // round-trips as unset.
                     cmd.Parameters.Add("@SendIntervalValue", SqlDbType.Int).Value = (eventPostSettings.SendIntervalValue.HasValue == true) ? (object)eventPostSettings.SendIntervalValue : System.DBNull.Value;
                     cmd.Parameters.Add("@Active", SqlDbType.Bit).Value = eventPostSettings.Active;
-                    // SELECT @Id is the only result the batch returns, so ExecuteScalar picks it
+                    // SELECT @RowId is the only result the batch returns, so ExecuteScalar picks it
                     // up whichever branch ran.
                     result = Convert.ToInt32(cmd.ExecuteScalar());
                     cmd.Dispose();
