@@ -35,13 +35,13 @@ namespace EvriRen.Modules.LanraVexNews.Events
             {
 
                 string cmdText = @"
-                    SELECT UserID, FirstName, LastName, Email
+                    SELECT {0}DNN_users.UserID, FirstName, LastName, Email
                     FROM {0}DNN_users
                     INNER JOIN {0}DNN_userrelationships ON {0}DNN_userrelationships.RelatedUserID = {0}DNN_users.UserID 
                     INNER JOIN {0}DNN_userrelationshipstatus ON {0}DNN_users.UserID = {0}DNN_userrelationshipstatus.UserID
                     WHERE {0}DNN_userrelationships.RelationshipID = (SELECT TOP(1) ISNULL(RelationshipID, -1) 
                     FROM {0}DNN_userrelationships WHERE RelationshipTypeID = {0}DNN_userrelationshipstatus.RelationshipID)
-                     AND UserID IN (
+                     AND {0}DNN_users.UserID IN (
                     SELECT UserID FROM {0}DNN_vw_UserProfiles WHERE UserID IN 
                     (SELECT UserID FROM {0}DNN_EasyDNNNewsRegistrations WHERE EventPostSettingsID =  @EventPostSettingsID {1}{2})      
                         AND PropertyName = 'Notify' AND PropertyValue = 'True')";
@@ -52,17 +52,17 @@ namespace EvriRen.Modules.LanraVexNews.Events
                 if (sendToEventAtendees)
                 {
                     cmdText = @"
-                    SELECT UserID, FirstName, LastName, Email
+                    SELECT {0}DNN_users.UserID, FirstName, LastName, Email
                     FROM {0}DNN_users
                     INNER JOIN {0}DNN_userrelationships ON {0}DNN_userrelationships.RelatedUserID = {0}DNN_users.UserID 
                     INNER JOIN {0}DNN_userrelationshipstatus ON {0}DNN_users.UserID = {0}DNN_userrelationshipstatus.UserID
                     WHERE {0}DNN_userrelationships.RelationshipID = (SELECT TOP(1) ISNULL(RelationshipID, -1) 
                     FROM {0}DNN_userrelationships WHERE RelationshipTypeID = {0}DNN_userrelationshipstatus.RelationshipID)
-                    AND UserID IN (
-                    SELECT UserID FROM {0}DNN_vw_UserProfiles WHERE UserID IN 
+                    AND {0}DNN_users.UserID IN (
+                    SELECT UserID FROM {0}DNN_vw_UserProfiles WHERE (UserID IN 
                     (SELECT UserID FROM {0}DNN_EasyDNNNewsRegistrations WHERE EventPostSettingsID =  @EventPostSettingsID {1}{2}) 
                     OR UserID IN(
-                    SELECT CreatedByUserID FROM {0}DNN_EasyDNNNewsArticle WHERE ArticleID = @ArticleID) AND PropertyName = 'Notify'
+                    SELECT CreatedByUserID FROM {0}DNN_EasyDNNNewsArticle WHERE ArticleID = @ArticleID)) AND PropertyName = 'Notify'
                      AND PropertyValue = 'True')";
                 }
 
@@ -561,6 +561,8 @@ namespace EvriRen.Modules.LanraVexNews.Events
                 {
                     using (SqlCommand comm = new SqlCommand(QuasaRiaConnectionManager.GetOwnerAndQualifier() + "ED_DNNN_AddRegistrationPayment", conn))
                     {
+                        comm.CommandType = CommandType.StoredProcedure;
+
                         comm.Parameters.Add("@EventUserItemID", SqlDbType.Int).Value = eventPayment.EventUserItemID;
                         comm.Parameters.Add("@InvoiceGUID", SqlDbType.UniqueIdentifier).Value = eventPayment.InvoiceGUID;
                         comm.Parameters.Add("@Subtotal", SqlDbType.Money).Value = eventPayment.SubTotal;
