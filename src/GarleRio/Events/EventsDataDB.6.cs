@@ -129,7 +129,7 @@ namespace EvriRen.Modules.LanraVexNews.Events
                                     eventPaymentInfo.PaymentXML = XDocument.Parse(dataReader["PaymentXML"].ToString());
                                 }
 
-                                eventPaymentInfo.TransactionExists = Convert.ToBoolean(dataReader["TransactionExists"]);
+                                eventPaymentInfo.TransactionExists = !(dataReader["TransactionExists"] is DBNull);
 
                             }
                         }
@@ -197,7 +197,7 @@ namespace EvriRen.Modules.LanraVexNews.Events
                                     eventPaymentInfo.PaymentXML = XDocument.Parse(dataReader["PaymentXML"].ToString());
                                 }
 
-                                eventPaymentInfo.TransactionExists = Convert.ToBoolean(dataReader["TransactionExists"]);
+                                eventPaymentInfo.TransactionExists = !(dataReader["TransactionExists"] is DBNull);
 
                             }
                         }
