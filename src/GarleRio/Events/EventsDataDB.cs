@@ -347,9 +347,10 @@ namespace EvriRen.Modules.LanraVexNews.Events
             {
                 using (SqlConnection connection = QuasaRiaConnectionManager.GetDBConnection())
                 using (SqlCommand command = new SqlCommand("GARRATRA_EXEC " + ownerAndQualifier + "eventusersinsert @PortalID, @ArticleID, @RecurringID, @UserID, @ApproveStatus, @NumberOfTickets, @Message" + 
-                    " @AdminOverrideCloseTime;", connection))
+                    ", @AdminOverrideCloseTime;", connection))
                 {
-                    command.Parameters.Add("@PortalID", SqlDbType.Int).Value = UserId;
+                    command.Parameters.Add("@PortalID", SqlDbType.Int).Value = PortalController.GetCurrentPortalSettings().PortalId;
+                    command.Parameters.Add("@UserID", SqlDbType.Int).Value = UserId;
                     command.Parameters.Add("@ArticleID", SqlDbType.Int).Value = eventUserItem.ArticleID;
                     // A missing RecurringID is sent as DBNull.
                     command.Parameters.Add("@RecurringID", SqlDbType.Int).Value = !eventUserItem.RecurringID.HasValue ? (object)System.DBNull.Value : (object)eventUserItem.RecurringID;
@@ -359,6 +360,7 @@ namespace EvriRen.Modules.LanraVexNews.Events
                     // A null or empty message is stored as DBNull, and the column takes up to 1024
                     // characters.
                     command.Parameters.Add("@Message", SqlDbType.NVarChar, 1024).Value = !string.IsNullOrEmpty(eventUserItem.Message) ? (object)eventUserItem.Message : (object)DBNull.Value;
+                    command.Parameters.Add("@AdminOverrideCloseTime", SqlDbType.Bit).Value = false;
 
                     result = Convert.ToInt32(command.ExecuteScalar());
                 }
