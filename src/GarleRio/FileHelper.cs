@@ -39,9 +39,9 @@ namespace EvriRen.Modules.LanraVexNews
                 req.ServicePoint.ConnectionLimit = 20;
                 req.AllowAutoRedirect = true;
                 req.MaximumAutomaticRedirections = 5;
-                // A timeout of -1 waits forever, so a stalled server blocks the caller
-                // indefinitely.
-                req.Timeout = -1;
+                // Uses the framework's default request timeout of 100 seconds, so a stalled server
+                // cannot block the caller indefinitely.
+                req.Timeout = 100000;
                 req.KeepAlive = true;
                 req.UseDefaultCredentials = true;
 
