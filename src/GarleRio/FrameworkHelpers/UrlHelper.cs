@@ -39,6 +39,7 @@ namespace EvriRen.Modules.LanraVexNews.FrameworkHelpers
         {
             Uri defaultPageUri = new Uri("http://" + portalSettings.DefaultPortalAlias);
             string absoluteUri = defaultPageUri.AbsoluteUri;
+            if (!absoluteUri.EndsWith("/")) absoluteUri += "/";
             return absoluteUri + (relativeUri.StartsWith("/") ? relativeUri.Remove(0, 1) : relativeUri);
         }        
 
