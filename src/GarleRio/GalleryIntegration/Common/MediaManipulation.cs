@@ -215,9 +215,9 @@ namespace EvriRen.Modules.LanraVexNews.GalleryIntegration.Common
             }
             else
             {
-                // Split with a char array splits on each single character of "&contentid=" (&, c,
-                // o, n, t, e, i, d, =), not on the whole token; a null mediaURL throws here.
-                string[] PassParams = mediaURL.Split("&contentid=".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
+                // Splits on '&' into whole key=value pairs, dropping the empty trailing entry; a
+                // null mediaURL throws here.
+                string[] PassParams = mediaURL.Split(new char[] { '&' }, StringSplitOptions.RemoveEmptyEntries);
 
                 // The pieces are passed to NavigateURL as separate query parameters of TabId.
                 mediaURL = Globals.NavigateURL(TabId, "", PassParams);
@@ -311,7 +311,8 @@ namespace EvriRen.Modules.LanraVexNews.GalleryIntegration.Common
             // remove full url and just return path to resource
             if (mediaUrl.Contains("://"))
             {
-                mediaUrl = portalHomePath + mediaUrl.Substring(mediaUrl.IndexOf("://") + 1);
+                mediaUrl = mediaUrl.Substring(mediaUrl.IndexOf("://") + 3);
+                mediaUrl = portalHomePath + mediaUrl.Substring(mediaUrl.IndexOf('/') + 1);
             }
 
             return mediaUrl;
