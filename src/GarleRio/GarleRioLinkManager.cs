@@ -257,12 +257,12 @@ namespace EvriRen.Modules.LanraVexNews
                 // queryStringParameters uses ',' as the NavigateURL separator, while queryString
                 // uses '&' for the friendly URL provider; keep the two in step.
                 queryStringParameters = "mid=" + ModToOpenDetails + "&ArticleID=" + article.ArticleID + "," + (string.IsNullOrEmpty(tempSocialParams) ? "" : tempSocialParams);
-                queryString = "~/tabId/" + ModToOpenDetails + "&ArticleID=" + article.ArticleID + (string.IsNullOrEmpty(tempSocialParams) ? "" : "&" + tempSocialParams);
+                queryString = "&mid=" + ModToOpenDetails + "&ArticleID=" + article.ArticleID + (string.IsNullOrEmpty(tempSocialParams) ? "" : "&" + tempSocialParams);
             }
             else
             {
                 queryStringParameters = "mid=" + ModToOpenDetails + "&ArticleID=" + article.ArticleID + "," + (GroupID != 0 ? "SectionID=" + GroupID : "UserSectionID=" + article.UserID);
-                queryString = "~/tabId/" + ModToOpenDetails + "&ArticleID=" + article.ArticleID + (GroupID != 0 ? "&SectionID=" + GroupID : "&UserSectionID=" + article.UserID);
+                queryString = "&mid=" + ModToOpenDetails + "&ArticleID=" + article.ArticleID + (GroupID != 0 ? "&SectionID=" + GroupID : "&UserSectionID=" + article.UserID);
             }
 
             // This reads the host-wide friendly URL setting, not a per-call flag, and the friendly
@@ -293,10 +293,9 @@ namespace EvriRen.Modules.LanraVexNews
 			if (includeCategryIDAndName && categoryList.Count > 0)
 			{
 				var diReplaceCharacters = edsCacheManager.GetSEOReplaceCharacters(PortalId);
-				// When categories are included, the path is replaced, not extended, by the last
-				// category's URL parameters, so the ArticleID and Recurring segments built above
-				// are dropped.
-				CanonicalLink = categoryList.Last().GetURLParameters(diReplaceCharacters);
+				// When categories are included, the path is extended by the last category's URL
+				// parameters, keeping the ArticleID and Recurring segments built above.
+				CanonicalLink += categoryList.Last().GetURLParameters(diReplaceCharacters);
 			}
 			if (UseFriendlyUrls)
 			{
