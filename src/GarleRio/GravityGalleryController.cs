@@ -78,15 +78,14 @@ namespace EvriRen.Modules.LanraVexNews
             }
 
             // Template tokens can ask for sizes that were never recorded, so the disk is checked
-            // directly. The name here always keeps the source extension, even when createWebp is
-            // set.
+            // directly. The name here takes the .webp extension when createWebp is set.
             if (isFromTemplateToken)
             {
                 // Keeps the leading slash; Path helpers still give the bare name. A path without
                 // '/' makes LastIndexOf return -1 and Substring throw.
                 string OriginalFile = originalFilePath.Substring(originalFilePath.LastIndexOf("/"));
                 // Example: "/img/cat.jpg" at 300x200 gives "cat-300-200.jpg".
-                string outputFileName = Path.GetFileNameWithoutExtension(OriginalFile) + "-" + thumbWidth.ToString() + "-" + thumbHeight.ToString() + Path.GetExtension(OriginalFile);
+                string outputFileName = Path.GetFileNameWithoutExtension(OriginalFile) + "-" + thumbWidth.ToString() + "-" + thumbHeight.ToString() + (createWebp ? @".webp" : Path.GetExtension(OriginalFile));
                 if (File.Exists(HostingEnvironment.MapPath(portalHomePath + @"gravity-thumbs/" + PictureID.ToString() + @"/" + resizeType + @"/" + outputFileName)))
                 {
                     ThumbCreated = true;
