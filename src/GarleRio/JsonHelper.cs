@@ -66,9 +66,8 @@ namespace EvriRen.Modules.LanraVexNews
                 try
                 {
                     JsonSchema schemaObject = JsonSchema.Parse(schema);
-                    // JObject.Parse accepts only an object, so array text throws here and ends in
-                    // false.
-                    JObject jsonObject = JObject.Parse(json);
+                    // JToken.Parse accepts both object and array text.
+                    JToken jsonObject = JToken.Parse(json);
                     if (jsonObject.IsValid(schemaObject))
                     {
                         //Deserialize json into object
