@@ -18,9 +18,8 @@ namespace EvriRen.Modules.LanraVexNews
         /// -----------------------------------------------------------------------------
         public static void InsertUpdateSettings(LightboxController.LightboxSettings lightboxSettings)
         {
-            // Every failure, including a failed connection or a truncated theme longer than 50
-            // characters, is swallowed here, so callers get no signal that the save did not
-            // happen.
+            // Every failure, such as a failed connection, is rethrown here, so callers learn
+            // that the save did not happen.
             try
             {
                 string sOwner = QuasaRiaConnectionManager.GetOwnerAndQualifier();
@@ -105,7 +104,9 @@ namespace EvriRen.Modules.LanraVexNews
                 }
             }
             catch
-            { }
+            {
+                throw;
+            }
         }
 
         /// -----------------------------------------------------------------------------
@@ -115,12 +116,10 @@ namespace EvriRen.Modules.LanraVexNews
         /// -----------------------------------------------------------------------------
         public static LightboxController.LightboxSettings GetSettings(int PortalID, int? ModuleID, int? ArticleID)
         {
-            // Starts as a default instance; if the query throws before the row is read, this
-            // partly or wholly unfilled object is returned instead of null.
+            // Starts as a default instance and is filled from the row the query returns.
             LightboxController.LightboxSettings lightboxSettings = new LightboxController.LightboxSettings();
 
-            // Errors are swallowed, so callers cannot tell a database failure from stored
-            // defaults; only an empty result gives null.
+            // Errors are rethrown to the caller; only an empty result gives null.
             try
             {
                 using (SqlConnection cn = QuasaRiaConnectionManager.GetDBConnection())
@@ -189,7 +188,7 @@ namespace EvriRen.Modules.LanraVexNews
                         lightboxSettings.Responsive = Convert.ToBoolean(dr["Responsive"]);
 
                         // The columns must come back as tinyint; an unboxing cast to byte throws
-                        // for any other column type, which the catch then hides.
+                        // for any other column type, and the error reaches the caller.
                         lightboxSettings.ThumbnailResizeMethod = (LightboxResizeMethods)(byte)dr["ThumbnailResizeMethod"];
                         lightboxSettings.GalleryLightbox = (GalleryLightboxType)(byte)dr["GalleryLightbox"];
                         lightboxSettings.JpegQuality = Convert.ToInt32(dr["JpegQuality"]);
@@ -207,7 +206,9 @@ namespace EvriRen.Modules.LanraVexNews
                 }
             }
             catch
-            { }
+            {
+                throw;
+            }
 
             return lightboxSettings;
         }
