@@ -121,8 +121,7 @@ namespace EvriRen.Modules.LanraVexNews.ListContent.Services
             }
             else
             {
-                // The Error file is not looked up on this path, so that field keeps its earlier
-                // value.
+                // Each file is looked up for the portal default language only on this path.
                 Thread.CurrentThread.CurrentCulture = new CultureInfo(portalSettings.DefaultLanguage);
 
                 if (File.Exists(Globals.ApplicationMapPath + resourcesFolder + @"\Success." + portalSettings.DefaultLanguage + ".resx"))
@@ -136,6 +135,10 @@ namespace EvriRen.Modules.LanraVexNews.ListContent.Services
                 if (File.Exists(Globals.ApplicationMapPath + resourcesFolder + @"\" + portalSettings.DefaultLanguage + ".resx"))
                 {
                     kNBYdABQ5R = @"\" + portalSettings.DefaultLanguage + ".resx";
+                }
+                if (File.Exists(Globals.ApplicationMapPath + resourcesFolder + @"\Error." + portalSettings.DefaultLanguage + ".resx"))
+                {
+                    kCCYXHnCOH = @"\Error." + portalSettings.DefaultLanguage + ".resx";
                 }
             }
 
