@@ -416,13 +416,13 @@ namespace EvriRen.Modules.LanraVexNews.ListContent.Services {
 			}
 			if (NewsModuleSettings.IsSocialInstance) {
 			    if (groupId != 0) {
-				list = dbcon.DisplayListByTagId(NewsModuleSettings, cultureCodeCurrentCulture, this.CornerOfList, this.CornerOfList + itemsNumber - 1, 0, this.groupId, 0, NewsModuleSettings.ShowAllAuthors, showOnlyFeaturedItems, 0, catID, (DisplayListType)displayType, eventsFilterType, archivedParentCategoryId);
+				list = dbcon.DisplayListByTagId(NewsModuleSettings, cultureCodeCurrentCulture, this.CornerOfList, this.CornerOfList + itemsNumber - 1, 0, this.groupId, 0, NewsModuleSettings.ShowAllAuthors, showOnlyFeaturedItems, showAllCategories, catID, (DisplayListType)displayType, eventsFilterType, archivedParentCategoryId);
 			    } else if (portaluserid != 0) {
-				list = dbcon.DisplayListByTagId(NewsModuleSettings, cultureCodeCurrentCulture, this.CornerOfList, this.CornerOfList + itemsNumber - 1, this.portaluserid, 0, 0, NewsModuleSettings.ShowAllAuthors, showOnlyFeaturedItems, 0, catID, (DisplayListType)displayType, eventsFilterType, archivedParentCategoryId);
+				list = dbcon.DisplayListByTagId(NewsModuleSettings, cultureCodeCurrentCulture, this.CornerOfList, this.CornerOfList + itemsNumber - 1, this.portaluserid, 0, 0, NewsModuleSettings.ShowAllAuthors, showOnlyFeaturedItems, showAllCategories, catID, (DisplayListType)displayType, eventsFilterType, archivedParentCategoryId);
 			    }
 			}
 			else {
-			    list = dbcon.DisplayListByTagId(NewsModuleSettings, cultureCodeCurrentCulture, this.CornerOfList, this.CornerOfList + itemsNumber - 1, 0, 0, 0, NewsModuleSettings.ShowAllAuthors, showOnlyFeaturedItems, 0, catID, (DisplayListType)displayType, eventsFilterType, archivedParentCategoryId);
+			    list = dbcon.DisplayListByTagId(NewsModuleSettings, cultureCodeCurrentCulture, this.CornerOfList, this.CornerOfList + itemsNumber - 1, 0, 0, 0, NewsModuleSettings.ShowAllAuthors, showOnlyFeaturedItems, showAllCategories, catID, (DisplayListType)displayType, eventsFilterType, archivedParentCategoryId);
 			}
 		    }
 		} catch (Exception ex) {
@@ -609,7 +609,8 @@ namespace EvriRen.Modules.LanraVexNews.ListContent.Services {
 				if (key_cfid_string == null)
 				    continue;
 
-				key_cfid = key_cfid_string.Split('_');
+				int sep = key_cfid_string.LastIndexOf('_');
+				key_cfid = sep > 0 ? new string[] { key_cfid_string.Substring(0, sep), key_cfid_string.Substring(sep + 1) } : new string[] { key_cfid_string };
 
 				if (key_cfid.Length > 1 && key_cfid[1].Contains("]"))
 				    continue;
