@@ -214,7 +214,7 @@ namespace EvriRen.Modules.LanraVexNews {
         /// <returns></returns>
         static public string GetLightBoxSize(object info, object embedCode) {
             string dims = "";
-            string objInfo = info.ToString();
+            string objInfo = Convert.ToString(info);
 
             if (embedCode.ToString().Contains(QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(759562)) && embedCode.ToString().Contains(QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(759576))) {
                 dims = "";
