@@ -69,8 +69,7 @@ namespace EvriRen.Modules.LanraVexNews
 
                 // A missing bound is widened to the SQL Server datetime limits instead of
                 // DateTime.MinValue or MaxValue, because those fall outside the range the database
-                // type accepts. If both bounds are null, the final branch casts a null
-                // EventToDateTime and throws.
+                // type accepts. If both bounds are null, the whole supported range is used.
                 if (cFilter.EventFromDateTime != null && cFilter.EventToDateTime != null)
                 {
                     strParams.FromDate = (DateTime)cFilter.EventFromDateTime;
@@ -84,7 +83,7 @@ namespace EvriRen.Modules.LanraVexNews
                 else
                 {
                     strParams.FromDate = SqlDateTime.MinValue.Value;
-                    strParams.ToDate = (DateTime)cFilter.EventToDateTime;
+                    strParams.ToDate = cFilter.EventToDateTime ?? SqlDateTime.MaxValue.Value;
                 }
             }
             else if (searchSettings.EventsFilterType == EventsFilterType.ShowOnlyPastEvents)
@@ -518,8 +517,7 @@ namespace EvriRen.Modules.LanraVexNews
 
                 // A missing bound is widened to the SQL Server datetime limits instead of
                 // DateTime.MinValue or MaxValue, because those fall outside the range the database
-                // type accepts. If both bounds are null, the final branch casts a null
-                // EventToDateTime and throws.
+                // type accepts. If both bounds are null, the whole supported range is used.
                 if (cFilter.EventFromDateTime != null && cFilter.EventToDateTime != null)
                 {
                     strParams.FromDate = (DateTime)cFilter.EventFromDateTime;
@@ -533,7 +531,7 @@ namespace EvriRen.Modules.LanraVexNews
                 else
                 {
                     strParams.FromDate = SqlDateTime.MinValue.Value;
-                    strParams.ToDate = (DateTime)cFilter.EventToDateTime;
+                    strParams.ToDate = cFilter.EventToDateTime ?? SqlDateTime.MaxValue.Value;
                 }
             }
             else if (searchSettings.EventsFilterType == EventsFilterType.ShowOnlyPastEvents)
