@@ -30,10 +30,10 @@ namespace EvriRen.Modules.LanraVexNews
 
             using (SqlConnection connection = QuasaRiaConnectionManager.GetDBConnection())
             {
-                // The SQL text calls the article function with the names ArticleID and PortalID,
-                // but the values go in through the @ArticleID and @PortalID parameters below, so
+                // The SQL text calls the article function with @ArticleID and @PortalID, and the
+                // values go in through the @ArticleID and @PortalID parameters below, so
                 // both need to stay in step with how that text refers to them.
-                using (SqlCommand command = new SqlCommand("SELECT * FROM " + QuasaRiaConnectionManager.GetOwnerAndQualifier() + "EasyDNN_Article_GetBy_ArticleID_PortalID ArticleID, PortalID", connection))
+                using (SqlCommand command = new SqlCommand("SELECT * FROM " + QuasaRiaConnectionManager.GetOwnerAndQualifier() + "EasyDNN_Article_GetBy_ArticleID_PortalID(@ArticleID, @PortalID)", connection))
                 {
                     command.Parameters.Add("@ArticleID", SqlDbType.Int).Value = ArticleID;
                     command.Parameters.Add("@PortalID", SqlDbType.Int).Value = PortalID;
