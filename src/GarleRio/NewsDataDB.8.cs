@@ -185,10 +185,10 @@ namespace EvriRen.Modules.LanraVexNews
                                     // procedure is not the articles one, since that result set is
                                     // not assumed to have these columns. Reading them in articles
                                     // mode would throw IndexOutOfRangeException.
-                                    if(p_cd.CalendarDisplayDataType != CalendarDisplayDataType.Articles)
+                                    if(p_cd.CalendarDisplayDataType != CalendarDisplayDataType.Articles && !p_cd.ForceOnlyArticles)
                                         if (reader["RecurringId"] != DBNull.Value) calendarArticle.RecurringID = (int?)reader["RecurringId"];
 
-                                   if(p_cd.CalendarDisplayDataType != CalendarDisplayDataType.Articles) 
+                                   if(p_cd.CalendarDisplayDataType != CalendarDisplayDataType.Articles && !p_cd.ForceOnlyArticles) 
                                     if (reader["GoogleMapData"] != DBNull.Value) calendarArticle.GoogleMapData = (string)reader["GoogleMapData"];
 
                                     // CategoryCSS must be well-formed XML when non-empty;
