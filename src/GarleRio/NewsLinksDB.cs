@@ -254,7 +254,7 @@ namespace EvriRen.Modules.LanraVexNews
                                     SelectedLocales = Convert.ToString(idr["SelectedLocales"]),
                                     ExistingArticleData = Convert.ToString(idr["ExistingArticleData"]),
                                     TabID = (idr["TabID"] == DBNull.Value) ? 0 : (int)idr["TabID"],
-                                    InUseByOther = (bool)idr["InUseByOther"],
+                                    InUseByOther = Convert.ToBoolean(idr["InUseByOther"]),
                                     Visible = (bool)idr["Visible"]
                                 });
                             }
@@ -312,7 +312,7 @@ namespace EvriRen.Modules.LanraVexNews
 	                    BEGIN
 		                    UPDATE " + ownerAndQualifier + @"GarleRio_NewsLinks_Articles
 		                    SET Position = Position + 1
-		                    WHERE ArticleID = @ArticleID AND Position = (SELECT Position FROM GarleRio_NewsLinks_Articles WHERE ArticleID = @ArticleID AND LinkID = @LinkID)-1
+		                    WHERE ArticleID = @ArticleID AND Position = (SELECT Position FROM " + ownerAndQualifier + @"GarleRio_NewsLinks_Articles WHERE ArticleID = @ArticleID AND LinkID = @LinkID)-1
 	                    END
 
 	                    UPDATE " + ownerAndQualifier + @"GarleRio_NewsLinks_Articles
@@ -486,7 +486,7 @@ namespace EvriRen.Modules.LanraVexNews
             {
                 using (SqlConnection cn = QuasaRiaConnectionManager.GetDBConnection())
                 using (SqlCommand cmd =
-                    new SqlCommand(@"SELECT * FROM " + ownerAndQualifier + @"GarleRio_NewsLinks 
+                    new SqlCommand(@"SELECT *, (SELECT BriefData FROM " + ownerAndQualifier + @"GarleRio_Articles WHERE ID = " + ownerAndQualifier + @"GarleRio_NewsLinks.ArticleID) AS ExistingArticleData FROM " + ownerAndQualifier + @"GarleRio_NewsLinks 
                     LEFT OUTER JOIN " + ownerAndQualifier + @"GarleRio_NewsLinks_Locales ON " + ownerAndQualifier + @"GarleRio_NewsLinks.LinkID = " + ownerAndQualifier + @"GarleRio_NewsLinks_Locales.LinkID
                     WHERE " + ownerAndQualifier + @"GarleRio_NewsLinks.LinkID =@LinkID AND " + ownerAndQualifier + @"GarleRio_NewsLinks.UserID=@UserID", cn))
                 {
@@ -559,7 +559,8 @@ namespace EvriRen.Modules.LanraVexNews
                             END
                         
                             UPDATE " + ownerAndQualifier + @"GarleRio_NewsLinks_Articles SET Position = @wantedPosition WHERE ArticleID = @ArticleID AND LinkID = @LinkID
-                            UPDATE " + ownerAndQualifier + @"GarleRio_NewsLinks_Articles SET Position = @alteredPosition WHERE ArticleID = @ArticleID AND LinkID <> @LinkID
+                            UPDATE " + ownerAndQualifier + @"GarleRio_NewsLinks_Articles SET Position = Position + 1 WHERE ArticleID = @ArticleID AND LinkID <> @LinkID AND Position >= @wantedPosition AND Position < @currentPosition
+                            UPDATE " + ownerAndQualifier + @"GarleRio_NewsLinks_Articles SET Position = Position - 1 WHERE ArticleID = @ArticleID AND LinkID <> @LinkID AND Position <= @wantedPosition AND Position > @currentPosition
                         END
                         ELSE
                         BEGIN
@@ -608,13 +609,13 @@ namespace EvriRen.Modules.LanraVexNews
                                      FROM   " + ownerAndQualifier + @"GarleRio_NewsLinks INNER JOIN
                                             " + ownerAndQualifier + @"GarleRio_NewsLinks_Articles ON " + ownerAndQualifier + @"GarleRio_NewsLinks.LinkID = " + ownerAndQualifier + @"GarleRio_NewsLinks_Articles.LinkID LEFT OUTER JOIN
                                             " + ownerAndQualifier + @"GarleRio_Articles ON " + ownerAndQualifier + @"GarleRio_NewsLinks.ArticleID = " + ownerAndQualifier + @"GarleRio_Articles.ID
-                                WHERE (" + ownerAndQualifier + @"GarleRio_NewsLinks_Articles.ArticleID = @ArticleID) AND (" + ownerAndQualifier + @"GarleRio_NewsLinks.Visible = 1) " + (string.IsNullOrEmpty(localeCode) ? "AND (" + (categoryFilterType ? @"SELECT CategoryID FROM " + ownerAndQualifier + @"GarleRio_Articles WHERE (ID = " + ownerAndQualifier + @"GarleRio_NewsLinks_Articles.ArticleID)" : !fillterSettingsSource ? @"SELECT " + ownerAndQualifier + @"GarleRio_NewsLinksCategories.CategoryID
+                                WHERE (" + ownerAndQualifier + @"GarleRio_NewsLinks_Articles.ArticleID = @ArticleID) AND (" + ownerAndQualifier + @"GarleRio_NewsLinks.Visible = 1) " + (string.IsNullOrEmpty(localeCode) ? "AND EXISTS (" + (categoryFilterType ? @"SELECT CategoryID FROM " + ownerAndQualifier + @"GarleRio_Articles WHERE (ID = " + ownerAndQualifier + @"GarleRio_NewsLinks_Articles.ArticleID)" : !fillterSettingsSource ? @"SELECT " + ownerAndQualifier + @"GarleRio_NewsLinksCategories.CategoryID
                                                FROM   " + ownerAndQualifier + @"GarleRio_NewsLinksCategories INNER JOIN
                                                               " + ownerAndQualifier + @"GarleRio_Articles ON " + ownerAndQualifier + @"GarleRio_NewsLinksCategories.LinkID = " + ownerAndQualifier + @"GarleRio_Articles.ID
                                                WHERE (" + ownerAndQualifier + @"GarleRio_Articles.ID = " + ownerAndQualifier + @"GarleRio_NewsLinks_Articles.ArticleID)" : @"SELECT " + ownerAndQualifier + @"GarleRio_NewsLinksCategories.CategoryID
                                                FROM   " + ownerAndQualifier + @"GarleRio_NewsLinksCategories INNER JOIN
                                                               " + ownerAndQualifier + @"GarleRio_NewsLinks ON " + ownerAndQualifier + @"GarleRio_NewsLinksCategories.LinkID = " + ownerAndQualifier + @"GarleRio_NewsLinks.LinkID AND " + ownerAndQualifier + @"GarleRio_NewsLinks.Visible = 1
-                                              WHERE (" + ownerAndQualifier + @"GarleRio_NewsLinks.LinkID = " + ownerAndQualifier + @"GarleRio_NewsLinks_Articles.LinkID)")
+                                              WHERE (" + ownerAndQualifier + @"GarleRio_NewsLinks.LinkID = " + ownerAndQualifier + @"GarleRio_NewsLinks_Articles.LinkID)") + ")"
                                     : "AND (CASE (SELECT count(" + ownerAndQualifier + @"GarleRio_NewsLinks_Locales.LocaleCode) AS LCCount FROM " + ownerAndQualifier + @"GarleRio_NewsLinks_Locales WHERE (LinkID = " + ownerAndQualifier + @"GarleRio_NewsLinks.LinkID)) " +
                                                       "WHEN 0 THEN 1 " +
                                                       "ELSE  (SELECT COUNT(" + ownerAndQualifier + @"GarleRio_NewsLinks_Locales.LocaleCode) AS LCCount FROM " + ownerAndQualifier + @"GarleRio_NewsLinks_Locales WHERE (LinkID = " + ownerAndQualifier + @"GarleRio_NewsLinks.LinkID) AND (LocaleCode = @LocaleCode)) " +
@@ -688,13 +689,13 @@ namespace EvriRen.Modules.LanraVexNews
                                      FROM   " + ownerAndQualifier + @"GarleRio_NewsLinks INNER JOIN
                                             " + ownerAndQualifier + @"GarleRio_NewsLinks_Articles ON " + ownerAndQualifier + @"GarleRio_NewsLinks.LinkID = " + ownerAndQualifier + @"GarleRio_NewsLinks_Articles.LinkID LEFT OUTER JOIN
                                             " + ownerAndQualifier + @"GarleRio_Articles ON " + ownerAndQualifier + @"GarleRio_NewsLinks.ArticleID = " + ownerAndQualifier + @"GarleRio_Articles.ID
-                                WHERE (" + ownerAndQualifier + @"GarleRio_NewsLinks_Articles.ArticleID = @ArticleID) AND (" + ownerAndQualifier + @"GarleRio_NewsLinks.Visible = 1) " + (string.IsNullOrEmpty(localeCode) ? "AND (" + (categoryFilterType ? @"SELECT CategoryID FROM " + ownerAndQualifier + @"GarleRio_Articles WHERE (ID = " + ownerAndQualifier + @"GarleRio_NewsLinks_Articles.ArticleID)" : !fillterSettingsSource ? @"SELECT " + ownerAndQualifier + @"GarleRio_NewsLinksCategories.CategoryID
+                                WHERE (" + ownerAndQualifier + @"GarleRio_NewsLinks_Articles.ArticleID = @ArticleID) AND (" + ownerAndQualifier + @"GarleRio_NewsLinks.Visible = 1) " + (string.IsNullOrEmpty(localeCode) ? "AND EXISTS (" + (categoryFilterType ? @"SELECT CategoryID FROM " + ownerAndQualifier + @"GarleRio_Articles WHERE (ID = " + ownerAndQualifier + @"GarleRio_NewsLinks_Articles.ArticleID)" : !fillterSettingsSource ? @"SELECT " + ownerAndQualifier + @"GarleRio_NewsLinksCategories.CategoryID
                                                FROM   " + ownerAndQualifier + @"GarleRio_NewsLinksCategories INNER JOIN
                                                               " + ownerAndQualifier + @"GarleRio_Articles ON " + ownerAndQualifier + @"GarleRio_NewsLinksCategories.LinkID = " + ownerAndQualifier + @"GarleRio_Articles.ID
                                                WHERE (" + ownerAndQualifier + @"GarleRio_Articles.ID = " + ownerAndQualifier + @"GarleRio_NewsLinks_Articles.ArticleID)" : @"SELECT " + ownerAndQualifier + @"GarleRio_NewsLinksCategories.CategoryID
                                                FROM   " + ownerAndQualifier + @"GarleRio_NewsLinksCategories INNER JOIN
                                                               " + ownerAndQualifier + @"GarleRio_NewsLinks ON " + ownerAndQualifier + @"GarleRio_NewsLinksCategories.LinkID = " + ownerAndQualifier + @"GarleRio_NewsLinks.LinkID AND " + ownerAndQualifier + @"GarleRio_NewsLinks.Visible = 1
-                                              WHERE (" + ownerAndQualifier + @"GarleRio_NewsLinks.LinkID = " + ownerAndQualifier + @"GarleRio_NewsLinks_Articles.LinkID)")
+                                              WHERE (" + ownerAndQualifier + @"GarleRio_NewsLinks.LinkID = " + ownerAndQualifier + @"GarleRio_NewsLinks_Articles.LinkID)") + ")"
                                     : "AND (CASE (SELECT count(" + ownerAndQualifier + @"GarleRio_NewsLinks_Locales.LocaleCode) AS LCCount FROM " + ownerAndQualifier + @"GarleRio_NewsLinks_Locales WHERE (LinkID = " + ownerAndQualifier + @"GarleRio_NewsLinks.LinkID)) " +
                                                       "WHEN 0 THEN 1 " +
                                                       "ELSE  (SELECT COUNT(" + ownerAndQualifier + @"GarleRio_NewsLinks_Locales.LocaleCode) AS LCCount FROM " + ownerAndQualifier + @"GarleRio_NewsLinks_Locales WHERE (LinkID = " + ownerAndQualifier + @"GarleRio_NewsLinks.LinkID) AND (LocaleCode = @LocaleCode)) " +
