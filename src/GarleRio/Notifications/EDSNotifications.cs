@@ -467,14 +467,14 @@ namespace EvriRen.Modules.LanraVexNews.Notifications
                             // an empty value leaves "&&". The split below drops the empty entries.
                             string articleLinkDNN = "&ctl=Details&mid=" + moduleId + "&" + socialParams + "&articleid=" + article.ArticleID;
                             // The friendly form adds socialParams only when it is non-empty. The
-                            // tab ID is prefixed below to build the "~/<tab>" path.
+                            // tab ID is prefixed below to build the "~/Default.aspx?TabId=<tab>" path.
                             string articleLinkFriendly = "ctl=Details&mid=" + moduleId + (String.IsNullOrEmpty(socialParams) ? "" : "&" + socialParams) + "&articleid=" + article.ArticleID;
                             if (useFriendlyUrls) //get friendly url if needed
                             {
                                 // The friendly URL uses TitleLink + ".aspx" as the page name.
                                 articleLink = DotNetNuke.Services.Url.FriendlyUrl.FriendlyUrlProvider.Instance().FriendlyUrl(new TabController().GetTab(tabId, portalId, false),
-                                                                                                     "~/" +
-                                                                                                     tabId.ToString() +
+                                                                                                     "~/Default.aspx?TabId=" +
+                                                                                                     tabId.ToString() + "&" +
                                                                                                      articleLinkFriendly,
                                                                                                      article.TitleLink + ".aspx");
                             }
@@ -804,14 +804,14 @@ namespace EvriRen.Modules.LanraVexNews.Notifications
                         if (!String.IsNullOrEmpty(article.ArticleImage))
                         {
                             // The scheme follows the current request. The host comes from the
-                            // request, and the path is made app-relative from HomeDirectory.
+                            // request, and the path is made root-relative from HomeDirectory.
                             if (request.IsSecureConnection)
                             {
-                                articleImageFullLink = String.Format("https://{0}{1}", request.Url.Host, VirtualPathUtility.ToAppRelative(portalSettings.HomeDirectory + "/GarleRioImages/" + article.ArticleID.ToString() + "/" + article.ArticleImage));
+                                articleImageFullLink = String.Format("https://{0}{1}", request.Url.Host, VirtualPathUtility.ToAbsolute(VirtualPathUtility.ToAppRelative(portalSettings.HomeDirectory + "/GarleRioImages/" + article.ArticleID.ToString() + "/" + article.ArticleImage)));
                             }
                             else
                             {
-                                articleImageFullLink = String.Format("http://{0}{1}", request.Url.Host, VirtualPathUtility.ToAppRelative(portalSettings.HomeDirectory + "/GarleRioImages/" + article.ArticleID.ToString() + "/" + article.ArticleImage));
+                                articleImageFullLink = String.Format("http://{0}{1}", request.Url.Host, VirtualPathUtility.ToAbsolute(VirtualPathUtility.ToAppRelative(portalSettings.HomeDirectory + "/GarleRioImages/" + article.ArticleID.ToString() + "/" + article.ArticleImage)));
                             }
                         }
                         // Each queued row is one destination. Unknown SocialDestination values are
