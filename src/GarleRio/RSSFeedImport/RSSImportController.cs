@@ -69,7 +69,7 @@ namespace EvriRen.Modules.LanraVexNews.RSSFeedImport
         {
             try
             {
-                ServicePointManager.SecurityProtocol = SecurityProtocolType.Ssl3 | SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;//lowest common security
+                ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;//current secure protocol
             } catch {}
             var availableElements = new List<string>();
             XPathDocument xDoc = null;
@@ -98,7 +98,7 @@ namespace EvriRen.Modules.LanraVexNews.RSSFeedImport
                     rssReq.Accept = "text/xml";
                     rssReq.AllowAutoRedirect = true;
                     rssReq.MaximumAutomaticRedirections = 200;
-                    rssReq.UseDefaultCredentials = true;
+                    rssReq.UseDefaultCredentials = false;
                     rssReq.CookieContainer = new System.Net.CookieContainer();
 
                     XmlDocument xDoc2 = new XmlDocument();
