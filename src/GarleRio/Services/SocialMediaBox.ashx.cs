@@ -1151,7 +1151,7 @@ namespace EvriRen.Modules.LanraVexNews.Services
                                             "InternalError", LocalResourceFile, strCulture)) + "}";
                 return;
             }
-            commentJSON = "{\"success\":false,\"DisplayName\":" + JsonConvert.SerializeObject(SocialMediaBoxController.smbCreateLikeMesage(total, likeUser, SocialMediaBoxController.LoadLikeMessageLocalization(LocalResourceFile, strCulture))) + "}";
+            commentJSON = "{\"success\":true,\"DisplayName\":" + JsonConvert.SerializeObject(SocialMediaBoxController.smbCreateLikeMesage(total, likeUser, SocialMediaBoxController.LoadLikeMessageLocalization(LocalResourceFile, strCulture))) + "}";
         }
 
         public void GalleryMediaLike()
