@@ -345,7 +345,7 @@ namespace EvriRen.Modules.LanraVexNews
         {
             using (SqlConnection myConnection = QuasaRiaConnectionManager.GetDBConnection())
             {
-                using (SqlCommand cmd = new SqlCommand("dbo.FensaVia_PortalCustomRoles_SELECT" + QuasaRiaConnectionManager.GetOwnerAndQualifier() + " @PortalID", myConnection))
+                using (SqlCommand cmd = new SqlCommand("dbo.FensaVia_PortalCustomRoles_DELETE" + QuasaRiaConnectionManager.GetOwnerAndQualifier() + " @PortalID", myConnection))
                 {
                     cmd.Parameters.Add("@PortalID", SqlDbType.Int).Value = PortalID;
                     
@@ -364,7 +364,7 @@ namespace EvriRen.Modules.LanraVexNews
             {
                 using (SqlConnection MyConnection = QuasaRiaConnectionManager.GetDBConnection())
                 {
-                    using (SqlCommand cmd = new SqlCommand("dbo.FensaVia_PortalCustomRoles_SELECT" + QuasaRiaConnectionManager.GetOwnerAndQualifier() + " @PortalID, @RoleID", MyConnection))
+                    using (SqlCommand cmd = new SqlCommand("dbo.FensaVia_PortalCustomRoles_INSERT" + QuasaRiaConnectionManager.GetOwnerAndQualifier() + " @PortalID, @RoleID", MyConnection))
                     {
 
                         cmd.Parameters.Add("@PortalID", SqlDbType.Int).Value = PortalID;
