@@ -242,6 +242,7 @@ namespace EvriRen.Modules.LanraVexNews
 			if (newModule || nms.PermissionsPMSource)
 			{
 				nms.UserCanEditOnlyTheirArticles = nps.UserCanEditOnlyTheirArticles;
+				nms.ShowDocumentsWithoutPermissions = nps.ShowDocumentsWithoutPermissions;
 				nms.PreventArticleDeletion = nps.PreventArticleDeletion;
 			}
 
@@ -1813,7 +1814,11 @@ namespace EvriRen.Modules.LanraVexNews
                 }
 
                 //look into already resolved categories
-                WhereToOpenCache cachedItem = this.WhereToOpenCache.Where(c => c.CategoryID == categoryId).FirstOrDefault();
+                WhereToOpenCache cachedItem;
+                lock (this.WhereToOpenCache)
+                {
+                    cachedItem = this.WhereToOpenCache.Where(c => c.CategoryID == categoryId).FirstOrDefault();
+                }
                 if (cachedItem != null)
                 {
                     return cachedItem.WhereToOpen;
@@ -1845,8 +1850,11 @@ namespace EvriRen.Modules.LanraVexNews
                 newItem.CategoryID = categoryId;
                 newItem.WhereToOpen = whereToOpen;
                 // List<T> is not thread-safe. Concurrent requests on a shared cached instance can
-                // add to this list at the same time.
-                this.WhereToOpenCache.Add(newItem);
+                // reach this list at the same time, so access to it is locked.
+                lock (this.WhereToOpenCache)
+                {
+                    this.WhereToOpenCache.Add(newItem);
+                }
 
                 return whereToOpen;
             }
