@@ -1,6 +1,7 @@
 using System;
 using System.Data;
 using System.Data.SqlClient;
+using System.Text;
 
 namespace EvriRen.Modules.LanraVexNews
 {
@@ -11,8 +12,8 @@ namespace EvriRen.Modules.LanraVexNews
     public static partial class SettingsDB
     {
         /// <summary>
-        /// Inserts a settings row for nps.PortalID only when that portal has none yet. If a row
-        /// already exists, the batch does nothing and the stored values stay as they are. Every
+        /// Inserts a settings row for nps.PortalID when that portal has none yet. If a row
+        /// already exists, it is updated when IfExistsUpdate is true and left as it is otherwise. Every
         /// column in the INSERT must have a matching parameter added below, or execution fails.
         /// </summary>
         public static void InsertUpdateNewsPortalSettings(SettingsController.NewsPortalSettings nps, bool IfExistsUpdate)
@@ -1215,6 +1216,13 @@ namespace EvriRen.Modules.LanraVexNews
 
                     // The batch returns no rows. Whether it inserted a row or found an existing
                     // one is not reported back to the caller.
+                    // When asked to, an existing row is overwritten with the same values the
+                    // INSERT would store; each parameter name matches its column name.
+                    if (IfExistsUpdate)
+                        myCommand.CommandText += Environment.NewLine + "ELSE" + Environment.NewLine + "BEGIN" + Environment.NewLine +
+                            "UPDATE " + OwnerAndQualifier + @"easydnnnews_setting SET " + BuildUpdateSetList(myCommand) + Environment.NewLine +
+                            "WHERE PortalID = @PortalID" + Environment.NewLine + "END";
+
                     myCommand.ExecuteNonQuery();
                 }
                 finally
@@ -1226,6 +1234,21 @@ namespace EvriRen.Modules.LanraVexNews
                 }
             }
 
+        }
+
+        private static string BuildUpdateSetList(SqlCommand command)
+        {
+            StringBuilder sb = new StringBuilder();
+            foreach (SqlParameter p in command.Parameters)
+            {
+                string column = p.ParameterName.Substring(1);
+                if (column == "IfExistsUpdate" || column == "PortalID")
+                    continue;
+                if (sb.Length > 0)
+                    sb.Append(", ");
+                sb.Append(column).Append(" = ").Append(p.ParameterName);
+            }
+            return sb.ToString();
         }
     }
 }
