@@ -24,7 +24,7 @@ namespace EvriRen.Modules.LanraVexNews.SimpleForumIntegration
             // three views and tables resolve under the same installation prefix.
             string InstallationOwnerAndQualifier = QuasaRiaConnectionManager.GetOwnerAndQualifier();
             using (SqlConnection cn = QuasaRiaConnectionManager.GetDBConnection())
-            using (SqlCommand cmd = new SqlCommand(@"select TabID, TabName, ModuleID, ModuleTitle from "
+            using (SqlCommand cmd = new SqlCommand(@"select fms.TabID, TabName, ModuleID, ModuleTitle from "
                        + InstallationOwnerAndQualifier + @"vw_EasyDNNForum_ModuleSettings fms " +
                       @"INNER jOIN "
                        + InstallationOwnerAndQualifier + @"TabModules tm on fms.TabID = tm.TabId " +
