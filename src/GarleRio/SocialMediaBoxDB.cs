@@ -116,16 +116,16 @@ namespace EvriRen.Modules.LanraVexNews
                             " + prefix + @"Profile.LastName + ' ' + " + prefix + @"Profile.FirstName As UserDisplayName,
                                 " + (isDNN7OrAbove ? prefix + @"Profile.LastModified As ProfileLastModified, " : "") + @"
                                 " + prefix + @"Profile.Photo As ProfilePhoto, 
-                            join.GroupName As GroupName, join.IsOwner As GroupIsOwner, " 
+                            gu.GroupName As GroupName, gu.IsOwner As GroupIsOwner, " 
                                 + prefix + @"Vote.VoteUp, " + prefix + @"Vote.UserID As VoteUserID
 					    FROM " + prefix + @"Journal
 						    INNER JOIN " + prefix + @"Profile ON (" + prefix + @"Journal.ProfileId=" + prefix + @"Profile.ProfileId)
-                            INNER JOIN " + prefix + @"GroupUser join ON (" + prefix + @"Journal.GroupId=join.GroupId)
+                            INNER JOIN " + prefix + @"GroupUser gu ON (" + prefix + @"Journal.GroupId=gu.GroupId)
 						    LEFT JOIN " + prefix + @"Post ON (" + prefix + @"Journal.JournalId = " + prefix + @"Post.JournalId)
                             LEFT JOIN " + prefix + @"Vote ON (" + prefix + @"Journal.JournalId = " + prefix + @"Vote.JournalId AND " + prefix + @"Vote.UserID = @CurrentUser )
                             INNER JOIN " + prefix + @"Split_csv(@JournalIds, ',') On (" + prefix + @"Journal.JournalId = Item)
                         WHERE
-                            join.CommunityUserId=@GroupId AND join.RelationshipType=2
+                            gu.CommunityUserId=@GroupId AND gu.RelationshipType=2
                             AND " + prefix + @"Journal.PortalId=@Portal AND " + prefix + @"Journal.TabModuleId=@Module
 					    ORDER BY ""Date"" DESC";
                 // The parameter names must match the @ placeholders in the query text exactly.
