@@ -504,7 +504,7 @@ namespace EvriRen.Modules.LanraVexNews.ThemeSelection.Services
                         savedListData.selectedTheme.Value = newsModuleSettings.TemplatesFolder;
                         savedListData.selectedTheme.Label = newsModuleSettings.ArticleListTemplate;
 
-                        if (themeData.DisplayStyleData.Any(x => x.Value == newsModuleSettings.ArticleListDisplayStyle))
+                        if (themeData.DisplayStyleData != null && themeData.DisplayStyleData.Any(x => x.Value == newsModuleSettings.ArticleListDisplayStyle))
                         {
                             savedListData.selectedDisplayStyleTemplate = themeData.DisplayStyleData.FirstOrDefault(x => x.Value == newsModuleSettings.ArticleListDisplayStyle);
                         }
@@ -513,20 +513,20 @@ namespace EvriRen.Modules.LanraVexNews.ThemeSelection.Services
                             savedListData.selectedDisplayStyleTemplate = themeData.DisplayStyleData[0];
                         }
 
-                        if (themeData.TemplateData.Any(x => x.Value == newsModuleSettings.ArticleListTheme))
+                        if (themeData.TemplateData != null && themeData.TemplateData.Any(x => x.Value == newsModuleSettings.ArticleListTheme))
                         {
                             savedListData.selectedTemplate = themeData.TemplateData.FirstOrDefault(x => x.Value == newsModuleSettings.ArticleListTheme);
                         }
 
-                        if (themeData.DocumentsTemplateData.Any(x => x.Value == newsModuleSettings.ListDocumentsTemplate))
+                        if (themeData.DocumentsTemplateData != null && themeData.DocumentsTemplateData.Any(x => x.Value == newsModuleSettings.ListDocumentsTemplate))
                         {
                             savedListData.selectedDocumentTemplate = themeData.DocumentsTemplateData.FirstOrDefault(x => x.Value == newsModuleSettings.ListDocumentsTemplate);
                         }
-                        if (themeData.LinksTemplateData.Any(x => x.Value == newsModuleSettings.ListLinksTemplate))
+                        if (themeData.LinksTemplateData != null && themeData.LinksTemplateData.Any(x => x.Value == newsModuleSettings.ListLinksTemplate))
                         {
                             savedListData.selectedLinksTemplate = themeData.LinksTemplateData.FirstOrDefault(x => x.Value == newsModuleSettings.ListLinksTemplate);
                         }
-                        if (themeData.RelatedArticlesTemplateData.Any(x => x.Value == newsModuleSettings.ListRelatedArticlesTemplate))
+                        if (themeData.RelatedArticlesTemplateData != null && themeData.RelatedArticlesTemplateData.Any(x => x.Value == newsModuleSettings.ListRelatedArticlesTemplate))
                         {
                             savedListData.selectedRelatedArticlesTemplate = themeData.RelatedArticlesTemplateData.FirstOrDefault(x => x.Value == newsModuleSettings.ListRelatedArticlesTemplate);
                         }
@@ -550,7 +550,7 @@ namespace EvriRen.Modules.LanraVexNews.ThemeSelection.Services
                         savedDetailsData.selectedTheme.Value = newsModuleSettings.TemplatesFolderDetails;
                         savedDetailsData.selectedTheme.Label = newsModuleSettings.ArticleDetailsTemplate;
 
-                        if (themeData.DisplayStyleData.Any(x => x.Value == newsModuleSettings.ArticleDetailsDisplayStyle))
+                        if (themeData.DisplayStyleData != null && themeData.DisplayStyleData.Any(x => x.Value == newsModuleSettings.ArticleDetailsDisplayStyle))
                         {
                             savedDetailsData.selectedDisplayStyleTemplate = themeData.DisplayStyleData.FirstOrDefault(x => x.Value == newsModuleSettings.ArticleDetailsDisplayStyle);
                         }
@@ -559,20 +559,20 @@ namespace EvriRen.Modules.LanraVexNews.ThemeSelection.Services
                             savedDetailsData.selectedDisplayStyleTemplate = themeData.DisplayStyleData[0];
                         }
 
-                        if (themeData.TemplateData.Any(x => x.Value == newsModuleSettings.ArticleDetailsTheme))
+                        if (themeData.TemplateData != null && themeData.TemplateData.Any(x => x.Value == newsModuleSettings.ArticleDetailsTheme))
                         {
                             savedDetailsData.selectedTemplate = themeData.TemplateData.FirstOrDefault(x => x.Value == newsModuleSettings.ArticleDetailsTheme);
                         }
 
-                        if (themeData.DocumentsTemplateData.Any(x => x.Value == newsModuleSettings.DetailsDocumentsTemplate))
+                        if (themeData.DocumentsTemplateData != null && themeData.DocumentsTemplateData.Any(x => x.Value == newsModuleSettings.DetailsDocumentsTemplate))
                         {
                             savedDetailsData.selectedDocumentTemplate = themeData.DocumentsTemplateData.FirstOrDefault(x => x.Value == newsModuleSettings.DetailsDocumentsTemplate);
                         }
-                        if (themeData.LinksTemplateData.Any(x => x.Value == newsModuleSettings.DetailsLinksTemplate))
+                        if (themeData.LinksTemplateData != null && themeData.LinksTemplateData.Any(x => x.Value == newsModuleSettings.DetailsLinksTemplate))
                         {
                             savedDetailsData.selectedLinksTemplate = themeData.LinksTemplateData.FirstOrDefault(x => x.Value == newsModuleSettings.DetailsLinksTemplate);
                         }
-                        if (themeData.RelatedArticlesTemplateData.Any(x => x.Value == newsModuleSettings.DetailsRelatedArticlesTemplate))
+                        if (themeData.RelatedArticlesTemplateData != null && themeData.RelatedArticlesTemplateData.Any(x => x.Value == newsModuleSettings.DetailsRelatedArticlesTemplate))
                         {
                             savedDetailsData.selectedRelatedArticlesTemplate = themeData.RelatedArticlesTemplateData.FirstOrDefault(x => x.Value == newsModuleSettings.DetailsRelatedArticlesTemplate);
                         }
@@ -634,7 +634,7 @@ namespace EvriRen.Modules.LanraVexNews.ThemeSelection.Services
                                     newsModuleSettings.ArticleListDisplayStyle = String.Empty;
                                 }
                                 newsModuleSettings.ArticleListTheme = items.selectedTemplate.Value;
-                                newsModuleSettings.ArticleListTemplateGroup = Themes.getFileTemplateGroup(HostingEnvironment.MapPath(themesRootPath + "/Portal" + newsModuleSettings.TemplatesFolder + "/" + "/" + newsModuleSettings.ArticleListTheme));
+                                newsModuleSettings.ArticleListTemplateGroup = Themes.getFileTemplateGroup(HostingEnvironment.MapPath(themesRootPath + (newsModuleSettings.TemplatesFolder.StartsWith("Admin/") ? "/" : "/Portal") + newsModuleSettings.TemplatesFolder + "/ArticleList/" + newsModuleSettings.ArticleListTheme));
                                 newsModuleSettings.ListDocumentsTemplate = items.selectedDocumentTemplate.Value;
                                 newsModuleSettings.ListLinksTemplate = items.selectedLinksTemplate.Value;
                                 newsModuleSettings.ListRelatedArticlesTemplate = items.selectedRelatedArticlesTemplate.Value;
@@ -675,13 +675,16 @@ namespace EvriRen.Modules.LanraVexNews.ThemeSelection.Services
                                 newsModuleSettings.ArticleDetailsDisplayStyle = String.Empty;
                             }
                             newsModuleSettings.ArticleDetailsTheme = items.selectedTemplate.Value;
-                            newsModuleSettings.ArticleListTemplateGroup = Themes.getFileTemplateGroup(HostingEnvironment.MapPath(themesRootPath + "/Portal" + newsModuleSettings.TemplatesFolderDetails + "/" + "/" + newsModuleSettings.ArticleDetailsTheme));
+                            newsModuleSettings.ArticleListTemplateGroup = Themes.getFileTemplateGroup(HostingEnvironment.MapPath(themesRootPath + (newsModuleSettings.TemplatesFolderDetails.StartsWith("Admin/") ? "/" : "/Portal") + newsModuleSettings.TemplatesFolderDetails + "/ArticleList/" + newsModuleSettings.ArticleDetailsTheme));
 
                             newsModuleSettings.DetailsDocumentsTemplate = items.selectedDocumentTemplate.Value;
                             newsModuleSettings.DetailsLinksTemplate = items.selectedLinksTemplate.Value;
                             newsModuleSettings.DetailsRelatedArticlesTemplate = items.selectedRelatedArticlesTemplate.Value;
-                            newsModuleSettings.CommentsTheme = items.selectedCommentsTemplate.Value;
-                            newsModuleSettings.ArticleCommentsTemplate = items.selectedCommentsTemplate.Value;
+                            if ((items.selectedCommentsTemplate != null) && !String.IsNullOrEmpty(items.selectedCommentsTemplate.Value))
+                            {
+                                newsModuleSettings.CommentsTheme = items.selectedCommentsTemplate.Value;
+                                newsModuleSettings.ArticleCommentsTemplate = items.selectedCommentsTemplate.Value;
+                            }
                             newsModuleSettings.InsertUpdateNewsModuleSettings(newsModuleSettings);
                             edsCacheManager.ClearNewsAndRotatorCacheByPortal(this.PortalId);
                             context.Response.ContentType = "text/plain; charset=utf-8";
