@@ -138,6 +138,7 @@ namespace EvriRen.Modules.LanraVexNews.Tokens
             while (beginIndexToken != -1 && watchDog < 1000)
             {
                 watchDog++;
+                var resumeIndex = beginIndexToken + this._beginExpressionPrefix.Length;
 
                 var endIndex = template.IndexOf("]", beginIndexToken, StringComparison.OrdinalIgnoreCase);
                 if (endIndex > -1)
@@ -154,15 +155,20 @@ namespace EvriRen.Modules.LanraVexNews.Tokens
                         {
                             var endtokenString =
                                 template.Substring(endBeginIndex, endEndIndex + 1 - endBeginIndex);
+                            var lengthBefore = template.Length;
                             StringHelpers.RemovePartTokensCaseInsensitive(tokenString, endtokenString, ref template);
+                            if (template.Length != lengthBefore)
+                            {
+                                resumeIndex = beginIndexToken;
+                            }
 
                         }
                     }
                 }
 
-                // The search resumes just past the current prefix, which bounds the loop together
-                // with the watchdog.
-                beginIndexToken = template.IndexOf(this._beginExpressionPrefix, beginIndexToken + this._beginExpressionPrefix.Length,
+                // The search resumes where the removed token stood, or else just past the current
+                // prefix, which bounds the loop together with the watchdog.
+                beginIndexToken = template.IndexOf(this._beginExpressionPrefix, resumeIndex,
                     StringComparison.OrdinalIgnoreCase);
             }
         }
