@@ -163,6 +163,19 @@ namespace EvriRen.Modules.LanraVexNews.Widgets.FilterMenu
             {
                 string ownerAndQualifier = QuasaRiaConnectionManager.GetOwnerAndQualifier();
 
+                string portalSharingInserts = string.Empty;
+                int portalIndex = 0;
+                foreach (int portalId in filterMenuSettings.PortalSharingIdList)
+                {
+                    portalSharingInserts +=
+                        "INSERT INTO " +
+                            ownerAndQualifier + "[FilterMenu_PortalSharing] " +
+                        "(ModuleID, PortalID) " +
+                        "VALUES " +
+                            "(@ModuleID, @PortalID" + portalIndex + ") ";
+                    portalIndex++;
+                }
+
                 using (SqlConnection connection = QuasaRiaConnectionManager.GetDBConnection())
                 {
                     using (SqlCommand cmd = new SqlCommand(
@@ -202,19 +215,19 @@ namespace EvriRen.Modules.LanraVexNews.Widgets.FilterMenu
                         "WHERE " +
                             "ModuleID = @ModuleID " +
 
-                        "INSERT INTO " +
-                            ownerAndQualifier + "[FilterMenu_PortalSharing] " +
-                        "(ModuleID, PortalID) " +
-                        "VALUES " +
-                            "(@ModuleID, @PortalID)"
+                        portalSharingInserts
 
                         , connection))
                     {
                         cmd.Parameters.Add("@ModuleID", SqlDbType.Int).Value = filterMenuSettings.ModuleID;
-                        // PortalID is always NULL here, so the batch clears every sharing row for
-                        // the module and then inserts one row with a NULL portal;
-                        // PortalSharingIdList is not written.
-                        cmd.Parameters.Add("@PortalID", SqlDbType.Int).Value = DBNull.Value;
+                        // The batch clears every sharing row for the module and then inserts one
+                        // row for each entry of PortalSharingIdList.
+                        int portalParamIndex = 0;
+                        foreach (int portalId in filterMenuSettings.PortalSharingIdList)
+                        {
+                            cmd.Parameters.Add("@PortalID" + portalParamIndex, SqlDbType.Int).Value = portalId;
+                            portalParamIndex++;
+                        }
                         cmd.Parameters.Add("@ThemeName", SqlDbType.NVarChar, 250).Value = filterMenuSettings.Theme;
                         cmd.Parameters.Add("@Style", SqlDbType.NVarChar, 250).Value = filterMenuSettings.ThemeStyle;
                         cmd.Parameters.Add("@HTMLTemplate", SqlDbType.NVarChar, 250).Value = filterMenuSettings.HTMLTemplate;
@@ -256,10 +269,10 @@ namespace EvriRen.Modules.LanraVexNews.Widgets.FilterMenu
             catch (Exception ex)
             {
                 DataAccess.LogException(ex, "SavePostSettings", 1, PortalController.GetCurrentPortalSettings());
+                return false;
             }
 
-            // Returns true even when the catch has logged a failure, so the result cannot be used
-            // to detect a failed save.
+            // Reached only when the save did not throw; a logged failure returns false above.
             return true;
         }
         #endregion
