@@ -97,9 +97,12 @@ namespace EvriRen.Modules.LanraVexNews.Widgets.LatestArticles
                                 settings.NumberOfStartingArticle = (int)dr["NumberOfStartingArticle"];
                                 settings.UseANDOperatorByCategory = Convert.ToBoolean(dr["UseANDOperatorByCategory"]);
 
-                                // This moves to the second result set, the filter categories, yet
-                                // PortalId is read from it; the category, author and portal
-                                // sharing sets are read in that order by the batch.
+                                // This moves past the filter categories and filter authors to the
+                                // fourth result set, the portal sharing ids, and PortalId is read
+                                // from it; the category, author and portal sharing sets are read
+                                // in that order by the batch.
+                                dr.NextResult();
+                                dr.NextResult();
                                 dr.NextResult();
                                 if (dr.HasRows)
                                 {
@@ -215,10 +218,10 @@ namespace EvriRen.Modules.LanraVexNews.Widgets.LatestArticles
             catch (Exception ex)
             {
                 DataAccess.LogException(ex, "Exception in ActiveModulesDB.GetByResultId", 1, PortalController.GetCurrentPortalSettings());
+                return false;
             }
 
-            // Returns true even after an exception was logged, so the result does not tell success
-            // from failure.
+            // Returns true only when no exception was logged.
             return true;
         }
     }
