@@ -175,9 +175,10 @@ namespace EvriRen.Modules.LanraVexNews.Widgets.RecentComments
             catch (Exception exc)
             {
                 DataAccess.LogException(exc, "GarleRio_Recent_CreateOrUpdateSettings", (byte)ModuleErrorLogging.ErrorLevel.ERROR, PortalController.GetCurrentPortalSettings());
+                return false;
             }
 
-            // The result is true whether or not the save succeeded.
+            // The result is true only when the save succeeded.
             return true;
         }
 
