@@ -1,3 +1,4 @@
+using System.Collections.Concurrent;
 using System.IO;
 using System.Xml;
 using System.Xml.Serialization;
@@ -10,6 +11,9 @@ namespace EvriRen.Modules.LanraVexNews
     /// </summary>
     public static class XmlHelper
     {
+        private static readonly ConcurrentDictionary<System.Tuple<System.Type, string>, XmlSerializer> RootSerializers =
+            new ConcurrentDictionary<System.Tuple<System.Type, string>, XmlSerializer>();
+
         public static T Deserialize<T>(string xmlString)
         {
             T returnVal;
@@ -29,7 +33,9 @@ namespace EvriRen.Modules.LanraVexNews
 
             // The root name overrides the one declared on T, so XML whose root element differs
             // from the type's mapping can still be read.
-            XmlSerializer serializer = new XmlSerializer(typeof(T), new XmlRootAttribute(xmlRootAttribute));
+            XmlSerializer serializer = RootSerializers.GetOrAdd(
+                System.Tuple.Create(typeof(T), xmlRootAttribute),
+                key => new XmlSerializer(key.Item1, new XmlRootAttribute(key.Item2)));
 
             using (StringReader reader = new StringReader(xmlString))
             {
