@@ -39,12 +39,12 @@ namespace LanbeVan
                 {
                     bool NoActiveFeedsToProcess = false;
                     int totalImports = 0;
-                    int portalid = 0;
+                    var processedPortalIds = new List<int>();
 
 
                     try
                     {
-                        System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Ssl3 | System.Net.SecurityProtocolType.Tls | System.Net.SecurityProtocolType.Tls11 | System.Net.SecurityProtocolType.Tls12;
+                        System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Tls12;
                     }
                     catch { }
 
@@ -52,6 +52,10 @@ namespace LanbeVan
                     foreach (EvriRen.Modules.LanraVexNews.RSSFeedImport.RSSFeedImportSettings rsSetting in FeedSettingsList)
                     {
                         int numberOfImportedArticles = 0;
+                        if (!processedPortalIds.Contains(rsSetting.PortalID))
+                        {
+                            processedPortalIds.Add(rsSetting.PortalID);
+                        }
                         var portalInfo = new DotNetNuke.Entities.Portals.PortalController().GetPortal(rsSetting.PortalID);
                         var portalSettings = new DotNetNuke.Entities.Portals.PortalSettings(rsSetting.PortalID);
                         var portalSetting = new EvriRen.Modules.LanraVexNews.SettingsController().GetPortalSettings(rsSetting.PortalID);
@@ -68,16 +72,22 @@ namespace LanbeVan
                             request.MaximumAutomaticRedirections = 200;
                             request.Timeout = -1;
                             request.KeepAlive = true;
-                            request.UseDefaultCredentials = true;
+                            request.UseDefaultCredentials = false;
                             request.Headers.Add("Cache-Control", "no-cache");
 
-                            WebResponse response = request.GetResponse();
                             var responseString = string.Empty;
-                            using (var srr = new StreamReader(response.GetResponseStream(), System.Text.Encoding.UTF8))
+                            try
                             {
-                                responseString = srr.ReadToEnd();
+                                using (WebResponse response = request.GetResponse())
+                                using (var srr = new StreamReader(response.GetResponseStream(), System.Text.Encoding.UTF8))
+                                {
+                                    responseString = srr.ReadToEnd();
+                                }
                             }
-                            response.Close();
+                            catch (Exception ex)
+                            {
+                                _resultString = _resultString + "<br /> ERROR LOADING - " + rsSetting.RSSURL + "  ERROR - " + ex.Message;
+                            }
 
                             if (responseString.Contains("BEGIN:VEVENT") && responseString.Contains("BEGIN:VCALENDAR"))
                             {
@@ -634,7 +644,7 @@ namespace LanbeVan
                                     request.MaximumAutomaticRedirections = 200;
                                     request.Timeout = -1;
                                     request.KeepAlive = true;
-                                    request.UseDefaultCredentials = true;
+                                    request.UseDefaultCredentials = false;
                                     request.Headers.Add("Cache-Control", "no-cache");
                                     request.AutomaticDecompression = DecompressionMethods.GZip | DecompressionMethods.Deflate;
                                     request.CookieContainer = new CookieContainer();
@@ -825,7 +835,11 @@ namespace LanbeVan
                                             }
 
                                             var _ProcessingdateString = new DateTime();
-                                            if (DateTime.TryParse(entry.PublishedOn.ToString(), out _ProcessingdateString))
+                                            if (entry.PublishedOn.Kind != DateTimeKind.Unspecified)
+                                            {
+                                                _ProcessingdateString = entry.PublishedOn.ToUniversalTime();
+                                            }
+                                            else if (DateTime.TryParse(entry.PublishedOn.ToString(), out _ProcessingdateString))
                                             {
                                                 _ProcessingdateString = DateTime.SpecifyKind(_ProcessingdateString, DateTimeKind.Unspecified);
                                                 _ProcessingdateString = TimeZoneInfo.ConvertTimeToUtc(_ProcessingdateString, portalSettings.TimeZone);
@@ -960,11 +974,18 @@ namespace LanbeVan
                                                         var _filename = imageToUse.Substring(imageToUse.LastIndexOf('/') + 1);
                                                         _filename = Path.GetFileName(_filename.Replace("?", ""));
                                                         var _allFileName = portalInfo.HomeDirectoryMapPath + "edsItemImages/" + artId.ToString() + "/" + _filename;
-                                                        _webRequest.DownloadFile(imageToUse, _allFileName);
+                                                        try
+                                                        {
+                                                            _webRequest.DownloadFile(imageToUse, _allFileName);
 
-                                                        _webRequest.Dispose();
+                                                            _webRequest.Dispose();
 
-                                                        EvriRen.Modules.LanraVexNews.DataAccess.UpdateArticleImageData(artId, _filename, true, true, true);
+                                                            EvriRen.Modules.LanraVexNews.DataAccess.UpdateArticleImageData(artId, _filename, true, true, true);
+                                                        }
+                                                        catch
+                                                        {
+                                                            _webRequest.Dispose();
+                                                        }
                                                     }
 
                                                     if (rsSetting.RSSType == Convert.ToInt32(EvriRen.Modules.LanraVexNews.RSSFeedImport.RSSFeedImportConfig.RSSFeedTypes.Atom).ToString())
@@ -977,7 +998,7 @@ namespace LanbeVan
                                                             System.IO.Directory.CreateDirectory(portalInfo.HomeDirectoryMapPath + "edsItemImages/" + artId.ToString() + "/");
                                                         }
 
-                                                        _filelink = _filelink.Substring(_filelink.LastIndexOf('/') + 1);
+                                                        _filelink = Path.GetFileName(_filelink.Substring(_filelink.LastIndexOf('/') + 1));
 
                                                         if (_filelink.Contains("v/"))
                                                         {
@@ -1175,8 +1196,15 @@ namespace LanbeVan
                                                 var dateText = dateNode.Value.Replace("PDT", "-0700").Replace("PST", "-0800");
                                                 if (DateTime.TryParse(dateText, out _ProcessingdateString))
                                                 {
-                                                    _ProcessingdateString = DateTime.SpecifyKind(_ProcessingdateString, DateTimeKind.Unspecified);
-                                                    _ProcessingdateString = TimeZoneInfo.ConvertTimeToUtc(_ProcessingdateString, portalSettings.TimeZone);
+                                                    if (_ProcessingdateString.Kind == DateTimeKind.Local)
+                                                    {
+                                                        _ProcessingdateString = _ProcessingdateString.ToUniversalTime();
+                                                    }
+                                                    else
+                                                    {
+                                                        _ProcessingdateString = DateTime.SpecifyKind(_ProcessingdateString, DateTimeKind.Unspecified);
+                                                        _ProcessingdateString = TimeZoneInfo.ConvertTimeToUtc(_ProcessingdateString, portalSettings.TimeZone);
+                                                    }
                                                 }
                                                 else
                                                 {
@@ -1476,7 +1504,7 @@ namespace LanbeVan
                                                             }
                                                             foreach (var tag in taglist)
                                                             {
-                                                                var _tagResult = EvriRen.Modules.LanraVexNews.DataAccess.AddNewTag(portalid, tag);
+                                                                var _tagResult = EvriRen.Modules.LanraVexNews.DataAccess.AddNewTag(rsSetting.PortalID, tag);
                                                                 if (_tagResult != 0)
                                                                 {
                                                                     EvriRen.Modules.LanraVexNews.DataAccess.AddLanraVexNewsTagsItems(artId, _tagResult);
@@ -1554,6 +1582,7 @@ namespace LanbeVan
                                                                 }
 
                                                                 _filelink = _filelink.Substring(_filelink.LastIndexOf('/') + 1);
+                                                                _filelink = Path.GetFileName(_filelink);
 
                                                                 _detailImage = detailMediaDataLink;
 
@@ -1589,7 +1618,7 @@ namespace LanbeVan
                                                                     System.IO.Directory.CreateDirectory(portalInfo.HomeDirectoryMapPath + "edsItemImages/" + artId.ToString() + "/");
                                                                 }
 
-                                                                var _filelink = detailMediaDataLink.Substring(detailMediaDataLink.LastIndexOf('/') + 1);
+                                                                var _filelink = Path.GetFileName(detailMediaDataLink.Substring(detailMediaDataLink.LastIndexOf('/') + 1));
 
                                                                 XPathDocument doc;
                                                                 using (var vimeoReader = XmlReader.Create("http://vimeo.com/api/v2/video/" + _filelink + ".xml", CreateFeedReaderSettings()))
@@ -1665,7 +1694,7 @@ namespace LanbeVan
                                     if (Convert.ToInt32(row["RowNumber"]) > rsSetting.LimitArticlesNumber)
                                     {
 
-                                        var articleWithImageCount = EvriRen.Modules.LanraVexNews.NewsDataController.GetArticle(Convert.ToInt32(row["ArticleID"]), portalid, null);
+                                        var articleWithImageCount = EvriRen.Modules.LanraVexNews.NewsDataController.GetArticle(Convert.ToInt32(row["ArticleID"]), rsSetting.PortalID, null);
 
                                         if (articleWithImageCount != null)
                                         {
@@ -1691,7 +1720,10 @@ namespace LanbeVan
 
                     if (NoActiveFeedsToProcess || totalImports > 0)
                     {
-                        EvriRen.Modules.LanraVexNews.edsCacheManager.ClearNewsAndRotatorCacheByPortal(portalid);
+                        foreach (int processedPortalId in processedPortalIds)
+                        {
+                            EvriRen.Modules.LanraVexNews.edsCacheManager.ClearNewsAndRotatorCacheByPortal(processedPortalId);
+                        }
                     }
                     lck = false;
                 }
