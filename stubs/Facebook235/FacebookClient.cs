@@ -1,5 +1,4 @@
 // Stand-in for the Facebook client (a remote service; plain stand-in that sends nothing): only what the module calls.
-using System.Threading.Tasks;
 
 namespace Facebook235
 {
@@ -13,9 +12,9 @@ namespace Facebook235
         {
         }
 
-        public Task<object> PostAsync(string path, object parameters)
+        public object Post(string path, object parameters)
         {
-            return Task.FromResult<object>(null);
+            return null;
         }
     }
 }

@@ -41,7 +41,7 @@ namespace EvriRen.Modules.LanraVexNews.ApiIntegration {
                 facebookpostToTypeAndID = "0";
 
                 //set up the rest of the params for link post
-                parameters.Add("link", openedArticle.Title);
+                parameters.Add("link", articleLink);
                 parameters.Add("caption", openedArticle.Title);
                 // The summary is HTML-decoded and stripped of tokens before it is cut to 200
                 // chars. Cutting first could split an entity or a token.
@@ -58,14 +58,14 @@ namespace EvriRen.Modules.LanraVexNews.ApiIntegration {
                 string postType = string.Empty;
                 if (facebookpostToTypeAndID == "0")
                 {
-                    // PostAsync is not awaited, so a failed post doesn't reach the catch below,
-                    // and the statistic is still recorded.
-                    fb.PostAsync("me/feed", parameters);
+                    // The post is sent synchronously, so a failed post reaches the catch below
+                    // before the statistic is recorded.
+                    fb.Post("me/feed", parameters);
                     postType = "LINK";
                 }
                 else
                 {
-                    fb.PostAsync("me/" + facebookpostToTypeAndID + "/feed", parameters);
+                    fb.Post("me/" + facebookpostToTypeAndID + "/feed", parameters);
                     postType = "STATUS";
                 }
 
@@ -80,11 +80,10 @@ namespace EvriRen.Modules.LanraVexNews.ApiIntegration {
                 }
                 catch { }
             }
-            catch (FacebookOAuthException fbAuthEx)
+            catch (Exception fbEx)
             {
-                // Only OAuth errors are caught and logged here. Any other exception goes up to the
-                // caller.
-                DataAccess.LogException(fbAuthEx, "FacebookAPI.PostOnFacebook", 1, new DotNetNuke.Entities.Portals.PortalSettings());
+                // A failed post is logged here and not passed up to the caller.
+                DataAccess.LogException(fbEx, "FacebookAPI.PostOnFacebook", 1, new DotNetNuke.Entities.Portals.PortalSettings());
             }
         }
     }
