@@ -68,7 +68,7 @@ namespace EvriRen.Modules.LanraVexNews
             SharingInfo SharingInfo = new SharingInfo(openedArticle.PortalID);
             string s = VirtualPathUtility.ToAbsolute("~");
             string assetsPath = s + "/DesktopModules/LanraVexNews/assets";
-            string openLinksInPage = CombinedNewsSettings.OpenLinksInPage == "-1" ? ModuleId.ToString() : "";
+            string openLinksInPage = CombinedNewsSettings.OpenLinksInPage == "-1" ? ModuleId.ToString() : CombinedNewsSettings.OpenLinksInPage.Substring(CombinedNewsSettings.OpenLinksInPage.IndexOf(";") + 1);
             string html = Template;
             var eventDataForView = EventsDataDB.GetArticleEventViewData(openedArticle.ArticleID, RecurringID, EventArticleID);
             try
@@ -407,7 +407,7 @@ namespace EvriRen.Modules.LanraVexNews
                             if (html.Contains("[HideEventInformation]") && html.Contains("[/HideEventInformation]"))
                             {
                                 string toDel = html.Substring(html.IndexOf("[HideEventInformation]"));
-                                toDel = toDel.Substring(0, toDel.IndexOf("[/HideEventInformation]") + 25);
+                                toDel = toDel.Substring(0, toDel.IndexOf("[/HideEventInformation]") + 23);
                                 html = html.Replace(toDel, "");
                             }
                             html = html.Replace("[ShowEventInformation]", "");
@@ -601,7 +601,7 @@ namespace EvriRen.Modules.LanraVexNews
                         if (html.Contains("[ShowTheMap]") && html.Contains("[/ShowTheMap]"))
                         {
                             string autostr = html.Substring(html.IndexOf("[ShowTheMap]"));
-                            autostr = autostr.Substring(0, autostr.IndexOf("[/ShowTheMap]") + 33);
+                            autostr = autostr.Substring(0, autostr.IndexOf("[/ShowTheMap]") + 13);
                             string newstring = DataAccess.SelectArticleGoogleMapPointData(openedArticle.ArticleID);
                             if (string.IsNullOrEmpty(newstring))
                             {
@@ -616,7 +616,7 @@ namespace EvriRen.Modules.LanraVexNews
                                 {
                                     newstring = newstring + item + ";\n";
                                 }
-                                newstring = newstring.Substring(0, newstring.Length - 4);
+                                newstring = newstring.Length >= 2 ? newstring.Substring(0, newstring.Length - 2) : newstring;
                                 html = html.Replace("[XMLDataDirection]", newstring);
                             }
                         }
@@ -627,7 +627,7 @@ namespace EvriRen.Modules.LanraVexNews
                     if (html.Contains("[ShowEventInformation]") && html.Contains("[/HideEventInformation]"))
                     {
                         string autostr = html.Substring(html.IndexOf("[ShowEventInformation]"));
-                        autostr = autostr.Substring(0, autostr.IndexOf("[/HideEventInformation]") + 25);
+                        autostr = autostr.Substring(0, autostr.IndexOf("[/HideEventInformation]") + 23);
                         html = html.Replace(autostr, "");
                     }
                     else
@@ -662,7 +662,7 @@ namespace EvriRen.Modules.LanraVexNews
                     if (html.Contains("[ShowTheMap]") && html.Contains("[/ShowTheMap]"))
                     {
                         string mapSection = html.Substring(html.IndexOf("[ShowTheMap]"));
-                        mapSection = mapSection.Substring(0, mapSection.IndexOf("[/ShowTheMap]") + 33);
+                        mapSection = mapSection.Substring(0, mapSection.IndexOf("[/ShowTheMap]") + 13);
                         html = html.Replace(mapSection, "");
                     }
                     if (html.Contains("[DateTimeEventPropertyFormat:"))
@@ -955,7 +955,7 @@ namespace EvriRen.Modules.LanraVexNews
                 if (Template.Contains("[AuthorGroup]") && Template.Contains("[/AuthorGroup]"))
                 {
                     string groupTemplate = Template.Substring(Template.IndexOf("[AuthorGroup]"));
-                    groupTemplate = groupTemplate.Substring(0, groupTemplate.IndexOf("[/AuthorGroup]") + 33);
+                    groupTemplate = groupTemplate.Substring(0, groupTemplate.IndexOf("[/AuthorGroup]") + 14);
                     DataSet authorGroups = DataAccess.GetAuthorProfileGroupsBYUSerID(Convert.ToInt32(openedArticle.UserID));
                     if (authorGroups.Tables[0].Rows.Count > 0)
                     {
@@ -963,7 +963,7 @@ namespace EvriRen.Modules.LanraVexNews
                         if (html.Contains("[NoAuthorGroup]"))
                         {
                             string noGroupSection = html.Substring(html.IndexOf("[NoAuthorGroup]"));
-                            noGroupSection = noGroupSection.Substring(0, noGroupSection.IndexOf("[/AuthorGroup]") + 33);
+                            noGroupSection = noGroupSection.Substring(0, noGroupSection.IndexOf("[/AuthorGroup]") + 14);
                             html = html.Replace(noGroupSection, "");
                         }
                         string originalGroupTemplate = groupTemplate;
@@ -1199,7 +1199,7 @@ namespace EvriRen.Modules.LanraVexNews
                 if (html.Contains("[NoAuthorGroup]") && html.Contains("[/AuthorGroup]"))
                 {
                     string noGroupTemplate = html.Substring(html.IndexOf("[NoAuthorGroup]"));
-                    noGroupTemplate = noGroupTemplate.Substring(0, noGroupTemplate.IndexOf("[/AuthorGroup]") + 33);
+                    noGroupTemplate = noGroupTemplate.Substring(0, noGroupTemplate.IndexOf("[/AuthorGroup]") + 14);
                     string originalNoGroupTemplate = noGroupTemplate;
                     noGroupTemplate = noGroupTemplate.Replace("[NoAuthorGroup]", "");
                     noGroupTemplate = noGroupTemplate.Replace("[/AuthorGroup]", "");
@@ -1254,7 +1254,7 @@ namespace EvriRen.Modules.LanraVexNews
                                         {
                                             infoWindowName = mapId + "_InfoWindow_" + i;
                                             mapVariables = mapVariables + "," + infoWindowName;
-                                            mapScript = mapScript + infoWindowName + " = new google.maps.InfoWindow({" + " content: \"" + HttpUtility.HtmlDecode(listInfo[2].ToString().Replace("<", "&#60;").Replace(Environment.NewLine, "<br/>")) + "<" + " });\n" + "google.maps.event.addListener(" + markerName + ", \"click\", function () { " + infoWindowName + ".open(" + mapId + ", " + markerName + "); " + " });\n";
+                                            mapScript = mapScript + infoWindowName + " = new google.maps.InfoWindow({" + " content: \"" + HttpUtility.HtmlDecode(listInfo[2].ToString().Replace("<", "&#60;").Replace(Environment.NewLine, "<br/>")) + "\"" + " });\n" + "google.maps.event.addListener(" + markerName + ", \"click\", function () { " + infoWindowName + ".open(" + mapId + ", " + markerName + "); " + " });\n";
                                         }
                                         i++;
                                     }
