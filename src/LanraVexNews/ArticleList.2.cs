@@ -166,13 +166,13 @@ namespace EvriRen.Modules.LanraVexNews
                 
                 if (sTemplate.Contains("<begin_parts>") && sTemplate.Contains("<end_parts>"))
                 {
-                    iTagStarter = sTemplate.IndexOf("<begin_parts>") + 21;
+                    iTagStarter = sTemplate.IndexOf("<begin_parts>") + "<begin_parts>".Length;
                     sDocumentsListHeader = sTemplate.Substring(iTagStarter, sTemplate.IndexOf("<end_parts>") - iTagStarter);
                 }
 
                 if (sTemplate.Contains("<begin_part>") && sTemplate.Contains("<end_part>"))
                 {
-                    iTagStarter = sTemplate.IndexOf("<begin_part>") + 23;
+                    iTagStarter = sTemplate.IndexOf("<begin_part>") + "<begin_part>".Length;
                     sDocumentsListItemTemplate = sTemplate.Substring(iTagStarter, sTemplate.IndexOf("<end_part>") - iTagStarter);
                 }
 
