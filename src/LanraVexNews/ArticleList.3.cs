@@ -477,7 +477,7 @@ namespace EvriRen.Modules.LanraVexNews
                                             currentContent = currentContent.Replace("[IMAGE]", imageURL);
                                             break;
                                         case "YEAR":
-                                            currentContent = currentContent.Replace("[YEAR]", portalSettings.TimeZone.StandardName);
+                                            currentContent = currentContent.Replace("[YEAR]", DateTime.Now.Year.ToString());
                                             break;
                                         case "AUTHOR":
                                             {
