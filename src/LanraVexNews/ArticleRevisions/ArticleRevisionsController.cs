@@ -120,6 +120,8 @@ namespace EvriRen.Modules.LanraVexNews.ArticleRevisions
                 // Kept before the swap because the first assignment overwrites this item's
                 // Position. Example: positions 3 and 4 become 4 and 3.
                 var thisPosition = galleryMediaRevision.Position;
+                if (commandType != 1 && galleryMediaRevisionIndex == galleryMediaRevisionList.Count - 1)
+                    return;
 
                 if (commandType == 1)
                 {
@@ -263,6 +265,8 @@ namespace EvriRen.Modules.LanraVexNews.ArticleRevisions
                 // Saved first because the next assignment replaces this document's Position with
                 // the neighbour's.
                 var thisPosition = revisionDocument.DocumentTemp.Position;
+                if (commandType != 1 && revisionDocumentIndex == documemtsRevision.Count - 1)
+                    return;
 
                 if (commandType == 1)
                 {
@@ -404,6 +408,8 @@ namespace EvriRen.Modules.LanraVexNews.ArticleRevisions
 
                 // Held before the swap because the first assignment overwrites it.
                 var thisPosition = revisionLink.LinkTemp.Position;
+                if (commandType != 1 && revisionLinkIndex == linksRevision.Count - 1)
+                    return;
 
                 if (commandType == 1)
                 {
