@@ -25,7 +25,7 @@ namespace EvriRen.Modules.LanraVexNews.Categories
             xNewsModuleSettings = newsModuleSettings;
 
             // "-1" means links open in the current module and tab; any other value is expected in
-            // "tab:module" form, of which only the tab part is used here.
+            // "tab:module" form, of which the tab and module parts are used here.
             if (newsModuleSettings.OpenLinksInPage == "-1")
             {
                 CategoryDetailsModuleID = ModuleId;
@@ -33,11 +33,16 @@ namespace EvriRen.Modules.LanraVexNews.Categories
             }
             else
             {
-                // The details module ID is fixed at 100 whenever OpenLinksInPage is not "-1",
-                // regardless of the module part of the setting.
+                // The details module ID is 100 whenever OpenLinksInPage is not "-1", unless the
+                // module part of the setting is numeric.
                 CategoryDetailsModuleID = 100;
                 if (newsModuleSettings.OpenLinksInPage.Contains(':'))
                 {
+                    int parsedModuleId;
+                    if (int.TryParse(newsModuleSettings.OpenLinksInPage.Substring(newsModuleSettings.OpenLinksInPage.IndexOf(':') + 1), out parsedModuleId))
+                    {
+                        CategoryDetailsModuleID = parsedModuleId;
+                    }
                     // For "57:12" the tab becomes 57; a missing colon or a non-numeric tab part
                     // falls back to the current tab.
                     if (!int.TryParse(newsModuleSettings.OpenLinksInPage.Substring(0, newsModuleSettings.OpenLinksInPage.IndexOf(':')), out CategoryDetailsTabId))
@@ -112,7 +117,7 @@ namespace EvriRen.Modules.LanraVexNews.Categories
                 return dictCategoryLinks[category.Id];
             }
             string categoryName = category.Name;
-            string color = category.Color;
+            string color = System.Web.HttpUtility.HtmlAttributeEncode(category.Color);
             string url = category.URL;
             string link = string.Empty;
 
@@ -141,12 +146,12 @@ namespace EvriRen.Modules.LanraVexNews.Categories
                     if (useFriendlyUrls)
                     {
                         
-                            // The friendly path places the social parameters after a "?" yet
-                            // continues with "/Cat/" path segments, so the order of these pieces
+                            // The friendly path places the social parameters after a "?" that
+                            // follows the "/Cat/" path segments, so the order of these pieces
                             // shapes the final address.
                             link =
                       "<a href='" +
-                      FriendlyUrlProvider.Instance().FriendlyUrl(new TabController().GetTab(CategoryDetailsTabId, portalId, false), "~/tabid/" + CategoryDetailsTabId + "/ArticleID/" + CategoryDetailsModuleID + contentFilterQueryString + (string.IsNullOrEmpty(socialParameters) ? "" : "?" + socialParameters) + "/Cat/" + category.Id + "/" + categoryNameLink) +
+                      FriendlyUrlProvider.Instance().FriendlyUrl(new TabController().GetTab(CategoryDetailsTabId, portalId, false), "~/tabid/" + CategoryDetailsTabId + "/ArticleID/" + CategoryDetailsModuleID + contentFilterQueryString + "/Cat/" + category.Id + "/" + categoryNameLink + (string.IsNullOrEmpty(socialParameters) ? "" : "?" + socialParameters)) +
                       "' class='" + StringHelpers.CleanCssClassName(categoryName) + "' style='background-color:" + color + "' " + (showImage && string.IsNullOrEmpty(showImageTemplate) ? "" : "") + ">" + categoryName + (showImage ? showImageTemplate : "") + "</a>";
                     }
                     else
@@ -167,7 +172,7 @@ namespace EvriRen.Modules.LanraVexNews.Categories
                     {
                         link =
                     "<a href='" +
-                    FriendlyUrlProvider.Instance().FriendlyUrl(new TabController().GetTab(objOpen.TabId, portalId, false), "~/tabid/" + objOpen.TabId + "/ArticleID/" + objOpen.ModuleId + contentFilterQueryString + (string.IsNullOrEmpty(socialParameters) ? "" : "?" + socialParameters) + "/Cat/" + category.Id + "/" + categoryNameLink) +
+                    FriendlyUrlProvider.Instance().FriendlyUrl(new TabController().GetTab(objOpen.TabId, portalId, false), "~/tabid/" + objOpen.TabId + "/ArticleID/" + objOpen.ModuleId + contentFilterQueryString + "/Cat/" + category.Id + "/" + categoryNameLink + (string.IsNullOrEmpty(socialParameters) ? "" : "?" + socialParameters)) +
                     "' class='" + StringHelpers.CleanCssClassName(categoryName) + "' style='background-color:" + color + "' " + ">" + categoryName + (showImage ? showImageTemplate : "") + "</a>";
                     }
                     else
