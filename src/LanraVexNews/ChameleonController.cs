@@ -1836,10 +1836,10 @@ namespace EvriRen.Modules.LanraVexNews
             // Nothing happens unless the HTML contains a comment opener or the empty placeholder
             // anchor. When neither is present, the Gravity ids are not read, so settings without a
             // link target can pass through unchanged.
-            if (htmlTokenContainer.Contains("<!-- ") || htmlTokenContainer.Contains("<a target=\"_top\"></a>"))
+            if (chameleonSettings.GravityModuleTabId.HasValue && chameleonSettings.GravityModuleModuleId.HasValue && (htmlTokenContainer.Contains("<!-- ") || htmlTokenContainer.Contains("<a target=\"_top\"></a>")))
             {
-                // GravityModuleTabId and GravityModuleModuleId are read with .Value, so both must
-                // be set whenever a token is present. Both default to null in the
+                // GravityModuleTabId and GravityModuleModuleId are read with .Value, so this
+                // block runs only when both are set. Both default to null in the
                 // ChameleonSettings constructor, and reading .Value on a null one throws
                 // InvalidOperationException. The nested flag is passed inverted.
                 string backLinkURL = MediaManipulation.GeneratGravityBackLinkURL(chameleonSettings.GravityModuleTabId.Value, chameleonSettings.GravityModuleModuleId.Value, GalleryID, !IsChameleonNeasted, UseFriendlyUrls, PortalId);
