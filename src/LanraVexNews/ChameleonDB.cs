@@ -719,13 +719,11 @@ namespace EvriRen.Modules.LanraVexNews
 
             using (SqlConnection cn = QuasaRiaConnectionManager.GetDBConnection())
             {
-                // This is a batch of two SELECTs, the first always against
-                // Ed_DNN_News_ChameleonSettings. The reader below reads only the first result set,
-                // so the row returned comes from that table whenever it has a match. ORDER BY
-                // Priority is applied only to the second SELECT.
-                SqlCommand cmd = new SqlCommand(@"SELECT * FROM " + ownerAndQualifer + @"Ed_DNN_News_ChameleonSettings WHERE PortalID = @PortalID" +
+                // This is a batch of two SELECTs, both against the chosen settings table and
+                // ordered by Priority. The reader below reads only the first result set.
+                SqlCommand cmd = new SqlCommand(@"SELECT * FROM " + NestedChameleonSettings + @" WHERE PortalID = @PortalID" +
                     @" AND (ModuleId = @ModuleID OR ModuleID IS NULL) " + 
-                    @" AND (ArticleId = @ArticleID OR ArticleID IS NULL) 
+                    @" AND (ArticleId = @ArticleID OR ArticleID IS NULL) ORDER BY Priority 
                     SELECT * FROM " + NestedChameleonSettings + @" WHERE PortalID = @PortalID" +
                     @" AND (ModuleId = @ModuleID OR ModuleID IS NULL) " + 
                     @" AND (ArticleId = @ArticleID OR ArticleID IS NULL)  ORDER BY Priority",
@@ -736,8 +734,8 @@ namespace EvriRen.Modules.LanraVexNews
                 cmd.Parameters.Add("@ModuleID", SqlDbType.Int).Value = ModuleID;
                 cmd.Parameters.Add("@ArticleID", SqlDbType.Int).Value = ArticleID;
 
-                // With SingleRow only the first row of the first result set is used. That SELECT
-                // has no ORDER BY, so when several rows match, which one comes first is not fixed.
+                // With SingleRow only the first row of the first result set is used, which is
+                // the matching row with the lowest Priority.
                 SqlDataReader dr = cmd.ExecuteReader(System.Data.CommandBehavior.SingleRow);
                 if (dr.HasRows)
                 {
@@ -1070,10 +1068,9 @@ namespace EvriRen.Modules.LanraVexNews
         {
 
             List<GalleryMedia> galleryMediaList;
-            // This builds the same key as GetChameleonImagesForAritce. Whatever list is cached
-            // under it is returned as is, whichever method stored it, and whatever the isRandom
-            // value.
-            string cachekey = "QuasaRiaArticleGalleryMedia_" + portalId + "_" + articleId + "_" + localeCode;
+            // This extends the key of GetChameleonImagesForAritce with the ordering, so random
+            // and sorted lists are cached apart from each other.
+            string cachekey = "QuasaRiaArticleGalleryMedia_" + portalId + "_" + articleId + "_" + localeCode + "_" + (isRandom ? "random" : "sorted");
             if (userId == -1)
             {
                 //only get from cache if no userId is supplied else go to DB.
