@@ -359,7 +359,7 @@ namespace EvriRen.Modules.LanraVexNews.Comments
             {
                 // Votes of the comment and of its direct replies are removed first, while the
                 // comment rows still exist for the subquery to find them.
-                using (SqlCommand cmd = new SqlCommand(@"Delete From [dbo].[" + OwnerAndQualifier + "LanraVexnews_CommentVotes] WHERE CommentID In (Select CommentID From [dbo].[" + OwnerAndQualifier + "LanraVexnews_Comments] Where CommentID = @CommentID OR ReplayCommentID = @CommentID); SELECT [ArticleID] FROM [dbo].[" + OwnerAndQualifier + "LanraVexnews_Comments] WHERE CommentID = @CommentID; Delete From [dbo].[" + OwnerAndQualifier + "BrivaTia_Comments] Where CommentID = @CommentID OR ReplayCommentID = @CommentID;", con))
+                using (SqlCommand cmd = new SqlCommand(@"Delete From [dbo].[" + OwnerAndQualifier + "LanraVexnews_CommentVotes] WHERE CommentID In (Select CommentID From [dbo].[" + OwnerAndQualifier + "LanraVexnews_Comments] Where CommentID = @CommentID OR ReplayCommentID = @CommentID); SELECT [ArticleID] FROM [dbo].[" + OwnerAndQualifier + "LanraVexnews_Comments] WHERE CommentID = @CommentID; Delete From [dbo].[" + OwnerAndQualifier + "LanraVexnews_Comments] Where CommentID = @CommentID OR ReplayCommentID = @CommentID;", con))
                 {
                     cmd.Parameters.Add("CommentID", SqlDbType.Int).Value = CommentID;
                     object scalar = cmd.ExecuteScalar();
