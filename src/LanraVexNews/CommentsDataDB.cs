@@ -143,7 +143,7 @@ namespace EvriRen.Modules.LanraVexNews
                         "if (OBJECT_ID('" + QuasaRiaConnectionManager.dbObjectQualifier() + "' + '" + ownerQualifier + "PK_CommentID') IS NOT NULL) DROP INDEX ["+QuasaRiaConnectionManager.dbObjectQualifier() +"] ON " + ownerQualifier + "LanraVexnewsComments;" +
                         "if (OBJECT_ID('" + QuasaRiaConnectionManager.dbObjectQualifier() + "' + '" + ownerQualifier + "PK_CommentID') IS NOT NULL) ALTER TABLE " + ownerQualifier + "LanraVexnewsComments DROP CONSTRAINT [" + QuasaRiaConnectionManager.dbObjectQualifier() + "PK_CommentID]; " +
                         "DELETE FROM " + ownerQualifier + "LanraVexnewsComments where CommentID=@CommentID;" +
-                        "if (OBJECT_ID('" + QuasaRiaConnectionManager.dbObjectQualifier() + ownerQualifier + "PK_CommentID') IS NULL) ALTER TABLE " + ownerQualifier + "LanraVexnewsComments ADD CONSTRAINT [" + QuasaRiaConnectionManager.dbObjectQualifier() + "PK_CommentID] PRIMARY KEY NONCLUSTERED([CommentID]); " +
+                        "if (OBJECT_ID('" + ownerQualifier + "PK_CommentID') IS NULL) ALTER TABLE " + ownerQualifier + "LanraVexnewsComments ADD CONSTRAINT [" + QuasaRiaConnectionManager.dbObjectQualifier() + "PK_CommentID] PRIMARY KEY NONCLUSTERED([CommentID]); " +
                         "ALTER INDEX PK_" + QuasaRiaConnectionManager.dbObjectQualifier() + "LanraVexnewsComments ON " + ownerQualifier + "LanraVexnewsComments REORGANIZE;" +
                         "ALTER INDEX IDX_" + QuasaRiaConnectionManager.dbObjectQualifier() + "LanraVexnewsComments_001 ON " + ownerQualifier + "LanraVexnewsComments REORGANIZE;", conn);
 
