@@ -92,11 +92,11 @@ namespace EvriRen.Modules.LanraVexNews.Common.Settings {
             if (!this._GroupsAndAuthors.Any()) {
                 return;
             }
-            this.phTreeView.Controls.Add(new LiteralControl("<div class=\"js-treeview\" id=\"" + Prefix + "\">"));
+            this.phTreeView.Controls.Add(new LiteralControl("<div class=\"js-treeview\" id=\"" + Prefix + "\"><ul>"));
             // Always true, so every item gets a checkbox that Save and the Init methods can find
             // by ID.
             this.BuildTreeViewItems(true);
-            this.phTreeView.Controls.Add(new LiteralControl("</ul>"));
+            this.phTreeView.Controls.Add(new LiteralControl("</ul></div>"));
         }
 
         /// <summary>
@@ -164,13 +164,13 @@ namespace EvriRen.Modules.LanraVexNews.Common.Settings {
         /// Initializes this treeview by the checked items of the portal settings
         /// </summary>
         public void InitByPortalSettings() {
-            foreach (var authorInGroup in DataAccess.GetPortalAuthorItems(_moduleId)){
+            foreach (var authorInGroup in DataAccess.GetPortalAuthorItems(_portalId)){
                 var checkBox = phTreeView.FindControl(GetClientIdOfTreeViewItem(authorInGroup.UserId, authorInGroup.GroupId)) as CheckBox;
                 if (checkBox != null) {
                     checkBox.Checked = true;
                 }
             }
-            foreach (var groupId in DataAccess.GetPortalGroupItems(_moduleId)){
+            foreach (var groupId in DataAccess.GetPortalGroupItems(_portalId)){
                 var checkBox = phTreeView.FindControl(GetClientIdOfTreeViewItem(Convert.ToInt32(groupId))) as CheckBox;
                 if (checkBox != null) {
                     checkBox.Checked = true;
