@@ -127,10 +127,9 @@ namespace EvriRen.Modules.LanraVexNews.CommonHelper
 
         public static bool Is24HourClock(this CultureInfo cultureInfo)
         {
-            // A culture counts as 24-hour only when its short time pattern has no "h" at all;
-            // since the pattern is lowercased, "HH:mm" also contains "h", so this yields false for
-            // patterns such as "HH:mm" as well.
-            return !cultureInfo.DateTimeFormat.ShortTimePattern.ToLower().Contains("h");
+            // A culture counts as 24-hour only when its short time pattern has no lowercase "h",
+            // the 12-hour specifier; patterns such as "HH:mm" count as 24-hour.
+            return !cultureInfo.DateTimeFormat.ShortTimePattern.Contains("h");
         }
 
         public static string ToLocalTimeString(this DateTime value)
@@ -237,7 +236,7 @@ namespace EvriRen.Modules.LanraVexNews.CommonHelper
                     arrtimes[1] = arrtimes[1].ToLower().Replace(" am", "").Replace(" pm", "").Replace("\u00a0", "");
 
                     // Prüfe, ob eine gültige Zeit existiert
-                    if ((int.TryParse(arrtimes[0], out hour)) && (int.TryParse(arrtimes[1], out minutes)))
+                    if ((int.TryParse(arrtimes[0], out hour)) && (int.TryParse(arrtimes[1], out minutes)) && hour >= 0 && hour <= 23 && minutes >= 0 && minutes <= 59)
                     {
                         // Wir haben einen gültigen Zeitwert, addiere diesen auf das Datum.
                         date = new DateTime(date.Year, date.Month, date.Day, hour, minutes, 0);
@@ -336,9 +335,9 @@ namespace EvriRen.Modules.LanraVexNews.CommonHelper
         /// <returns>true, falls das Datum im gültigen Wertebereich liegt.</returns>
         public static bool SqlValidDate(string year, string month, string day) 
         { 
-            // A month or day out of range, such as month 13 or 31 February, makes the DateTime
-            // constructor throw instead of returning false.
-            return int.TryParse(year, out int _year) && int.TryParse(month, out int _month) && int.TryParse(day, out int _day) && new DateTime(_year, _month, _day).SqlValidDateTime(); 
+            // A month or day out of range, such as month 13 or 31 February, makes this return
+            // false.
+            return int.TryParse(year, out int _year) && int.TryParse(month, out int _month) && int.TryParse(day, out int _day) && _year.SqlValidYear() && _month.SqlValidMonth() && _day >= 1 && _day <= DateTime.DaysInMonth(_year, _month) && new DateTime(_year, _month, _day).SqlValidDateTime(); 
         }
 
         /// <summary>
@@ -353,7 +352,7 @@ namespace EvriRen.Modules.LanraVexNews.CommonHelper
         /// <returns>true, falls das Datum im gültigen Wertebereich liegt.</returns>
         public static bool SqlValidDate(string year, string month, string day, out int _year, out int _month, out int _day)
         {
-            if (int.TryParse(year, out _year) && int.TryParse(month, out _month) && int.TryParse(day, out _day) && new DateTime(_year, _month, _day).SqlValidDateTime())
+            if (int.TryParse(year, out _year) && int.TryParse(month, out _month) && int.TryParse(day, out _day) && _year.SqlValidYear() && _month.SqlValidMonth() && _day >= 1 && _day <= DateTime.DaysInMonth(_year, _month) && new DateTime(_year, _month, _day).SqlValidDateTime())
             {
                 return true;
             }
@@ -375,8 +374,8 @@ namespace EvriRen.Modules.LanraVexNews.CommonHelper
         public static bool SqlValidDate(string year, string month, out int _year, out int _month)
         {
             // Day 1 is used for the check, so only year and month are validated; month 0 or 13
-            // throws here.
-            if (int.TryParse(year, out _year) && int.TryParse(month, out _month) && new DateTime(_year, _month, 1).SqlValidDateTime())
+            // yields false here.
+            if (int.TryParse(year, out _year) && int.TryParse(month, out _month) && _year.SqlValidYear() && _month.SqlValidMonth() && new DateTime(_year, _month, 1).SqlValidDateTime())
             {
                 return true;
             }
