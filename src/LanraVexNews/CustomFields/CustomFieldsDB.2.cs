@@ -23,9 +23,9 @@ namespace EvriRen.Modules.LanraVexNews.CustomFields
             string ownerAndQualifier = QuasaRiaConnectionManager.GetOwnerAndQualifier();
             string QueryString = string.Empty;
             if (DateTime != null) {
-                // The UPDATE runs only when the SELECT finds no row with IsDateField <> 0 for this
-                // field ID, which leaves @DFieldDateTime NULL.
-                QueryString = "DECLARE @DFieldDateTime int SELECT @DFieldDateTime = CustomFieldID FROM " + ownerAndQualifier + "LanraVexnewsCustomField WHERE IsDateField <> 0 AND CustomFieldID = @CustomFieldID IF @DFieldDateTime IS NULL UPDATE " + ownerAndQualifier + "LanraVexnewsCFArticle " +
+                // The UPDATE runs only when the SELECT finds a row with IsDateField <> 0 for this
+                // field ID, which sets @DFieldDateTime.
+                QueryString = "DECLARE @DFieldDateTime int SELECT @DFieldDateTime = CustomFieldID FROM " + ownerAndQualifier + "LanraVexnewsCustomField WHERE IsDateField <> 0 AND CustomFieldID = @CustomFieldID IF @DFieldDateTime IS NOT NULL UPDATE " + ownerAndQualifier + "LanraVexnewsCFArticle " +
                     "SET ArticleDateTime = @DateTime WHERE CustomFieldID = @CustomFieldID AND ArticleID = @ArticleID";
             } else {
                 QueryString = "DELETE FROM " + ownerAndQualifier + "LanraVexnewsCFArticle" +
@@ -348,7 +348,7 @@ namespace EvriRen.Modules.LanraVexNews.CustomFields
                 {
                     // When the cleaned list is empty, the second statement is left out entirely,
                     // because an empty IN() list is a syntax error in SQL Server.
-                    using (SqlCommand cmd = new SqlCommand("UPDATE " + ownerAndQualifier + "LanraVexnewsCFfeElement SET DefaultSelected = 1 " + "WHERE CustomFieldID = @CustomFieldID " + (string.IsNullOrEmpty(safeIDs) ? "" : "UPDATE " + ownerAndQualifier + "LanraVexnewsCFfeElement SET DefaultSelected = 1 WHERE CustomFieldID = @CustomFieldID AND FieldElementID IN(" + safeIDs + ")"),conn))
+                    using (SqlCommand cmd = new SqlCommand("UPDATE " + ownerAndQualifier + "LanraVexnewsCFfeElement SET DefaultSelected = 0 " + "WHERE CustomFieldID = @CustomFieldID " + (string.IsNullOrEmpty(safeIDs) ? "" : "UPDATE " + ownerAndQualifier + "LanraVexnewsCFfeElement SET DefaultSelected = 1 WHERE CustomFieldID = @CustomFieldID AND FieldElementID IN(" + safeIDs + ")"),conn))
                     {
                         cmd.Parameters.Add("@CustomFieldID",SqlDbType.Int).Value = CustomFieldID;
                         cmd.ExecuteNonQuery();
@@ -395,8 +395,8 @@ namespace EvriRen.Modules.LanraVexNews.CustomFields
                     {
                         cmd.Parameters.Add("@CustomFieldID",SqlDbType.Int).Value = CustomFieldID;
                         // COUNT returns an int, so the direct cast does not fail. The method is
-                        // true only for a count of exactly one.
-                        output = (int)cmd.ExecuteScalar() == 1;
+                        // true for any count above zero.
+                        output = (int)cmd.ExecuteScalar() > 0;
                     }
                 }
                 return output;
