@@ -358,7 +358,8 @@ namespace EvriRen.Modules.LanraVexNews.CustomFields{
                         + oqE + @"LanraVexNews_Custom_Fields_EventOnlineRegistration.fk_EventRegistrationItemID = @fk_EventRegistrationItemID LEFT JOIN "
                         + oqE + @"LanraVexNews_Custom_FieldsLocalization on "
                         + oqE + @"LanraVexNews_Custom_Fields.Custom_Field_ID = "
-                        + oqE + @"LanraVexNews_Custom_FieldsLocalization.fk_CustomFieldID LEFT JOIN "
+                        + oqE + @"LanraVexNews_Custom_FieldsLocalization.fk_CustomFieldID AND "
+                        + oqE + @"LanraVexNews_Custom_FieldsLocalization.LocaleCode = @Localecode LEFT JOIN "
                         + oqE + @"LanraVexNews_Custom_Fields_EventOnlineRegistrationMLE on "
                         + oqE + @"LanraVexNews_Custom_Fields.Custom_Field_ID = "
                         + oqE + @"LanraVexNews_Custom_Fields_EventOnlineRegistrationMLE.fk_CustomFieldID and "
@@ -373,6 +374,7 @@ namespace EvriRen.Modules.LanraVexNews.CustomFields{
                     // The same parameter limits both the registration value join and the MLE join,
                     // so both sides refer to the same registration item.
                     cmd.Parameters.Add("@fk_EventRegistrationItemID", System.Data.SqlDbType.Int).Value = eventUserItemId;
+                    cmd.Parameters.Add("@Localecode", System.Data.SqlDbType.NVarChar, 20).Value = System.Threading.Thread.CurrentThread.CurrentCulture.Name;
                     cmd.Parameters.Add("@fk_CustomFieldsTemplateID", System.Data.SqlDbType.Int).Value = fieldsTemplateId;
                     cmd.Parameters.Add("@HiddenCFs", System.Data.SqlDbType.Bit).Value = hiddenCFs;
 
