@@ -389,10 +389,9 @@ namespace EvriRen.Modules.LanraVexNews.CustomFields
                     sql = "select top 1 t.fieldsTemplateID from " + owner + @"LanraVexNews_CustomFieldsTemplatesDef td inner join " + owner + @"LanraVexNews_CustomFieldsTemplates t on td.fieldsTemplateID = t.fieldsTemplateID inner join " + owner + @"LanraVexNews_CustomFields cf on td.defID = cf.DefID where td.PortalID in (" + (string.IsNullOrEmpty(ff) ? "@PortalID" : "@PortalID," + ff + "") + @") and t.PortalID in (" + (string.IsNullOrEmpty(ff) ? "@PortalID" : "@PortalID," + ff + "") + @") and (cf.newsFilter = 1) order by t.Name ;";
                     break;
                 default:
-                    // The default case ignores the portal and takes the first template by name
-                    // across the whole table. The @PortalID parameter added below then goes unused
-                    // by the query.
-                    sql = "select top 1 fieldsTemplateID from " + QuasaRiaConnectionManager.GetOwnerAndQualifier() + "LanraVexNews_CustomFieldsTemplates order by Name;";
+                    // The default case takes the first template by name owned by the portal,
+                    // without looking at its fields.
+                    sql = "select top 1 fieldsTemplateID from " + QuasaRiaConnectionManager.GetOwnerAndQualifier() + "LanraVexNews_CustomFieldsTemplates where PortalID = @PortalID order by Name;";
                     break;
             }
 
