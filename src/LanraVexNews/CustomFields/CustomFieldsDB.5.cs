@@ -46,7 +46,9 @@ namespace EvriRen.Modules.LanraVexNews.CustomFields
                         cmd.Parameters.Add("@CustomFieldID", SqlDbType.Int).Value = CustomFieldID;
                         // Size -1 maps to nvarchar(max), so a long list of IDs is not cut short.
                         cmd.Parameters.Add("@CategoryList", SqlDbType.NVarChar, -1).Value = CategoryList;
+                        cmd.Transaction = con.BeginTransaction();
                         cmd.ExecuteNonQuery();
+                        cmd.Transaction.Commit();
                     }
                     finally
                     {
