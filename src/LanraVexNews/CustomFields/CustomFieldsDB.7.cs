@@ -49,11 +49,13 @@ namespace EvriRen.Modules.LanraVexNews.CustomFields
 	                FROM " + DatabaseOwner + @"[CustomFieldOrderByItems] CF
                     INNER JOIN " + DatabaseOwner + @"[CustomFieldOrderByItemLocalizeds] CFLOC
                     ON CF.OrderByItemID = CFLOC.CustomFieldOrderByItemID
-                      WHERE CF.CustomFieldID = @CustomFieldID AND CFLOC.Locale = @LocaleCode)
+                      WHERE CF.OrderByItemID = CFO.OrderByItemID AND CFLOC.Locale = @LocaleCode)
                     ELSE  (SELECT
                       CF.[Name]
                     FROM " + DatabaseOwner + @"[CustomFieldOrderByItems] CF
-                      WHERE CF.CustomFieldID = @CustomFieldID) END AS [Name];";
+                      WHERE CF.OrderByItemID = CFO.OrderByItemID) END AS [Name]
+                    FROM " + DatabaseOwner + @"[CustomFieldOrderByItems] CFO
+                    WHERE CFO.CustomFieldID = @CustomFieldID;";
                 }
 
                 using (SqlCommand command = new SqlCommand(sqlCommand, connection))
@@ -218,6 +220,7 @@ namespace EvriRen.Modules.LanraVexNews.CustomFields
                         else
                         {
                             command.Parameters.Add("@moduleId", SqlDbType.Int).Value = moduleId;
+                            command.Parameters.Add("@portalId", SqlDbType.Int).Value = PortalController.GetCurrentPortalSettings().PortalId;
                         }
                         
 
@@ -242,7 +245,7 @@ namespace EvriRen.Modules.LanraVexNews.CustomFields
                                             model.Values = XDocument.Parse(reader["FieldElementIDs"].ToString());
                                         }
                                         model.Token = reader["Token"].ToString();
-                                        model.LogicalOperator = reader["Filter"].ToString();
+                                        model.LogicalOperator = reader["LogicalOperator"].ToString();
                                         CfModelList.Add(model);
                                     }
                                 }
@@ -305,8 +308,9 @@ namespace EvriRen.Modules.LanraVexNews.CustomFields
                         "END " +
                         "ELSE BEGIN " +
                             "INSERT INTO " + DatabaseOwner + "[CustomFieldFilters] " +
-                                "(PortalID, ModuleID, CustomFieldID, FieldElementIDs, LogicalOperator) " +
-                                "VALUES (@portalId, @moduleId, @CustomFieldID, @FieldElementIDs, @LogicalOperator) " +
+                                "(PortalID, ModuleID, CustomFieldID, FieldElementIDs, LogicalOperator, ControlType) " +
+                                "SELECT @portalId, @moduleId, @CustomFieldID, @FieldElementIDs, @LogicalOperator, cf.ControlType " +
+                                "FROM " + DatabaseOwner + "[CustomFields] cf WHERE cf.CustomFieldID = @CustomFieldID " +
                         "END";
 
                     using (SqlCommand command = new SqlCommand(sqlCommand, connection))
@@ -358,8 +362,8 @@ namespace EvriRen.Modules.LanraVexNews.CustomFields
 
                 // ValueRange entries are left out of the keep list, and the DELETE itself skips
                 // 'ValRangeInteger' rows, so number-range filters survive this branch. When the
-                // list is null, empty, or holds only ValueRange entries, the else branch deletes
-                // every filter of the scope, range filters included.
+                // list is null or empty, the else branch deletes every filter of the scope, range
+                // filters included; a list of only ValueRange entries keeps the range filters.
                 if (CFFilterList != null && CFFilterList.Count > 0 && CFFilterList.Any(c => c.ControlType != CFControlType.ValueRange))
                 {
                     string strCustomFieldIDs = string.Empty;
@@ -393,6 +397,10 @@ namespace EvriRen.Modules.LanraVexNews.CustomFields
                     else
                     {
                         sqlCommand = @"DELETE FROM " + QuasaRiaConnectionManager.GetOwnerAndQualifier() + @"[CustomFieldFilters] WHERE ModuleID = @moduleId";
+                    }
+                    if (CFFilterList != null && CFFilterList.Count > 0)
+                    {
+                        sqlCommand += " AND ControlType != 'ValRangeInteger'";
                     }
                 }                
                 
