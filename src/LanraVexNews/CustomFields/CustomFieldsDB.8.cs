@@ -244,10 +244,10 @@ namespace EvriRen.Modules.LanraVexNews.CustomFields
             using (SqlConnection cn = QuasaRiaConnectionManager.GetDBConnection())
             {
                 string delCmd = string.Empty;
-                // This branch is taken only when the list contains at least one "decimal" or "int"
-                // entry. A null or empty list, or one without such an entry, falls to the branches
-                // below, which remove every rule in scope from all three tables.
-                if (CFFilterList != null && CFFilterList.Count > 0 && CFFilterList.Any(cff => cff.DataType == "decimal" || cff.DataType == "int"))
+                // This branch is taken only when the list contains at least one "decimal", "int",
+                // "datetime" or "bit" entry. A null or empty list, or one without such an entry,
+                // falls to the branches below, which remove every rule in scope from all three tables.
+                if (CFFilterList != null && CFFilterList.Count > 0 && CFFilterList.Any(cff => cff.DataType == "decimal" || cff.DataType == "int" || cff.DataType == "datetime" || cff.DataType == "bit"))
                 {
                     // Both "decimal" and "int" fields keep their rules in the decimal table.
                     List<int> cfids = CFFilterList.Where(cff => cff.DataType == "decimal" || cff.DataType == "int").Select(cff => cff.CustomFieldID).ToList();
