@@ -404,9 +404,9 @@ namespace EvriRen.Modules.LanraVexNews.CustomFields
             {
                 string sql = "SELECT [LocaleKey], [LocaleName], ER.[ACode], [Currency], ER.[PortalID], [DisplayFormat] FROM ";
                 sql += QuasaRiaConnectionManager.GetOwnerAndQualifier();
-                sql += "[ExchangeRate] AS ER LEFT JOIN ";
+                sql += "[LocaleCurrencies] AS ER LEFT JOIN ";
                 sql += QuasaRiaConnectionManager.GetOwnerAndQualifier();
-                // With a LEFT JOIN, a rate row that has no CurrencyItems row for the same PortalID
+                // With a LEFT JOIN, a mapping row that has no CurrencyItems row for the same PortalID
                 // stays in the result with a null Currency. Seeded items carry PortalID -1, so
                 // they only match rows with that PortalID.
                 sql += "[CurrencyItems] AS CI ON ER.[ACode] = CI.[ACode] AND ER.[PortalID] = CI.[PortalID] ";
