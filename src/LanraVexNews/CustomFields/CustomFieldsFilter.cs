@@ -90,18 +90,19 @@ namespace EvriRen.Modules.LanraVexNews.CustomFields
 				// whatever the from and to values are.
 				if (ByEventStartDate) { return string.Empty; }
 				// The checks run in order, so both bounds set wins over either one alone. No
-				// bounds set gives an empty string.
+				// bounds set gives an empty string. The bounds are the parameters
+				// @EventFromDateTime and @EventToDateTime.
 				if (EventFromDateTime != null && EventToDateTime != null)
 				{
-					return @" and JRecurring.RecurringEventDate between '2012-10-15' and '2012-10-15' ";
+					return @" and JRecurring.RecurringEventDate between @EventFromDateTime and @EventToDateTime ";
 				}
 				if (EventFromDateTime != null)
 				{
-					return @" and JRecurring.RecurringEventDate < '2012-10-15' ";
+					return @" and JRecurring.RecurringEventDate >= @EventFromDateTime ";
 				}
 				if (EventToDateTime != null)
 				{
-					return @" and JRecurring.RecurringEventDate > '2012-10-15' ";
+					return @" and JRecurring.RecurringEventDate <= @EventToDateTime ";
 				}
 				return string.Empty;
 			}
@@ -121,15 +122,15 @@ namespace EvriRen.Modules.LanraVexNews.CustomFields
 				if (ByEventStartDate) { return string.Empty; }
 				if (EventFromDateTime != null && EventToDateTime != null)
 				{
-					return @" and FieldDateTime > '2012-10-15' and FieldDateTime < '2012-10-15' ";
+					return @" and FieldDateTime >= @EventFromDateTime and FieldDateTime <= @EventToDateTime ";
 				}
 				if (EventFromDateTime != null)
 				{
-					return @" and FieldDateTime < '2012-10-15' ";
+					return @" and FieldDateTime >= @EventFromDateTime ";
 				}
 				if (EventToDateTime != null)
 				{
-					return @" and FieldDateTime > '2012-10-15' ";
+					return @" and FieldDateTime <= @EventToDateTime ";
 				}
 				return string.Empty;
 			}
