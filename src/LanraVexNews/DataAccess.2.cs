@@ -464,10 +464,10 @@ namespace EvriRen.Modules.LanraVexNews
                 // Create a connection
                 using (SqlConnection connection = QuasaRiaConnectionManager.GetDBConnection())
                 {
-                    // The output parameter @bytResult is named in the EXECUTE text and not added
+                    // The output parameter @bytResult is declared in the batch and not added
                     // to Parameters. The byte result is taken from the first column of the first
-                    // result set that the procedure returns.
-                    using (SqlCommand command = new SqlCommand("EXECUTE " + tblPrefix + "[QuasaRia_Assignments_AddArticleToCategory] @ArticleID, @CategoryID, @bytResult = " + tblPrefix + "[QuasaRia_Assignments_AddArticleToCategory].@bytResult OUTPUT", connection))
+                    // result set, which is the procedure's own or else the selected @bytResult.
+                    using (SqlCommand command = new SqlCommand("DECLARE @bytResult tinyint; EXECUTE " + tblPrefix + "[QuasaRia_Assignments_AddArticleToCategory] @ArticleID, @CategoryID, @bytResult = @bytResult OUTPUT; SELECT @bytResult", connection))
                     {
                         command.Parameters.Add("@ArticleID", SqlDbType.Int).Value = ArticleID;
                         command.Parameters.Add("@CategoryID", SqlDbType.Int).Value = CategoryID;
@@ -601,7 +601,7 @@ namespace EvriRen.Modules.LanraVexNews
             {
                 // COUNT ignores rows where CategoryName is NULL, so those categories are not
                 // counted.
-                using (SqlCommand command = new SqlCommand("SELECT Count([CategoryName]) AS NumberOfCategories FROM " + QuasaRiaConnectionManager.GetOwnerAndQualifier() + "[QuasaRia_Categories] WHERE [E_PortalID] = @PortalID ORDER BY [PlaceOrder] DESC", connection))
+                using (SqlCommand command = new SqlCommand("SELECT Count([CategoryName]) AS NumberOfCategories FROM " + QuasaRiaConnectionManager.GetOwnerAndQualifier() + "[QuasaRia_Categories] WHERE [E_PortalID] = @PortalID", connection))
                 {
                     command.Parameters.Add("@PortalID", SqlDbType.Int).Value = PortalID;
 
