@@ -117,7 +117,7 @@ namespace EvriRen.Modules.LanraVexNews
             "ON c.ArticleID = a.ArticleID " +
             "INNER JOIN @TempItems t " +
             "ON c.CommentID = t.CommentID " +
-            "WHERE t.ID > @Lower " +
+            "WHERE t.ID >= @Lower " +
             "AND t.ID <= @Upper ORDER BY t.ID", conn);
 
                 try
@@ -186,7 +186,7 @@ namespace EvriRen.Modules.LanraVexNews
                             ownerAndQualifier + "QuasaRia_ArticleComments c " +
                             "INNER JOIN @Comments t " +
                             "ON c.CommentId = t.CommentId " +
-                            "WHERE t.ID > @Lower " +
+                            "WHERE t.ID >= @Lower " +
                             "AND t.ID <= @Upper " +
                             "ORDER BY t.ID", conn);
 
@@ -321,7 +321,7 @@ namespace EvriRen.Modules.LanraVexNews
                     "ON c.ArticleID = a.ArticleID " +
                     "INNER JOIN @TempItems t " +
                     "ON c.CommentID = t.CommentID " +
-                    "WHERE t.ID > @Lower " +
+                    "WHERE t.ID >= @Lower " +
                     "AND t.ID <= @Upper ORDER BY t.ID", conn);
 
                 try
