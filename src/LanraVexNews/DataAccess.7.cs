@@ -149,6 +149,8 @@ namespace EvriRen.Modules.LanraVexNews {
             System.Data.DataSet ds = new System.Data.DataSet();
             using (System.Data.SqlClient.SqlConnection conn = QuasaRiaConnectionManager.GetDBConnection()) {
                 using (System.Data.SqlClient.SqlCommand cmd = new System.Data.SqlClient.SqlCommand("SELECT * FROM " + QuasaRiaConnectionManager.GetOwnerAndQualifier() + "QuasaRia_Article WHERE ArticleId > @ArticleId1 AND ArticleId < @ArticleId2 ORDER BY ArticleId", conn)) {
+                    cmd.Parameters.Add("@ArticleId1", System.Data.SqlDbType.BigInt).Value = long.MinValue;
+                    cmd.Parameters.Add("@ArticleId2", System.Data.SqlDbType.BigInt).Value = long.MaxValue;
                     using (System.Data.SqlClient.SqlDataAdapter ad = new System.Data.SqlClient.SqlDataAdapter(cmd)) {
                         ad.Fill(ds, "Articles");
                     }
@@ -239,6 +241,8 @@ namespace EvriRen.Modules.LanraVexNews {
             System.Data.DataSet ds = new System.Data.DataSet();
             using (System.Data.SqlClient.SqlConnection conn = QuasaRiaConnectionManager.GetDBConnection()) {
                 using (System.Data.SqlClient.SqlCommand cmd = new System.Data.SqlClient.SqlCommand("SELECT * FROM " + QuasaRiaConnectionManager.GetOwnerAndQualifier() + "QuasaRia_Article_Localization WHERE ArticleId > @ArticleId1 AND ArticleId < @ArticleId2 ORDER BY ArticleId", conn)) {
+                    cmd.Parameters.Add("@ArticleId1", System.Data.SqlDbType.BigInt).Value = long.MinValue;
+                    cmd.Parameters.Add("@ArticleId2", System.Data.SqlDbType.BigInt).Value = long.MaxValue;
                     using (System.Data.SqlClient.SqlDataAdapter ad = new System.Data.SqlClient.SqlDataAdapter(cmd)) {
                         ad.Fill(ds, "Articles");
                     }
