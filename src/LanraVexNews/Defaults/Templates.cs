@@ -38,7 +38,7 @@ namespace EvriRen.Modules.LanraVexNews.Defaults
 					[LanraVexnews:EndIf:EventLocation]
 					[LanraVexnews:IfExists:Payment]<span>[LanraVexnewsLocalizedText:Price]: [LanraVexnews:Price]</span>[LanraVexnews:EndIf:Payment]
 					<a href=""[LanraVexnews:iCalendar]""><span>[LanraVexnewsLocalizedText:ExportEvent]</span></a>
-					[LanraVexnews: EndIf:Event]
+					[LanraVexnews:EndIf:Event]
 				[LanraVexnews:IfExists:Image]
 				<figure>
 					<img src=""[LanraVexnews:Image:Width:2048:Height:2048:Resize:Proportional]"" />
