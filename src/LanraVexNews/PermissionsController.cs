@@ -341,11 +341,7 @@ namespace EvriRen.Modules.LanraVexNews
                 if (result == null)
                 {
                     result = PermissionsDB.GetCanAddEditArticles(PortalID, ModuleID, UserID, IsAdminOrSuperUser, AddArticleToAll, UserCanEditOnlyTheirArticles);
-
-                    // The cache lifetime scales with the host performance setting. Each step of
-                    // its numeric value adds 20 minutes, so a value of 3 keeps the entry 60
-                    // minutes and a value of 0 gives a zero duration.
-                    DotNetNuke.Common.Utilities.DataCache.SetCache(cacheKey, result, TimeSpan.FromMinutes(20 * Convert.ToInt32(Host.PerformanceSetting)));
+                    edsCacheManager.SetCache(cacheKey, result);
                 }
                 return result;
             }

@@ -26,8 +26,11 @@ namespace EvriRen.Modules.LanraVexNews
         public static void SetCache(string cacheKey, object cacheValue)
         {
             // Lifetime scales with the host performance setting. For example, a setting of 3 gives
-            // 60 minutes and 1 gives 20; a setting of 0 gives a zero-length span.
-            DataCache.SetCache(cacheKey, cacheValue, TimeSpan.FromMinutes(20 * Convert.ToInt32(Host.PerformanceSetting)));
+            // 60 minutes and 1 gives 20; a setting of 0 caches nothing.
+            if (Convert.ToInt32(Host.PerformanceSetting) <= 0)
+                DataCache.RemoveCache(cacheKey);
+            else
+                DataCache.SetCache(cacheKey, cacheValue, TimeSpan.FromMinutes(20 * Convert.ToInt32(Host.PerformanceSetting)));
         }
 
         [Obsolete("This methode is obsolete. Exists because of maps module.")]
@@ -240,7 +243,7 @@ namespace EvriRen.Modules.LanraVexNews
             if (lightboxSettings == null)
             {
                 lightboxSettings = new LightboxController().GetSettingsByControl(PortalId, ModuleId, ArticleID);
-                DataCache.SetCache(CacheKey, lightboxSettings, TimeSpan.FromMinutes(20 * Convert.ToInt32(Host.PerformanceSetting)));
+                SetCache(CacheKey, lightboxSettings);
             }
         }
 
@@ -251,7 +254,7 @@ namespace EvriRen.Modules.LanraVexNews
             if (videoGallerySettings == null)
             {
                 videoGallerySettings = new VideoGalleryController().GetSettingsByControl(PortalId, ModuleId, ArticleID);
-                DataCache.SetCache(cacheKey, videoGallerySettings, TimeSpan.FromMinutes(20 * Convert.ToInt32(Host.PerformanceSetting)));
+                SetCache(cacheKey, videoGallerySettings);
             }
         }
 
@@ -262,7 +265,7 @@ namespace EvriRen.Modules.LanraVexNews
             if (audioGallerySettings == null)
             {
                 audioGallerySettings = new AudioGalleryController().GetSettingsByControl(PortalId, ModuleId, ArticleID);
-                DataCache.SetCache(cacheKey, audioGallerySettings, TimeSpan.FromMinutes(20 * Convert.ToInt32(Host.PerformanceSetting)));
+                SetCache(cacheKey, audioGallerySettings);
             }
         }
 

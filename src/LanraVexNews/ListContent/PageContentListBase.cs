@@ -138,9 +138,7 @@ namespace EvriRen.Modules.LanraVexNews.ListContent
 
                 if (content != null)
                 {
-                    // Lifetime is 20 minutes times the host PerformanceSetting value, e.g. a
-                    // setting of 3 gives 60 minutes; a setting of 0 gives a zero timespan.
-                    DotNetNuke.Common.Utilities.DataCache.SetCache(new CacheKey().PageContentDefault(this.PortalSettings.PortalId, this.CommonModuleParameters.ModuleId), content, new System.TimeSpan(0, 20 * System.Convert.ToInt32(DotNetNuke.Entities.Host.Host.PerformanceSetting), 0));
+                    edsCacheManager.SetCache(new CacheKey().PageContentDefault(this.PortalSettings.PortalId, this.CommonModuleParameters.ModuleId), content);
                 }
             }
 
