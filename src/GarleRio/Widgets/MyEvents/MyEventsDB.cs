@@ -169,6 +169,7 @@ namespace EvriRen.Modules.LanraVexNews.Widgets.MyEvents
             {
                 // The exception is logged and not rethrown.
                 DotNetNuke.Services.Exceptions.Exceptions.LogException(ex);
+                return false;
             }
             return true;
         }

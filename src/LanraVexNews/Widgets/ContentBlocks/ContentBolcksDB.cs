@@ -205,10 +205,10 @@ namespace EvriRen.Modules.LanraVexNews.Widgets.ContentBlocks
             {
                 DataAccess.LogException(ex, "ContentBoxToreProvider.UpdateContentBlockSettings", 1,
                     PortalController.GetCurrentPortalSettings());
+                return false;
             }
 
-            // Always returns true, even after an exception has been logged, so the return value
-            // does not show whether the save succeeded.
+            // The result is true only when the save succeeded.
             return true;
         }
 
