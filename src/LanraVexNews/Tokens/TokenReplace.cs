@@ -351,7 +351,7 @@ namespace EvriRen.Modules.LanraVexNews.Tokens
                                 }
                                 else
                                 {
-                                    imageTokenResult = StringHelpers.CategorySpanStart + StringHelpers.CleanCssClassName(categoryObj.Name) + StringHelpers.CategoryStyleAttribute + categoryObj.Color + StringHelpers.AttributeEnd + categoryObj.Name + StringHelpers.CategorySpanEnd;
+                                    imageTokenResult = StringHelpers.CategorySpanStart + StringHelpers.CleanCssClassName(categoryObj.Name) + StringHelpers.CategoryStyleAttribute + HttpUtility.HtmlAttributeEncode(categoryObj.Color) + StringHelpers.AttributeEnd + categoryObj.Name + StringHelpers.CategorySpanEnd;
                                 }
                             }
                             else
@@ -366,7 +366,7 @@ namespace EvriRen.Modules.LanraVexNews.Tokens
                                         {
                                             strReplaceWith = StringHelpers.CategoryImageStart + strReplaceWith + StringHelpers.CategoryImageTitle + category.Name + StringHelpers.CategoryImageEnd;
                                         }
-                                        imageTokenResult += StringHelpers.CategorySpanStart + StringHelpers.CleanCssClassName(category.Name) + StringHelpers.CategoryStyleAttribute + category.Color + StringHelpers.AttributeEnd + category.Name + strReplaceWith + StringHelpers.CategorySpanEnd + strSeparator;
+                                        imageTokenResult += StringHelpers.CategorySpanStart + StringHelpers.CleanCssClassName(category.Name) + StringHelpers.CategoryStyleAttribute + HttpUtility.HtmlAttributeEncode(category.Color) + StringHelpers.AttributeEnd + category.Name + strReplaceWith + StringHelpers.CategorySpanEnd + strSeparator;
                                     }
                                     else if (Token.Contains(StringHelpers.CategoryNameParam))
                                     {
@@ -374,7 +374,7 @@ namespace EvriRen.Modules.LanraVexNews.Tokens
                                     }
                                     else
                                     {
-                                        imageTokenResult += StringHelpers.CategorySpanStart + StringHelpers.CleanCssClassName(category.Name) + StringHelpers.CategoryStyleAttribute + category.Color + StringHelpers.AttributeEnd + category.Name + StringHelpers.CategorySpanEnd + strSeparator;
+                                        imageTokenResult += StringHelpers.CategorySpanStart + StringHelpers.CleanCssClassName(category.Name) + StringHelpers.CategoryStyleAttribute + HttpUtility.HtmlAttributeEncode(category.Color) + StringHelpers.AttributeEnd + category.Name + StringHelpers.CategorySpanEnd + strSeparator;
                                     }
                                 }
                                 if (strSeparator.Length > 0 && imageTokenResult.Length > strSeparator.Length)
@@ -389,7 +389,7 @@ namespace EvriRen.Modules.LanraVexNews.Tokens
                                 // Color
                                 if (Token.Contains(StringHelpers.CategoryColorParam))
                                 {
-                                    imageTokenResult = StringHelpers.CategoryStyleAttribute + categories.Last().Color;
+                                    imageTokenResult = StringHelpers.CategoryStyleAttribute + HttpUtility.HtmlAttributeEncode(categories.Last().Color);
                                 }
                                 // Name
                                 else if (Token.Contains(StringHelpers.CategoryNameParam))
