@@ -558,9 +558,8 @@ namespace EvriRen.Modules.LanraVexNews
                 }
                 else
                 {
-                    // Reached when From is null. If To is also null, reading its Value throws.
                     searchParameters.FromDate = System.Data.SqlTypes.SqlDateTime.MinValue.Value;
-                    searchParameters.ToDate = customFieldFilters.EventToDateTime.Value;
+                    searchParameters.ToDate = customFieldFilters.EventToDateTime ?? System.Data.SqlTypes.SqlDateTime.MaxValue.Value;
                 }
 
             }

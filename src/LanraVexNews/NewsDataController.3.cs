@@ -47,7 +47,7 @@ namespace EvriRen.Modules.LanraVexNews
                 oParams.EventsDateRangeType = EventsDateRangeType.FromToDateTime;
                 // With both bounds given, the range is used as is. With only a start, the end is
                 // widened to the largest SQL Server datetime. Otherwise the start is set to the
-                // smallest SQL Server datetime. The SqlDateTime limits are used rather than
+                // smallest SQL Server datetime, and a missing end to the largest. The SqlDateTime limits are used rather than
                 // DateTime.MinValue and MaxValue because the database's datetime range is
                 // narrower, starting at 1753 rather than year 1.
                 if (customFieldsFilter.EventFromDateTime != null && customFieldsFilter.EventToDateTime != null)
@@ -56,7 +56,7 @@ namespace EvriRen.Modules.LanraVexNews
                     oParams.ToDate = customFieldsFilter.EventToDateTime.Value;
                 }
                 else if (customFieldsFilter.EventFromDateTime != null) { oParams.FromDate = customFieldsFilter.EventFromDateTime.Value; oParams.ToDate = SqlDateTime.MaxValue.Value; }
-                else { oParams.FromDate = SqlDateTime.MinValue.Value; oParams.ToDate = customFieldsFilter.EventToDateTime.Value; }
+                else { oParams.FromDate = SqlDateTime.MinValue.Value; oParams.ToDate = customFieldsFilter.EventToDateTime ?? SqlDateTime.MaxValue.Value; }
             }
             else if (searchSettings.EventsFilterType == EventsFilterType.ShowOnlyPastEvents)
                 oParams.EventsDateRangeType = EventsDateRangeType.OnlyPastEvents;
