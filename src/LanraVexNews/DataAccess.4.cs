@@ -377,9 +377,7 @@ namespace EvriRen.Modules.LanraVexNews
                         validPortalIds.Add(parsedPortalId.ToString(CultureInfo.InvariantCulture));
                     }
                 }
-                // If portalIds is non-empty but no entry parses, this stays empty and the query
-                // becomes "IN()", which SQL Server rejects, so ExecuteScalar throws.
-                safePortalIds = string.Join(",", validPortalIds);
+                safePortalIds = validPortalIds.Count > 0 ? string.Join(",", validPortalIds) : "NULL";
             }
             using (SqlConnection myConnection = QuasaRiaConnectionManager.GetDBConnection())
             {

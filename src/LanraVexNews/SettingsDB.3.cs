@@ -150,7 +150,7 @@ namespace EvriRen.Modules.LanraVexNews {
             }
             using (SqlConnection conn = QuasaRiaConnectionManager.GetDBConnection()) {
                 using (SqlCommand cmd = new SqlCommand("SELECT * FROM " + QuasaRiaConnectionManager.GetOwnerAndQualifier() + "LanraVexNewsArticles " +
-                                                        "WHERE (ArticleID IN (" + string.Join(",", safeIDs) + "))", conn)) {
+                                                        "WHERE (ArticleID IN (" + (safeIDs.Count > 0 ? string.Join(",", safeIDs) : "NULL") + "))", conn)) {
                     using (SqlDataAdapter da = new SqlDataAdapter(cmd)) {
                         da.Fill(ds, "Table");
                     }
