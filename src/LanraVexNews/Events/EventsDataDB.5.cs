@@ -102,20 +102,18 @@ namespace EvriRen.Modules.LanraVexNews.Events
                     // a transaction, so two concurrent calls for the same key can both see a count
                     // of 0 and both insert.
                     SqlCommand command = new SqlCommand("IF ((((select Count(*) from dbo." + qualifier + "net_RegistredUsertoEvent "
-                                                            + "WHERE ArticleID =@ArticleID AND RecurringID =@RecurringID AND EventUserID =@EventUserID))) =0)"
+                                                            + "WHERE ArticleID =@ArticleID AND (RecurringID =@RecurringID OR (RecurringID IS NULL AND @RecurringID IS NULL)) AND EventUserID =@EventUserID))) =0)"
                                                             + "BEGIN INSERT INTO dbo." + qualifier + "net_RegistredUsertoEvent (ArticleID, RecurringID, EventUserID, NumberOfTickets, Message, UserStatus) "
                                                             + "VALUES(@ArticleID, @RecurringID, @EventUserID, @NumberOfTickets, @Message, @UserStatus) END "
                                                             + "ELSE "
                                                             + "BEGIN "
                                                             + "UPDATE dbo." + qualifier + "net_RegistredUsertoEvent SET NumberOfTickets = @NumberOfTickets, Message = @Message, UserStatus = @UserStatus, LastUpdatedDate = GETUTCDATE() WHERE "
-                                                            + "ArticleID =@ArticleID AND RecurringID =@RecurringID AND EventUserID =@EventUserID END", connection);
+                                                            + "ArticleID =@ArticleID AND (RecurringID =@RecurringID OR (RecurringID IS NULL AND @RecurringID IS NULL)) AND EventUserID =@EventUserID END", connection);
 
                     try
                     {
                         command.Parameters.Add("@ArticleID", SqlDbType.Int).Value = eventUserItem.ArticleID;
-                        // A null RecurringID is sent as DBNull, and "RecurringID = NULL" is never
-                        // true in SQL, so for a non-recurring registration the count is always 0
-                        // and the update branch never matches; each call then inserts another row.
+                        // A null RecurringID is sent as DBNull and matches rows without a recurrence.
                         command.Parameters.Add("@RecurringID", SqlDbType.Int).Value = eventUserItem.RecurringID.HasValue ? eventUserItem.RecurringID : (object)DBNull.Value;
                         command.Parameters.Add("@EventUserID", SqlDbType.Int).Value = eventUserItem.EventUserID;
                         command.Parameters.Add("@NumberOfTickets", System.Data.SqlDbType.SmallInt).Value = eventUserItem.NumberOfTickets;
@@ -156,14 +154,12 @@ namespace EvriRen.Modules.LanraVexNews.Events
                 {
 
                     SqlCommand command = new SqlCommand("SELECT ID FROM dbo." + qualifier + "net_RegistredUsertoEvent WHERE "
-                                                           + "ArticleID =@ArticleID AND RecurringID =@RecurringID AND EventUserID =@EventUserID", connection);
+                                                           + "ArticleID =@ArticleID AND (RecurringID =@RecurringID OR (RecurringID IS NULL AND @RecurringID IS NULL)) AND EventUserID =@EventUserID", connection);
 
                     try
                     {
                         command.Parameters.Add("@ArticleID", SqlDbType.Int).Value = ArticleID;
-                        // The same NULL comparison applies here: with RecurringID null the WHERE
-                        // never matches, ExecuteScalar returns null and Convert.ToInt32 turns that
-                        // into 0, the same value as "not found".
+                        // A null RecurringID matches rows without a recurrence, as above.
                         command.Parameters.Add("@RecurringID", SqlDbType.Int).Value = RecurringID.HasValue ? RecurringID : (object)DBNull.Value;
                         command.Parameters.Add("@EventUserID", SqlDbType.Int).Value = EventUserID;
 
