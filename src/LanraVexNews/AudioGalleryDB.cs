@@ -71,8 +71,7 @@ namespace EvriRen.Modules.LanraVexNews
                     ECS_dbCommand.Dispose();
                 }
             }
-            catch {                
-            }
+            catch { throw; }
         }
 
         /// <summary>
@@ -156,7 +155,7 @@ namespace EvriRen.Modules.LanraVexNews
                     ECS_dbCommand.Dispose();
                 }
             }
-            catch { }
+            catch { throw; }
 
             return AudioGallerySettings;
         }

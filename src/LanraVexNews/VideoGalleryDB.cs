@@ -76,7 +76,7 @@ namespace EvriRen.Modules.LanraVexNews
                     cmd.Dispose();
                 }
             }
-            catch { }
+            catch { throw; }
         }
 
         /// <summary>
@@ -154,7 +154,7 @@ namespace EvriRen.Modules.LanraVexNews
                     cmd.Dispose();
                 }
             }
-            catch { }
+            catch { throw; }
 
             return Settings;
         }
