@@ -1,6 +1,9 @@
 using System.Collections.Generic;
 using System.Reflection;
+using DotNetNuke.Entities.Portals;
+using DotNetNuke.Entities.Users;
 using EvriRen.Modules.LanraVexNews;
+using EvriRen.Modules.LanraVexNews.CustomFields;
 using Xunit;
 
 namespace Tests
@@ -56,6 +59,17 @@ namespace Tests
         public void NoCategoryIdsMeansNoCategoryExists()
         {
             Assert.False(DataAccess.ExistsAtLeastOneCategory(0, new List<int>()));
+        }
+
+        // Search parameters built before the search's SQL call
+
+        [Fact]
+        public void EventDateSearchWithNeitherBoundSearchesEveryDate()
+        {
+            var controller = new NewsDataController(new PortalSettings { PortalId = 0 }, new UserInfo { UserID = 5 }, false);
+            var found = controller.SearchNewsContent(0, new SettingsController.NewsModuleSettings(), new PermissionsController.Permissions(),
+                new SearchController.SearchSettings(), new CustomFieldsFilter { ByEventStartDate = true }, new CustomFieldsDB.CustomFieldsSearchOptions());
+            Assert.Empty(found.listArticle);
         }
 
         // Error path: the permission read when the database can't be reached

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -6,6 +7,7 @@ using DotNetNuke.Entities.Portals;
 using DotNetNuke.Entities.Users;
 using EvriRen.Modules.LanraVexNews;
 using EvriRen.Modules.LanraVexNews.Comments;
+using EvriRen.Modules.LanraVexNews.CommonHelper;
 using EvriRen.Modules.LanraVexNews.Events;
 using EvriRen.Modules.LanraVexNews.Widgets.RecentComments;
 using Xunit;
@@ -106,6 +108,21 @@ namespace Tests
         {
             var user = new EventUserShortInfo { DeleteRequestDateUtc = utc == null ? (DateTime?)null : DateTime.SpecifyKind(DateTime.Parse(utc), DateTimeKind.Utc) };
             Assert.Equal(expected, user.DeleteRequestDate(Portal()).ToString("yyyy-MM-dd HH:mm"));
+        }
+
+        [Fact]
+        public void CulturesWritingHoursAsHHUseTheTwentyFourHourClock()
+        {
+            Assert.True(new CultureInfo("de-DE").Is24HourClock());
+            Assert.False(new CultureInfo("en-US").Is24HourClock());
+        }
+
+        [Fact]
+        public void DatePartsThatNameNoDayAreInvalid()
+        {
+            Assert.False(DateTimeHelper.SqlValidDate("2021", "2", "29"));
+            Assert.False(DateTimeHelper.SqlValidDate("2021", "4", "31", out int y, out int m, out int d));
+            Assert.False(DateTimeHelper.SqlValidDate("2021", "13", out y, out m));
         }
 
         // Date-restricted prices: the columns are "register before" dates, the rows price kinds

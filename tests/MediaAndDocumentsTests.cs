@@ -7,6 +7,7 @@ using System.Linq;
 using System.Text;
 using EvriRen.Modules.LanraVexNews;
 using EvriRen.Modules.LanraVexNews.Categories;
+using EvriRen.Modules.LanraVexNews.GalleryIntegration.Common;
 using EvriRen.Modules.LanraVexNews.Widgets.ContentBlocks;
 using EvriRen.Modules.LanraVexNews.Widgets.MyEvents;
 using Newtonsoft.Json.Linq;
@@ -139,6 +140,14 @@ namespace Tests
             Assert.Equal("RIFF WEBP", Encoding.ASCII.GetString(webp, 0, 4) + " " + Encoding.ASCII.GetString(webp, 8, 4));
             SixLabors.ImageSharp.IImageInfo info = SixLabors.ImageSharp.Image.Identify(home + "photo.webp");
             Assert.Equal(new Size(64, 48), new Size(info.Width, info.Height));
+        }
+
+        // Links to a media item
+
+        [Fact]
+        public void MediaLinkWithoutFriendlyUrlsKeepsEachQueryPairWhole()
+        {
+            Assert.Equal("/Default.aspx?tabid=1&articleid=5&mediaId=7", MediaManipulation.GenerateMediaURL("articleid=5&mediaId=7&", false, 0, 1));
         }
 
         // The category tree

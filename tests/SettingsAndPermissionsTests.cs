@@ -1,9 +1,13 @@
 using System;
 using System.Xml;
+using DotNetNuke.Common;
+using DotNetNuke.Common.Utilities;
 using DotNetNuke.Entities.Portals;
 using DotNetNuke.Entities.Users;
 using EvriRen.Modules.LanraVexNews;
+using EvriRen.Modules.LanraVexNews.Cache;
 using EvriRen.Modules.LanraVexNews.CommonHelper;
+using EvriRen.Modules.LanraVexNews.FrameworkHelpers;
 using Xunit;
 
 namespace Tests
@@ -89,6 +93,15 @@ namespace Tests
         }
 
         [Fact]
+        public void ModuleTakesTheDocumentRightWithThePortalPermissionGroup()
+        {
+            var portal = new SettingsController.NewsPortalSettings { PortalID = 0, ShowDocumentsWithoutPermissions = true };
+            var module = new SettingsController.NewsModuleSettings { ModuleID = 3, PermissionsPMSource = true };
+            new SettingsController().CopyPortalSettingsToModuleSettings(portal, module);
+            Assert.True(module.ShowDocumentsWithoutPermissions);
+        }
+
+        [Fact]
         public void NoPortalSettingsGiveNoModuleSettings()
         {
             Assert.Null(new SettingsController().GetModuleSettings(null, 1));
@@ -117,6 +130,13 @@ namespace Tests
             Assert.True(permissions.ApproveArticles && permissions.AddArticleToAll && permissions.EventRegistration);
             Assert.Null(permissions.ArticleLimit);
             Assert.Equal(expectedModuleId, permissions.ModuleID);
+        }
+
+        [Fact]
+        public void ResourceUrlKeepsTheAliasPathApartFromTheResource()
+        {
+            var portal = new PortalSettings { DefaultPortalAlias = "example.com/child" };
+            Assert.Equal("http://example.com/child/Portals/0/a.png", UrlHelper.GetResourceAbsoluteUrl(portal, "/Portals/0/a.png"));
         }
 
         // Date helpers
@@ -197,6 +217,32 @@ namespace Tests
         public void SearchTermsKeepQuotedPhrasesAndDropRepeats()
         {
             Assert.Equal(new[] { "exact phrase", "foo", "bar" }, StringHelpers.GetSearchConditionPhrase("\"exact phrase\" foo bar foo"));
+        }
+    }
+
+    // The host setting is shared by every test, so this one runs apart from the others.
+    [CollectionDefinition("HostSetting", DisableParallelization = true)]
+    public class HostSettingCollection { }
+
+    [Collection("HostSetting")]
+    public class CacheLifetimeTests
+    {
+        [Fact]
+        public void NoCachingHostSettingKeepsNothingInTheCache()
+        {
+            var setting = DotNetNuke.Entities.Host.Host.PerformanceSetting;
+            try
+            {
+                DotNetNuke.Entities.Host.Host.PerformanceSetting = (Globals.PerformanceSettings)0;
+                CacheManager.Set("SettingsTests-NoCaching", "value");
+                edsCacheManager.SetCache("edsNews-SettingsTests-NoCaching", "value");
+                Assert.Null(DataCache.GetCache("SettingsTests-NoCaching"));
+                Assert.Null(DataCache.GetCache("edsNews-SettingsTests-NoCaching"));
+            }
+            finally
+            {
+                DotNetNuke.Entities.Host.Host.PerformanceSetting = setting;
+            }
         }
     }
 }

@@ -110,6 +110,24 @@ namespace Tests
         }
 
         [Fact]
+        public void CFTokenReplacerRendersAFieldWithoutADateAndShowsAnUploadAsAnImageWhenAskedTo()
+        {
+            Assert.Equal("<ul class=\"eds-ul\"><li> <strong></strong></li><li> <strong><img src=\"Portals/0TokenResources/42/a.png\" /></strong></li></ul>|ab|",
+                site.Value.Run(() =>
+                {
+                    // The field rows are read from the cache under the given key, not from the database.
+                    DataCache.SetCache("cf-42", new List<Field>
+                    {
+                        new Field { Token = "When", ControlTypeId = (int)CFControlType.DateTimePicker, Position = 1 },
+                        new Field { Token = "File", ControlTypeId = (int)CFControlType.UploadField, Text = "a.png", Position = 2,
+                            Options = System.Xml.Linq.XDocument.Parse("<Options><ShowImage>True</ShowImage></Options>") }
+                    }, TimeSpan.FromHours(1));
+                    return new CFTokenReplacer(NewsViewMode.List, SiteSetup.Portal, "", false, "/").ArticleTokenReplace(
+                        "[ANY]|[EXISTS:When]a[CF:When]b[/EXISTS]When]|[IF When:isnot:2024-05-01]c[/IF]When]", 42, 1, new SharingInfo(0), "cf-42");
+                }));
+        }
+
+        [Fact]
         public void ArticleDetailsTokensRendersTheArticleIntoTheTemplate()
         {
             Assert.Equal("42|Spring &lt;fair&gt;|Anonymous|2024-05-01|",
@@ -120,6 +138,12 @@ namespace Tests
         public void ArticleDetailsTokensReturnsTheTemplateUnfilledWhenTheArticlesCustomFieldsCannotBeRead()
         {
             Assert.Equal("[ArticleID]|[CF:Price]", site.Value.Run(() => GenerateArticleHtml("[ArticleID]|[CF:Price]", 3)));
+        }
+
+        [Fact]
+        public void ArticleDetailsTokensDropsTheMapSectionOfAnArticleThatIsNoEvent()
+        {
+            Assert.Equal("<p></p>42", site.Value.Run(() => GenerateArticleHtml("<p>[ShowTheMap]map[/ShowTheMap]</p>[ArticleID]", null)));
         }
 
         [Fact]
