@@ -15,14 +15,8 @@ namespace EvriRen.Modules.LanraVexNews.Cache
         public static void Set<T>(string key, T value)
         {
             // Lifetime is 20 minutes per step of the host performance setting, so a setting of 3
-            // caches for 60 minutes and 0 expires at once.
-            int minutes = 20 * Convert.ToInt32(Host.PerformanceSetting);
-            if (minutes <= 0)
-            {
-                DataCache.RemoveCache(key);
-                return;
-            }
-            DataCache.SetCache(key, value, TimeSpan.FromMinutes(minutes));
+            // caches for 60 minutes and 0 caches nothing.
+            edsCacheManager.SetCache(key, value);
         }
     }
 }
