@@ -49,7 +49,7 @@ namespace EvriRen.Modules.LanraVexNews.Documents
                         cmd.Parameters.Add("HasRolePermissions", SqlDbType.Bit).Value = document.HasRolePermissions;
 
                         // On any exception res stays 0, so 0 signals that nothing was inserted.
-                        res = (int)cmd.ExecuteScalar();
+                        res = Convert.ToInt32(cmd.ExecuteScalar());
                     }
                 }
             }
@@ -79,7 +79,7 @@ namespace EvriRen.Modules.LanraVexNews.Documents
                         cmd.Parameters.Add("ArticleID", SqlDbType.Int).Value = ArticleID;
                         cmd.Parameters.Add("DocumentID", SqlDbType.Int).Value = DocumentID;
 
-                        res = (int)cmd.ExecuteScalar();
+                        res = cmd.ExecuteNonQuery();
                     }
                 }
             }
@@ -105,7 +105,7 @@ namespace EvriRen.Modules.LanraVexNews.Documents
                         cmd.Parameters.Add("RecurringID", SqlDbType.Int).Value = RecurringID;
                         cmd.Parameters.Add("DocumentID", SqlDbType.Int).Value = DocumentID;
 
-                        res = (int)cmd.ExecuteScalar();
+                        res = cmd.ExecuteNonQuery();
                     }
                 }
             }
@@ -163,7 +163,7 @@ namespace EvriRen.Modules.LanraVexNews.Documents
 
         public static bool DeleteArticleDocument(int DocumentID, int ArticleID)
         {
-            bool res = true;
+            bool res = false;
             try
             {
                 string OwnerAndQualifier = QuasaRiaConnectionManager.GetOwnerAndQualifier();
@@ -175,13 +175,13 @@ namespace EvriRen.Modules.LanraVexNews.Documents
                     // gap-free. With positions 0, 1, 2, 3 and position 1 deleted, 2 and 3 become 1
                     // and 2. The final SELECT is true only when no article journal row anywhere
                     // still references the document, meaning it belongs to no other article.
-                    using (SqlCommand cmd = new SqlCommand(@"DECLARE @Position INT, @Position_1 INT; SELECT @Position = ( SELECT Position FROM " + OwnerAndQualifier + @"GARRATRA_Articles_DocumentsJournal WHERE DocumentID = @DocumentID AND ArticleID = @ArticleID) DELETE FROM " + OwnerAndQualifier + @"GARRATRA_Articles_DocumentsJournal WHERE DocumentID = @DocumentID AND ArticleID = @ArticleID UPDATE " + OwnerAndQualifier + @"GARRATRA_Articles_DocumentsJournal SET Position = Position - 1 WHERE Position > @Position AND ArticleID = @ArticleID SELECT NOT EXISTS (SELECT DocumentID FROM " + OwnerAndQualifier + @"GARRATRA_Articles_DocumentsJournal WHERE DocumentID = @DocumentID)", cn))
+                    using (SqlCommand cmd = new SqlCommand(@"DECLARE @Position INT, @Position_1 INT; SELECT @Position = ( SELECT Position FROM " + OwnerAndQualifier + @"GARRATRA_Articles_DocumentsJournal WHERE DocumentID = @DocumentID AND ArticleID = @ArticleID) DELETE FROM " + OwnerAndQualifier + @"GARRATRA_Articles_DocumentsJournal WHERE DocumentID = @DocumentID AND ArticleID = @ArticleID UPDATE " + OwnerAndQualifier + @"GARRATRA_Articles_DocumentsJournal SET Position = Position - 1 WHERE Position > @Position AND ArticleID = @ArticleID SELECT CAST(CASE WHEN EXISTS (SELECT DocumentID FROM " + OwnerAndQualifier + @"GARRATRA_Articles_DocumentsJournal WHERE DocumentID = @DocumentID) THEN 0 ELSE 1 END AS BIT)", cn))
                     {
                         cmd.Parameters.Add("DocumentID", SqlDbType.Int).Value = DocumentID;
                         cmd.Parameters.Add("ArticleID", SqlDbType.Int).Value = ArticleID;
 
-                        // On any exception res keeps its starting value of true, so a failed
-                        // delete reports the same as "no longer referenced".
+                        // On any exception res keeps its starting value of false, so a failed
+                        // delete reports the document as still referenced.
                         res = (bool)cmd.ExecuteScalar();
                     }
                 }
@@ -195,7 +195,7 @@ namespace EvriRen.Modules.LanraVexNews.Documents
 
         public static bool DeleteRecurringEventDocument(int DocumentID, int ArticleID, int RecurringID)
         {
-            bool res = true;
+            bool res = false;
             try
             {
                 string OwnerAndQualifier = QuasaRiaConnectionManager.GetOwnerAndQualifier();
@@ -206,7 +206,7 @@ namespace EvriRen.Modules.LanraVexNews.Documents
                     // recurring date. The final check looks at every recurring journal row for the
                     // document, whatever its article or date, so true means no recurring date
                     // references it any more.
-                    using (SqlCommand cmd = new SqlCommand(@"DECLARE @Position INT, @Position_1 INT; SELECT @Position = ( SELECT Position FROM " + OwnerAndQualifier + @"GARRATRA_RecurringEvent_DocumentsJournal WHERE DocumentID = @DocumentID AND ArticleID = @ArticleID AND RecurringID = @RecurringID ) DELETE FROM " + OwnerAndQualifier + @"GARRATRA_RecurringEvent_DocumentsJournal WHERE DocumentID = @DocumentID AND ArticleID = @ArticleID AND RecurringID = @RecurringID UPDATE " + OwnerAndQualifier + @"GARRATRA_RecurringEvent_DocumentsJournal SET Position = Position - 1 WHERE Position > @Position AND ArticleID = @ArticleID AND RecurringID = @RecurringID SELECT NOT EXISTS (SELECT DocumentID FROM " + OwnerAndQualifier + @"GARRATRA_RecurringEvent_DocumentsJournal WHERE DocumentID = @DocumentID)", cn))
+                    using (SqlCommand cmd = new SqlCommand(@"DECLARE @Position INT, @Position_1 INT; SELECT @Position = ( SELECT Position FROM " + OwnerAndQualifier + @"GARRATRA_RecurringEvent_DocumentsJournal WHERE DocumentID = @DocumentID AND ArticleID = @ArticleID AND RecurringID = @RecurringID ) DELETE FROM " + OwnerAndQualifier + @"GARRATRA_RecurringEvent_DocumentsJournal WHERE DocumentID = @DocumentID AND ArticleID = @ArticleID AND RecurringID = @RecurringID UPDATE " + OwnerAndQualifier + @"GARRATRA_RecurringEvent_DocumentsJournal SET Position = Position - 1 WHERE Position > @Position AND ArticleID = @ArticleID AND RecurringID = @RecurringID SELECT CAST(CASE WHEN EXISTS (SELECT DocumentID FROM " + OwnerAndQualifier + @"GARRATRA_RecurringEvent_DocumentsJournal WHERE DocumentID = @DocumentID) THEN 0 ELSE 1 END AS BIT)", cn))
                     {
                         cmd.Parameters.Add("DocumentID", SqlDbType.Int).Value = DocumentID;
                         cmd.Parameters.Add("ArticleID", SqlDbType.Int).Value = ArticleID;
@@ -736,7 +736,7 @@ namespace EvriRen.Modules.LanraVexNews.Documents
                                     Position = (int)rdr["Position"],
                                     SelectedLocales = Convert.ToString(rdr["SelectedLocalesField"]),
                                     Visible = (bool)rdr["Visible"],
-                                    InUseByOther = (bool)rdr["InUseByAnotherDocument"],
+                                    InUseByOther = Convert.ToBoolean(rdr["InUseByAnotherDocument"]),
                                     DisplayName = Convert.ToString(rdr["DisplayName"]),
                                     NumberOfDownloads = (int)rdr["NumberOfDownloads"],
                                     Target = (byte)rdr["Target"],
@@ -779,7 +779,7 @@ namespace EvriRen.Modules.LanraVexNews.Documents
             {
                 // ROW_NUMBER is 1-based and the page is the half-open range (From, To]. From = 10
                 // and To = 20 returns rows 11 through 20 in Position order.
-                using (SqlCommand cmd = new SqlCommand(@"SELECT * FROM (SELECT ROW_NUMBER() OVER (ORDER BY Position) AS ROW, DocumentID, Title, [Description], DateUploaded, FileSize, FilePath, [FileName], FileExtension, Position, SelectedLocalesField = STUFF ((SELECT ', ' + LocaleCode   FROM " + OwnerAndQualifier + @"GARRATRA_Articles_Locales loc WHERE loc.DocumentID = docs.DocumentID FOR XML PATH('')),1,2,''), Visible, InUseByOther = CASE WHEN (SELECT MAX([Position])+1 FROM " + OwnerAndQualifier + @"GARRATRA_RecurringEvent_DocumentsJournal WHERE ArticleID = @ArticleID AND DocumentID = docs.DocumentID) IS NULL THEN 0 ELSE 1 END, DisplayName, NumberOfDownloads, Target, HasRolePermissions, SelectedRolePermissionsField = STUFF ((SELECT ', ' + CAST(ISNULL(RoleID,0) AS VarChar(10)) FROM GARRATRA_Articles_DocumentsPermissions per WHERE per.DocumentID = docs.DocumentID FOR XML PATH('')),1,2,'')
+                using (SqlCommand cmd = new SqlCommand(@"SELECT * FROM (SELECT ROW_NUMBER() OVER (ORDER BY Position) AS ROW, DocumentID, Title, [Description], DateUploaded, FileSize, FilePath, [FileName], FileExtension, Position, SelectedLocalesField = STUFF ((SELECT ', ' + LocaleCode   FROM " + OwnerAndQualifier + @"GARRATRA_Articles_Locales loc WHERE loc.DocumentID = docs.DocumentID FOR XML PATH('')),1,2,''), Visible, InUseByOther = CASE WHEN (SELECT MAX([Position])+1 FROM " + OwnerAndQualifier + @"GARRATRA_RecurringEvent_DocumentsJournal WHERE ArticleID = @ArticleID AND DocumentID = docs.DocumentID) IS NULL THEN 0 ELSE 1 END, DisplayName, NumberOfDownloads, Target, HasRolePermissions, SelectedRolePermissionsField = STUFF ((SELECT ', ' + CAST(ISNULL(RoleID,0) AS VarChar(10)) FROM " + OwnerAndQualifier + @"GARRATRA_Articles_DocumentsPermissions per WHERE per.DocumentID = docs.DocumentID FOR XML PATH('')),1,2,'')
                  FROM " + OwnerAndQualifier + @"GARRATRA_Articles_Documents docs INNER JOIN " + OwnerAndQualifier + @"GARRATRA_Articles_DocumentsJournal docs_j ON docs.DocumentID = docs_j.DocumentID INNER JOIN " + OwnerAndQualifier + @"Users u ON docs.UserID = u.UserID WHERE docs_j.ArticleID = @ArticleID) AS X WHERE ROW > @From AND ROW <= @To", cn))
                 {
                     cmd.Parameters.Add("ArticleID", SqlDbType.Int).Value = ArticleID;
@@ -934,9 +934,9 @@ namespace EvriRen.Modules.LanraVexNews.Documents
                 using (SqlConnection cn = QuasaRiaConnectionManager.GetDBConnection())
                 {
                     // A row is returned only when the full-text search on Title and Description
-                    // finds at least one match in the whole documents table. Results are sorted
+                    // matches that document. Results are sorted
                     // with the most downloaded first.
-                    using (SqlCommand cmd = new SqlCommand(@"SELECT * FROM " + QuasaRiaConnectionManager.GetOwnerAndQualifier() + @"Users AS _users INNER JOIN " + QuasaRiaConnectionManager.GetOwnerAndQualifier() + @"GARRATRA_Article AS _arts ON _users.UserID = _arts.author_id INNER JOIN " + QuasaRiaConnectionManager.GetOwnerAndQualifier() + @"GARRATRA_Articles_Documents AS _docs ON _arts.itemid = _docs.ArticleID WHERE _users.PortalID = @PortalID AND _docs.UserID = @UserID AND (SELECT COUNT(value) FROM CONTAINSTABLE(" + QuasaRiaConnectionManager.GetOwnerAndQualifier() + @"GARRATRA_Articles_Documents, (Title, [Description]), @searchCondition) AS Key_TBL) > 0 ORDER BY _docs.NumberOfDownloads DESC", cn))
+                    using (SqlCommand cmd = new SqlCommand(@"SELECT * FROM " + QuasaRiaConnectionManager.GetOwnerAndQualifier() + @"Users AS _users INNER JOIN " + QuasaRiaConnectionManager.GetOwnerAndQualifier() + @"GARRATRA_Article AS _arts ON _users.UserID = _arts.author_id INNER JOIN " + QuasaRiaConnectionManager.GetOwnerAndQualifier() + @"GARRATRA_Articles_Documents AS _docs ON _arts.itemid = _docs.ArticleID WHERE _users.PortalID = @PortalID AND _docs.UserID = @UserID AND (SELECT COUNT(*) FROM CONTAINSTABLE(" + QuasaRiaConnectionManager.GetOwnerAndQualifier() + @"GARRATRA_Articles_Documents, (Title, [Description]), @searchCondition) AS Key_TBL WHERE Key_TBL.[KEY] = _docs.DocumentID) > 0 ORDER BY _docs.NumberOfDownloads DESC", cn))
                     {
                         cmd.Parameters.Add("UserID", SqlDbType.Int).Value = UserID;
                         // A failed search still returns a DataSet, but with an extra empty table
@@ -1059,7 +1059,7 @@ namespace EvriRen.Modules.LanraVexNews.Documents
             int res = 0;
             using (SqlConnection cn = QuasaRiaConnectionManager.GetDBConnection())
             {
-                using (SqlCommand cmd = new SqlCommand(@"SELECT Count(A.DocumentID) FROM " + OwnerAndQualifier + @"GARRATRA_Articles_Documents A INNER JOIN " + OwnerAndQualifier + @"GARRATRA_Articles_DocumentsJournal B ON A.DocumentID = B.DocumentID WHERE B.ArticleID = @ArticleID INNER JOIN " + OwnerAndQualifier + @"GARRATRA_Articles_Locales C ON A.DocumentID = C.DocumentID WHERE A.AllLanguages = 0", cn))
+                using (SqlCommand cmd = new SqlCommand(@"SELECT Count(A.DocumentID) FROM " + OwnerAndQualifier + @"GARRATRA_Articles_Documents A INNER JOIN " + OwnerAndQualifier + @"GARRATRA_Articles_DocumentsJournal B ON A.DocumentID = B.DocumentID INNER JOIN " + OwnerAndQualifier + @"GARRATRA_Articles_Locales C ON A.DocumentID = C.DocumentID WHERE A.AllLanguages = 0 AND B.ArticleID = @ArticleID", cn))
                 {
                     cmd.Parameters.Add("ArticleID", SqlDbType.Int).Value = ArticleID;
 
@@ -1074,7 +1074,7 @@ namespace EvriRen.Modules.LanraVexNews.Documents
             int res = 0;
             using (SqlConnection cn = QuasaRiaConnectionManager.GetDBConnection())
             {
-                using (SqlCommand cmd = new SqlCommand(@"SELECT Count(A.DocumentID) FROM " + OwnerAndQualifier + @"GARRATRA_Articles_Documents A INNER JOIN " + OwnerAndQualifier + @"GARRATRA_Articles_DocumentsJournal B ON A.DocumentID = B.DocumentID WHERE B.ArticleID = @ArticleID INNER JOIN " + OwnerAndQualifier + @"GARRATRA_Articles_Locales C ON A.DocumentID = C.DocumentID WHERE A.AllLanguages = 0 AND B.RecurringID = @RecurringID", cn))
+                using (SqlCommand cmd = new SqlCommand(@"SELECT Count(A.DocumentID) FROM " + OwnerAndQualifier + @"GARRATRA_Articles_Documents A INNER JOIN " + OwnerAndQualifier + @"GARRATRA_RecurringEvent_DocumentsJournal B ON A.DocumentID = B.DocumentID INNER JOIN " + OwnerAndQualifier + @"GARRATRA_Articles_Locales C ON A.DocumentID = C.DocumentID WHERE A.AllLanguages = 0 AND B.ArticleID = @ArticleID AND B.RecurringID = @RecurringID", cn))
                 {
                     cmd.Parameters.Add("ArticleID", SqlDbType.Int).Value = ArticleID;
                     cmd.Parameters.Add("RecurringID", SqlDbType.Int).Value = RecurringID;
