@@ -363,7 +363,11 @@ namespace EvriRen.Modules.LanraVexNews.Events
             SelectedElement selectedValue = this.GetSelectedValueFromHtml(radioButtonId);
 
             decimal value;
-            if (selectedValue.IsSelected && decimal.TryParse(Metadata.Matrix[selectedValue.SelectedValue[0]][selectedValue.SelectedValue[1]].Trim(), NumberStyles.Any, CultureInfo.CurrentCulture, out value))
+            if (selectedValue.IsSelected
+                && selectedValue.SelectedValue[0] >= 0 && selectedValue.SelectedValue[0] < Metadata.Structure.x.Count && selectedValue.SelectedValue[0] < Metadata.Matrix.Length
+                && Metadata.Structure.x[selectedValue.SelectedValue[0]].IsEnabled()
+                && selectedValue.SelectedValue[1] >= 0 && selectedValue.SelectedValue[1] < Metadata.Matrix[selectedValue.SelectedValue[0]].Length
+                && decimal.TryParse(Metadata.Matrix[selectedValue.SelectedValue[0]][selectedValue.SelectedValue[1]].Trim(), NumberStyles.Any, CultureInfo.InvariantCulture, out value))
             {
                 return value;
             }
@@ -381,7 +385,7 @@ namespace EvriRen.Modules.LanraVexNews.Events
 
                 if (x.Contains("_"))
                 {
-                    string strY = x.Substring(x.IndexOf("_") + 3).Replace("_", "");
+                    string strY = x.Substring(x.IndexOf("_") + 1).Replace("_", "");
                     int intX, intY;
 
                     if (int.TryParse(x.Substring(0, x.IndexOf("_")), out intX) && int.TryParse(strY, out intY))
