@@ -153,7 +153,8 @@ namespace EvriRen.Modules.LanraVexNews.Events {
                     // under any owner and object qualifier; every user value is passed as a typed
                     // parameter.
                     using (var cmd = new System.Data.SqlClient.SqlCommand("SELECT " + QuasaRiaConnectionManager.GetOwnerAndQualifier() +
-                        "InsertUpdateEmailAuthenticatedUser (@PortalID, @Email, @FirstName, @LastName, @CreatedOnDate, @IPAddress, @EmailConfirmed) WHERE Id = @UserID;", connection)) {
+                        "InsertUpdateEmailAuthenticatedUser (@UserID, @PortalID, @Email, @FirstName, @LastName, @CreatedOnDate, @IPAddress, @EmailConfirmed);", connection)) {
+                        cmd.Parameters.Add("@UserID", System.Data.SqlDbType.Int).Value = user.Id;
                         cmd.Parameters.Add("@PortalID", System.Data.SqlDbType.Int).Value = user.PortalID;
                         cmd.Parameters.Add("@Email", System.Data.SqlDbType.NVarChar, 256).Value = user.Email;
                         cmd.Parameters.Add("@FirstName", System.Data.SqlDbType.NVarChar, 50).Value = user.FirstName;
