@@ -33,7 +33,7 @@ namespace EvriRen.Modules.LanraVexNews.Events
                     // and saving again overwrites it. The trailing SELECT returns @@RowCount from
                     // whichever branch ran, and that result decides whether the stored occurrences
                     // are refreshed afterwards.
-                    string query = @"IF EXISTS(SELECT ArticleID FROM QuasaRia_Events WHERE ArticleID=@ArticleID)" +
+                    string query = @"IF EXISTS(SELECT ArticleID FROM " + qualifier + "QuasaRia_Events WHERE ArticleID=@ArticleID)" +
                             " UPDATE " + qualifier + "QuasaRia_Events SET EventType = @EventType, MaxNumberOfTickets=@MaxNumberOfTickets, " +
                             "StartDate=@StartDate, EndDate = @EndDate, StartDateUTC=@StartDateUTC, EndDateUTC=@EndDateUTC,WhloeDay=@WhloeDay, ShowEndDate=@ShowEndDate, " +
                             /* Recurring Events */
@@ -182,7 +182,7 @@ namespace EvriRen.Modules.LanraVexNews.Events
                         // connection, the parameter building or the execution is caught below and
                         // logged, which leaves the flag false, so occurrences are only
                         // recalculated after a save that got this far.
-                        updateOtherEvents = (bool)cmd.ExecuteScalar();
+                        updateOtherEvents = Convert.ToInt32(cmd.ExecuteScalar()) > 0;
                     }
                 }
             }
