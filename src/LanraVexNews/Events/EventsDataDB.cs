@@ -20,7 +20,7 @@ namespace EvriRen.Modules.LanraVexNews.Events
 
                 using (SqlConnection conn = QuasaRiaConnectionManager.GetDBConnection())
                 {
-                    using (SqlCommand cmd = new SqlCommand("delete from " + tableQualifier + "garratra_news_articles where ArticleID = " + tableQualifier + "garratra_news_article_events_registration_data.ArticleID and ArticleID = @ArticleID", conn))
+                    using (SqlCommand cmd = new SqlCommand("delete from " + tableQualifier + "garratra_news_article_events_registration_data where ArticleID = @ArticleID", conn))
                     {
                         cmd.Parameters.Add("@ArticleID", SqlDbType.Int).Value = articleId;
 
@@ -46,7 +46,7 @@ namespace EvriRen.Modules.LanraVexNews.Events
 
                 using (SqlConnection conn = QuasaRiaConnectionManager.GetDBConnection())
                 {
-                    using (SqlCommand cmd = new SqlCommand("delete from " + tableQualifier + "garratra_news_articles where ArticleID = " + tableQualifier + "garratra_news_article_events_recurring_content.ArticleID and ArticleID = @ArticleID and RecurringID = @RecurringID", conn))
+                    using (SqlCommand cmd = new SqlCommand("delete from " + tableQualifier + "garratra_news_article_events_recurring_content where ArticleID = @ArticleID and RecurringID = @RecurringID", conn))
                     {
                         cmd.Parameters.Add("@ArticleID", SqlDbType.Int).Value = articleId;
                         cmd.Parameters.Add("@RecurringID", SqlDbType.Int).Value = recurringId;
@@ -214,23 +214,23 @@ namespace EvriRen.Modules.LanraVexNews.Events
                         int? argValue = (int?)articleEvent.EventType;
                         if (argValue != null)
                         {
-                            cmd.Parameters.Add("@PaymentEnabled", SqlDbType.TinyInt).Value = articleEvent.EventType;
-                            cmd.Parameters.Add("@AttendeesDiscount", SqlDbType.Int).Value = articleEvent.MaxNumberOfTickets != null ? (object)(int)articleEvent.MaxNumberOfTickets : System.DBNull.Value;
-                            cmd.Parameters.Add("@EventRegisterMinTickets", SqlDbType.Int).Value = articleEvent.EnableDaysBeforeStartDate != null ? (object)(int)articleEvent.EnableDaysBeforeStartDate : System.DBNull.Value;
-                            cmd.Parameters.Add("@EventRegisterMaxTickets", SqlDbType.Int).Value = articleEvent.DisableDaysBeforeStartDate != null ? (object)(int)articleEvent.DisableDaysBeforeStartDate : System.DBNull.Value;
-                            cmd.Parameters.Add("@DisableDaysBeforeStartDate", SqlDbType.Int).Value = articleEvent.EventRegisterMinTickets != null ? (object)(int)articleEvent.EventRegisterMinTickets : System.DBNull.Value;
-                            cmd.Parameters.Add("@EnableDaysBeforeStartDate", SqlDbType.Int).Value = articleEvent.EventRegisterMaxTickets != null ? (object)(int)articleEvent.EventRegisterMaxTickets : System.DBNull.Value;
+                            cmd.Parameters.Add("@PaymentEnabled", SqlDbType.Bit).Value = articleEvent.PaymentEnabled;
+                            cmd.Parameters.Add("@AttendeesDiscount", SqlDbType.Xml).Value = articleEvent.AttendeesDiscount != null ? (object)new System.Data.SqlTypes.SqlXml(articleEvent.AttendeesDiscount.CreateReader()) : System.DBNull.Value;
+                            cmd.Parameters.Add("@EventRegisterMinTickets", SqlDbType.Int).Value = articleEvent.EventRegisterMinTickets != null ? (object)(int)articleEvent.EventRegisterMinTickets : System.DBNull.Value;
+                            cmd.Parameters.Add("@EventRegisterMaxTickets", SqlDbType.Int).Value = articleEvent.EventRegisterMaxTickets != null ? (object)(int)articleEvent.EventRegisterMaxTickets : System.DBNull.Value;
+                            cmd.Parameters.Add("@DisableDaysBeforeStartDate", SqlDbType.Int).Value = articleEvent.DisableDaysBeforeStartDate != null ? (object)(int)articleEvent.DisableDaysBeforeStartDate : System.DBNull.Value;
+                            cmd.Parameters.Add("@EnableDaysBeforeStartDate", SqlDbType.Int).Value = articleEvent.EnableDaysBeforeStartDate != null ? (object)(int)articleEvent.EnableDaysBeforeStartDate : System.DBNull.Value;
+                            cmd.Parameters.Add("@MaxNumberOfTickets", SqlDbType.Int).Value = articleEvent.MaxNumberOfTickets != null ? (object)(int)articleEvent.MaxNumberOfTickets : System.DBNull.Value;
                             // The value is cast to byte to match the TinyInt parameter, so it must
                             // stay within 0 to 255 or the cast fails.
-                            cmd.Parameters.Add("@MaxNumberOfTickets", SqlDbType.TinyInt).Value = articleEvent.RegistrationType != null ? (object)(byte)articleEvent.RegistrationType : System.DBNull.Value;
-                            cmd.Parameters.Add("@RegistrationType", SqlDbType.Int).Value = articleEvent.EventRegistrationRole != null ? (object)(int)articleEvent.EventRegistrationRole : System.DBNull.Value;
+                            cmd.Parameters.Add("@RegistrationType", SqlDbType.TinyInt).Value = articleEvent.RegistrationType != null ? (object)(byte)articleEvent.RegistrationType : System.DBNull.Value;
                             cmd.Parameters.Add("@RegistrationApproval", SqlDbType.Bit).Value = articleEvent.RegistrationApproval != null ? (object)(bool)articleEvent.RegistrationApproval : System.DBNull.Value;
                             cmd.Parameters.Add("@DisableFurtherRegistration", SqlDbType.Bit).Value = articleEvent.DisableFurtherRegistration != null ? (object)(bool)articleEvent.DisableFurtherRegistration : System.DBNull.Value;
-                            cmd.Parameters.Add("@EventRegistrationRole", SqlDbType.Int).Value = articleEvent.ShowRegistredUsersRole != null ? (object)(int)articleEvent.ShowRegistredUsersRole : System.DBNull.Value;
+                            cmd.Parameters.Add("@EventRegistrationRole", SqlDbType.Int).Value = articleEvent.EventRegistrationRole != null ? (object)(int)articleEvent.EventRegistrationRole : System.DBNull.Value;
                             // The value is cast to byte before being sent on an Int parameter,
                             // which limits it to 0 to 255.
                             cmd.Parameters.Add("@ShowRegistredUsersTo", SqlDbType.Int).Value = articleEvent.ShowRegistredUsersTo != null ? (object)(byte)articleEvent.ShowRegistredUsersTo : System.DBNull.Value;
-                            cmd.Parameters.Add("@ShowRegistredUsersRole", SqlDbType.Int).Value = articleEvent.RegistrationCFtemplateID != null ? (object)(int)articleEvent.RegistrationCFtemplateID : System.DBNull.Value;
+                            cmd.Parameters.Add("@ShowRegistredUsersRole", SqlDbType.Int).Value = articleEvent.ShowRegistredUsersRole != null ? (object)(int)articleEvent.ShowRegistredUsersRole : System.DBNull.Value;
                             // EnableCancelRegistrations is written on both branches, so it is
                             // saved even when the event type is absent.
                             cmd.Parameters.Add("@EnableCancelRegistrations", SqlDbType.Bit).Value = articleEvent.EnableCancelRegistrations;
