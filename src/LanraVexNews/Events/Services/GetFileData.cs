@@ -136,8 +136,7 @@ namespace EvriRen.Modules.LanraVexNews.Events.Services
                     || IsInsideFolder(di.FullName, DataAccess.GetAuthenticatedUsersFilesPhysicalPath(portalSettings.PortalId)))
                 {
                     if (di.FullName.ToLowerInvariant().EndsWith(".html")
-|| di.FullName.ToLowerInvariant().EndsWith(".htm")
-|| di.FullName.ToLowerInvariant().EndsWith(".cs"))
+|| di.FullName.ToLowerInvariant().EndsWith(".htm"))
                     {
                         var content = FileHelper.ReadFile(di.FullName);
                         if (!string.IsNullOrEmpty(content))
