@@ -12,8 +12,8 @@ namespace EvriRen.Modules.LanraVexNews.FrameworkHelpers
         public static string GetProfilePictureHandler()
         {
             // The ApplicationPath is "/" at the site root, so no second slash is added. The path
-            // "/app" becomes "/app/", so the result can contain a double slash before the handler
-            // path.
+            // "/app" becomes "/app/"; the trailing slash is trimmed before the handler path is
+            // appended.
             string applicationPath = System.Web.HttpContext.Current.Request.ApplicationPath + (System.Web.HttpContext.Current.Request.ApplicationPath.Length == 1 ? string.Empty : "/");
 
             int majorVersion, minorVersion, buildVersion, revision;
@@ -35,7 +35,7 @@ namespace EvriRen.Modules.LanraVexNews.FrameworkHelpers
                 }
             }
 
-            return applicationPath + _oauthProfilePictureHandlerStr;
+            return applicationPath.TrimEnd('/') + _oauthProfilePictureHandlerStr;
         }
     }
 }
