@@ -399,10 +399,10 @@ namespace EvriRen.Modules.LanraVexNews
 
                 if (galleryLightbox != GalleryLightboxType.None)
                 {
-                    // The array text is opened here and closed with "];" after the loop. It holds
+                    // The array text is opened here and closed with "]" after the loop. It holds
                     // entries for all media, not only the rendered page, so the lightbox can move
                     // past the visible items.
-                    smbItemsData.Append("var smbData_PageMedia_");
+                    smbItemsData.Append("[");
                 }
                 string currentPageQueryStrings = GetCurrentPageQueryStrings(Request);
                 foreach (GravityGalleryMedia media in mediatoDisplay)
@@ -474,7 +474,7 @@ namespace EvriRen.Modules.LanraVexNews
                 //close the lightbox media array, append the gallery footer and close the container elements
                 if (galleryLightbox != GalleryLightboxType.None)
                 {
-                    smbItemsData.Append("];");
+                    smbItemsData.Append("]");
                 }
 
                 if (!renderItemsOnly)
@@ -740,7 +740,7 @@ namespace EvriRen.Modules.LanraVexNews
                 item.comments.count = saveInJournal ? gravityMedia.NumberOfJournalComments : gravityMedia.NumberOfComments;
                 // The comment endpoint URL carries the share URL url-encoded, so its own "&"
                 // characters do not split the query.
-                item.comments.backend = "/" + moduleClientRoot + "DesktopModules/LanraVexnews/DesktopModules/LanraVexnews/ratings.aspx?p=" + PortalId +
+                item.comments.backend = moduleClientRoot + "DesktopModules/LanraVexnews/ratings.aspx?p=" + PortalId +
                     "&m=" + ModuleId + (String.IsNullOrEmpty(localCode) ? "" : "&loc=" + localCode) + (saveInJournal ? "&jj=" + gravityMedia.JournalId + "&journal=true" : "&id=" + gravityMedia.PictureID) +
                     "&ac=comment&l=50&t=" + TabId + "&url=" + System.Web.HttpUtility.UrlEncode(item.socialUrl);
             }
@@ -821,9 +821,9 @@ namespace EvriRen.Modules.LanraVexNews
                 // all three markers, 480x360 is used.
                 if (flvRes.Contains("&") && flvRes.Contains("mwidth=") && flvRes.Contains("mheight="))
                 {
-                    mediaWidth = flvRes.Substring(flvRes.IndexOf("mwidth=") + 6);
+                    mediaWidth = flvRes.Substring(flvRes.IndexOf("mwidth=") + 7);
                     mediaWidth = mediaWidth.Substring(0, mediaWidth.IndexOf('&'));
-                    mediaHeight = flvRes.Substring(flvRes.IndexOf("mheight=") + 7);
+                    mediaHeight = flvRes.Substring(flvRes.IndexOf("mheight=") + 8);
                     flvRes = flvRes.Substring(0, flvRes.IndexOf('?'));
                 }
                 itemInitOptions.mWidth = mediaWidth;
@@ -872,6 +872,10 @@ namespace EvriRen.Modules.LanraVexNews
             if (EnableCommunityMode && mediaToDisplay.JournalId.HasValue)
             {
                 itemInitOptions.journaID = (int?)Convert.ToInt32(mediaToDisplay.JournalId);
+            }
+            else
+            {
+                itemInitOptions.journaID = null;
             }
             itemInitOptions.mediaBackURL = MediaManipulation.GenerateMediaURL(CurrentPageQueryStrings, UseFriendlyUrls, PortalId, TabId);
             itemInitOptions.journalModuleId = 0;
