@@ -365,7 +365,8 @@ namespace EvriRen.Modules.LanraVexNews
                     // one group.
                     if (i > 0)
                         partialWhere += " OR ";
-                    partialWhere += "(SUBSTRING(Title, 1, " + group[i].Cardinality + ") LIKE ." + QuasaRiaConnectionManager.GetOwnerAndQualifier() + "SearchAlphabetLikeMask.Split(CHAR(44)) AND SUBSTRING(Description, 1, " + group[i].Cardinality + ") LIKE ." + QuasaRiaConnectionManager.GetOwnerAndQualifier() + "SearchAlphabetLikeMask.Split(CHAR(44)) ) AND (Title IN(" + StringHelpers.ToString(group[i].Letter, ',') + "))";
+                    // Each letter is a parameter, @Letter<group>_<index>, for the caller to supply.
+                    partialWhere += "(SUBSTRING(Title, 1, " + group[i].Cardinality + ") IN(" + String.Join(",", group[i].Letter.Select((l, j) => "@Letter" + i + "_" + j)) + "))";
                     // Rows whose Title is shorter than the group's length are kept out of that
                     // group's clause.
                     partialWhere += " AND (LEN(Title) >= " + group[i].Cardinality + ")";
