@@ -175,9 +175,9 @@ namespace EvriRen.Modules.LanraVexNews.ListContent.Services
                         if (NewsModuleSettings.StaringArticle + itemsFrom / numberOfItemsPerPage < 11 && queryString["search"] == null && queryString["from"] == null && queryString["to"] == null)
                         {
                             // The key carries every value that changes the output (portal,
-                            // settings module, module, offset, page size and culture), so distinct
-                            // requests never share a cache entry.
-                            cacheKey = "GetContentList" + portalId + "_PTM" + portalTabModuleId + "_MID" + moduleId + "_From" + itemsFrom + "_Count" + numberOfItemsPerPage + "_" + currentCulture;
+                            // settings module, module, offset, page size, culture and article or
+                            // event context), so distinct requests never share a cache entry.
+                            cacheKey = "GetContentList" + portalId + "_PTM" + portalTabModuleId + "_MID" + moduleId + "_From" + itemsFrom + "_Count" + numberOfItemsPerPage + "_" + currentCulture + "_Ctx" + extraParams;
 
                             string dateSuffix = "_Archive" + queryString["archive"] + "_Year" + queryString["year"] + "_Month" + queryString["month"] + "_Day" + queryString["day"];
                             int parsedId = 0;
