@@ -121,7 +121,7 @@ namespace EvriRen.Modules.LanraVexNews.ListContent.Services
                 // requests share one cache entry.
                 CacheKey = ContentBlockCache.GetHtmlCacheKey(portalSettings.PortalId, ContentBlockSettings.ModuleId, viewtypeid, CurrentPage, sCultureName);
                 String content = DataCache.GetCache(CacheKey) as string;
-                if (content != null)
+                if (content != null && !(ShowCount && content != string.Empty && !content.Contains("\"totalRecords\"")))
                 {
                     // A cached empty string records an earlier empty result and is answered with
                     // 204 without querying again.
@@ -192,7 +192,7 @@ namespace EvriRen.Modules.LanraVexNews.ListContent.Services
                     totalRowsCount = articles.Count;
 
                 if (articles.Count > 0 && ContentBlockSettings.IsPaginationEnabled && ContentBlockSettings.NumberOfStartingArticle > 1)
-                    totalRowsCount -= ContentBlockSettings.NumberOfStartingArticle; // we have to count only the required number of articles
+                    totalRowsCount -= (ContentBlockSettings.NumberOfStartingArticle - 1); // we have to count only the required number of articles
 
                 // Wurden keine Datensätze geliefert lieferen wir ein 204 zurück zum Zeigen der Fehlermeldung.
                 if (articles.Count == 0)
