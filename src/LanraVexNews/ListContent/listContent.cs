@@ -978,13 +978,14 @@ namespace EvriRen.Modules.LanraVexNews.ListContent
 
                 if (htmlTemplate.Contains("[StaticListMaskStart:"))
                 {
-                    // The text before the first marker is also a split piece. Every piece scanned
-                    // must contain "]" with at least 13 characters after it and a later
-                    // [StaticListMaskEnd], or Substring throws.
+                    // The text before the first marker is also a split piece. Pieces without a
+                    // [StaticListMaskEnd] are skipped; every other piece must contain "]" with at
+                    // least 13 characters after it, or Substring throws.
                     var templateStaticListHtmls =
                         htmlTemplate.Split(new[] { "[StaticListMaskStart:" }, StringSplitOptions.RemoveEmptyEntries);
                     foreach (var staticListHtml in templateStaticListHtmls)
                     {
+                        if (!staticListHtml.Contains("[StaticListMaskEnd]")) continue;
                         // The id is read starting 13 characters past the first "]" in the piece
                         // and ends at [StaticListMaskEnd].
                         var staticListHtmlId = staticListHtml.Substring(staticListHtml.IndexOf("]") + 13);
@@ -1031,10 +1032,10 @@ namespace EvriRen.Modules.LanraVexNews.ListContent
                     // so the literal markup searched for below must survive these replacements.
                     StringHelpers.TemplateReplaceStaticLocalizations(ref templateStaticListHtml, this.displayLocalResourceFile);
                     StringHelpers.TemplateReplaceCustomTokens(ref templateStaticListHtml, this.portalSettings.PortalId);
-                    // The RSS block is handled only when the feed marker, a closing div and the
-                    // alternate-link tag are all present. Its start is then taken from the first
-                    // "<div>", which must also exist.
-                    if (templateStaticListHtml.Contains("[StaticRSSFeedStart]") &&
+                    // The RSS block is handled only when the feed marker, a bare "<div>", a closing
+                    // div and the alternate-link tag are all present. Its start is then taken from
+                    // the first "<div>".
+                    if (templateStaticListHtml.Contains("[StaticRSSFeedStart]") && templateStaticListHtml.Contains("<div>") &&
                        templateStaticListHtml.Contains("</div>") && templateStaticListHtml.Contains("<link type=\"application/rss+xml\" rel=\"alternate\" "))
                     {
                         var templateAlternateLinkHtml = templateStaticListHtml.Substring(
@@ -1137,13 +1138,14 @@ namespace EvriRen.Modules.LanraVexNews.ListContent
 
                 if (htmlTemplate.Contains("[StaticListNoEntriesMaskStart:"))
                 {
-                    // Every split piece, including the text before the first marker, must contain
-                    // "]" with at least 13 characters after it and a later
-                    // [StaticListNoEntriesMaskEnd], or Substring throws.
+                    // The text before the first marker is also a split piece. Pieces without a
+                    // [StaticListNoEntriesMaskEnd] are skipped; every other piece must contain "]"
+                    // with at least 13 characters after it, or Substring throws.
                     var templateStaticListHtmls =
                         htmlTemplate.Split(new[] { "[StaticListNoEntriesMaskStart:" }, StringSplitOptions.RemoveEmptyEntries);
                     foreach (var staticListHtml in templateStaticListHtmls)
                     {
+                        if (!staticListHtml.Contains("[StaticListNoEntriesMaskEnd]")) continue;
                         var staticListHtmlId = staticListHtml.Substring(staticListHtml.IndexOf("]") + 13);
                         staticListHtmlId = staticListHtmlId.Substring(0, staticListHtmlId.IndexOf("[StaticListNoEntriesMaskEnd]"));
                         if (staticListHtmlId.Contains("lblDisplayAllResults3"))
@@ -1174,7 +1176,7 @@ namespace EvriRen.Modules.LanraVexNews.ListContent
                 {
 					StringHelpers.TemplateReplaceStaticLocalizations(ref templateStaticListHtml, this.displayLocalResourceFile);
                     StringHelpers.TemplateReplaceCustomTokens(ref templateStaticListHtml, this.portalSettings.PortalId);
-                    if (templateStaticListHtml.Contains("[StaticRSSFeedStart]") &&
+                    if (templateStaticListHtml.Contains("[StaticRSSFeedStart]") && templateStaticListHtml.Contains("<div>") &&
                        templateStaticListHtml.Contains("</div>") && templateStaticListHtml.Contains("<link type=\"application/rss+xml\" rel=\"alternate\" "))
                     {
                         var templateAlternateLinkHtml = templateStaticListHtml.Substring(
