@@ -1155,7 +1155,7 @@ namespace EvriRen.Modules.LanraVexNews
 
                         resizedbBitmap = CropImage(resizedbBitmap,
                         new System.Drawing.Point(0, 0),
-                        new System.Drawing.Point( ThumbHeight,ThumbWidth));
+                        new System.Drawing.Point(ThumbWidth, ThumbHeight));
                     }
                     else
                     {
@@ -1355,7 +1355,7 @@ namespace EvriRen.Modules.LanraVexNews
                     {
                         resizedbBitmap = CropImage(resizedbBitmap,
                                                             new System.Drawing.Point(0, 0),
-                                                            new System.Drawing.Point(ThumbHeight, ThumbWidth));
+                                                            new System.Drawing.Point(ThumbWidth, ThumbHeight));
                     }
                 }
                 else
@@ -1456,7 +1456,8 @@ namespace EvriRen.Modules.LanraVexNews
                 bitmap.Dispose();
                 if (createWebp)
                 {
-                    CreateWebPImage(URLfilename, newDirectory + ArticleID.ToString() + @"\" + ModuleID.ToString() + @"\" + ThumbWidth.ToString() + ThumbHeight.ToString() + thumbprefix + "_" + Path.GetFileNameWithoutExtension(originalFileName) + ".webp");
+                    originalFileName = Path.GetFileNameWithoutExtension(originalFileName) + ".webp";
+                    CreateWebPImage(URLfilename, newDirectory + ArticleID.ToString() + @"\" + ModuleID.ToString() + @"\" + ThumbWidth.ToString() + ThumbHeight.ToString() + thumbprefix + "_" + originalFileName);
                 }
                 else
                 {
@@ -1580,9 +1581,9 @@ namespace EvriRen.Modules.LanraVexNews
                             {
                                 File.Delete(destinationFilePath + width.ToString() + height.ToString() + "P" + moduleID.ToString() + thumbPrefix + destinationFileName);
                             }
-                            // This copies from destinationFilePath + sourceFileName, not from
-                            // sourceFilePath. Any exception is swallowed by the catch below.
-                            File.Copy(destinationFilePath + sourceFileName, destinationFilePath + width.ToString() + height.ToString() + "P" + moduleID.ToString() + thumbPrefix + destinationFileName, true);
+                            // This copies from sourceFilePath + sourceFileName. Any exception
+                            // is swallowed by the catch below.
+                            File.Copy(sourceFilePath + sourceFileName, destinationFilePath + width.ToString() + height.ToString() + "P" + moduleID.ToString() + thumbPrefix + destinationFileName, true);
                         }
                     }
                 }
@@ -1983,7 +1984,7 @@ namespace EvriRen.Modules.LanraVexNews
                     {
                         resizedbBitmap = CropImage(resizedbBitmap,
                     new System.Drawing.Point(0, 0),
-                    new System.Drawing.Point(thumbnailHeight, thumbnailWidth));
+                    new System.Drawing.Point(thumbnailWidth, thumbnailHeight));
                     }
                 }
                 else
