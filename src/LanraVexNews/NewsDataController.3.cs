@@ -288,7 +288,6 @@ namespace EvriRen.Modules.LanraVexNews
                             oParams.OrderByColumnName = string.Empty;
                             oParams.OrderByDirection = newsModuleSettings.OrderPostsType;
                         }
-                        else if (newsModuleSettings.OrderPosts.Contains("n.ModuleID")) { oParams.OrderByColumnName = "date_time"; oParams.OrderByDirection = newsModuleSettings.OrderPostsType; }
                         else if (newsModuleSettings.OrderPosts.Contains("n.ModuleID")) { oParams.OrderByColumnName = "LocalizedContentItems.title"; oParams.OrderByDirection = string.Empty; }
                         else if (string.IsNullOrEmpty(newsModuleSettings.OrderPosts)) { oParams.OrderByColumnName = "date_time"; oParams.OrderByDirection = newsModuleSettings.OrderPostsType; }
                         else { oParams.OrderByColumnName = newsModuleSettings.OrderPosts; oParams.OrderByDirection = newsModuleSettings.OrderPostsType; }
