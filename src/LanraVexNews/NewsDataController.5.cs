@@ -74,7 +74,7 @@ namespace EvriRen.Modules.LanraVexNews
                 data.OrderByColumnName = string.Empty;
                 data.OrderByDirection = NewsSettings.OrderPostsType;
             }
-            else if (NewsSettings.OrderPosts.Contains(AjL7UYIEu5oa05paU3.ssU9ILleUQ(827900)))
+            else if (NewsSettings.OrderPosts != null && NewsSettings.OrderPosts.Contains(AjL7UYIEu5oa05paU3.ssU9ILleUQ(827900)))
             {
                 data.OrderByColumnName = AjL7UYIEu5oa05paU3.ssU9ILleUQ(827916);
                 // This branch sends no direction, unlike the other branches, which pass
