@@ -54,9 +54,9 @@ namespace EvriRen.Modules.LanraVexNews
                         paramsGetArticles.OrderByColumnName = string.Empty;
                         paramsGetArticles.OrderByDirection = newsModuleSettings.OrderPostsType;
                     }
-                    else if (newsModuleSettings.OrderPosts.Contains("$"))
+                    else if (newsModuleSettings.OrderPosts.Contains("$") && !newsModuleSettings.OrderPosts.Contains("$$"))
                     {
-                        // Any OrderPosts value that contains "$" ends here and sorts by
+                        // Any OrderPosts value that contains "$" but not "$$" ends here and sorts by
                         // CreatedDate in the configured direction.
                         paramsGetArticles.OrderByColumnName = "CreatedDate";
                         paramsGetArticles.OrderByDirection = newsModuleSettings.OrderPostsType;
