@@ -317,7 +317,7 @@ namespace EvriRen.Modules.LanraVexNews
                     using (SqlCommand mySearchCommand = new SqlCommand($@"
                           -- Get Articles By Category
                         SELECT * FROM
-                        (SELECT ArticleID, Title,ROW_NUMBER() OVER (ORDER BY ArticleID DESC)  AS RowNumber
+                        (SELECT a.ArticleID, Title,ROW_NUMBER() OVER (ORDER BY a.ArticleID DESC)  AS RowNumber
                           FROM {OwnerAndQualifier}Articles a
                           INNER JOIN {OwnerAndQualifier}Articles_and_Categories ac ON ac.ArticleID = a.ArticleID
                           WHERE ac.CategorieID=@CategorieID AND
