@@ -302,7 +302,7 @@ namespace EvriRen.Modules.LanraVexNews
                     "                   LEFT OUTER JOIN " + prcDBOname + "Category_RoleView rc ON rc.CategoryID = c.CategoryID and rc.ModuleID = @ModuleID " +
                     "                   LEFT OUTER JOIN " + prcDBOname + "Category_Permissions pc ON pc.CategoryID = c.CategoryID " +
                     "                   LEFT OUTER JOIN " + prcDBOname + "vw_LanraVexnewsUserPermissions eu ON (eu.RoleID = pc.RoleID or eu.RoleID = rc.RoleID) AND eu.UserID = @UserID" +
-                    "                   WHERE c.ModuleID = @ModuleID AND c.PortalID = @PortalID " +
+                    "                   WHERE c.ModuleID = @ModuleID AND c.PortalID = @PortalID AND ((c.Perm_ViewAllCategores = 1 AND pc.CategoryID IS NULL) OR eu.UserID IS NOT NULL) " +
                     "               END " +
                     "           ELSE " +
                     "               BEGIN " +
@@ -311,7 +311,7 @@ namespace EvriRen.Modules.LanraVexNews
                     "                   LEFT OUTER JOIN " + prcDBOname + "Category_RoleView rc ON rc.CategoryID = c.CategoryID and rc.ModuleID = @ModuleID " +
                     "                   LEFT OUTER JOIN " + prcDBOname + "Category_Permissions pc ON pc.CategoryID = c.CategoryID AND pc.ModuleID = @ModuleID " +
                     "                   LEFT OUTER JOIN " + prcDBOname + "vw_LanraVexnewsUserPermissions eu ON (eu.RoleID = pc.RoleID or eu.RoleID = rc.RoleID) AND eu.UserID = @UserID" +
-                    "                   WHERE c.ModuleID = @ModuleID AND c.PortalID = @PortalID" +
+                    "                   WHERE c.ModuleID = @ModuleID AND c.PortalID = @PortalID AND ((c.Perm_ViewAllCategores = 1 AND pc.CategoryID IS NULL) OR eu.UserID IS NOT NULL)" +
                     "               END" +
                     "       end" +
                     "       else" +
@@ -323,7 +323,7 @@ namespace EvriRen.Modules.LanraVexNews
                     "                   LEFT OUTER JOIN " + prcDBOname + "Category_RoleView rc ON rc.CategoryID = c.CategoryID and rc.ModuleID = @ModuleID " +
                     "                   LEFT OUTER JOIN " + prcDBOname + "Category_Permissions pc ON pc.CategoryID = c.CategoryID " +
                     "                   LEFT OUTER JOIN " + prcDBOname + "vw_LanraVexnewsUserPermissions eu ON (eu.RoleID = pc.RoleID or eu.RoleID = rc.RoleID) AND eu.UserID = @UserID" +
-                    "                   WHERE c.ModuleID = @ModuleID AND c.PortalID = @PortalID" +
+                    "                   WHERE c.ModuleID = @ModuleID AND c.PortalID = @PortalID AND ((c.Perm_ViewAllCategores = 1 AND pc.CategoryID IS NULL) OR eu.UserID IS NOT NULL)" +
                     "                   and CategoryParentID <> @Zero " +
                     "               END " +
                     "           ELSE " +
@@ -333,7 +333,7 @@ namespace EvriRen.Modules.LanraVexNews
                     "                   LEFT OUTER JOIN " + prcDBOname + "Category_RoleView rc ON rc.CategoryID = c.CategoryID and rc.ModuleID = @ModuleID " +
                     "                   LEFT OUTER JOIN " + prcDBOname + "Category_Permissions pc ON pc.CategoryID = c.CategoryID AND pc.ModuleID = @ModuleID " +
                     "                   LEFT OUTER JOIN " + prcDBOname + "vw_LanraVexnewsUserPermissions eu ON (eu.RoleID = pc.RoleID or eu.RoleID = rc.RoleID) AND eu.UserID = @UserID" +
-                    "                   WHERE c.ModuleID = @ModuleID AND c.PortalID = @PortalID" +
+                    "                   WHERE c.ModuleID = @ModuleID AND c.PortalID = @PortalID AND ((c.Perm_ViewAllCategores = 1 AND pc.CategoryID IS NULL) OR eu.UserID IS NOT NULL)" +
                     "                   and CategoryParentID <> @Zero " +
                     "               END" +
                     "       end" +
