@@ -49,7 +49,7 @@ namespace EvriRen.Modules.LanraVexNews
                         // command runs and ends up in the log.
                         dbCmd.Parameters.Add("PermissionSettingsSource", SqlDbType.TinyInt).Value = PermissionSettingsSource;
                         dbCmd.Parameters.Add("ViewAllCategores", SqlDbType.Bit).Value = ViewAllCategores;
-                        dbCmd.Parameters.Add("ArticleIDs", SqlDbType.VarChar, 10).Value = ArticleIDs;
+                        dbCmd.Parameters.Add("ArticleIDs", SqlDbType.VarChar).Value = ArticleIDs;
                         // The locale is sent only when it is non-empty, so otherwise the call
                         // relies on the procedure declaring a default for it.
                         if (!String.IsNullOrEmpty(LocaleCode))
