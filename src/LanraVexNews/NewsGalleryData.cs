@@ -671,7 +671,9 @@ namespace EvriRen.Modules.LanraVexNews
 
                 // The 150x150 gallery thumbnail is taken before the optional resize, from the
                 // full-size file.
-                string CurrentThumb = GenerateMainThumb(PortalSettings.HomeDirectoryMapPath, PortalSettings.HomeDirectory, strFileName, CategoryID, galleryId, IThumbWidth, IThumbHeight);
+                string CurrentThumb = string.Empty;
+                try { CurrentThumb = GenerateMainThumb(PortalSettings.HomeDirectoryMapPath, PortalSettings.HomeDirectory, strFileName, CategoryID, galleryId, IThumbWidth, IThumbHeight); }
+                catch (Exception ex) { DataAccess.LogException(ex, "Generating main thumbnail", UserID, PortalSettings); }
                 try
                 {
                     if (resize == true)
@@ -931,7 +933,7 @@ namespace EvriRen.Modules.LanraVexNews
             // The loop ends once no complete token remains.
             while (contentText.Contains("[EasyGallery:") && contentText.Contains("[/EasyGallery]"))
             {
-                string ImageSettings = contentText.Substring(contentText.IndexOf("[EasyGallery:") + 16);
+                string ImageSettings = contentText.Substring(contentText.IndexOf("[EasyGallery:") + 13);
                 ImageSettings = ImageSettings.Substring(0, ImageSettings.IndexOf("[/EasyGallery]"));
                 // Settings is a pipe-separated list whose first item is the media id, followed by
                 // key|value pairs. Each value is read from the item after its key.
