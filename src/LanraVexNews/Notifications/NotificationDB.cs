@@ -102,8 +102,8 @@ namespace EvriRen.Modules.LanraVexNews.Notifications
                            ownerAndQualifier + "UserRoles AS userRoles ON users.UserID = userRoles.UserID INNER JOIN " +
                            ownerAndQualifier + "Roles AS roles ON userRoles.RoleID = roles.RoleID INNER JOIN " +
                            ownerAndQualifier + @"LanraVexnewsNotificationsSettings AS rolesNotificationsSettings ON roles.RoleID = rolesNotificationsSettings.[RoleId]
-                                            WHERE (rolesNotificationsSettings." + notificationType.ToColumnName() + @" = 1 OR roles.RoleID = @AdminRoleId) AND roles.PortalId = @PortalId AND roles.RoleID in (SELECT RoleId FROM [" +
-                           ownerAndQualifier + @"LanraVexnewsWorkflowStatesRolesPermissions] WHERE WorkflowStateId=@StateId AND ApproveArticle=1) AND
+                                            WHERE (rolesNotificationsSettings." + notificationType.ToColumnName() + @" = 1 OR roles.RoleID = @AdminRoleId) AND roles.PortalId = @PortalId AND roles.RoleID in (SELECT RoleId FROM " +
+                           ownerAndQualifier + @"LanraVexnewsWorkflowStatesRolesPermissions WHERE WorkflowStateId=@StateId AND ApproveArticle=1) AND
                                             rolesNotificationsSettings.Id NOT IN (SELECT NotificationsId FROM " +
                            ownerAndQualifier + @"LanraVexnewsExceptionalNotifications WHERE ArticleId = @ArticleId AND " +
                                                 notificationType.ToColumnName() + @" = 0) " +
@@ -240,10 +240,9 @@ namespace EvriRen.Modules.LanraVexNews.Notifications
 
             using (var connection = QuasaRiaConnectionManager.GetDBConnection())
             {
-                // The EXISTS test matches any row for the portal, including role or user rows,
-                // while the UPDATE touches only the portal-wide row. If only role or user rows
-                // exist, nothing is inserted or updated.
-                using (var command = new SqlCommand(@"IF EXISTS(SELECT * FROM " + ownerAndQualifier + @"LanraVexnewsNotificationsSettings AS notificationsSettings WHERE notificationsSettings.PortalId = @PortalId)
+                // The EXISTS test and the UPDATE both match only the portal-wide row (RoleId and
+                // UserId both NULL), so role or user rows do not prevent the insert.
+                using (var command = new SqlCommand(@"IF EXISTS(SELECT * FROM " + ownerAndQualifier + @"LanraVexnewsNotificationsSettings AS notificationsSettings WHERE notificationsSettings.PortalId = @PortalId AND notificationsSettings.RoleId IS NULL AND notificationsSettings.UserId IS NULL)
                                                 BEGIN
                                                     UPDATE " + ownerAndQualifier + @"LanraVexnewsNotificationsSettings SET
                                                         ArticleApproveConfirm = @ArticleApproveConfirm,
