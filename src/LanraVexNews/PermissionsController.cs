@@ -123,7 +123,6 @@ namespace EvriRen.Modules.LanraVexNews
 
             public void PermissionsPerArticle(Permissions Permissions)
             {
-                Permissions = Permissions.Clone();
                 Permissions.SubTitle = true;
                 Permissions.SEO = true;
                 Permissions.Summary = true;
