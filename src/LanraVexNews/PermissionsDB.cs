@@ -308,11 +308,11 @@ namespace EvriRen.Modules.LanraVexNews
                                                                 "WHERE(([Deleted] = 0) And ((PortalID = @PortalID AND ModuleID = @ModuleID) OR (@ModuleID = -1 AND AddCategoriesToAllPortalModules = 1)) AND Users.UserID = @UserID " +
                                                                 "AND((Anonymous = 1 AND @UserID = -1) OR (Anonymous = 0)) AND Prem_AddEditCategories = 1 " +
                                                                 "AND((ExpireDate = 0) OR (ExpireDate = 1 AND (DATEDIFF(DAY, @CurrentDate, Expire) > 0))) " +
-                                                                "AND((ExpireDateLimit = 0) OR (ExpireDateLimit = 1 AND (DATEDIFF(DAY, Users.DateAdded, usr.DateCreated) <= Prem_ExpireDateLimit))) " +
+                                                                "AND((ExpireDateLimit = 0) OR (ExpireDateLimit = 1 AND (DATEDIFF(DAY, Users.DateAdded, @CurrentDate) <= Prem_ExpireDateLimit))) " +
                                                                 "AND((@AdminOrSuperUser = 0) OR(@AdminOrSuperUser = 1 AND PermissionSettings.ModuleID = @ModuleID)) AND Categories.[Show] = 1) " +
                                                                 "UNION SELECT CategoryID, CategoryName, Position, ParentCategoryID, Level, [Show] FROM[dbo].[Categories] " +
-                                                                "WHERE(Deleted = 0) AND PortalID = @PortalID AND ModuleID = ModuleID AND((@AdminOrSuperUser = 1 AND (SELECT COUNT(PremissionSettingsID) FROM[dbo].[PermissionSettings] " +
-                                                                "WHERE(((@ModuleID <> - 1 AND ModuleID = @ModuleID) OR@ModuleID = - 1) AND PremissionSettings.UserID = @UserID) = 0)) OR(PortalUsersCanAddPerCategory = 0 AND ((Anonymous = 1 AND @UserID = -1) OR (Anonymous = 0 AND @UserID NOT IN (SELECT UserID FROM[dbo].[PermissionSettings] WHERE(((@ModuleID <> - 1 AND ModuleID = @ModuleID) OR@ModuleID = - 1)))))))", connection))
+                                                                "WHERE(Deleted = 0) AND PortalID = @PortalID AND (@ModuleID = -1 OR ModuleID = @ModuleID) AND((@AdminOrSuperUser = 1 AND (SELECT COUNT(PremissionSettingsID) FROM[dbo].[PermissionSettings] " +
+                                                                "WHERE(((@ModuleID <> - 1 AND ModuleID = @ModuleID) OR@ModuleID = - 1) AND PermissionSettings.UserID = @UserID) = 0)) OR(PortalUsersCanAddPerCategory = 0 AND ((Anonymous = 1 AND @UserID = -1) OR (Anonymous = 0 AND @UserID NOT IN (SELECT UserID FROM[dbo].[PermissionSettings] WHERE(((@ModuleID <> - 1 AND ModuleID = @ModuleID) OR@ModuleID = - 1)))))))", connection))
                     {
                         command.Parameters.Add("@PortalID", SqlDbType.Int).Value = portalId;
                         command.Parameters.Add("@ModuleID", SqlDbType.Int).Value = moduleId;
@@ -382,12 +382,12 @@ namespace EvriRen.Modules.LanraVexNews
                                                                 "WHERE(([Deleted] = 0) And ((PortalID = @PortalID AND ModuleID = @ModuleID) OR (@ModuleID = -1 AND AddCategoriesToAllPortalModules = 1)) AND Users.UserID = @UserID " +
                                                                 "AND((Anonymous = 1 AND @UserID = -1) OR (Anonymous = 0)) AND Prem_AddEditCategories = 1 " +
                                                                 "AND((ExpireDate = 0) OR (ExpireDate = 1 AND (DATEDIFF(DAY, @CurrentDate, Expire) > 0))) " +
-                                                                "AND((ExpireDateLimit = 0) OR (ExpireDateLimit = 1 AND (DATEDIFF(DAY, Users.DateAdded, usr.DateCreated) <= Prem_ExpireDateLimit))) " +
+                                                                "AND((ExpireDateLimit = 0) OR (ExpireDateLimit = 1 AND (DATEDIFF(DAY, Users.DateAdded, @CurrentDate) <= Prem_ExpireDateLimit))) " +
                                                                 "AND((@AdminOrSuperUser = 0) OR(@AdminOrSuperUser = 1 AND PermissionSettings.ModuleID = @ModuleID)) " +
                                                                 "AND Categories.[Show] = 1 AND LocaleCode = @LocaleCode) " +
                                                                 "UNION SELECT CategoryID, CategoryName, Position, ParentCategoryID, Level, [Show] FROM[dbo].[Categories] " +
-                                                                "WHERE(Deleted = 0) AND PortalID = @PortalID AND ModuleID = ModuleID AND((@AdminOrSuperUser = 1 AND (SELECT COUNT(PremissionSettingsID) FROM[dbo].[PermissionSettings] " +
-                                                                "WHERE(((@ModuleID <> - 1 AND ModuleID = @ModuleID) OR@ModuleID = - 1) AND PremissionSettings.UserID = @UserID) = 0)) OR(PortalUsersCanAddPerCategory = 0 " +
+                                                                "WHERE(Deleted = 0) AND PortalID = @PortalID AND (@ModuleID = -1 OR ModuleID = @ModuleID) AND((@AdminOrSuperUser = 1 AND (SELECT COUNT(PremissionSettingsID) FROM[dbo].[PermissionSettings] " +
+                                                                "WHERE(((@ModuleID <> - 1 AND ModuleID = @ModuleID) OR@ModuleID = - 1) AND PermissionSettings.UserID = @UserID) = 0)) OR(PortalUsersCanAddPerCategory = 0 " +
                                                                 "AND ((Anonymous = 1 AND @UserID = -1) OR (Anonymous = 0 AND @UserID NOT IN (SELECT UserID FROM[dbo].[PermissionSettings] WHERE(((@ModuleID <> - 1 AND ModuleID = @ModuleID) OR@ModuleID = - 1)))))) " +
                                                                 "AND LocaleCode = @LocaleCode)", connection))
                     {
@@ -449,11 +449,11 @@ namespace EvriRen.Modules.LanraVexNews
                                                                  "WHERE(([Deleted] = 0) And ((PortalID = @PortalID AND ModuleID = @ModuleID) OR (@ModuleID = -1 AND AddCategoriesToAllPortalModules = 1)) AND Users.UserID = @UserID " +
                                                                  "AND((Anonymous = 1 AND @UserID = -1) OR (Anonymous = 0)) AND Prem_AddEditCategories = 1 " +
                                                                  "AND((ExpireDate = 0) OR (ExpireDate = 1 AND (DATEDIFF(DAY, @CurrentDate, Expire) > 0))) " +
-                                                                 "AND((ExpireDateLimit = 0) OR (ExpireDateLimit = 1 AND (DATEDIFF(DAY, Users.DateAdded, usr.DateCreated) <= Prem_ExpireDateLimit))) " +
+                                                                 "AND((ExpireDateLimit = 0) OR (ExpireDateLimit = 1 AND (DATEDIFF(DAY, Users.DateAdded, @CurrentDate) <= Prem_ExpireDateLimit))) " +
                                                                  "AND((@AdminOrSuperUser = 0) OR(@AdminOrSuperUser = 1 AND PermissionSettings.ModuleID = @ModuleID))) " +
                                                                  "UNION SELECT CategoryID FROM[dbo].[Categories] " +
-                                                                 "WHERE(Deleted = 0) AND PortalID = @PortalID AND ModuleID = ModuleID AND((@AdminOrSuperUser = 1 AND (SELECT COUNT(PremissionSettingsID) FROM[dbo].[PermissionSettings] " +
-                                                                 "WHERE(((@ModuleID <> - 1 AND ModuleID = @ModuleID) OR@ModuleID = - 1) AND PremissionSettings.UserID = @UserID) = 0)) OR(PortalUsersCanAddPerCategory = 0 AND ((Anonymous = 1 AND @UserID = -1) OR (Anonymous = 0 AND @UserID NOT IN (SELECT UserID FROM[dbo].[PermissionSettings] WHERE(((@ModuleID <> - 1 AND ModuleID = @ModuleID) OR@ModuleID = - 1)))))))", connection))
+                                                                 "WHERE(Deleted = 0) AND PortalID = @PortalID AND (@ModuleID = -1 OR ModuleID = @ModuleID) AND((@AdminOrSuperUser = 1 AND (SELECT COUNT(PremissionSettingsID) FROM[dbo].[PermissionSettings] " +
+                                                                 "WHERE(((@ModuleID <> - 1 AND ModuleID = @ModuleID) OR@ModuleID = - 1) AND PermissionSettings.UserID = @UserID) = 0)) OR(PortalUsersCanAddPerCategory = 0 AND ((Anonymous = 1 AND @UserID = -1) OR (Anonymous = 0 AND @UserID NOT IN (SELECT UserID FROM[dbo].[PermissionSettings] WHERE(((@ModuleID <> - 1 AND ModuleID = @ModuleID) OR@ModuleID = - 1)))))))", connection))
                     {
                         command.Parameters.Add("@PortalID", SqlDbType.Int).Value = PortalID;
                         command.Parameters.Add("@ModuleID", SqlDbType.Int).Value = ModuleID;
@@ -528,6 +528,8 @@ namespace EvriRen.Modules.LanraVexNews
                             command.Parameters.Add("@IsNewPermission", SqlDbType.Int).Value = 0;
                         }
                         command.Parameters.Add("@UserID", SqlDbType.Int).Value = up.UserID;
+                        command.Parameters.Add("@RoleID", SqlDbType.Int).Value = DBNull.Value;
+                        command.Parameters.Add("@Anonymous", SqlDbType.Int).Value = (up.UserID == -1 ? 1 : 0);
                         command.Parameters.Add("@ApproveArticles", SqlDbType.Bit).Value = up.ApproveArticles;
                         command.Parameters.Add("@DocumentUpload", SqlDbType.Bit).Value = up.DocumentUpload;
                         command.Parameters.Add("@DocumentDownload", SqlDbType.Bit).Value = up.DocumentDownload;
@@ -696,12 +698,12 @@ namespace EvriRen.Modules.LanraVexNews
                         + " SELECT PS.*, Users.UserName FROM " + OwnerPlusQualifier + "[PermissionSettings] PS INNER JOIN "
                         + OwnerPlusQualifier + "[Users] Users ON Users.UserID = PS.UserID "
                         + " WHERE PS.PortalID = @PortalID AND "
-                        + " ((@ModuleID = 1 AND IsNewPermission = 1 AND Anonymous = 0) OR (@ModuleID <> 1 AND IsNewPermission = 0 AND ModuleID = @ModuleID)) ", connection))
+                        + " ((@ModuleID IS NULL AND IsNewPermission = 1 AND Anonymous = 0) OR (@ModuleID IS NOT NULL AND IsNewPermission = 0 AND ModuleID = @ModuleID)) ", connection))
                     {
                         command.Parameters.Add("@PortalID", SqlDbType.Int).Value = PortalID;                        
                         // @IsNewPermission is added but not referenced by the SQL text above,
-                        // which is harmless for SqlClient. A null ModuleID sent as DBNull makes
-                        // both @ModuleID comparisons unknown in SQL.
+                        // which is harmless for SqlClient. A null ModuleID is sent as DBNull and
+                        // selects the portal-wide template rows through IS NULL.
                         if (ModuleID == null)
                         {
                             command.Parameters.Add("@ModuleID", SqlDbType.Int).Value = DBNull.Value;
@@ -876,6 +878,7 @@ namespace EvriRen.Modules.LanraVexNews
                     // GetRolePermissionAndUnregistredsSettings selects for its "Unregistered" row.
                     command.Parameters.Add("@RoleID", SqlDbType.Int).Value = (up.RoleID == -1 || up.RoleID == null ? (object)DBNull.Value : up.RoleID);
                     command.Parameters.Add("@Anonymous", SqlDbType.Int).Value = (up.RoleID == -1 || up.RoleID == null ? 1 : 0);
+                    command.Parameters.Add("@UserID", SqlDbType.Int).Value = DBNull.Value;
                     command.Parameters.Add("@PortalID", SqlDbType.Int).Value = up.PortalID;
                     // Same null-module convention as for users: no module means a portal-wide
                     // template row with IsNewPermission = 1.
@@ -1035,10 +1038,10 @@ namespace EvriRen.Modules.LanraVexNews
                         + " SELECT PS.*, R.RoleName FROM " + OwnerPlusQualifier + "[PermissionSettings] PS INNER JOIN "
                         + OwnerPlusQualifier + "[Roles] R ON R.RoleID = PS.RoleID "
                         + " WHERE PS.PortalID = @PortalID AND PS.RoleID <> @RoleID AND "
-                        + " ((@ModuleID = 1 AND " + (CustomRoles ? "R.IsSystemRole = 0 AND " : "") + " IsNewPermission = 1) OR (" + (CustomRoles ? "(R.IsSystemRole = 1 OR R.IsSystemRole = 0) AND " : "") + " @ModuleID <> 1 AND IsNewPermission = 0 AND ModuleID = @ModuleID)) "
+                        + " ((@ModuleID IS NULL AND " + (CustomRoles ? "R.IsSystemRole = 0 AND " : "") + " IsNewPermission = 1) OR (" + (CustomRoles ? "(R.IsSystemRole = 1 OR R.IsSystemRole = 0) AND " : "") + " @ModuleID IS NOT NULL AND IsNewPermission = 0 AND ModuleID = @ModuleID)) "
                         + " UNION SELECT PS.*, '******" + HttpContext.GetGlobalResourceObject("DNNspecific", "Unregistered") + "******' AS RoleName FROM " + OwnerPlusQualifier + "[PermissionSettings] PS "
                         + " WHERE PS.PortalID = @PortalID AND PS.Anonymous = 1 AND PS.RoleID IS NULL AND "
-                        + " ((@ModuleID = 1 AND IsNewPermission = 1) OR (@ModuleID <> 1 AND IsNewPermission = 0 AND ModuleID = @ModuleID)) "
+                        + " ((@ModuleID IS NULL AND IsNewPermission = 1) OR (@ModuleID IS NOT NULL AND IsNewPermission = 0 AND ModuleID = @ModuleID)) "
                         , connection))
                     {
                         command.Parameters.Add("@PortalID", SqlDbType.Int).Value = PortalID;
@@ -1192,7 +1195,7 @@ namespace EvriRen.Modules.LanraVexNews
             {
                 using (SqlCommand command = new SqlCommand("DELETE FROM " + QuasaRiaConnectionManager.GetOwnerAndQualifier() + "[PermissionSettings] "
                     + " WHERE PortalID = @PortalID AND RoleID IS NOT NULL AND RoleID NOT IN (" + safeRoleIdList + ") AND "
-                        + " ((@ModuleID = 1 AND IsNewPermission = 1) OR (@ModuleID <> 1 AND IsNewPermission = 0 AND ModuleID = @ModuleID))", connection))
+                        + " ((@ModuleID IS NULL AND IsNewPermission = 1) OR (@ModuleID IS NOT NULL AND IsNewPermission = 0 AND ModuleID = @ModuleID))", connection))
                 {
                     command.Parameters.Add("@PortalID", SqlDbType.Int).Value = PortalID;
                     if (ModuleID == null)
