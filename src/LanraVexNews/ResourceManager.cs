@@ -361,7 +361,7 @@ namespace EvriRen.Modules.LanraVexNews
                         {
                             currentSettings.google.maps.api.libraries = initSettings.google.maps.api.libraries;
                         }
-                        else
+                        else if (initSettings.google.maps.api.libraries != null)
                         {
                             currentSettings.google.maps.api.libraries = currentSettings.google.maps.api.libraries.Union(initSettings.google.maps.api.libraries).ToList();
                         }
