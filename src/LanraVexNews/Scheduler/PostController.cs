@@ -71,6 +71,7 @@ namespace EvriRen.Modules.LanraVexNews.Scheduler
                             {
                                 // Items skipped here are not marked as processed and will be
                                 // picked up again by the next run.
+                                lastPortalID = -1;
                                 continue;
                             }
                             lastPortalID = curPortalID;
@@ -235,7 +236,7 @@ namespace EvriRen.Modules.LanraVexNews.Scheduler
                                             var strPath = VirtualPathUtility.ToAbsolute("~/" + objPortalSettings.HomeDirectory);
                                             if (Directory.Exists(System.Web.Hosting.HostingEnvironment.MapPath(strPath)))
                                             {
-                                                var homePath = VirtualPathUtility.ToAbsolute("~/" + objPortalSettings.HomeDirectory + "Logs");
+                                                var homePath = VirtualPathUtility.ToAbsolute("~/" + objPortalSettings.HomeDirectory + "Logs/");
                                                 if (!Directory.Exists(System.Web.Hosting.HostingEnvironment.MapPath(homePath)))
                                                 {
                                                     Directory.CreateDirectory(System.Web.Hosting.HostingEnvironment.MapPath(homePath));
