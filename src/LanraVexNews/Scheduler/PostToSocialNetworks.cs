@@ -82,11 +82,10 @@ namespace EvriRen.Modules.LanraVexNews.Scheduler
 
                     // The tab ID stays 0 when OpenInTab is "-1" and the module cannot be found.
                     int tabId = 0;
-                    if (newsSettings.OpenInTab != "-1")
+                    if (newsSettings.OpenInTab != "-1" && newsSettings.OpenInTab.Contains("-"))
                     {
                         // OpenInTab must look like "<tabId>-<something>", e.g. "56-402" gives tab
-                        // 56. A value with no "-" makes Substring throw, and the outer catch then
-                        // ends the whole run.
+                        // 56. A value with no "-" uses the module's own tab instead.
                         tabId = Convert.ToInt32(newsSettings.OpenInTab.Substring(0, newsSettings.OpenInTab.IndexOf("-")));
                     }
                     else
@@ -102,11 +101,11 @@ namespace EvriRen.Modules.LanraVexNews.Scheduler
                     if (thisArticle.UserID != null)
                     {
                         UserInfo currentUser = UserController.GetUserById(portalID, Convert.ToInt32(thisArticle.UserID));
-                        PermissionsController.Permissions permissions = new PermissionsController().GetPermissions(portalSettings, currentUser, newsSettings);
+                        PermissionsController.Permissions permissions = currentUser != null ? new PermissionsController().GetPermissions(portalSettings, currentUser, newsSettings) : null;
 
                         // Super users post regardless of module permissions. Authors without the
                         // right still have their queued groups cleared below.
-                        if ((currentUser.IsSuperUser || permissions.PostToSocialNetwork))
+                        if (currentUser != null && (currentUser.IsSuperUser || permissions.PostToSocialNetwork))
                         {
                             // validate facebook access
                             if (newsSettings.EnableFacebook)
@@ -342,8 +341,8 @@ namespace EvriRen.Modules.LanraVexNews.Scheduler
                         }
                         else
                         {
-                            // The author lacks permission to post, so the queued groups are
-                            // discarded instead of being kept for retry.
+                            // The author no longer exists or lacks permission to post, so the
+                            // queued groups are discarded instead of being kept for retry.
                             try
                             {
                                 DataAccess.RemoveAllnewsSocialGroupsByArticleID(articleID);
