@@ -76,14 +76,14 @@ public class SearchAutoComplete : IHttpHandler
 			if (_tabSearchSettings.SharingPortalID != null) {
 				csSearchOptions.PortalID = (int)_tabSearchSettings.SharingPortalID;
 			} else {
-				// With no sharing portal, the tab id is passed as the portal id.
-				csSearchOptions.PortalID = tabId;
+				// With no sharing portal, the current portal id is used.
+				csSearchOptions.PortalID = portalSettings.PortalId;
 			}
 			
 			NewsDataController.NewsArticles _articles = new NewsDataController.NewsArticles();
 			SettingsController sc = new SettingsController();
 			
-			SettingsController.NewsPortalSettings _settings = sc.GetPortalSettings(tabId);
+			SettingsController.NewsPortalSettings _settings = sc.GetPortalSettings(portalSettings.PortalId);
 			
 			SettingsController.NewsModuleSettings _moduleSettings = sc.GetModuleSettings(_settings, moduleId);
 			
@@ -110,8 +110,8 @@ public class SearchAutoComplete : IHttpHandler
 			csSearchOptions.NumberOfItemsToList = 50;
 			csSearchOptions.DaylightSavingTime = _settings.DaylightSavingTime;
 			
-			if (startsWith > 0) {
-				csSearchOptions.DNNUserID = startsWith;
+			if (authorUserId > 0) {
+				csSearchOptions.DNNUserID = authorUserId;
 			}
 			
 			if (dnnGroupId > 0) {
@@ -166,17 +166,17 @@ public class SearchAutoComplete : IHttpHandler
 				sb.Append("[");
 				foreach (Article a in _articles.listArticle) {
 					
-					// The link target starts from authorUserId and the request module id. It is
+					// The link target starts from the request tab id and module id. It is
 					// replaced per article only when the module does not show all categories.
-					int tabIdToOpen = authorUserId;
+					int tabIdToOpen = tabId;
 					int moduleIdToOpen = moduleId;
 					
 					if (!_moduleSettings.ShowAllCategories) {
 						WhereToOpen w;
 						if (_moduleSettings.ArticlePMSource) {
-							w = SettingsDB.GetWhereToOpen(a.ArticleID, tabId, tabIdToOpen, moduleIdToOpen);
+							w = SettingsDB.GetWhereToOpen(a.ArticleID, portalSettings.PortalId, tabIdToOpen, moduleIdToOpen);
 						} else {
-							w = SettingsDB.GetWhereToOpen(a.ArticleID, tabId, tabIdToOpen, moduleIdToOpen, moduleId);
+							w = SettingsDB.GetWhereToOpen(a.ArticleID, portalSettings.PortalId, tabIdToOpen, moduleIdToOpen, moduleId);
 						}
 						tabIdToOpen = w.TabId;
 						moduleIdToOpen = w.ModuleId;
