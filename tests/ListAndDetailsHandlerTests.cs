@@ -53,7 +53,7 @@ namespace Tests
         [InlineData("GetFileData.ashx?" + Ids + "&action=GetFileContent&operation=a.html", "SqlException")]
         [InlineData("GetRegistratedUsersExcel.ashx?mid=1&pid=0&moduleid=1&articleid=5", "")]
         [InlineData("SearchTags.ashx?" + Ids + "&Term=ab&auth=search", "SqlException")]
-        [InlineData("VoteOnArticle.ashx?" + Ids + "&itemId=5&Vote=Like", "{\"message\":\"0\",\"success\":true}")]
+        [InlineData("VoteOnArticle.ashx?" + Ids + "&itemId=5&Vote=Like", "{\"message\":\"Generic Error Please Contact Support\",\"success\":false}")]
         public void HandlerRunsAGoodRequestToItsSqlCall(string request, string reply)
         {
             string answer = TestSite.Request("DesktopModules/LanraVexNews/" + request);

@@ -80,7 +80,10 @@ namespace EvriRen.Modules.LanraVexNews.Services
             }
             catch
             {
-                context.Response.StatusCode = 204;
+                context.Response.StatusCode = 500;
+                context.Response.Write(DataContractHelper.Serialize(new ResponseInfo(false, "Generic Error Please Contact Support")));
+                this.CompleteContext(context);
+                return;
             }
 
             context.Response.Write(DataContractHelper.Serialize(new ResponseInfo(true, votes.ToString())));
