@@ -30,11 +30,11 @@ namespace EvriRen.Modules.LanraVexNews
                     // checks therefore depend on the statement just before them, not on the
                     // initial SELECT, so reordering the batch changes which branch runs.
                     var mySqlCommand =
-                        new SqlCommand("SELECT OwnerID FROM " + owner_Qualifier + "QuasaRia_PortalSharing WHERE OwnerID is NULL; "
-                        + "IF @@ROWCOUNT = 0 INSERT INTO " + owner_Qualifier + "QuasaRia_PortalSharing (OwnerID) VALUES (" + PortalListStr + "); "
+                        new SqlCommand("BEGIN SELECT OwnerID FROM " + owner_Qualifier + "QuasaRia_PortalSharing WHERE OwnerID is NULL; "
+                        + "IF @@ROWCOUNT = 0 INSERT INTO " + owner_Qualifier + "QuasaRia_PortalSharing (OwnerID) VALUES ('" + PortalListStr + "'); "
                         + "ELSE IF @@ROWCOUNT = 1 UPDATE " + owner_Qualifier + "QuasaRia_PortalSharing SET OwnerID='" + PortalListStr + "' WHERE OwnerID is NULL; "
                         + "ELSE DELETE FROM " + owner_Qualifier + "QuasaRia_PortalSharing WHERE OwnerID is NULL AND OwnerID<>'" + PortalListStr + "'; "
-                        + "IF @@ROWCOUNT > 0 INSERT INTO " + owner_Qualifier + "QuasaRia_PortalSharing (OwnerID) VALUES (" + PortalListStr + "); "
+                        + "IF @@ROWCOUNT > 0 INSERT INTO " + owner_Qualifier + "QuasaRia_PortalSharing (OwnerID) VALUES ('" + PortalListStr + "'); "
                         + "END;"
                         , conn);
                     try
@@ -134,10 +134,10 @@ namespace EvriRen.Modules.LanraVexNews
                     // new list and inserts a fresh row if any were removed.
                     var mySqlCommand =
                         new SqlCommand("BEGIN SELECT OwnerID FROM " + owner_Qualifier + "QuasaRia_PortalSharing WHERE ModuleId=@ModuleId; "
-                        + "IF @@ROWCOUNT = 0 INSERT INTO " + owner_Qualifier + "QuasaRia_PortalSharing (OwnerID, ModuleId) VALUES (" + PortalListStr + ",@ModuleId); "
+                        + "IF @@ROWCOUNT = 0 INSERT INTO " + owner_Qualifier + "QuasaRia_PortalSharing (OwnerID, ModuleId) VALUES ('" + PortalListStr + "',@ModuleId); "
                         + "ELSE IF @@ROWCOUNT = 1 UPDATE " + owner_Qualifier + "QuasaRia_PortalSharing SET OwnerID='" + PortalListStr + "' WHERE ModuleId=@ModuleId; "
                         + "ELSE DELETE FROM " + owner_Qualifier + "QuasaRia_PortalSharing WHERE ModuleId=@ModuleId AND OwnerID<>'" + PortalListStr + "'; "
-                        + "IF @@ROWCOUNT > 0 INSERT INTO " + owner_Qualifier + "QuasaRia_PortalSharing (OwnerID, ModuleId) VALUES (" + PortalListStr + ",@ModuleId); "
+                        + "IF @@ROWCOUNT > 0 INSERT INTO " + owner_Qualifier + "QuasaRia_PortalSharing (OwnerID, ModuleId) VALUES ('" + PortalListStr + "',@ModuleId); "
                         + "END;", conn);
                     try
                     {
@@ -185,7 +185,7 @@ namespace EvriRen.Modules.LanraVexNews
                         + (string.IsNullOrEmpty(PortalListStr) ? "" : "left outer join " + owner_Qualifier + "QuasaRia_PortalSharing s on s.ModuleId=m.ModuleId "
                         + "left join " + owner_Qualifier + "Portals P on P.PortalId=m.PortalID ")
                         + "LEFT OUTER JOIN " + owner_Qualifier + "Locales l on l.LanguageID=m.CultureCode WHERE m.PortalID=@PortalId "
-                        + (string.IsNullOrEmpty(PortalListStr) ? "" : "and (s.[OwnerID] = '" + PortalListStr + "' or ((charindex(',',s.[OwnerID])="
+                        + (string.IsNullOrEmpty(PortalListStr) ? "" : "and (s.[OwnerID] = '" + PortalListStr + "' or (((len(s.[OwnerID])-len(replace(s.[OwnerID],',',''))+1)="
                         + sharingPortalList.Count + ") and ',' + s.[OwnerID] + ',' like '%,'+cast(P.[PortalID] as varchar(20))+',%'))")
                         + " ORDER BY m.ModuleOrder;", myConnection);
                     try
@@ -221,7 +221,7 @@ namespace EvriRen.Modules.LanraVexNews
                         + (string.IsNullOrEmpty(PortalListStr) ? "" : "left outer join " + owner_Qualifier + "QuasaRia_PortalSharing s on s.ModuleId=m.ModuleId "
                         + "left join " + owner_Qualifier + "Portals P on P.PortalId=m.PortalID ")
                         + "LEFT OUTER JOIN " + owner_Qualifier + "Locales l on l.LanguageID=m.CultureCode WHERE m.PortalID=@PortalId "
-                        + (string.IsNullOrEmpty(PortalListStr) ? "" : "and (s.[OwnerID] = '" + PortalListStr + "' or ((charindex(',',s.[OwnerID])="
+                        + (string.IsNullOrEmpty(PortalListStr) ? "" : "and (s.[OwnerID] = '" + PortalListStr + "' or (((len(s.[OwnerID])-len(replace(s.[OwnerID],',',''))+1)="
                         + sharingPortalList.Count + ") and ',' + s.[OwnerID] + ',' like '%,'+cast(P.[PortalID] as varchar(20))+',%'))")
                         + " ORDER BY m.ModuleOrder;", myConnection);
                     try
