@@ -451,7 +451,7 @@ namespace EvriRen.Modules.LanraVexNews
 
                 // A journal item without XML has no like nodes. It is shown with zero likes and an
                 // empty liked-user list.
-                if (returnJournal.JournalXML != null)
+                if (returnJournal != null && returnJournal.JournalXML != null)
                 {
                     var likeNodes = returnJournal.JournalXML.DocumentElement.SelectNodes("likeUserID");
                     if (likeNodes != null)
@@ -512,6 +512,10 @@ namespace EvriRen.Modules.LanraVexNews
                         if (likedUser.UserID == -1)
                         {
                             likedUser = this.MyUserController.GetUser(initOptions.portalID, likeUserID);
+                            if (likedUser == null)
+                            {
+                                continue;
+                            }
                             users.Add(likedUser);
                         }
                         var profilePicture = "";
@@ -537,9 +541,9 @@ namespace EvriRen.Modules.LanraVexNews
 
 
                     // Replaces the comma after the last liked-user object with the closing
-                    // bracket. This is reached only when totalLikesBySomeone is above zero, so at
-                    // least one object was written before it.
-                    scriptResults = scriptResults.Substring(0, scriptResults.Length - 1) + "],";
+                    // bracket. If no liked user could be loaded, the closing bracket follows the
+                    // opening one directly.
+                    scriptResults = (scriptResults.EndsWith("[") ? scriptResults : scriptResults.Substring(0, scriptResults.Length - 1)) + "],";
                 }
 
                 // Only signed-in visitors get a likeLink. Like the comments URL, it points at the
