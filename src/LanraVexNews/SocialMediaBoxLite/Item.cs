@@ -51,8 +51,8 @@ namespace EvriRen.Modules.LanraVexNews.SocialMediaBoxLite
             if (srcUrl.Contains("?url=") && srcUrl.Contains("&playerId="))
             {
                 // get substring
-                string startsWithWidth = srcUrl.Substring(srcUrl.IndexOf("?url=") + 6);
-                string startsWithHeight = startsWithWidth.Substring(startsWithWidth.IndexOf("&playerId=") + 12);
+                string startsWithWidth = srcUrl.Substring(srcUrl.IndexOf("?url=") + 5);
+                string startsWithHeight = startsWithWidth.Substring(startsWithWidth.IndexOf("&playerId=") + 10);
 
                 return _setVideoDimensions(startsWithWidth, startsWithHeight);
             }
