@@ -16,9 +16,9 @@ namespace EvriRen.Modules.LanraVexNews
 
             if (ShowTitle && !string.IsNullOrEmpty(galleryMedia.Title))
             {
-                // The title goes into the markup unencoded, while the description is decoded and
+                // The title is HTML-encoded before it goes into the markup, while the description is decoded and
                 // cleaned first.
-                gi.title = "<h3>" + galleryMedia.Title + "</h3>";
+                gi.title = "<h3>" + HttpUtility.HtmlEncode(galleryMedia.Title) + "</h3>";
             }
 
             if (ShowDescription && !string.IsNullOrEmpty(galleryMedia.Description))
