@@ -587,20 +587,20 @@ namespace EvriRen.Modules.LanraVexNews
 			string LightBoxBoarder = "focus: 'false', autoScale: 'true'";
 			if (Code.Contains("fancybox"))
 			{
-				Code = Code.Substring(Code.IndexOf("data-width") + 7);
+				Code = Code.Substring(Code.IndexOf("data-width") + 12);
 				string width = Code.Substring(0, Code.IndexOf('"'));
-				Code = Code.Substring(Code.IndexOf("data-height") + 8);
+				Code = Code.Substring(Code.IndexOf("data-height") + 13);
 				string height = Code.Substring(0, Code.IndexOf('"'));
-				LightBoxBoarder = "width: '" + width + "', height: '" + height;
+				LightBoxBoarder = "width: '" + width + "', height: '" + height + "'";
 
 			}
 			else if (Code.Contains("colorbox"))
 			{
-				Code = Code.Substring(Code.IndexOf("data-width") + 7);
+				Code = Code.Substring(Code.IndexOf("data-width") + 12);
 				string width = Code.Substring(0, Code.IndexOf('"'));
-				Code = Code.Substring(Code.IndexOf("data-height") + 8);
+				Code = Code.Substring(Code.IndexOf("data-height") + 13);
 				string height = Code.Substring(0, Code.IndexOf('"'));
-				LightBoxBoarder = "width: '" + width + "', height: '" + height;
+				LightBoxBoarder = "width: '" + width + "', height: '" + height + "'";
 			}
 			return LightBoxBoarder;
 		}
@@ -628,7 +628,7 @@ namespace EvriRen.Modules.LanraVexNews
 				case "azure":
 					if (url.Contains("azure") && url.Contains("Stream?VideoId="))
 					{
-						VideoID = url.Substring(url.IndexOf("Stream?VideoId=") + 8);
+						VideoID = url.Substring(url.IndexOf("Stream?VideoId=") + "Stream?VideoId=".Length);
 					}
 					break;
 
@@ -822,7 +822,7 @@ namespace EvriRen.Modules.LanraVexNews
 				{
 					CultureInfo[] allCultures = CultureInfo.GetCultures(CultureTypes.SpecificCultures);
 
-					var cultures = allCultures.Select(c => new { c, r = new RegionInfo(c.LCID) });
+					var cultures = allCultures.Select(c => new { c, r = new RegionInfo(c.Name) });
 
 					var filteredCulture = cultures.Where(c => c.r != null && String.Equals(c.r.ISOCurrencySymbol, currencyKey, StringComparison.OrdinalIgnoreCase));
 
