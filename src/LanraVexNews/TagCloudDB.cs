@@ -166,7 +166,7 @@ namespace EvriRen.Modules.LanraVexNews
             {
                 // Rows are grouped by NurlKey and DetailItemID, numbered by descending popularity,
                 // and then cut to the inclusive @From to @To range.
-                using (SqlCommand oCommand = new SqlCommand("select DetailItemID as TagID, NurlKey from (select ROW_NUMBER() over (order by Popularity desc) as RowNumber, t.DetailItemID,t.NurlKey from (select Tag.DetailItemId,Tag.NurlKey " +
+                using (SqlCommand oCommand = new SqlCommand("select DetailItemID as TagID, NurlKey from (select ROW_NUMBER() over (order by Popularity desc) as RowNumber, t.DetailItemID,t.NurlKey from (select Tag.DetailItemId,Tag.NurlKey,count(*) as Popularity " +
                         "from " + owner + "DNNrocketModules as pm inner join " + owner + "DNNrocket_TagLinks Tag " +
                         "on pm.PortalId = Tag.PortalId " + (string.IsNullOrEmpty(PortalIdStr) ? "where pm.PortalId = @PortalID " : "where pm.PortalID in (" + PortalIdStr + ")") +
                         "group by Tag.NurlKey, Tag.DetailItemID) t ) " +
@@ -220,7 +220,7 @@ namespace EvriRen.Modules.LanraVexNews
             {
                 // The tag name is returned as the Name column here, while the popularity query
                 // returns it as NurlKey.
-                using (SqlCommand oCommand = new SqlCommand("select DetailItemId as TagID, NurlKey as Name from (select ROW_NUMBER() over (order by NurlKey,InfoDateTime asc) as RowNumber, t.NurlKey,t.DetailItemId from (select Tag.DetailItemId, Tag.NurlKey " +
+                using (SqlCommand oCommand = new SqlCommand("select DetailItemId as TagID, NurlKey as Name from (select ROW_NUMBER() over (order by NurlKey,InfoDateTime asc) as RowNumber, t.NurlKey,t.DetailItemId from (select Tag.DetailItemId, Tag.NurlKey, max(InfoDateTime) as InfoDateTime " +
                      "from " + owner + "DNNrocketModules as pm inner join " + owner + "DNNrocket_TagLinks Tag " +
                      "on pm.PortalId = Tag.PortalId " + (string.IsNullOrEmpty(PortalIdStr) ? "where pm.PortalId = @PortalID " : "where pm.PortalID in (" + PortalIdStr + ")") +
                      "group by Tag.NurlKey, Tag.DetailItemID) t ) " +
@@ -269,7 +269,7 @@ namespace EvriRen.Modules.LanraVexNews
             string owner = QuasaRiaConnectionManager.GetOwnerAndQualifier();
             using (SqlConnection oConnection = QuasaRiaConnectionManager.GetDBConnection())
             {
-                using (SqlCommand oCommand = new SqlCommand("select DetailItemID as TagID, NurlKey as Name from (select ROW_NUMBER() over (order by InfoDateTime desc) as RowNumber, t.DetailItemID, t.NurlKey from (select Tag.DetailItemId,Tag.NurlKey " +
+                using (SqlCommand oCommand = new SqlCommand("select DetailItemID as TagID, NurlKey as Name from (select ROW_NUMBER() over (order by InfoDateTime desc) as RowNumber, t.DetailItemID, t.NurlKey from (select Tag.DetailItemId,Tag.NurlKey,max(InfoDateTime) as InfoDateTime " +
                      "from " + owner + "DNNrocketModules as pm inner join " + owner + "DNNrocket_TagLinks Tag " +
                      "on pm.PortalId = Tag.PortalId " + (string.IsNullOrEmpty(PortalIdStr) ? "where pm.PortalId = @PortalID " : "where pm.PortalID in (" + PortalIdStr + ")") +
                      "group by Tag.NurlKey, Tag.DetailItemID) t ) " +
@@ -374,7 +374,7 @@ namespace EvriRen.Modules.LanraVexNews
                 {
                     // The base name is used when the translation is empty. For example, a
                     // translation of '' with a base name of 'sport' yields 'sport'.
-                    using (SqlCommand oCommand = new SqlCommand("select Case When Tag2.Name != '' Then Tag2.Name Else Tag.Name End From " + owner + "DNNrocket_Tags Tag left outer join " + owner + "DNNrocket_TagsView Tag2 on Tag.ItemId = Tag2.ItemId Where Tag.ItemId = @ItemId And Tag2.CultureCode = @CultureCode", oConnection))
+                    using (SqlCommand oCommand = new SqlCommand("select Case When Tag2.Name != '' Then Tag2.Name Else Tag.Name End From " + owner + "DNNrocket_Tags Tag left outer join " + owner + "DNNrocket_TagsView Tag2 on Tag.ItemId = Tag2.ItemId And Tag2.CultureCode = @CultureCode Where Tag.ItemId = @ItemId", oConnection))
                     {
                         oCommand.Parameters.Add("@ItemID", System.Data.SqlDbType.Int).Value = tagId;
                         oCommand.Parameters.Add("@CultureCode", System.Data.SqlDbType.NVarChar, 20).Value = localeCode;
@@ -522,7 +522,7 @@ namespace EvriRen.Modules.LanraVexNews
             string owner = QuasaRiaConnectionManager.GetOwnerAndQualifier();
             using (SqlConnection oConnection = QuasaRiaConnectionManager.GetDBConnection())
             {
-                SqlCommand oCommand = new SqlCommand("select * from "+ owner+"DNNrocket_Tags where (PortalId = @PortalId or @PortalId is null) and (Name like @SearchTerm or Culture in (select CultureCode from " + owner + "DNNrocket_TagsView where Name like @SearchTerm))", oConnection);
+                SqlCommand oCommand = new SqlCommand("select * from "+ owner+"DNNrocket_Tags where (PortalId = @PortalId or @PortalId is null) and (Name like @SearchTerm or ItemId in (select ItemId from " + owner + "DNNrocket_TagsView where Name like @SearchTerm))", oConnection);
                 oCommand.Parameters.Add("@PortalId", System.Data.SqlDbType.Int).Value = portalId;
                 // The trailing % makes LIKE match anything that starts with the term.
                 oCommand.Parameters.AddWithValue("@SearchTerm", searcTerm + "%");
