@@ -28,7 +28,7 @@ namespace EvriRen.Modules.LanraVexNews
             }
             else
             {
-                string _letsSTART = _tplContent.Substring(_tplContent.IndexOf("<NewsTemplatingGroupInformation>") + 32 - 14);
+                string _letsSTART = _tplContent.Substring(_tplContent.IndexOf("<NewsTemplatingGroupInformation>") + "<NewsTemplatingGroupInformation>".Length);
 
                 if (_letsSTART.Contains("</NewsTemplatingGroupInformation>"))
                 {
