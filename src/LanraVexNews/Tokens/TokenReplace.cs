@@ -394,7 +394,7 @@ namespace EvriRen.Modules.LanraVexNews.Tokens
                                 // Name
                                 else if (Token.Contains(StringHelpers.CategoryNameParam))
                                 {
-                                    imageTokenResult = StringHelpers.CategoryStyleAttribute + categories.Last().Name;
+                                    imageTokenResult = categories.Last().Name;
                                 }
                                 else
                                 {
@@ -1457,7 +1457,7 @@ namespace EvriRen.Modules.LanraVexNews.Tokens
             bool useFriendlyUrls, string selectedLang, string modulePath, string portalHomePath, ref string article,
             string summary, int limitSummaryCharacters, string source = "")
         {
-            ReplaceGalleryToken(ref article, portalSettings, articleId, selectedLang, modulePath, portalHomePath, "", false, 95);
+            ReplaceGalleryToken(ref summary, portalSettings, articleId, selectedLang, modulePath, portalHomePath, "", false, 95);
             ReplaceDocumentToken(ref summary, portalSettings.PortalId, moduleId, articleId, modulePath, userId);
             ReplaceLinkToken(ref summary, portalSettings.PortalId, moduleId, tabId, articleId, modulePath, selectedLang, useFriendlyUrls);
             if (article.Contains(StringHelpers.IsSummaryStart) && article.Contains(StringHelpers.IsSummaryEnd))
@@ -1661,7 +1661,7 @@ namespace EvriRen.Modules.LanraVexNews.Tokens
                     string amptag = StringHelpers.AmpVimeoStart + vidCode.videoID + StringHelpers.AmpVimeoEnd;
                     template = template.Replace(iframeTokenExp, amptag);
                 }
-                startExpIndex = template.IndexOf(startExp, startExpIndex);
+                startExpIndex = template.IndexOf(startExp, startExpIndex + 1);
                 recursionCount++;
             }
         }
