@@ -17,13 +17,12 @@ namespace EvriRen.Modules.LanraVexNews
                 return relativeUrl;
             }
 
-            // "~x" becomes "/~x", which keeps the "~" inside the path.
+            // "~x" becomes "~/x", which resolves to the application root.
             if (relativeUrl.StartsWith("~"))
             {
-                relativeUrl = relativeUrl.Insert(0, "/");
+                relativeUrl = relativeUrl.StartsWith("~/") ? relativeUrl : relativeUrl.Insert(1, "/");
             }
-
-            if (!relativeUrl.StartsWith("/"))
+            else if (!relativeUrl.StartsWith("/"))
             {
                 relativeUrl = relativeUrl.Insert(0, "/");
             }
