@@ -207,9 +207,13 @@ namespace EvriRen.Modules.LanraVexNews
                 request.KeepAlive = false;
                 try
                 {
-                    // Read may return fewer bytes than asked; only lengthRead bytes are sent, yet
-                    // start still moves by the full _ChunkSize.
-                    var lengthRead = inputStream.Read(buffer, 0, (int)(_ChunkSize));
+                    // Read may return fewer bytes than asked, so it is repeated until the chunk
+                    // is full or the stream ends.
+                    int lengthRead = 0, n;
+                    while (lengthRead < _ChunkSize && (n = inputStream.Read(buffer, lengthRead, (int)(_ChunkSize - lengthRead))) > 0)
+                    {
+                        lengthRead += n;
+                    }
                     request.ContentLength = lengthRead;
                     var streamOut = request.GetRequestStream();
                     streamOut.Write(buffer, 0, (int)lengthRead);
