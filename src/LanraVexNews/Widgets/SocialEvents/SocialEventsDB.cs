@@ -101,9 +101,9 @@ namespace EvriRen.Modules.LanraVexNews.Widgets.SocialEvents
             {
                 socialEventsSettings = null;
                 DataAccess.LogException(ex, "SocialEventsDB.TrySaveSocialEventsSettings", 1, PortalController.GetCurrentPortalSettings());
+                return false;
             }
-            // It returns true even when the save failed and was only logged, so the result can't
-            // show success.
+            // It returns false when the save failed and was logged, and true otherwise.
             return true;
         }//method               
     }//class
