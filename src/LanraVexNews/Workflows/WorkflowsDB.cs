@@ -299,7 +299,7 @@ namespace EvriRen.Modules.LanraVexNews.Workflows
             using (SqlConnection conn = QuasaRiaConnectionManager.GetDBConnection())
             {
                 using (SqlCommand cmd = new SqlCommand("UPDATE " + QuasaRiaConnectionManager.GetOwnerAndQualifier() + "Workflow " +
-                        "SET Id=@Id," + QuasaRiaConnectionManager.GetOwnerAndQualifier() + "Workflow.Name=@Name," + QuasaRiaConnectionManager.GetOwnerAndQualifier() + "Workflow.Description=@Description WHERE Id=@Id", conn))
+                        "SET " + QuasaRiaConnectionManager.GetOwnerAndQualifier() + "Workflow.Name=@Name," + QuasaRiaConnectionManager.GetOwnerAndQualifier() + "Workflow.Description=@Description WHERE Id=@Id", conn))
                 {
                     cmd.Parameters.Add("@Id", System.Data.SqlDbType.Int).Value = id;
                     cmd.Parameters.Add("@Name", System.Data.SqlDbType.NVarChar, 250).Value = name;
@@ -711,7 +711,7 @@ namespace EvriRen.Modules.LanraVexNews.Workflows
                 // matches more than one permission row, so callers may see a StateId repeated.
                 SqlCommand cmd = new SqlCommand("with data as(SELECT  A.Id,B.StateId,B.WorkflowId,B.Title,B.Position,B.AllRolesApprove,B.StateType," +
                                 "A.FinishedBy," +
-                                 "A.StateStatus, [xmlItemData] = (SELECT D.DisplayName, C.Title as StateTitle,C.DateCreated,C.EditStatus FROM " + ownerandQualifier + "Article_Workflow_States O LEFT JOIN " + ownerandQualifier + "Article_Workflow_States" +
+                                 "A.StateStatus, [xmlItemData] = (SELECT D.DisplayName, C.Title as StateTitle,C.DateCreated,C.EditStatus FROM " + ownerandQualifier + "Article_Workflow_States O INNER JOIN " + ownerandQualifier + "Article_Workflow_States" +
                             "_EditUsers C ON O.StateItemId=C.StateItemId LEFT JOIN " + ownerandQualifier + "Users D on D.UserID=C.UserId WHERE O.StateId = B.StateId AND O.Id = A.Id AND O.StateId = A.StateId order by DateCreated desc for xml path ('ItemData'), root ('Items'), elements ) " +
                             " from " + ownerandQualifier + "Workflow_States B left JOIN " +
                             ownerandQualifier + "Article_Workflow_States A ON " +
