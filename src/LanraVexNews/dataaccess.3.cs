@@ -143,12 +143,13 @@ namespace EvriRen.Modules.LanraVexNews
                     // not a row changed, so returnValue is 0 for every non-empty name.
                     using (SqlCommand command = new SqlCommand(
                         "UPDATE [" + OwnerQualifier + "LanraVexnews_tags] SET Name = @Name WHERE [" + OwnerQualifier + "LanraVexnews_tags].PortalID = @PortalID AND " +
-                        "[TagID] = @TagID AND [Name] <> @Name; " + 
+                        "[TagID] = @TagID AND [Localized] = @Localized AND [Name] <> @Name; " + 
                         "SELECT 0;"
                         , connection))
                     {
                         command.Parameters.Add("@PortalID", SqlDbType.Int).Value = PortalId;
                         command.Parameters.Add("@TagID", SqlDbType.Int).Value = TagID;
+                        command.Parameters.Add("@Localized", SqlDbType.NVarChar).Value = Localized;
                         command.Parameters.Add("@Name", SqlDbType.NVarChar, 50).Value = Name.Trim();
                         returnValue = ((int)command.ExecuteScalar());
                     }
