@@ -231,14 +231,14 @@ namespace EvriRen.Modules.LanraVexNews.Events
                 {
 
 
-                    // The RecurringID column is selected only when the event is recurring, but the
-                    // WHERE clause filters on ArticleID alone, so registrations for every date of
-                    // the article are returned. @RecurringID is added as a parameter yet is not
-                    // referenced in this text.
+                    // The RecurringID column is selected only when the event is recurring, and in
+                    // that case the WHERE clause also filters on @RecurringID, so only
+                    // registrations for that date are returned.
                     string sqlComandText = "SELECT" + (articleEvent.RecurringID.HasValue ? " r.ID, r.RecurringID, " : " r.ID, ")
                                          + "NumberOfTickets, Message, u.ID AS EventUserID, DNNUserID, EmailAuthenticatedUserID, FirstName, LastName, u.Email "
                                          + "FROM dbo." + qualifier + "net_View_RegistredUsertoEvent AS r "
                                          + "INNER JOIN dbo." + qualifier + "net_EventUser AS u ON r.EventUserID = u.ID WHERE ArticleID = @ArticleID "
+                                         + (articleEvent.RecurringID.HasValue ? "AND r.RecurringID = @RecurringID " : "")
                                          + (articleEvent.PaymentEnabled ? "AND userStatus = 3 " : "")// show only payed users if payment enabled
                                          + "ORDER BY r.ID ASC";
 
@@ -312,14 +312,16 @@ namespace EvriRen.Modules.LanraVexNews.Events
 
             using (SqlConnection connection = QuasaRiaConnectionManager.GetDBConnection())
             {
-                // The UserStatus = 3 condition in the WHERE clause discards the null-extended rows
-                // of the LEFT OUTER JOIN, so dates with no status-3 registration do not appear;
-                // the result holds one row per paid registration, newest RecurringID first.
+                // The article and UserStatus = 3 conditions are in the ON clause of the LEFT OUTER
+                // JOIN, so dates with no status-3 registration still appear with null registration
+                // columns, and other dates give one row per paid registration; newest RecurringID
+                // first.
                 // er.Attendees is selected again after *, so the column appears twice in the
                 // table.
                 SqlCommand command = new SqlCommand("SELECT *, er.Attendees "
                                                           + "FROM dbo." + qualifier + "net_EventRecurring AS er LEFT OUTER JOIN dbo." + qualifier + "net_RegistredUsertoEvent AS rue ON rue.RecurringID = er.RecurringID "
-                                                          + "WHERE ArticleID = @ArticleID AND UserStatus = 3 ORDER BY er.RecurringID DESC", connection);
+                                                          + "AND rue.ArticleID = @ArticleID AND rue.UserStatus = 3 "
+                                                          + "WHERE er.NetEventID = @ArticleID ORDER BY er.RecurringID DESC", connection);
                 try
                 {
                     command.Parameters.Add("@ArticleID", SqlDbType.Int).Value = ArticleID;
