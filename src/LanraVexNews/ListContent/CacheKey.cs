@@ -7,8 +7,7 @@ namespace EvriRen.Modules.LanraVexNews.ListContent
         #region Struct implementation
 
         /// <summary>
-        /// The key holds only portal and module, so every user, request and item range shares one
-        /// cached list.
+        /// The key holds only portal and module; GetArticles adds the item range and the user.
         /// </summary>
         public string PageContentDefault(int portalId, int moduleId)
         {

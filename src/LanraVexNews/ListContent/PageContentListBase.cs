@@ -125,11 +125,14 @@ namespace EvriRen.Modules.LanraVexNews.ListContent
         {
         }
         /// <summary>
-        /// Cache-aside: read the shared entry first and build a fresh list only on a miss.
+        /// Cache-aside: read the entry for this item range and user first and build a fresh list only
+        /// on a miss.
         /// </summary>
         public override PageContentListData GetArticles()
         {
-            var content = DotNetNuke.Common.Utilities.DataCache.GetCache<PageContentListData>(new CacheKey().PageContentDefault(this.PortalSettings.PortalId, this.CommonModuleParameters.ModuleId));
+            string cacheKey = new CacheKey().PageContentDefault(this.PortalSettings.PortalId, this.CommonModuleParameters.ModuleId)
+                + "_" + this.ItemsFrom + "_" + this.ItemsTo + "_" + (this.UserInfo != null ? this.UserInfo.UserID : -1);
+            var content = DotNetNuke.Common.Utilities.DataCache.GetCache<PageContentListData>(cacheKey);
 
             // A null from the loader is not cached, so each later call retries the load.
             if (content == null)
@@ -138,7 +141,7 @@ namespace EvriRen.Modules.LanraVexNews.ListContent
 
                 if (content != null)
                 {
-                    edsCacheManager.SetCache(new CacheKey().PageContentDefault(this.PortalSettings.PortalId, this.CommonModuleParameters.ModuleId), content);
+                    edsCacheManager.SetCache(cacheKey, content);
                 }
             }
 
