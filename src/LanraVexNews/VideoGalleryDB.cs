@@ -104,7 +104,7 @@ namespace EvriRen.Modules.LanraVexNews
                     else
                     {
                         cmd.Parameters.Add("@ModuleID", SqlDbType.Int).Value = ModuleID;
-                        cmd.Parameters.Add("@ModuleGallerySetting", SqlDbType.Int).Value = 0;
+                        cmd.Parameters.Add("@ModuleGallerySetting", SqlDbType.Int).Value = DBNull.Value;
                     }
 
                     if (ArticleID == null)
@@ -115,7 +115,7 @@ namespace EvriRen.Modules.LanraVexNews
                     else
                     {
                         cmd.Parameters.Add("@ArticleID", SqlDbType.Int).Value = ArticleID;
-                        cmd.Parameters.Add("@ArticleGallerySetting", SqlDbType.Int).Value = 0;
+                        cmd.Parameters.Add("@ArticleGallerySetting", SqlDbType.Int).Value = DBNull.Value;
                     }
 
                     // SingleRow reads one row only, and the query has no ORDER BY, so which of
