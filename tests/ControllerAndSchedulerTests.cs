@@ -158,6 +158,33 @@ namespace Tests
             Assert.Equal(DateTime.Parse(expected), expire);
         }
 
+        // The media box controllers, as the gallery and article lists call them for each item
+
+        [Fact]
+        public void LightboxVideoTakesItsSizeFromThePlayerUrl()
+        {
+            var media = new GalleryMedia { MediaType = "video", FileName = "clip.mp4", ShortEmbedUrl = "player.swf?url=640&playerId=360" };
+            var item = SocialMediaBoxLiteController.GenerateSmbLightItem(media, false, false, "", "/Portals/0/");
+            Assert.Equal(640, item.width);
+            Assert.Equal(360, item.height);
+        }
+
+        [Fact]
+        public void LightboxCaptionShowsTheTitleAsText()
+        {
+            var media = new GalleryMedia { MediaType = "image", FileName = "a.jpg", Title = "Fish & Chips <small>" };
+            Assert.Equal("<h3>Fish &amp; Chips &lt;small&gt;</h3>", SocialMediaBoxLiteController.GenerateSmbLightItem(media, true, false, "", "/Portals/0/").title);
+        }
+
+        [Fact]
+        public void MediaBoxScriptShowsNoLikesForAJournalEntryThatCannotBeFound()
+        {
+            var options = new SmbItemInitOptions { mediaID = 7, type = "image", itemResource = "a.jpg", journaID = 5, userIDVisitor = -1 };
+            string script = new SocialMediaBoxController("/", "http://localhost").GenerateItemScript(options, true);
+            Assert.Contains("\"isLikedByCurrentUser\":false}", script);
+            Assert.EndsWith("});", script);
+        }
+
         // The AMP task's canonical addresses
 
         [Fact]

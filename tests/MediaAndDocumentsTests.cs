@@ -5,8 +5,11 @@ using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Web;
+using System.Web.Hosting;
 using EvriRen.Modules.LanraVexNews;
 using EvriRen.Modules.LanraVexNews.Categories;
+using EvriRen.Modules.LanraVexNews.FrameworkHelpers;
 using EvriRen.Modules.LanraVexNews.GalleryIntegration.Common;
 using EvriRen.Modules.LanraVexNews.Widgets.ContentBlocks;
 using EvriRen.Modules.LanraVexNews.Widgets.MyEvents;
@@ -150,6 +153,52 @@ namespace Tests
             Assert.Equal("/Default.aspx?tabid=1&articleid=5&mediaId=7", MediaManipulation.GenerateMediaURL("articleid=5&mediaId=7&", false, 0, 1));
         }
 
+        // The lightbox entries of a gallery
+
+        [Fact]
+        public void LiteLightboxCommentsGoToTheModulesRatingsPageAtTheSiteRoot()
+        {
+            var media = new GravityGalleryMedia { PictureID = 7, MediaType = "Picture", FileName = "photo.jpg", Info = "" };
+            // At the site root the gallery passes "/" as the module's client root.
+            var item = GravityHtmlOutput.GenerateSmbLightItem(media, false, false, "mediaId=7&", false, 0, 1, 1, false, true, "", "/", "/Portals/0/");
+            Assert.StartsWith("/DesktopModules/LanraVexnews/ratings.aspx?p=0&m=1&id=7&", item.comments.backend);
+        }
+
+        [Fact]
+        public void FullLightboxItemAfterAJournalItemIsNotTiedToThatJournalEntry()
+        {
+            var journalItem = new GravityGalleryMedia { PictureID = 1, MediaType = "Picture", FileName = "one.jpg", Info = "", JournalId = 5 };
+            var plainItem = new GravityGalleryMedia { PictureID = 2, MediaType = "Picture", FileName = "two.jpg", Info = "" };
+            var shared = new SmbItemInitOptions();
+            SmbItemData(journalItem, shared);
+            Assert.Equal(SmbItemData(plainItem, new SmbItemInitOptions()), SmbItemData(plainItem, shared));
+        }
+
+        [Fact]
+        public void FullLightboxReadsALocalVideosSizeFromItsUrl()
+        {
+            var video = new GravityGalleryMedia { PictureID = 3, MediaType = "Video", FileName = "clip.mp4?mwidth=640&mheight=360", Info = "" };
+            var options = new SmbItemInitOptions();
+            SmbItemData(video, options);
+            Assert.Equal("640x360", options.mWidth + "x" + options.mHeight);
+        }
+
+        // Comment avatars
+
+        [Fact]
+        public void ProfilePictureHandlerAtTheSiteRootIsAPathOnThisSite()
+        {
+            HttpContext.Current = new HttpContext(new SimpleWorkerRequest("/", AppDomain.CurrentDomain.BaseDirectory, "", "", new StringWriter()));
+            try
+            {
+                Assert.StartsWith("/DesktopModules/", ProfilePictureHandler.GetProfilePictureHandler());
+            }
+            finally
+            {
+                HttpContext.Current = null;
+            }
+        }
+
         // The category tree
 
         [Theory]
@@ -193,6 +242,14 @@ namespace Tests
         {
             Assert.Equal(ContentBlockCache.GetHtmlCacheKey(0, 1, null, 1, "en-US"), ContentBlockCache.GetHtmlCacheKey(0, 1, null, 0, "en-US"));
             Assert.NotEqual(ContentBlockCache.GetHtmlCacheKey(0, 1, null, 1, "en-US"), ContentBlockCache.GetHtmlCacheKey(0, 1, 4, 1, "en-US"));
+        }
+
+        /// <summary>One full-lightbox entry, built as the gallery builds each of its items, in community mode.</summary>
+        private static string SmbItemData(GravityGalleryMedia media, SmbItemInitOptions options)
+        {
+            bool flowPlayer = false, audio = false;
+            return GravityHtmlOutput.GenerateSMBItemData(new GravityGallerySettings(), "", new SocialMediaBoxController("", ""), options, 0, media, false, 0, 1, 1,
+                ref flowPlayer, ref audio, new SmbSettings(), true, 9, "/Portals/0/");
         }
 
         /// <summary>Writes a JPEG into the test's ImageGallery/3/7 folder and returns that folder.</summary>

@@ -218,6 +218,20 @@ namespace Tests
         {
             Assert.Equal(new[] { "exact phrase", "foo", "bar" }, StringHelpers.GetSearchConditionPhrase("\"exact phrase\" foo bar foo"));
         }
+
+        [Theory]
+        [InlineData("fancybox")]
+        [InlineData("colorbox")]
+        public void LightBoxSizeIsReadFromTheDataSizesOfTheEmbedCode(string lightBox)
+        {
+            Assert.Equal("width: '600', height: '400'", StringHelpers.GetLightBoxSize("<a class=\"" + lightBox + "\" data-width=\"600\" data-height=\"400\"></a>"));
+        }
+
+        [Fact]
+        public void AzureVideoIdIsTheTextAfterTheVideoIdMarker()
+        {
+            Assert.Equal("abc123", StringHelpers.VideoIdFromUrl("azure", "https://media.azure.net/Stream?VideoId=abc123"));
+        }
     }
 
     // The host setting is shared by every test, so this one runs apart from the others.

@@ -14,8 +14,9 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// The ChameleonData handler, token replacement on templates and articles made here,
-    /// and the Chameleon preset parser.
+    /// The ChameleonData handler, token replacement on templates and articles made here, the
+    /// static header and footer of a list template, a template's group name and the Chameleon
+    /// preset parser.
     /// </summary>
     public class TokensAndTemplatesTests
     {
@@ -40,6 +41,11 @@ namespace Tests
             public string Run(Func<string> job)
             {
                 return job();
+            }
+
+            public string Run(Func<string, string> job, string input)
+            {
+                return job(input);
             }
         }
 
@@ -100,6 +106,45 @@ namespace Tests
                 TokenReplace.ReplaceSummaryToken(SiteSetup.Portal, 42, 1, 1, 1, false, "", "/", "/Portals/0/", ref html, "Opening day", 0);
                 return html;
             }));
+        }
+
+        [Fact]
+        public void TokenReplaceGivesThePlainCategoryNameForANameTokenWithoutLink()
+        {
+            string html = "<em>[CATEGORIES|nolink|name]</em>";
+            TokenReplace.Categories(ref html, 1, null, new List<Article.Category> { new Article.Category(3, 0, "Sports", "", "#f00", "", "") },
+                new Dictionary<int, SharingInfo>(), "/");
+            Assert.Equal("<em>Sports</em>", html);
+        }
+
+        [Theory]
+        [InlineData("<h2>News</h2>[StaticListMaskStart:head]<div id='x'>lblDisplayFilteredResults</div>[StaticListMaskEnd]", "<div id='x'>lblDisplayFilteredResults")]
+        [InlineData("<h2>News</h2>[StaticListNoEntriesMaskStart:foot]<div id='x'>lblDisplayAllResults3</div>[StaticListNoEntriesMaskEnd]", "<div id='x'>lblDisplayAllResults3")]
+        public void ListContentRendersATemplateWithMarkupBeforeItsFirstStaticMask(string template, string expected)
+        {
+            Assert.Contains(expected, site.Value.Run(html =>
+            {
+                var request = new System.Web.HttpContext(new System.Web.Hosting.SimpleWorkerRequest("/", AppDomain.CurrentDomain.BaseDirectory, "", "", new StringWriter())).Request;
+                return new EvriRen.Modules.LanraVexNews.ListContent.ListContentController.ListContent(request, SiteSetup.Portal, SiteSetup.User,
+                    new SettingsController.NewsPortalSettings(), new SettingsController.NewsModuleSettings { OpenInTab = "-1", OpenLinksInPage = "-1" },
+                    new PermissionsController.Permissions(), new UrlMeta(1, 1), new RequestControlMeta(NewsControlType.ContentBlocks, 1, 1, false),
+                    new List<Article>(), "Html", "", html, false, "").HtmlTemplateMeta.TemplateHtml;
+            }, template));
+        }
+
+        [Fact]
+        public void ThemesReadsTheTemplateGroupNameFromTheTemplateFile()
+        {
+            string file = Path.GetTempFileName();
+            try
+            {
+                File.WriteAllText(file, "<!--<NewsTemplatingGroupInformation>Magazine</NewsTemplatingGroupInformation>-->");
+                Assert.Equal("Magazine", Themes.getFileTemplateGroup(file));
+            }
+            finally
+            {
+                File.Delete(file);
+            }
         }
 
         [Fact]
