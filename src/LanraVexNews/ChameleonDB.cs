@@ -960,10 +960,10 @@ namespace EvriRen.Modules.LanraVexNews
                             WHEN DateDiff(dd, GETDATE(), M.DateUploaded) BETWEEN -10 AND 0 THEN 1
                                 ELSE 0
                             END, B.Rating AS CurrentUserRating
-		                            FROM [" + ownerAndQualifier + @"Ed_DNN_News_ArticleMedia] AS AM JOIN 
-			                            [" + ownerAndQualifier + @"Ed_DNN_News_Media] AS M ON AM.MediaId = M.PictureId  LEFT OUTER JOIN
-			                            [" + ownerAndQualifier + @"Ed_DNN_News_MediaRating] AS B ON M.PictureId = B.MediaId AND B.UserId = @UserId LEFT OUTER JOIN
-			                            [" + ownerAndQualifier + @"Ed_DNN_News_Gallery] AS G ON G.GalleryID = M.GalleryID 
+		                            FROM " + ownerAndQualifier + @"Ed_DNN_News_ArticleMedia AS AM JOIN 
+			                            " + ownerAndQualifier + @"Ed_DNN_News_Media AS M ON AM.MediaId = M.PictureId  LEFT OUTER JOIN
+			                            " + ownerAndQualifier + @"Ed_DNN_News_MediaRating AS B ON M.PictureId = B.MediaId AND B.UserId = @UserId LEFT OUTER JOIN
+			                            " + ownerAndQualifier + @"Ed_DNN_News_Gallery AS G ON G.GalleryID = M.GalleryID 
 		                            WHERE AM.ArticleId = @ArticleId
 			                            AND M.PublishedDate <= GETDATE() AND ISNULL(M.ExpiryDate, GETDATE()+1) > GETDATE() AND 
                                         (M.MediaLocalizationCulture = @LocaleCode OR M.MediaLocalizationCulture IS NULL OR M.MediaLocalizationCulture = '')
@@ -1102,10 +1102,10 @@ namespace EvriRen.Modules.LanraVexNews
                                         WHEN DateDiff(dd, GETDATE(), M.DateUploaded) BETWEEN -10 AND 0 THEN 1
                                             ELSE 0
                                         END, B.Rating AS CurrentUserRating
-		                            FROM [" + ownerAndQualifier + @"Ed_DNN_News_ArticleMedia] AS AM JOIN 
-			                            [" + ownerAndQualifier + @"Ed_DNN_News_Media] AS M ON AM.MediaId = M.PictureId  LEFT OUTER JOIN
-			                            [" + ownerAndQualifier + @"Ed_DNN_News_MediaRating] AS B ON M.PictureId = B.MediaId AND B.UserId = @UserId LEFT OUTER JOIN
-			                            [" + ownerAndQualifier + @"Ed_DNN_News_Gallery] AS G ON G.GalleryID = M.GalleryID 
+		                            FROM " + ownerAndQualifier + @"Ed_DNN_News_ArticleMedia AS AM JOIN 
+			                            " + ownerAndQualifier + @"Ed_DNN_News_Media AS M ON AM.MediaId = M.PictureId  LEFT OUTER JOIN
+			                            " + ownerAndQualifier + @"Ed_DNN_News_MediaRating AS B ON M.PictureId = B.MediaId AND B.UserId = @UserId LEFT OUTER JOIN
+			                            " + ownerAndQualifier + @"Ed_DNN_News_Gallery AS G ON G.GalleryID = M.GalleryID 
 		                            WHERE AM.ArticleId = @ArticleId
 			                            AND M.PublishedDate <= GETDATE() AND ISNULL(M.ExpiryDate, GETDATE()+1) > GETDATE() AND 
                                         (M.MediaLocalizationCulture = @LocaleCode OR M.MediaLocalizationCulture IS NULL OR M.MediaLocalizationCulture = '')

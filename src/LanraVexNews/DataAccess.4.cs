@@ -13,7 +13,7 @@ namespace EvriRen.Modules.LanraVexNews
             DataSet ds = new DataSet();
             using (SqlConnection myConnection = QuasaRiaConnectionManager.GetDBConnection())
             {
-                using (SqlCommand myCommand = new SqlCommand("SELECT * FROM [" + QuasaRiaConnectionManager.GetOwnerAndQualifier() + "LanraVexnewsSystemTokens] ORDER BY [SystemTokenTitle]", myConnection))
+                using (SqlCommand myCommand = new SqlCommand("SELECT * FROM " + QuasaRiaConnectionManager.GetOwnerAndQualifier() + "LanraVexnewsSystemTokens ORDER BY [SystemTokenTitle]", myConnection))
                 {
                     using (SqlDataAdapter myDataAdapter = new SqlDataAdapter(myCommand))
                     {
@@ -29,7 +29,7 @@ namespace EvriRen.Modules.LanraVexNews
             string TokenContent = "";
             using (SqlConnection myConnection = QuasaRiaConnectionManager.GetDBConnection())
             {
-                using (SqlCommand myCommand = new SqlCommand("SELECT [TokenContent] FROM [" + QuasaRiaConnectionManager.GetOwnerAndQualifier() + "LanraVexnewsTokens] WHERE [TokenTitle] = @TokenTitle AND [PortalID] = @PortalID", myConnection))
+                using (SqlCommand myCommand = new SqlCommand("SELECT [TokenContent] FROM " + QuasaRiaConnectionManager.GetOwnerAndQualifier() + "LanraVexnewsTokens WHERE [TokenTitle] = @TokenTitle AND [PortalID] = @PortalID", myConnection))
                 {
                     myCommand.Parameters.Add("@TokenTitle", SqlDbType.NVarChar, 250).Value = TokenTitle;
                     myCommand.Parameters.Add("@PortalID", SqlDbType.Int).Value = PortalID;
@@ -52,7 +52,7 @@ namespace EvriRen.Modules.LanraVexNews
             {
                 using (SqlConnection myConnection = QuasaRiaConnectionManager.GetDBConnection())
                 {
-                    using (SqlCommand myCommand = new SqlCommand("SELECT [SystemTokenContent] FROM [" + QuasaRiaConnectionManager.GetOwnerAndQualifier() + "LanraVexnewsSystemTokens] WHERE [SystemTokenTitle] = @TokenTitle", myConnection))
+                    using (SqlCommand myCommand = new SqlCommand("SELECT [SystemTokenContent] FROM " + QuasaRiaConnectionManager.GetOwnerAndQualifier() + "LanraVexnewsSystemTokens WHERE [SystemTokenTitle] = @TokenTitle", myConnection))
                     {
                         myCommand.Parameters.Add("@TokenTitle", SqlDbType.NVarChar, 250).Value = TokenTitle;
                         TokenContent = Convert.ToString(myCommand.ExecuteScalar());
@@ -72,7 +72,7 @@ namespace EvriRen.Modules.LanraVexNews
             DataSet ds = new DataSet();
             using (SqlConnection myConnection = QuasaRiaConnectionManager.GetDBConnection())
             {
-                using (SqlCommand myCommand = new SqlCommand("SELECT * FROM [" + QuasaRiaConnectionManager.GetOwnerAndQualifier() + "LanraVexnewsSystemTokens] WHERE [EntryID] = @EntryID", myConnection))
+                using (SqlCommand myCommand = new SqlCommand("SELECT * FROM " + QuasaRiaConnectionManager.GetOwnerAndQualifier() + "LanraVexnewsSystemTokens WHERE [EntryID] = @EntryID", myConnection))
                 {
                     myCommand.Parameters.Add("@EntryID", SqlDbType.Int).Value = EntryID;
                     using (SqlDataAdapter myDataAdapter = new SqlDataAdapter(myCommand))
@@ -91,7 +91,7 @@ namespace EvriRen.Modules.LanraVexNews
         {
             using (SqlConnection myConnection = QuasaRiaConnectionManager.GetDBConnection())
             {
-                using (SqlCommand myCommand = new SqlCommand("DELETE FROM [" + QuasaRiaConnectionManager.GetOwnerAndQualifier() + "LanraVexnewsTokens] WHERE [EntryID] = @EntryID", myConnection))
+                using (SqlCommand myCommand = new SqlCommand("DELETE FROM " + QuasaRiaConnectionManager.GetOwnerAndQualifier() + "LanraVexnewsTokens WHERE [EntryID] = @EntryID", myConnection))
                 {
                     myCommand.Parameters.Add("@EntryID", SqlDbType.Int).Value = TokenID;
                     myCommand.ExecuteNonQuery();
@@ -105,7 +105,7 @@ namespace EvriRen.Modules.LanraVexNews
             if (TokenContent == null) { TokenContent = ""; }
             using (SqlConnection myConnection = QuasaRiaConnectionManager.GetDBConnection())
             {
-                using (SqlCommand myCommand = new SqlCommand("UPDATE [" + QuasaRiaConnectionManager.GetOwnerAndQualifier() + "LanraVexnewsTokens] SET [TokenTitle]=@TokenTitle, [TokenContent]=@TokenContent WHERE [EntryID] = @EntryID", myConnection))
+                using (SqlCommand myCommand = new SqlCommand("UPDATE " + QuasaRiaConnectionManager.GetOwnerAndQualifier() + "LanraVexnewsTokens SET [TokenTitle]=@TokenTitle, [TokenContent]=@TokenContent WHERE [EntryID] = @EntryID", myConnection))
                 {
                     myCommand.Parameters.Add("@EntryID", SqlDbType.Int).Value = TokenID;
                     myCommand.Parameters.Add("@TokenTitle", SqlDbType.NVarChar, 250).Value = TokenTitle;
@@ -125,7 +125,7 @@ namespace EvriRen.Modules.LanraVexNews
             {
                 using (SqlConnection myConnection = QuasaRiaConnectionManager.GetDBConnection())
                 {
-                    using (SqlCommand myCommand = new SqlCommand("UPDATE [" + QuasaRiaConnectionManager.GetOwnerAndQualifier() + "LanraVexnewsArticles] SET [AllowRotatorIntegration]=0 WHERE [EntryID] = @ArticleID", myConnection))
+                    using (SqlCommand myCommand = new SqlCommand("UPDATE " + QuasaRiaConnectionManager.GetOwnerAndQualifier() + "LanraVexnewsArticles SET [AllowRotatorIntegration]=0 WHERE [EntryID] = @ArticleID", myConnection))
                     {
                         myCommand.Parameters.Add("@ArticleID", SqlDbType.Int).Value = ArticleID;
                         myCommand.ExecuteNonQuery();
@@ -152,7 +152,7 @@ namespace EvriRen.Modules.LanraVexNews
             {
                 using (SqlConnection myConnection = QuasaRiaConnectionManager.GetDBConnection())
                 {
-                    using (SqlCommand myCommand = new SqlCommand("SELECT [" + owner + "LanraVexnewsArticles].*, [" + owner + "LanraVexnewsArticleCalendarInstances].[CalendarInstanceID],[" + owner + "LanraVexnewsArticleCalendarInstances].[EventStartTime],[" + owner + "LanraVexnewsArticleCalendarInstances].[EventEndTime] FROM ([" + owner + "LanraVexnewsArticleCalendarInstances] INNER JOIN [" + owner + "LanraVexnewsArticles] ON [" + owner + "LanraVexnewsArticles].[EntryID]=[" + owner + "LanraVexnewsArticleCalendarInstances].[EntryID]) WHERE ([" + owner + "LanraVexnewsArticleCalendarInstances].[EventStartTime] >= DATEADD(month, -1, CURRENT_TIMESTAMP)) AND ([" + owner + "LanraVexnewsArticles].[AllowCalendarDisplay] = 1) AND ([" + owner + "LanraVexnewsArticles].[PortalID] = @PortalID) ORDER BY [" + owner + "LanraVexnewsArticleCalendarInstances].[EventStartTime]", myConnection))
+                    using (SqlCommand myCommand = new SqlCommand("SELECT " + owner + "LanraVexnewsArticles.*, " + owner + "LanraVexnewsArticleCalendarInstances.[CalendarInstanceID]," + owner + "LanraVexnewsArticleCalendarInstances.[EventStartTime]," + owner + "LanraVexnewsArticleCalendarInstances.[EventEndTime] FROM (" + owner + "LanraVexnewsArticleCalendarInstances INNER JOIN " + owner + "LanraVexnewsArticles ON " + owner + "LanraVexnewsArticles.[EntryID]=" + owner + "LanraVexnewsArticleCalendarInstances.[EntryID]) WHERE (" + owner + "LanraVexnewsArticleCalendarInstances.[EventStartTime] >= DATEADD(month, -1, CURRENT_TIMESTAMP)) AND (" + owner + "LanraVexnewsArticles.[AllowCalendarDisplay] = 1) AND (" + owner + "LanraVexnewsArticles.[PortalID] = @PortalID) ORDER BY " + owner + "LanraVexnewsArticleCalendarInstances.[EventStartTime]", myConnection))
                     {
                         myCommand.Parameters.Add("@PortalID", SqlDbType.Int).Value = PortalID;
                         using (SqlDataAdapter myDataAdapter = new SqlDataAdapter(myCommand))
@@ -168,7 +168,7 @@ namespace EvriRen.Modules.LanraVexNews
             {
                 using (SqlConnection myConnection = QuasaRiaConnectionManager.GetDBConnection())
                 {
-                    using (SqlCommand myCommand = new SqlCommand("SELECT [" + owner + "LanraVexnewsArticles].*, [" + owner + "LanraVexnewsArticleCalendarInstances].[EventStartTime],[" + owner + "LanraVexnewsArticleCalendarInstances].[EventEndTime] FROM ([" + owner + "LanraVexnewsArticleCalendarInstances] INNER JOIN [" + owner + "LanraVexnewsArticles] ON [" + owner + "LanraVexnewsArticles].[EntryID]=[" + owner + "LanraVexnewsArticleCalendarInstances].[EntryID]) WHERE ([" + owner + "LanraVexnewsArticles].[AllowCalendarDisplay] = 1) AND ([" + owner + "LanraVexnewsArticles].[PortalID] = @PortalID) ORDER BY [" + owner + "LanraVexnewsArticleCalendarInstances].[EventStartTime]", myConnection))
+                    using (SqlCommand myCommand = new SqlCommand("SELECT " + owner + "LanraVexnewsArticles.*, " + owner + "LanraVexnewsArticleCalendarInstances.[EventStartTime]," + owner + "LanraVexnewsArticleCalendarInstances.[EventEndTime] FROM (" + owner + "LanraVexnewsArticleCalendarInstances INNER JOIN " + owner + "LanraVexnewsArticles ON " + owner + "LanraVexnewsArticles.[EntryID]=" + owner + "LanraVexnewsArticleCalendarInstances.[EntryID]) WHERE (" + owner + "LanraVexnewsArticles.[AllowCalendarDisplay] = 1) AND (" + owner + "LanraVexnewsArticles.[PortalID] = @PortalID) ORDER BY " + owner + "LanraVexnewsArticleCalendarInstances.[EventStartTime]", myConnection))
                     {
                         myCommand.Parameters.Add("@PortalID", SqlDbType.Int).Value = PortalID;
                         using (SqlDataAdapter myDataAdapter = new SqlDataAdapter(myCommand))
@@ -187,7 +187,7 @@ namespace EvriRen.Modules.LanraVexNews
             {
                 // Updates only an existing General row for the portal. If none exists, nothing is
                 // written and no error is raised.
-                using (SqlCommand myCommand = new SqlCommand("UPDATE [" + QuasaRiaConnectionManager.GetOwnerAndQualifier() + "LanraVexnewsGeneral] SET [MapsUserLocationRequest] = @MapsUserLocationRequest, [MapsApiKey] = @GoogleAPIKey WHERE [PortalID] = @PortalID", myConnection))
+                using (SqlCommand myCommand = new SqlCommand("UPDATE " + QuasaRiaConnectionManager.GetOwnerAndQualifier() + "LanraVexnewsGeneral SET [MapsUserLocationRequest] = @MapsUserLocationRequest, [MapsApiKey] = @GoogleAPIKey WHERE [PortalID] = @PortalID", myConnection))
                 {
                     myCommand.Parameters.Add("@PortalID", SqlDbType.Int).Value = PortalID;
                     myCommand.Parameters.Add("@MapsUserLocationRequest", SqlDbType.Bit).Value = MapsUserLocationRequest;
@@ -215,7 +215,7 @@ namespace EvriRen.Modules.LanraVexNews
                 // identity, and the update branch returns the existing EntryID. The check and the
                 // insert are separate statements with no lock hint, so two concurrent first saves
                 // for one article can each insert a row.
-                using (SqlCommand myCommand = new SqlCommand("IF NOT EXISTS (SELECT [EntryID] FROM [" + owner + "LanraVexnewsArticleGoogleMaps] WHERE [ArticleID] = @ArticleID) BEGIN INSERT INTO [" + owner + "LanraVexnewsArticleGoogleMaps] ([MapData], [FullToken], [PortalID], [CreatedByUserID], [LastModifiedByUserID], [ArticleID], [Global], [Latitude], [Longitude], [MapType], [MapZoom], [Scrollwheel], [CreatedDate], [LastModifiedDate], [MapWidth], [MapHeight]) VALUES (@PointData, @FullToken, @PortalID, @UserID, @UserID, @ArticleID, @Global, @Latitude, @Longitude, @MapType, @MapZoom, @Scrollwheel, CURRENT_TIMESTAMP, CURRENT_TIMESTAMP, @MapWidth, @MapHeight) SELECT CAST(SCOPE_IDENTITY() AS int); END ELSE BEGIN UPDATE [" + owner + "LanraVexnewsArticleGoogleMaps] SET [Global]=@Global, [Latitude]=@Latitude, [Longitude]=@Longitude, [LastModifiedDate]=CURRENT_TIMESTAMP, [MapType]=@MapType, [MapData]=@PointData, [FullToken]=@FullToken, [LastModifiedByUserId]=@UserID, [ArticleID]=@ArticleID, [MapZoom] = @MapZoom, [Scrollwheel] = @Scrollwheel, [MapWidth] = @MapWidth, [MapHeight] = @MapHeight WHERE [ArticleID]=@ArticleID; SELECT [EntryID] FROM [" + owner + "LanraVexnewsArticleGoogleMaps] WHERE [ArticleID]=@ArticleID; END ", myConnection))
+                using (SqlCommand myCommand = new SqlCommand("IF NOT EXISTS (SELECT [EntryID] FROM " + owner + "LanraVexnewsArticleGoogleMaps WHERE [ArticleID] = @ArticleID) BEGIN INSERT INTO " + owner + "LanraVexnewsArticleGoogleMaps ([MapData], [FullToken], [PortalID], [CreatedByUserID], [LastModifiedByUserID], [ArticleID], [Global], [Latitude], [Longitude], [MapType], [MapZoom], [Scrollwheel], [CreatedDate], [LastModifiedDate], [MapWidth], [MapHeight]) VALUES (@PointData, @FullToken, @PortalID, @UserID, @UserID, @ArticleID, @Global, @Latitude, @Longitude, @MapType, @MapZoom, @Scrollwheel, CURRENT_TIMESTAMP, CURRENT_TIMESTAMP, @MapWidth, @MapHeight) SELECT CAST(SCOPE_IDENTITY() AS int); END ELSE BEGIN UPDATE " + owner + "LanraVexnewsArticleGoogleMaps SET [Global]=@Global, [Latitude]=@Latitude, [Longitude]=@Longitude, [LastModifiedDate]=CURRENT_TIMESTAMP, [MapType]=@MapType, [MapData]=@PointData, [FullToken]=@FullToken, [LastModifiedByUserId]=@UserID, [ArticleID]=@ArticleID, [MapZoom] = @MapZoom, [Scrollwheel] = @Scrollwheel, [MapWidth] = @MapWidth, [MapHeight] = @MapHeight WHERE [ArticleID]=@ArticleID; SELECT [EntryID] FROM " + owner + "LanraVexnewsArticleGoogleMaps WHERE [ArticleID]=@ArticleID; END ", myConnection))
                 {
                     myCommand.Parameters.Add("@PortalID", SqlDbType.Int).Value = PortalID;
                     myCommand.Parameters.Add("@UserID", SqlDbType.Int).Value = UserID;
@@ -252,7 +252,7 @@ namespace EvriRen.Modules.LanraVexNews
                     // Two statements in one batch with no transaction. The article's AllowMaps is
                     // cleared first, then its map rows are deleted. If the delete fails, the flag
                     // stays cleared.
-                    using (SqlCommand myCommand = new SqlCommand("UPDATE [" + owner + "LanraVexnewsArticles] SET [AllowMaps] = 0 WHERE [EntryID] = @ArticleID DELETE FROM [" + owner + "LanraVexnewsArticleGoogleMaps] WHERE [ArticleID] = @ArticleID", myConnection))
+                    using (SqlCommand myCommand = new SqlCommand("UPDATE " + owner + "LanraVexnewsArticles SET [AllowMaps] = 0 WHERE [EntryID] = @ArticleID DELETE FROM " + owner + "LanraVexnewsArticleGoogleMaps WHERE [ArticleID] = @ArticleID", myConnection))
                     {
                         myCommand.Parameters.Add("@ArticleID", SqlDbType.Int).Value = ArticleID;
                         myCommand.ExecuteNonQuery();
@@ -275,7 +275,7 @@ namespace EvriRen.Modules.LanraVexNews
             {
                 // Only non-global maps with a FullToken count, newest EntryID first, so row 0 is
                 // the latest map.
-                using (SqlCommand myCommand = new SqlCommand("SELECT * FROM [" + owner + "LanraVexnewsArticleGoogleMaps] WHERE [" + owner + "LanraVexnewsArticleGoogleMaps].[ArticleID] = @ArticleID AND [" + owner + "LanraVexnewsArticleGoogleMaps].[Global] = 0 AND [" + owner + "LanraVexnewsArticleGoogleMaps].[FullToken] IS NOT NULL ORDER BY [EntryID] DESC", myConnection))
+                using (SqlCommand myCommand = new SqlCommand("SELECT * FROM " + owner + "LanraVexnewsArticleGoogleMaps WHERE " + owner + "LanraVexnewsArticleGoogleMaps.[ArticleID] = @ArticleID AND " + owner + "LanraVexnewsArticleGoogleMaps.[Global] = 0 AND " + owner + "LanraVexnewsArticleGoogleMaps.[FullToken] IS NOT NULL ORDER BY [EntryID] DESC", myConnection))
                 {
                     myCommand.Parameters.Add("@ArticleID", SqlDbType.Int).Value = ArticleID;
                     using (SqlDataAdapter myDataAdapter = new SqlDataAdapter(myCommand))
@@ -293,7 +293,7 @@ namespace EvriRen.Modules.LanraVexNews
             string owner = QuasaRiaConnectionManager.GetOwnerAndQualifier();
             using (SqlConnection myConnection = QuasaRiaConnectionManager.GetDBConnection())
             {
-                using (SqlCommand myCommand = new SqlCommand("SELECT [" + owner + "LanraVexnewsArticleGoogleMaps].* FROM [" + owner + "LanraVexnewsArticleGoogleMaps] WHERE [" + owner + "LanraVexnewsArticleGoogleMaps].[ArticleID] = @ArticleID AND [" + owner + "LanraVexnewsArticleGoogleMaps].[Global] = 0 AND [" + owner + "LanraVexnewsArticleGoogleMaps].[FullToken] IS NOT NULL ORDER BY [EntryID] DESC", myConnection))
+                using (SqlCommand myCommand = new SqlCommand("SELECT " + owner + "LanraVexnewsArticleGoogleMaps.* FROM " + owner + "LanraVexnewsArticleGoogleMaps WHERE " + owner + "LanraVexnewsArticleGoogleMaps.[ArticleID] = @ArticleID AND " + owner + "LanraVexnewsArticleGoogleMaps.[Global] = 0 AND " + owner + "LanraVexnewsArticleGoogleMaps.[FullToken] IS NOT NULL ORDER BY [EntryID] DESC", myConnection))
                 {
                     myCommand.Parameters.Add("@ArticleID", SqlDbType.Int).Value = ArticleID;
                     using (SqlDataAdapter myDataAdapter = new SqlDataAdapter(myCommand))
@@ -313,7 +313,7 @@ namespace EvriRen.Modules.LanraVexNews
             {
                 // ExecuteScalar takes the first row, which is the newest matching map. With no
                 // match, Convert.ToString(null) returns an empty string.
-                using (SqlCommand myCommand = new SqlCommand("SELECT [MapData] FROM [" + owner + "LanraVexnewsArticleGoogleMaps] WHERE [ArticleID] = @ArticleID AND [Global] = 0 AND [FullToken] IS NOT NULL ORDER BY [EntryID] DESC", myConnection))
+                using (SqlCommand myCommand = new SqlCommand("SELECT [MapData] FROM " + owner + "LanraVexnewsArticleGoogleMaps WHERE [ArticleID] = @ArticleID AND [Global] = 0 AND [FullToken] IS NOT NULL ORDER BY [EntryID] DESC", myConnection))
                 {
                     myCommand.Parameters.Add("@ArticleID", SqlDbType.Int).Value = ArticleID;
                     PointData = Convert.ToString(myCommand.ExecuteScalar());
@@ -330,7 +330,7 @@ namespace EvriRen.Modules.LanraVexNews
             {
                 // Same filter and order as the point-data query, so both read from the same map
                 // row.
-                using (SqlCommand myCommand = new SqlCommand("SELECT [FullToken] FROM [" + owner + "LanraVexnewsArticleGoogleMaps] WHERE [ArticleID] = @ArticleID AND [Global] = 0 AND [FullToken] IS NOT NULL ORDER BY [EntryID] DESC", myConnection))
+                using (SqlCommand myCommand = new SqlCommand("SELECT [FullToken] FROM " + owner + "LanraVexnewsArticleGoogleMaps WHERE [ArticleID] = @ArticleID AND [Global] = 0 AND [FullToken] IS NOT NULL ORDER BY [EntryID] DESC", myConnection))
                 {
                     myCommand.Parameters.Add("@ArticleID", SqlDbType.Int).Value = ArticleID;
                     FullToken = Convert.ToString(myCommand.ExecuteScalar());
@@ -355,11 +355,11 @@ namespace EvriRen.Modules.LanraVexNews
             {
                 if (approved == 1)
                 {
-                    SE = "AND [" + owner + "LanraVexnewsArticleComments].[Approved] = 0";
+                    SE = "AND " + owner + "LanraVexnewsArticleComments.[Approved] = 0";
                 }
                 else if (approved == 2)
                 {
-                    SE = "AND [" + owner + "LanraVexnewsArticleComments].[Approved] = 1";
+                    SE = "AND " + owner + "LanraVexnewsArticleComments.[Approved] = 1";
                 }
             }
             // Only entries that parse as int reach the SQL text, each re-rendered with the
@@ -385,7 +385,7 @@ namespace EvriRen.Modules.LanraVexNews
                 // the same @CategoryID, so the count is unchanged. The portal clause uses
                 // @PortalID only when portalIds is null or empty, otherwise an IN list built from
                 // safePortalIds.
-                using (SqlCommand myCommand = new SqlCommand("SELECT COUNT(*) FROM [" + owner + "LanraVexnewsArticleComments] INNER JOIN [" + owner + "LanraVexnewsArticles] ON [" + owner + "LanraVexnewsArticleComments].[ArticleID]=[" + owner + "LanraVexnewsArticles].[EntryID] WHERE [" + owner + "LanraVexnewsArticles].[PortalID]=[" + owner + "LanraVexnewsArticleComments].[PortalID] " + ((categoryId != -1) ? "AND [" + owner + "LanraVexnewsArticles].[EntryID] IN (SELECT [ArticleID] FROM [" + owner + "LanraVexnewsArticleCategories] WHERE [" + owner + "LanraVexnewsArticleCategories].[CategoryID] = @CategoryID)" : "") + " " + SE + " " + ((categoryId != -1) ? "AND [" + owner + "LanraVexnewsArticles].[EntryID] IN (SELECT [ArticleID] FROM [" + owner + "LanraVexnewsArticleCategories] WHERE [" + owner + "LanraVexnewsArticleCategories].[CategoryID] = @CategoryID)" : "") + " " + ((string.IsNullOrEmpty(portalIds)) ? "AND [" + owner + "LanraVexnewsArticleComments].[PortalID] = @PortalID" : "AND [" + owner + "LanraVexnewsArticleComments].[PortalID] IN(" + safePortalIds + ")"), myConnection))
+                using (SqlCommand myCommand = new SqlCommand("SELECT COUNT(*) FROM " + owner + "LanraVexnewsArticleComments INNER JOIN " + owner + "LanraVexnewsArticles ON " + owner + "LanraVexnewsArticleComments.[ArticleID]=" + owner + "LanraVexnewsArticles.[EntryID] WHERE " + owner + "LanraVexnewsArticles.[PortalID]=" + owner + "LanraVexnewsArticleComments.[PortalID] " + ((categoryId != -1) ? "AND " + owner + "LanraVexnewsArticles.[EntryID] IN (SELECT [ArticleID] FROM " + owner + "LanraVexnewsArticleCategories WHERE " + owner + "LanraVexnewsArticleCategories.[CategoryID] = @CategoryID)" : "") + " " + SE + " " + ((categoryId != -1) ? "AND " + owner + "LanraVexnewsArticles.[EntryID] IN (SELECT [ArticleID] FROM " + owner + "LanraVexnewsArticleCategories WHERE " + owner + "LanraVexnewsArticleCategories.[CategoryID] = @CategoryID)" : "") + " " + ((string.IsNullOrEmpty(portalIds)) ? "AND " + owner + "LanraVexnewsArticleComments.[PortalID] = @PortalID" : "AND " + owner + "LanraVexnewsArticleComments.[PortalID] IN(" + safePortalIds + ")"), myConnection))
                 {
                     // @CategoryID is always added, even when the SQL text has no reference to it;
                     // unused parameters are ignored by SQL Server.
@@ -414,7 +414,7 @@ namespace EvriRen.Modules.LanraVexNews
             {
                 // Joining on matching PortalID on both tables drops comments whose PortalID
                 // differs from their article's.
-                using (SqlCommand myCommand = new SqlCommand("SELECT COUNT(*) FROM [" + owner + "LanraVexnewsArticleComments] INNER JOIN [" + owner + "LanraVexnewsArticles] ON [" + owner + "LanraVexnewsArticleComments].[ArticleID]=[" + owner + "LanraVexnewsArticles].[EntryID] WHERE [" + owner + "LanraVexnewsArticles].[PortalID]=[" + owner + "LanraVexnewsArticleComments].[PortalID] AND [" + owner + "LanraVexnewsArticles].[EntryID] IN (SELECT [ArticleID] FROM [" + owner + "LanraVexnewsArticleCategories] WHERE [" + owner + "LanraVexnewsArticleCategories].[CategoryID] = @CategoryID) AND [" + owner + "LanraVexnewsArticleComments].[Approved] = 1", myConnection))
+                using (SqlCommand myCommand = new SqlCommand("SELECT COUNT(*) FROM " + owner + "LanraVexnewsArticleComments INNER JOIN " + owner + "LanraVexnewsArticles ON " + owner + "LanraVexnewsArticleComments.[ArticleID]=" + owner + "LanraVexnewsArticles.[EntryID] WHERE " + owner + "LanraVexnewsArticles.[PortalID]=" + owner + "LanraVexnewsArticleComments.[PortalID] AND " + owner + "LanraVexnewsArticles.[EntryID] IN (SELECT [ArticleID] FROM " + owner + "LanraVexnewsArticleCategories WHERE " + owner + "LanraVexnewsArticleCategories.[CategoryID] = @CategoryID) AND " + owner + "LanraVexnewsArticleComments.[Approved] = 1", myConnection))
                 {
                     myCommand.Parameters.Add("@CategoryID", SqlDbType.Int).Value = CategoryID;
                     EntriesCount = (int)myCommand.ExecuteScalar();

@@ -12,11 +12,11 @@ namespace EvriRen.Modules.LanraVexNews {
             string DBowner = QuasaRiaConnectionManager.GetOwnerAndQualifier();
             using (System.Data.SqlClient.SqlConnection conn = QuasaRiaConnectionManager.GetDBConnection()) {
                 
-                string query = "SELECT [" + DBowner + "TESTIMONIALS_USERS].GroupId " +
-                                 "FROM [" + DBowner + "TESTIMONIALS_USERS] INNER JOIN " + DBowner + "QuasaRia_AuthorProfile ON " + 
+                string query = "SELECT " + DBowner + "TESTIMONIALS_USERS.GroupId " +
+                                 "FROM " + DBowner + "TESTIMONIALS_USERS INNER JOIN " + DBowner + "QuasaRia_AuthorProfile ON " + 
                                  DBowner + "QuasaRia_AuthorProfile.UserID = " + DBowner + "TESTIMONIALS_USERS.UserID " +
                                  "WHERE (" + DBowner + "QuasaRia_AuthorProfile.AuthorProfileId = @AuthorProfileId)" +
-                                 "ORDER BY [" + DBowner + "TESTIMONIALS_USERS].GroupId";
+                                 "ORDER BY " + DBowner + "TESTIMONIALS_USERS.GroupId";
                 using (System.Data.SqlClient.SqlCommand cmd = new System.Data.SqlClient.SqlCommand(query, conn)) {
                     cmd.Parameters.Add("@AuthorProfileId", System.Data.SqlDbType.Int).Value = AuthorProfileID;
                     object obj = cmd.ExecuteScalar();

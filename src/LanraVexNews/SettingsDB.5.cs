@@ -27,10 +27,10 @@ namespace EvriRen.Modules.LanraVexNews
             String strConnection = QuasaRiaConnectionManager.GetOwnerAndQualifier();
             using (SqlConnection dbConnection = QuasaRiaConnectionManager.GetDBConnection())
             {
-                // The owner and qualifier prefix is concatenated into the bracketed table name
+                // The owner and qualifier prefix is concatenated into the table name
                 // because identifiers cannot be passed as parameters. The portal and category
                 // values are parameterised.
-                string qry = "SELECT [TabId], [ModuleId] FROM [" + strConnection + "LanraVexNews_WhereToOpen] WHERE PortalId=@PortalId AND CategoryId=@CategoryId";
+                string qry = "SELECT [TabId], [ModuleId] FROM " + strConnection + "LanraVexNews_WhereToOpen WHERE PortalId=@PortalId AND CategoryId=@CategoryId";
                 using (SqlCommand comm = new SqlCommand(qry, dbConnection))
                 {
                     // Add parameters
@@ -76,7 +76,7 @@ namespace EvriRen.Modules.LanraVexNews
                 // The module filter narrows the match to mappings stored for this module instance.
                 // Without it, a mapping saved by another module on the same portal could be
                 // picked.
-                string qry = "SELECT TabId,ModuleId FROM [" + strConnection + "LanraVexNews_ArticleWhereToOpen] WHERE ArticleId=@ArticleId AND [" + strConnection + "LanraVexNews_ArticleWhereToOpen].PortalId=@PortalId AND [" + strConnection + "LanraVexNews_ArticleWhereToOpen].ModuleId=@ModuleId";
+                string qry = "SELECT TabId,ModuleId FROM " + strConnection + "LanraVexNews_ArticleWhereToOpen WHERE ArticleId=@ArticleId AND " + strConnection + "LanraVexNews_ArticleWhereToOpen.PortalId=@PortalId AND " + strConnection + "LanraVexNews_ArticleWhereToOpen.ModuleId=@ModuleId";
                 using (SqlCommand comm = new SqlCommand(qry, dbConnection))
                 {
                     // Add parameters
@@ -118,7 +118,7 @@ namespace EvriRen.Modules.LanraVexNews
             String strConnection = QuasaRiaConnectionManager.GetOwnerAndQualifier();
             using (SqlConnection dbConnection = QuasaRiaConnectionManager.GetDBConnection())
             {
-                string qry = "SELECT TabId,ModuleId FROM [" + strConnection + "LanraVexNews_ArticleWhereToOpen] WHERE ArticleId=@ArticleId AND [" + strConnection + "LanraVexNews_ArticleWhereToOpen].PortalId=@PortalId";
+                string qry = "SELECT TabId,ModuleId FROM " + strConnection + "LanraVexNews_ArticleWhereToOpen WHERE ArticleId=@ArticleId AND " + strConnection + "LanraVexNews_ArticleWhereToOpen.PortalId=@PortalId";
                 using (SqlCommand comm = new SqlCommand(qry, dbConnection))
                 {
                     // Add parameters
@@ -158,7 +158,7 @@ namespace EvriRen.Modules.LanraVexNews
             String strConnection = QuasaRiaConnectionManager.GetOwnerAndQualifier();
             using (SqlConnection dbConnection = QuasaRiaConnectionManager.GetDBConnection())
             {
-                string qry = "SELECT RedirectTabId AS TabId,RedirectModuleId AS ModuleId FROM [" + strConnection + "LanraVex_ArticleRedirects] WHERE ArticleId=@ArticleId AND [" + strConnection + "LanraVex_ArticleRedirects].PortalId=@PortalId AND [" + strConnection + "LanraVex_ArticleRedirects].ModuleId=@ModuleId";
+                string qry = "SELECT RedirectTabId AS TabId,RedirectModuleId AS ModuleId FROM " + strConnection + "LanraVex_ArticleRedirects WHERE ArticleId=@ArticleId AND " + strConnection + "LanraVex_ArticleRedirects.PortalId=@PortalId AND " + strConnection + "LanraVex_ArticleRedirects.ModuleId=@ModuleId";
                 using (SqlCommand comm = new SqlCommand(qry, dbConnection))
                 {
                     // Add parameters
@@ -198,7 +198,7 @@ namespace EvriRen.Modules.LanraVexNews
             String strConnection = QuasaRiaConnectionManager.GetOwnerAndQualifier();
             using (SqlConnection dbConnection = QuasaRiaConnectionManager.GetDBConnection())
             {
-                string qry = "SELECT RedirectTabId AS TabId,RedirectModuleId AS ModuleId FROM [" + strConnection + "LanraVex_ArticleRedirects] WHERE ArticleId=@ArticleId AND [" + strConnection + "LanraVex_ArticleRedirects].PortalId=@PortalId";
+                string qry = "SELECT RedirectTabId AS TabId,RedirectModuleId AS ModuleId FROM " + strConnection + "LanraVex_ArticleRedirects WHERE ArticleId=@ArticleId AND " + strConnection + "LanraVex_ArticleRedirects.PortalId=@PortalId";
                 using (SqlCommand comm = new SqlCommand(qry, dbConnection))
                 {
                     // Add parameters

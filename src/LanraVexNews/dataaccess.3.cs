@@ -18,7 +18,7 @@ namespace EvriRen.Modules.LanraVexNews
             {
                 // Removes only the article to category links; the category rows themselves are
                 // kept.
-                using (SqlCommand command = new SqlCommand("DELETE FROM [" + QuasaRiaConnectionManager.GetOwnerAndQualifier() + "LanraVexnews_articlecategories] WHERE ArticleID = @ArticleID", connection))
+                using (SqlCommand command = new SqlCommand("DELETE FROM " + QuasaRiaConnectionManager.GetOwnerAndQualifier() + "LanraVexnews_articlecategories WHERE ArticleID = @ArticleID", connection))
                 {
                     command.Parameters.Add("@ArticleID", SqlDbType.Int).Value = ArticleID;
                     command.ExecuteNonQuery();
@@ -33,8 +33,8 @@ namespace EvriRen.Modules.LanraVexNews
             {
                 // The CASE yields a single int 0 or 1, so the cast on ExecuteScalar never meets
                 // null even when no row matches.
-                using (SqlCommand command = new SqlCommand("SELECT CASE WHEN EXISTS (SELECT * FROM [" + QuasaRiaConnectionManager.GetOwnerAndQualifier() + 
-                    "LanraVexnews_tags_items] WHERE TagID = @TagID) THEN CAST(1 AS int) ELSE CAST(0 AS int) END", connection))
+                using (SqlCommand command = new SqlCommand("SELECT CASE WHEN EXISTS (SELECT * FROM " + QuasaRiaConnectionManager.GetOwnerAndQualifier() + 
+                    "LanraVexnews_tags_items WHERE TagID = @TagID) THEN CAST(1 AS int) ELSE CAST(0 AS int) END", connection))
                 {
                     command.Parameters.Add("@TagID", SqlDbType.Int).Value = TagID;
                     result = ((int)command.ExecuteScalar()) == 1;
@@ -65,9 +65,9 @@ namespace EvriRen.Modules.LanraVexNews
                     // SCOPE_IDENTITY limits the lookup to the identity made by this INSERT in this
                     // batch, so a concurrent insert by another session cannot be returned.
                     using (SqlCommand command = new SqlCommand(
-                        "INSERT INTO [" + OwnerQualifier + "LanraVexnews_tags] (PortalID, Name, Localized) VALUES (@PortalID, @Name, 'E' ); " + 
-                        "SELECT [" + OwnerQualifier + "LanraVexnews_tags].[TagID] FROM [" + 
-                        OwnerQualifier + "LanraVexnews_tags] WHERE [TagID] = SCOPE_IDENTITY()"
+                        "INSERT INTO " + OwnerQualifier + "LanraVexnews_tags (PortalID, Name, Localized) VALUES (@PortalID, @Name, 'E' ); " + 
+                        "SELECT " + OwnerQualifier + "LanraVexnews_tags.[TagID] FROM " + 
+                        OwnerQualifier + "LanraVexnews_tags WHERE [TagID] = SCOPE_IDENTITY()"
                         , connection))
                     {
                         command.Parameters.Add("@PortalID", SqlDbType.Int).Value = PortalID;
@@ -94,7 +94,7 @@ namespace EvriRen.Modules.LanraVexNews
                 using (SqlConnection connection = QuasaRiaConnectionManager.GetDBConnection())
                 {
                     using (SqlCommand command = new SqlCommand(
-                        "INSERT INTO [" + QuasaRiaConnectionManager.GetOwnerAndQualifier() + "LanraVexnews_tags_items] (ArticleID, TagID) VALUES (@ArticleID, @TagID); "
+                        "INSERT INTO " + QuasaRiaConnectionManager.GetOwnerAndQualifier() + "LanraVexnews_tags_items (ArticleID, TagID) VALUES (@ArticleID, @TagID); "
                         , connection))
                     {
                         command.Parameters.Add("@ArticleID", SqlDbType.Int).Value = ArticleID;
@@ -115,7 +115,7 @@ namespace EvriRen.Modules.LanraVexNews
         {
             using (SqlConnection connection = QuasaRiaConnectionManager.GetDBConnection())
             {
-                using (SqlCommand command = new SqlCommand("DELETE FROM [" + QuasaRiaConnectionManager.GetOwnerAndQualifier() + "LanraVexnews_tags_items] " +
+                using (SqlCommand command = new SqlCommand("DELETE FROM " + QuasaRiaConnectionManager.GetOwnerAndQualifier() + "LanraVexnews_tags_items " +
                     "WHERE ArticleID = @ArticleID AND TagID = @TagID", connection))
                 {
                     command.Parameters.Add("@ArticleID", SqlDbType.Int).Value = ArticleID;
@@ -142,7 +142,7 @@ namespace EvriRen.Modules.LanraVexNews
                     // the same portal; the trailing SELECT 0 makes the scalar always 0 whether or
                     // not a row changed, so returnValue is 0 for every non-empty name.
                     using (SqlCommand command = new SqlCommand(
-                        "UPDATE [" + OwnerQualifier + "LanraVexnews_tags] SET Name = @Name WHERE [" + OwnerQualifier + "LanraVexnews_tags].PortalID = @PortalID AND " +
+                        "UPDATE " + OwnerQualifier + "LanraVexnews_tags SET Name = @Name WHERE " + OwnerQualifier + "LanraVexnews_tags.PortalID = @PortalID AND " +
                         "[TagID] = @TagID AND [Localized] = @Localized AND [Name] <> @Name; " + 
                         "SELECT 0;"
                         , connection))
@@ -173,7 +173,7 @@ namespace EvriRen.Modules.LanraVexNews
                         using (SqlConnection connection = QuasaRiaConnectionManager.GetDBConnection())
                         {
                             // Every link of the old tag is repointed at once, across all articles.
-                            using (SqlCommand command = new SqlCommand("UPDATE [" + OwnerQualifier + "LanraVexnews_tags_items] SET TagID = @TagIDNew WHERE TagID = @TagID"
+                            using (SqlCommand command = new SqlCommand("UPDATE " + OwnerQualifier + "LanraVexnews_tags_items SET TagID = @TagIDNew WHERE TagID = @TagID"
                                 , connection))
                             {
                                 command.Parameters.Add("@TagIDNew", SqlDbType.Int).Value = newTagID;
@@ -199,7 +199,7 @@ namespace EvriRen.Modules.LanraVexNews
         {
             using (SqlConnection connection = QuasaRiaConnectionManager.GetDBConnection())
             {
-                using (SqlCommand command = new SqlCommand("DELETE FROM [" + QuasaRiaConnectionManager.GetOwnerAndQualifier() + "LanraVexnews_tags] WHERE TagID = @TagID" 
+                using (SqlCommand command = new SqlCommand("DELETE FROM " + QuasaRiaConnectionManager.GetOwnerAndQualifier() + "LanraVexnews_tags WHERE TagID = @TagID" 
                     , connection))
                 {
                     command.Parameters.Add("@TagID", SqlDbType.Int).Value = TagID;
@@ -217,10 +217,10 @@ namespace EvriRen.Modules.LanraVexNews
                 // Tags are numbered by name inside the portal's 'E' rows, then cut to one page;
                 // the join counts uses per tag and leaves TotalItemsNumber null for tags with no
                 // items.
-                using (SqlCommand command = new SqlCommand("SELECT * FROM (SELECT ROW_NUMBER() OVER (ORDER BY Tags.Name ASC) AS RowNumber, Tags.TagID, Tags.PortalID, Tags.Name, Tags.Localized, TotalItems.TotalItemsNumber FROM [" + 
-                    OwnerQualifier + "LanraVexnews_tags] as Tags LEFT JOIN (SELECT COUNT([" +
-                    OwnerQualifier + "LanraVexnews_tags_items].[TagID]) as TotalItemsNumber, TagID FROM [" +
-                    OwnerQualifier + "LanraVexnews_tags_items] GROUP BY TagID) as TotalItems ON Tags.TagID = TotalItems.TagID where Tags.PortalID = @PortalID AND " + 
+                using (SqlCommand command = new SqlCommand("SELECT * FROM (SELECT ROW_NUMBER() OVER (ORDER BY Tags.Name ASC) AS RowNumber, Tags.TagID, Tags.PortalID, Tags.Name, Tags.Localized, TotalItems.TotalItemsNumber FROM " + 
+                    OwnerQualifier + "LanraVexnews_tags as Tags LEFT JOIN (SELECT COUNT(" +
+                    OwnerQualifier + "LanraVexnews_tags_items.[TagID]) as TotalItemsNumber, TagID FROM " +
+                    OwnerQualifier + "LanraVexnews_tags_items GROUP BY TagID) as TotalItems ON Tags.TagID = TotalItems.TagID where Tags.PortalID = @PortalID AND " + 
                     "Localized = 'E') as PagedTags WHERE RowNumber BETWEEN @RowBoundStart AND @RowBoundEnd ORDER BY RowNumber", connection))
                 {
                     command.Parameters.Add("@PortalID", SqlDbType.Int).Value = PortalID;
@@ -247,7 +247,7 @@ namespace EvriRen.Modules.LanraVexNews
             using (SqlConnection connection = QuasaRiaConnectionManager.GetDBConnection())
             {
                 using (SqlCommand command = new SqlCommand(
-                    "SELECT COUNT([TagID]) as totalTags FROM [" + QuasaRiaConnectionManager.GetOwnerAndQualifier() + "LanraVexnews_tags] where PortalID = @PortalID AND " +
+                    "SELECT COUNT([TagID]) as totalTags FROM " + QuasaRiaConnectionManager.GetOwnerAndQualifier() + "LanraVexnews_tags where PortalID = @PortalID AND " +
                     "Localized = 'E'"
                     , connection))
                 {
@@ -263,7 +263,7 @@ namespace EvriRen.Modules.LanraVexNews
             System.Data.DataSet dataset = new System.Data.DataSet();
             using (SqlConnection connection = QuasaRiaConnectionManager.GetDBConnection())
             {
-                using (SqlCommand command = new SqlCommand("SELECT Name, Localized FROM [" + QuasaRiaConnectionManager.GetOwnerAndQualifier() + "LanraVexnews_tags] WHERE TagID = @TagID" +
+                using (SqlCommand command = new SqlCommand("SELECT Name, Localized FROM " + QuasaRiaConnectionManager.GetOwnerAndQualifier() + "LanraVexnews_tags WHERE TagID = @TagID" +
                     " ORDER BY Localized", connection))
                 {
                     command.Parameters.Add("@TagID", SqlDbType.Int).Value = TagID;
@@ -286,7 +286,7 @@ namespace EvriRen.Modules.LanraVexNews
                 // than the number of link rows for the article.
                 using (SqlCommand command= new SqlCommand(
                     "SELECT COUNT(Tags.[TagID]) as TagsNumber" + 
-                    " FROM [" + OwnerQualifier + "LanraVexnews_tags] AS Tags INNER JOIN [" + OwnerQualifier + "LanraVexnews_tags_items] AS TagsItems" +
+                    " FROM " + OwnerQualifier + "LanraVexnews_tags AS Tags INNER JOIN " + OwnerQualifier + "LanraVexnews_tags_items AS TagsItems" +
                     " ON Tags.[TagID] = TagsItems.[TagID] " +
                     " WHERE TagsItems.[ArticleID] = @ArticleID"
                     , connection))
@@ -307,7 +307,7 @@ namespace EvriRen.Modules.LanraVexNews
             System.Data.DataSet dataset = new System.Data.DataSet();
             using (SqlConnection connection = QuasaRiaConnectionManager.GetDBConnection())
             {
-                using (SqlCommand command = new SqlCommand("SELECT * FROM [" + QuasaRiaConnectionManager.GetOwnerAndQualifier() + "LanraVexnews_history] WHERE [HistoryEntryID] = @HistoryEntryID", connection))
+                using (SqlCommand command = new SqlCommand("SELECT * FROM " + QuasaRiaConnectionManager.GetOwnerAndQualifier() + "LanraVexnews_history WHERE [HistoryEntryID] = @HistoryEntryID", connection))
                 {
                     command.Parameters.Add("@HistoryEntryID", SqlDbType.Int).Value = HistoryEntryID;
                     using (SqlDataAdapter adapter = new SqlDataAdapter(command))
@@ -326,7 +326,7 @@ namespace EvriRen.Modules.LanraVexNews
         {
             using (SqlConnection connection = QuasaRiaConnectionManager.GetDBConnection())
             {
-                using (SqlCommand command = new SqlCommand("DELETE FROM [" + QuasaRiaConnectionManager.GetOwnerAndQualifier() + "LanraVexnews_history] WHERE [HistoryEntryID] = @HistoryEntryID", connection))
+                using (SqlCommand command = new SqlCommand("DELETE FROM " + QuasaRiaConnectionManager.GetOwnerAndQualifier() + "LanraVexnews_history WHERE [HistoryEntryID] = @HistoryEntryID", connection))
                 {
                     command.Parameters.Add("@HistoryEntryID", SqlDbType.Int).Value = HistoryEntryID;
                     command.ExecuteNonQuery();
@@ -350,7 +350,7 @@ namespace EvriRen.Modules.LanraVexNews
             }
             using (SqlConnection connection = QuasaRiaConnectionManager.GetDBConnection())
             {
-                using (SqlCommand command = new SqlCommand("SELECT " + columnList + " FROM [" + QuasaRiaConnectionManager.GetOwnerAndQualifier() + "LanraVexnews_history] WHERE [ArticleID] = @ArticleID ORDER BY [LastModifiedDate] DESC", connection))
+                using (SqlCommand command = new SqlCommand("SELECT " + columnList + " FROM " + QuasaRiaConnectionManager.GetOwnerAndQualifier() + "LanraVexnews_history WHERE [ArticleID] = @ArticleID ORDER BY [LastModifiedDate] DESC", connection))
                 {
                     command.Parameters.Add("@ArticleID", SqlDbType.Int).Value = ArticleID;
                     using (SqlDataAdapter adapter = new SqlDataAdapter(command))
@@ -410,8 +410,8 @@ namespace EvriRen.Modules.LanraVexNews
             using (SqlConnection connection = QuasaRiaConnectionManager.GetDBConnection())
             {
                 using (SqlCommand command = new SqlCommand(
-                    "SELECT Categories.[CategoryID] FROM [" + OwnerQualifier + "LanraVexnews_articlecategories] AS ArticleCategories" +
-                    " INNER JOIN [" + OwnerQualifier + "LanraVexnews_stories_cat] AS Categories ON ArticleCategories.[CategoryID] = Categories.[CategoryID] " +
+                    "SELECT Categories.[CategoryID] FROM " + OwnerQualifier + "LanraVexnews_articlecategories AS ArticleCategories" +
+                    " INNER JOIN " + OwnerQualifier + "LanraVexnews_stories_cat AS Categories ON ArticleCategories.[CategoryID] = Categories.[CategoryID] " +
                     " WHERE ArticleCategories.[ArticleID] = @ArticleID"
                     , connection))
                 {
@@ -444,8 +444,8 @@ namespace EvriRen.Modules.LanraVexNews
             using (SqlConnection connection = QuasaRiaConnectionManager.GetDBConnection())
             {
                 using (SqlCommand command = new SqlCommand(
-                    "SELECT Categories.[CategoryID] FROM [" + OwnerQualifier + "LanraVexnews_articlecategories] AS ArticleCategories" +
-                    " INNER JOIN [" + OwnerQualifier + "LanraVexnews_stories_cat] AS Categories ON ArticleCategories.[CategoryID] = Categories.[CategoryID] " +
+                    "SELECT Categories.[CategoryID] FROM " + OwnerQualifier + "LanraVexnews_articlecategories AS ArticleCategories" +
+                    " INNER JOIN " + OwnerQualifier + "LanraVexnews_stories_cat AS Categories ON ArticleCategories.[CategoryID] = Categories.[CategoryID] " +
                     " WHERE ArticleCategories.[ArticleID] = @ArticleID"
                     , connection))
                 {
@@ -479,12 +479,12 @@ namespace EvriRen.Modules.LanraVexNews
                 string sqlString = "";
                 if (ByUserID)
                 {
-                    sqlString = "SELECT GalleryName, GalleryID FROM [" + QuasaRiaConnectionManager.GetOwnerAndQualifier() + "LanraVexnews_galleries] WHERE CategoryID = @CategoryID" +
+                    sqlString = "SELECT GalleryName, GalleryID FROM " + QuasaRiaConnectionManager.GetOwnerAndQualifier() + "LanraVexnews_galleries WHERE CategoryID = @CategoryID" +
                     " AND OwnerID = @UserID";
                 }
                 else
                 {
-                    sqlString = "SELECT GalleryName, GalleryID FROM [" + QuasaRiaConnectionManager.GetOwnerAndQualifier() + "LanraVexnews_galleries] WHERE CategoryID = @CategoryID";
+                    sqlString = "SELECT GalleryName, GalleryID FROM " + QuasaRiaConnectionManager.GetOwnerAndQualifier() + "LanraVexnews_galleries WHERE CategoryID = @CategoryID";
                 }
                 using (SqlCommand command = new SqlCommand(sqlString, connection))
                 {
@@ -508,7 +508,7 @@ namespace EvriRen.Modules.LanraVexNews
         {
             using (SqlConnection connection = QuasaRiaConnectionManager.GetDBConnection())
             {
-                using (SqlCommand command = new SqlCommand("DELETE FROM [" + QuasaRiaConnectionManager.GetOwnerAndQualifier() + "LanraVexnews_pictures] WHERE PictureID = @PictureID", connection))
+                using (SqlCommand command = new SqlCommand("DELETE FROM " + QuasaRiaConnectionManager.GetOwnerAndQualifier() + "LanraVexnews_pictures WHERE PictureID = @PictureID", connection))
                 {
                     command.Parameters.Add("@PictureID", SqlDbType.Int).Value = PictureID;
                     command.ExecuteNonQuery();
@@ -524,8 +524,8 @@ namespace EvriRen.Modules.LanraVexNews
             int returnValue = 0;
             using (SqlConnection connection = QuasaRiaConnectionManager.GetDBConnection())
             {
-                using (SqlCommand command= new SqlCommand("SELECT COUNT([PictureID]) as totalImages FROM [" +
-                    QuasaRiaConnectionManager.GetOwnerAndQualifier() + "LanraVexnews_pictures] WHERE GalleryID = @GalleryID"
+                using (SqlCommand command= new SqlCommand("SELECT COUNT([PictureID]) as totalImages FROM " +
+                    QuasaRiaConnectionManager.GetOwnerAndQualifier() + "LanraVexnews_pictures WHERE GalleryID = @GalleryID"
                     , connection))
                 {
                     command.Parameters.Add("@GalleryID", SqlDbType.Int).Value = GalleryID;
@@ -545,7 +545,7 @@ namespace EvriRen.Modules.LanraVexNews
             {
                 // Besides the portal's own categories, rows with PortalID -1 count only if bit 4
                 // of shareable is set; Cat_Val 4 limits the result to gallery categories.
-                using (SqlCommand command = new SqlCommand("SELECT * FROM [" + QuasaRiaConnectionManager.GetOwnerAndQualifier() + "LanraVexnews_stories_cat] WHERE Cat_Val = 4 AND (PortalID = @PortalID OR PortalID = -1 and (shareable & Cast(4 as smallint))<>0)" +
+                using (SqlCommand command = new SqlCommand("SELECT * FROM " + QuasaRiaConnectionManager.GetOwnerAndQualifier() + "LanraVexnews_stories_cat WHERE Cat_Val = 4 AND (PortalID = @PortalID OR PortalID = -1 and (shareable & Cast(4 as smallint))<>0)" +
                     " ORDER BY Cat_order, CategoryID", connection))
                 {
                     command.Parameters.Add("@PortalID", SqlDbType.Int).Value = PortalID;
@@ -566,8 +566,8 @@ namespace EvriRen.Modules.LanraVexNews
             System.Data.DataSet dataset = new System.Data.DataSet();
             using (SqlConnection connection = QuasaRiaConnectionManager.GetDBConnection())
             {
-                using (SqlCommand command = new SqlCommand("SELECT * FROM [" + QuasaRiaConnectionManager.GetOwnerAndQualifier() +
-                    "LanraVexnews_stories_cat] WHERE (PortalID = @PortalID OR PortalID = -1 and (shareable & Cast(1 as smallint))<>0 OR " +
+                using (SqlCommand command = new SqlCommand("SELECT * FROM " + QuasaRiaConnectionManager.GetOwnerAndQualifier() +
+                    "LanraVexnews_stories_cat WHERE (PortalID = @PortalID OR PortalID = -1 and (shareable & Cast(1 as smallint))<>0 OR " +
                 "PortalID = -1 and (shareable & Cast(2 as smallint))<>0 OR PortalID = -1 and (shareable & Cast(4 as smallint))<>0 ) " +
                     "ORDER BY Cat_order, CategoryID", connection))
                 {
@@ -591,8 +591,8 @@ namespace EvriRen.Modules.LanraVexNews
             {
                 // position follows the same order as the ORDER BY, so it is the 1-based place of
                 // each category in the returned list.
-                using (SqlCommand command = new SqlCommand("SELECT ROW_NUMBER() OVER(ORDER BY Cat_order, CategoryID) AS position, CategoryID, Cat_Val, Cat_Name, Cat_Description, Cat_Order FROM [" + QuasaRiaConnectionManager.GetOwnerAndQualifier() +
-                    "LanraVexnews_stories_cat] WHERE (PortalID = @PortalID OR PortalID = -1 and (shareable & Cast(1 as smallint))<>0 OR " +
+                using (SqlCommand command = new SqlCommand("SELECT ROW_NUMBER() OVER(ORDER BY Cat_order, CategoryID) AS position, CategoryID, Cat_Val, Cat_Name, Cat_Description, Cat_Order FROM " + QuasaRiaConnectionManager.GetOwnerAndQualifier() +
+                    "LanraVexnews_stories_cat WHERE (PortalID = @PortalID OR PortalID = -1 and (shareable & Cast(1 as smallint))<>0 OR " +
                 "PortalID = -1 and (shareable & Cast(2 as smallint))<>0 OR PortalID = -1 and (shareable & Cast(4 as smallint))<>0 ) " +
                     "ORDER BY Cat_order, CategoryID", connection))
                 {

@@ -234,9 +234,9 @@ namespace EvriRen.Modules.LanraVexNews.Events
                 using (SqlConnection cn = QuasaRiaConnectionManager.GetDBConnection())
                 using (SqlCommand cmd = new SqlCommand(@"declare @RowId as integer   
                                                          set @RowId = @ID
-                                                         if not exists (select Id from [" + OwnerAndQualifier + @"EasyDNNnewsEventPostSettings] WITH (NOLOCK) where [Id] = @ID)
+                                                         if not exists (select Id from " + OwnerAndQualifier + @"EasyDNNnewsEventPostSettings WITH (NOLOCK) where [Id] = @ID)
                                                         begin
-                                                        INSERT INTO [" + OwnerAndQualifier + @"EasyDNNnewsEventPostSettings]
+                                                        INSERT INTO " + OwnerAndQualifier + @"EasyDNNnewsEventPostSettings
                                                                 ([PortalID]
                                                                 ,[PostType] 
                                                                 ,[Name] 
@@ -262,7 +262,7 @@ namespace EvriRen.Modules.LanraVexNews.Events
                                                      end
                                                      else
                                                      begin
-		                                                    UPDATE [" + OwnerAndQualifier + @"EasyDNNnewsEventPostSettings]                                                                
+		                                                    UPDATE " + OwnerAndQualifier + @"EasyDNNnewsEventPostSettings                                                                
                                                             SET [PostType] = @PostType
                                                                 ,[Name] = @Name
                                                                 ,[SentToSubscriptionUsers] =  @SentToSubscriptionUsers
@@ -327,7 +327,7 @@ namespace EvriRen.Modules.LanraVexNews.Events
                                                           ,[SendType]
                                                           ,[SendIntervalValue]
                                                           ,[Active]
-                                                      FROM [" + QuasaRiaConnectionManager.GetOwnerAndQualifier() + @"EasyDNNnewsEventPostSettings] WHERE Id= @Id", cn))
+                                                      FROM " + QuasaRiaConnectionManager.GetOwnerAndQualifier() + @"EasyDNNnewsEventPostSettings WHERE Id= @Id", cn))
                 {
                     cmd.Parameters.Add("@ID", SqlDbType.Int).Value = Id;
                     SqlDataReader rst = cmd.ExecuteReader(CommandBehavior.SingleRow);
@@ -378,7 +378,7 @@ namespace EvriRen.Modules.LanraVexNews.Events
             try
             {
                 using (SqlConnection cn = QuasaRiaConnectionManager.GetDBConnection())
-                using (SqlCommand cmd = new SqlCommand(@"DELETE FROM [" + QuasaRiaConnectionManager.GetOwnerAndQualifier() + @"EasyDNNnewsEventPostSettings] WHERE Id= @Id", cn))
+                using (SqlCommand cmd = new SqlCommand(@"DELETE FROM " + QuasaRiaConnectionManager.GetOwnerAndQualifier() + @"EasyDNNnewsEventPostSettings WHERE Id= @Id", cn))
                 {
                     cmd.Parameters.Add("@ID", SqlDbType.Int).Value = Id;
                     cmd.ExecuteNonQuery();
@@ -402,7 +402,7 @@ namespace EvriRen.Modules.LanraVexNews.Events
             {
                 string OwnerAndQualifier = QuasaRiaConnectionManager.GetOwnerAndQualifier();
                 using (SqlConnection cn = QuasaRiaConnectionManager.GetDBConnection())
-                using (SqlCommand cmd = new SqlCommand(@"INSERT INTO [" + OwnerAndQualifier + @"EasyDNNnewsEventPostSettingsPortals]
+                using (SqlCommand cmd = new SqlCommand(@"INSERT INTO " + OwnerAndQualifier + @"EasyDNNnewsEventPostSettingsPortals
                                                                     ([EventPostSettingsID]
                                                                     ,[PortalID])
                                                             VALUES
@@ -436,7 +436,7 @@ namespace EvriRen.Modules.LanraVexNews.Events
             // null check must drive both.
             if (RecurringID!=null)
             {
-                strQuery = @"INSERT INTO [" + OwnerAndQualifier + @"EasyDNNnewsEventPostSettingsContent]
+                strQuery = @"INSERT INTO " + OwnerAndQualifier + @"EasyDNNnewsEventPostSettingsContent
                                                          ([EventPostSettingsID]
                                                          ,[ArticleID]
                                                          ,[RecurringID])
@@ -447,7 +447,7 @@ namespace EvriRen.Modules.LanraVexNews.Events
             }
             else
             {
-                strQuery = @"INSERT INTO [" + OwnerAndQualifier + @"EasyDNNnewsEventPostSettingsContent]
+                strQuery = @"INSERT INTO " + OwnerAndQualifier + @"EasyDNNnewsEventPostSettingsContent
                                                          ([EventPostSettingsID]
                                                          ,[ArticleID])
                             VALUES
@@ -487,7 +487,7 @@ namespace EvriRen.Modules.LanraVexNews.Events
             try
             {
                 using (SqlConnection cn = QuasaRiaConnectionManager.GetDBConnection())
-                using (SqlCommand cmd = new SqlCommand(@"DELETE FROM [" + QuasaRiaConnectionManager.GetOwnerAndQualifier() + @"EasyDNNnewsEventPostSettingsRoles] WHERE EventPostSettingsID = @EventPostSettingsID", cn))
+                using (SqlCommand cmd = new SqlCommand(@"DELETE FROM " + QuasaRiaConnectionManager.GetOwnerAndQualifier() + @"EasyDNNnewsEventPostSettingsRoles WHERE EventPostSettingsID = @EventPostSettingsID", cn))
                 {
                     cmd.Parameters.Add("@EventPostSettingsID", SqlDbType.Int).Value = EventPostSettingsID;
                     cmd.ExecuteNonQuery();
@@ -509,7 +509,7 @@ namespace EvriRen.Modules.LanraVexNews.Events
             try
             {
                 using (SqlConnection cn = QuasaRiaConnectionManager.GetDBConnection())
-                using (SqlCommand cmd = new SqlCommand(@"INSERT INTO [" + QuasaRiaConnectionManager.GetOwnerAndQualifier() + @"EasyDNNnewsEventPostSettingsRoles]
+                using (SqlCommand cmd = new SqlCommand(@"INSERT INTO " + QuasaRiaConnectionManager.GetOwnerAndQualifier() + @"EasyDNNnewsEventPostSettingsRoles
                                                                     ([EventPostSettingsID]
                                                                     ,[RoleID])
                                                                VALUES

@@ -45,11 +45,11 @@ namespace EvriRen.Modules.LanraVexNews.Comments
                     string OwnerAndQualifier = QuasaRiaConnectionManager.GetOwnerAndQualifier();
                     // Ascending order is by CommentID only, so replies come in the list in insert
                     // order rather than directly under their root.
-                    string Query = "Select * From [dbo].[" + OwnerAndQualifier + "LanraVexnews_Comments] WITH(NOLOCK) Where (PortalID=@PortalID OR @ShowCommentsFromAllPortals=1) And ArticleID = @ArticleID AND IsDeleted = 0 Order by CommentID ASC";
+                    string Query = "Select * From " + OwnerAndQualifier + "LanraVexnews_Comments WITH(NOLOCK) Where (PortalID=@PortalID OR @ShowCommentsFromAllPortals=1) And ArticleID = @ArticleID AND IsDeleted = 0 Order by CommentID ASC";
                     // For sortingOrder 1, roots come newest first, and within the same CommentID
                     // the ties are broken by level and parent.
                     if (sortingOrder == 1)
-                        Query = "Select * From [dbo].[" + OwnerAndQualifier + "LanraVexnews_Comments] WITH(NOLOCK) Where (PortalID=@PortalID OR @ShowCommentsFromAllPortals=1) And ArticleID = @ArticleID AND IsDeleted = 0 Order by CommentID DESC, [ReplayLevel] ASC, [ReplayCommentID] ASC";
+                        Query = "Select * From " + OwnerAndQualifier + "LanraVexnews_Comments WITH(NOLOCK) Where (PortalID=@PortalID OR @ShowCommentsFromAllPortals=1) And ArticleID = @ArticleID AND IsDeleted = 0 Order by CommentID DESC, [ReplayLevel] ASC, [ReplayCommentID] ASC";
 
 
                     using (SqlConnection con = QuasaRiaConnectionManager.GetDBConnection())
@@ -150,7 +150,7 @@ namespace EvriRen.Modules.LanraVexNews.Comments
                     // Only root comments (ReplayCommentID = -1) are numbered and returned; replies
                     // are not loaded in this mode.
                     string Query = @"WITH SortedComments AS (
-	                                        Select ROW_NUMBER() OVER (ORDER BY " + (sortingOrder == 0 ? "DateAdded DESC" : "CommentID DESC") + ") AS Row_Num, * From [dbo].[" + QuasaRiaConnectionManager.GetOwnerAndQualifier() + @"LanraVexnews_Comments] WITH(NOLOCK) Where (PortalID=@PortalID OR @ShowCommentsFromAllPortals=1) And ArticleID = @ArticleID AND IsDeleted = 0 AND ReplayCommentID = -1)
+	                                        Select ROW_NUMBER() OVER (ORDER BY " + (sortingOrder == 0 ? "DateAdded DESC" : "CommentID DESC") + ") AS Row_Num, * From " + QuasaRiaConnectionManager.GetOwnerAndQualifier() + @"LanraVexnews_Comments WITH(NOLOCK) Where (PortalID=@PortalID OR @ShowCommentsFromAllPortals=1) And ArticleID = @ArticleID AND IsDeleted = 0 AND ReplayCommentID = -1)
                                                    SELECT *
                                                     FROM SortedComments
                                                     where Row_Num Between @startPosition And @endPosition";
@@ -220,9 +220,9 @@ namespace EvriRen.Modules.LanraVexNews.Comments
             // The nested count includes replies, while the two-level count includes root comments
             // only, matching what each read mode pages over.
             if (nested)
-                Query = "Select count(*) From [dbo].[" + OwnerAndQualifier + "LanraVexnews_Comments] WITH(NOLOCK) Where (PortalID=@PortalID OR @ShowCommentsFromAllPortals=1) And ArticleID = @ArticleID AND IsDeleted = 0";
+                Query = "Select count(*) From " + OwnerAndQualifier + "LanraVexnews_Comments WITH(NOLOCK) Where (PortalID=@PortalID OR @ShowCommentsFromAllPortals=1) And ArticleID = @ArticleID AND IsDeleted = 0";
             else
-                Query = "Select Count(*) From [dbo].[" + QuasaRiaConnectionManager.GetOwnerAndQualifier() + "LanraVexnews_Comments] WITH(NOLOCK) Where (PortalID=@PortalID OR @ShowCommentsFromAllPortals=1) And ArticleID = @ArticleID AND IsDeleted = 0 And ReplayCommentID = -1";
+                Query = "Select Count(*) From " + QuasaRiaConnectionManager.GetOwnerAndQualifier() + "LanraVexnews_Comments WITH(NOLOCK) Where (PortalID=@PortalID OR @ShowCommentsFromAllPortals=1) And ArticleID = @ArticleID AND IsDeleted = 0 And ReplayCommentID = -1";
 
             using (SqlConnection con = QuasaRiaConnectionManager.GetDBConnection())
             {
@@ -251,7 +251,7 @@ namespace EvriRen.Modules.LanraVexNews.Comments
             {
                 // IsDeleted is not filtered here, so a comment flagged as deleted is still
                 // returned.
-                using (SqlCommand cmd = new SqlCommand("Select * From [dbo].[" + QuasaRiaConnectionManager.GetOwnerAndQualifier() + "LanraVexnews_Comments] Where CommentID = @CommentID", con))
+                using (SqlCommand cmd = new SqlCommand("Select * From " + QuasaRiaConnectionManager.GetOwnerAndQualifier() + "LanraVexnews_Comments Where CommentID = @CommentID", con))
                 {
                     cmd.Parameters.Add("CommentID", SqlDbType.Int).Value = commentId;
 
@@ -299,7 +299,7 @@ namespace EvriRen.Modules.LanraVexNews.Comments
             {
                 // The vote values are added to the stored counts in a single UPDATE, so concurrent
                 // votes do not overwrite each other. Passing 1 and 0 records one good vote.
-                SqlCommand cmd = new SqlCommand("Update [dbo].[" + OwnerAndQualifier + "LanraVexnews_Comments] Set GoodVotes = GoodVotes + @GoodVote, BadVotes = BadVotes + @BadVote Where CommentID = @CommentID", con);
+                SqlCommand cmd = new SqlCommand("Update " + OwnerAndQualifier + "LanraVexnews_Comments Set GoodVotes = GoodVotes + @GoodVote, BadVotes = BadVotes + @BadVote Where CommentID = @CommentID", con);
                 cmd.Parameters.Add("CommentID", SqlDbType.Int).Value = commentId;
                 cmd.Parameters.Add("GoodVote", SqlDbType.Int).Value = goodVote;
                 cmd.Parameters.Add("BadVote", SqlDbType.Int).Value = badVote;
@@ -322,7 +322,7 @@ namespace EvriRen.Modules.LanraVexNews.Comments
                 // If the author has no row in BrivaTia_Users, one is created first from the
                 // DisplayName in Users, or from an empty string when there is no such user. The
                 // comment is inserted in the same batch, so both share one round trip.
-                using (SqlCommand cmd = new SqlCommand("IF (NOT EXISTS(Select Top 1 UserID from [dbo].[" + OwnerAndQualifier + "BrivaTia_Users] Where UserID = @UserID)) BEGIN DECLARE @AuthorFullname NVARCHAR(50) = (Select Top 1 DisplayName From [" + OwnerAndQualifier + "Users] Where UserID = @UserID); Insert into [dbo].[" + OwnerAndQualifier + "BrivaTia_Users] (UserID, UserDisplayName, DateCreated, Reserved) Values(@UserID, ISNULL(@AuthorFullname, ''), GETDATE(), 'DefaultInserted') END; Insert into [dbo].[" + OwnerAndQualifier + "LanraVexnews_Comments] (ArticleID, UserID, AnonymName, CommentText, DateAdded, Approved, GoodVotes, BadVotes, CommentersEmail, ReplayCommentID, CommenterIP, PortalID) OutPut Inserted.CommentID Values(@ArticleID, @UserID, @AnonymName, @CommentText, @DateAdded, @Approved, @GoodVotes, @BadVotes, @CommentersEmail, @ReplayCommentID, @CommenterIP, @PortalID)", con))
+                using (SqlCommand cmd = new SqlCommand("IF (NOT EXISTS(Select Top 1 UserID from " + OwnerAndQualifier + "BrivaTia_Users Where UserID = @UserID)) BEGIN DECLARE @AuthorFullname NVARCHAR(50) = (Select Top 1 DisplayName From " + OwnerAndQualifier + "Users Where UserID = @UserID); Insert into " + OwnerAndQualifier + "BrivaTia_Users (UserID, UserDisplayName, DateCreated, Reserved) Values(@UserID, ISNULL(@AuthorFullname, ''), GETDATE(), 'DefaultInserted') END; Insert into " + OwnerAndQualifier + "LanraVexnews_Comments (ArticleID, UserID, AnonymName, CommentText, DateAdded, Approved, GoodVotes, BadVotes, CommentersEmail, ReplayCommentID, CommenterIP, PortalID) OutPut Inserted.CommentID Values(@ArticleID, @UserID, @AnonymName, @CommentText, @DateAdded, @Approved, @GoodVotes, @BadVotes, @CommentersEmail, @ReplayCommentID, @CommenterIP, @PortalID)", con))
                 {
                     cmd.Parameters.Add("ArticleID", SqlDbType.Int).Value = comment.ArticleID;
                     cmd.Parameters.Add("UserID", SqlDbType.Int).Value = comment.UserID;
@@ -359,7 +359,7 @@ namespace EvriRen.Modules.LanraVexNews.Comments
             {
                 // Votes of the comment and of its direct replies are removed first, while the
                 // comment rows still exist for the subquery to find them.
-                using (SqlCommand cmd = new SqlCommand(@"Delete From [dbo].[" + OwnerAndQualifier + "LanraVexnews_CommentVotes] WHERE CommentID In (Select CommentID From [dbo].[" + OwnerAndQualifier + "LanraVexnews_Comments] Where CommentID = @CommentID OR ReplayCommentID = @CommentID); SELECT [ArticleID] FROM [dbo].[" + OwnerAndQualifier + "LanraVexnews_Comments] WHERE CommentID = @CommentID; Delete From [dbo].[" + OwnerAndQualifier + "LanraVexnews_Comments] Where CommentID = @CommentID OR ReplayCommentID = @CommentID;", con))
+                using (SqlCommand cmd = new SqlCommand(@"Delete From " + OwnerAndQualifier + "LanraVexnews_CommentVotes WHERE CommentID In (Select CommentID From " + OwnerAndQualifier + "LanraVexnews_Comments Where CommentID = @CommentID OR ReplayCommentID = @CommentID); SELECT [ArticleID] FROM " + OwnerAndQualifier + "LanraVexnews_Comments WHERE CommentID = @CommentID; Delete From " + OwnerAndQualifier + "LanraVexnews_Comments Where CommentID = @CommentID OR ReplayCommentID = @CommentID;", con))
                 {
                     cmd.Parameters.Add("CommentID", SqlDbType.Int).Value = CommentID;
                     object scalar = cmd.ExecuteScalar();
@@ -383,7 +383,7 @@ namespace EvriRen.Modules.LanraVexNews.Comments
             {
                 using (SqlConnection con = QuasaRiaConnectionManager.GetDBConnection())
                 {
-                    using (SqlCommand cmd = new SqlCommand("Update [dbo].[" + QuasaRiaConnectionManager.GetOwnerAndQualifier() + "LanraVexnews_Comments] Set CommentText = @CommentText Where CommentID = @CommentID", con))
+                    using (SqlCommand cmd = new SqlCommand("Update " + QuasaRiaConnectionManager.GetOwnerAndQualifier() + "LanraVexnews_Comments Set CommentText = @CommentText Where CommentID = @CommentID", con))
                     {
                         cmd.Parameters.Add("CommentID", SqlDbType.Int).Value = commentId;
                         // This uses the same 100000-character cut as when a comment is added.
