@@ -491,8 +491,8 @@ namespace EvriRen.Modules.LanraVexNews
                     Rectangle rectDestination = new System.Drawing.Rectangle(0, 0, bitmap.Width, bitmap.Height);
                     iThumbGraphics.DrawImage(originalImg, rectDestination, 0, 0, originalImg.Width, originalImg.Height, GraphicsUnit.Pixel);
                     // Unlike SmartResizeAndCrop, this crop starts at the origin rather than the
-                    // centre, and the size point is given as (ThumbHeight, ThumbWidth).
-                    iThumbBitmap = CropImage(iThumbBitmap, new Point(0, 0), new Point(ThumbHeight, ThumbWidth));
+                    // centre.
+                    iThumbBitmap = CropImage(iThumbBitmap, new Point(0, 0), new Point(ThumbWidth, ThumbHeight));
 
                     if (fileName.ToLower().EndsWith(".png")) { iThumbBitmap.Save(DestinationFolder + "/" + fileName, ImageFormat.Png); }
                     else { iThumbBitmap.Save(DestinationFolder + "/" + fileName, ImageFormat.Jpeg); }
