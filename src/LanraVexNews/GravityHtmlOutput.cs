@@ -674,7 +674,7 @@ namespace EvriRen.Modules.LanraVexNews
             item.id = gravityMedia.PictureID;
             if (showTitle && !String.IsNullOrEmpty(gravityMedia.Title))
             {
-                item.title = "<h3>" + gravityMedia.Title + "</h3>";
+                item.title = "<h3>" + HttpUtility.HtmlEncode(gravityMedia.Title) + "</h3>";
             }
             if (showDescriptin && !String.IsNullOrEmpty(gravityMedia.Description))
             {

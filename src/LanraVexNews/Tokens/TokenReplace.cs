@@ -830,7 +830,7 @@ namespace EvriRen.Modules.LanraVexNews.Tokens
                         {
                             if (showTitle && !string.IsNullOrEmpty(objMedia.Title))
                             {
-                                sb1.AppendLine(StringHelpers.GalleryTitleStart + width.ToString() + StringHelpers.GalleryCaptionWidthEnd + objMedia.Title + StringHelpers.CommentTextEnd);
+                                sb1.AppendLine(StringHelpers.GalleryTitleStart + width.ToString() + StringHelpers.GalleryCaptionWidthEnd + HttpUtility.HtmlEncode(objMedia.Title) + StringHelpers.CommentTextEnd);
                             }
                             if (showDescription && !string.IsNullOrEmpty(objMedia.Description))
                             {
