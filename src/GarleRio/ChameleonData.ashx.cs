@@ -1607,6 +1607,10 @@ namespace EvriRen.Modules.LanraVexNews
             {
                 itemInitOptions.journaID = Convert.ToInt32(item.JournalId);
             }
+            else
+            {
+                itemInitOptions.journaID = null;
+            }
 
             string tempMediaUrl = currentPageQueries + "ChameleonID=" + itemInitOptions.mediaID + "&";
             itemInitOptions.mediaBackURL = EvriRen.Modules.LanraVexNews.GalleryIntegration.Common.MediaManipulation.GenerateMediaURL(tempMediaUrl, isHTTPS, portalID, tabID);
