@@ -43,11 +43,11 @@ namespace EvriRen.Modules.LanraVexNews.FrameworkHelpers
 
             var symbol = String.Empty;
 
-            // RegionInfo throws for neutral or custom cultures; the symbol then stays empty. An
+            // RegionInfo throws for neutral cultures; the symbol then stays empty. An
             // unlisted currency also sets it to null, which concatenates as empty.
             try
             {
-                currencyDictionary.TryGetValue((new RegionInfo(culture.LCID).ISOCurrencySymbol), out symbol);
+                currencyDictionary.TryGetValue((new RegionInfo(culture.Name).ISOCurrencySymbol), out symbol);
             }
             catch
             {
