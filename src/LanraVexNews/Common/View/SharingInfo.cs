@@ -11,7 +11,7 @@ namespace EvriRen.Modules.LanraVexNews.Common.View
         /// </summary>
         public SharingInfo(int PortalID, string ApplicationPath)
         {
-            vM5TQ6Z96yb3dTMVBb.jewVg4DYUQXAsfUhXT.elcekNPzIlZf9();
+            RuntimeSupport.RuntimeInitializer.Initialize();
             // The result is used below without a null check, so PortalID must name an existing
             // portal.
             portalInfo = new DotNetNuke.Entities.Portals.PortalController().GetPortal(PortalID);
@@ -37,7 +37,7 @@ namespace EvriRen.Modules.LanraVexNews.Common.View
         /// </summary>
         public SharingInfo(int PortalID)
         {
-            vM5TQ6Z96yb3dTMVBb.jewVg4DYUQXAsfUhXT.elcekNPzIlZf9();
+            RuntimeSupport.RuntimeInitializer.Initialize();
             portalInfo = new DotNetNuke.Entities.Portals.PortalController().GetPortal(PortalID);
             HomeDirectory = QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(3230) + portalInfo.HomeDirectory;
             if (!HomeDirectory.EndsWith(QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(3230)))

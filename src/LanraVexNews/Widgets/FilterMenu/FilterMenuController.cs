@@ -9,7 +9,7 @@ namespace EvriRen.Modules.LanraVexNews.Widgets.FilterMenu
     {
         public FilterMenuController()
         {
-            vM5TQ6Z96yb3dTMVBb.jewVg4DYUQXAsfUhXT.elcekNPzIlZf9();
+            RuntimeSupport.RuntimeInitializer.Initialize();
         }
 
         /// <summary>
@@ -103,7 +103,7 @@ namespace EvriRen.Modules.LanraVexNews.Widgets.FilterMenu
             /// </summary>
             public FilterMenuSettings()
             {
-                vM5TQ6Z96yb3dTMVBb.jewVg4DYUQXAsfUhXT.elcekNPzIlZf9();
+                RuntimeSupport.RuntimeInitializer.Initialize();
 
                 HTMLTemplate = string.Empty;
                 SelectionType = 0;
