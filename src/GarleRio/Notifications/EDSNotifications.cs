@@ -20,7 +20,7 @@ using DotNetNuke.Common.Utilities;
 using EvriRen.Modules.LanraVexNews.Events;
 using EvriRen.Modules.LanraVexNews.ApiIntegration;
 using System.Net.Mail;
-using Facebook235;
+using Facebook;
 using DotNetNuke.Services.Localization;
 using DotNetNuke.Security;
 using DotNetNuke.Security.Roles;

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Web;
 using DotNetNuke.Services.Scheduling;
-using Facebook235;
+using Facebook;
 
 namespace EvriRen.Modules.LanraVexNews.ApiIntegration {
     public static class FacebookApi {

@@ -11,7 +11,7 @@ using DotNetNuke.Services.Exceptions;
 
 using Newtonsoft.Json;
 
-using Facebook235;
+using Facebook;
 using TweetSharp;
 
 namespace EvriRen.Modules.LanraVexNews.Scheduler

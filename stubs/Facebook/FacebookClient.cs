@@ -1,6 +1,6 @@
 // Stand-in for the Facebook client (a remote service; plain stand-in that sends nothing): only what the module calls.
 
-namespace Facebook235
+namespace Facebook
 {
     /// <summary>
     /// A Facebook Graph client for one access token. It sends nothing: a post completes at once
