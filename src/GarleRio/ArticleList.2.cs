@@ -32,12 +32,12 @@ namespace EvriRen.Modules.LanraVexNews
                     {
                         // SharingInfo is built once per portal and then reused from this
                         // dictionary on later calls.
-                        if (!ePc150F1V7.ContainsKey(a.PortalID))
+                        if (!SharingInfoDictionary.ContainsKey(a.PortalID))
                         {
-                            ePc150F1V7.Add(a.PortalID, new SharingInfo(a.PortalID, lQO1S98Pp4.ApplicationPath));
+                            SharingInfoDictionary.Add(a.PortalID, new SharingInfo(a.PortalID, Request.ApplicationPath));
                         }
 
-                        var portalInfo = ePc150F1V7[a.PortalID];
+                        var portalInfo = SharingInfoDictionary[a.PortalID];
 
                         var startKey = "<!--android";
                         var endKey = "-->";
@@ -95,18 +95,18 @@ namespace EvriRen.Modules.LanraVexNews
                                     // overrides these below.
                                     if (m == NewsViewMode.Detail)
                                     {
-                                        pd.width = Jfl1BP1PGV.MainImageWidth;
-                                        pd.height = Jfl1BP1PGV.MainImageHeight;
-                                        if (Jfl1BP1PGV.ShrinkMain)
+                                        pd.width = NewsModuleSettings.MainImageWidth;
+                                        pd.height = NewsModuleSettings.MainImageHeight;
+                                        if (NewsModuleSettings.ShrinkMain)
                                         {
                                             pd.resizeImages = ResizeMethod.Proportional;
                                         }
                                     }
                                     else
                                     {
-                                        pd.width = Jfl1BP1PGV.ThumbImageWidth;
-                                        pd.height = Jfl1BP1PGV.ThumbImageHeight;
-                                        if (Jfl1BP1PGV.ShrinkThumb)
+                                        pd.width = NewsModuleSettings.ThumbImageWidth;
+                                        pd.height = NewsModuleSettings.ThumbImageHeight;
+                                        if (NewsModuleSettings.ShrinkThumb)
                                         {
                                             pd.resizeImages = ResizeMethod.Proportional;
                                         }
@@ -212,13 +212,13 @@ namespace EvriRen.Modules.LanraVexNews
                                                         drGalPicture["Description"].ToString(), pd.resizeImages, pd.width,
                                                         pd.height,
                                                         portalInfo.HomeDirectory, portalInfo.portalInfo.HomeDirectoryMapPath, true,
-                                                        Jfl1BP1PGV.CropResizeMode, Jfl1BP1PGV.ArticleImageJpegQuality,
+                                                        NewsModuleSettings.CropResizeMode, NewsModuleSettings.ArticleImageJpegQuality,
                                                         false, 95);
                                                     // When this flag is set, a relative thumbnail path
                                                     // is resolved against the request's scheme, host and
                                                     // application path, giving an absolute link. An
                                                     // absolute path stays as it is.
-                                                    if (oRvFrefkGK)
+                                                    if (GenerateImageAbsoluteUrl)
                                                     {
                                                         var imgUri = new Uri(gal, UriKind.RelativeOrAbsolute);
                                                         gal = new Uri(
@@ -253,9 +253,9 @@ namespace EvriRen.Modules.LanraVexNews
                                             drGalPicture["Description"].ToString(), pd.resizeImages, pd.width,
                                             pd.height,
                                             portalInfo.HomeDirectory, portalInfo.portalInfo.HomeDirectoryMapPath, true,
-                                            Jfl1BP1PGV.CropResizeMode, Jfl1BP1PGV.ArticleImageJpegQuality,
+                                            NewsModuleSettings.CropResizeMode, NewsModuleSettings.ArticleImageJpegQuality,
                                             false, 95);
-                                        if (oRvFrefkGK)
+                                        if (GenerateImageAbsoluteUrl)
                                         {
                                             var thumbnailUri = new Uri(thumbnail, UriKind.RelativeOrAbsolute);
                                             thumbnail = new Uri(
@@ -292,8 +292,8 @@ namespace EvriRen.Modules.LanraVexNews
                     {
                         // Any failure while building the gallery is logged and swallowed. The text
                         // keeps whatever replacements were already made before the error.
-                        DataAccess.LogException(exc, "Could not process gallery in article view/list", shB1X7cKM4,
-                            N601gLyIPi);
+                        DataAccess.LogException(exc, "Could not process gallery in article view/list", CurrentUserId,
+                            CurrentPortalSettings);
                     }
                 }
                 else
@@ -331,20 +331,20 @@ namespace EvriRen.Modules.LanraVexNews
 
             // Store settings hold list entry values, so they are matched by Value against the DNN
             // "Country" list.
-            if (!string.IsNullOrEmpty(R8x1Eqqdty.StoreCountry))
+            if (!string.IsNullOrEmpty(NewsSettings.StoreCountry))
             {
                 var fromStore = new ListController().GetListEntryInfoItems("Country")
-                    .Where(e => e.Value == R8x1Eqqdty.StoreCountry).FirstOrDefault();
+                    .Where(e => e.Value == NewsSettings.StoreCountry).FirstOrDefault();
                 if (fromStore != null)
                 {
                     r.PortalStoreCountryKey = fromStore.Value;
                     r.PortalStoreCountryName = fromStore.Text;
-                    if (!string.IsNullOrEmpty(R8x1Eqqdty.StoreRegion))
+                    if (!string.IsNullOrEmpty(NewsSettings.StoreRegion))
                     {
                         // Regions are looked up in the list whose parent key is "Country:" plus
                         // the country value.
                         var fromStoreRegion = new ListController().GetListEntryInfoItems("Region",
-                            "Country:" + r.PortalStoreCountryKey).FirstOrDefault(e => e.Value == R8x1Eqqdty.StoreRegion);
+                            "Country:" + r.PortalStoreCountryKey).FirstOrDefault(e => e.Value == NewsSettings.StoreRegion);
                         if (fromStoreRegion != null)
                         {
                             r.PortalStoreRegionKey = fromStoreRegion.Value;
@@ -358,7 +358,7 @@ namespace EvriRen.Modules.LanraVexNews
             {
                 // In this mode the profile stores the numeric list entry id, not the value. A
                 // non-numeric profile value is ignored.
-                var prop = fTA1cq2Q2r.Profile.GetProperty("Country");
+                var prop = CurrentUser.Profile.GetProperty("Country");
                 if (prop != null && !string.IsNullOrEmpty(prop.PropertyValue) &&
                     int.TryParse(prop.PropertyValue, out var entryId))
                 {
@@ -374,7 +374,7 @@ namespace EvriRen.Modules.LanraVexNews
                 // with a missing country.
                 if (!string.IsNullOrEmpty(r.CountryKey))
                 {
-                    prop = fTA1cq2Q2r.Profile.GetProperty("Region");
+                    prop = CurrentUser.Profile.GetProperty("Region");
                     if (prop != null && !string.IsNullOrEmpty(prop.PropertyValue) &&
                         int.TryParse(prop.PropertyValue, out entryId))
                     {
@@ -463,13 +463,13 @@ namespace EvriRen.Modules.LanraVexNews
         private TaxInfo getPaymentTax(bool isEvent, bool browserUserMode)
         {
             var r = new TaxInfo();
-            switch (R8x1Eqqdty.PaymentTaxType)
+            switch (NewsSettings.PaymentTaxType)
             {
                 case PaymentTaxType.NoTax:
                     break;
                 case PaymentTaxType.StandardTax:
                     r.TaxExists = true;
-                    r.TaxValue = R8x1Eqqdty.TaxValue;
+                    r.TaxValue = NewsSettings.TaxValue;
                     break;
                 case PaymentTaxType.HomeStateOnly:
                     // Tax is charged only when both country and region equal the home settings. A
@@ -479,10 +479,10 @@ namespace EvriRen.Modules.LanraVexNews
                         var ll = getLocationInfo(isEvent);
                         if (ll.Exists)
                         {
-                            if (ll.CountryKey == R8x1Eqqdty.HomeCountry && ll.RegionKey == R8x1Eqqdty.HomeState)
+                            if (ll.CountryKey == NewsSettings.HomeCountry && ll.RegionKey == NewsSettings.HomeState)
                             {
                                 r.TaxExists = true;
-                                r.TaxValue = R8x1Eqqdty.TaxValue;
+                                r.TaxValue = NewsSettings.TaxValue;
                             }
                         }
                         else
@@ -504,7 +504,7 @@ namespace EvriRen.Modules.LanraVexNews
                         {
                             // The table is queried for the resolved country and region first.
                             var tax =
-                                EventsDataDB.GetPortalEventTax(lK31fhmPsB, ll.CountryKey, ll.RegionKey);
+                                EventsDataDB.GetPortalEventTax(CurrentPortalId, ll.CountryKey, ll.RegionKey);
                             if (tax.Exists)
                             {
                                 r.TaxExists = true;
@@ -517,7 +517,7 @@ namespace EvriRen.Modules.LanraVexNews
                                 // the store location, and repeating it could not succeed.
                                 if (ll.UserHasDefinedCountry)
                                 {
-                                    tax = EventsDataDB.GetPortalEventTax(lK31fhmPsB, ll.PortalStoreCountryKey,
+                                    tax = EventsDataDB.GetPortalEventTax(CurrentPortalId, ll.PortalStoreCountryKey,
                                         ll.PortalStoreRegionKey);
                                     if (tax.Exists)
                                     {
@@ -562,7 +562,7 @@ namespace EvriRen.Modules.LanraVexNews
         /// </summary>
         private string getUserProfile(string key)
         {
-            var property = fTA1cq2Q2r.Profile.GetProperty(key);
+            var property = CurrentUser.Profile.GetProperty(key);
             if (property == null)
             {
                 return string.Empty;

@@ -70,7 +70,7 @@ namespace EvriRen.Modules.LanraVexNews
         {
             var newParameters = string.Empty;
 
-            var keys = lQO1S98Pp4.QueryString.Keys;
+            var keys = Request.QueryString.Keys;
             foreach (string key in keys)
             {
                 // Routing keys (tabid, mid, ctl, _escaped_fragment_) are dropped so the link keeps
@@ -80,7 +80,7 @@ namespace EvriRen.Modules.LanraVexNews
                     // Query keys are lowercased before this test, so parameterKey must be passed
                     // in lower case or the old value is carried over.
                     if (parameterKey == key.ToLowerInvariant()) continue;
-                    var value = lQO1S98Pp4.QueryString[key];
+                    var value = Request.QueryString[key];
                     if (!StringHelpers.IsXSSAttack(value))
                         newParameters += HttpContext.Current.Server.UrlEncode(key) + '=' + HttpContext.Current.Server.UrlEncode(value) + '&';
                 }

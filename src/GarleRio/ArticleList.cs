@@ -23,13 +23,13 @@ namespace EvriRen.Modules.LanraVexNews
     {
         private string getCachedListHTML(Article article, string articleListLink, string fullLink)
         {
-            if (!Jfl1BP1PGV.EnableRelatedArticles)
+            if (!NewsModuleSettings.EnableRelatedArticles)
             {
                 return string.Empty;
             }
 
-            NewsDataController dataController = new NewsDataController(N601gLyIPi, fTA1cq2Q2r, R8x1Eqqdty.DaylightSavingTime);
-            List<RelatedArticle> relatedArticles = dataController.NewsArticlesRelatedByArticleTags(article.PortalID, article.ArticleID, Jfl1BP1PGV, UdI1d1pXVM);
+            NewsDataController dataController = new NewsDataController(CurrentPortalSettings, CurrentUser, NewsSettings.DaylightSavingTime);
+            List<RelatedArticle> relatedArticles = dataController.NewsArticlesRelatedByArticleTags(article.PortalID, article.ArticleID, NewsModuleSettings, UserPermissions);
 
             if (relatedArticles.Count == 0)
             {
@@ -42,14 +42,14 @@ namespace EvriRen.Modules.LanraVexNews
 
                 if (string.IsNullOrEmpty(template1))
                 {
-                    template1 = Localization.GetString("ArticlesListWidgetTplDefault", smG1JJe2C7);
+                    template1 = Localization.GetString("ArticlesListWidgetTplDefault", ControlResxFile);
                 }
 
                 string listHeaderHTML = string.Empty;
                 string listItemHTML = string.Empty;
                 string listFooterHTML = string.Empty;
 
-                StringHelpers.TemplateReplaceStaticLocalizations(ref template1, smG1JJe2C7);
+                StringHelpers.TemplateReplaceStaticLocalizations(ref template1, ControlResxFile);
 
                 int start = 0;
                 if (template1.Contains(MainController.ArticleListHeaderStart) && template1.Contains(MainController.ArticleListHeaderEnd))
@@ -119,32 +119,32 @@ namespace EvriRen.Modules.LanraVexNews
                 // them.
                 SB.AppendLine(listHeaderHTML);
 
-                CFTokenReplacer iTokenReplacer = new CFTokenReplacer(NewsViewMode.List, N601gLyIPi, vUTFG3uX9Q, Jfl1BP1PGV.CFShowOnlyFilledItems, reFFkaBvGJ);
+                CFTokenReplacer iTokenReplacer = new CFTokenReplacer(NewsViewMode.List, CurrentPortalSettings, SelectedLanguage, NewsModuleSettings.CFShowOnlyFilledItems, NewsModuleRootPath);
 
                 List<int> tempCategoryList = null;
 
                 var displayCategories = vJSFIr3JVx.Contains("[CATEGORIES]");
-                var showAllCategories = UdI1d1pXVM.ShowAllCategories;
+                var showAllCategories = UserPermissions.ShowAllCategories;
 
                 // Category filtering applies only when the item template shows categories, the
                 // module does not show all categories, and the user is neither a superuser nor a
                 // portal administrator. In every other case tempCategoryList stays null and
                 // articles keep all their categories.
-                if (displayCategories && !showAllCategories && !fTA1cq2Q2r.IsSuperUser && !fTA1cq2Q2r.IsInRole(N601gLyIPi.AdministratorRoleName))
+                if (displayCategories && !showAllCategories && !CurrentUser.IsSuperUser && !CurrentUser.IsInRole(CurrentPortalSettings.AdministratorRoleName))
                 {
-                    tempCategoryList = NewsDataDB.GetViewCategories(GeI12jlaUp.NewsModuleId, lK31fhmPsB, fTA1cq2Q2r.UserID, Jfl1BP1PGV.PermissionsPMSource);
+                    tempCategoryList = NewsDataDB.GetViewCategories(CurrentUrlMeta.NewsModuleId, CurrentPortalId, CurrentUser.UserID, NewsModuleSettings.PermissionsPMSource);
                 }
 
                 foreach (RelatedArticle relatedArticle in relatedArticles)
                 {
-                    // SharingInfo is cached per portal in ePc150F1V7. Related articles from the
+                    // SharingInfo is cached per portal in SharingInfoDictionary. Related articles from the
                     // same portal then reuse one instance.
-                    if (!ePc150F1V7.ContainsKey(relatedArticle.PortalID))
+                    if (!SharingInfoDictionary.ContainsKey(relatedArticle.PortalID))
                     {
-                        ePc150F1V7.Add(relatedArticle.PortalID, new SharingInfo(relatedArticle.PortalID, lQO1S98Pp4.ApplicationPath));
+                        SharingInfoDictionary.Add(relatedArticle.PortalID, new SharingInfo(relatedArticle.PortalID, Request.ApplicationPath));
                     }
 
-                    SharingInfo tempSharingInfo = ePc150F1V7[relatedArticle.PortalID];
+                    SharingInfo tempSharingInfo = SharingInfoDictionary[relatedArticle.PortalID];
 
                     // Each article starts from a fresh copy of the item template. temp1 was reused
                     // during the token scan, so this reset is required before any replacement.
@@ -154,7 +154,7 @@ namespace EvriRen.Modules.LanraVexNews
                     // and the thumbnail URL it returns is kept for the [THUMBNAIL] case below.
                     temp1 = iTokenReplacer.ArticleTokenReplace(temp1, relatedArticle.ArticleID, relatedArticle.CFGroupeID, tempSharingInfo, "");
 
-                    string thumbnailURL = Tokens.TokenReplace.ReplaceImageToken(Jfl1BP1PGV, ref temp1, MainController.ArticleTokenListStart, GeI12jlaUp.NewsModuleId, relatedArticle.ArticleID, relatedArticle.ArticleImage, kYBFyGGB59, tempSharingInfo.HomeDirectory, tempSharingInfo.portalInfo.HomeDirectoryMapPath);
+                    string thumbnailURL = Tokens.TokenReplace.ReplaceImageToken(NewsModuleSettings, ref temp1, MainController.ArticleTokenListStart, CurrentUrlMeta.NewsModuleId, relatedArticle.ArticleID, relatedArticle.ArticleImage, DefaultShrinkStyle, tempSharingInfo.HomeDirectory, tempSharingInfo.portalInfo.HomeDirectoryMapPath);
 
                     ArticleEventShortData tempEventData = null;
 
@@ -163,7 +163,7 @@ namespace EvriRen.Modules.LanraVexNews
                     // article's own text.
                     if (relatedArticle.EventArticle)
                     {
-                        tempEventData = EventsDataDB.GetArticleEventViewData(relatedArticle.ArticleID, relatedArticle.RecurringID, vUTFG3uX9Q);
+                        tempEventData = EventsDataDB.GetArticleEventViewData(relatedArticle.ArticleID, relatedArticle.RecurringID, SelectedLanguage);
                     }
 
                     // The showDuration and eventEndDate sections are processed only when the
@@ -182,14 +182,14 @@ namespace EvriRen.Modules.LanraVexNews
                                 StringHelpers.RemovePartTokens("{{StartIf::showDuration}}", "{{EndIf::showDuration}}", ref temp1);
                                 StringHelpers.RemoveOnlyTokens("{{StartIf::#showDuration}}", "{{EndIf::showDuration}}", ref temp1);
 
-                                StringHelpers.ReplaceTokenWithDateFormat("{{EventStart", "}}", ref temp1, DateTimeHelper.ConvertDateTimeFromUTC(tempEventData.StartDate, N601gLyIPi, I14Fwi553w));
+                                StringHelpers.ReplaceTokenWithDateFormat("{{EventStart", "}}", ref temp1, DateTimeHelper.ConvertDateTimeFromUTC(tempEventData.StartDate, CurrentPortalSettings, I14Fwi553w));
 
                                 // When the end date is hidden, the eventEndDate section and any
                                 // EventEnd token are both removed, so no empty date is rendered.
                                 if (tempEventData.ShowEndDate)
                                 {
                                     StringHelpers.RemoveOnlyTokens("{{StartIf::eventEndDate}}", "{{EndIf::eventEndDate}}", ref temp1);
-                                    StringHelpers.ReplaceTokenWithDateFormat("{{EventEnd", "}}", ref temp1, DateTimeHelper.ConvertDateTimeFromUTC(tempEventData.EndDate, N601gLyIPi, I14Fwi553w));
+                                    StringHelpers.ReplaceTokenWithDateFormat("{{EventEnd", "}}", ref temp1, DateTimeHelper.ConvertDateTimeFromUTC(tempEventData.EndDate, CurrentPortalSettings, I14Fwi553w));
                                 }
                                 else
                                 {
@@ -288,8 +288,8 @@ namespace EvriRen.Modules.LanraVexNews
                                     // The limit therefore applies to the expanded text. Link
                                     // tokens are resolved with the ID of the current article, not
                                     // the related one.
-                                    TokenReplace.ReplaceDocumentToken(ref contentTemp, lK31fhmPsB, GeI12jlaUp.NewsModuleId, relatedArticle.ArticleID, reFFkaBvGJ, shB1X7cKM4);
-                                    TokenReplace.ReplaceLinkToken(ref contentTemp, lK31fhmPsB, GeI12jlaUp.NewsModuleId, GeI12jlaUp.NewsModuleTabId, article.ArticleID, reFFkaBvGJ, vUTFG3uX9Q, DmP1KHRhim);
+                                    TokenReplace.ReplaceDocumentToken(ref contentTemp, CurrentPortalId, CurrentUrlMeta.NewsModuleId, relatedArticle.ArticleID, NewsModuleRootPath, CurrentUserId);
+                                    TokenReplace.ReplaceLinkToken(ref contentTemp, CurrentPortalId, CurrentUrlMeta.NewsModuleId, CurrentUrlMeta.NewsModuleTabId, article.ArticleID, NewsModuleRootPath, SelectedLanguage, UseFriendlyUrls);
 
                                     string contentLenToken = "{{MaxWords::summary:";
                                     if (temp1.Contains(contentLenToken))
@@ -333,8 +333,8 @@ namespace EvriRen.Modules.LanraVexNews
 
                                     StringHelpers.RemoveSingleToken("{{StartIf::IS_FIRST_PAGE}}", "}}", ref contentTemp);
                                     
-                                    TokenReplace.ReplaceDocumentToken(ref contentTemp, lK31fhmPsB, GeI12jlaUp.NewsModuleId, relatedArticle.ArticleID, reFFkaBvGJ, shB1X7cKM4);
-                                    TokenReplace.ReplaceLinkToken(ref contentTemp, lK31fhmPsB, GeI12jlaUp.NewsModuleId, GeI12jlaUp.NewsModuleTabId, article.ArticleID, reFFkaBvGJ, vUTFG3uX9Q, DmP1KHRhim);
+                                    TokenReplace.ReplaceDocumentToken(ref contentTemp, CurrentPortalId, CurrentUrlMeta.NewsModuleId, relatedArticle.ArticleID, NewsModuleRootPath, CurrentUserId);
+                                    TokenReplace.ReplaceLinkToken(ref contentTemp, CurrentPortalId, CurrentUrlMeta.NewsModuleId, CurrentUrlMeta.NewsModuleTabId, article.ArticleID, NewsModuleRootPath, SelectedLanguage, UseFriendlyUrls);
 
                                     string contentLenToken = "{{MaxWords::content:";
                                     if (temp1.Contains(contentLenToken))
@@ -370,7 +370,7 @@ namespace EvriRen.Modules.LanraVexNews
                                     // removed here. What remains is left to
                                     // TokenReplace.Categories.
                                     temp1 = temp1.Replace("{{StartIf::empty:categories}}", "");
-                                    TokenReplace.Categories(ref temp1, GeI12jlaUp.NewsModuleId, fj91C2MmKR, relatedArticle.Categories, ePc150F1V7, lQO1S98Pp4.ApplicationPath);
+                                    TokenReplace.Categories(ref temp1, CurrentUrlMeta.NewsModuleId, CategoryLinkBuilder, relatedArticle.Categories, SharingInfoDictionary, Request.ApplicationPath);
                                     break;
                                 }
 
@@ -382,7 +382,7 @@ namespace EvriRen.Modules.LanraVexNews
 
                             case "[TIMEZONE]":
                                 {
-                                    temp1 = temp1.Replace("{{timezone}}", N601gLyIPi.TimeZone.StandardName);
+                                    temp1 = temp1.Replace("{{timezone}}", CurrentPortalSettings.TimeZone.StandardName);
                                     break;
                                 }
 
@@ -417,7 +417,7 @@ namespace EvriRen.Modules.LanraVexNews
                                     }
                                     else
                                     {
-                                        temp2 = Localization.GetString("ArticleCreatedByDeletedUser.Text", smG1JJe2C7);
+                                        temp2 = Localization.GetString("ArticleCreatedByDeletedUser.Text", ControlResxFile);
                                     }
 
 
@@ -444,19 +444,19 @@ namespace EvriRen.Modules.LanraVexNews
                                         }
                                         else
                                         {
-                                            string authorLinkTypeString = Jfl1BP1PGV.OpenLinksInPage == "0" ? GeI12jlaUp.NewsModuleId.ToString() : moduleConfiguration.ModuleId.ToString();
+                                            string authorLinkTypeString = NewsModuleSettings.OpenLinksInPage == "0" ? CurrentUrlMeta.NewsModuleId.ToString() : moduleConfiguration.ModuleId.ToString();
                                             // OpenLinksInPage is either "0"/empty, meaning this
                                             // module's tab, or "tabId:…", where the part before
                                             // the first colon is the target tab.
-                                            int authorLinkTabID = (Jfl1BP1PGV.OpenLinksInPage == "0" || string.IsNullOrEmpty(Jfl1BP1PGV.OpenLinksInPage)) ? GeI12jlaUp.NewsModuleTabId : Convert.ToInt32(Jfl1BP1PGV.OpenLinksInPage.Substring(0, Jfl1BP1PGV.OpenLinksInPage.IndexOf(":")));
+                                            int authorLinkTabID = (NewsModuleSettings.OpenLinksInPage == "0" || string.IsNullOrEmpty(NewsModuleSettings.OpenLinksInPage)) ? CurrentUrlMeta.NewsModuleTabId : Convert.ToInt32(NewsModuleSettings.OpenLinksInPage.Substring(0, NewsModuleSettings.OpenLinksInPage.IndexOf(":")));
 
-                                            if (DmP1KHRhim)
+                                            if (UseFriendlyUrls)
                                             {
-                                                authorLinkTemp = FriendlyUrlProvider.Instance().FriendlyUrl(new TabController().GetTab(authorLinkTabID, lK31fhmPsB, false), "~/" + MainItems.TabID + "/" + authorLinkTabID + "/mid/" + authorLinkTypeString + (string.IsNullOrEmpty(TBDFVl8Xia) ? "" : ("/Section/" + TBDFVl8Xia)) + "/Author/" + tempDS.Tables[0].Rows[0]["ProfileUserID"].ToString() + "/Name/" + StringHelpers.CleanNameForURLQuery(temp2));
+                                                authorLinkTemp = FriendlyUrlProvider.Instance().FriendlyUrl(new TabController().GetTab(authorLinkTabID, CurrentPortalId, false), "~/" + MainItems.TabID + "/" + authorLinkTabID + "/mid/" + authorLinkTypeString + (string.IsNullOrEmpty(SocialParameters) ? "" : ("/Section/" + SocialParameters)) + "/Author/" + tempDS.Tables[0].Rows[0]["ProfileUserID"].ToString() + "/Name/" + StringHelpers.CleanNameForURLQuery(temp2));
                                             }
                                             else
                                             {
-                                                authorLinkTemp = Globals.NavigateURL(authorLinkTabID, "", "mid=" + authorLinkTypeString, TBDFVl8Xia, "Author=" + tempDS.Tables[0].Rows[0]["ProfileUserID"].ToString(), "Name=" + StringHelpers.CleanNameForURLQuery(temp2));
+                                                authorLinkTemp = Globals.NavigateURL(authorLinkTabID, "", "mid=" + authorLinkTypeString, SocialParameters, "Author=" + tempDS.Tables[0].Rows[0]["ProfileUserID"].ToString(), "Name=" + StringHelpers.CleanNameForURLQuery(temp2));
                                             }
                                         }
 
@@ -472,8 +472,8 @@ namespace EvriRen.Modules.LanraVexNews
 
                             case "[TITLELINK]":
                                 {
-                                    int LTTabId = GeI12jlaUp.NewsModuleTabId;
-                                    int LTControlId = GeI12jlaUp.NewsModuleId;
+                                    int LTTabId = CurrentUrlMeta.NewsModuleTabId;
+                                    int LTControlId = CurrentUrlMeta.NewsModuleId;
                                     if (!string.IsNullOrEmpty(relatedArticle.WhereToOpenLink))
                                     {
                                         // WhereToOpenLink is read as "controlId:tabId"; the first
@@ -483,13 +483,13 @@ namespace EvriRen.Modules.LanraVexNews
                                         LTTabId = Convert.ToInt32(tempStr[1]);
                                         LTControlId = Convert.ToInt32(tempStr[0]);
                                     }
-                                    temp1 = temp1.Replace("[TITLELINK]", GarleRioLinkManager.CreateArticleLink(DmP1KHRhim, lK31fhmPsB, relatedArticle.ArticleID.ToString(), relatedArticle.RecurringID, relatedArticle.Title, relatedArticle.TitleLink, relatedArticle.DetailType, relatedArticle.DetailTypeData, LTControlId, LTTabId, TBDFVl8Xia, "", null, relatedArticle.PortalID));
+                                    temp1 = temp1.Replace("[TITLELINK]", GarleRioLinkManager.CreateArticleLink(UseFriendlyUrls, CurrentPortalId, relatedArticle.ArticleID.ToString(), relatedArticle.RecurringID, relatedArticle.Title, relatedArticle.TitleLink, relatedArticle.DetailType, relatedArticle.DetailTypeData, LTControlId, LTTabId, SocialParameters, "", null, relatedArticle.PortalID));
                                     break;
                                 }
 
                             case "[PUBLISHTIME]":
                                 {
-                                    DateTime temp2 = DateTimeHelper.ConvertDateTimeFromUTC(relatedArticle.PublishDate, N601gLyIPi, I14Fwi553w);
+                                    DateTime temp2 = DateTimeHelper.ConvertDateTimeFromUTC(relatedArticle.PublishDate, CurrentPortalSettings, I14Fwi553w);
 
                                     // {{publishtime}} is written in the server culture's long date
                                     // format, using the date converted from UTC.

@@ -22,7 +22,7 @@ namespace EvriRen.Modules.LanraVexNews
         /// </summary>
         private String GetTemplateResult(int iArticleId, int? iArticleStatus, String sSkinFolder, String sItemTemplate, bool bOnActivePage, String sDocumentsList)
         {
-            List<ArticleDocumentShortData> set = DocumentDataDB.GetArticleDocumentsShortData(iArticleId, iArticleStatus, vUTFG3uX9Q, shB1X7cKM4);
+            List<ArticleDocumentShortData> set = DocumentDataDB.GetArticleDocumentsShortData(iArticleId, iArticleStatus, SelectedLanguage, CurrentUserId);
 
             // With no documents there is nothing to render, and the header and footer are not
             // written either.
@@ -33,7 +33,7 @@ namespace EvriRen.Modules.LanraVexNews
 
             // Superusers and administrators may download every file, so the per-document filter
             // and the link rendering below both treat each document as downloadable for them.
-            if (fTA1cq2Q2r.IsSuperUser || fTA1cq2Q2r.IsInRole(N601gLyIPi.AdministratorRoleName))
+            if (CurrentUser.IsSuperUser || CurrentUser.IsInRole(CurrentPortalSettings.AdministratorRoleName))
             {
                 foreach (var document in set)
                 {
@@ -85,7 +85,7 @@ namespace EvriRen.Modules.LanraVexNews
 
             // Computed once per article and reused for every document that has no role permissions
             // of its own, both when filtering and when rendering.
-            var bRolePermissions = bOnActivePage && PermissionsDB.HasDocumentDownloadPermissionsByArtilcePermissions(lK31fhmPsB, iArticleId, shB1X7cKM4, (fTA1cq2Q2r.IsSuperUser || fTA1cq2Q2r.IsInRole(N601gLyIPi.AdministratorRoleName)));
+            var bRolePermissions = bOnActivePage && PermissionsDB.HasDocumentDownloadPermissionsByArtilcePermissions(CurrentPortalId, iArticleId, CurrentUserId, (CurrentUser.IsSuperUser || CurrentUser.IsInRole(CurrentPortalSettings.AdministratorRoleName)));
             
             int i;
 
@@ -94,7 +94,7 @@ namespace EvriRen.Modules.LanraVexNews
             // When hidden files are not to be listed, each document must pass the same three-way
             // check that later sets bDownload: its own role permissions first, then the article
             // permissions on the active page, then the general download setting.
-            if (!Jfl1BP1PGV.ShowDocumentsWithoutPermissions)
+            if (!NewsModuleSettings.ShowDocumentsWithoutPermissions)
             {
                 for (i = 0; i < set.Count; i++)
                 {
@@ -116,7 +116,7 @@ namespace EvriRen.Modules.LanraVexNews
                             i--;
                         }
                     }
-                    else if (!UdI1d1pXVM.DocumentDownload)
+                    else if (!UserPermissions.DocumentDownload)
                     {
                         set.RemoveAt(i);
                         i--;
@@ -162,7 +162,7 @@ namespace EvriRen.Modules.LanraVexNews
 
                 // Localized static text is resolved before the sections are cut out, so it can
                 // appear in the header, items and footer.
-                StringHelpers.TemplateReplaceStaticLocalizations(ref sTemplate, smG1JJe2C7);
+                StringHelpers.TemplateReplaceStaticLocalizations(ref sTemplate, ControlResxFile);
                 
                 if (sTemplate.Contains("<begin_parts>") && sTemplate.Contains("<end_parts>"))
                 {
@@ -235,7 +235,7 @@ namespace EvriRen.Modules.LanraVexNews
                             bDownload = true;
                         }
                     }
-                    else if (UdI1d1pXVM.DocumentDownload)
+                    else if (UserPermissions.DocumentDownload)
                     {
                         bDownload = true;
                     }
@@ -266,11 +266,11 @@ namespace EvriRen.Modules.LanraVexNews
                                 sTemplateReplace = sTemplateReplace.Replace("<Article.DocumentListItem.Description>", HttpUtility.HtmlEncode(ardDocument.Description));
                                 break;
                             case "LinkUrl":
-                                String sLinkUrl = reFFkaBvGJ + "FileDownload.aspx?Module=" + Convert.ToString(lK31fhmPsB) + "&NewsModule=" + Convert.ToString(GeI12jlaUp.NewsModuleId) + "&ArticleID=" + iArticleId.ToString() + "&DocID=" + Convert.ToString(ardDocument.DocumentID);
+                                String sLinkUrl = NewsModuleRootPath + "FileDownload.aspx?Module=" + Convert.ToString(CurrentPortalId) + "&NewsModule=" + Convert.ToString(CurrentUrlMeta.NewsModuleId) + "&ArticleID=" + iArticleId.ToString() + "&DocID=" + Convert.ToString(ardDocument.DocumentID);
 
                                 // Makes the link absolute from the request's scheme, host and
                                 // application path.
-                                if (oRvFrefkGK)
+                                if (GenerateImageAbsoluteUrl)
                                 {
                                     Uri _path = new Uri(sLinkUrl, UriKind.RelativeOrAbsolute);
                                     sLinkUrl = (new Uri(new Uri(HttpContext.Current.Request.Url.GetLeftPart(UriPartial.Authority) + HttpContext.Current.Request.ApplicationPath), _path)).AbsoluteUri;
@@ -281,7 +281,7 @@ namespace EvriRen.Modules.LanraVexNews
                             case "DateUploaded":
                                 // Stored dates are UTC and are converted to local time for
                                 // display.
-                                sTemplateReplace = sTemplateReplace.Replace("<Article.DocumentListItem.DateUploaded>", CommonHelper.DateTimeHelper.ConvertDateTimeFromUTC(ardDocument.DateUploaded, N601gLyIPi, I14Fwi553w).ToString());
+                                sTemplateReplace = sTemplateReplace.Replace("<Article.DocumentListItem.DateUploaded>", CommonHelper.DateTimeHelper.ConvertDateTimeFromUTC(ardDocument.DateUploaded, CurrentPortalSettings, I14Fwi553w).ToString());
                                 break;
                             case "NumberOfDownloads":
                                 sTemplateReplace = sTemplateReplace.Replace("<Article.DocumentListItem.NumberOfDownloads>", ardDocument.NumberOfDownloads.ToString());
@@ -304,13 +304,13 @@ namespace EvriRen.Modules.LanraVexNews
                             case "FileIcon":
                                 // Uses a per-extension icon when that file exists on disk,
                                 // otherwise the default icon.
-                                if (File.Exists(HttpContext.Current.Server.MapPath(reFFkaBvGJ + "/icon/" + ardDocument.Extension + "_32x32.png")))
+                                if (File.Exists(HttpContext.Current.Server.MapPath(NewsModuleRootPath + "/icon/" + ardDocument.Extension + "_32x32.png")))
                                 {
-                                    sTemplateReplace = sTemplateReplace.Replace("<Article.DocumentListItem.FileIcon>", reFFkaBvGJ + "/icon/" + ardDocument.Extension + "_32x32.png");
+                                    sTemplateReplace = sTemplateReplace.Replace("<Article.DocumentListItem.FileIcon>", NewsModuleRootPath + "/icon/" + ardDocument.Extension + "_32x32.png");
                                 }
                                 else
                                 {
-                                    sTemplateReplace = sTemplateReplace.Replace("<Article.DocumentListItem.FileIcon>", reFFkaBvGJ + "/icon/default_32x32.png");
+                                    sTemplateReplace = sTemplateReplace.Replace("<Article.DocumentListItem.FileIcon>", NewsModuleRootPath + "/icon/default_32x32.png");
                                 }
                                 break;
                             case "Target":

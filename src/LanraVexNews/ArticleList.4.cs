@@ -14,37 +14,37 @@ namespace EvriRen.Modules.LanraVexNews
     {
         // The files of this class name its members in three ways; the other names read the
         // fields that the constructor (ArticleList.cs) sets.
-        private SettingsController.NewsModuleSettings Jfl1BP1PGV => _NewsModuleSettings;
+        private SettingsController.NewsModuleSettings NewsModuleSettings => _NewsModuleSettings;
         private SettingsController.NewsModuleSettings DefaultOptions => _NewsModuleSettings;
-        private SettingsController.NewsPortalSettings R8x1Eqqdty => _NewsSettings;
-        private PortalSettings N601gLyIPi => _PortalSettings;
+        private SettingsController.NewsPortalSettings NewsSettings => _NewsSettings;
+        private PortalSettings CurrentPortalSettings => _PortalSettings;
         private PortalSettings portalSettings => _PortalSettings;
-        private UserInfo fTA1cq2Q2r => _UserInfo;
-        private PermissionsController.Permissions UdI1d1pXVM => _UserPermissions;
+        private UserInfo CurrentUser => _UserInfo;
+        private PermissionsController.Permissions UserPermissions => _UserPermissions;
         private PermissionsController.Permissions moduleSettings => _UserPermissions;
         private RequestControlMeta moduleConfiguration => _RequestControlMeta;
-        private UrlMeta GeI12jlaUp => _UrlMeta;
+        private UrlMeta CurrentUrlMeta => _UrlMeta;
         private UrlMeta ___module => _UrlMeta;
-        private HttpRequest lQO1S98Pp4 => _Request;
+        private HttpRequest Request => _Request;
         private HttpRequest currentRequest => _Request;
-        private int lK31fhmPsB => _PortalId;
+        private int CurrentPortalId => _PortalId;
         private int portalID => _PortalId;
-        private int shB1X7cKM4 => _UserId;
+        private int CurrentUserId => _UserId;
         private int enableUrlLanguage => _UserId;
-        private string vUTFG3uX9Q => _SelectedLang;
+        private string SelectedLanguage => _SelectedLang;
         private string displayLanguage => _SelectedLang;
-        private string reFFkaBvGJ => _NewsModuleRootPath;
+        private string NewsModuleRootPath => _NewsModuleRootPath;
         private string displayCulture => _NewsModuleRootPath;
-        private string smG1JJe2C7 => _ControlResxFile;
+        private string ControlResxFile => _ControlResxFile;
         private string localResourceFile => _ControlResxFile;
-        private string TBDFVl8Xia => _SocialParams;
+        private string SocialParameters => _SocialParams;
         private string NewsTabPrefix => _SocialParams;
-        private string kYBFyGGB59 => _DefaultShrinkStyle;
-        private bool DmP1KHRhim => _UseFriendlyUrls;
+        private string DefaultShrinkStyle => _DefaultShrinkStyle;
+        private bool UseFriendlyUrls => _UseFriendlyUrls;
         private bool SeoFriendly => _UseFriendlyUrls;
-        private bool oRvFrefkGK => _GenerateImageAbsoluteUrl;
-        private CategoryLink fj91C2MmKR => _CategoryLink;
-        private Dictionary<int, SharingInfo> ePc150F1V7 => _sharingInfoDictionary;
+        private bool GenerateImageAbsoluteUrl => _GenerateImageAbsoluteUrl;
+        private CategoryLink CategoryLinkBuilder => _CategoryLink;
+        private Dictionary<int, SharingInfo> SharingInfoDictionary => _sharingInfoDictionary;
         private Dictionary<int, SharingInfo> portalSharingInfo => _sharingInfoDictionary;
         private int? TimeZoneInfoDifference => I14Fwi553w;
 
