@@ -47,11 +47,11 @@ namespace EvriRen.Modules.LanraVexNews
 
                         // First pass only collects marker ids. The text is not changed until the
                         // gallery rows are loaded.
-                        csQFMXwMTe = r.IndexOf(startKey);
-                        while (csQFMXwMTe != -1)
+                        _StartIndex = r.IndexOf(startKey);
+                        while (_StartIndex != -1)
                         {
-                            jrqF8ah9tE = r.IndexOf(endKey, csQFMXwMTe);
-                            if (jrqF8ah9tE == -1)
+                            _EndIndex = r.IndexOf(endKey, _StartIndex);
+                            if (_EndIndex == -1)
                             {
                                 break;
                             }
@@ -60,7 +60,7 @@ namespace EvriRen.Modules.LanraVexNews
                             // Text between the start key and the next "-->" must parse as an int.
                             // Non-numeric markers are skipped and stay in the text. Duplicates are
                             // dropped so each id is queried once.
-                            if (int.TryParse(r.Substring(csQFMXwMTe + startKey.Length, jrqF8ah9tE - (csQFMXwMTe + startKey.Length)),
+                            if (int.TryParse(r.Substring(_StartIndex + startKey.Length, _EndIndex - (_StartIndex + startKey.Length)),
                                     out imageId) && !ids.Contains(imageId))
                             {
                                 ids.Add(imageId);
@@ -69,7 +69,7 @@ namespace EvriRen.Modules.LanraVexNews
 
                             // The search resumes from the end of the current marker, so every
                             // marker is visited once.
-                            csQFMXwMTe = r.IndexOf(startKey, jrqF8ah9tE);
+                            _StartIndex = r.IndexOf(startKey, _EndIndex);
                         }
 
                         if (ids.Count > 0)
@@ -116,17 +116,17 @@ namespace EvriRen.Modules.LanraVexNews
                                     // deleted, so the content it surrounded stays in the text.
                                     startKey = "<!--android" + drGalPicture["NewsGalleryContentID"] + "-->";
                                     endKey = "-->";
-                                    csQFMXwMTe = r.IndexOf(startKey);
-                                    if (csQFMXwMTe != -1)
+                                    _StartIndex = r.IndexOf(startKey);
+                                    if (_StartIndex != -1)
                                     {
-                                        jrqF8ah9tE = r.IndexOf(endKey, csQFMXwMTe + startKey.Length);
-                                        if (jrqF8ah9tE != -1)
+                                        _EndIndex = r.IndexOf(endKey, _StartIndex + startKey.Length);
+                                        if (_EndIndex != -1)
                                         {
                                             // The end key is removed before the start key because
                                             // it lies after it. Removing the start key first would
                                             // shift the end index and cut the wrong characters.
-                                            r = r.Remove(jrqF8ah9tE, endKey.Length);
-                                            r = r.Remove(csQFMXwMTe, startKey.Length);
+                                            r = r.Remove(_EndIndex, endKey.Length);
+                                            r = r.Remove(_StartIndex, startKey.Length);
                                         }
                                     }
 
@@ -136,48 +136,48 @@ namespace EvriRen.Modules.LanraVexNews
                                     // at the default size.
                                     startKey = "<!--anig" + drGalPicture["NewsGalleryContentID"] + "-->";
                                     endKey = "<!--";
-                                    csQFMXwMTe = r.IndexOf(startKey);
-                                    if (csQFMXwMTe != -1)
+                                    _StartIndex = r.IndexOf(startKey);
+                                    if (_StartIndex != -1)
                                     {
-                                        jrqF8ah9tE = r.IndexOf(endKey, csQFMXwMTe);
-                                        if (jrqF8ah9tE != -1)
+                                        _EndIndex = r.IndexOf(endKey, _StartIndex);
+                                        if (_EndIndex != -1)
                                         {
-                                            var picSettings = r.Substring(csQFMXwMTe + startKey.Length,
-                                                jrqF8ah9tE - (csQFMXwMTe + startKey.Length));
+                                            var picSettings = r.Substring(_StartIndex + startKey.Length,
+                                                _EndIndex - (_StartIndex + startKey.Length));
                                             // The width is the number before "width:", not after
                                             // it. For example, "640width:height:480;style:crop"
                                             // gives width 640, height 480 and ResizeMethod.Crop.
-                                            csQFMXwMTe = picSettings.IndexOf("width:");
+                                            _StartIndex = picSettings.IndexOf("width:");
                                             int iWidth;
                                             // If the width does not parse, nothing below runs, so
                                             // this marker gets no thumbnail in this branch.
-                                            if (csQFMXwMTe != -1 &&
-                                                int.TryParse(picSettings.Substring(0, csQFMXwMTe), out iWidth))
+                                            if (_StartIndex != -1 &&
+                                                int.TryParse(picSettings.Substring(0, _StartIndex), out iWidth))
                                             {
-                                                csQFMXwMTe = picSettings.IndexOf("height:", csQFMXwMTe);
-                                                if (csQFMXwMTe != -1)
+                                                _StartIndex = picSettings.IndexOf("height:", _StartIndex);
+                                                if (_StartIndex != -1)
                                                 {
-                                                    csQFMXwMTe += "height:".Length;
+                                                    _StartIndex += "height:".Length;
                                                     // With a ";" after the height, a style may follow.
                                                     // Without one, the whole rest must be the height and
                                                     // the style stays at the view default.
-                                                    jrqF8ah9tE = picSettings.IndexOf(";", csQFMXwMTe);
+                                                    _EndIndex = picSettings.IndexOf(";", _StartIndex);
                                                     int iHeight;
-                                                    if (jrqF8ah9tE != -1)
+                                                    if (_EndIndex != -1)
                                                     {
-                                                        if (int.TryParse(picSettings.Substring(csQFMXwMTe, jrqF8ah9tE - csQFMXwMTe),
+                                                        if (int.TryParse(picSettings.Substring(_StartIndex, _EndIndex - _StartIndex),
                                                                 out iHeight))
                                                         {
                                                             pd.width = iWidth;
                                                             pd.height = iHeight;
 
-                                                            csQFMXwMTe =
-                                                                picSettings.IndexOf("style:", jrqF8ah9tE);
-                                                            if (csQFMXwMTe != -1)
+                                                            _StartIndex =
+                                                                picSettings.IndexOf("style:", _EndIndex);
+                                                            if (_StartIndex != -1)
                                                             {
-                                                                csQFMXwMTe += "style:".Length;
+                                                                _StartIndex += "style:".Length;
                                                                 var cropString =
-                                                                    picSettings.Substring(csQFMXwMTe);
+                                                                    picSettings.Substring(_StartIndex);
                                                                 // The style must equal the rest of the settings
                                                                 // exactly. Any trailing characters leave the resize
                                                                 // method at the view default.
@@ -195,7 +195,7 @@ namespace EvriRen.Modules.LanraVexNews
                                                     else if (
                                                         int.TryParse(
                                                             picSettings.Substring(
-                                                                csQFMXwMTe),
+                                                                _StartIndex),
                                                             out iHeight))
                                                     {
                                                         pd.width = iWidth;
@@ -232,12 +232,12 @@ namespace EvriRen.Modules.LanraVexNews
                                                     // link at the same position.
                                                     startKey = "<!--anig" + drGalPicture["NewsGalleryContentID"] + "##";
                                                     endKey = "-->";
-                                                    csQFMXwMTe = r.IndexOf(startKey);
-                                                    if (csQFMXwMTe != -1)
+                                                    _StartIndex = r.IndexOf(startKey);
+                                                    if (_StartIndex != -1)
                                                     {
-                                                        jrqF8ah9tE = r.IndexOf(endKey, csQFMXwMTe);
-                                                        r = r.Remove(csQFMXwMTe, jrqF8ah9tE + endKey.Length - csQFMXwMTe);
-                                                        r = r.Insert(csQFMXwMTe, gal);
+                                                        _EndIndex = r.IndexOf(endKey, _StartIndex);
+                                                        r = r.Remove(_StartIndex, _EndIndex + endKey.Length - _StartIndex);
+                                                        r = r.Insert(_StartIndex, gal);
                                                     }
                                                 }
                                             }
@@ -276,13 +276,13 @@ namespace EvriRen.Modules.LanraVexNews
                             {
                                 startKey = "<!--android" + id + "-->";
                                 endKey = "-->";
-                                csQFMXwMTe = r.IndexOf(startKey);
-                                if (csQFMXwMTe != -1)
+                                _StartIndex = r.IndexOf(startKey);
+                                if (_StartIndex != -1)
                                 {
-                                    jrqF8ah9tE = r.IndexOf(endKey, csQFMXwMTe);
-                                    if (jrqF8ah9tE != -1)
+                                    _EndIndex = r.IndexOf(endKey, _StartIndex);
+                                    if (_EndIndex != -1)
                                     {
-                                        r = r.Remove(csQFMXwMTe, jrqF8ah9tE + endKey.Length - csQFMXwMTe);
+                                        r = r.Remove(_StartIndex, _EndIndex + endKey.Length - _StartIndex);
                                     }
                                 }
                             }
@@ -302,19 +302,19 @@ namespace EvriRen.Modules.LanraVexNews
                     // "<!--android...-->" is stripped outright.
                     var startKey = "<!--android";
                     var endKey = "-->";
-                    csQFMXwMTe = r.IndexOf(startKey);
-                    while (csQFMXwMTe != -1)
+                    _StartIndex = r.IndexOf(startKey);
+                    while (_StartIndex != -1)
                     {
-                        jrqF8ah9tE = r.IndexOf(endKey, csQFMXwMTe);
-                        if (jrqF8ah9tE == -1)
+                        _EndIndex = r.IndexOf(endKey, _StartIndex);
+                        if (_EndIndex == -1)
                         {
                             break;
                         }
 
-                        r = r.Remove(csQFMXwMTe, jrqF8ah9tE + endKey.Length - csQFMXwMTe);
+                        r = r.Remove(_StartIndex, _EndIndex + endKey.Length - _StartIndex);
                         // The search restarts at the same index because the removal shifted the
                         // following text left onto it.
-                        csQFMXwMTe = r.IndexOf(startKey, csQFMXwMTe);
+                        _StartIndex = r.IndexOf(startKey, _StartIndex);
                     }
                 }
             }

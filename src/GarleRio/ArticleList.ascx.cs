@@ -16,38 +16,38 @@ namespace EvriRen.Modules.LanraVexNews
     {
         public bool includeAddThis
         {
-            get { return qdGFa4lk6A; }
-            private set { qdGFa4lk6A = value; }
+            get { return _IncludeAddThis; }
+            private set { _IncludeAddThis = value; }
         }
 
         public bool initContactForm
         {
-            get { return VFjFv3CTYw; }
-            private set { VFjFv3CTYw = value; }
+            get { return _InitContactForm; }
+            private set { _InitContactForm = value; }
         }
 
         public bool initAuthorFullInfo
         {
-            get { return Kn2FYky7L2; }
-            private set { Kn2FYky7L2 = value; }
+            get { return _InitAuthorFullInfo; }
+            private set { _InitAuthorFullInfo = value; }
         }
 
         public bool initGravityGallery
         {
-            get { return N1rFxsf1Eh; }
-            private set { N1rFxsf1Eh = value; }
+            get { return _InitGravityGallery; }
+            private set { _InitGravityGallery = value; }
         }
 
         public bool initHtmlComments
         {
-            get { return UsiF1DX4FL; }
-            private set { UsiF1DX4FL = value; }
+            get { return _InitHtmlComments; }
+            private set { _InitHtmlComments = value; }
         }
 
         public string addThisProfileId
         {
-            get { return SUYFFJO5PY; }
-            private set { SUYFFJO5PY = value; }
+            get { return _AddThisProfileId; }
+            private set { _AddThisProfileId = value; }
         }
 
         #region Additional functions

@@ -76,7 +76,7 @@ namespace EvriRen.Modules.LanraVexNews
 
                 string temp1 = listItemHTML;
                 // This scans the item template for list tokens and records each distinct token
-                // name in vJSFIr3JVx. Only names recorded here are handled in the per-article
+                // name in _TemplateTokens. Only names recorded here are handled in the per-article
                 // switch below.
                 int tokenStart = temp1.IndexOf(MainController.ArticleTokenListStart);
                 int tokenEnd = -1;
@@ -101,9 +101,9 @@ namespace EvriRen.Modules.LanraVexNews
                         str = str.Substring(0, str.IndexOf(":"));
                     }
 
-                    if (!vJSFIr3JVx.Contains(str))
+                    if (!_TemplateTokens.Contains(str))
                     {
-                        vJSFIr3JVx.Add(str);
+                        _TemplateTokens.Add(str);
                     }
 
                     // The matched token is cut out of the working copy, leaving its "}}". The next
@@ -123,7 +123,7 @@ namespace EvriRen.Modules.LanraVexNews
 
                 List<int> tempCategoryList = null;
 
-                var displayCategories = vJSFIr3JVx.Contains("[CATEGORIES]");
+                var displayCategories = _TemplateTokens.Contains("[CATEGORIES]");
                 var showAllCategories = UserPermissions.ShowAllCategories;
 
                 // Category filtering applies only when the item template shows categories, the
@@ -182,14 +182,14 @@ namespace EvriRen.Modules.LanraVexNews
                                 StringHelpers.RemovePartTokens("{{StartIf::showDuration}}", "{{EndIf::showDuration}}", ref temp1);
                                 StringHelpers.RemoveOnlyTokens("{{StartIf::#showDuration}}", "{{EndIf::showDuration}}", ref temp1);
 
-                                StringHelpers.ReplaceTokenWithDateFormat("{{EventStart", "}}", ref temp1, DateTimeHelper.ConvertDateTimeFromUTC(tempEventData.StartDate, CurrentPortalSettings, I14Fwi553w));
+                                StringHelpers.ReplaceTokenWithDateFormat("{{EventStart", "}}", ref temp1, DateTimeHelper.ConvertDateTimeFromUTC(tempEventData.StartDate, CurrentPortalSettings, _TimeZoneInfoDifference));
 
                                 // When the end date is hidden, the eventEndDate section and any
                                 // EventEnd token are both removed, so no empty date is rendered.
                                 if (tempEventData.ShowEndDate)
                                 {
                                     StringHelpers.RemoveOnlyTokens("{{StartIf::eventEndDate}}", "{{EndIf::eventEndDate}}", ref temp1);
-                                    StringHelpers.ReplaceTokenWithDateFormat("{{EventEnd", "}}", ref temp1, DateTimeHelper.ConvertDateTimeFromUTC(tempEventData.EndDate, CurrentPortalSettings, I14Fwi553w));
+                                    StringHelpers.ReplaceTokenWithDateFormat("{{EventEnd", "}}", ref temp1, DateTimeHelper.ConvertDateTimeFromUTC(tempEventData.EndDate, CurrentPortalSettings, _TimeZoneInfoDifference));
                                 }
                                 else
                                 {
@@ -212,7 +212,7 @@ namespace EvriRen.Modules.LanraVexNews
 
                     // Each token name collected from the template is handled once per article.
                     // Names without a case here are left as they are.
-                    foreach (string s in vJSFIr3JVx)
+                    foreach (string s in _TemplateTokens)
                     {
                         switch (s)
                         {
@@ -489,7 +489,7 @@ namespace EvriRen.Modules.LanraVexNews
 
                             case "[PUBLISHTIME]":
                                 {
-                                    DateTime temp2 = DateTimeHelper.ConvertDateTimeFromUTC(relatedArticle.PublishDate, CurrentPortalSettings, I14Fwi553w);
+                                    DateTime temp2 = DateTimeHelper.ConvertDateTimeFromUTC(relatedArticle.PublishDate, CurrentPortalSettings, _TimeZoneInfoDifference);
 
                                     // {{publishtime}} is written in the server culture's long date
                                     // format, using the date converted from UTC.

@@ -139,7 +139,7 @@ namespace EvriRen.Modules.LanraVexNews
                 String sTemplate = String.Empty;
 
                 // The preview template lists every item token so a sample shows each field.
-                if (KxdFhbtYeB)
+                if (_TemplatePreview)
                 {
                     sTemplate = "<h2>Template Preview</h2><a href='<Article.DocumentListItem.LinkUrl>'>Key: <text color=red><b><Article.DocumentListItem.Type></b></text><br/>Len: <text color=red><b><Article.DocumentListItem.Length></b></text><br/></a><br/><Article.DocumentListItem.Title><br/><br/><Article.DocumentListItem.Description><br/><br/><Article.DocumentListItem.DateUploaded><br/><Article.DocumentListItem.NumberOfDownloads><br/><Article.DocumentListItem.FileName><br/><Article.DocumentListItem.FileSize><br/><Article.DocumentListItem.DisplayFileType><br/><Article.DocumentListItem.OwnerDisplayName><br/><Article.DocumentListItem.FileType><br/><Article.DocumentListItem.StaticFileType><br/><Article.DocumentListItem.FileIcon><br/><begin_only XXX>This will not be showing</end_only XXX><end_part_if_document><Article.DocumentListItem.Target>";
                 }
@@ -200,7 +200,7 @@ namespace EvriRen.Modules.LanraVexNews
                         break;
                     }
 
-                    vJSFIr3JVx.Add(sTemplateReplace.Substring(iPartIf + 22, iEndPartIf - (iPartIf + 22)));
+                    _TemplateTokens.Add(sTemplateReplace.Substring(iPartIf + 22, iEndPartIf - (iPartIf + 22)));
                     // Removing the marker from the working copy shifts the later text, so the next
                     // search starts again at the same position.
                     sTemplateReplace = sTemplateReplace.Remove(iPartIf, iEndPartIf - iPartIf);
@@ -253,7 +253,7 @@ namespace EvriRen.Modules.LanraVexNews
                         StringHelpers.RemoveOnlyTokens("OnlyPublic", "end_part_if", ref sTemplateReplace);
                     }
 
-                    foreach (String sToken in vJSFIr3JVx)
+                    foreach (String sToken in _TemplateTokens)
                     {
                         switch (sToken)
                         {
@@ -281,7 +281,7 @@ namespace EvriRen.Modules.LanraVexNews
                             case "DateUploaded":
                                 // Stored dates are UTC and are converted to local time for
                                 // display.
-                                sTemplateReplace = sTemplateReplace.Replace("<Article.DocumentListItem.DateUploaded>", CommonHelper.DateTimeHelper.ConvertDateTimeFromUTC(ardDocument.DateUploaded, CurrentPortalSettings, I14Fwi553w).ToString());
+                                sTemplateReplace = sTemplateReplace.Replace("<Article.DocumentListItem.DateUploaded>", CommonHelper.DateTimeHelper.ConvertDateTimeFromUTC(ardDocument.DateUploaded, CurrentPortalSettings, _TimeZoneInfoDifference).ToString());
                                 break;
                             case "NumberOfDownloads":
                                 sTemplateReplace = sTemplateReplace.Replace("<Article.DocumentListItem.NumberOfDownloads>", ardDocument.NumberOfDownloads.ToString());

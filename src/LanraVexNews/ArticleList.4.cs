@@ -46,20 +46,20 @@ namespace EvriRen.Modules.LanraVexNews
         private CategoryLink CategoryLinkBuilder => _CategoryLink;
         private Dictionary<int, SharingInfo> SharingInfoDictionary => _sharingInfoDictionary;
         private Dictionary<int, SharingInfo> portalSharingInfo => _sharingInfoDictionary;
-        private int? TimeZoneInfoDifference => I14Fwi553w;
+        private int? TimeZoneInfoDifference => _TimeZoneInfoDifference;
 
         // Members that only one file reads; nothing sets those that keep their defaults.
-        private int? I14Fwi553w;
-        private List<string> vJSFIr3JVx = new List<string>();
-        private int csQFMXwMTe;
-        private int jrqF8ah9tE;
-        private bool KxdFhbtYeB;
-        private bool qdGFa4lk6A;
-        private bool VFjFv3CTYw;
-        private bool Kn2FYky7L2;
-        private bool N1rFxsf1Eh;
-        private bool UsiF1DX4FL;
-        private string SUYFFJO5PY;
+        private int? _TimeZoneInfoDifference;
+        private List<string> _TemplateTokens = new List<string>();
+        private int _StartIndex;
+        private int _EndIndex;
+        private bool _TemplatePreview;
+        private bool _IncludeAddThis;
+        private bool _InitContactForm;
+        private bool _InitAuthorFullInfo;
+        private bool _InitGravityGallery;
+        private bool _InitHtmlComments;
+        private string _AddThisProfileId;
         private string imageResizeType = string.Empty;
         private bool UseTemplateCaching;
 
