@@ -75,44 +75,44 @@ namespace EvriRen.Modules.LanraVexNews.ListContent.Services
             {
                 // Set only when the requested culture is valid, so it stays empty on the
                 // default-language path.
-                KpTxiFbem6 = post1109;
+                CultureName = post1109;
 
                 // Only CurrentCulture is switched here; CurrentUICulture is left as it was.
-                Thread.CurrentThread.CurrentCulture = new CultureInfo(KpTxiFbem6);
+                Thread.CurrentThread.CurrentCulture = new CultureInfo(CultureName);
 
                 // Each file is looked up first for the requested culture, then for the portal
                 // default language. If neither exists the field keeps its earlier value, so a
                 // later step can combine that value with the folder prefix again.
-                if (File.Exists(Globals.ApplicationMapPath + resourcesFolder + @"\" + KpTxiFbem6 + ".resx"))
+                if (File.Exists(Globals.ApplicationMapPath + resourcesFolder + @"\" + CultureName + ".resx"))
                 {
-                    kNBYdABQ5R = @"\" + KpTxiFbem6 + ".resx";
+                    LocalResourceFile = @"\" + CultureName + ".resx";
                 }
                 else if (File.Exists(Globals.ApplicationMapPath + resourcesFolder + @"\" + portalSettings.DefaultLanguage + ".resx"))
                 {
-                    kNBYdABQ5R = @"\" + portalSettings.DefaultLanguage + ".resx";
+                    LocalResourceFile = @"\" + portalSettings.DefaultLanguage + ".resx";
                 }
 
-                if (File.Exists(Globals.ApplicationMapPath + resourcesFolder + @"\Success." + KpTxiFbem6 + ".resx"))
+                if (File.Exists(Globals.ApplicationMapPath + resourcesFolder + @"\Success." + CultureName + ".resx"))
                 {
-                    OMbYEZpBdC = @"\Success." + KpTxiFbem6 + ".resx";
+                    OMbYEZpBdC = @"\Success." + CultureName + ".resx";
                 }
                 else if (File.Exists(Globals.ApplicationMapPath + resourcesFolder + @"\Success." + portalSettings.DefaultLanguage + ".resx"))
                 {
                     OMbYEZpBdC = @"\Success." + portalSettings.DefaultLanguage + ".resx";
                 }
 
-                if (File.Exists(Globals.ApplicationMapPath + resourcesFolder + @"\Warning." + KpTxiFbem6 + ".resx"))
+                if (File.Exists(Globals.ApplicationMapPath + resourcesFolder + @"\Warning." + CultureName + ".resx"))
                 {
-                    RL4Yfdx66d = @"\Warning." + KpTxiFbem6 + ".resx";
+                    RL4Yfdx66d = @"\Warning." + CultureName + ".resx";
                 }
                 else if (File.Exists(Globals.ApplicationMapPath + resourcesFolder + @"\Warning." + portalSettings.DefaultLanguage + ".resx"))
                 {
                     RL4Yfdx66d = @"\Warning." + portalSettings.DefaultLanguage + ".resx";
                 }
 
-                if (File.Exists(Globals.ApplicationMapPath + resourcesFolder + @"\Error." + KpTxiFbem6 + ".resx"))
+                if (File.Exists(Globals.ApplicationMapPath + resourcesFolder + @"\Error." + CultureName + ".resx"))
                 {
-                    kCCYXHnCOH = @"\Error." + KpTxiFbem6 + ".resx";
+                    kCCYXHnCOH = @"\Error." + CultureName + ".resx";
                 }
                 else if (File.Exists(Globals.ApplicationMapPath + resourcesFolder + @"\Error." + portalSettings.DefaultLanguage + ".resx"))
                 {
@@ -134,7 +134,7 @@ namespace EvriRen.Modules.LanraVexNews.ListContent.Services
                 }
                 if (File.Exists(Globals.ApplicationMapPath + resourcesFolder + @"\" + portalSettings.DefaultLanguage + ".resx"))
                 {
-                    kNBYdABQ5R = @"\" + portalSettings.DefaultLanguage + ".resx";
+                    LocalResourceFile = @"\" + portalSettings.DefaultLanguage + ".resx";
                 }
                 if (File.Exists(Globals.ApplicationMapPath + resourcesFolder + @"\Error." + portalSettings.DefaultLanguage + ".resx"))
                 {
@@ -147,7 +147,7 @@ namespace EvriRen.Modules.LanraVexNews.ListContent.Services
             // before the helper resolves it against the custom resx folder.
             RL4Yfdx66d = LocalizationHelper.GetResxFile(ToJYBt0WaM + RL4Yfdx66d, NewsModuleSettings.CustomResxFolder);
             OMbYEZpBdC = LocalizationHelper.GetResxFile(ToJYBt0WaM + OMbYEZpBdC, NewsModuleSettings.CustomResxFolder);
-            kNBYdABQ5R = LocalizationHelper.GetResxFile(ToJYBt0WaM + kNBYdABQ5R, NewsModuleSettings.CustomResxFolder);
+            LocalResourceFile = LocalizationHelper.GetResxFile(ToJYBt0WaM + LocalResourceFile, NewsModuleSettings.CustomResxFolder);
             kCCYXHnCOH = LocalizationHelper.GetResxFile(ToJYBt0WaM + kCCYXHnCOH, NewsModuleSettings.CustomResxFolder);
         }
 
@@ -161,15 +161,15 @@ namespace EvriRen.Modules.LanraVexNews.ListContent.Services
 
             ToJYBt0WaM = @"\DesktopModules\EasyDNNNews\Resources\AppLocalResources\ContentList";
             OMbYEZpBdC = @"\DesktopModules\EasyDNNNews\Resources\AppLocalResources\SystemMsgs";
-            kNBYdABQ5R = @"\DesktopModules\EasyDNNNews\Resources\AppLocalResources\SystemMsgs\Warning";
+            LocalResourceFile = @"\DesktopModules\EasyDNNNews\Resources\AppLocalResources\SystemMsgs\Warning";
             RL4Yfdx66d = @"\DesktopModules\EasyDNNNews\Resources\AppLocalResources\SystemMsgs\Success";
             kCCYXHnCOH = @"\DesktopModules\EasyDNNNews\Resources\AppLocalResources\SystemMsgs\Error";
             AkMYNiYbA5 = string.Empty;
             OAGYe6urrS = string.Empty;
-            wkDYLGIVtH = null;
+            ExcludedRecurringId = null;
             settings = new SettingsController();
             RtIxUNngpd = string.Empty;
-            KpTxiFbem6 = string.Empty;
+            CultureName = string.Empty;
             To4xkFhgiS = Host.UseFriendlyUrls;
         }
 
@@ -185,34 +185,34 @@ namespace EvriRen.Modules.LanraVexNews.ListContent.Services
         }
 
         /// <summary>
-        /// Throws InvalidOperationException when wkDYLGIVtH has no value, because Nullable.Value is
+        /// Throws InvalidOperationException when ExcludedRecurringId has no value, because Nullable.Value is
         /// read directly.
         /// </summary>
         bool IsListToDisplay(Article arti)
         {
 
-            return arti.ArticleID == XppYJB5RWG && arti.RecurringID == wkDYLGIVtH.Value;
+            return arti.ArticleID == CurrentArticleId && arti.RecurringID == ExcludedRecurringId.Value;
         }
 
         /// <summary>
         /// Uses the same ID and RecurringID test as IsListToDisplay, with the same requirement that
-        /// wkDYLGIVtH has a value.
+        /// ExcludedRecurringId has a value.
         /// </summary>
         bool IsListToRemove(Article arti)
         {
 
-            return arti.ArticleID == XppYJB5RWG && arti.RecurringID == wkDYLGIVtH.Value;
+            return arti.ArticleID == CurrentArticleId && arti.RecurringID == ExcludedRecurringId.Value;
         }
         /// <summary>
         /// Matches on ArticleID alone, so every recurring instance of the article matches.
         /// </summary>
         bool PreExReg(Article arti)
         {
-            return arti.ArticleID == XppYJB5RWG;
+            return arti.ArticleID == CurrentArticleId;
         }
         bool SimpleClone(Article arti)
         {
-            return arti.ArticleID == XppYJB5RWG;
+            return arti.ArticleID == CurrentArticleId;
 
         }
 

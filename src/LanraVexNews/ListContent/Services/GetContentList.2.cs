@@ -38,13 +38,13 @@ namespace EvriRen.Modules.LanraVexNews.ListContent.Services
              // pages are sized the same way.
              if (calArticles.ItemsFrom > 1 ) //ak nie sme na zaciatku zoznamu
             {
-                if (m4KY3wc9e0 <= calArticles.TotalNumberOfItems)
+                if (ItemsFrom <= calArticles.TotalNumberOfItems)
                 {
                     // Trims the page so it ends at the last item. Example: total 25, start 21,
                     // requested 10: 25 - 21 = 4 < 10, so 4 + 1 = 5 items (21 to 25), since both
                     // ends count.
-                    if ((calArticles.TotalNumberOfItems - m4KY3wc9e0) < numberofItemsToSelect)
-                        numberofItemsToSelect = (calArticles.TotalNumberOfItems - m4KY3wc9e0 ) + 1;
+                    if ((calArticles.TotalNumberOfItems - ItemsFrom) < numberofItemsToSelect)
+                        numberofItemsToSelect = (calArticles.TotalNumberOfItems - ItemsFrom ) + 1;
                 }
                 else
                 {
@@ -53,10 +53,10 @@ namespace EvriRen.Modules.LanraVexNews.ListContent.Services
             }
             else
             { 
-                if (m4KY3wc9e0 <= calArticles.TotalNumberOfItems)
+                if (ItemsFrom <= calArticles.TotalNumberOfItems)
                 {
-                    if ((calArticles.TotalNumberOfItems - m4KY3wc9e0) < numberofItemsToSelect)
-                             numberofItemsToSelect =(calArticles.TotalNumberOfItems - m4KY3wc9e0) + 1;
+                    if ((calArticles.TotalNumberOfItems - ItemsFrom) < numberofItemsToSelect)
+                             numberofItemsToSelect =(calArticles.TotalNumberOfItems - ItemsFrom) + 1;
                 }
              else
                         numberofItemsToSelect = 0;
@@ -68,7 +68,7 @@ namespace EvriRen.Modules.LanraVexNews.ListContent.Services
                     case ContentFilterType.AllContent:
                         // The end position is start + count - 1 because both positions are
                         // inclusive. Without the -1 one extra item would be taken.
-                        listArticles = (new ListContentController()).GetAll_NoPermissions(portalSettings, userInfo, parameters, m4KY3wc9e0, m4KY3wc9e0 + numberofItemsToSelect - 1, categoryIDNullable, tagIdNullable, null, categoryIDs); //odpocitat -1 aby sme nepreskocili dalsi z listu
+                        listArticles = (new ListContentController()).GetAll_NoPermissions(portalSettings, userInfo, parameters, ItemsFrom, ItemsFrom + numberofItemsToSelect - 1, categoryIDNullable, tagIdNullable, null, categoryIDs); //odpocitat -1 aby sme nepreskocili dalsi z listu
                         // The count query runs only when the page has items. An empty page leaves
                         // allItemsCount at 0.
                         if (listArticles.Count > 0)
@@ -78,7 +78,7 @@ namespace EvriRen.Modules.LanraVexNews.ListContent.Services
                         break;
 
                     case ContentFilterType.Articles:
-                        listArticles = (new ListContentController()).GetArticles_NoPermissions(portalSettings, userInfo, parameters, m4KY3wc9e0, m4KY3wc9e0 + numberofItemsToSelect - 1, categoryIDNullable, tagIdNullable, null, categoryIDs);
+                        listArticles = (new ListContentController()).GetArticles_NoPermissions(portalSettings, userInfo, parameters, ItemsFrom, ItemsFrom + numberofItemsToSelect - 1, categoryIDNullable, tagIdNullable, null, categoryIDs);
                         if (listArticles.Count > 0)
                         {
                             allItemsCount = (new ListContentController()).GetArticles_NoPermissions_Count(portalSettings, userInfo, parameters, categoryIDNullable, tagIdNullable, null, categoryIDs);
@@ -86,7 +86,7 @@ namespace EvriRen.Modules.LanraVexNews.ListContent.Services
                         break;
 
                     case ContentFilterType.Events:
-                        listArticles = (new ListContentController()).GetEvents_NoPermissions(portalSettings, userInfo, parameters, m4KY3wc9e0, m4KY3wc9e0 + numberofItemsToSelect - 1, categoryIDNullable, tagIdNullable, null, categoryIDs);
+                        listArticles = (new ListContentController()).GetEvents_NoPermissions(portalSettings, userInfo, parameters, ItemsFrom, ItemsFrom + numberofItemsToSelect - 1, categoryIDNullable, tagIdNullable, null, categoryIDs);
                         if (listArticles.Count > 0)
                         {
                             allItemsCount = (new ListContentController()).GetEvents_NoPermissions_Count(portalSettings, userInfo, parameters, categoryIDNullable, tagIdNullable, null, categoryIDs);

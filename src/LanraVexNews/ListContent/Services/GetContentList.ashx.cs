@@ -71,16 +71,16 @@ namespace EvriRen.Modules.LanraVexNews.ListContent.Services
 
         // The other files of this class name some of these fields differently.
         private int CornerOfList { get => itemsFrom; set => itemsFrom = value; }
-        private int m4KY3wc9e0 => itemsFrom;
+        private int ItemsFrom => itemsFrom;
         private int curmoduleid => currentModuleId;
         private int portaluserid => userModuleId;
         private int groupId => socialGroupId;
         private NewsControlType DisplayMode => controlType;
-        private int XppYJB5RWG => iArticleId;
-        private int? wkDYLGIVtH { get => excludedArticleId; set => excludedArticleId = value; }
-        private string KpTxiFbem6 { get => currentCulture; set => currentCulture = value; }
+        private int CurrentArticleId => iArticleId;
+        private int? ExcludedRecurringId { get => excludedArticleId; set => excludedArticleId = value; }
+        private string CultureName { get => currentCulture; set => currentCulture = value; }
         private PermissionsController.Permissions cultureCodeCurrentCulture => permissions;
-        private string kNBYdABQ5R { get => localResourceFile; set => localResourceFile = value; }
+        private string LocalResourceFile { get => localResourceFile; set => localResourceFile = value; }
                 
         #region Properties
 
