@@ -94,29 +94,29 @@ namespace EvriRen.Modules.LanraVexNews.ListContent.Services
 
                 if (File.Exists(Globals.ApplicationMapPath + resourcesFolder + @"\Success." + CultureName + ".resx"))
                 {
-                    OMbYEZpBdC = @"\Success." + CultureName + ".resx";
+                    successResxFile = @"\Success." + CultureName + ".resx";
                 }
                 else if (File.Exists(Globals.ApplicationMapPath + resourcesFolder + @"\Success." + portalSettings.DefaultLanguage + ".resx"))
                 {
-                    OMbYEZpBdC = @"\Success." + portalSettings.DefaultLanguage + ".resx";
+                    successResxFile = @"\Success." + portalSettings.DefaultLanguage + ".resx";
                 }
 
                 if (File.Exists(Globals.ApplicationMapPath + resourcesFolder + @"\Warning." + CultureName + ".resx"))
                 {
-                    RL4Yfdx66d = @"\Warning." + CultureName + ".resx";
+                    warningResxFile = @"\Warning." + CultureName + ".resx";
                 }
                 else if (File.Exists(Globals.ApplicationMapPath + resourcesFolder + @"\Warning." + portalSettings.DefaultLanguage + ".resx"))
                 {
-                    RL4Yfdx66d = @"\Warning." + portalSettings.DefaultLanguage + ".resx";
+                    warningResxFile = @"\Warning." + portalSettings.DefaultLanguage + ".resx";
                 }
 
                 if (File.Exists(Globals.ApplicationMapPath + resourcesFolder + @"\Error." + CultureName + ".resx"))
                 {
-                    kCCYXHnCOH = @"\Error." + CultureName + ".resx";
+                    errorResxFile = @"\Error." + CultureName + ".resx";
                 }
                 else if (File.Exists(Globals.ApplicationMapPath + resourcesFolder + @"\Error." + portalSettings.DefaultLanguage + ".resx"))
                 {
-                    kCCYXHnCOH = @"\Error." + portalSettings.DefaultLanguage + ".resx";
+                    errorResxFile = @"\Error." + portalSettings.DefaultLanguage + ".resx";
                 }
             }
             else
@@ -126,11 +126,11 @@ namespace EvriRen.Modules.LanraVexNews.ListContent.Services
 
                 if (File.Exists(Globals.ApplicationMapPath + resourcesFolder + @"\Success." + portalSettings.DefaultLanguage + ".resx"))
                 {
-                    OMbYEZpBdC = @"\Success." + portalSettings.DefaultLanguage + ".resx";
+                    successResxFile = @"\Success." + portalSettings.DefaultLanguage + ".resx";
                 }
                 if (File.Exists(Globals.ApplicationMapPath + resourcesFolder + @"\Warning." + portalSettings.DefaultLanguage + ".resx"))
                 {
-                    RL4Yfdx66d = @"\Warning." + portalSettings.DefaultLanguage + ".resx";
+                    warningResxFile = @"\Warning." + portalSettings.DefaultLanguage + ".resx";
                 }
                 if (File.Exists(Globals.ApplicationMapPath + resourcesFolder + @"\" + portalSettings.DefaultLanguage + ".resx"))
                 {
@@ -138,17 +138,17 @@ namespace EvriRen.Modules.LanraVexNews.ListContent.Services
                 }
                 if (File.Exists(Globals.ApplicationMapPath + resourcesFolder + @"\Error." + portalSettings.DefaultLanguage + ".resx"))
                 {
-                    kCCYXHnCOH = @"\Error." + portalSettings.DefaultLanguage + ".resx";
+                    errorResxFile = @"\Error." + portalSettings.DefaultLanguage + ".resx";
                 }
             }
 
             // These steps always run, on both paths, and prefix the folder to whatever name each
             // field now holds. For example, "\de-DE.resx" becomes "...\ContentList\de-DE.resx"
             // before the helper resolves it against the custom resx folder.
-            RL4Yfdx66d = LocalizationHelper.GetResxFile(ToJYBt0WaM + RL4Yfdx66d, NewsModuleSettings.CustomResxFolder);
-            OMbYEZpBdC = LocalizationHelper.GetResxFile(ToJYBt0WaM + OMbYEZpBdC, NewsModuleSettings.CustomResxFolder);
-            LocalResourceFile = LocalizationHelper.GetResxFile(ToJYBt0WaM + LocalResourceFile, NewsModuleSettings.CustomResxFolder);
-            kCCYXHnCOH = LocalizationHelper.GetResxFile(ToJYBt0WaM + kCCYXHnCOH, NewsModuleSettings.CustomResxFolder);
+            warningResxFile = LocalizationHelper.GetResxFile(contentListResourcesFolder + warningResxFile, NewsModuleSettings.CustomResxFolder);
+            successResxFile = LocalizationHelper.GetResxFile(contentListResourcesFolder + successResxFile, NewsModuleSettings.CustomResxFolder);
+            LocalResourceFile = LocalizationHelper.GetResxFile(contentListResourcesFolder + LocalResourceFile, NewsModuleSettings.CustomResxFolder);
+            errorResxFile = LocalizationHelper.GetResxFile(contentListResourcesFolder + errorResxFile, NewsModuleSettings.CustomResxFolder);
         }
 
         /// <summary>
@@ -157,20 +157,20 @@ namespace EvriRen.Modules.LanraVexNews.ListContent.Services
         /// </summary>
         public GetContentList()
         {
-            ul5YSgsQH2 = @"\DesktopModules\EasyDNNNews\Resources\AppLocalResources";
+            appLocalResourcesFolder = @"\DesktopModules\EasyDNNNews\Resources\AppLocalResources";
 
-            ToJYBt0WaM = @"\DesktopModules\EasyDNNNews\Resources\AppLocalResources\ContentList";
-            OMbYEZpBdC = @"\DesktopModules\EasyDNNNews\Resources\AppLocalResources\SystemMsgs";
+            contentListResourcesFolder = @"\DesktopModules\EasyDNNNews\Resources\AppLocalResources\ContentList";
+            successResxFile = @"\DesktopModules\EasyDNNNews\Resources\AppLocalResources\SystemMsgs";
             LocalResourceFile = @"\DesktopModules\EasyDNNNews\Resources\AppLocalResources\SystemMsgs\Warning";
-            RL4Yfdx66d = @"\DesktopModules\EasyDNNNews\Resources\AppLocalResources\SystemMsgs\Success";
-            kCCYXHnCOH = @"\DesktopModules\EasyDNNNews\Resources\AppLocalResources\SystemMsgs\Error";
+            warningResxFile = @"\DesktopModules\EasyDNNNews\Resources\AppLocalResources\SystemMsgs\Success";
+            errorResxFile = @"\DesktopModules\EasyDNNNews\Resources\AppLocalResources\SystemMsgs\Error";
             AkMYNiYbA5 = string.Empty;
             OAGYe6urrS = string.Empty;
             ExcludedRecurringId = null;
             settings = new SettingsController();
             RtIxUNngpd = string.Empty;
             CultureName = string.Empty;
-            To4xkFhgiS = Host.UseFriendlyUrls;
+            useFriendlyUrls = Host.UseFriendlyUrls;
         }
 
         [System.Serializable]

@@ -22,8 +22,8 @@ namespace EvriRen.Modules.LanraVexNews.ListContent.Services
             int allItemsCount = 0;
 
             // Zero or negative IDs mean "no filter" and are passed on as null.
-            var tagIdNullable = v1QxT0LpAh <= 0 ? (int?)null : v1QxT0LpAh;
-            var categoryIDNullable = GPSxqx3o3U <= 0 ? (int?)null : GPSxqx3o3U;
+            var tagIdNullable = filterTagId <= 0 ? (int?)null : filterTagId;
+            var categoryIDNullable = filterCategoryId <= 0 ? (int?)null : filterCategoryId;
             var categoryIDs = (string)null; 
 
             if (LatestArticlesSettings.UseANDOperatorByCategory)

@@ -57,17 +57,17 @@ namespace EvriRen.Modules.LanraVexNews.ListContent.Services
         private string requestFiltering = string.Empty;
         private string filterQuery = string.Empty;
         private string listOptions = string.Empty;
-        private int GPSxqx3o3U;
-        private int v1QxT0LpAh;
-        private string ul5YSgsQH2;
-        private string ToJYBt0WaM;
-        private string OMbYEZpBdC;
-        private string RL4Yfdx66d;
-        private string kCCYXHnCOH;
+        private int filterCategoryId;
+        private int filterTagId;
+        private string appLocalResourcesFolder;
+        private string contentListResourcesFolder;
+        private string successResxFile;
+        private string warningResxFile;
+        private string errorResxFile;
         private string AkMYNiYbA5;
         private string OAGYe6urrS;
         private string RtIxUNngpd;
-        private bool To4xkFhgiS;
+        private bool useFriendlyUrls;
 
         // The other files of this class name some of these fields differently.
         private int CornerOfList { get => itemsFrom; set => itemsFrom = value; }
@@ -110,8 +110,8 @@ namespace EvriRen.Modules.LanraVexNews.ListContent.Services
         private void SetFilterBy(string filterBy)
         {
             var queryString = HttpContext.Current.Request.QueryString;
-            if (!int.TryParse(queryString["catid"], out GPSxqx3o3U))
-                int.TryParse(queryString["tagid"], out v1QxT0LpAh);
+            if (!int.TryParse(queryString["catid"], out filterCategoryId))
+                int.TryParse(queryString["tagid"], out filterTagId);
         }
 
         #endregion
