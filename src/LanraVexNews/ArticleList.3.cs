@@ -38,8 +38,8 @@ namespace EvriRen.Modules.LanraVexNews
         private string RenderLinks(Article a, string templatesDirectory, string templateFile)
         {
             //load article links
-            List<LinkView> links = NewsLinksDB.GetArticleLinks(a.ArticleID, a.PortalID, ___module.NewsModuleId, enableUrlLanguage, moduleSettings.ShowAllCategories,
-                (_UserInfo.IsSuperUser || _UserInfo.IsInRole(portalSettings.AdministratorRoleName)), DefaultOptions.PermissionsPMSource, displayLanguage, DefaultOptions.ShowAllCategories, DefaultOptions.ArticlePMSource);
+            List<LinkView> links = NewsLinksDB.GetArticleLinks(a.ArticleID, a.PortalID, CurrentUrlMeta.NewsModuleId, CurrentUserId, UserPermissions.ShowAllCategories,
+                (_UserInfo.IsSuperUser || _UserInfo.IsInRole(CurrentPortalSettings.AdministratorRoleName)), NewsModuleSettings.PermissionsPMSource, SelectedLanguage, NewsModuleSettings.ShowAllCategories, NewsModuleSettings.ArticlePMSource);
             // With no links nothing is read or rendered, and the caller gets an empty string
             // instead of an empty prefix/postfix shell.
             if (links.Count == 0)
@@ -65,7 +65,7 @@ namespace EvriRen.Modules.LanraVexNews
                 string strLinksPrefix = string.Empty, strLinksMiddle = string.Empty, strLinksFragment = string.Empty, strLinksPostfix = string.Empty;
 
                 //replace static localization tokens
-                template = StringHelpers.TemplateReplaceStaticLocalizations(template, localResourceFile);
+                template = StringHelpers.TemplateReplaceStaticLocalizations(template, ControlResxFile);
 
                 // This is shared scratch for the four extractions below. Each one overwrites it
                 // before use, so their order does not matter.
@@ -246,13 +246,13 @@ namespace EvriRen.Modules.LanraVexNews
                                     // outer catch then drops the whole links block.
                                     int articlePortalID = Convert.ToInt32(articleDataNode.Attributes["PortalID"].Value);
                                     // Sharing info is built once per portal ID and reused for
-                                    // later links and later renders, as long as portalSharingInfo
+                                    // later links and later renders, as long as SharingInfoDictionary
                                     // lives.
-                                    if (!portalSharingInfo.ContainsKey(articlePortalID))
+                                    if (!SharingInfoDictionary.ContainsKey(articlePortalID))
                                     {
-                                        portalSharingInfo.Add(articlePortalID, new SharingInfo(articlePortalID, currentRequest.ApplicationPath));
+                                        SharingInfoDictionary.Add(articlePortalID, new SharingInfo(articlePortalID, Request.ApplicationPath));
                                     }
-                                    SharingInfo sharingInfo = portalSharingInfo[articlePortalID];
+                                    SharingInfo sharingInfo = SharingInfoDictionary[articlePortalID];
 
                                     if (imageIndexStart != -1)
                                     {
@@ -283,11 +283,11 @@ namespace EvriRen.Modules.LanraVexNews
                                                         {
                                                             if (imageResizeType == "")
                                                             {
-                                                                NewsData.ProportionalyResizeImage(sharingInfo.portalInfo.HomeDirectoryMapPath, string.Concat("", sharingInfo.HomeDirectory, ""), HttpUtility.HtmlDecode(imageName), imageWidth, imageHeight, imageFileName, moduleConfiguration.ModuleId, DefaultOptions.ArticleImageJpegQuality, "", false, 95);
+                                                                NewsData.ProportionalyResizeImage(sharingInfo.portalInfo.HomeDirectoryMapPath, string.Concat("", sharingInfo.HomeDirectory, ""), HttpUtility.HtmlDecode(imageName), imageWidth, imageHeight, imageFileName, moduleConfiguration.ModuleId, NewsModuleSettings.ArticleImageJpegQuality, "", false, 95);
                                                             }
                                                             else
                                                             {
-                                                                NewsData.SmartResizeAndCrop(sharingInfo.portalInfo.HomeDirectoryMapPath, string.Concat("", sharingInfo.HomeDirectory, ""), HttpUtility.HtmlDecode(imageName), imageWidth, imageHeight, imageFileName, moduleConfiguration.ModuleId, DefaultOptions.ArticleImageJpegQuality, "", DefaultOptions.CropResizeMode, false, 95);
+                                                                NewsData.SmartResizeAndCrop(sharingInfo.portalInfo.HomeDirectoryMapPath, string.Concat("", sharingInfo.HomeDirectory, ""), HttpUtility.HtmlDecode(imageName), imageWidth, imageHeight, imageFileName, moduleConfiguration.ModuleId, NewsModuleSettings.ArticleImageJpegQuality, "", NewsModuleSettings.CropResizeMode, false, 95);
                                                             }
                                                         }
                                                         catch { }
@@ -302,18 +302,18 @@ namespace EvriRen.Modules.LanraVexNews
                                         // Without a size token the thumbnail uses the default
                                         // width and height. The same generate-if-missing rule
                                         // applies.
-                                        imageURL = VirtualPathUtility.ToAbsolute(string.Concat(sharingInfo.HomeDirectory, "", imageFileName, DefaultOptions.ThumbImageWidth, DefaultOptions.ThumbImageHeight, imageResizeType, moduleConfiguration.ModuleId.ToString(), "", imageName));
+                                        imageURL = VirtualPathUtility.ToAbsolute(string.Concat(sharingInfo.HomeDirectory, "", imageFileName, NewsModuleSettings.ThumbImageWidth, NewsModuleSettings.ThumbImageHeight, imageResizeType, moduleConfiguration.ModuleId.ToString(), "", imageName));
                                         if (!File.Exists(HttpContext.Current.Server.MapPath(imageURL)))
                                         {
                                             try
                                             {
                                                 if (imageResizeType == "")
                                                 {
-                                                    NewsData.ProportionalyResizeImage(sharingInfo.portalInfo.HomeDirectoryMapPath, string.Concat("", sharingInfo.HomeDirectory, ""), HttpUtility.HtmlDecode(imageName), DefaultOptions.ThumbImageWidth, DefaultOptions.ThumbImageHeight, imageFileName, moduleConfiguration.ModuleId, DefaultOptions.ArticleImageJpegQuality, "", false, 95);
+                                                    NewsData.ProportionalyResizeImage(sharingInfo.portalInfo.HomeDirectoryMapPath, string.Concat("", sharingInfo.HomeDirectory, ""), HttpUtility.HtmlDecode(imageName), NewsModuleSettings.ThumbImageWidth, NewsModuleSettings.ThumbImageHeight, imageFileName, moduleConfiguration.ModuleId, NewsModuleSettings.ArticleImageJpegQuality, "", false, 95);
                                                 }
                                                 else
                                                 {
-                                                    NewsData.SmartResizeAndCrop(sharingInfo.portalInfo.HomeDirectoryMapPath, string.Concat("", sharingInfo.HomeDirectory, ""), HttpUtility.HtmlDecode(imageName), DefaultOptions.ThumbImageWidth, DefaultOptions.ThumbImageHeight, imageFileName, moduleConfiguration.ModuleId, DefaultOptions.ArticleImageJpegQuality, "", DefaultOptions.CropResizeMode, false, 95);
+                                                    NewsData.SmartResizeAndCrop(sharingInfo.portalInfo.HomeDirectoryMapPath, string.Concat("", sharingInfo.HomeDirectory, ""), HttpUtility.HtmlDecode(imageName), NewsModuleSettings.ThumbImageWidth, NewsModuleSettings.ThumbImageHeight, imageFileName, moduleConfiguration.ModuleId, NewsModuleSettings.ArticleImageJpegQuality, "", NewsModuleSettings.CropResizeMode, false, 95);
                                                 }
                                             }
                                             catch { }
@@ -410,11 +410,11 @@ namespace EvriRen.Modules.LanraVexNews
                                                 // in plain text rather than entity-encoded text.
                                                 content = HttpUtility.HtmlDecode(content);
 
-                                                TokenReplace.ReplaceDocumentToken(ref content, portalID, ___module.NewsModuleId, Convert.ToInt32(articleDataNode.Attributes["ArticleID"].Value), displayCulture, enableUrlLanguage);
+                                                TokenReplace.ReplaceDocumentToken(ref content, CurrentPortalId, CurrentUrlMeta.NewsModuleId, Convert.ToInt32(articleDataNode.Attributes["ArticleID"].Value), NewsModuleRootPath, CurrentUserId);
                                                 // Link tokens are resolved against the host article
                                                 // (a.ArticleID). Document tokens use the linked
                                                 // article's ID.
-                                                TokenReplace.ReplaceLinkToken(ref content, portalID, ___module.NewsModuleId, ___module.NewsModuleTabId, a.ArticleID, displayCulture, displayLanguage, SeoFriendly);
+                                                TokenReplace.ReplaceLinkToken(ref content, CurrentPortalId, CurrentUrlMeta.NewsModuleId, CurrentUrlMeta.NewsModuleTabId, a.ArticleID, NewsModuleRootPath, SelectedLanguage, UseFriendlyUrls);
 
                                                 string charSubstrToken = "[CHARCOUNT:";
                                                 if (currentContent.Contains(charSubstrToken))
@@ -450,8 +450,8 @@ namespace EvriRen.Modules.LanraVexNews
                                                 }
                                                 StringHelpers.RemoveSingleToken("", "]", ref content);
 
-                                                TokenReplace.ReplaceDocumentToken(ref content, portalID, ___module.NewsModuleId, Convert.ToInt32(articleDataNode.Attributes["ArticleID"].Value), displayCulture, enableUrlLanguage);
-                                                TokenReplace.ReplaceLinkToken(ref content, portalID, ___module.NewsModuleId, ___module.NewsModuleTabId, a.ArticleID, displayCulture, displayLanguage, SeoFriendly);
+                                                TokenReplace.ReplaceDocumentToken(ref content, CurrentPortalId, CurrentUrlMeta.NewsModuleId, Convert.ToInt32(articleDataNode.Attributes["ArticleID"].Value), NewsModuleRootPath, CurrentUserId);
+                                                TokenReplace.ReplaceLinkToken(ref content, CurrentPortalId, CurrentUrlMeta.NewsModuleId, CurrentUrlMeta.NewsModuleTabId, a.ArticleID, NewsModuleRootPath, SelectedLanguage, UseFriendlyUrls);
 
                                                 string charSubstrToken = "";
                                                 if (currentContent.Contains(charSubstrToken))
@@ -550,24 +550,24 @@ namespace EvriRen.Modules.LanraVexNews
                                                         {
                                                             // The control ID is appended only when links open on
                                                             // the same page.
-                                                            string neweOpenLocCtrId = DefaultOptions.OpenLinksInPage == "same" ? ___module.NewsModuleId.ToString() : string.Empty;
+                                                            string neweOpenLocCtrId = NewsModuleSettings.OpenLinksInPage == "same" ? CurrentUrlMeta.NewsModuleId.ToString() : string.Empty;
                                                             // "same" or empty targets the news module's tab. Any
                                                             // other value must begin with a tab ID followed by
                                                             // "|##|", for example "57|##|..." gives tab 57.
                                                             // Without that separator, Substring throws.
-                                                            int neweOpenLocTabId = DefaultOptions.OpenLinksInPage == "same" || string.IsNullOrEmpty(DefaultOptions.OpenLinksInPage) ? ___module.NewsModuleTabId : Convert.ToInt32(DefaultOptions.OpenLinksInPage.Substring(0, DefaultOptions.OpenLinksInPage.IndexOf("|##|")));
-                                                            if (SeoFriendly)
+                                                            int neweOpenLocTabId = NewsModuleSettings.OpenLinksInPage == "same" || string.IsNullOrEmpty(NewsModuleSettings.OpenLinksInPage) ? CurrentUrlMeta.NewsModuleTabId : Convert.ToInt32(NewsModuleSettings.OpenLinksInPage.Substring(0, NewsModuleSettings.OpenLinksInPage.IndexOf("|##|")));
+                                                            if (UseFriendlyUrls)
                                                             {
                                                                 FriendlyUrlProvider provider = FriendlyUrlProvider.Instance();
-                                                                TabInfo redirectTab = new TabController().GetTab(neweOpenLocTabId, portalID, false);
+                                                                TabInfo redirectTab = new TabController().GetTab(neweOpenLocTabId, CurrentPortalId, false);
                                                                 // The friendly path carries the tab, the author
                                                                 // segment, an optional tab prefix, the user name,
                                                                 // and the cleaned display name.
-                                                                url = provider.FriendlyUrl(redirectTab, "" + neweOpenLocTabId.ToString() + "/author/" + neweOpenLocCtrId + (string.IsNullOrEmpty(NewsTabPrefix) ? "" : "tabprefix/" + NewsTabPrefix) + "/" + ds.Tables[0].Rows[0]["UserName"].ToString() + "/name/" + StringHelpers.CleanNameForURLQuery(authorDisplayText));
+                                                                url = provider.FriendlyUrl(redirectTab, "" + neweOpenLocTabId.ToString() + "/author/" + neweOpenLocCtrId + (string.IsNullOrEmpty(SocialParameters) ? "" : "tabprefix/" + SocialParameters) + "/" + ds.Tables[0].Rows[0]["UserName"].ToString() + "/name/" + StringHelpers.CleanNameForURLQuery(authorDisplayText));
                                                             }
                                                             else
                                                             {
-                                                                url = Globals.NavigateURL(neweOpenLocTabId, string.Empty, new string[] { "/author/" + neweOpenLocCtrId, NewsTabPrefix, "/" + ds.Tables[0].Rows[0]["UserName"].ToString(), "/name/" + StringHelpers.CleanNameForURLQuery(authorDisplayText) });
+                                                                url = Globals.NavigateURL(neweOpenLocTabId, string.Empty, new string[] { "/author/" + neweOpenLocCtrId, SocialParameters, "/" + ds.Tables[0].Rows[0]["UserName"].ToString(), "/name/" + StringHelpers.CleanNameForURLQuery(authorDisplayText) });
                                                             }
                                                         }
 
@@ -582,8 +582,8 @@ namespace EvriRen.Modules.LanraVexNews
                                             break;
                                         case "CATEGORIESINFO":
                                             {
-                                                int categoriesTabID = ___module.NewsModuleTabId;
-                                                int categoriesModuleID = ___module.NewsModuleId;
+                                                int categoriesTabID = CurrentUrlMeta.NewsModuleTabId;
+                                                int categoriesModuleID = CurrentUrlMeta.NewsModuleId;
                                                 if (articleDataNode.Attributes["CategoryPage"] != null)
                                                 {
                                                     if (!string.IsNullOrEmpty(articleDataNode.Attributes["CategoryPage"].Value))
@@ -601,7 +601,7 @@ namespace EvriRen.Modules.LanraVexNews
                                                 // The category page values are used here only.
                                                 // ArticleTitle and ArticlePin must exist, or Value
                                                 // on null throws and the block is dropped.
-                                                currentContent = currentContent.Replace("[LANRAVEX_URL]", GarleRioLinkManager.CreateArticleLink(SeoFriendly, portalID, articleDataNode.Attributes["ArticleID"].Value, null, articleDataNode.Attributes["ArticleTitle"].Value, articleDataNode.Attributes["ArticlePin"].Value, articleDataNode.Attributes[""].Value, articleDataNode.Attributes[""].Value, categoriesModuleID, categoriesTabID, NewsTabPrefix, "", null, Convert.ToInt32(articleDataNode.Attributes["PortalID"].Value)));
+                                                currentContent = currentContent.Replace("[LANRAVEX_URL]", GarleRioLinkManager.CreateArticleLink(UseFriendlyUrls, CurrentPortalId, articleDataNode.Attributes["ArticleID"].Value, null, articleDataNode.Attributes["ArticleTitle"].Value, articleDataNode.Attributes["ArticlePin"].Value, articleDataNode.Attributes[""].Value, articleDataNode.Attributes[""].Value, categoriesModuleID, categoriesTabID, SocialParameters, "", null, Convert.ToInt32(articleDataNode.Attributes["PortalID"].Value)));
                                             }
                                             break;
                                         case "CreatedDate":
@@ -615,7 +615,7 @@ namespace EvriRen.Modules.LanraVexNews
                                             // Convert.ToDateTime rejects. The outer catch then
                                             // drops the block. Dates are stored in UTC and shown
                                             // in portal time.
-                                            DateTime newDate = EvriRen.Modules.LanraVexNews.CommonHelper.DateTimeHelper.ConvertDateTimeFromUTC(Convert.ToDateTime(createdDate), portalSettings, TimeZoneInfoDifference);
+                                            DateTime newDate = EvriRen.Modules.LanraVexNews.CommonHelper.DateTimeHelper.ConvertDateTimeFromUTC(Convert.ToDateTime(createdDate), CurrentPortalSettings, TimeZoneInfoDifference);
 
                                             if (currentContent.Contains("[DATE:SHORT]"))
                                             {
@@ -686,7 +686,7 @@ namespace EvriRen.Modules.LanraVexNews
                                                         XmlNode articleDataNode = articleDataXmlNode.SelectSingleNode("ArticleData");
                                                         if (articleDataNode != null)
                                                         {
-                                                            url = GarleRioLinkManager.CreateArticleLink(SeoFriendly, portalID, l.ArticleID.ToString(), null, articleDataNode.Attributes["ArticleTitle"].Value, articleDataNode.Attributes["ArticlePin"].Value, articleDataNode.Attributes[""].Value, articleDataNode.Attributes[""].Value, ___module.NewsModuleId, ___module.NewsModuleTabId, "", "", null, Convert.ToInt32(articleDataNode.Attributes["PortalID"].Value));
+                                                            url = GarleRioLinkManager.CreateArticleLink(UseFriendlyUrls, CurrentPortalId, l.ArticleID.ToString(), null, articleDataNode.Attributes["ArticleTitle"].Value, articleDataNode.Attributes["ArticlePin"].Value, articleDataNode.Attributes[""].Value, articleDataNode.Attributes[""].Value, CurrentUrlMeta.NewsModuleId, CurrentUrlMeta.NewsModuleTabId, "", "", null, Convert.ToInt32(articleDataNode.Attributes["PortalID"].Value));
                                                         }
                                                     }
                                                 }
@@ -721,7 +721,7 @@ namespace EvriRen.Modules.LanraVexNews
                                                     XmlNode articleDataNode = articleDataXmlNode.SelectSingleNode("ArticleData");
                                                     if (articleDataNode != null)
                                                     {
-                                                        linkUrl = GarleRioLinkManager.CreateArticleLink(SeoFriendly, portalID, l.ArticleID.ToString(), null, articleDataNode.Attributes["ArticleTitle"].Value, articleDataNode.Attributes["ArticlePin"].Value, articleDataNode.Attributes[""].Value, articleDataNode.Attributes[""].Value, ___module.NewsModuleId, ___module.NewsModuleTabId, "", "", null, Convert.ToInt32(articleDataNode.Attributes["PortalID"].Value));
+                                                        linkUrl = GarleRioLinkManager.CreateArticleLink(UseFriendlyUrls, CurrentPortalId, l.ArticleID.ToString(), null, articleDataNode.Attributes["ArticleTitle"].Value, articleDataNode.Attributes["ArticlePin"].Value, articleDataNode.Attributes[""].Value, articleDataNode.Attributes[""].Value, CurrentUrlMeta.NewsModuleId, CurrentUrlMeta.NewsModuleTabId, "", "", null, Convert.ToInt32(articleDataNode.Attributes["PortalID"].Value));
                                                     }
                                                 }
                                             }

@@ -12,40 +12,27 @@ namespace EvriRen.Modules.LanraVexNews
 {
     public sealed partial class ArticleList
     {
-        // The files of this class name its members in three ways; the other names read the
-        // fields that the constructor (ArticleList.cs) sets.
+        // The files of this class read through these names the fields that the constructor
+        // (ArticleList.cs) sets.
         private SettingsController.NewsModuleSettings NewsModuleSettings => _NewsModuleSettings;
-        private SettingsController.NewsModuleSettings DefaultOptions => _NewsModuleSettings;
         private SettingsController.NewsPortalSettings NewsSettings => _NewsSettings;
         private PortalSettings CurrentPortalSettings => _PortalSettings;
-        private PortalSettings portalSettings => _PortalSettings;
         private UserInfo CurrentUser => _UserInfo;
         private PermissionsController.Permissions UserPermissions => _UserPermissions;
-        private PermissionsController.Permissions moduleSettings => _UserPermissions;
         private RequestControlMeta moduleConfiguration => _RequestControlMeta;
         private UrlMeta CurrentUrlMeta => _UrlMeta;
-        private UrlMeta ___module => _UrlMeta;
         private HttpRequest Request => _Request;
-        private HttpRequest currentRequest => _Request;
         private int CurrentPortalId => _PortalId;
-        private int portalID => _PortalId;
         private int CurrentUserId => _UserId;
-        private int enableUrlLanguage => _UserId;
         private string SelectedLanguage => _SelectedLang;
-        private string displayLanguage => _SelectedLang;
         private string NewsModuleRootPath => _NewsModuleRootPath;
-        private string displayCulture => _NewsModuleRootPath;
         private string ControlResxFile => _ControlResxFile;
-        private string localResourceFile => _ControlResxFile;
         private string SocialParameters => _SocialParams;
-        private string NewsTabPrefix => _SocialParams;
         private string DefaultShrinkStyle => _DefaultShrinkStyle;
         private bool UseFriendlyUrls => _UseFriendlyUrls;
-        private bool SeoFriendly => _UseFriendlyUrls;
         private bool GenerateImageAbsoluteUrl => _GenerateImageAbsoluteUrl;
         private CategoryLink CategoryLinkBuilder => _CategoryLink;
         private Dictionary<int, SharingInfo> SharingInfoDictionary => _sharingInfoDictionary;
-        private Dictionary<int, SharingInfo> portalSharingInfo => _sharingInfoDictionary;
         private int? TimeZoneInfoDifference => _TimeZoneInfoDifference;
 
         // Members that only one file reads; nothing sets those that keep their defaults.
