@@ -118,7 +118,7 @@ namespace EvriRen.Modules.LanraVexNews.ListContent.Services {
 
 			    if (StringHelpers.CheckSQLDateTimeRange(toDate) && StringHelpers.CheckSQLDateTimeRange(fromDate)) {
 				try {
-				    list = dbcon.DisplayListByCalendarDateRange(portalSettings.PortalId, NewsModuleSettings, cultureCodeCurrentCulture, this.CornerOfList, this.CornerOfList + itemsNumber - 1, this.portaluserid, this.groupId, eventsFilterType, hideNonLocalized, showOnlyFeaturedItems, dateType, fromDate, toDate, (DisplayListType)displayType, archivedParentCategoryId);
+				    list = dbcon.DisplayListByCalendarDateRange(portalSettings.PortalId, NewsModuleSettings, permissions, this.CornerOfList, this.CornerOfList + itemsNumber - 1, this.portaluserid, this.groupId, eventsFilterType, hideNonLocalized, showOnlyFeaturedItems, dateType, fromDate, toDate, (DisplayListType)displayType, archivedParentCategoryId);
 				} catch (Exception ex) {
 				    DataAccess.LogMessage("GetNewsContentList in GetContentList.cs: " + ex.Message + " Inner info: " + ex.InnerException + " .", "ID = 193", this.userInfo.UserID, this.curmoduleid, portalSettings);
 				}
@@ -199,7 +199,7 @@ namespace EvriRen.Modules.LanraVexNews.ListContent.Services {
 			    }
 
 				if (StringHelpers.CheckSQLDateTimeRange(toDate) && StringHelpers.CheckSQLDateTimeRange(fromDate)) {
-				    list = dbcon.DisplayListByArchiveDateRange(portalSettings.PortalId, NewsModuleSettings, cultureCodeCurrentCulture, this.CornerOfList, this.CornerOfList + itemsNumber - 1, this.portaluserid, this.groupId, eventsFilterType, hideNonLocalized, showOnlyFeaturedItems, dateType, fromDate, toDate, (DisplayListType)displayType, archivedParentCategoryId);
+				    list = dbcon.DisplayListByArchiveDateRange(portalSettings.PortalId, NewsModuleSettings, permissions, this.CornerOfList, this.CornerOfList + itemsNumber - 1, this.portaluserid, this.groupId, eventsFilterType, hideNonLocalized, showOnlyFeaturedItems, dateType, fromDate, toDate, (DisplayListType)displayType, archivedParentCategoryId);
 				}
 			    }
 			} catch (Exception ex) {
@@ -274,7 +274,7 @@ namespace EvriRen.Modules.LanraVexNews.ListContent.Services {
 			}
 
 			    if (StringHelpers.CheckSQLDateTimeRange(toDate) && StringHelpers.CheckSQLDateTimeRange(fromDate)) {
-				list = dbcon.DisplayListByArchiveDateRange(portalSettings.PortalId, NewsModuleSettings, cultureCodeCurrentCulture, this.CornerOfList, this.CornerOfList + itemsNumber - 1, this.portaluserid, this.groupId, eventsFilterType, hideNonLocalized, showOnlyFeaturedItems, dateType, fromDate, toDate, (DisplayListType)displayType, archivedParentCategoryId);
+				list = dbcon.DisplayListByArchiveDateRange(portalSettings.PortalId, NewsModuleSettings, permissions, this.CornerOfList, this.CornerOfList + itemsNumber - 1, this.portaluserid, this.groupId, eventsFilterType, hideNonLocalized, showOnlyFeaturedItems, dateType, fromDate, toDate, (DisplayListType)displayType, archivedParentCategoryId);
 			    }
 			}
 		    } catch (Exception ex) {
@@ -330,13 +330,13 @@ namespace EvriRen.Modules.LanraVexNews.ListContent.Services {
 		    try {
 			if (NewsModuleSettings.IsSocialInstance) {
 			    if (groupId != 0) {
-				list = dbcon.DisplayListByCategoryMenu(NewsModuleSettings, cultureCodeCurrentCulture, this.CornerOfList, this.CornerOfList + itemsNumber - 1, 0, this.groupId, showOnlyFeaturedItems, catID, (DisplayListType)displayType, eventsFilterType, archivedParentCategoryId);
+				list = dbcon.DisplayListByCategoryMenu(NewsModuleSettings, permissions, this.CornerOfList, this.CornerOfList + itemsNumber - 1, 0, this.groupId, showOnlyFeaturedItems, catID, (DisplayListType)displayType, eventsFilterType, archivedParentCategoryId);
 			    } else if (portaluserid != 0) {
-				list = dbcon.DisplayListByCategoryMenu(NewsModuleSettings, cultureCodeCurrentCulture, this.CornerOfList, this.CornerOfList + itemsNumber - 1, this.portaluserid, 0, showOnlyFeaturedItems, catID, (DisplayListType)displayType, eventsFilterType, archivedParentCategoryId);
+				list = dbcon.DisplayListByCategoryMenu(NewsModuleSettings, permissions, this.CornerOfList, this.CornerOfList + itemsNumber - 1, this.portaluserid, 0, showOnlyFeaturedItems, catID, (DisplayListType)displayType, eventsFilterType, archivedParentCategoryId);
 			    }
 			}
 			else {
-			    list = dbcon.DisplayListByCategoryMenu(NewsModuleSettings, cultureCodeCurrentCulture, this.CornerOfList, this.CornerOfList + itemsNumber - 1, 0, 0, showOnlyFeaturedItems, catID, (DisplayListType)displayType, eventsFilterType, archivedParentCategoryId);
+			    list = dbcon.DisplayListByCategoryMenu(NewsModuleSettings, permissions, this.CornerOfList, this.CornerOfList + itemsNumber - 1, 0, 0, showOnlyFeaturedItems, catID, (DisplayListType)displayType, eventsFilterType, archivedParentCategoryId);
 			}
 		    } catch (Exception ex) {
 			DataAccess.LogMessage("GetNewsContentList in GetContentList.cs: " + ex.Message + " Inner info: " + ex.InnerException + " .", "ID = 281", this.userInfo.UserID, this.curmoduleid, portalSettings);
@@ -397,13 +397,13 @@ namespace EvriRen.Modules.LanraVexNews.ListContent.Services {
 		    if (int.TryParse(request.QueryString["tag_id"], out catID) && tagID > 0) {
 			if (NewsModuleSettings.IsSocialInstance) {
 			    if (groupId != 0) {
-				list = dbcon.DisplayListByTagId(NewsModuleSettings, cultureCodeCurrentCulture, this.CornerOfList, this.CornerOfList + itemsNumber - 1, 0, this.groupId, tagID, hideNonLocalized, showOnlyFeaturedItems, showAllCategories, catID, (DisplayListType)displayType, eventsFilterType, archivedParentCategoryId);
+				list = dbcon.DisplayListByTagId(NewsModuleSettings, permissions, this.CornerOfList, this.CornerOfList + itemsNumber - 1, 0, this.groupId, tagID, hideNonLocalized, showOnlyFeaturedItems, showAllCategories, catID, (DisplayListType)displayType, eventsFilterType, archivedParentCategoryId);
 			    } else if (portaluserid != 0) {
-				list = dbcon.DisplayListByTagId(NewsModuleSettings, cultureCodeCurrentCulture, this.CornerOfList, this.CornerOfList + itemsNumber - 1, this.portaluserid, 0, tagID, hideNonLocalized, showOnlyFeaturedItems, showAllCategories, catID, (DisplayListType)displayType, eventsFilterType, archivedParentCategoryId);
+				list = dbcon.DisplayListByTagId(NewsModuleSettings, permissions, this.CornerOfList, this.CornerOfList + itemsNumber - 1, this.portaluserid, 0, tagID, hideNonLocalized, showOnlyFeaturedItems, showAllCategories, catID, (DisplayListType)displayType, eventsFilterType, archivedParentCategoryId);
 			    }
 			}
 			else {
-			    list = dbcon.DisplayListByTagId(NewsModuleSettings, cultureCodeCurrentCulture, this.CornerOfList, this.CornerOfList + itemsNumber - 1, 0, 0, tagID, hideNonLocalized, showOnlyFeaturedItems, showAllCategories, catID, (DisplayListType)displayType, eventsFilterType, archivedParentCategoryId);
+			    list = dbcon.DisplayListByTagId(NewsModuleSettings, permissions, this.CornerOfList, this.CornerOfList + itemsNumber - 1, 0, 0, tagID, hideNonLocalized, showOnlyFeaturedItems, showAllCategories, catID, (DisplayListType)displayType, eventsFilterType, archivedParentCategoryId);
 			}
 		    }
 		    else if (int.TryParse(request.QueryString["tag_id"], out catID)) {
@@ -416,13 +416,13 @@ namespace EvriRen.Modules.LanraVexNews.ListContent.Services {
 			}
 			if (NewsModuleSettings.IsSocialInstance) {
 			    if (groupId != 0) {
-				list = dbcon.DisplayListByTagId(NewsModuleSettings, cultureCodeCurrentCulture, this.CornerOfList, this.CornerOfList + itemsNumber - 1, 0, this.groupId, 0, NewsModuleSettings.ShowAllAuthors, showOnlyFeaturedItems, showAllCategories, catID, (DisplayListType)displayType, eventsFilterType, archivedParentCategoryId);
+				list = dbcon.DisplayListByTagId(NewsModuleSettings, permissions, this.CornerOfList, this.CornerOfList + itemsNumber - 1, 0, this.groupId, 0, NewsModuleSettings.ShowAllAuthors, showOnlyFeaturedItems, showAllCategories, catID, (DisplayListType)displayType, eventsFilterType, archivedParentCategoryId);
 			    } else if (portaluserid != 0) {
-				list = dbcon.DisplayListByTagId(NewsModuleSettings, cultureCodeCurrentCulture, this.CornerOfList, this.CornerOfList + itemsNumber - 1, this.portaluserid, 0, 0, NewsModuleSettings.ShowAllAuthors, showOnlyFeaturedItems, showAllCategories, catID, (DisplayListType)displayType, eventsFilterType, archivedParentCategoryId);
+				list = dbcon.DisplayListByTagId(NewsModuleSettings, permissions, this.CornerOfList, this.CornerOfList + itemsNumber - 1, this.portaluserid, 0, 0, NewsModuleSettings.ShowAllAuthors, showOnlyFeaturedItems, showAllCategories, catID, (DisplayListType)displayType, eventsFilterType, archivedParentCategoryId);
 			    }
 			}
 			else {
-			    list = dbcon.DisplayListByTagId(NewsModuleSettings, cultureCodeCurrentCulture, this.CornerOfList, this.CornerOfList + itemsNumber - 1, 0, 0, 0, NewsModuleSettings.ShowAllAuthors, showOnlyFeaturedItems, showAllCategories, catID, (DisplayListType)displayType, eventsFilterType, archivedParentCategoryId);
+			    list = dbcon.DisplayListByTagId(NewsModuleSettings, permissions, this.CornerOfList, this.CornerOfList + itemsNumber - 1, 0, 0, 0, NewsModuleSettings.ShowAllAuthors, showOnlyFeaturedItems, showAllCategories, catID, (DisplayListType)displayType, eventsFilterType, archivedParentCategoryId);
 			}
 		    }
 		} catch (Exception ex) {
@@ -436,13 +436,13 @@ namespace EvriRen.Modules.LanraVexNews.ListContent.Services {
 		    if (int.TryParse(request.QueryString["ascua"], out authorID)) {
 			if (NewsModuleSettings.IsSocialInstance) {
 			    if (groupId != 0) {
-				list = dbcon.NewsArticlesByAuthor(portalSettings.PortalId, NewsModuleSettings, cultureCodeCurrentCulture, this.CornerOfList, this.CornerOfList + itemsNumber - 1, 0, this.groupId, authorID);
+				list = dbcon.NewsArticlesByAuthor(portalSettings.PortalId, NewsModuleSettings, permissions, this.CornerOfList, this.CornerOfList + itemsNumber - 1, 0, this.groupId, authorID);
 			    } else if (portaluserid != 0) {
-				list = dbcon.NewsArticlesByAuthor(portalSettings.PortalId, NewsModuleSettings, cultureCodeCurrentCulture, this.CornerOfList, this.CornerOfList + itemsNumber - 1, this.portaluserid, 0, authorID);
+				list = dbcon.NewsArticlesByAuthor(portalSettings.PortalId, NewsModuleSettings, permissions, this.CornerOfList, this.CornerOfList + itemsNumber - 1, this.portaluserid, 0, authorID);
 			    }
 			}
 			else {
-			    list = dbcon.NewsArticlesByAuthor(portalSettings.PortalId, NewsModuleSettings, cultureCodeCurrentCulture, this.CornerOfList, this.CornerOfList + itemsNumber - 1, 0, 0, authorID);
+			    list = dbcon.NewsArticlesByAuthor(portalSettings.PortalId, NewsModuleSettings, permissions, this.CornerOfList, this.CornerOfList + itemsNumber - 1, 0, 0, authorID);
 			}
 		    }
 		} catch (Exception ex) {
@@ -454,7 +454,7 @@ namespace EvriRen.Modules.LanraVexNews.ListContent.Services {
 
 		try {
 		    if (int.TryParse(request.QueryString["ascag"], out authorGroupID)) {
-			list = dbcon.NewsArticlesByAuthorGroup(portalSettings.PortalId, NewsModuleSettings, cultureCodeCurrentCulture, this.CornerOfList, this.CornerOfList + itemsNumber - 1, authorGroupID);
+			list = dbcon.NewsArticlesByAuthorGroup(portalSettings.PortalId, NewsModuleSettings, permissions, this.CornerOfList, this.CornerOfList + itemsNumber - 1, authorGroupID);
 		    }
 		} catch (Exception ex) {
 		    DataAccess.LogMessage("GetNewsContentList in GetContentList.cs: " + ex.Message + " Inner info: " + ex.InnerException + " .", "ID = 393", this.userInfo.UserID, this.curmoduleid, portalSettings);
@@ -521,29 +521,29 @@ namespace EvriRen.Modules.LanraVexNews.ListContent.Services {
 					}
 
 					if (!string.IsNullOrEmpty(customFieldsFilter.ByLetter)) {
-						list = new NewsDataController(portalSettings, userInfo, NewsPortalSettings.DaylightSavingTime).SearchNewsContent(portalSettings.PortalId, NewsModuleSettings, cultureCodeCurrentCulture, searchSettings, customFieldsFilter, searchOptions);
+						list = new NewsDataController(portalSettings, userInfo, NewsPortalSettings.DaylightSavingTime).SearchNewsContent(portalSettings.PortalId, NewsModuleSettings, permissions, searchSettings, customFieldsFilter, searchOptions);
 					}
 				    } else if (string.IsNullOrEmpty(searchTermQuotation)) {
 					foreach (string strSingleSearchTerm in searchTerms) {
 					    customFieldsFilter.SearchFieldValue += " " + strSingleSearchTerm;
 					}
-					list = dbcon.SearchNewsContent(portalSettings.PortalId, NewsModuleSettings, cultureCodeCurrentCulture, searchSettings, customFieldsFilter, searchOptions);
+					list = dbcon.SearchNewsContent(portalSettings.PortalId, NewsModuleSettings, permissions, searchSettings, customFieldsFilter, searchOptions);
 				    } else {
 					customFieldsFilter.SearchFieldValue += " " + searchTermQuotation;
 
-					list = dbcon.SearchNewsContent(portalSettings.PortalId, NewsModuleSettings, cultureCodeCurrentCulture, searchSettings, customFieldsFilter, searchOptions);
+					list = dbcon.SearchNewsContent(portalSettings.PortalId, NewsModuleSettings, permissions, searchSettings, customFieldsFilter, searchOptions);
 					if (list.listArticle.Count == 0) {
 					    customFieldsFilter.SearchFieldValue = string.Empty;
 					    foreach (string strSingleSearchTerm in searchTerms) {
 						customFieldsFilter.SearchFieldValue += " " + strSingleSearchTerm;
 					    }
-					    list = dbcon.SearchNewsContent(portalSettings.PortalId, NewsModuleSettings, cultureCodeCurrentCulture, searchSettings, customFieldsFilter, searchOptions);
+					    list = dbcon.SearchNewsContent(portalSettings.PortalId, NewsModuleSettings, permissions, searchSettings, customFieldsFilter, searchOptions);
 					} else if (list.listArticle.Count < 50) {
 					    customFieldsFilter.SearchFieldValue = string.Empty;
 					    foreach (string strSingleSearchTerm in searchTerms) {
 						customFieldsFilter.SearchFieldValue += " " + strSingleSearchTerm;
 					    }
-					    NewsDataController.NewsArticles listAdditional = dbcon.SearchNewsContent(portalSettings.PortalId, NewsModuleSettings, cultureCodeCurrentCulture, searchSettings, customFieldsFilter, searchOptions);
+					    NewsDataController.NewsArticles listAdditional = dbcon.SearchNewsContent(portalSettings.PortalId, NewsModuleSettings, permissions, searchSettings, customFieldsFilter, searchOptions);
 					    if (listAdditional.listArticle.Count > 0) {
 						list.AllItemsCountForPageing = listAdditional.AllItemsCountForPageing;
 
@@ -1072,7 +1072,7 @@ namespace EvriRen.Modules.LanraVexNews.ListContent.Services {
 				    searchOptions.DNNGroupID = groupId;
 				}
 
-				list = dbcon.SearchNewsContent(portalSettings.PortalId, NewsModuleSettings, cultureCodeCurrentCulture, searchSettings, advancedSearchFilters, searchOptions);
+				list = dbcon.SearchNewsContent(portalSettings.PortalId, NewsModuleSettings, permissions, searchSettings, advancedSearchFilters, searchOptions);
 			    }
 			}
 		    }
@@ -1128,7 +1128,7 @@ namespace EvriRen.Modules.LanraVexNews.ListContent.Services {
 					options.EventsLimitByDays = filterMenuSettings.FilterByEventsLimitByDays;
 				    }
 
-				    list = dbcon.FilteringWidgetGetContent(NewsModuleSettings, cultureCodeCurrentCulture, options);
+				    list = dbcon.FilteringWidgetGetContent(NewsModuleSettings, permissions, options);
 				}
 			    }
 			}
@@ -1156,13 +1156,13 @@ namespace EvriRen.Modules.LanraVexNews.ListContent.Services {
 			try {
 			    if (NewsModuleSettings.IsSocialInstance) {
 				if (groupId != 0) {
-				    list = dbcon.DisplayListByCategoryMenu(NewsModuleSettings, cultureCodeCurrentCulture, this.CornerOfList, this.CornerOfList + itemsNumber - 1, 0, this.groupId, NewsModuleSettings.HideUnlocalizedItems, NewsModuleSettings.ModuleBoundToCategory, _paramDisplayType, _paramEventsFilterType, _paramEventsLimitByDays);
+				    list = dbcon.DisplayListByCategoryMenu(NewsModuleSettings, permissions, this.CornerOfList, this.CornerOfList + itemsNumber - 1, 0, this.groupId, NewsModuleSettings.HideUnlocalizedItems, NewsModuleSettings.ModuleBoundToCategory, _paramDisplayType, _paramEventsFilterType, _paramEventsLimitByDays);
 				} else if (portaluserid != 0) {
-				    list = dbcon.DisplayListByCategoryMenu(NewsModuleSettings, cultureCodeCurrentCulture, this.CornerOfList, this.CornerOfList + itemsNumber - 1, this.portaluserid, 0, NewsModuleSettings.HideUnlocalizedItems, NewsModuleSettings.ModuleBoundToCategory, _paramDisplayType, _paramEventsFilterType, _paramEventsLimitByDays);
+				    list = dbcon.DisplayListByCategoryMenu(NewsModuleSettings, permissions, this.CornerOfList, this.CornerOfList + itemsNumber - 1, this.portaluserid, 0, NewsModuleSettings.HideUnlocalizedItems, NewsModuleSettings.ModuleBoundToCategory, _paramDisplayType, _paramEventsFilterType, _paramEventsLimitByDays);
 				}
 			    }
 			    else {
-				list = dbcon.DisplayListByCategoryMenu(NewsModuleSettings, cultureCodeCurrentCulture, this.CornerOfList, this.CornerOfList + itemsNumber - 1, 0, 0, NewsModuleSettings.HideUnlocalizedItems, NewsModuleSettings.ModuleBoundToCategory, _paramDisplayType, _paramEventsFilterType, _paramEventsLimitByDays);
+				list = dbcon.DisplayListByCategoryMenu(NewsModuleSettings, permissions, this.CornerOfList, this.CornerOfList + itemsNumber - 1, 0, 0, NewsModuleSettings.HideUnlocalizedItems, NewsModuleSettings.ModuleBoundToCategory, _paramDisplayType, _paramEventsFilterType, _paramEventsLimitByDays);
 			    }
 			} catch (Exception ex) {
 			    DataAccess.LogMessage("GetNewsContentList in GetContentList.cs: " + ex.Message + " Inner info: " + ex.InnerException + " .", "ID = 281", this.userInfo.UserID, this.curmoduleid, portalSettings);

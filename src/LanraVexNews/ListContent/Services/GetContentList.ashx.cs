@@ -79,7 +79,6 @@ namespace EvriRen.Modules.LanraVexNews.ListContent.Services
         private int CurrentArticleId => iArticleId;
         private int? ExcludedRecurringId { get => excludedArticleId; set => excludedArticleId = value; }
         private string CultureName { get => currentCulture; set => currentCulture = value; }
-        private PermissionsController.Permissions cultureCodeCurrentCulture => permissions;
         private string LocalResourceFile { get => localResourceFile; set => localResourceFile = value; }
                 
         #region Properties
