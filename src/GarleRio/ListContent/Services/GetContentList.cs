@@ -18,18 +18,18 @@ namespace EvriRen.Modules.LanraVexNews.ListContent.Services {
 	    NewsDataController.NewsArticles list = new NewsDataController.NewsArticles();
 
 	    if (calculateList.ItemsFrom > 1) {
-		if (this.CornerOfList <= calculateList.TotalNumberOfItems) {
-		    if ((calculateList.TotalNumberOfItems - this.CornerOfList) < itemsNumber)
-			itemsNumber = calculateList.TotalNumberOfItems - this.CornerOfList + 1;
+		if (this.ItemsFrom <= calculateList.TotalNumberOfItems) {
+		    if ((calculateList.TotalNumberOfItems - this.ItemsFrom) < itemsNumber)
+			itemsNumber = calculateList.TotalNumberOfItems - this.ItemsFrom + 1;
 		} else {
 		    itemsNumber = 0;
 		}
 	    }
 	    else {
 		// ujmowanie elementów w pierwszej stronie
-		if (this.CornerOfList <= calculateList.TotalNumberOfItems) {
-		    if ((calculateList.TotalNumberOfItems - this.CornerOfList) < itemsNumber)
-			itemsNumber = calculateList.TotalNumberOfItems - this.CornerOfList + 1;
+		if (this.ItemsFrom <= calculateList.TotalNumberOfItems) {
+		    if ((calculateList.TotalNumberOfItems - this.ItemsFrom) < itemsNumber)
+			itemsNumber = calculateList.TotalNumberOfItems - this.ItemsFrom + 1;
 		} else {
 		    itemsNumber = 0;
 		}
@@ -41,7 +41,7 @@ namespace EvriRen.Modules.LanraVexNews.ListContent.Services {
 		if (request.QueryString["item"] != null && int.TryParse(request.QueryString["item"], out item) && item > 0)
 		    this.EntryNumber = item;
 		itemsNumber += 2;
-		this.CornerOfList--;
+		this.ItemsFrom--;
 	    }
 
 	    if (request.QueryString["ascd"] != null) {
@@ -118,7 +118,7 @@ namespace EvriRen.Modules.LanraVexNews.ListContent.Services {
 
 			    if (StringHelpers.CheckSQLDateTimeRange(toDate) && StringHelpers.CheckSQLDateTimeRange(fromDate)) {
 				try {
-				    list = dbcon.DisplayListByCalendarDateRange(portalSettings.PortalId, NewsModuleSettings, permissions, this.CornerOfList, this.CornerOfList + itemsNumber - 1, this.portaluserid, this.groupId, eventsFilterType, hideNonLocalized, showOnlyFeaturedItems, dateType, fromDate, toDate, (DisplayListType)displayType, archivedParentCategoryId);
+				    list = dbcon.DisplayListByCalendarDateRange(portalSettings.PortalId, NewsModuleSettings, permissions, this.ItemsFrom, this.ItemsFrom + itemsNumber - 1, this.portaluserid, this.groupId, eventsFilterType, hideNonLocalized, showOnlyFeaturedItems, dateType, fromDate, toDate, (DisplayListType)displayType, archivedParentCategoryId);
 				} catch (Exception ex) {
 				    DataAccess.LogMessage("GetNewsContentList in GetContentList.cs: " + ex.Message + " Inner info: " + ex.InnerException + " .", "ID = 193", this.userInfo.UserID, this.curmoduleid, portalSettings);
 				}
@@ -199,7 +199,7 @@ namespace EvriRen.Modules.LanraVexNews.ListContent.Services {
 			    }
 
 				if (StringHelpers.CheckSQLDateTimeRange(toDate) && StringHelpers.CheckSQLDateTimeRange(fromDate)) {
-				    list = dbcon.DisplayListByArchiveDateRange(portalSettings.PortalId, NewsModuleSettings, permissions, this.CornerOfList, this.CornerOfList + itemsNumber - 1, this.portaluserid, this.groupId, eventsFilterType, hideNonLocalized, showOnlyFeaturedItems, dateType, fromDate, toDate, (DisplayListType)displayType, archivedParentCategoryId);
+				    list = dbcon.DisplayListByArchiveDateRange(portalSettings.PortalId, NewsModuleSettings, permissions, this.ItemsFrom, this.ItemsFrom + itemsNumber - 1, this.portaluserid, this.groupId, eventsFilterType, hideNonLocalized, showOnlyFeaturedItems, dateType, fromDate, toDate, (DisplayListType)displayType, archivedParentCategoryId);
 				}
 			    }
 			} catch (Exception ex) {
@@ -274,7 +274,7 @@ namespace EvriRen.Modules.LanraVexNews.ListContent.Services {
 			}
 
 			    if (StringHelpers.CheckSQLDateTimeRange(toDate) && StringHelpers.CheckSQLDateTimeRange(fromDate)) {
-				list = dbcon.DisplayListByArchiveDateRange(portalSettings.PortalId, NewsModuleSettings, permissions, this.CornerOfList, this.CornerOfList + itemsNumber - 1, this.portaluserid, this.groupId, eventsFilterType, hideNonLocalized, showOnlyFeaturedItems, dateType, fromDate, toDate, (DisplayListType)displayType, archivedParentCategoryId);
+				list = dbcon.DisplayListByArchiveDateRange(portalSettings.PortalId, NewsModuleSettings, permissions, this.ItemsFrom, this.ItemsFrom + itemsNumber - 1, this.portaluserid, this.groupId, eventsFilterType, hideNonLocalized, showOnlyFeaturedItems, dateType, fromDate, toDate, (DisplayListType)displayType, archivedParentCategoryId);
 			    }
 			}
 		    } catch (Exception ex) {
@@ -330,13 +330,13 @@ namespace EvriRen.Modules.LanraVexNews.ListContent.Services {
 		    try {
 			if (NewsModuleSettings.IsSocialInstance) {
 			    if (groupId != 0) {
-				list = dbcon.DisplayListByCategoryMenu(NewsModuleSettings, permissions, this.CornerOfList, this.CornerOfList + itemsNumber - 1, 0, this.groupId, showOnlyFeaturedItems, catID, (DisplayListType)displayType, eventsFilterType, archivedParentCategoryId);
+				list = dbcon.DisplayListByCategoryMenu(NewsModuleSettings, permissions, this.ItemsFrom, this.ItemsFrom + itemsNumber - 1, 0, this.groupId, showOnlyFeaturedItems, catID, (DisplayListType)displayType, eventsFilterType, archivedParentCategoryId);
 			    } else if (portaluserid != 0) {
-				list = dbcon.DisplayListByCategoryMenu(NewsModuleSettings, permissions, this.CornerOfList, this.CornerOfList + itemsNumber - 1, this.portaluserid, 0, showOnlyFeaturedItems, catID, (DisplayListType)displayType, eventsFilterType, archivedParentCategoryId);
+				list = dbcon.DisplayListByCategoryMenu(NewsModuleSettings, permissions, this.ItemsFrom, this.ItemsFrom + itemsNumber - 1, this.portaluserid, 0, showOnlyFeaturedItems, catID, (DisplayListType)displayType, eventsFilterType, archivedParentCategoryId);
 			    }
 			}
 			else {
-			    list = dbcon.DisplayListByCategoryMenu(NewsModuleSettings, permissions, this.CornerOfList, this.CornerOfList + itemsNumber - 1, 0, 0, showOnlyFeaturedItems, catID, (DisplayListType)displayType, eventsFilterType, archivedParentCategoryId);
+			    list = dbcon.DisplayListByCategoryMenu(NewsModuleSettings, permissions, this.ItemsFrom, this.ItemsFrom + itemsNumber - 1, 0, 0, showOnlyFeaturedItems, catID, (DisplayListType)displayType, eventsFilterType, archivedParentCategoryId);
 			}
 		    } catch (Exception ex) {
 			DataAccess.LogMessage("GetNewsContentList in GetContentList.cs: " + ex.Message + " Inner info: " + ex.InnerException + " .", "ID = 281", this.userInfo.UserID, this.curmoduleid, portalSettings);
@@ -397,13 +397,13 @@ namespace EvriRen.Modules.LanraVexNews.ListContent.Services {
 		    if (int.TryParse(request.QueryString["tag_id"], out catID) && tagID > 0) {
 			if (NewsModuleSettings.IsSocialInstance) {
 			    if (groupId != 0) {
-				list = dbcon.DisplayListByTagId(NewsModuleSettings, permissions, this.CornerOfList, this.CornerOfList + itemsNumber - 1, 0, this.groupId, tagID, hideNonLocalized, showOnlyFeaturedItems, showAllCategories, catID, (DisplayListType)displayType, eventsFilterType, archivedParentCategoryId);
+				list = dbcon.DisplayListByTagId(NewsModuleSettings, permissions, this.ItemsFrom, this.ItemsFrom + itemsNumber - 1, 0, this.groupId, tagID, hideNonLocalized, showOnlyFeaturedItems, showAllCategories, catID, (DisplayListType)displayType, eventsFilterType, archivedParentCategoryId);
 			    } else if (portaluserid != 0) {
-				list = dbcon.DisplayListByTagId(NewsModuleSettings, permissions, this.CornerOfList, this.CornerOfList + itemsNumber - 1, this.portaluserid, 0, tagID, hideNonLocalized, showOnlyFeaturedItems, showAllCategories, catID, (DisplayListType)displayType, eventsFilterType, archivedParentCategoryId);
+				list = dbcon.DisplayListByTagId(NewsModuleSettings, permissions, this.ItemsFrom, this.ItemsFrom + itemsNumber - 1, this.portaluserid, 0, tagID, hideNonLocalized, showOnlyFeaturedItems, showAllCategories, catID, (DisplayListType)displayType, eventsFilterType, archivedParentCategoryId);
 			    }
 			}
 			else {
-			    list = dbcon.DisplayListByTagId(NewsModuleSettings, permissions, this.CornerOfList, this.CornerOfList + itemsNumber - 1, 0, 0, tagID, hideNonLocalized, showOnlyFeaturedItems, showAllCategories, catID, (DisplayListType)displayType, eventsFilterType, archivedParentCategoryId);
+			    list = dbcon.DisplayListByTagId(NewsModuleSettings, permissions, this.ItemsFrom, this.ItemsFrom + itemsNumber - 1, 0, 0, tagID, hideNonLocalized, showOnlyFeaturedItems, showAllCategories, catID, (DisplayListType)displayType, eventsFilterType, archivedParentCategoryId);
 			}
 		    }
 		    else if (int.TryParse(request.QueryString["tag_id"], out catID)) {
@@ -416,13 +416,13 @@ namespace EvriRen.Modules.LanraVexNews.ListContent.Services {
 			}
 			if (NewsModuleSettings.IsSocialInstance) {
 			    if (groupId != 0) {
-				list = dbcon.DisplayListByTagId(NewsModuleSettings, permissions, this.CornerOfList, this.CornerOfList + itemsNumber - 1, 0, this.groupId, 0, NewsModuleSettings.ShowAllAuthors, showOnlyFeaturedItems, showAllCategories, catID, (DisplayListType)displayType, eventsFilterType, archivedParentCategoryId);
+				list = dbcon.DisplayListByTagId(NewsModuleSettings, permissions, this.ItemsFrom, this.ItemsFrom + itemsNumber - 1, 0, this.groupId, 0, NewsModuleSettings.ShowAllAuthors, showOnlyFeaturedItems, showAllCategories, catID, (DisplayListType)displayType, eventsFilterType, archivedParentCategoryId);
 			    } else if (portaluserid != 0) {
-				list = dbcon.DisplayListByTagId(NewsModuleSettings, permissions, this.CornerOfList, this.CornerOfList + itemsNumber - 1, this.portaluserid, 0, 0, NewsModuleSettings.ShowAllAuthors, showOnlyFeaturedItems, showAllCategories, catID, (DisplayListType)displayType, eventsFilterType, archivedParentCategoryId);
+				list = dbcon.DisplayListByTagId(NewsModuleSettings, permissions, this.ItemsFrom, this.ItemsFrom + itemsNumber - 1, this.portaluserid, 0, 0, NewsModuleSettings.ShowAllAuthors, showOnlyFeaturedItems, showAllCategories, catID, (DisplayListType)displayType, eventsFilterType, archivedParentCategoryId);
 			    }
 			}
 			else {
-			    list = dbcon.DisplayListByTagId(NewsModuleSettings, permissions, this.CornerOfList, this.CornerOfList + itemsNumber - 1, 0, 0, 0, NewsModuleSettings.ShowAllAuthors, showOnlyFeaturedItems, showAllCategories, catID, (DisplayListType)displayType, eventsFilterType, archivedParentCategoryId);
+			    list = dbcon.DisplayListByTagId(NewsModuleSettings, permissions, this.ItemsFrom, this.ItemsFrom + itemsNumber - 1, 0, 0, 0, NewsModuleSettings.ShowAllAuthors, showOnlyFeaturedItems, showAllCategories, catID, (DisplayListType)displayType, eventsFilterType, archivedParentCategoryId);
 			}
 		    }
 		} catch (Exception ex) {
@@ -436,13 +436,13 @@ namespace EvriRen.Modules.LanraVexNews.ListContent.Services {
 		    if (int.TryParse(request.QueryString["ascua"], out authorID)) {
 			if (NewsModuleSettings.IsSocialInstance) {
 			    if (groupId != 0) {
-				list = dbcon.NewsArticlesByAuthor(portalSettings.PortalId, NewsModuleSettings, permissions, this.CornerOfList, this.CornerOfList + itemsNumber - 1, 0, this.groupId, authorID);
+				list = dbcon.NewsArticlesByAuthor(portalSettings.PortalId, NewsModuleSettings, permissions, this.ItemsFrom, this.ItemsFrom + itemsNumber - 1, 0, this.groupId, authorID);
 			    } else if (portaluserid != 0) {
-				list = dbcon.NewsArticlesByAuthor(portalSettings.PortalId, NewsModuleSettings, permissions, this.CornerOfList, this.CornerOfList + itemsNumber - 1, this.portaluserid, 0, authorID);
+				list = dbcon.NewsArticlesByAuthor(portalSettings.PortalId, NewsModuleSettings, permissions, this.ItemsFrom, this.ItemsFrom + itemsNumber - 1, this.portaluserid, 0, authorID);
 			    }
 			}
 			else {
-			    list = dbcon.NewsArticlesByAuthor(portalSettings.PortalId, NewsModuleSettings, permissions, this.CornerOfList, this.CornerOfList + itemsNumber - 1, 0, 0, authorID);
+			    list = dbcon.NewsArticlesByAuthor(portalSettings.PortalId, NewsModuleSettings, permissions, this.ItemsFrom, this.ItemsFrom + itemsNumber - 1, 0, 0, authorID);
 			}
 		    }
 		} catch (Exception ex) {
@@ -454,7 +454,7 @@ namespace EvriRen.Modules.LanraVexNews.ListContent.Services {
 
 		try {
 		    if (int.TryParse(request.QueryString["ascag"], out authorGroupID)) {
-			list = dbcon.NewsArticlesByAuthorGroup(portalSettings.PortalId, NewsModuleSettings, permissions, this.CornerOfList, this.CornerOfList + itemsNumber - 1, authorGroupID);
+			list = dbcon.NewsArticlesByAuthorGroup(portalSettings.PortalId, NewsModuleSettings, permissions, this.ItemsFrom, this.ItemsFrom + itemsNumber - 1, authorGroupID);
 		    }
 		} catch (Exception ex) {
 		    DataAccess.LogMessage("GetNewsContentList in GetContentList.cs: " + ex.Message + " Inner info: " + ex.InnerException + " .", "ID = 393", this.userInfo.UserID, this.curmoduleid, portalSettings);
@@ -493,8 +493,8 @@ namespace EvriRen.Modules.LanraVexNews.ListContent.Services {
 				    CustomFieldsFilter customFieldsFilter = new CustomFieldsFilter();
 				    searchOptions.PortalID = portalId;
 				    searchOptions.ArticlesQuery = string.Empty;
-				    searchOptions.ItemsFrom = CornerOfList;
-				    searchOptions.ItemsTo = CornerOfList + itemsNumber - 1;
+				    searchOptions.ItemsFrom = ItemsFrom;
+				    searchOptions.ItemsTo = ItemsFrom + itemsNumber - 1;
 				    searchOptions.NumberOfItemsToList = itemsNumber;
 				    searchOptions.LocaleCode = currentCulture;
 				    searchOptions.DaylightSavingTime = NewsPortalSettings.DaylightSavingTime;
@@ -1060,8 +1060,8 @@ namespace EvriRen.Modules.LanraVexNews.ListContent.Services {
 				}
 
 				searchOptions.ArticlesQuery = sb_sqlCondition.ToString();
-				searchOptions.ItemsFrom = CornerOfList;
-				searchOptions.ItemsTo = CornerOfList + itemsNumber - 1;
+				searchOptions.ItemsFrom = ItemsFrom;
+				searchOptions.ItemsTo = ItemsFrom + itemsNumber - 1;
 				searchOptions.NumberOfItemsToList = itemsNumber;
 				searchOptions.LocaleCode = currentCulture;
 				searchOptions.DaylightSavingTime = NewsPortalSettings.DaylightSavingTime;
@@ -1116,8 +1116,8 @@ namespace EvriRen.Modules.LanraVexNews.ListContent.Services {
 				    options.NewsFilterAuthors = authors;
 				    options.NewsFilterGroups = groups;
 				    options.NewsFilterOrderBy = orderBy;
-				    options.ItemsFrom = CornerOfList;
-				    options.ItemsTo = CornerOfList + itemsNumber - 1;
+				    options.ItemsFrom = ItemsFrom;
+				    options.ItemsTo = ItemsFrom + itemsNumber - 1;
 
 				    if (filterMenuSettings.FilterByArticles && filterMenuSettings.FilterByEvents) {
 					options.EventsLimitByDays = filterMenuSettings.FilterByEventsLimitByDays;
@@ -1156,13 +1156,13 @@ namespace EvriRen.Modules.LanraVexNews.ListContent.Services {
 			try {
 			    if (NewsModuleSettings.IsSocialInstance) {
 				if (groupId != 0) {
-				    list = dbcon.DisplayListByCategoryMenu(NewsModuleSettings, permissions, this.CornerOfList, this.CornerOfList + itemsNumber - 1, 0, this.groupId, NewsModuleSettings.HideUnlocalizedItems, NewsModuleSettings.ModuleBoundToCategory, _paramDisplayType, _paramEventsFilterType, _paramEventsLimitByDays);
+				    list = dbcon.DisplayListByCategoryMenu(NewsModuleSettings, permissions, this.ItemsFrom, this.ItemsFrom + itemsNumber - 1, 0, this.groupId, NewsModuleSettings.HideUnlocalizedItems, NewsModuleSettings.ModuleBoundToCategory, _paramDisplayType, _paramEventsFilterType, _paramEventsLimitByDays);
 				} else if (portaluserid != 0) {
-				    list = dbcon.DisplayListByCategoryMenu(NewsModuleSettings, permissions, this.CornerOfList, this.CornerOfList + itemsNumber - 1, this.portaluserid, 0, NewsModuleSettings.HideUnlocalizedItems, NewsModuleSettings.ModuleBoundToCategory, _paramDisplayType, _paramEventsFilterType, _paramEventsLimitByDays);
+				    list = dbcon.DisplayListByCategoryMenu(NewsModuleSettings, permissions, this.ItemsFrom, this.ItemsFrom + itemsNumber - 1, this.portaluserid, 0, NewsModuleSettings.HideUnlocalizedItems, NewsModuleSettings.ModuleBoundToCategory, _paramDisplayType, _paramEventsFilterType, _paramEventsLimitByDays);
 				}
 			    }
 			    else {
-				list = dbcon.DisplayListByCategoryMenu(NewsModuleSettings, permissions, this.CornerOfList, this.CornerOfList + itemsNumber - 1, 0, 0, NewsModuleSettings.HideUnlocalizedItems, NewsModuleSettings.ModuleBoundToCategory, _paramDisplayType, _paramEventsFilterType, _paramEventsLimitByDays);
+				list = dbcon.DisplayListByCategoryMenu(NewsModuleSettings, permissions, this.ItemsFrom, this.ItemsFrom + itemsNumber - 1, 0, 0, NewsModuleSettings.HideUnlocalizedItems, NewsModuleSettings.ModuleBoundToCategory, _paramDisplayType, _paramEventsFilterType, _paramEventsLimitByDays);
 			    }
 			} catch (Exception ex) {
 			    DataAccess.LogMessage("GetNewsContentList in GetContentList.cs: " + ex.Message + " Inner info: " + ex.InnerException + " .", "ID = 281", this.userInfo.UserID, this.curmoduleid, portalSettings);
@@ -1175,7 +1175,7 @@ namespace EvriRen.Modules.LanraVexNews.ListContent.Services {
 
 	    if (recommendArticles) {
 		itemsNumber = itemsNumber - 2;
-		this.CornerOfList++;
+		this.ItemsFrom++;
 	    }
 
 	    return list;

@@ -70,8 +70,7 @@ namespace EvriRen.Modules.LanraVexNews.ListContent.Services
         private bool useFriendlyUrls;
 
         // The other files of this class name some of these fields differently.
-        private int CornerOfList { get => itemsFrom; set => itemsFrom = value; }
-        private int ItemsFrom => itemsFrom;
+        private int ItemsFrom { get => itemsFrom; set => itemsFrom = value; }
         private int curmoduleid => currentModuleId;
         private int portaluserid => userModuleId;
         private int groupId => socialGroupId;
