@@ -67,15 +67,15 @@ namespace EvriRen.Modules.LanraVexNews.ListContent.Services
         /// culture the runtime knows is accepted; null, empty or neutral names such as "en" fall
         /// back to the portal default language.
         /// </summary>
-        private void post563(string post1109)
+        private void SetCultureAndResxFiles(string cultureName)
         {
             string resourcesFolder = @"\DesktopModules\EasyDNNNews\Resources\AppLocalResources\ContentList";
 
-            if (!string.IsNullOrEmpty(post1109) && CultureInfo.GetCultures(CultureTypes.SpecificCultures).Any(culture => culture.Name == post1109))
+            if (!string.IsNullOrEmpty(cultureName) && CultureInfo.GetCultures(CultureTypes.SpecificCultures).Any(culture => culture.Name == cultureName))
             {
                 // Set only when the requested culture is valid, so it stays empty on the
                 // default-language path.
-                CultureName = post1109;
+                CultureName = cultureName;
 
                 // Only CurrentCulture is switched here; CurrentUICulture is left as it was.
                 Thread.CurrentThread.CurrentCulture = new CultureInfo(CultureName);
