@@ -28,7 +28,7 @@ namespace EvriRen.Modules.LanraVexNews
 			{
 				case DisplayListType.Articles:
 
-					var params_GetArticles = new Params_GetArticles(this.Xdhk43XqNH, this.DMbkalEBUA);
+					var params_GetArticles = new Params_GetArticles(this.currentPortalSettings, this.currentUser);
 
 					// The category filter type is only chosen when the widget supplies no explicit
 					// categories. With explicit categories, it keeps whatever Params_GetArticles
@@ -50,7 +50,7 @@ namespace EvriRen.Modules.LanraVexNews
 					// ItemsFrom is not greater than ItemsTo.
 					params_GetArticles.ItemsFrom = filteringWidgetOptions.ItemsFrom;
 					params_GetArticles.ItemsTo = filteringWidgetOptions.ItemsTo;
-					params_GetArticles.LocaleCode = this.NWOkv5OA1q;
+					params_GetArticles.LocaleCode = this.currentLocaleCode;
 					params_GetArticles.ModuleID = NewsSettings.ModuleID;
 					params_GetArticles.UseAndOperator = filteringWidgetOptions.UseAndOperator;
 					params_GetArticles.GoogleMapsFilter = filteringWidgetOptions.GoogleMapsFilter;
@@ -172,11 +172,11 @@ namespace EvriRen.Modules.LanraVexNews
 					// HideUnlocalizedItems can only be true when the value passed as LocaleCode is
 					// non-empty. With an empty or null value, nothing is hidden, whatever the
 					// module setting says.
-					params_GetArticles.HideUnlocalizedItems = !string.IsNullOrEmpty(this.NWOkv5OA1q) && NewsSettings.HideUnlocalizedItems;
+					params_GetArticles.HideUnlocalizedItems = !string.IsNullOrEmpty(this.currentLocaleCode) && NewsSettings.HideUnlocalizedItems;
 					#endregion
 
 					#region "Misc"
-					params_GetArticles.DaylightSavingTime = this.jM6kYVLp5a;
+					params_GetArticles.DaylightSavingTime = this.daylightSaving;
 					params_GetArticles.Featured = NewsSettings.FeaturedArticles;
 					// FirstOrderBy is only assigned when FeaturedOnTop is on. Otherwise it keeps
 					// its constructed value, and featured items are not pulled up front.
@@ -189,11 +189,11 @@ namespace EvriRen.Modules.LanraVexNews
 					params_GetArticles.QueryModulePermissions = NewsSettings.QueryModulePermissions;
 					#endregion
 
-					return NewsDataDB.GetArticlesListData(params_GetArticles, this.Xdhk43XqNH);
+					return NewsDataDB.GetArticlesListData(params_GetArticles, this.currentPortalSettings);
 
 				case DisplayListType.Events:
 
-					var params_GetEvents = new Params_GetEvents(this.Xdhk43XqNH, this.DMbkalEBUA);
+					var params_GetEvents = new Params_GetEvents(this.currentPortalSettings, this.currentUser);
 
 					// Follows the same precedence as the articles branch: child categories first,
 					// then all categories, otherwise 1. It is skipped entirely when categories are
@@ -212,7 +212,7 @@ namespace EvriRen.Modules.LanraVexNews
 					params_GetEvents.FillterSettingsSource = NewsSettings.ArticlePMSource;
 					params_GetEvents.ItemsFrom = filteringWidgetOptions.ItemsFrom;
 					params_GetEvents.ItemsTo = filteringWidgetOptions.ItemsTo;
-					params_GetEvents.LocaleCode = this.NWOkv5OA1q;
+					params_GetEvents.LocaleCode = this.currentLocaleCode;
 					params_GetEvents.ModuleID = NewsSettings.ModuleID;
 					params_GetEvents.UseAndOperator = filteringWidgetOptions.UseAndOperator;
 					params_GetEvents.GoogleMapsFilter = filteringWidgetOptions.GoogleMapsFilter;
@@ -327,7 +327,7 @@ namespace EvriRen.Modules.LanraVexNews
 					params_GetEvents.NewsFilterCategories = filteringWidgetOptions.NewsFilterCategories;
 					params_GetEvents.NewsFilterAuthors = filteringWidgetOptions.NewsFilterAuthors;
 					params_GetEvents.NewsFilterGroups = filteringWidgetOptions.NewsFilterGroups;
-					params_GetEvents.HideUnlocalizedItems = !string.IsNullOrEmpty(this.NWOkv5OA1q) && NewsSettings.HideUnlocalizedItems;
+					params_GetEvents.HideUnlocalizedItems = !string.IsNullOrEmpty(this.currentLocaleCode) && NewsSettings.HideUnlocalizedItems;
 					// The event date limit is only applied when EventsLimitByDays has a value.
 					// Without it, the date range type stays at the constructor default.
 					if (filteringWidgetOptions.EventsLimitByDays.HasValue)
@@ -342,7 +342,7 @@ namespace EvriRen.Modules.LanraVexNews
 					#endregion
 
 					#region "Misc"
-					params_GetEvents.DaylightSavingTime = this.jM6kYVLp5a;
+					params_GetEvents.DaylightSavingTime = this.daylightSaving;
 					params_GetEvents.Featured = NewsSettings.FeaturedArticles;
 					if (NewsSettings.FeaturedOnTop)
 						params_GetEvents.FirstOrderBy = "a.IsFeatured DESC";
@@ -351,13 +351,13 @@ namespace EvriRen.Modules.LanraVexNews
 					params_GetEvents.QueryModulePermissions = NewsSettings.QueryModulePermissions;
 					#endregion
 
-					return NewsDataDB.GetEventsListData(params_GetEvents, this.Xdhk43XqNH);
+					return NewsDataDB.GetEventsListData(params_GetEvents, this.currentPortalSettings);
 
 				// This is the fallback for every remaining DisplayListType value, not only an
 				// explicit "all" value.
 				default:
 
-					var params_GetAllContent = new Params_GetAllContent(this.Xdhk43XqNH, this.DMbkalEBUA);
+					var params_GetAllContent = new Params_GetAllContent(this.currentPortalSettings, this.currentUser);
 
 					// Uses the same category precedence again. Changing one branch without the
 					// others makes the three list types filter differently.
@@ -375,7 +375,7 @@ namespace EvriRen.Modules.LanraVexNews
 					params_GetAllContent.FillterSettingsSource = NewsSettings.ArticlePMSource;
 					params_GetAllContent.ItemsFrom = filteringWidgetOptions.ItemsFrom;
 					params_GetAllContent.ItemsTo = filteringWidgetOptions.ItemsTo;
-					params_GetAllContent.LocaleCode = this.NWOkv5OA1q;
+					params_GetAllContent.LocaleCode = this.currentLocaleCode;
 					params_GetAllContent.ModuleID = NewsSettings.ModuleID;
 					params_GetAllContent.UseAndOperator = filteringWidgetOptions.UseAndOperator;
 					params_GetAllContent.GoogleMapsFilter = filteringWidgetOptions.GoogleMapsFilter;
@@ -487,7 +487,7 @@ namespace EvriRen.Modules.LanraVexNews
 					params_GetAllContent.NewsFilterCategories = filteringWidgetOptions.NewsFilterCategories;
 					params_GetAllContent.NewsFilterAuthors = filteringWidgetOptions.NewsFilterAuthors;
 					params_GetAllContent.NewsFilterGroups = filteringWidgetOptions.NewsFilterGroups;
-					params_GetAllContent.HideUnlocalizedItems = !string.IsNullOrEmpty(this.NWOkv5OA1q) && NewsSettings.HideUnlocalizedItems;
+					params_GetAllContent.HideUnlocalizedItems = !string.IsNullOrEmpty(this.currentLocaleCode) && NewsSettings.HideUnlocalizedItems;
 					if (filteringWidgetOptions.EventsLimitByDays.HasValue)
 					{
 						params_GetAllContent.EventsDateRangeType = EventsDateRangeType.FromDateTime;
@@ -500,7 +500,7 @@ namespace EvriRen.Modules.LanraVexNews
 					#endregion
 
 					#region "Misc"
-					params_GetAllContent.DaylightSavingTime = this.jM6kYVLp5a;
+					params_GetAllContent.DaylightSavingTime = this.daylightSaving;
 					params_GetAllContent.Featured = NewsSettings.FeaturedArticles;
 					if (NewsSettings.FeaturedOnTop)
 						params_GetAllContent.FirstOrderBy = "a.IsFeatured DESC";
@@ -509,7 +509,7 @@ namespace EvriRen.Modules.LanraVexNews
 					params_GetAllContent.QueryModulePermissions = NewsSettings.QueryModulePermissions;
 					#endregion
 
-					return NewsDataDB.GetAllContentListData(params_GetAllContent, this.Xdhk43XqNH);
+					return NewsDataDB.GetAllContentListData(params_GetAllContent, this.currentPortalSettings);
 			}
 		}
 

@@ -115,7 +115,7 @@ namespace EvriRen.Modules.LanraVexNews
             var PP1 = new NewsDataController.Params_Search();
             PP1.PortalID = PortalID;
             PP1.ModuleID = CombinedNewsSettings.ModuleID;
-            PP1.UserID = DMbkalEBUA.UserID;
+            PP1.UserID = currentUser.UserID;
             // Simple search is always ordered newest first, whatever the module's list ordering
             // is.
             PP1.OrderBy = "newest";
@@ -128,11 +128,11 @@ namespace EvriRen.Modules.LanraVexNews
             PP1.EditOnlyAsOwner = CombinedNewsSettings.UserCanEditOnlyTheirArticles;
             PP1.UserCanApprove = Permissions.ApproveArticles;
             PP1.Perm_ViewAllCategores = Permissions.ShowAllCategories;
-            PP1.LocaleCode = this.NWOkv5OA1q;
+            PP1.LocaleCode = this.currentLocaleCode;
             PP1.IsSocialInstance = CombinedNewsSettings.IsSocialInstance;
             // Superusers and members of the portal's administrator role are treated alike when the
             // search applies permissions.
-            PP1.AdminOrSuperUser = DMbkalEBUA.IsSuperUser || DMbkalEBUA.IsInRole(this.Xdhk43XqNH.AdministratorRoleName);
+            PP1.AdminOrSuperUser = currentUser.IsSuperUser || currentUser.IsInRole(this.currentPortalSettings.AdministratorRoleName);
 
             PP1.CategoryFilterType = CategoryFilterType;
             PP1.SearchType = SearchType;
@@ -141,7 +141,7 @@ namespace EvriRen.Modules.LanraVexNews
             // Module permissions are not searched here; access comes from the flags set above.
             PP1.SearchModulePermissions = false;
             PP1.HideUnlocalizedItems = CombinedNewsSettings.HideUnlocalizedItems;
-            PP1.DaylightSavingTime = this.jM6kYVLp5a;
+            PP1.DaylightSavingTime = this.daylightSaving;
             PP1.PermissionSettingsSource = CombinedNewsSettings.PermissionsPMSource;
 
             // Only whether EventsLimitByDays has a value matters; the number of days comes from
@@ -150,11 +150,11 @@ namespace EvriRen.Modules.LanraVexNews
             {
                 // DateRangeType 2 together with StartDate limits how far back past events reach.
                 PP1.DateRangeType = 2;
-                PP1.StartDate = DateTimeHelper.CreateStartDate(CombinedNewsSettings.PastEventsLimitDays, this.Xdhk43XqNH, this.DuakxW3y2c);
+                PP1.StartDate = DateTimeHelper.CreateStartDate(CombinedNewsSettings.PastEventsLimitDays, this.currentPortalSettings, this.timeOffsetMinutes);
             }
 
             // Recurring events are not expanded into separate occurrences in these results.
-            return NewsDataDB.SearchArticlesAndEventsWithoutRecurring(PP1, this.Xdhk43XqNH);
+            return NewsDataDB.SearchArticlesAndEventsWithoutRecurring(PP1, this.currentPortalSettings);
         }
 
         /// <summary>
@@ -163,7 +163,7 @@ namespace EvriRen.Modules.LanraVexNews
         /// </summary>
         public Article GetArticle( SettingsController.NewsModuleSettings newsModuleSettings, int articleId )
         {
-            return NewsDataDB.GetArticle(newsModuleSettings.ModuleID, articleId, this.NWOkv5OA1q, newsModuleSettings.IsPortalSharing, this.Xdhk43XqNH, this.jM6kYVLp5a);
+            return NewsDataDB.GetArticle(newsModuleSettings.ModuleID, articleId, this.currentLocaleCode, newsModuleSettings.IsPortalSharing, this.currentPortalSettings, this.daylightSaving);
         }
         
         public Article GetArticle(
@@ -185,16 +185,16 @@ namespace EvriRen.Modules.LanraVexNews
             // Anonymous users (UserID -1), and modules that check neither module nor per-article
             // permissions, get the same article for everyone, so only those are served from cache;
             // a signed-in user under permission checks always goes to the database.
-            if (DMbkalEBUA.UserID == -1 || (!NewsSettings.QueryModulePermissions && !NewsSettings.QueryPermissionsPerArticles))
+            if (currentUser.UserID == -1 || (!NewsSettings.QueryModulePermissions && !NewsSettings.QueryPermissionsPerArticles))
             {
                 // Recurring occurrences have their own cache key that includes RecurringID; a
                 // non-recurring article uses the four-part key.
                 if (RecurringID == null || !RecurringID.HasValue)
                     varArticle = DataCache.GetCache(Article.CacheKey(
-                            PortalID, NewsSettings.ModuleID, ArticleID, this.NWOkv5OA1q)) as Article;
+                            PortalID, NewsSettings.ModuleID, ArticleID, this.currentLocaleCode)) as Article;
                 else
                     varArticle = DataCache.GetCache(
-                        Article.CacheKey(PortalID, NewsSettings.ModuleID, ArticleID, this.NWOkv5OA1q, RecurringID)) as Article;
+                        Article.CacheKey(PortalID, NewsSettings.ModuleID, ArticleID, this.currentLocaleCode, RecurringID)) as Article;
 
                 // A cache miss falls through to a fresh load; the result is then stored under the
                 // same condition that allowed the cache read.
@@ -203,15 +203,15 @@ namespace EvriRen.Modules.LanraVexNews
             }
 
             var PP1 = new NewsDataController.Params_GetItemByPermission();
-            PP1.LocaleCode = this.NWOkv5OA1q;
+            PP1.LocaleCode = this.currentLocaleCode;
             PP1.PortalID = PortalID;
             PP1.ModuleID = NewsSettings.ModuleID;
-            PP1.UserID = DMbkalEBUA.UserID;
+            PP1.UserID = currentUser.UserID;
             PP1.ArticleID = ArticleID;
             PP1.Perm_EditAllCategores = UserPermissions.AddArticleToAll;
             PP1.Perm_ViewAllCategores = UserPermissions.ShowAllCategories;
             PP1.UserCanApprove = UserPermissions.ApproveArticles;
-            PP1.AdminOrSuperUser = DMbkalEBUA.IsSuperUser || DMbkalEBUA.IsInRole(this.Xdhk43XqNH.AdministratorRoleName);
+            PP1.AdminOrSuperUser = currentUser.IsSuperUser || currentUser.IsInRole(this.currentPortalSettings.AdministratorRoleName);
             PP1.EditOnlyAsOwner = NewsSettings.UserCanEditOnlyTheirArticles;
             PP1.PermissionSettingsSource = NewsSettings.PermissionsPMSource;
             PP1.IsPortalSharing = NewsSettings.IsPortalSharing;
@@ -227,17 +227,17 @@ namespace EvriRen.Modules.LanraVexNews
                 varArticle = GetArticle(NewsSettings, ArticleID);
             }
             else {
-                varArticle = NewsDataDB.GetArticle(PP1, this.Xdhk43XqNH, this.jM6kYVLp5a);
+                varArticle = NewsDataDB.GetArticle(PP1, this.currentPortalSettings, this.daylightSaving);
             }
 
             if (varArticle != null)
             {
                 // Only the four-part key without RecurringID is ever written here, so a read with
                 // a RecurringID finds an entry only if it was stored elsewhere.
-                if (DMbkalEBUA.UserID == -1 || (!NewsSettings.QueryModulePermissions && !NewsSettings.QueryPermissionsPerArticles))
+                if (currentUser.UserID == -1 || (!NewsSettings.QueryModulePermissions && !NewsSettings.QueryPermissionsPerArticles))
                 {
                     edsCacheManager.SetCache(Article.CacheKey(PortalID,
-                        NewsSettings.ModuleID, ArticleID, this.NWOkv5OA1q), varArticle);
+                        NewsSettings.ModuleID, ArticleID, this.currentLocaleCode), varArticle);
                 }
             }
             
@@ -259,7 +259,7 @@ namespace EvriRen.Modules.LanraVexNews
         /// </summary>
         public Article GetArticle(int ArticleID, int PortalID) 
         {
-            return NewsDataDB.GetArticle(ArticleID, PortalID, this.Xdhk43XqNH, false);
+            return NewsDataDB.GetArticle(ArticleID, PortalID, this.currentPortalSettings, false);
         }
 
         public static Article GetArticle(int ArticleID, int PortalID, PortalSettings portalSettings, bool DaylightSavingTime)

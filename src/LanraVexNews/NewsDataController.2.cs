@@ -25,7 +25,7 @@ namespace EvriRen.Modules.LanraVexNews
             // Letter index for the search module: builds the article search query and asks the
             // data layer only for the letters that have matching articles. Returns an empty list
             // in a social instance that has neither a group nor a user id.
-            var searchParameters = new Params_SearchArticles(Xdhk43XqNH, DMbkalEBUA);
+            var searchParameters = new Params_SearchArticles(currentPortalSettings, currentUser);
             // Child categories take precedence over show-all, so a search setting with both flags
             // set cascades instead of showing every category.
             if (searchSettings.AutoAddChildCategories)
@@ -129,7 +129,7 @@ namespace EvriRen.Modules.LanraVexNews
             searchParameters.FillterSettingsSource = false;
             searchParameters.ItemsFrom = advancedSearch.ItemsFrom;
             searchParameters.ItemsTo = advancedSearch.ItemsTo;
-            searchParameters.LocaleCode = NWOkv5OA1q;
+            searchParameters.LocaleCode = currentLocaleCode;
             searchParameters.ModuleID = newsSettings.ModuleID;
             // Ordering rule shared by every query here: a custom field order wins and clears the
             // column name. Otherwise "mprank" orders by EntryDate with no direction, an empty
@@ -172,9 +172,9 @@ namespace EvriRen.Modules.LanraVexNews
             searchParameters.UserCanApprove = userPermissions.ApproveArticles;
             // Unlocalized items can only be hidden when a locale code is set. With an empty code
             // the setting is ignored and every item is returned.
-            searchParameters.HideUnlocalizedItems = !string.IsNullOrEmpty(NWOkv5OA1q) &&
+            searchParameters.HideUnlocalizedItems = !string.IsNullOrEmpty(currentLocaleCode) &&
                                                     newsSettings.HideUnlocalizedItems;
-            searchParameters.DaylightSavingTime = jM6kYVLp5a;
+            searchParameters.DaylightSavingTime = daylightSaving;
 
             // Social settings
             if (newsSettings.IsSocialInstance)
@@ -209,7 +209,7 @@ namespace EvriRen.Modules.LanraVexNews
             searchParameters.PartialSql = customFieldFilters.PartialSql;
 
             // Only the letter query receives the partial SQL. Callers get letters, not articles.
-            return NewsDataDB.SearchArticlesByLetter(searchParameters, Xdhk43XqNH);
+            return NewsDataDB.SearchArticlesByLetter(searchParameters, currentPortalSettings);
         }
 
         /// <summary>
@@ -221,7 +221,7 @@ namespace EvriRen.Modules.LanraVexNews
                                                   int itemsTo, int DNNUserID, int DNNGroupID)
         {
             // Params
-            var parameters = new Params_GetEvents(Xdhk43XqNH, DMbkalEBUA);
+            var parameters = new Params_GetEvents(currentPortalSettings, currentUser);
 
             // Event listing built from module settings. The paging range and the social user or
             // group ids come from the caller, and both ids are passed on even when they are 0.
@@ -272,7 +272,7 @@ namespace EvriRen.Modules.LanraVexNews
             parameters.IsSocialInstance = NewsSettings.IsSocialInstance;
             parameters.ItemsFrom = itemsFrom;
             parameters.ItemsTo = itemsTo;
-            parameters.LocaleCode = NWOkv5OA1q;
+            parameters.LocaleCode = currentLocaleCode;
             parameters.ModuleID = NewsSettings.ModuleID;
 
             if (NewsSettings.OrderByCustomFieldID != null)
@@ -304,12 +304,12 @@ namespace EvriRen.Modules.LanraVexNews
             parameters.Perm_ViewAllCategores = UserPermissions.ShowAllCategories;
             parameters.PermissionSettingsSource = NewsSettings.PermissionsPMSource;
             parameters.UserCanApprove = UserPermissions.ApproveArticles;
-            parameters.HideUnlocalizedItems = !string.IsNullOrEmpty(NWOkv5OA1q) && NewsSettings.HideUnlocalizedItems;
+            parameters.HideUnlocalizedItems = !string.IsNullOrEmpty(currentLocaleCode) && NewsSettings.HideUnlocalizedItems;
             parameters.RestrictionByDateRange = NewsSettings.RestrictionByDateRange;
             // Future posts stay hidden unless the setting is on and the current user is an
             // administrator or superuser, so turning the setting on does not affect other users.
             parameters.AdminFuturePostsVisible = NewsSettings.AdminFuturePostsVisible && parameters.AdminOrSuperUser;
-            parameters.DaylightSavingTime = jM6kYVLp5a;
+            parameters.DaylightSavingTime = daylightSaving;
             parameters.FilterByCustomFields = NewsSettings.FilterByCustomFields;
             // Only these two filter types change the date range. Every other type keeps the
             // default range of the parameter object.
@@ -318,7 +318,7 @@ namespace EvriRen.Modules.LanraVexNews
                 parameters.EventsDateRangeType = EventsDateRangeType.FromDateTime;
                 // The start date is derived from the number of past days and the two context
                 // values, so events that ended before it are dropped.
-                parameters.StartDate = DateTimeHelper.CreateStartDate(NewsSettings.PastEventsLimitDays, Xdhk43XqNH, DuakxW3y2c);
+                parameters.StartDate = DateTimeHelper.CreateStartDate(NewsSettings.PastEventsLimitDays, currentPortalSettings, timeOffsetMinutes);
             }
             if (NewsSettings.EventsFilterType == EventsFilterType.ShowOnlyPastEvents)
             {
@@ -332,7 +332,7 @@ namespace EvriRen.Modules.LanraVexNews
             parameters.QueryPermissionsPerArticles = NewsSettings.QueryPermissionsPerArticles;
             parameters.QueryModulePermissions = NewsSettings.QueryModulePermissions;
             
-            return NewsDataDB.GetEventsListData(parameters, Xdhk43XqNH);            
+            return NewsDataDB.GetEventsListData(parameters, currentPortalSettings);            
         }
 
         /// <summary>
@@ -345,7 +345,7 @@ namespace EvriRen.Modules.LanraVexNews
             // Registration listing: only events that accept registration are returned, and
             // ordering and filters come from the common module parameters rather than from the
             // news settings.
-            var parameters = new Params_GetEvents(Xdhk43XqNH, DMbkalEBUA);
+            var parameters = new Params_GetEvents(currentPortalSettings, currentUser);
             parameters.OuterModuleID = commonModuleParameters.ModuleId;
             parameters.OnlyEventsWithRegistration = true;
 
@@ -369,7 +369,7 @@ namespace EvriRen.Modules.LanraVexNews
             parameters.FilterByDNNUserID = dnnUserId;
             parameters.ItemsFrom = itemsFrom;
             parameters.ItemsTo = itemsTo;
-            parameters.LocaleCode = NWOkv5OA1q;
+            parameters.LocaleCode = currentLocaleCode;
             parameters.ModuleID = newsModuleSettings.ModuleID;
             // The order column and direction are used as given, with no mprank or custom-field
             // mapping.
@@ -379,10 +379,10 @@ namespace EvriRen.Modules.LanraVexNews
             parameters.Perm_ViewAllCategores = permissions.ShowAllCategories;
             parameters.PermissionSettingsSource = newsModuleSettings.PermissionsPMSource;
             parameters.UserCanApprove = permissions.ApproveArticles;
-            parameters.HideUnlocalizedItems = !string.IsNullOrEmpty(NWOkv5OA1q) &&
+            parameters.HideUnlocalizedItems = !string.IsNullOrEmpty(currentLocaleCode) &&
                                               commonModuleParameters.HideUnlocalizedItems;
             parameters.RestrictionByDateRange = commonModuleParameters.RestrictionByDateRange;
-            parameters.DaylightSavingTime = jM6kYVLp5a;
+            parameters.DaylightSavingTime = daylightSaving;
             // Any filter type other than AllEvents, including the past-day limit, becomes current
             // and upcoming events. Past events are therefore never listed here.
             if (commonModuleParameters.EventsFilterType == EventsFilterType.AllEvents)
@@ -401,7 +401,7 @@ namespace EvriRen.Modules.LanraVexNews
             parameters.QueryPermissionsPerArticles = newsModuleSettings.QueryPermissionsPerArticles;
             parameters.QueryModulePermissions = newsModuleSettings.QueryModulePermissions;
 
-            return NewsDataDB.GetEvents(parameters, Xdhk43XqNH);
+            return NewsDataDB.GetEvents(parameters, currentPortalSettings);
         }
 
         /// <summary>
@@ -413,7 +413,7 @@ namespace EvriRen.Modules.LanraVexNews
         {
             // Neighbouring-event lookup. It uses the same filters as DisplayListOnlyEvents, so
             // next and previous follow the listing order, but without a paging range.
-            var parameters = new Params_GetEvents(Xdhk43XqNH, DMbkalEBUA);
+            var parameters = new Params_GetEvents(currentPortalSettings, currentUser);
 
             if (NewsSettings.AutoAddChildCategories)
             {
@@ -442,7 +442,7 @@ namespace EvriRen.Modules.LanraVexNews
             }
 
             parameters.IsSocialInstance = NewsSettings.IsSocialInstance;
-            parameters.LocaleCode = NWOkv5OA1q;
+            parameters.LocaleCode = currentLocaleCode;
             parameters.ModuleID = NewsSettings.ModuleID;
 
             if (NewsSettings.OrderByCustomFieldID != null)
@@ -474,10 +474,10 @@ namespace EvriRen.Modules.LanraVexNews
             parameters.Perm_ViewAllCategores = UserPermissions.ShowAllCategories;
             parameters.PermissionSettingsSource = NewsSettings.PermissionsPMSource;
             parameters.UserCanApprove = UserPermissions.ApproveArticles;
-            parameters.HideUnlocalizedItems = !string.IsNullOrEmpty(NWOkv5OA1q) && NewsSettings.HideUnlocalizedItems;
+            parameters.HideUnlocalizedItems = !string.IsNullOrEmpty(currentLocaleCode) && NewsSettings.HideUnlocalizedItems;
             parameters.RestrictionByDateRange = NewsSettings.RestrictionByDateRange;
             parameters.AdminFuturePostsVisible = NewsSettings.AdminFuturePostsVisible && parameters.AdminOrSuperUser;
-            parameters.DaylightSavingTime = jM6kYVLp5a;
+            parameters.DaylightSavingTime = daylightSaving;
             parameters.FilterByCustomFields = NewsSettings.FilterByCustomFields;
             // When a category is given, the neighbours are searched only within that category, so
             // navigation stays inside the category the visitor came from.
@@ -488,8 +488,8 @@ namespace EvriRen.Modules.LanraVexNews
             if (NewsSettings.EventsFilterType == EventsFilterType.LimitToNumberOfDaysInPast)
             {
                 parameters.EventsDateRangeType = EventsDateRangeType.FromDateTime;
-                parameters.StartDate = DateTimeHelper.CreateStartDate(NewsSettings.PastEventsLimitDays, Xdhk43XqNH,
-                                                                      DuakxW3y2c);
+                parameters.StartDate = DateTimeHelper.CreateStartDate(NewsSettings.PastEventsLimitDays, currentPortalSettings,
+                                                                      timeOffsetMinutes);
             }
             if (NewsSettings.EventsFilterType == EventsFilterType.ShowOnlyPastEvents)
             {
@@ -504,7 +504,7 @@ namespace EvriRen.Modules.LanraVexNews
             parameters.QueryModulePermissions = NewsSettings.QueryModulePermissions;
                         
             // RecurringID tells apart occurrences of a recurring event that share one ArticleID.
-            return NewsDataDB.GetEventsNextPrevious(ArticleID, RecurringID, parameters, Xdhk43XqNH);
+            return NewsDataDB.GetEventsNextPrevious(ArticleID, RecurringID, parameters, currentPortalSettings);
         }
 
         /// <summary>
@@ -519,7 +519,7 @@ namespace EvriRen.Modules.LanraVexNews
             // Event search for the search module, covering advanced, by-letter and simple text
             // search. Returns an empty collection in a social instance that has neither a group
             // nor a user id.
-            var searchParameters = new Params_SearchEvents(Xdhk43XqNH, DMbkalEBUA);
+            var searchParameters = new Params_SearchEvents(currentPortalSettings, currentUser);
             if (searchSettings.AutoAddChildCategories)
             {
                 searchParameters.CategoryFilterType = (int)CategoryFilterType.Cascade;
@@ -574,7 +574,7 @@ namespace EvriRen.Modules.LanraVexNews
                 searchParameters.EventsDateRangeType = EventsDateRangeType.FromDateTime;
 
                 searchParameters.StartDate = DateTimeHelper.CreateStartDate(
-                    searchSettings.SearchEventsLimitByDays.Value, Xdhk43XqNH, DuakxW3y2c);
+                    searchSettings.SearchEventsLimitByDays.Value, currentPortalSettings, timeOffsetMinutes);
 
             }
             if (searchSettings.SearchType == SearchType.Advanced)
@@ -676,15 +676,15 @@ namespace EvriRen.Modules.LanraVexNews
             // The filters come from the search request, so the settings-based filter source is
             // turned off.
             searchParameters.FillterSettingsSource = false;
-            searchParameters.LocaleCode = NWOkv5OA1q;
+            searchParameters.LocaleCode = currentLocaleCode;
             searchParameters.ModuleID = newsSettings.ModuleID;
             searchParameters.Perm_EditAllCategores = userPermissions.AddArticleToAll;
             searchParameters.Perm_ViewAllCategores = userPermissions.ShowAllCategories;
             searchParameters.PermissionSettingsSource = newsSettings.PermissionsPMSource;
             searchParameters.UserCanApprove = userPermissions.ApproveArticles;
-            searchParameters.HideUnlocalizedItems = !string.IsNullOrEmpty(NWOkv5OA1q) &&
+            searchParameters.HideUnlocalizedItems = !string.IsNullOrEmpty(currentLocaleCode) &&
                                                     newsSettings.HideUnlocalizedItems;
-            searchParameters.DaylightSavingTime = jM6kYVLp5a;
+            searchParameters.DaylightSavingTime = daylightSaving;
             searchParameters.ItemsFrom = advancedSearch.ItemsFrom;
             searchParameters.ItemsTo = advancedSearch.ItemsTo;
 
@@ -716,7 +716,7 @@ namespace EvriRen.Modules.LanraVexNews
             
             // Unlike the letter query, ordering here is decided only by the search-type branches,
             // with no shared block afterwards to overwrite it.
-            return NewsDataDB.SearchEventsListData(searchParameters, Xdhk43XqNH);
+            return NewsDataDB.SearchEventsListData(searchParameters, currentPortalSettings);
         }
     }
 }

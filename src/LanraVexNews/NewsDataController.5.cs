@@ -29,7 +29,7 @@ namespace EvriRen.Modules.LanraVexNews
         public NewsArticles NewsArticlesForDisplayListFilterByArticleIDs(int PortalID, SettingsController.NewsModuleSettings NewsSettings, PermissionsController.Permissions UserPermissions,
                                                                          int itemsFrom, int itemsTo)
         {
-            var data = new Params_GetAllContent(this.Xdhk43XqNH, this.DMbkalEBUA);
+            var data = new Params_GetAllContent(this.currentPortalSettings, this.currentUser);
             //category filter
             if (NewsSettings.AutoAddChildCategories)
             {
@@ -63,7 +63,7 @@ namespace EvriRen.Modules.LanraVexNews
             data.IsSocialInstance = NewsSettings.IsSocialInstance;
             data.ItemsFrom = itemsFrom;
             data.ItemsTo = itemsTo;
-            data.LocaleCode = this.NWOkv5OA1q;
+            data.LocaleCode = this.currentLocaleCode;
             data.ModuleID = NewsSettings.ModuleID;
             //orderby
             if (NewsSettings.OrderByCustomFieldID.HasValue)
@@ -99,13 +99,13 @@ namespace EvriRen.Modules.LanraVexNews
             data.UserCanApprove = UserPermissions.ApproveArticles;
             // Hiding unlocalized items only applies when a locale is set; with no locale every
             // item is kept, whatever the setting.
-            data.HideUnlocalizedItems = !string.IsNullOrEmpty(this.NWOkv5OA1q) && NewsSettings.HideUnlocalizedItems;
-            data.DaylightSavingTime = this.jM6kYVLp5a;
+            data.HideUnlocalizedItems = !string.IsNullOrEmpty(this.currentLocaleCode) && NewsSettings.HideUnlocalizedItems;
+            data.DaylightSavingTime = this.daylightSaving;
             data.IsPortalSharing = NewsSettings.IsPortalSharing;
             data.QueryPermissionsPerArticles = NewsSettings.QueryPermissionsPerArticles;
             data.QueryModulePermissions = NewsSettings.QueryModulePermissions;
 
-            return NewsDataDB.GetAllContentListData(data, this.Xdhk43XqNH);
+            return NewsDataDB.GetAllContentListData(data, this.currentPortalSettings);
         }
 
         #endregion

@@ -21,29 +21,29 @@ namespace EvriRen.Modules.LanraVexNews
         private PortalSettings _objPortalSettings { get { return objPortalSettings; } }
         private PortalSettings _PortalSettings { get { return objPortalSettings; } }
         private PortalSettings PortalSettings { get { return objPortalSettings; } }
-        private PortalSettings Xdhk43XqNH { get { return objPortalSettings; } }
+        private PortalSettings currentPortalSettings { get { return objPortalSettings; } }
 
         private UserInfo userInfo { get { return objCurrentUser; } }
         private UserInfo _objUser { get { return objCurrentUser; } }
         private UserInfo _UserInfo { get { return objCurrentUser; } }
         private UserInfo User { get { return objCurrentUser; } }
-        private UserInfo DMbkalEBUA { get { return objCurrentUser; } }
+        private UserInfo currentUser { get { return objCurrentUser; } }
 
         private string portalUICulture { get { return strLocale; } }
         private string _activeLanguageCode { get { return strLocale; } }
         private string _LocaleCode { get { return strLocale; } }
         private string localeCode { get { return strLocale; } }
-        private string NWOkv5OA1q { get { return strLocale; } }
+        private string currentLocaleCode { get { return strLocale; } }
 
         private bool _daylightSavingTime { get { return DaylightSavingTime; } }
         private bool portalDaylightSavingTime { get { return DaylightSavingTime; } }
         private bool _DaylightSavingTime { get { return DaylightSavingTime; } }
         private bool IsDaylightSavingTime { get { return DaylightSavingTime; } }
-        private bool jM6kYVLp5a { get { return DaylightSavingTime; } }
+        private bool daylightSaving { get { return DaylightSavingTime; } }
 
         private int? _UserOffset { get { return timeZoneOffset; } }
         private int? ForceModuleId { get { return timeZoneOffset; } }
-        private int? DuakxW3y2c { get { return timeZoneOffset; } }
+        private int? timeOffsetMinutes { get { return timeZoneOffset; } }
 
         /// <summary>
         /// The fields behind the properties of Params_GetArticles (NewsDataController.7.cs).
