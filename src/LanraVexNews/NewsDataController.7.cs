@@ -20,97 +20,97 @@ namespace EvriRen.Modules.LanraVexNews
     {
         public partial class Params_GetArticles
         {
-            public int FilterByAuthor { get { return VmVGpAmeDi; } set { VmVGpAmeDi = value; } }
-            public int FilterByGroupID { get { return SwvGth893A; } set { SwvGth893A = value; } }
-            public bool FilterByTags { get { return U9KGwlmBL5; } set { U9KGwlmBL5 = value; } }
+            public int FilterByAuthor { get { return _filterByAuthor; } set { _filterByAuthor = value; } }
+            public int FilterByGroupID { get { return _filterByGroupID; } set { _filterByGroupID = value; } }
+            public bool FilterByTags { get { return _filterByTags; } set { _filterByTags = value; } }
 
-            public bool FilterByArticles { get { return QojGl2nwm3; } set { QojGl2nwm3 = value; } }
+            public bool FilterByArticles { get { return _filterByArticles; } set { _filterByArticles = value; } }
             
-            public int FilterByDNNUserID { get { return PteGrlh2vZ; } set { PteGrlh2vZ = value; } }
-            public int FilterByDNNGroupID { get { return apoGh8i0LR; } set { apoGh8i0LR = value; } }
-            public bool EditOnlyAsOwner { get { return dy9GyPVHxa; } set { dy9GyPVHxa = value; } }
-            public bool UserCanApprove { get { return gfcGb9lC6l; } set { gfcGb9lC6l = value; } }
+            public int FilterByDNNUserID { get { return _filterByDNNUserID; } set { _filterByDNNUserID = value; } }
+            public int FilterByDNNGroupID { get { return _filterByDNNGroupID; } set { _filterByDNNGroupID = value; } }
+            public bool EditOnlyAsOwner { get { return _editOnlyAsOwner; } set { _editOnlyAsOwner = value; } }
+            public bool UserCanApprove { get { return _userCanApprove; } set { _userCanApprove = value; } }
 
-            public string LocaleCode { get { return a7jG6uo7Qd; } set { a7jG6uo7Qd = value; } }
-            public bool IsSocialInstance { get { return Am6GI5DhFw; } set { Am6GI5DhFw = value; } }
+            public string LocaleCode { get { return _localeCode; } set { _localeCode = value; } }
+            public bool IsSocialInstance { get { return _isSocialInstance; } set { _isSocialInstance = value; } }
 
-            public string FirstOrderBy { get { return oR5GMHGVsJ; } set { oR5GMHGVsJ = value; } }
+            public string FirstOrderBy { get { return _firstOrderBy; } set { _firstOrderBy = value; } }
 
-            public bool Perm_ViewAllCategores { get { return lDoG8SPpuA; } set { lDoG8SPpuA = value; } }
+            public bool Perm_ViewAllCategores { get { return _perm_ViewAllCategores; } set { _perm_ViewAllCategores = value; } }
 
-            public bool Perm_EditAllCategores { get { return dMIG46dl3s; } set { dMIG46dl3s = value; } }
+            public bool Perm_EditAllCategores { get { return _perm_EditAllCategores; } set { _perm_EditAllCategores = value; } }
 
             /// <summary>
             /// The setter is private, so callers outside this class cannot grant admin rights. The
             /// value must be set inside this class, which CanEditAllContent relies on.
             /// </summary>
-            public bool AdminOrSuperUser { get { return BB4GaGG2iD; } private set { BB4GaGG2iD = value; } }
+            public bool AdminOrSuperUser { get { return _adminOrSuperUser; } private set { _adminOrSuperUser = value; } }
 
-            public int CategoryFilterType { get { return D48Gvkk4Zn; } set { D48Gvkk4Zn = value; } }
+            public int CategoryFilterType { get { return _categoryFilterType; } set { _categoryFilterType = value; } }
 
-            public bool PermissionSettingsSource { get { return jWiGYHsSqG; } set { jWiGYHsSqG = value; } }
+            public bool PermissionSettingsSource { get { return _permissionSettingsSource; } set { _permissionSettingsSource = value; } }
 
-            public bool FillterSettingsSource { get { return xd8GxRdHbk; } set { xd8GxRdHbk = value; } }
+            public bool FillterSettingsSource { get { return _fillterSettingsSource; } set { _fillterSettingsSource = value; } }
 
             /// <summary>
             /// A null StartDate means no start date was given. FromDate and ToDate are not nullable
             /// and always hold some value.
             /// </summary>
-            public DateTime? StartDate { get { return YX4G17tQwP; } set { YX4G17tQwP = value; } }
+            public DateTime? StartDate { get { return _startDate; } set { _startDate = value; } }
 
-            public EventsDateRangeType EventsDateRangeType { get { return zZ8GFvoX41; } set { zZ8GFvoX41 = value; } }
-            public DateTime FromDate { get { return zKrG7oSdt8; } set { zKrG7oSdt8 = value; } }
-            public DateTime ToDate { get { return S3jGs5aYhT; } set { S3jGs5aYhT = value; } }
+            public EventsDateRangeType EventsDateRangeType { get { return _eventsDateRangeType; } set { _eventsDateRangeType = value; } }
+            public DateTime FromDate { get { return _fromDate; } set { _fromDate = value; } }
+            public DateTime ToDate { get { return _toDate; } set { _toDate = value; } }
 
-            public int OuterModuleID { get { return d2sGnFDQKU; } set { d2sGnFDQKU = value; } }
+            public int OuterModuleID { get { return _outerModuleID; } set { _outerModuleID = value; } }
 
-            public bool HideUnlocalizedItems { get { return fh9GOHVwx1; } set { fh9GOHVwx1 = value; } }
+            public bool HideUnlocalizedItems { get { return _hideUnlocalizedItems; } set { _hideUnlocalizedItems = value; } }
 
-            public string NewsFilterCategories { get { return UPRGQqv1lw; } set { UPRGQqv1lw = value; } }
-            public string NewsFilterAuthors { get { return BGMGZtaZqE; } set { BGMGZtaZqE = value; } }
-            public string NewsFilterGroups { get { return OusGj2Gum3; } set { OusGj2Gum3 = value; } }
+            public string NewsFilterCategories { get { return _newsFilterCategories; } set { _newsFilterCategories = value; } }
+            public string NewsFilterAuthors { get { return _newsFilterAuthors; } set { _newsFilterAuthors = value; } }
+            public string NewsFilterGroups { get { return _newsFilterGroups; } set { _newsFilterGroups = value; } }
 
 
             /// <summary>
             /// A null value means no tag filter; any set value, including 0, is a value the caller
             /// chose.
             /// </summary>
-            public int? FilterByTagID { get { return WQYG04ZS2T; } set { WQYG04ZS2T = value; } }
+            public int? FilterByTagID { get { return _filterByTagID; } set { _filterByTagID = value; } }
 
-            public bool AdminFuturePostsVisible { get { return FU5GuwuXXo; } set { FU5GuwuXXo = value; } }
+            public bool AdminFuturePostsVisible { get { return _adminFuturePostsVisible; } set { _adminFuturePostsVisible = value; } }
            
-            public bool DaylightSavingTime { get { return ncyGWWcJFW; } set { ncyGWWcJFW = value; } }
+            public bool DaylightSavingTime { get { return _daylightSaving; } set { _daylightSaving = value; } }
 
-            public bool UseAndOperator { get { return e77GDW1I0t; } set { e77GDW1I0t = value; } }
+            public bool UseAndOperator { get { return _useAndOperator; } set { _useAndOperator = value; } }
 
-            public GoogleMapsFilter GoogleMapsFilter { get { return Km2G2y7XGe; } set { Km2G2y7XGe = value; } }
+            public GoogleMapsFilter GoogleMapsFilter { get { return _googleMapsFilter; } set { _googleMapsFilter = value; } }
 
             /// <summary>
             /// A null value means no fields template was chosen.
             /// </summary>
-            public int? FieldsTemplateID { get { return xMaGm4icRn; } set { xMaGm4icRn = value; } }
+            public int? FieldsTemplateID { get { return _fieldsTemplateID; } set { _fieldsTemplateID = value; } }
 
-            public bool SearchOnlySelectedCFGroup { get { return DHGGPSmih1; } set { DHGGPSmih1 = value; } }
+            public bool SearchOnlySelectedCFGroup { get { return _searchOnlySelectedCFGroup; } set { _searchOnlySelectedCFGroup = value; } }
 
-            public string CFGeneratedSQL { get { return eJLGomJAY3; } set { eJLGomJAY3 = value; } }
+            public string CFGeneratedSQL { get { return _cfGeneratedSQL; } set { _cfGeneratedSQL = value; } }
 
-            public string SimpleSearchFindCondition { get { return fDnG9n8jQn; } set { fDnG9n8jQn = value; } }
+            public string SimpleSearchFindCondition { get { return _simpleSearchFindCondition; } set { _simpleSearchFindCondition = value; } }
 
-            public SearchNewsFields SearchNewsFields { get { return etLG5pycHp; } set { etLG5pycHp = value; } }
+            public SearchNewsFields SearchNewsFields { get { return _searchNewsFields; } set { _searchNewsFields = value; } }
 
-            public string SysDatesWhereCondition { get { return ppOGCLw4gp; } set { ppOGCLw4gp = value; } }
+            public string SysDatesWhereCondition { get { return _sysDatesWhereCondition; } set { _sysDatesWhereCondition = value; } }
 
             /// <summary>
             /// A null value means no order was given by ID, leaving FirstOrderBy and the defaults
             /// to decide.
             /// </summary>
-            public int? OrderByID { get { return eW8GgHZUjQ; } set { eW8GgHZUjQ = value; } }
+            public int? OrderByID { get { return _orderByID; } set { _orderByID = value; } }
 
 
 
-            public bool FilterByCustomFields { get { return w6aGcyLKdj; } set { w6aGcyLKdj = value; } }
+            public bool FilterByCustomFields { get { return _filterByCustomFields; } set { _filterByCustomFields = value; } }
 
-            public bool IsPortalSharing { get { return spWGSe3OZh; } set { spWGSe3OZh = value; } }
+            public bool IsPortalSharing { get { return _isPortalSharing; } set { _isPortalSharing = value; } }
 
             /// <summary>
             /// This is computed on every read, so it follows later changes to Perm_EditAllCategores
@@ -128,8 +128,8 @@ namespace EvriRen.Modules.LanraVexNews
                 }
             }
 
-            public bool QueryPermissionsPerArticles { get { return MhTGBiZE1Q; } set { MhTGBiZE1Q = value; } }
-            public bool QueryModulePermissions { get { return tMeGESooQW; } set { tMeGESooQW = value; } }
+            public bool QueryPermissionsPerArticles { get { return _queryPermissionsPerArticles; } set { _queryPermissionsPerArticles = value; } }
+            public bool QueryModulePermissions { get { return _queryModulePermissions; } set { _queryModulePermissions = value; } }
         }
 
         public class Params_GetEvents : Params_GetArticles
