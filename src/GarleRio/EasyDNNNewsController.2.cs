@@ -19,10 +19,10 @@ namespace EvriRen.Modules.LanraVexNews
             /// </summary>
             public SearchIndexContext(ModuleSearchEntityInfo objSetting)
             {
-                ikdoUu2SFs = new List<ArticleIndexInfo>();
-                qECoqZfOOR = new List<ArticleSearchInfo>();
+                Articles = new List<ArticleIndexInfo>();
+                LocalizedArticles = new List<ArticleSearchInfo>();
 
-                DBNoTRIWGv = objSetting;
+                _settings = objSetting;
 
                 string QryAlias = QuasaRiaConnectionManager.GetOwnerAndQualifier();
 
@@ -243,7 +243,7 @@ namespace EvriRen.Modules.LanraVexNews
                                         // the events query.
                                         garratra_InfoArticuloPos.PublishDate = (System.Convert.ToDateTime(reader["PublishDate"]));
 
-                                        ikdoUu2SFs.Add(garratra_InfoArticuloPos);
+                                        Articles.Add(garratra_InfoArticuloPos);
                                     }
 
                                 }
@@ -252,11 +252,11 @@ namespace EvriRen.Modules.LanraVexNews
 
                         // A TotalNumberOfPosts of 0 means no cap. For example, 120 rows with a cap
                         // of 50 keep the 50 newest.
-                        if (ikdoUu2SFs != null && ikdoUu2SFs.Count > 0 && objSetting.TotalNumberOfPosts != 0 && ikdoUu2SFs.Count > objSetting.TotalNumberOfPosts)
+                        if (Articles != null && Articles.Count > 0 && objSetting.TotalNumberOfPosts != 0 && Articles.Count > objSetting.TotalNumberOfPosts)
                         {
                             // The UPDATE statements have already run against every module row,
                             // including the rows dropped here.
-                            ikdoUu2SFs = ikdoUu2SFs.Take(objSetting.TotalNumberOfPosts).ToList();
+                            Articles = Articles.Take(objSetting.TotalNumberOfPosts).ToList();
                         }
 
                         //########################################
@@ -315,7 +315,7 @@ namespace EvriRen.Modules.LanraVexNews
                                         // query.
                                         garratra_InfoArticuloPos.PublishDate = (System.Convert.ToDateTime(reader["PublishDate"]));
 
-                                        qECoqZfOOR.Add(garratra_InfoArticuloPos);
+                                        LocalizedArticles.Add(garratra_InfoArticuloPos);
                                     }
 
                                 }
@@ -324,9 +324,9 @@ namespace EvriRen.Modules.LanraVexNews
 
                         // The same cap as for articles, applied separately. Because of the locale
                         // join, rows are counted per locale rather than per article.
-                        if (qECoqZfOOR != null && qECoqZfOOR.Count > 0 && objSetting.TotalNumberOfPosts != 0 && qECoqZfOOR.Count > objSetting.TotalNumberOfPosts)
+                        if (LocalizedArticles != null && LocalizedArticles.Count > 0 && objSetting.TotalNumberOfPosts != 0 && LocalizedArticles.Count > objSetting.TotalNumberOfPosts)
                         {
-                            qECoqZfOOR = qECoqZfOOR.Take(objSetting.TotalNumberOfPosts).ToList();
+                            LocalizedArticles = LocalizedArticles.Take(objSetting.TotalNumberOfPosts).ToList();
                         }
                     }
                     catch (Exception ex)

@@ -306,9 +306,9 @@ namespace EvriRen.Modules.LanraVexNews
 
         private sealed partial class SearchIndexContext
         {
-            public readonly List<ArticleIndexInfo> ikdoUu2SFs;
-            public readonly List<ArticleSearchInfo> qECoqZfOOR;
-            private readonly ModuleSearchEntityInfo DBNoTRIWGv;
+            public readonly List<ArticleIndexInfo> Articles;
+            public readonly List<ArticleSearchInfo> LocalizedArticles;
+            private readonly ModuleSearchEntityInfo _settings;
         }
 
         #endregion

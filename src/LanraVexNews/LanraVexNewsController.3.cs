@@ -40,9 +40,9 @@ namespace EvriRen.Modules.LanraVexNews
                     // takes it from SourceModuleId, the other from ModuleId. The same value is used in
                     // the key, the link and the module field, so they always agree within one
                     // entry.
-                    if (DBNoTRIWGv.UseSourceModule)
+                    if (_settings.UseSourceModule)
                     {
-                        foreach (LanraVexNewsController.ArticleIndexInfo objInfo in ikdoUu2SFs)
+                        foreach (LanraVexNewsController.ArticleIndexInfo objInfo in Articles)
                         {
                             // The unique key joins article id and module, so the same article
                             // shown in two modules gives two entries. The author falls back to -1
@@ -53,12 +53,12 @@ namespace EvriRen.Modules.LanraVexNews
                                 objInfo.Title,
                                 objInfo.UserID ?? -1,
                                 System.DateTime.UtcNow,
-                                DBNoTRIWGv.SourceModuleId,
-                                string.Concat(QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(965236), objInfo.ArticleID, QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(1494248), DBNoTRIWGv.SourceModuleId),
+                                _settings.SourceModuleId,
+                                string.Concat(QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(965236), objInfo.ArticleID, QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(1494248), _settings.SourceModuleId),
                                 objInfo.Title + ' ' + objInfo.SubTitle + ' ' + objInfo.CleanArticleData + (string.IsNullOrEmpty(objInfo.SimpleCF) ? string.Empty : ' ' + objInfo.SimpleCF) + (string.IsNullOrEmpty(objInfo.MultiCF) ? "" : ' ' + objInfo.MultiCF) + (string.IsNullOrEmpty(objInfo.Tags) ? "" : ' ' + objInfo.Tags),
-                                string.Concat(QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(768906), DBNoTRIWGv.SourceModuleId, QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(768924), objInfo.ArticleID, objInfo.Approved ? QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(768964) : string.Empty),
+                                string.Concat(QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(768906), _settings.SourceModuleId, QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(768924), objInfo.ArticleID, objInfo.Approved ? QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(768964) : string.Empty),
                                 Null.NullInteger,
-                                DBNoTRIWGv.SourcePortalId);
+                                _settings.SourcePortalId);
                             // The entry's date argument is the time of indexing, so the publish
                             // date is set separately here to keep search results ordered by the
                             // article's own date.
@@ -68,17 +68,17 @@ namespace EvriRen.Modules.LanraVexNews
                     }
                     else
                     {
-                        foreach (LanraVexNewsController.ArticleIndexInfo objInfo in ikdoUu2SFs)
+                        foreach (LanraVexNewsController.ArticleIndexInfo objInfo in Articles)
                         {
                             SearchItemInfo searchDoc = new SearchItemInfo(
                                 objInfo.Title,
                                 objInfo.Title,
                                 objInfo.UserID ?? -1,
                                 System.DateTime.UtcNow,
-                                DBNoTRIWGv.ModuleId,
-                                string.Concat(QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(965236), objInfo.ArticleID, QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(1494248), DBNoTRIWGv.ModuleId),
+                                _settings.ModuleId,
+                                string.Concat(QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(965236), objInfo.ArticleID, QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(1494248), _settings.ModuleId),
                                 objInfo.Title + ' ' + objInfo.SubTitle + ' ' + objInfo.CleanArticleData + (string.IsNullOrEmpty(objInfo.SimpleCF) ? string.Empty : ' ' + objInfo.SimpleCF) + (string.IsNullOrEmpty(objInfo.MultiCF) ? "" : ' ' + objInfo.MultiCF) + (string.IsNullOrEmpty(objInfo.Tags) ? "" : ' ' + objInfo.Tags),
-                                string.Concat(QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(768906), DBNoTRIWGv.ModuleId, QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(768924), objInfo.ArticleID, objInfo.Approved ? QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(768964) : string.Empty),
+                                string.Concat(QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(768906), _settings.ModuleId, QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(768924), objInfo.ArticleID, objInfo.Approved ? QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(768964) : string.Empty),
                                 Null.NullInteger);
                             searchDoc.PubDate = objInfo.PublishDate;
                             searchDocCollection.Add(searchDoc);
@@ -96,8 +96,8 @@ namespace EvriRen.Modules.LanraVexNews
                 // Skipped when GetAlreadyIndexedContent is set, so the table of indexed articles
                 // is written only on a pass that is not re-reading already indexed content. This
                 // step runs even when building the entries above failed and was logged, so the
-                // articles in ikdoUu2SFs are still recorded for the module.
-                if (!DBNoTRIWGv.GetAlreadyIndexedContent)
+                // articles in Articles are still recorded for the module.
+                if (!_settings.GetAlreadyIndexedContent)
                 {
                     try
                     {
@@ -114,10 +114,10 @@ namespace EvriRen.Modules.LanraVexNews
                                 // The module parameter is set once outside the loop because it is
                                 // the same for every row; only the article parameter changes per
                                 // execution.
-                                command.Parameters[0].Value = DBNoTRIWGv.ModuleId;
+                                command.Parameters[0].Value = _settings.ModuleId;
                                 // With an empty article list the connection is opened and disposed
                                 // without executing anything.
-                                foreach (LanraVexNewsController.ArticleIndexInfo objInfo in ikdoUu2SFs)
+                                foreach (LanraVexNewsController.ArticleIndexInfo objInfo in Articles)
                                 {
                                     command.Parameters[1].Value = objInfo.ArticleID;
                                     // Each article gets its own round trip. An exception on any
@@ -144,9 +144,9 @@ namespace EvriRen.Modules.LanraVexNews
                 SearchItemInfoCollection searchDocCollection = new SearchItemInfoCollection();
                 try
                 {
-                    if (DBNoTRIWGv.UseSourceModule)
+                    if (_settings.UseSourceModule)
                     {
-                        foreach (LanraVexNewsController.ArticleSearchInfo objInfo in qECoqZfOOR)
+                        foreach (LanraVexNewsController.ArticleSearchInfo objInfo in LocalizedArticles)
                         {
                             // Summary and article are joined, trimmed, then HTML-decoded before
                             // tags are stripped. Decoding first means encoded markup such as
@@ -157,14 +157,14 @@ namespace EvriRen.Modules.LanraVexNews
                             // "<p>Hi</p>" becomes "Hi"; a lone "<" with no closing ">" stays in
                             // the text.
                             Content = System.Text.RegularExpressions.Regex.Replace(Content, @"<[^>]*>", string.Empty);
-                            string queryString = string.Concat(QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(768906), DBNoTRIWGv.SourceModuleId, QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(768924), objInfo.ArticleID, objInfo.Approved ? QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(768964) : string.Empty);
+                            string queryString = string.Concat(QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(768906), _settings.SourceModuleId, QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(768924), objInfo.ArticleID, objInfo.Approved ? QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(768964) : string.Empty);
                             SearchItemInfo searchDoc = new SearchItemInfo(
                                 objInfo.Title,
                                 objInfo.Title,
                                 objInfo.UserID ?? -1,
                                 System.DateTime.UtcNow,
-                                DBNoTRIWGv.SourceModuleId,
-                                string.Concat(QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(965236), objInfo.ArticleID, QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(1494248), DBNoTRIWGv.SourceModuleId, objInfo.LocaleCode),
+                                _settings.SourceModuleId,
+                                string.Concat(QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(965236), objInfo.ArticleID, QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(1494248), _settings.SourceModuleId, objInfo.LocaleCode),
                                 objInfo.Title + ' ' + objInfo.SubTitle + ' ' + Content + (string.IsNullOrEmpty(objInfo.Tags) ? "" : ' ' + objInfo.Tags),
                                 queryString,
                                 Null.NullInteger);
@@ -174,18 +174,18 @@ namespace EvriRen.Modules.LanraVexNews
                     }
                     else
                     {
-                        foreach (LanraVexNewsController.ArticleSearchInfo objInfo in qECoqZfOOR)
+                        foreach (LanraVexNewsController.ArticleSearchInfo objInfo in LocalizedArticles)
                         {
                             string Content = HttpUtility.HtmlDecode((objInfo.Summary + ' ' + objInfo.Article).Trim());
                             Content = System.Text.RegularExpressions.Regex.Replace(Content, @"<[^>]*>", string.Empty);
-                            string queryString = string.Concat(QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(768906), DBNoTRIWGv.ModuleId, QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(768924), objInfo.ArticleID, objInfo.Approved ? QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(768964) : string.Empty);
+                            string queryString = string.Concat(QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(768906), _settings.ModuleId, QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(768924), objInfo.ArticleID, objInfo.Approved ? QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(768964) : string.Empty);
                             SearchItemInfo searchDoc = new SearchItemInfo(
                                 objInfo.Title,
                                 objInfo.Title,
                                 objInfo.UserID ?? -1,
                                 System.DateTime.UtcNow,
-                                DBNoTRIWGv.ModuleId,
-                                string.Concat(QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(965236), objInfo.ArticleID, QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(1494248), DBNoTRIWGv.ModuleId.ToString(), objInfo.LocaleCode),
+                                _settings.ModuleId,
+                                string.Concat(QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(965236), objInfo.ArticleID, QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(1494248), _settings.ModuleId.ToString(), objInfo.LocaleCode),
                                 objInfo.Title + ' ' + objInfo.SubTitle + ' ' + Content + (string.IsNullOrEmpty(objInfo.Tags) ? string.Empty : ' ' + objInfo.Tags),
                                 queryString,
                                 Null.NullInteger);
@@ -198,7 +198,7 @@ namespace EvriRen.Modules.LanraVexNews
                 {
                     // The logged message carries the module id so failures can be traced to one
                     // module.
-                    DataAccess.LogException(ex, string.Concat(QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(1494826), DBNoTRIWGv.ModuleId), 1, new DotNetNuke.Entities.Portals.PortalSettings());
+                    DataAccess.LogException(ex, string.Concat(QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(1494826), _settings.ModuleId), 1, new DotNetNuke.Entities.Portals.PortalSettings());
                 }
                 return searchDocCollection;
             }
@@ -213,18 +213,18 @@ namespace EvriRen.Modules.LanraVexNews
                 List<SearchDocument> searchDocCollection = new List<SearchDocument>();
                 try
                 {
-                    if (DBNoTRIWGv.UseSourceModule)
+                    if (_settings.UseSourceModule)
                     {
-                        foreach (LanraVexNewsController.ArticleIndexInfo objInfo in ikdoUu2SFs)
+                        foreach (LanraVexNewsController.ArticleIndexInfo objInfo in Articles)
                         {
                             SearchDocument searchDoc = new SearchDocument {
-                                UniqueKey = string.Concat(QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(965236), objInfo.ArticleID, QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(1494248), DBNoTRIWGv.SourceModuleId),
-                                PortalId = DBNoTRIWGv.PortalId,
+                                UniqueKey = string.Concat(QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(965236), objInfo.ArticleID, QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(1494248), _settings.SourceModuleId),
+                                PortalId = _settings.PortalId,
                                 Title = objInfo.Title,
                                 Description = objInfo.Title,
                                 AuthorUserId = objInfo.UserID ?? -1,
                                 Body = objInfo.Title + ' ' + objInfo.SubTitle + ' ' + objInfo.CleanArticleData + (string.IsNullOrEmpty(objInfo.SimpleCF) ? string.Empty : ' ' + objInfo.SimpleCF) + (string.IsNullOrEmpty(objInfo.MultiCF) ? "" : ' ' + objInfo.MultiCF) + (string.IsNullOrEmpty(objInfo.Tags) ? "" : ' ' + objInfo.Tags),
-                                QueryString = string.Concat(QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(768906), DBNoTRIWGv.SourceModuleId, QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(768924), objInfo.ArticleID, objInfo.Approved ? QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(768964) : string.Empty),
+                                QueryString = string.Concat(QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(768906), _settings.SourceModuleId, QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(768924), objInfo.ArticleID, objInfo.Approved ? QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(768964) : string.Empty),
                                 ModifiedTimeUtc = objInfo.PublishDate
                             };
                             searchDocCollection.Add(searchDoc);
@@ -232,16 +232,16 @@ namespace EvriRen.Modules.LanraVexNews
                     }
                     else
                     {
-                        foreach (LanraVexNewsController.ArticleIndexInfo objInfo in ikdoUu2SFs)
+                        foreach (LanraVexNewsController.ArticleIndexInfo objInfo in Articles)
                         {
                             SearchDocument searchDoc = new SearchDocument {
-                                UniqueKey = string.Concat(QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(965236), objInfo.ArticleID, QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(1494248), DBNoTRIWGv.ModuleId),
-                                PortalId = DBNoTRIWGv.PortalId,
+                                UniqueKey = string.Concat(QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(965236), objInfo.ArticleID, QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(1494248), _settings.ModuleId),
+                                PortalId = _settings.PortalId,
                                 Title = objInfo.Title,
                                 AuthorUserId = objInfo.UserID ?? -1,
                                 Description = objInfo.Title,
                                 Body = objInfo.Title + ' ' + objInfo.SubTitle + ' ' + objInfo.CleanArticleData + (string.IsNullOrEmpty(objInfo.SimpleCF) ? string.Empty : ' ' + objInfo.SimpleCF) + (string.IsNullOrEmpty(objInfo.MultiCF) ? "" : ' ' + objInfo.MultiCF) + (string.IsNullOrEmpty(objInfo.Tags) ? "" : ' ' + objInfo.Tags),
-                                QueryString = string.Concat(QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(768906), DBNoTRIWGv.ModuleId, QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(768924), objInfo.ArticleID, objInfo.Approved ? QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(768964) : string.Empty),
+                                QueryString = string.Concat(QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(768906), _settings.ModuleId, QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(768924), objInfo.ArticleID, objInfo.Approved ? QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(768964) : string.Empty),
                                 ModifiedTimeUtc = objInfo.PublishDate
                             };
                             searchDocCollection.Add(searchDoc);
@@ -256,7 +256,7 @@ namespace EvriRen.Modules.LanraVexNews
                 // Same rule as the older item-based method: marking articles as indexed happens
                 // only when GetAlreadyIndexedContent is false, and it runs whether or not building
                 // the documents succeeded.
-                if (!DBNoTRIWGv.GetAlreadyIndexedContent)
+                if (!_settings.GetAlreadyIndexedContent)
                 {
                     try
                     {
@@ -267,10 +267,10 @@ namespace EvriRen.Modules.LanraVexNews
                             {
                                 command.Parameters.Add(QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(181772), SqlDbType.Int);
                                 command.Parameters.Add(QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(37722), SqlDbType.Int);
-                                command.Parameters[0].Value = DBNoTRIWGv.ModuleId;
+                                command.Parameters[0].Value = _settings.ModuleId;
                                 // Only plain articles are recorded here; the localized methods
                                 // never write this table.
-                                foreach (LanraVexNewsController.ArticleIndexInfo objInfo in ikdoUu2SFs)
+                                foreach (LanraVexNewsController.ArticleIndexInfo objInfo in Articles)
                                 {
                                     command.Parameters[1].Value = objInfo.ArticleID;
                                     command.ExecuteNonQuery();
@@ -296,22 +296,22 @@ namespace EvriRen.Modules.LanraVexNews
                 List<SearchDocument> searchDocCollection = new List<SearchDocument>();
                 try
                 {
-                    if (DBNoTRIWGv.UseSourceModule)
+                    if (_settings.UseSourceModule)
                     {
-                        foreach (LanraVexNewsController.ArticleSearchInfo objInfo in qECoqZfOOR)
+                        foreach (LanraVexNewsController.ArticleSearchInfo objInfo in LocalizedArticles)
                         {
                             // Decode before stripping so encoded tags are removed too, as in the
                             // item-based method.
                             string Content = HttpUtility.HtmlDecode((objInfo.Summary + ' ' + objInfo.Article).Trim());
                             Content = System.Text.RegularExpressions.Regex.Replace(Content, @"<[^>]*>", string.Empty);
                             SearchDocument searchDoc = new SearchDocument {
-                                UniqueKey = string.Concat(QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(965236), objInfo.ArticleID, QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(1494248), DBNoTRIWGv.SourceModuleId, objInfo.LocaleCode),
-                                PortalId = DBNoTRIWGv.PortalId,
+                                UniqueKey = string.Concat(QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(965236), objInfo.ArticleID, QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(1494248), _settings.SourceModuleId, objInfo.LocaleCode),
+                                PortalId = _settings.PortalId,
                                 Title = objInfo.Title,
                                 Description = objInfo.Title,
                                 AuthorUserId = objInfo.UserID ?? -1,
                                 Body = objInfo.Title + ' ' + objInfo.SubTitle + ' ' + Content + (string.IsNullOrEmpty(objInfo.Tags) ? "" : ' ' + objInfo.Tags),
-                                QueryString = string.Concat(QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(768906), DBNoTRIWGv.SourceModuleId, QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(768924), objInfo.ArticleID, objInfo.Approved ? QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(768964) : string.Empty),
+                                QueryString = string.Concat(QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(768906), _settings.SourceModuleId, QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(768924), objInfo.ArticleID, objInfo.Approved ? QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(768964) : string.Empty),
                                 ModifiedTimeUtc = objInfo.PublishDate
                             };
                             searchDocCollection.Add(searchDoc);
@@ -319,18 +319,18 @@ namespace EvriRen.Modules.LanraVexNews
                     }
                     else
                     {
-                        foreach (LanraVexNewsController.ArticleSearchInfo objInfo in qECoqZfOOR)
+                        foreach (LanraVexNewsController.ArticleSearchInfo objInfo in LocalizedArticles)
                         {
                             string Content = HttpUtility.HtmlDecode((objInfo.Summary + ' ' + objInfo.Article).Trim());
                             Content = System.Text.RegularExpressions.Regex.Replace(Content, @"<[^>]*>", string.Empty);
                             SearchDocument searchDoc = new SearchDocument {
-                                UniqueKey = string.Concat(QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(965236), objInfo.ArticleID, QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(1494248), DBNoTRIWGv.ModuleId, objInfo.LocaleCode),
-                                PortalId = DBNoTRIWGv.PortalId,
+                                UniqueKey = string.Concat(QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(965236), objInfo.ArticleID, QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(1494248), _settings.ModuleId, objInfo.LocaleCode),
+                                PortalId = _settings.PortalId,
                                 Title = objInfo.Title,
                                 Description = objInfo.Title,
                                 AuthorUserId = objInfo.UserID ?? -1,
                                 Body = objInfo.Title + ' ' + objInfo.SubTitle + ' ' + Content + (string.IsNullOrEmpty(objInfo.Tags) ? "" : ' ' + objInfo.Tags),
-                                QueryString = string.Concat(QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(768906), DBNoTRIWGv.ModuleId, QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(768924), objInfo.ArticleID, objInfo.Approved ? QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(768964) : string.Empty),
+                                QueryString = string.Concat(QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(768906), _settings.ModuleId, QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(768924), objInfo.ArticleID, objInfo.Approved ? QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(768964) : string.Empty),
                                 ModifiedTimeUtc = objInfo.PublishDate
                             };
                             searchDocCollection.Add(searchDoc);
@@ -339,7 +339,7 @@ namespace EvriRen.Modules.LanraVexNews
                 }
                 catch (Exception ex)
                 {
-                    DataAccess.LogException(ex, string.Concat(QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(1494826), DBNoTRIWGv.ModuleId), 1, new DotNetNuke.Entities.Portals.PortalSettings());
+                    DataAccess.LogException(ex, string.Concat(QQKYBPFMK8s7faZhd6.AjL7UYIEu5oa05paU3.ssU9ILleUQ(1494826), _settings.ModuleId), 1, new DotNetNuke.Entities.Portals.PortalSettings());
                 }
                 return searchDocCollection;
             }
