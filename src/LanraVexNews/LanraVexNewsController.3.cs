@@ -345,15 +345,15 @@ namespace EvriRen.Modules.LanraVexNews
             }
         }
 
-        private sealed partial class Bd1XqChVq5CE1ToI4g
+        private sealed partial class CategorySearchContext
         {
             /// <summary>
             /// These lists are readonly references, so the lists themselves can still be filled or
             /// cleared; only the reference cannot be reassigned.
             /// </summary>
-            public readonly List<LanraVexNewsController.ModuleSearchContentInfo> RY5oRcJDER;
-            public readonly List<LanraVexNewsController.ModuleSearchInfo> QW6opuCp97;
-            private readonly LanraVexNewsController.ModuleSearchEntityInfo p36otnvaGb;
+            public readonly List<LanraVexNewsController.ModuleSearchContentInfo> Categories;
+            public readonly List<LanraVexNewsController.ModuleSearchInfo> Articles;
+            private readonly LanraVexNewsController.ModuleSearchEntityInfo _settings;
         }
     }
 

@@ -18,17 +18,17 @@ namespace EvriRen.Modules.LanraVexNews
 {
     public partial class LanraVexNewsController :  ModuleSearchBase, IUpgradeable, IPortable
     {
-        private sealed partial class Bd1XqChVq5CE1ToI4g
+        private sealed partial class CategorySearchContext
         {
             /// <summary>
             /// Loads all categories and all live articles once, at construction, so the Get methods
             /// only shape the cached rows and never touch the database.
             /// </summary>
-            public Bd1XqChVq5CE1ToI4g(ModuleSearchEntityInfo settings)
+            public CategorySearchContext(ModuleSearchEntityInfo settings)
             {
-                RY5oRcJDER = new List<ModuleSearchContentInfo>();
-                QW6opuCp97 = new List<ModuleSearchInfo>();
-                p36otnvaGb = settings;
+                Categories = new List<ModuleSearchContentInfo>();
+                Articles = new List<ModuleSearchInfo>();
+                _settings = settings;
 
                 // The owner-and-qualifier prefix goes in front of every table and function name,
                 // so the queries follow whatever schema the connection manager reports.
@@ -112,7 +112,7 @@ namespace EvriRen.Modules.LanraVexNews
                                             // Column 3 is the constant empty CategoryLocaleCode,
                                             // so SearchableText is always an empty string for
                                             // categories.
-                                            RY5oRcJDER.Add(new ModuleSearchContentInfo()
+                                            Categories.Add(new ModuleSearchContentInfo()
                                             {
                                                 Id = (int)objDataReader[0],
                                                 Name = Convert.ToString(objDataReader[1]),
@@ -194,7 +194,7 @@ namespace EvriRen.Modules.LanraVexNews
                                             // Description and SearchableText both take
                                             // NewsArticleContent, so the full content is both the
                                             // shown description and the indexed body.
-                                            QW6opuCp97.Add(new ModuleSearchInfo()
+                                            Articles.Add(new ModuleSearchInfo()
                                             {
                                                 Id = (int)objDataReader[0],
                                                 LocaleCode = Convert.ToString(objDataReader[2]),
@@ -231,21 +231,21 @@ namespace EvriRen.Modules.LanraVexNews
                 SearchItemInfoCollection searchItems = new SearchItemInfoCollection();
                 try
                 {
-                    if (p36otnvaGb.UseSourceModule)
+                    if (_settings.UseSourceModule)
                     {
-                        foreach (ModuleSearchContentInfo category in RY5oRcJDER)
+                        foreach (ModuleSearchContentInfo category in Categories)
                         {
                             // The category description is HTML-decoded before indexing; an empty
                             // or null description becomes an empty string.
-                            SearchItemInfo searchItem = new SearchItemInfo(category.Name, string.IsNullOrEmpty(category.Description) ? string.Empty : HttpUtility.HtmlDecode(category.Description), -1, DateTime.UtcNow, p36otnvaGb.SourceModuleId, "catid=" + category.Id + "&locale=" + p36otnvaGb.SourcePortalId + "&portalid=0&tmid=" + p36otnvaGb.SourceModuleId + "&page=br", category.SearchableText, "articlecat/" + p36otnvaGb.SourceModuleId + "/n?catid=" + category.Id + "&parentcatname=" + StringHelpers.CleanNameForURLQuery(category.Name), Null.NullInteger, p36otnvaGb.SourcePortalId);
+                            SearchItemInfo searchItem = new SearchItemInfo(category.Name, string.IsNullOrEmpty(category.Description) ? string.Empty : HttpUtility.HtmlDecode(category.Description), -1, DateTime.UtcNow, _settings.SourceModuleId, "catid=" + category.Id + "&locale=" + _settings.SourcePortalId + "&portalid=0&tmid=" + _settings.SourceModuleId + "&page=br", category.SearchableText, "articlecat/" + _settings.SourceModuleId + "/n?catid=" + category.Id + "&parentcatname=" + StringHelpers.CleanNameForURLQuery(category.Name), Null.NullInteger, _settings.SourcePortalId);
                             searchItems.Add(searchItem);
                         }
                     }
                     else
                     {
-                        foreach (ModuleSearchContentInfo category in RY5oRcJDER)
+                        foreach (ModuleSearchContentInfo category in Categories)
                         {
-                            SearchItemInfo searchItem = new SearchItemInfo(category.Name, string.IsNullOrEmpty(category.Description) ? string.Empty : HttpUtility.HtmlDecode(category.Description), -1, DateTime.UtcNow, p36otnvaGb.ModuleId, "catid=" + category.Id + "&tmid=" + p36otnvaGb.ModuleId + "&page=br", category.SearchableText, "articlecat/" + p36otnvaGb.ModuleId + "/n?catid=" + category.Id + "&parentcatname=" + StringHelpers.CleanNameForURLQuery(category.Name), Null.NullInteger);
+                            SearchItemInfo searchItem = new SearchItemInfo(category.Name, string.IsNullOrEmpty(category.Description) ? string.Empty : HttpUtility.HtmlDecode(category.Description), -1, DateTime.UtcNow, _settings.ModuleId, "catid=" + category.Id + "&tmid=" + _settings.ModuleId + "&page=br", category.SearchableText, "articlecat/" + _settings.ModuleId + "/n?catid=" + category.Id + "&parentcatname=" + StringHelpers.CleanNameForURLQuery(category.Name), Null.NullInteger);
                             searchItems.Add(searchItem);
                         }
                     }
@@ -270,21 +270,21 @@ namespace EvriRen.Modules.LanraVexNews
                 SearchItemInfoCollection searchItems = new SearchItemInfoCollection();
                 try
                 {
-                    if (p36otnvaGb.UseSourceModule)
+                    if (_settings.UseSourceModule)
                     {
-                        foreach (ModuleSearchInfo article in QW6opuCp97)
+                        foreach (ModuleSearchInfo article in Articles)
                         {
                             // Because the id goes into the "catid" parameter, an article and a
                             // category that share an id produce the same key.
-                            SearchItemInfo searchItem = new SearchItemInfo(article.Name, (string.IsNullOrEmpty(article.Description)) ? string.Empty : HttpUtility.HtmlDecode(article.Description), -1, DateTime.UtcNow, p36otnvaGb.SourceModuleId, "catid=" + article.Id + "&locale=" + p36otnvaGb.SourcePortalId + "&portalid=0&tmid=" + p36otnvaGb.SourceModuleId + "&page=br" + article.LocaleCode, article.SearchableText, "articlecat/" + p36otnvaGb.SourceModuleId + "/n?catid=" + article.Id + "&parentcatname=" + StringHelpers.CleanNameForURLQuery(article.Name), Null.NullInteger, p36otnvaGb.SourcePortalId);
+                            SearchItemInfo searchItem = new SearchItemInfo(article.Name, (string.IsNullOrEmpty(article.Description)) ? string.Empty : HttpUtility.HtmlDecode(article.Description), -1, DateTime.UtcNow, _settings.SourceModuleId, "catid=" + article.Id + "&locale=" + _settings.SourcePortalId + "&portalid=0&tmid=" + _settings.SourceModuleId + "&page=br" + article.LocaleCode, article.SearchableText, "articlecat/" + _settings.SourceModuleId + "/n?catid=" + article.Id + "&parentcatname=" + StringHelpers.CleanNameForURLQuery(article.Name), Null.NullInteger, _settings.SourcePortalId);
                             searchItems.Add(searchItem);
                         }
                     }
                     else
                     {
-                        foreach (ModuleSearchInfo article in QW6opuCp97)
+                        foreach (ModuleSearchInfo article in Articles)
                         {
-                            SearchItemInfo searchItem = new SearchItemInfo(article.Name, (string.IsNullOrEmpty(article.Description)) ? string.Empty : HttpUtility.HtmlDecode(article.Description), -1, DateTime.UtcNow, p36otnvaGb.ModuleId, "catid=" + article.Id + "&tmid=" + p36otnvaGb.ModuleId + "&page=br" + article.LocaleCode, article.SearchableText, "articlecat/" + p36otnvaGb.ModuleId + "/n?catid=" + article.Id + "&parentcatname=" + StringHelpers.CleanNameForURLQuery(article.Name), Null.NullInteger);
+                            SearchItemInfo searchItem = new SearchItemInfo(article.Name, (string.IsNullOrEmpty(article.Description)) ? string.Empty : HttpUtility.HtmlDecode(article.Description), -1, DateTime.UtcNow, _settings.ModuleId, "catid=" + article.Id + "&tmid=" + _settings.ModuleId + "&page=br" + article.LocaleCode, article.SearchableText, "articlecat/" + _settings.ModuleId + "/n?catid=" + article.Id + "&parentcatname=" + StringHelpers.CleanNameForURLQuery(article.Name), Null.NullInteger);
                             searchItems.Add(searchItem);
                         }
                     }
@@ -307,19 +307,19 @@ namespace EvriRen.Modules.LanraVexNews
                 List<SearchDocument> searchDocuments = new List<SearchDocument>();
                 try
                 {
-                    if(p36otnvaGb.UseSourceModule)
+                    if(_settings.UseSourceModule)
                     {
-                        foreach (ModuleSearchContentInfo category in RY5oRcJDER)
+                        foreach (ModuleSearchContentInfo category in Categories)
                         {
 
                             SearchDocument searchDocument = new SearchDocument()
                             {
-                                UniqueKey = "catid=" + category.Id + "&locale=" + p36otnvaGb.SourcePortalId + "&portalid=0&tmid=" + p36otnvaGb.SourceModuleId + "&page=br",
-                                PortalId = p36otnvaGb.PortalId,
+                                UniqueKey = "catid=" + category.Id + "&locale=" + _settings.SourcePortalId + "&portalid=0&tmid=" + _settings.SourceModuleId + "&page=br",
+                                PortalId = _settings.PortalId,
                                 Title = category.Name,
                                 Description = string.IsNullOrEmpty(category.Description) ? string.Empty : HttpUtility.HtmlDecode(category.Description),
                                 Body = category.SearchableText,
-                                QueryString = "articlecat/" + p36otnvaGb.SourceModuleId + "/n?catid=" + category.Id + "&parentcatname=" + StringHelpers.CleanNameForURLQuery(category.Name),
+                                QueryString = "articlecat/" + _settings.SourceModuleId + "/n?catid=" + category.Id + "&parentcatname=" + StringHelpers.CleanNameForURLQuery(category.Name),
                                 ModifiedTimeUtc = DateTime.UtcNow
                             };
 
@@ -329,19 +329,19 @@ namespace EvriRen.Modules.LanraVexNews
                     }
                     else
                     {
-                        foreach (ModuleSearchContentInfo category in RY5oRcJDER)
+                        foreach (ModuleSearchContentInfo category in Categories)
                         {
 
                             // In this branch the key always carries locale=0, so keys from the two
                             // branches never match even for the same category.
                             SearchDocument searchDocument = new SearchDocument()
                             {
-                                UniqueKey = "catid=" + category.Id + "&locale=" + 0 + "&portalid=0&tmid=" + p36otnvaGb.ModuleId + "&page=br",
-                                PortalId = p36otnvaGb.PortalId,
+                                UniqueKey = "catid=" + category.Id + "&locale=" + 0 + "&portalid=0&tmid=" + _settings.ModuleId + "&page=br",
+                                PortalId = _settings.PortalId,
                                 Title = category.Name,
                                 Description = string.IsNullOrEmpty(category.Description) ? string.Empty : HttpUtility.HtmlDecode(category.Description),
                                 Body = category.SearchableText,
-                                QueryString = "articlecat/" + p36otnvaGb.ModuleId + "/n?catid=" + category.Id + "&parentcatname=" + StringHelpers.CleanNameForURLQuery(category.Name),
+                                QueryString = "articlecat/" + _settings.ModuleId + "/n?catid=" + category.Id + "&parentcatname=" + StringHelpers.CleanNameForURLQuery(category.Name),
                                 ModifiedTimeUtc = DateTime.UtcNow
                             };
 

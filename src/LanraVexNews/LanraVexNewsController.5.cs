@@ -10,7 +10,7 @@ namespace EvriRen.Modules.LanraVexNews
 {
     public partial class LanraVexNewsController : ModuleSearchBase, IUpgradeable, IPortable
     {
-        private sealed partial class Bd1XqChVq5CE1ToI4g
+        private sealed partial class CategorySearchContext
         {
             /// -----------------------------------------------------------------------------
             /// <summary>
@@ -27,20 +27,20 @@ namespace EvriRen.Modules.LanraVexNews
                 {
                     // With a source module set, keys and links point at the source portal and
                     // module, so entries match the module that owns the articles.
-                    if (p36otnvaGb.UseSourceModule)
+                    if (_settings.UseSourceModule)
                     {
                         // Example key: article 12, source portal 3, module 40, locale "en-US"
                         // gives "entry_12_portal_3_module_40_loc_en-US". Each locale of an article
                         // gets its own entry.
                         searchDocs.AddRange(
-                            from article in QW6opuCp97 select new SearchDocument { UniqueKey = string.Concat("entry_", article.Id, "_portal_", p36otnvaGb.SourcePortalId, "_module_", p36otnvaGb.SourceModuleId, "_loc_", article.LocaleCode), PortalId = p36otnvaGb.PortalId, Title = article.Name, Description = string.IsNullOrEmpty(article.Description) ? string.Empty : HttpUtility.HtmlDecode(article.Description), Body = article.SearchableText, QueryString = string.Concat("mid=", p36otnvaGb.SourceModuleId, "&EntryId=", article.Id, "&amp;ptitle=", StringHelpers.CleanNameForURLQuery(article.Name)), ModifiedTimeUtc = DateTime.UtcNow });
+                            from article in Articles select new SearchDocument { UniqueKey = string.Concat("entry_", article.Id, "_portal_", _settings.SourcePortalId, "_module_", _settings.SourceModuleId, "_loc_", article.LocaleCode), PortalId = _settings.PortalId, Title = article.Name, Description = string.IsNullOrEmpty(article.Description) ? string.Empty : HttpUtility.HtmlDecode(article.Description), Body = article.SearchableText, QueryString = string.Concat("mid=", _settings.SourceModuleId, "&EntryId=", article.Id, "&amp;ptitle=", StringHelpers.CleanNameForURLQuery(article.Name)), ModifiedTimeUtc = DateTime.UtcNow });
                     }
                     else
                     {
                         // The portal part of the key is fixed at 0 here, while the link uses this
                         // module's id.
                         searchDocs.AddRange(
-                            from article in QW6opuCp97 select new SearchDocument { UniqueKey = string.Concat("entry_", article.Id, "_portal_", 0, "_module_", p36otnvaGb.ModuleId, "_loc_", article.LocaleCode), PortalId = p36otnvaGb.PortalId, Title = article.Name, Description = string.IsNullOrEmpty(article.Description) ? string.Empty : HttpUtility.HtmlDecode(article.Description), Body = article.SearchableText, QueryString = string.Concat("mid=", p36otnvaGb.ModuleId, "&EntryId=", article.Id, "&amp;ptitle=", StringHelpers.CleanNameForURLQuery(article.Name)), ModifiedTimeUtc = DateTime.UtcNow });
+                            from article in Articles select new SearchDocument { UniqueKey = string.Concat("entry_", article.Id, "_portal_", 0, "_module_", _settings.ModuleId, "_loc_", article.LocaleCode), PortalId = _settings.PortalId, Title = article.Name, Description = string.IsNullOrEmpty(article.Description) ? string.Empty : HttpUtility.HtmlDecode(article.Description), Body = article.SearchableText, QueryString = string.Concat("mid=", _settings.ModuleId, "&EntryId=", article.Id, "&amp;ptitle=", StringHelpers.CleanNameForURLQuery(article.Name)), ModifiedTimeUtc = DateTime.UtcNow });
                     }
                 }
                 catch (Exception ex)

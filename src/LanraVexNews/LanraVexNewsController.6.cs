@@ -28,7 +28,7 @@ namespace EvriRen.Modules.LanraVexNews
         {
             var settings = new ModuleSearchEntityInfo(moduleInfo.PortalID, moduleInfo.ModuleID);
             var articles = new SearchIndexContext(settings);
-            var categories = new Bd1XqChVq5CE1ToI4g(settings);
+            var categories = new CategorySearchContext(settings);
 
             var searchDocuments = new List<SearchDocument>();
             searchDocuments.AddRange(articles.GetArticleSearchDocuments());
