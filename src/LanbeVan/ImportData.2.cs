@@ -34,7 +34,7 @@ namespace LanbeVan
 		{
 			try
 			{
-				string loggingInfo = IODhWybWcORtaWQHhK.Instance.Run();
+				string loggingInfo = FeedImporter.Instance.Run();
 				this.ScheduleHistoryItem.Succeeded = true;
 				this.ScheduleHistoryItem.AddLogNote(loggingInfo);
 			}
@@ -154,15 +154,15 @@ namespace LanbeVan
 			public string sFvv94L0wk;
 		}
 
-		internal partial class IODhWybWcORtaWQHhK
+		internal partial class FeedImporter
 		{
-			private IODhWybWcORtaWQHhK() { }
+			private FeedImporter() { }
 
-			private static volatile ImportData.IODhWybWcORtaWQHhK instance;
+			private static volatile ImportData.FeedImporter instance;
 			private static object instanceLock = new object();
 			private bool lck = false;
 
-			public static ImportData.IODhWybWcORtaWQHhK Instance
+			public static ImportData.FeedImporter Instance
 			{
 				get
 				{
@@ -173,7 +173,7 @@ namespace LanbeVan
 						lock (instanceLock)
 						{
 							if (instance == null)
-								instance = new ImportData.IODhWybWcORtaWQHhK();
+								instance = new ImportData.FeedImporter();
 						}
 					}
 					return instance;

@@ -21,7 +21,7 @@ namespace LanbeVan
 
     public partial class ImportData : SchedulerClient
     {
-        internal partial class IODhWybWcORtaWQHhK
+        internal partial class FeedImporter
         {
             private static XmlReaderSettings CreateFeedReaderSettings()
             {
