@@ -131,7 +131,7 @@ namespace EvriRen.Modules.LanraVexNews
                         DataAccess.DeletePortalFilterCategories(modInfo.PortalID);
                         DataAccess.DeletePortalAuthorItems(modInfo.PortalID);
                         DataAccess.DeletePortalGroupItems(modInfo.PortalID);
-                        // Issue 27857 Remove filter tags" for the portal if "Filter article by tags - By Tag" isn't used,
+                        // Remove filter tags" for the portal if "Filter article by tags - By Tag" isn't used,
                         DataAccess.RemoveAllFilterTagsByPortal(modInfo.PortalID);
                         // Deleting pre-defined article list for portal filtering:
                         sc.DelAtricleIDsFromPortalFilter(modInfo.PortalID);
@@ -840,7 +840,7 @@ namespace EvriRen.Modules.LanraVexNews
                                 {
                                     if (forModuleSettingsNode.SelectSingleNode("CustomFieldFilter") != null && forModuleSettingsNode.SelectSingleNode("CustomFieldFilter").HasChildNodes)
                                     {
-                                        XmlNode cfFilterNode = forModuleSettingsNode.SelectSingleNode("CustomFieldFilter"); // Issue 29818
+                                        XmlNode cfFilterNode = forModuleSettingsNode.SelectSingleNode("CustomFieldFilter");
 
                                         // Int:
                                         if (cfFilterNode.SelectSingleNode("Bits") != null && cfFilterNode.SelectSingleNode("Bits").HasChildNodes)
