@@ -28,7 +28,7 @@ namespace EvriRen.Modules.LanraVexNews
 			{
 				case DisplayListType.Articles:
 
-					var params_GetArticles = new Params_GetArticles(this.currentPortalSettings, this.currentUser);
+					var params_GetArticles = new Params_GetArticles(this.objPortalSettings, this.currentUser);
 
 					// The category filter type is only chosen when the widget supplies no explicit
 					// categories. With explicit categories, it keeps whatever Params_GetArticles
@@ -189,11 +189,11 @@ namespace EvriRen.Modules.LanraVexNews
 					params_GetArticles.QueryModulePermissions = NewsSettings.QueryModulePermissions;
 					#endregion
 
-					return NewsDataDB.GetArticlesListData(params_GetArticles, this.currentPortalSettings);
+					return NewsDataDB.GetArticlesListData(params_GetArticles, this.objPortalSettings);
 
 				case DisplayListType.Events:
 
-					var params_GetEvents = new Params_GetEvents(this.currentPortalSettings, this.currentUser);
+					var params_GetEvents = new Params_GetEvents(this.objPortalSettings, this.currentUser);
 
 					// Follows the same precedence as the articles branch: child categories first,
 					// then all categories, otherwise 1. It is skipped entirely when categories are
@@ -351,13 +351,13 @@ namespace EvriRen.Modules.LanraVexNews
 					params_GetEvents.QueryModulePermissions = NewsSettings.QueryModulePermissions;
 					#endregion
 
-					return NewsDataDB.GetEventsListData(params_GetEvents, this.currentPortalSettings);
+					return NewsDataDB.GetEventsListData(params_GetEvents, this.objPortalSettings);
 
 				// This is the fallback for every remaining DisplayListType value, not only an
 				// explicit "all" value.
 				default:
 
-					var params_GetAllContent = new Params_GetAllContent(this.currentPortalSettings, this.currentUser);
+					var params_GetAllContent = new Params_GetAllContent(this.objPortalSettings, this.currentUser);
 
 					// Uses the same category precedence again. Changing one branch without the
 					// others makes the three list types filter differently.
@@ -509,7 +509,7 @@ namespace EvriRen.Modules.LanraVexNews
 					params_GetAllContent.QueryModulePermissions = NewsSettings.QueryModulePermissions;
 					#endregion
 
-					return NewsDataDB.GetAllContentListData(params_GetAllContent, this.currentPortalSettings);
+					return NewsDataDB.GetAllContentListData(params_GetAllContent, this.objPortalSettings);
 			}
 		}
 

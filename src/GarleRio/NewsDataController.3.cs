@@ -132,7 +132,7 @@ namespace EvriRen.Modules.LanraVexNews
             PP1.IsSocialInstance = CombinedNewsSettings.IsSocialInstance;
             // Superusers and members of the portal's administrator role are treated alike when the
             // search applies permissions.
-            PP1.AdminOrSuperUser = currentUser.IsSuperUser || currentUser.IsInRole(this.currentPortalSettings.AdministratorRoleName);
+            PP1.AdminOrSuperUser = currentUser.IsSuperUser || currentUser.IsInRole(this.objPortalSettings.AdministratorRoleName);
 
             PP1.CategoryFilterType = CategoryFilterType;
             PP1.SearchType = SearchType;
@@ -150,11 +150,11 @@ namespace EvriRen.Modules.LanraVexNews
             {
                 // DateRangeType 2 together with StartDate limits how far back past events reach.
                 PP1.DateRangeType = 2;
-                PP1.StartDate = DateTimeHelper.CreateStartDate(CombinedNewsSettings.PastEventsLimitDays, this.currentPortalSettings, this.timeOffsetMinutes);
+                PP1.StartDate = DateTimeHelper.CreateStartDate(CombinedNewsSettings.PastEventsLimitDays, this.objPortalSettings, this.timeOffsetMinutes);
             }
 
             // Recurring events are not expanded into separate occurrences in these results.
-            return NewsDataDB.SearchArticlesAndEventsWithoutRecurring(PP1, this.currentPortalSettings);
+            return NewsDataDB.SearchArticlesAndEventsWithoutRecurring(PP1, this.objPortalSettings);
         }
 
         /// <summary>
@@ -163,7 +163,7 @@ namespace EvriRen.Modules.LanraVexNews
         /// </summary>
         public Article GetArticle( SettingsController.NewsModuleSettings newsModuleSettings, int articleId )
         {
-            return NewsDataDB.GetArticle(newsModuleSettings.ModuleID, articleId, this.currentLocaleCode, newsModuleSettings.IsPortalSharing, this.currentPortalSettings, this.daylightSaving);
+            return NewsDataDB.GetArticle(newsModuleSettings.ModuleID, articleId, this.currentLocaleCode, newsModuleSettings.IsPortalSharing, this.objPortalSettings, this.daylightSaving);
         }
         
         public Article GetArticle(
@@ -211,7 +211,7 @@ namespace EvriRen.Modules.LanraVexNews
             PP1.Perm_EditAllCategores = UserPermissions.AddArticleToAll;
             PP1.Perm_ViewAllCategores = UserPermissions.ShowAllCategories;
             PP1.UserCanApprove = UserPermissions.ApproveArticles;
-            PP1.AdminOrSuperUser = currentUser.IsSuperUser || currentUser.IsInRole(this.currentPortalSettings.AdministratorRoleName);
+            PP1.AdminOrSuperUser = currentUser.IsSuperUser || currentUser.IsInRole(this.objPortalSettings.AdministratorRoleName);
             PP1.EditOnlyAsOwner = NewsSettings.UserCanEditOnlyTheirArticles;
             PP1.PermissionSettingsSource = NewsSettings.PermissionsPMSource;
             PP1.IsPortalSharing = NewsSettings.IsPortalSharing;
@@ -227,7 +227,7 @@ namespace EvriRen.Modules.LanraVexNews
                 varArticle = GetArticle(NewsSettings, ArticleID);
             }
             else {
-                varArticle = NewsDataDB.GetArticle(PP1, this.currentPortalSettings, this.daylightSaving);
+                varArticle = NewsDataDB.GetArticle(PP1, this.objPortalSettings, this.daylightSaving);
             }
 
             if (varArticle != null)
@@ -259,7 +259,7 @@ namespace EvriRen.Modules.LanraVexNews
         /// </summary>
         public Article GetArticle(int ArticleID, int PortalID) 
         {
-            return NewsDataDB.GetArticle(ArticleID, PortalID, this.currentPortalSettings, false);
+            return NewsDataDB.GetArticle(ArticleID, PortalID, this.objPortalSettings, false);
         }
 
         public static Article GetArticle(int ArticleID, int PortalID, PortalSettings portalSettings, bool DaylightSavingTime)

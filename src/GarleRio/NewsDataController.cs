@@ -26,7 +26,7 @@ namespace EvriRen.Modules.LanraVexNews
         /// </summary>
         private List<SearchLetter> SearchEventsByLetters(int PortalID, SettingsController.NewsModuleSettings NewsSettings, PermissionsController.Permissions UserPermissions, SearchController.SearchSettings searchSettings, CustomFields.CustomFieldsFilter cFilter, CustomFields.CustomFieldsDB.CustomFieldsSearchOptions cfso)
         {
-            var strParams = new Params_SearchEvents(_PortalSettings, _UserInfo);
+            var strParams = new Params_SearchEvents(objPortalSettings, _UserInfo);
 
             // Child-category expansion overrides ShowAllCategories: type 2 is chosen whenever
             // AutoAddChildCategories is set, otherwise 0 for all categories or 1 for the selected
@@ -93,7 +93,7 @@ namespace EvriRen.Modules.LanraVexNews
             else if (searchSettings.EventsFilterType == EventsFilterType.LimitToNumberOfDaysInPast && searchSettings.SearchEventsLimitByDays != null)
             {
                 strParams.EventsDateRangeType = EventsDateRangeType.FromDateTime;
-                strParams.StartDate = CommonHelper.DateTimeHelper.CreateStartDate((int)searchSettings.SearchEventsLimitByDays, _PortalSettings, _UserOffset);
+                strParams.StartDate = CommonHelper.DateTimeHelper.CreateStartDate((int)searchSettings.SearchEventsLimitByDays, objPortalSettings, _UserOffset);
             }
 
             #region advanced search
@@ -233,7 +233,7 @@ namespace EvriRen.Modules.LanraVexNews
             
             strParams.PartialSql = cFilter.PartialSql;
 
-            return NewsDataDB.SearchEventsByLetter(strParams, _PortalSettings);
+            return NewsDataDB.SearchEventsByLetter(strParams, objPortalSettings);
         }
 
 		#endregion
@@ -246,7 +246,7 @@ namespace EvriRen.Modules.LanraVexNews
 		/// </summary>
 		public NewsArticles DisplayListAllContent(int PortalID, SettingsController.NewsModuleSettings NewsSettings, PermissionsController.Permissions UserPermissions, int itemsFrom, int itemsTo, int DNNUserID, int DNNGroupID)
 		{
-            var strParams = new Params_GetAllContent(_PortalSettings, _UserInfo);
+            var strParams = new Params_GetAllContent(objPortalSettings, _UserInfo);
 
             // Child-category expansion overrides ShowAllCategories: type 2 is chosen whenever
             // AutoAddChildCategories is set, otherwise 0 for all categories or 1 for the selected
@@ -328,7 +328,7 @@ namespace EvriRen.Modules.LanraVexNews
                 strParams.EventsDateRangeType = EventsDateRangeType.FromDateTime;
                 // PastEventsLimitDays is converted to a start date using the portal settings and
                 // the user's offset, so the cut-off follows the user's time zone.
-                strParams.StartDate = CommonHelper.DateTimeHelper.CreateStartDate(NewsSettings.PastEventsLimitDays, _PortalSettings, _UserOffset);
+                strParams.StartDate = CommonHelper.DateTimeHelper.CreateStartDate(NewsSettings.PastEventsLimitDays, objPortalSettings, _UserOffset);
             }
             else if (NewsSettings.EventsFilterType == EventsFilterType.ShowOnlyPastEvents)
             {
@@ -351,12 +351,12 @@ namespace EvriRen.Modules.LanraVexNews
             strParams.QueryPermissionsPerArticles = NewsSettings.QueryPermissionsPerArticles;
             strParams.QueryModulePermissions = NewsSettings.QueryModulePermissions;
 
-            return NewsDataDB.GetAllContentListData(strParams, _PortalSettings);
+            return NewsDataDB.GetAllContentListData(strParams, objPortalSettings);
 		}
 
         public List<ArticleLinkData> GetAllContentNextPrevious(int ArticleID, int? RecurringID, int PortalID, SettingsController.NewsModuleSettings NewsSettings, PermissionsController.Permissions UserPermissions, int DNNUserID, int DNNGroupID, int? CategoryID)
         {
-            var strParams = new Params_GetAllContent(_PortalSettings, _UserInfo);
+            var strParams = new Params_GetAllContent(objPortalSettings, _UserInfo);
 
             // Child-category expansion overrides ShowAllCategories: type 2 is chosen whenever
             // AutoAddChildCategories is set, otherwise 0 for all categories or 1 for the selected
@@ -428,7 +428,7 @@ namespace EvriRen.Modules.LanraVexNews
             if (NewsSettings.EventsFilterType == EventsFilterType.LimitToNumberOfDaysInPast)
             {
                 strParams.EventsDateRangeType = EventsDateRangeType.FromDateTime;
-                strParams.StartDate = CommonHelper.DateTimeHelper.CreateStartDate(NewsSettings.PastEventsLimitDays, _PortalSettings, _UserOffset);
+                strParams.StartDate = CommonHelper.DateTimeHelper.CreateStartDate(NewsSettings.PastEventsLimitDays, objPortalSettings, _UserOffset);
             }
             else if (NewsSettings.EventsFilterType == EventsFilterType.ShowOnlyPastEvents)
             {
@@ -457,7 +457,7 @@ namespace EvriRen.Modules.LanraVexNews
 
             // The list method's paging range is not set here; the neighbours of ArticleID (and
             // RecurringID for a recurring event) are looked up by the data layer.
-            return NewsDataDB.GetAllContentNextPrevious(ArticleID, RecurringID, strParams, _PortalSettings);
+            return NewsDataDB.GetAllContentNextPrevious(ArticleID, RecurringID, strParams, objPortalSettings);
         }
 
 		#endregion
@@ -472,7 +472,7 @@ namespace EvriRen.Modules.LanraVexNews
         /// </summary>
         private NewsArticles SearchAllContent(int PortalID, SettingsController.NewsModuleSettings NewsSettings, PermissionsController.Permissions UserPermissions, SearchController.SearchSettings searchSettings, CustomFields.CustomFieldsFilter cFilter, CustomFields.CustomFieldsDB.CustomFieldsSearchOptions cfso)
         {
-            var strParams = new Params_SearchEvents(_PortalSettings, _UserInfo);
+            var strParams = new Params_SearchEvents(objPortalSettings, _UserInfo);
 
             // Child-category expansion overrides ShowAllCategories: type 2 is chosen whenever
             // AutoAddChildCategories is set, otherwise 0 for all categories or 1 for the selected
@@ -541,7 +541,7 @@ namespace EvriRen.Modules.LanraVexNews
             else if (searchSettings.EventsFilterType == EventsFilterType.LimitToNumberOfDaysInPast && searchSettings.SearchEventsLimitByDays != null)
             {
                 strParams.EventsDateRangeType = EventsDateRangeType.FromDateTime;
-                strParams.StartDate = CommonHelper.DateTimeHelper.CreateStartDate((int)searchSettings.SearchEventsLimitByDays, _PortalSettings, _UserOffset);
+                strParams.StartDate = CommonHelper.DateTimeHelper.CreateStartDate((int)searchSettings.SearchEventsLimitByDays, objPortalSettings, _UserOffset);
             }
 
             #endregion
@@ -703,7 +703,7 @@ namespace EvriRen.Modules.LanraVexNews
 
             strParams.IsOrBetweenElements = cfso.IsOrBetweenElements;
 
-            return NewsDataDB.SearchAllContentListData(strParams, _PortalSettings);
+            return NewsDataDB.SearchAllContentListData(strParams, objPortalSettings);
         }
 
         #endregion

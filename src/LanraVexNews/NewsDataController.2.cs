@@ -25,7 +25,7 @@ namespace EvriRen.Modules.LanraVexNews
             // Letter index for the search module: builds the article search query and asks the
             // data layer only for the letters that have matching articles. Returns an empty list
             // in a social instance that has neither a group nor a user id.
-            var searchParameters = new Params_SearchArticles(currentPortalSettings, currentUser);
+            var searchParameters = new Params_SearchArticles(objPortalSettings, currentUser);
             // Child categories take precedence over show-all, so a search setting with both flags
             // set cascades instead of showing every category.
             if (searchSettings.AutoAddChildCategories)
@@ -209,7 +209,7 @@ namespace EvriRen.Modules.LanraVexNews
             searchParameters.PartialSql = customFieldFilters.PartialSql;
 
             // Only the letter query receives the partial SQL. Callers get letters, not articles.
-            return NewsDataDB.SearchArticlesByLetter(searchParameters, currentPortalSettings);
+            return NewsDataDB.SearchArticlesByLetter(searchParameters, objPortalSettings);
         }
 
         /// <summary>
@@ -221,7 +221,7 @@ namespace EvriRen.Modules.LanraVexNews
                                                   int itemsTo, int DNNUserID, int DNNGroupID)
         {
             // Params
-            var parameters = new Params_GetEvents(currentPortalSettings, currentUser);
+            var parameters = new Params_GetEvents(objPortalSettings, currentUser);
 
             // Event listing built from module settings. The paging range and the social user or
             // group ids come from the caller, and both ids are passed on even when they are 0.
@@ -318,7 +318,7 @@ namespace EvriRen.Modules.LanraVexNews
                 parameters.EventsDateRangeType = EventsDateRangeType.FromDateTime;
                 // The start date is derived from the number of past days and the two context
                 // values, so events that ended before it are dropped.
-                parameters.StartDate = DateTimeHelper.CreateStartDate(NewsSettings.PastEventsLimitDays, currentPortalSettings, timeOffsetMinutes);
+                parameters.StartDate = DateTimeHelper.CreateStartDate(NewsSettings.PastEventsLimitDays, objPortalSettings, timeOffsetMinutes);
             }
             if (NewsSettings.EventsFilterType == EventsFilterType.ShowOnlyPastEvents)
             {
@@ -332,7 +332,7 @@ namespace EvriRen.Modules.LanraVexNews
             parameters.QueryPermissionsPerArticles = NewsSettings.QueryPermissionsPerArticles;
             parameters.QueryModulePermissions = NewsSettings.QueryModulePermissions;
             
-            return NewsDataDB.GetEventsListData(parameters, currentPortalSettings);            
+            return NewsDataDB.GetEventsListData(parameters, objPortalSettings);            
         }
 
         /// <summary>
@@ -345,7 +345,7 @@ namespace EvriRen.Modules.LanraVexNews
             // Registration listing: only events that accept registration are returned, and
             // ordering and filters come from the common module parameters rather than from the
             // news settings.
-            var parameters = new Params_GetEvents(currentPortalSettings, currentUser);
+            var parameters = new Params_GetEvents(objPortalSettings, currentUser);
             parameters.OuterModuleID = commonModuleParameters.ModuleId;
             parameters.OnlyEventsWithRegistration = true;
 
@@ -401,7 +401,7 @@ namespace EvriRen.Modules.LanraVexNews
             parameters.QueryPermissionsPerArticles = newsModuleSettings.QueryPermissionsPerArticles;
             parameters.QueryModulePermissions = newsModuleSettings.QueryModulePermissions;
 
-            return NewsDataDB.GetEvents(parameters, currentPortalSettings);
+            return NewsDataDB.GetEvents(parameters, objPortalSettings);
         }
 
         /// <summary>
@@ -413,7 +413,7 @@ namespace EvriRen.Modules.LanraVexNews
         {
             // Neighbouring-event lookup. It uses the same filters as DisplayListOnlyEvents, so
             // next and previous follow the listing order, but without a paging range.
-            var parameters = new Params_GetEvents(currentPortalSettings, currentUser);
+            var parameters = new Params_GetEvents(objPortalSettings, currentUser);
 
             if (NewsSettings.AutoAddChildCategories)
             {
@@ -488,7 +488,7 @@ namespace EvriRen.Modules.LanraVexNews
             if (NewsSettings.EventsFilterType == EventsFilterType.LimitToNumberOfDaysInPast)
             {
                 parameters.EventsDateRangeType = EventsDateRangeType.FromDateTime;
-                parameters.StartDate = DateTimeHelper.CreateStartDate(NewsSettings.PastEventsLimitDays, currentPortalSettings,
+                parameters.StartDate = DateTimeHelper.CreateStartDate(NewsSettings.PastEventsLimitDays, objPortalSettings,
                                                                       timeOffsetMinutes);
             }
             if (NewsSettings.EventsFilterType == EventsFilterType.ShowOnlyPastEvents)
@@ -504,7 +504,7 @@ namespace EvriRen.Modules.LanraVexNews
             parameters.QueryModulePermissions = NewsSettings.QueryModulePermissions;
                         
             // RecurringID tells apart occurrences of a recurring event that share one ArticleID.
-            return NewsDataDB.GetEventsNextPrevious(ArticleID, RecurringID, parameters, currentPortalSettings);
+            return NewsDataDB.GetEventsNextPrevious(ArticleID, RecurringID, parameters, objPortalSettings);
         }
 
         /// <summary>
@@ -519,7 +519,7 @@ namespace EvriRen.Modules.LanraVexNews
             // Event search for the search module, covering advanced, by-letter and simple text
             // search. Returns an empty collection in a social instance that has neither a group
             // nor a user id.
-            var searchParameters = new Params_SearchEvents(currentPortalSettings, currentUser);
+            var searchParameters = new Params_SearchEvents(objPortalSettings, currentUser);
             if (searchSettings.AutoAddChildCategories)
             {
                 searchParameters.CategoryFilterType = (int)CategoryFilterType.Cascade;
@@ -574,7 +574,7 @@ namespace EvriRen.Modules.LanraVexNews
                 searchParameters.EventsDateRangeType = EventsDateRangeType.FromDateTime;
 
                 searchParameters.StartDate = DateTimeHelper.CreateStartDate(
-                    searchSettings.SearchEventsLimitByDays.Value, currentPortalSettings, timeOffsetMinutes);
+                    searchSettings.SearchEventsLimitByDays.Value, objPortalSettings, timeOffsetMinutes);
 
             }
             if (searchSettings.SearchType == SearchType.Advanced)
@@ -716,7 +716,7 @@ namespace EvriRen.Modules.LanraVexNews
             
             // Unlike the letter query, ordering here is decided only by the search-type branches,
             // with no shared block afterwards to overwrite it.
-            return NewsDataDB.SearchEventsListData(searchParameters, currentPortalSettings);
+            return NewsDataDB.SearchEventsListData(searchParameters, objPortalSettings);
         }
     }
 }

@@ -26,7 +26,7 @@ namespace EvriRen.Modules.LanraVexNews
         /// </summary>
         private List<SearchLetter> SearchGroupedLettr(int portalId, SettingsController.NewsModuleSettings newsSettings, PermissionsController.Permissions permissions, SearchController.SearchSettings searchSettings, CustomFieldsFilter customFieldsFilter, CustomFieldsDB.CustomFieldsSearchOptions searchOptions)
         {
-            Params_SearchEvents oParams = new Params_SearchEvents(PortalSettings, User);
+            Params_SearchEvents oParams = new Params_SearchEvents(objPortalSettings, User);
             // Child-category expansion wins over showing all categories, which wins over the
             // remaining value. Only one of the three filter types is ever set.
             if (searchSettings.AutoAddChildCategories) { oParams.CategoryFilterType = 2; }
@@ -67,7 +67,7 @@ namespace EvriRen.Modules.LanraVexNews
                 if (searchSettings.SearchEventsLimitByDays != null)
                 {
                     oParams.EventsDateRangeType = EventsDateRangeType.FromDateTime;
-                    oParams.StartDate = DateTimeHelper.CreateStartDate(searchSettings.SearchEventsLimitByDays.Value, PortalSettings, ForceModuleId);
+                    oParams.StartDate = DateTimeHelper.CreateStartDate(searchSettings.SearchEventsLimitByDays.Value, objPortalSettings, ForceModuleId);
                 }
             }
             #endregion
@@ -185,7 +185,7 @@ namespace EvriRen.Modules.LanraVexNews
             oParams.ByLetter = customFieldsFilter.ByLetter;
             oParams.Alphabet = customFieldsFilter.Alphabet;
             oParams.PartialSql = customFieldsFilter.PartialSql;
-            return NewsDataDB.SearchAllContentByLetter(oParams, PortalSettings);
+            return NewsDataDB.SearchAllContentByLetter(oParams, objPortalSettings);
         }
 
         /// <summary>
@@ -246,7 +246,7 @@ namespace EvriRen.Modules.LanraVexNews
             {
                 case DisplayListType.Articles:
                     {
-                        Params_GetArticles oParams = new Params_GetArticles(PortalSettings, User);
+                        Params_GetArticles oParams = new Params_GetArticles(objPortalSettings, User);
                         // Custom-field filtering is enabled only when both settings are on.
                         // Otherwise the parameter object keeps its default.
                         if (newsModuleSettings.OverrideOnlyFiltersPassedByQueryString && newsModuleSettings.FilterByCustomFields)
@@ -303,11 +303,11 @@ namespace EvriRen.Modules.LanraVexNews
                         oParams.IsPortalSharing = newsModuleSettings.IsPortalSharing;
                         oParams.QueryPermissionsPerArticles = newsModuleSettings.QueryPermissionsPerArticles;
                         oParams.QueryModulePermissions = newsModuleSettings.QueryModulePermissions;
-                        return NewsDataDB.GetArticlesListData(oParams, PortalSettings);
+                        return NewsDataDB.GetArticlesListData(oParams, objPortalSettings);
                     }
                 case DisplayListType.Events:
                     {
-                        Params_GetEvents oParams = new Params_GetEvents(PortalSettings, User);
+                        Params_GetEvents oParams = new Params_GetEvents(objPortalSettings, User);
                         if (newsModuleSettings.OverrideOnlyFiltersPassedByQueryString && newsModuleSettings.FilterByCustomFields)
                         {
                             oParams.FilterByCustomFields = true;
@@ -360,12 +360,12 @@ namespace EvriRen.Modules.LanraVexNews
                             if (eventsLimitByDays != null)
                             {
                                 oParams.EventsDateRangeType = EventsDateRangeType.FromDateTime;
-                                oParams.StartDate = DateTimeHelper.CreateStartDate(eventsLimitByDays.Value, PortalSettings, ForceModuleId);
+                                oParams.StartDate = DateTimeHelper.CreateStartDate(eventsLimitByDays.Value, objPortalSettings, ForceModuleId);
                             }
                             else
                             {
                                 oParams.EventsDateRangeType = EventsDateRangeType.FromDateTime;
-                                oParams.StartDate = DateTimeHelper.CreateStartDate(newsModuleSettings.PastEventsLimitDays, PortalSettings, ForceModuleId);
+                                oParams.StartDate = DateTimeHelper.CreateStartDate(newsModuleSettings.PastEventsLimitDays, objPortalSettings, ForceModuleId);
                             }
                         }
                         else if (eventsFilterType == EventsFilterType.ShowOnlyPastEvents)
@@ -378,11 +378,11 @@ namespace EvriRen.Modules.LanraVexNews
                         oParams.IsPortalSharing = newsModuleSettings.IsPortalSharing;
                         oParams.QueryPermissionsPerArticles = newsModuleSettings.QueryPermissionsPerArticles;
                         oParams.QueryModulePermissions = newsModuleSettings.QueryModulePermissions;
-                        return NewsDataDB.GetEventsListData(oParams, PortalSettings);
+                        return NewsDataDB.GetEventsListData(oParams, objPortalSettings);
                     }
                 default:
                     {
-                        Params_GetAllContent oParams = new Params_GetAllContent(PortalSettings, User);
+                        Params_GetAllContent oParams = new Params_GetAllContent(objPortalSettings, User);
                         if (newsModuleSettings.OverrideOnlyFiltersPassedByQueryString && newsModuleSettings.FilterByCustomFields)
                         {
                             oParams.FilterByCustomFields = true;
@@ -431,12 +431,12 @@ namespace EvriRen.Modules.LanraVexNews
                             if (eventsLimitByDays != null)
                             {
                                 oParams.EventsDateRangeType = EventsDateRangeType.FromDateTime;
-                                oParams.StartDate = DateTimeHelper.CreateStartDate(eventsLimitByDays.Value, PortalSettings, ForceModuleId);
+                                oParams.StartDate = DateTimeHelper.CreateStartDate(eventsLimitByDays.Value, objPortalSettings, ForceModuleId);
                             }
                             else
                             {
                                 oParams.EventsDateRangeType = EventsDateRangeType.FromDateTime;
-                                oParams.StartDate = DateTimeHelper.CreateStartDate(newsModuleSettings.PastEventsLimitDays, PortalSettings, ForceModuleId);
+                                oParams.StartDate = DateTimeHelper.CreateStartDate(newsModuleSettings.PastEventsLimitDays, objPortalSettings, ForceModuleId);
                             }
                         }
                         else if (eventsFilterType == EventsFilterType.ShowOnlyPastEvents)
@@ -451,7 +451,7 @@ namespace EvriRen.Modules.LanraVexNews
                         oParams.IsPortalSharing = newsModuleSettings.IsPortalSharing;
                         oParams.QueryPermissionsPerArticles = newsModuleSettings.QueryPermissionsPerArticles;
                         oParams.QueryModulePermissions = newsModuleSettings.QueryModulePermissions;
-                        return NewsDataDB.GetAllContentListData(oParams, PortalSettings);
+                        return NewsDataDB.GetAllContentListData(oParams, objPortalSettings);
                     }
             }
         }

@@ -28,7 +28,7 @@ namespace EvriRen.Modules.LanraVexNews
             switch (displayListType)
             {
                 case DisplayListType.Articles:
-                    var paramsArticles = new Params_GetArticles(this._objPortalSettings, this._objUser);
+                    var paramsArticles = new Params_GetArticles(this.objPortalSettings, this._objUser);
 
                     // Custom field filtering is switched on only when both settings are true. If
                     // either is false, the FilterByCustomFields value that the constructor left in
@@ -123,13 +123,13 @@ namespace EvriRen.Modules.LanraVexNews
 
                     // Returns whatever the data layer produces for the articles query. No
                     // filtering or sorting is applied here after the call.
-                    return NewsDataDB.GetArticlesListData(paramsArticles, this._objPortalSettings);
+                    return NewsDataDB.GetArticlesListData(paramsArticles, this.objPortalSettings);
 
                 // Events use the same filters as articles, but sorting has no "PublishedOnDate"
                 // case. A value such as "aPublishedOnDate" therefore falls through to the last
                 // branch and is passed on as the column name verbatim.
                 case DisplayListType.Events:
-                    var paramsEvents = new Params_GetEvents(this._objPortalSettings, this._objUser);
+                    var paramsEvents = new Params_GetEvents(this.objPortalSettings, this._objUser);
 
                     if (NewsSettings.OverrideOnlyFiltersPassedByQueryString && NewsSettings.FilterByCustomFields)
                         paramsEvents.FilterByCustomFields = true;
@@ -192,12 +192,12 @@ namespace EvriRen.Modules.LanraVexNews
                     paramsEvents.QueryPermissionsPerArticles = NewsSettings.QueryPermissionsPerArticles;
                     paramsEvents.QueryModulePermissions = NewsSettings.QueryModulePermissions;
 
-                    return NewsDataDB.GetEventsListData(paramsEvents, this._objPortalSettings);
+                    return NewsDataDB.GetEventsListData(paramsEvents, this.objPortalSettings);
 
                 // Every display type other than Articles and Events is served by the combined
                 // all-content query.
                 default:
-                    var paramsAllContent = new Params_GetAllContent(this._objPortalSettings, this._objUser);
+                    var paramsAllContent = new Params_GetAllContent(this.objPortalSettings, this._objUser);
 
                     if (NewsSettings.OverrideOnlyFiltersPassedByQueryString && NewsSettings.FilterByCustomFields)
                         paramsAllContent.FilterByCustomFields = true;
@@ -262,7 +262,7 @@ namespace EvriRen.Modules.LanraVexNews
                     paramsAllContent.QueryPermissionsPerArticles = NewsSettings.QueryPermissionsPerArticles;
                     paramsAllContent.QueryModulePermissions = NewsSettings.QueryModulePermissions;
 
-                    return NewsDataDB.GetAllContentListData(paramsAllContent, this._objPortalSettings);
+                    return NewsDataDB.GetAllContentListData(paramsAllContent, this.objPortalSettings);
             }
         }
 
@@ -284,7 +284,7 @@ namespace EvriRen.Modules.LanraVexNews
             switch (displayListType)
             {
                 case DisplayListType.Articles:
-                    var paramsArticles = new Params_GetArticles(this._objPortalSettings, this._objUser);
+                    var paramsArticles = new Params_GetArticles(this.objPortalSettings, this._objUser);
 
                     if (NewsSettings.OverrideOnlyFiltersPassedByQueryString && NewsSettings.FilterByCustomFields)
                         paramsArticles.FilterByCustomFields = true;
@@ -354,10 +354,10 @@ namespace EvriRen.Modules.LanraVexNews
                     paramsArticles.QueryModulePermissions = NewsSettings.QueryModulePermissions;
 
 
-                    return NewsDataDB.GetArticlesListData(paramsArticles, this._objPortalSettings);
+                    return NewsDataDB.GetArticlesListData(paramsArticles, this.objPortalSettings);
 
                 case DisplayListType.Events:
-                    var paramsEvents = new Params_GetEvents(this._objPortalSettings, this._objUser);
+                    var paramsEvents = new Params_GetEvents(this.objPortalSettings, this._objUser);
 
                     if (NewsSettings.OverrideOnlyFiltersPassedByQueryString && NewsSettings.FilterByCustomFields)
                         paramsEvents.FilterByCustomFields = true;
@@ -424,10 +424,10 @@ namespace EvriRen.Modules.LanraVexNews
                     paramsEvents.QueryModulePermissions = NewsSettings.QueryModulePermissions;
 
 
-                    return NewsDataDB.GetEventsListData(paramsEvents, this._objPortalSettings);
+                    return NewsDataDB.GetEventsListData(paramsEvents, this.objPortalSettings);
 
                 default:
-                    var paramsAllContent = new Params_GetAllContent(this._objPortalSettings, this._objUser);
+                    var paramsAllContent = new Params_GetAllContent(this.objPortalSettings, this._objUser);
 
                     if (NewsSettings.OverrideOnlyFiltersPassedByQueryString && NewsSettings.FilterByCustomFields)
                         paramsAllContent.FilterByCustomFields = true;
@@ -492,7 +492,7 @@ namespace EvriRen.Modules.LanraVexNews
                     paramsAllContent.QueryPermissionsPerArticles = NewsSettings.QueryPermissionsPerArticles;
                     paramsAllContent.QueryModulePermissions = NewsSettings.QueryModulePermissions;
 
-                    return NewsDataDB.GetAllContentListData(paramsAllContent, this._objPortalSettings);
+                    return NewsDataDB.GetAllContentListData(paramsAllContent, this.objPortalSettings);
             }
 
         }
@@ -513,7 +513,7 @@ namespace EvriRen.Modules.LanraVexNews
             paramsRelatedArticlesData.LocaleCode = this._activeLanguageCode;
             // Super users and portal administrators are flagged so the data layer can treat them
             // as admins when it builds the related list.
-            paramsRelatedArticlesData.AdminOrSuperUser = (this._objUser.IsSuperUser || this._objUser.IsInRole(this._objPortalSettings.AdministratorRoleName));
+            paramsRelatedArticlesData.AdminOrSuperUser = (this._objUser.IsSuperUser || this._objUser.IsInRole(this.objPortalSettings.AdministratorRoleName));
             paramsRelatedArticlesData.ModuleID = newsModuleSettings.ModuleID;
             // The configured related-article sort comes first, and newest published is appended as
             // a tie-breaker. For example, a sort of "aTitle asc" produces "aTitle asc,
@@ -557,7 +557,7 @@ namespace EvriRen.Modules.LanraVexNews
             int DNNUserID, int DNNGroupID, int AuthorID)
         {
 
-            Params_GetAllContent paramsAllContent = new Params_GetAllContent(this._objPortalSettings, this._objUser);
+            Params_GetAllContent paramsAllContent = new Params_GetAllContent(this.objPortalSettings, this._objUser);
 
             if (NewsSettings.OverrideOnlyFiltersPassedByQueryString && NewsSettings.FilterByCustomFields)
                 paramsAllContent.FilterByCustomFields = true;
@@ -633,7 +633,7 @@ namespace EvriRen.Modules.LanraVexNews
             paramsAllContent.QueryPermissionsPerArticles = NewsSettings.QueryPermissionsPerArticles;
             paramsAllContent.QueryModulePermissions = NewsSettings.QueryModulePermissions;
 
-            return NewsDataDB.GetAllContentListData(paramsAllContent, this._objPortalSettings);
+            return NewsDataDB.GetAllContentListData(paramsAllContent, this.objPortalSettings);
         }
 
         /// <summary>
@@ -644,7 +644,7 @@ namespace EvriRen.Modules.LanraVexNews
             int itemsFrom, int itemsTo, int AuthorGroupID)
         {
 
-            Params_GetAllContent paramsAllContent = new Params_GetAllContent(this._objPortalSettings, this._objUser);
+            Params_GetAllContent paramsAllContent = new Params_GetAllContent(this.objPortalSettings, this._objUser);
 
             if (NewsSettings.OverrideOnlyFiltersPassedByQueryString && NewsSettings.FilterByCustomFields)
                 paramsAllContent.FilterByCustomFields = true;
@@ -716,7 +716,7 @@ namespace EvriRen.Modules.LanraVexNews
             paramsAllContent.QueryPermissionsPerArticles = NewsSettings.QueryPermissionsPerArticles;
             paramsAllContent.QueryModulePermissions = NewsSettings.QueryModulePermissions;
 
-            return NewsDataDB.GetAllContentListData(paramsAllContent, this._objPortalSettings);
+            return NewsDataDB.GetAllContentListData(paramsAllContent, this.objPortalSettings);
         }
 
     }

@@ -29,7 +29,7 @@ namespace EvriRen.Modules.LanraVexNews
         public NewsArticles NewsArticlesForDisplayListFilterByArticleIDs(int PortalID, SettingsController.NewsModuleSettings NewsSettings, PermissionsController.Permissions UserPermissions,
                                                                          int itemsFrom, int itemsTo)
         {
-            var data = new Params_GetAllContent(this.currentPortalSettings, this.currentUser);
+            var data = new Params_GetAllContent(this.objPortalSettings, this.currentUser);
             //category filter
             if (NewsSettings.AutoAddChildCategories)
             {
@@ -105,7 +105,7 @@ namespace EvriRen.Modules.LanraVexNews
             data.QueryPermissionsPerArticles = NewsSettings.QueryPermissionsPerArticles;
             data.QueryModulePermissions = NewsSettings.QueryModulePermissions;
 
-            return NewsDataDB.GetAllContentListData(data, this.currentPortalSettings);
+            return NewsDataDB.GetAllContentListData(data, this.objPortalSettings);
         }
 
         #endregion

@@ -24,7 +24,7 @@ namespace EvriRen.Modules.LanraVexNews
             switch (displayListType)
             {
                 case DisplayListType.Articles:
-                    Params_GetArticles paramsGetArticles = new Params_GetArticles(this.portalSettings, this.userInfo);
+                    Params_GetArticles paramsGetArticles = new Params_GetArticles(this.objPortalSettings, this.userInfo);
                     // The custom-field filter is switched on only when both settings are set.
                     // Otherwise it keeps the default from the parameter constructor.
                     if(newsModuleSettings.OverrideOnlyFiltersPassedByQueryString && newsModuleSettings.FilterByCustomFields)
@@ -90,9 +90,9 @@ namespace EvriRen.Modules.LanraVexNews
                     paramsGetArticles.QueryPermissionsPerArticles = newsModuleSettings.QueryPermissionsPerArticles;
                     paramsGetArticles.QueryModulePermissions = newsModuleSettings.QueryModulePermissions;
 
-                    return NewsDataDB.GetArticlesListData(paramsGetArticles, this.portalSettings);
+                    return NewsDataDB.GetArticlesListData(paramsGetArticles, this.objPortalSettings);
                 case DisplayListType.Events:
-                    Params_GetEvents paramsGetEvents = new Params_GetEvents(this.portalSettings, this.userInfo);
+                    Params_GetEvents paramsGetEvents = new Params_GetEvents(this.objPortalSettings, this.userInfo);
                     if (newsModuleSettings.OverrideOnlyFiltersPassedByQueryString && newsModuleSettings.FilterByCustomFields)
                     {
                         paramsGetEvents.FilterByCustomFields = true;
@@ -149,12 +149,12 @@ namespace EvriRen.Modules.LanraVexNews
                         if(eventsLimitByDays.HasValue)
                         {
                             paramsGetEvents.EventsDateRangeType = EventsDateRangeType.FromDateTime;
-                            paramsGetEvents.StartDate = DateTimeHelper.CreateStartDate(eventsLimitByDays.Value, this.portalSettings, this.timeZoneOffset);
+                            paramsGetEvents.StartDate = DateTimeHelper.CreateStartDate(eventsLimitByDays.Value, this.objPortalSettings, this.timeZoneOffset);
                         }
                         else
                         {
                             paramsGetEvents.EventsDateRangeType = EventsDateRangeType.FromDateTime;
-                            paramsGetEvents.StartDate = DateTimeHelper.CreateStartDate(newsModuleSettings.PastEventsLimitDays, this.portalSettings, this.timeZoneOffset);
+                            paramsGetEvents.StartDate = DateTimeHelper.CreateStartDate(newsModuleSettings.PastEventsLimitDays, this.objPortalSettings, this.timeZoneOffset);
                         }
                     }
                     else if (eventsFilterType == EventsFilterType.ShowOnlyPastEvents)
@@ -165,11 +165,11 @@ namespace EvriRen.Modules.LanraVexNews
                     paramsGetEvents.QueryPermissionsPerArticles = newsModuleSettings.QueryPermissionsPerArticles;
                     paramsGetEvents.QueryModulePermissions = newsModuleSettings.QueryModulePermissions;
 
-                    return NewsDataDB.GetEventsListData(paramsGetEvents, this.portalSettings);
+                    return NewsDataDB.GetEventsListData(paramsGetEvents, this.objPortalSettings);
                 // The all-content branch applies the same event date rules as the events branch,
                 // so events mixed into the list are limited the same way.
                 default:
-                    Params_GetAllContent paramsGetAllContent = new Params_GetAllContent(this.portalSettings, this.userInfo);
+                    Params_GetAllContent paramsGetAllContent = new Params_GetAllContent(this.objPortalSettings, this.userInfo);
                     if (newsModuleSettings.OverrideOnlyFiltersPassedByQueryString && newsModuleSettings.FilterByCustomFields)
                     {
                         paramsGetAllContent.FilterByCustomFields = true;
@@ -220,12 +220,12 @@ namespace EvriRen.Modules.LanraVexNews
                         if (eventsLimitByDays.HasValue)
                         {
                             paramsGetAllContent.EventsDateRangeType = EventsDateRangeType.FromDateTime;
-                            paramsGetAllContent.StartDate = DateTimeHelper.CreateStartDate(eventsLimitByDays.Value, this.portalSettings, this.timeZoneOffset);
+                            paramsGetAllContent.StartDate = DateTimeHelper.CreateStartDate(eventsLimitByDays.Value, this.objPortalSettings, this.timeZoneOffset);
                         }
                         else
                         {
                             paramsGetAllContent.EventsDateRangeType = EventsDateRangeType.FromDateTime;
-                            paramsGetAllContent.StartDate = DateTimeHelper.CreateStartDate(newsModuleSettings.PastEventsLimitDays, this.portalSettings, this.timeZoneOffset);
+                            paramsGetAllContent.StartDate = DateTimeHelper.CreateStartDate(newsModuleSettings.PastEventsLimitDays, this.objPortalSettings, this.timeZoneOffset);
                         }
                     }
                     else if (eventsFilterType == EventsFilterType.ShowOnlyPastEvents)
@@ -236,7 +236,7 @@ namespace EvriRen.Modules.LanraVexNews
                     paramsGetAllContent.QueryPermissionsPerArticles = newsModuleSettings.QueryPermissionsPerArticles;
                     paramsGetAllContent.QueryModulePermissions = newsModuleSettings.QueryModulePermissions;
 
-                    return NewsDataDB.GetAllContentListData(paramsGetAllContent, this.portalSettings);
+                    return NewsDataDB.GetAllContentListData(paramsGetAllContent, this.objPortalSettings);
             }
         }
 
@@ -254,7 +254,7 @@ namespace EvriRen.Modules.LanraVexNews
         /// </summary>
         public List<AtricleTag> GetTags(TagCloudController.TagCloudSettings tagCloudSettings, int dnnUserId, int dnnGroupId, int? categoryId)
         {
-            Params_TagCloud paramsTagCloud = new Params_TagCloud(this.portalSettings, this.userInfo);
+            Params_TagCloud paramsTagCloud = new Params_TagCloud(this.objPortalSettings, this.userInfo);
             paramsTagCloud.TagModuleID = tagCloudSettings.ModuleID;
             paramsTagCloud.IsSocialInstance = tagCloudSettings.IsSocialInstance;
             // Ids of zero or less mean "no filter", so the parameter keeps its default. The same
@@ -334,7 +334,7 @@ namespace EvriRen.Modules.LanraVexNews
             paramsCUE.ModuleId = moduleId;
             // Super users and members of the portal's administrator role are flagged together, so
             // both are treated alike by the query.
-            paramsCUE.AdminOrSuperUser = this.userInfo.IsSuperUser || this.userInfo.IsInRole(this.portalSettings.AdministratorRoleName);
+            paramsCUE.AdminOrSuperUser = this.userInfo.IsSuperUser || this.userInfo.IsInRole(this.objPortalSettings.AdministratorRoleName);
             paramsCUE.IsSocialInstance = calSettings.IsSocialInstance;
             if (dnnUserId > 0)
             {
@@ -397,7 +397,7 @@ namespace EvriRen.Modules.LanraVexNews
 
             paramsCUE.IsIcalUpcomingOccurrences = IsIcalUpcomingOccurrences;
 
-            return EvriRen.Modules.LanraVexNews.NewsDataDB.CalendarGetUpcomingEvents(paramsCUE, this.portalSettings);
+            return EvriRen.Modules.LanraVexNews.NewsDataDB.CalendarGetUpcomingEvents(paramsCUE, this.objPortalSettings);
         }
 
         /// <summary>
@@ -410,7 +410,7 @@ namespace EvriRen.Modules.LanraVexNews
             paramsCUE.PortalId = portalId;
             paramsCUE.UserId = this.userInfo.UserID;
             paramsCUE.ModuleId = moduleId;
-            paramsCUE.AdminOrSuperUser = this.userInfo.IsSuperUser || this.userInfo.IsInRole(this.portalSettings.AdministratorRoleName);
+            paramsCUE.AdminOrSuperUser = this.userInfo.IsSuperUser || this.userInfo.IsInRole(this.objPortalSettings.AdministratorRoleName);
             paramsCUE.IsSocialInstance = calSettings.IsSocialInstance;
             if (dnnUserId > 0)
             {
@@ -464,7 +464,7 @@ namespace EvriRen.Modules.LanraVexNews
             paramsCUE.DefaultLinkTabId = defaultLinkTabId;
             paramsCUE.DefaultLinkModuleId = defaultLinkModuleId;
 
-            return EvriRen.Modules.LanraVexNews.NewsDataDB.CalendarGetLastUpcomingEvent(paramsCUE, this.portalSettings);
+            return EvriRen.Modules.LanraVexNews.NewsDataDB.CalendarGetLastUpcomingEvent(paramsCUE, this.objPortalSettings);
         }
 
         /// <summary>
@@ -477,7 +477,7 @@ namespace EvriRen.Modules.LanraVexNews
             paramsCUE.PortalId = portalId;
             paramsCUE.UserId = this.userInfo.UserID;
             paramsCUE.ModuleId = moduleId;
-            paramsCUE.AdminOrSuperUser = this.userInfo.IsSuperUser || this.userInfo.IsInRole(this.portalSettings.AdministratorRoleName);
+            paramsCUE.AdminOrSuperUser = this.userInfo.IsSuperUser || this.userInfo.IsInRole(this.objPortalSettings.AdministratorRoleName);
             paramsCUE.IsSocialInstance = calSettings.IsSocialInstance;
             if (dnnUserId > 0)
             {
@@ -526,7 +526,7 @@ namespace EvriRen.Modules.LanraVexNews
 
             paramsCUE.IsPortalSharing = calSettings.IsPortalSharing;
 
-            return EvriRen.Modules.LanraVexNews.NewsDataDB.CalendarGetUpcomingEventsNEW(paramsCUE, this.portalSettings);
+            return EvriRen.Modules.LanraVexNews.NewsDataDB.CalendarGetUpcomingEventsNEW(paramsCUE, this.objPortalSettings);
         }
 
         /// <summary>
@@ -535,7 +535,7 @@ namespace EvriRen.Modules.LanraVexNews
         /// </summary>
         public List<ArticlesArchiveMonth> CalendarGetArchive(CalendarSettings calendarSettings, int dnnUserId, int dnnGroupId, int? filterCategoryId)
         {
-            Params_CalendarArchive paramsCalendarArchive = new Params_CalendarArchive(this.portalSettings, this.userInfo);
+            Params_CalendarArchive paramsCalendarArchive = new Params_CalendarArchive(this.objPortalSettings, this.userInfo);
             paramsCalendarArchive.ModuleId = calendarSettings.ModuleID;
             paramsCalendarArchive.IsSocialInstance = calendarSettings.IsSocialInstance;
             if (dnnUserId > 0)
@@ -552,7 +552,7 @@ namespace EvriRen.Modules.LanraVexNews
             // +05:30 zone gives 5 and a -03:30 zone gives -3. The offset is taken at the current
             // moment, so it follows daylight saving as it stands today, not as it stood on each
             // archived date.
-            paramsCalendarArchive.DateTimeOffset = this.portalSettings.TimeZone.GetUtcOffset(TimeZoneInfo.ConvertTimeFromUtc(DateTime.UtcNow, this.portalSettings.TimeZone)).Hours;
+            paramsCalendarArchive.DateTimeOffset = this.objPortalSettings.TimeZone.GetUtcOffset(TimeZoneInfo.ConvertTimeFromUtc(DateTime.UtcNow, this.objPortalSettings.TimeZone)).Hours;
 
             switch (calendarSettings.PermissionSource)
             {
@@ -599,7 +599,7 @@ namespace EvriRen.Modules.LanraVexNews
         /// </summary>
         public List<CalendarArticle> GetCalendarData(CalendarSettings calendarSettings, DateTime fromDate, DateTime toDate, DateTime eFromDate, DateTime eToDate, int dnnUserId, int dnnGroupId, bool forceOnlyArticles, int? filterCategoryId)
         {
-            Params_CalendarData paramsCalendarData = new Params_CalendarData(this.portalSettings, this.userInfo);
+            Params_CalendarData paramsCalendarData = new Params_CalendarData(this.objPortalSettings, this.userInfo);
             paramsCalendarData.ModuleId = calendarSettings.ModuleID;
             paramsCalendarData.IsSocialInstance = calendarSettings.IsSocialInstance;
             if (dnnUserId > 0)
@@ -694,7 +694,7 @@ namespace EvriRen.Modules.LanraVexNews
             // Only ShowOnlyPastEvents is passed on. Any other filter type leaves the default.
             if (calendarSettings.EventsFilterType == EventsFilterType.ShowOnlyPastEvents) paramsCalendarData.EventsFilterType = calendarSettings.EventsFilterType;
 
-            return NewsDataDB.GetCalendarDataDB(paramsCalendarData, this.portalSettings, this.timeZoneOffset);
+            return NewsDataDB.GetCalendarDataDB(paramsCalendarData, this.objPortalSettings, this.timeZoneOffset);
         }
 
     }

@@ -17,12 +17,6 @@ namespace EvriRen.Modules.LanraVexNews
         /// </summary>
         private int? timeZoneOffset;
 
-        private PortalSettings portalSettings { get { return objPortalSettings; } }
-        private PortalSettings _objPortalSettings { get { return objPortalSettings; } }
-        private PortalSettings _PortalSettings { get { return objPortalSettings; } }
-        private PortalSettings PortalSettings { get { return objPortalSettings; } }
-        private PortalSettings currentPortalSettings { get { return objPortalSettings; } }
-
         private UserInfo userInfo { get { return objCurrentUser; } }
         private UserInfo _objUser { get { return objCurrentUser; } }
         private UserInfo _UserInfo { get { return objCurrentUser; } }
