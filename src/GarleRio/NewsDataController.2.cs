@@ -28,7 +28,7 @@ namespace EvriRen.Modules.LanraVexNews
 			{
 				case DisplayListType.Articles:
 
-					var params_GetArticles = new Params_GetArticles(this.objPortalSettings, this.currentUser);
+					var params_GetArticles = new Params_GetArticles(this.objPortalSettings, this.objCurrentUser);
 
 					// The category filter type is only chosen when the widget supplies no explicit
 					// categories. With explicit categories, it keeps whatever Params_GetArticles
@@ -193,7 +193,7 @@ namespace EvriRen.Modules.LanraVexNews
 
 				case DisplayListType.Events:
 
-					var params_GetEvents = new Params_GetEvents(this.objPortalSettings, this.currentUser);
+					var params_GetEvents = new Params_GetEvents(this.objPortalSettings, this.objCurrentUser);
 
 					// Follows the same precedence as the articles branch: child categories first,
 					// then all categories, otherwise 1. It is skipped entirely when categories are
@@ -357,7 +357,7 @@ namespace EvriRen.Modules.LanraVexNews
 				// explicit "all" value.
 				default:
 
-					var params_GetAllContent = new Params_GetAllContent(this.objPortalSettings, this.currentUser);
+					var params_GetAllContent = new Params_GetAllContent(this.objPortalSettings, this.objCurrentUser);
 
 					// Uses the same category precedence again. Changing one branch without the
 					// others makes the three list types filter differently.

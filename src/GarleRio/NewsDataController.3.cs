@@ -115,7 +115,7 @@ namespace EvriRen.Modules.LanraVexNews
             var PP1 = new NewsDataController.Params_Search();
             PP1.PortalID = PortalID;
             PP1.ModuleID = CombinedNewsSettings.ModuleID;
-            PP1.UserID = currentUser.UserID;
+            PP1.UserID = objCurrentUser.UserID;
             // Simple search is always ordered newest first, whatever the module's list ordering
             // is.
             PP1.OrderBy = "newest";
@@ -132,7 +132,7 @@ namespace EvriRen.Modules.LanraVexNews
             PP1.IsSocialInstance = CombinedNewsSettings.IsSocialInstance;
             // Superusers and members of the portal's administrator role are treated alike when the
             // search applies permissions.
-            PP1.AdminOrSuperUser = currentUser.IsSuperUser || currentUser.IsInRole(this.objPortalSettings.AdministratorRoleName);
+            PP1.AdminOrSuperUser = objCurrentUser.IsSuperUser || objCurrentUser.IsInRole(this.objPortalSettings.AdministratorRoleName);
 
             PP1.CategoryFilterType = CategoryFilterType;
             PP1.SearchType = SearchType;
@@ -185,7 +185,7 @@ namespace EvriRen.Modules.LanraVexNews
             // Anonymous users (UserID -1), and modules that check neither module nor per-article
             // permissions, get the same article for everyone, so only those are served from cache;
             // a signed-in user under permission checks always goes to the database.
-            if (currentUser.UserID == -1 || (!NewsSettings.QueryModulePermissions && !NewsSettings.QueryPermissionsPerArticles))
+            if (objCurrentUser.UserID == -1 || (!NewsSettings.QueryModulePermissions && !NewsSettings.QueryPermissionsPerArticles))
             {
                 // Recurring occurrences have their own cache key that includes RecurringID; a
                 // non-recurring article uses the four-part key.
@@ -206,12 +206,12 @@ namespace EvriRen.Modules.LanraVexNews
             PP1.LocaleCode = this.currentLocaleCode;
             PP1.PortalID = PortalID;
             PP1.ModuleID = NewsSettings.ModuleID;
-            PP1.UserID = currentUser.UserID;
+            PP1.UserID = objCurrentUser.UserID;
             PP1.ArticleID = ArticleID;
             PP1.Perm_EditAllCategores = UserPermissions.AddArticleToAll;
             PP1.Perm_ViewAllCategores = UserPermissions.ShowAllCategories;
             PP1.UserCanApprove = UserPermissions.ApproveArticles;
-            PP1.AdminOrSuperUser = currentUser.IsSuperUser || currentUser.IsInRole(this.objPortalSettings.AdministratorRoleName);
+            PP1.AdminOrSuperUser = objCurrentUser.IsSuperUser || objCurrentUser.IsInRole(this.objPortalSettings.AdministratorRoleName);
             PP1.EditOnlyAsOwner = NewsSettings.UserCanEditOnlyTheirArticles;
             PP1.PermissionSettingsSource = NewsSettings.PermissionsPMSource;
             PP1.IsPortalSharing = NewsSettings.IsPortalSharing;
@@ -234,7 +234,7 @@ namespace EvriRen.Modules.LanraVexNews
             {
                 // Only the four-part key without RecurringID is ever written here, so a read with
                 // a RecurringID finds an entry only if it was stored elsewhere.
-                if (currentUser.UserID == -1 || (!NewsSettings.QueryModulePermissions && !NewsSettings.QueryPermissionsPerArticles))
+                if (objCurrentUser.UserID == -1 || (!NewsSettings.QueryModulePermissions && !NewsSettings.QueryPermissionsPerArticles))
                 {
                     edsCacheManager.SetCache(Article.CacheKey(PortalID,
                         NewsSettings.ModuleID, ArticleID, this.currentLocaleCode), varArticle);

@@ -26,7 +26,7 @@ namespace EvriRen.Modules.LanraVexNews
         /// </summary>
         private List<SearchLetter> SearchEventsByLetters(int PortalID, SettingsController.NewsModuleSettings NewsSettings, PermissionsController.Permissions UserPermissions, SearchController.SearchSettings searchSettings, CustomFields.CustomFieldsFilter cFilter, CustomFields.CustomFieldsDB.CustomFieldsSearchOptions cfso)
         {
-            var strParams = new Params_SearchEvents(objPortalSettings, _UserInfo);
+            var strParams = new Params_SearchEvents(objPortalSettings, objCurrentUser);
 
             // Child-category expansion overrides ShowAllCategories: type 2 is chosen whenever
             // AutoAddChildCategories is set, otherwise 0 for all categories or 1 for the selected
@@ -246,7 +246,7 @@ namespace EvriRen.Modules.LanraVexNews
 		/// </summary>
 		public NewsArticles DisplayListAllContent(int PortalID, SettingsController.NewsModuleSettings NewsSettings, PermissionsController.Permissions UserPermissions, int itemsFrom, int itemsTo, int DNNUserID, int DNNGroupID)
 		{
-            var strParams = new Params_GetAllContent(objPortalSettings, _UserInfo);
+            var strParams = new Params_GetAllContent(objPortalSettings, objCurrentUser);
 
             // Child-category expansion overrides ShowAllCategories: type 2 is chosen whenever
             // AutoAddChildCategories is set, otherwise 0 for all categories or 1 for the selected
@@ -356,7 +356,7 @@ namespace EvriRen.Modules.LanraVexNews
 
         public List<ArticleLinkData> GetAllContentNextPrevious(int ArticleID, int? RecurringID, int PortalID, SettingsController.NewsModuleSettings NewsSettings, PermissionsController.Permissions UserPermissions, int DNNUserID, int DNNGroupID, int? CategoryID)
         {
-            var strParams = new Params_GetAllContent(objPortalSettings, _UserInfo);
+            var strParams = new Params_GetAllContent(objPortalSettings, objCurrentUser);
 
             // Child-category expansion overrides ShowAllCategories: type 2 is chosen whenever
             // AutoAddChildCategories is set, otherwise 0 for all categories or 1 for the selected
@@ -472,7 +472,7 @@ namespace EvriRen.Modules.LanraVexNews
         /// </summary>
         private NewsArticles SearchAllContent(int PortalID, SettingsController.NewsModuleSettings NewsSettings, PermissionsController.Permissions UserPermissions, SearchController.SearchSettings searchSettings, CustomFields.CustomFieldsFilter cFilter, CustomFields.CustomFieldsDB.CustomFieldsSearchOptions cfso)
         {
-            var strParams = new Params_SearchEvents(objPortalSettings, _UserInfo);
+            var strParams = new Params_SearchEvents(objPortalSettings, objCurrentUser);
 
             // Child-category expansion overrides ShowAllCategories: type 2 is chosen whenever
             // AutoAddChildCategories is set, otherwise 0 for all categories or 1 for the selected

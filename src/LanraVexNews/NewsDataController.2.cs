@@ -25,7 +25,7 @@ namespace EvriRen.Modules.LanraVexNews
             // Letter index for the search module: builds the article search query and asks the
             // data layer only for the letters that have matching articles. Returns an empty list
             // in a social instance that has neither a group nor a user id.
-            var searchParameters = new Params_SearchArticles(objPortalSettings, currentUser);
+            var searchParameters = new Params_SearchArticles(objPortalSettings, objCurrentUser);
             // Child categories take precedence over show-all, so a search setting with both flags
             // set cascades instead of showing every category.
             if (searchSettings.AutoAddChildCategories)
@@ -221,7 +221,7 @@ namespace EvriRen.Modules.LanraVexNews
                                                   int itemsTo, int DNNUserID, int DNNGroupID)
         {
             // Params
-            var parameters = new Params_GetEvents(objPortalSettings, currentUser);
+            var parameters = new Params_GetEvents(objPortalSettings, objCurrentUser);
 
             // Event listing built from module settings. The paging range and the social user or
             // group ids come from the caller, and both ids are passed on even when they are 0.
@@ -345,7 +345,7 @@ namespace EvriRen.Modules.LanraVexNews
             // Registration listing: only events that accept registration are returned, and
             // ordering and filters come from the common module parameters rather than from the
             // news settings.
-            var parameters = new Params_GetEvents(objPortalSettings, currentUser);
+            var parameters = new Params_GetEvents(objPortalSettings, objCurrentUser);
             parameters.OuterModuleID = commonModuleParameters.ModuleId;
             parameters.OnlyEventsWithRegistration = true;
 
@@ -413,7 +413,7 @@ namespace EvriRen.Modules.LanraVexNews
         {
             // Neighbouring-event lookup. It uses the same filters as DisplayListOnlyEvents, so
             // next and previous follow the listing order, but without a paging range.
-            var parameters = new Params_GetEvents(objPortalSettings, currentUser);
+            var parameters = new Params_GetEvents(objPortalSettings, objCurrentUser);
 
             if (NewsSettings.AutoAddChildCategories)
             {
@@ -519,7 +519,7 @@ namespace EvriRen.Modules.LanraVexNews
             // Event search for the search module, covering advanced, by-letter and simple text
             // search. Returns an empty collection in a social instance that has neither a group
             // nor a user id.
-            var searchParameters = new Params_SearchEvents(objPortalSettings, currentUser);
+            var searchParameters = new Params_SearchEvents(objPortalSettings, objCurrentUser);
             if (searchSettings.AutoAddChildCategories)
             {
                 searchParameters.CategoryFilterType = (int)CategoryFilterType.Cascade;

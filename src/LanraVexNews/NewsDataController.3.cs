@@ -26,7 +26,7 @@ namespace EvriRen.Modules.LanraVexNews
         /// </summary>
         private List<SearchLetter> SearchGroupedLettr(int portalId, SettingsController.NewsModuleSettings newsSettings, PermissionsController.Permissions permissions, SearchController.SearchSettings searchSettings, CustomFieldsFilter customFieldsFilter, CustomFieldsDB.CustomFieldsSearchOptions searchOptions)
         {
-            Params_SearchEvents oParams = new Params_SearchEvents(objPortalSettings, User);
+            Params_SearchEvents oParams = new Params_SearchEvents(objPortalSettings, objCurrentUser);
             // Child-category expansion wins over showing all categories, which wins over the
             // remaining value. Only one of the three filter types is ever set.
             if (searchSettings.AutoAddChildCategories) { oParams.CategoryFilterType = 2; }
@@ -246,7 +246,7 @@ namespace EvriRen.Modules.LanraVexNews
             {
                 case DisplayListType.Articles:
                     {
-                        Params_GetArticles oParams = new Params_GetArticles(objPortalSettings, User);
+                        Params_GetArticles oParams = new Params_GetArticles(objPortalSettings, objCurrentUser);
                         // Custom-field filtering is enabled only when both settings are on.
                         // Otherwise the parameter object keeps its default.
                         if (newsModuleSettings.OverrideOnlyFiltersPassedByQueryString && newsModuleSettings.FilterByCustomFields)
@@ -307,7 +307,7 @@ namespace EvriRen.Modules.LanraVexNews
                     }
                 case DisplayListType.Events:
                     {
-                        Params_GetEvents oParams = new Params_GetEvents(objPortalSettings, User);
+                        Params_GetEvents oParams = new Params_GetEvents(objPortalSettings, objCurrentUser);
                         if (newsModuleSettings.OverrideOnlyFiltersPassedByQueryString && newsModuleSettings.FilterByCustomFields)
                         {
                             oParams.FilterByCustomFields = true;
@@ -382,7 +382,7 @@ namespace EvriRen.Modules.LanraVexNews
                     }
                 default:
                     {
-                        Params_GetAllContent oParams = new Params_GetAllContent(objPortalSettings, User);
+                        Params_GetAllContent oParams = new Params_GetAllContent(objPortalSettings, objCurrentUser);
                         if (newsModuleSettings.OverrideOnlyFiltersPassedByQueryString && newsModuleSettings.FilterByCustomFields)
                         {
                             oParams.FilterByCustomFields = true;

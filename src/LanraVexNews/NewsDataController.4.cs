@@ -28,7 +28,7 @@ namespace EvriRen.Modules.LanraVexNews
             switch (displayListType)
             {
                 case DisplayListType.Articles:
-                    var paramsArticles = new Params_GetArticles(this.objPortalSettings, this._objUser);
+                    var paramsArticles = new Params_GetArticles(this.objPortalSettings, this.objCurrentUser);
 
                     // Custom field filtering is switched on only when both settings are true. If
                     // either is false, the FilterByCustomFields value that the constructor left in
@@ -129,7 +129,7 @@ namespace EvriRen.Modules.LanraVexNews
                 // case. A value such as "aPublishedOnDate" therefore falls through to the last
                 // branch and is passed on as the column name verbatim.
                 case DisplayListType.Events:
-                    var paramsEvents = new Params_GetEvents(this.objPortalSettings, this._objUser);
+                    var paramsEvents = new Params_GetEvents(this.objPortalSettings, this.objCurrentUser);
 
                     if (NewsSettings.OverrideOnlyFiltersPassedByQueryString && NewsSettings.FilterByCustomFields)
                         paramsEvents.FilterByCustomFields = true;
@@ -197,7 +197,7 @@ namespace EvriRen.Modules.LanraVexNews
                 // Every display type other than Articles and Events is served by the combined
                 // all-content query.
                 default:
-                    var paramsAllContent = new Params_GetAllContent(this.objPortalSettings, this._objUser);
+                    var paramsAllContent = new Params_GetAllContent(this.objPortalSettings, this.objCurrentUser);
 
                     if (NewsSettings.OverrideOnlyFiltersPassedByQueryString && NewsSettings.FilterByCustomFields)
                         paramsAllContent.FilterByCustomFields = true;
@@ -284,7 +284,7 @@ namespace EvriRen.Modules.LanraVexNews
             switch (displayListType)
             {
                 case DisplayListType.Articles:
-                    var paramsArticles = new Params_GetArticles(this.objPortalSettings, this._objUser);
+                    var paramsArticles = new Params_GetArticles(this.objPortalSettings, this.objCurrentUser);
 
                     if (NewsSettings.OverrideOnlyFiltersPassedByQueryString && NewsSettings.FilterByCustomFields)
                         paramsArticles.FilterByCustomFields = true;
@@ -357,7 +357,7 @@ namespace EvriRen.Modules.LanraVexNews
                     return NewsDataDB.GetArticlesListData(paramsArticles, this.objPortalSettings);
 
                 case DisplayListType.Events:
-                    var paramsEvents = new Params_GetEvents(this.objPortalSettings, this._objUser);
+                    var paramsEvents = new Params_GetEvents(this.objPortalSettings, this.objCurrentUser);
 
                     if (NewsSettings.OverrideOnlyFiltersPassedByQueryString && NewsSettings.FilterByCustomFields)
                         paramsEvents.FilterByCustomFields = true;
@@ -427,7 +427,7 @@ namespace EvriRen.Modules.LanraVexNews
                     return NewsDataDB.GetEventsListData(paramsEvents, this.objPortalSettings);
 
                 default:
-                    var paramsAllContent = new Params_GetAllContent(this.objPortalSettings, this._objUser);
+                    var paramsAllContent = new Params_GetAllContent(this.objPortalSettings, this.objCurrentUser);
 
                     if (NewsSettings.OverrideOnlyFiltersPassedByQueryString && NewsSettings.FilterByCustomFields)
                         paramsAllContent.FilterByCustomFields = true;
@@ -509,11 +509,11 @@ namespace EvriRen.Modules.LanraVexNews
 
             paramsRelatedArticlesData.PortalID = portalId;
             paramsRelatedArticlesData.ArticleID = articleId;
-            paramsRelatedArticlesData.UserID = this._objUser.UserID;
+            paramsRelatedArticlesData.UserID = this.objCurrentUser.UserID;
             paramsRelatedArticlesData.LocaleCode = this._activeLanguageCode;
             // Super users and portal administrators are flagged so the data layer can treat them
             // as admins when it builds the related list.
-            paramsRelatedArticlesData.AdminOrSuperUser = (this._objUser.IsSuperUser || this._objUser.IsInRole(this.objPortalSettings.AdministratorRoleName));
+            paramsRelatedArticlesData.AdminOrSuperUser = (this.objCurrentUser.IsSuperUser || this.objCurrentUser.IsInRole(this.objPortalSettings.AdministratorRoleName));
             paramsRelatedArticlesData.ModuleID = newsModuleSettings.ModuleID;
             // The configured related-article sort comes first, and newest published is appended as
             // a tie-breaker. For example, a sort of "aTitle asc" produces "aTitle asc,
@@ -557,7 +557,7 @@ namespace EvriRen.Modules.LanraVexNews
             int DNNUserID, int DNNGroupID, int AuthorID)
         {
 
-            Params_GetAllContent paramsAllContent = new Params_GetAllContent(this.objPortalSettings, this._objUser);
+            Params_GetAllContent paramsAllContent = new Params_GetAllContent(this.objPortalSettings, this.objCurrentUser);
 
             if (NewsSettings.OverrideOnlyFiltersPassedByQueryString && NewsSettings.FilterByCustomFields)
                 paramsAllContent.FilterByCustomFields = true;
@@ -644,7 +644,7 @@ namespace EvriRen.Modules.LanraVexNews
             int itemsFrom, int itemsTo, int AuthorGroupID)
         {
 
-            Params_GetAllContent paramsAllContent = new Params_GetAllContent(this.objPortalSettings, this._objUser);
+            Params_GetAllContent paramsAllContent = new Params_GetAllContent(this.objPortalSettings, this.objCurrentUser);
 
             if (NewsSettings.OverrideOnlyFiltersPassedByQueryString && NewsSettings.FilterByCustomFields)
                 paramsAllContent.FilterByCustomFields = true;

@@ -29,7 +29,7 @@ namespace EvriRen.Modules.LanraVexNews
         public NewsArticles NewsArticlesForDisplayListFilterByArticleIDs(int PortalID, SettingsController.NewsModuleSettings NewsSettings, PermissionsController.Permissions UserPermissions,
                                                                          int itemsFrom, int itemsTo)
         {
-            var data = new Params_GetAllContent(this.objPortalSettings, this.currentUser);
+            var data = new Params_GetAllContent(this.objPortalSettings, this.objCurrentUser);
             //category filter
             if (NewsSettings.AutoAddChildCategories)
             {

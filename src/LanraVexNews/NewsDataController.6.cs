@@ -24,7 +24,7 @@ namespace EvriRen.Modules.LanraVexNews
             switch (displayListType)
             {
                 case DisplayListType.Articles:
-                    Params_GetArticles paramsGetArticles = new Params_GetArticles(this.objPortalSettings, this.userInfo);
+                    Params_GetArticles paramsGetArticles = new Params_GetArticles(this.objPortalSettings, this.objCurrentUser);
                     // The custom-field filter is switched on only when both settings are set.
                     // Otherwise it keeps the default from the parameter constructor.
                     if(newsModuleSettings.OverrideOnlyFiltersPassedByQueryString && newsModuleSettings.FilterByCustomFields)
@@ -92,7 +92,7 @@ namespace EvriRen.Modules.LanraVexNews
 
                     return NewsDataDB.GetArticlesListData(paramsGetArticles, this.objPortalSettings);
                 case DisplayListType.Events:
-                    Params_GetEvents paramsGetEvents = new Params_GetEvents(this.objPortalSettings, this.userInfo);
+                    Params_GetEvents paramsGetEvents = new Params_GetEvents(this.objPortalSettings, this.objCurrentUser);
                     if (newsModuleSettings.OverrideOnlyFiltersPassedByQueryString && newsModuleSettings.FilterByCustomFields)
                     {
                         paramsGetEvents.FilterByCustomFields = true;
@@ -169,7 +169,7 @@ namespace EvriRen.Modules.LanraVexNews
                 // The all-content branch applies the same event date rules as the events branch,
                 // so events mixed into the list are limited the same way.
                 default:
-                    Params_GetAllContent paramsGetAllContent = new Params_GetAllContent(this.objPortalSettings, this.userInfo);
+                    Params_GetAllContent paramsGetAllContent = new Params_GetAllContent(this.objPortalSettings, this.objCurrentUser);
                     if (newsModuleSettings.OverrideOnlyFiltersPassedByQueryString && newsModuleSettings.FilterByCustomFields)
                     {
                         paramsGetAllContent.FilterByCustomFields = true;
@@ -254,7 +254,7 @@ namespace EvriRen.Modules.LanraVexNews
         /// </summary>
         public List<AtricleTag> GetTags(TagCloudController.TagCloudSettings tagCloudSettings, int dnnUserId, int dnnGroupId, int? categoryId)
         {
-            Params_TagCloud paramsTagCloud = new Params_TagCloud(this.objPortalSettings, this.userInfo);
+            Params_TagCloud paramsTagCloud = new Params_TagCloud(this.objPortalSettings, this.objCurrentUser);
             paramsTagCloud.TagModuleID = tagCloudSettings.ModuleID;
             paramsTagCloud.IsSocialInstance = tagCloudSettings.IsSocialInstance;
             // Ids of zero or less mean "no filter", so the parameter keeps its default. The same
@@ -330,11 +330,11 @@ namespace EvriRen.Modules.LanraVexNews
         {
             Params_CalendarUpcomingEvents paramsCUE = new Params_CalendarUpcomingEvents();
             paramsCUE.PortalId = portalId;
-            paramsCUE.UserId = this.userInfo.UserID;
+            paramsCUE.UserId = this.objCurrentUser.UserID;
             paramsCUE.ModuleId = moduleId;
             // Super users and members of the portal's administrator role are flagged together, so
             // both are treated alike by the query.
-            paramsCUE.AdminOrSuperUser = this.userInfo.IsSuperUser || this.userInfo.IsInRole(this.objPortalSettings.AdministratorRoleName);
+            paramsCUE.AdminOrSuperUser = this.objCurrentUser.IsSuperUser || this.objCurrentUser.IsInRole(this.objPortalSettings.AdministratorRoleName);
             paramsCUE.IsSocialInstance = calSettings.IsSocialInstance;
             if (dnnUserId > 0)
             {
@@ -408,9 +408,9 @@ namespace EvriRen.Modules.LanraVexNews
         {
             Params_CalendarUpcomingEvents paramsCUE = new Params_CalendarUpcomingEvents();
             paramsCUE.PortalId = portalId;
-            paramsCUE.UserId = this.userInfo.UserID;
+            paramsCUE.UserId = this.objCurrentUser.UserID;
             paramsCUE.ModuleId = moduleId;
-            paramsCUE.AdminOrSuperUser = this.userInfo.IsSuperUser || this.userInfo.IsInRole(this.objPortalSettings.AdministratorRoleName);
+            paramsCUE.AdminOrSuperUser = this.objCurrentUser.IsSuperUser || this.objCurrentUser.IsInRole(this.objPortalSettings.AdministratorRoleName);
             paramsCUE.IsSocialInstance = calSettings.IsSocialInstance;
             if (dnnUserId > 0)
             {
@@ -475,9 +475,9 @@ namespace EvriRen.Modules.LanraVexNews
         {
             Params_CalendarUpcomingEvents paramsCUE = new Params_CalendarUpcomingEvents();
             paramsCUE.PortalId = portalId;
-            paramsCUE.UserId = this.userInfo.UserID;
+            paramsCUE.UserId = this.objCurrentUser.UserID;
             paramsCUE.ModuleId = moduleId;
-            paramsCUE.AdminOrSuperUser = this.userInfo.IsSuperUser || this.userInfo.IsInRole(this.objPortalSettings.AdministratorRoleName);
+            paramsCUE.AdminOrSuperUser = this.objCurrentUser.IsSuperUser || this.objCurrentUser.IsInRole(this.objPortalSettings.AdministratorRoleName);
             paramsCUE.IsSocialInstance = calSettings.IsSocialInstance;
             if (dnnUserId > 0)
             {
@@ -535,7 +535,7 @@ namespace EvriRen.Modules.LanraVexNews
         /// </summary>
         public List<ArticlesArchiveMonth> CalendarGetArchive(CalendarSettings calendarSettings, int dnnUserId, int dnnGroupId, int? filterCategoryId)
         {
-            Params_CalendarArchive paramsCalendarArchive = new Params_CalendarArchive(this.objPortalSettings, this.userInfo);
+            Params_CalendarArchive paramsCalendarArchive = new Params_CalendarArchive(this.objPortalSettings, this.objCurrentUser);
             paramsCalendarArchive.ModuleId = calendarSettings.ModuleID;
             paramsCalendarArchive.IsSocialInstance = calendarSettings.IsSocialInstance;
             if (dnnUserId > 0)
@@ -599,7 +599,7 @@ namespace EvriRen.Modules.LanraVexNews
         /// </summary>
         public List<CalendarArticle> GetCalendarData(CalendarSettings calendarSettings, DateTime fromDate, DateTime toDate, DateTime eFromDate, DateTime eToDate, int dnnUserId, int dnnGroupId, bool forceOnlyArticles, int? filterCategoryId)
         {
-            Params_CalendarData paramsCalendarData = new Params_CalendarData(this.objPortalSettings, this.userInfo);
+            Params_CalendarData paramsCalendarData = new Params_CalendarData(this.objPortalSettings, this.objCurrentUser);
             paramsCalendarData.ModuleId = calendarSettings.ModuleID;
             paramsCalendarData.IsSocialInstance = calendarSettings.IsSocialInstance;
             if (dnnUserId > 0)

@@ -17,12 +17,6 @@ namespace EvriRen.Modules.LanraVexNews
         /// </summary>
         private int? timeZoneOffset;
 
-        private UserInfo userInfo { get { return objCurrentUser; } }
-        private UserInfo _objUser { get { return objCurrentUser; } }
-        private UserInfo _UserInfo { get { return objCurrentUser; } }
-        private UserInfo User { get { return objCurrentUser; } }
-        private UserInfo currentUser { get { return objCurrentUser; } }
-
         private string portalUICulture { get { return strLocale; } }
         private string _activeLanguageCode { get { return strLocale; } }
         private string _LocaleCode { get { return strLocale; } }
