@@ -50,7 +50,7 @@ namespace EvriRen.Modules.LanraVexNews
 					// ItemsFrom is not greater than ItemsTo.
 					params_GetArticles.ItemsFrom = filteringWidgetOptions.ItemsFrom;
 					params_GetArticles.ItemsTo = filteringWidgetOptions.ItemsTo;
-					params_GetArticles.LocaleCode = this.currentLocaleCode;
+					params_GetArticles.LocaleCode = this.strLocale;
 					params_GetArticles.ModuleID = NewsSettings.ModuleID;
 					params_GetArticles.UseAndOperator = filteringWidgetOptions.UseAndOperator;
 					params_GetArticles.GoogleMapsFilter = filteringWidgetOptions.GoogleMapsFilter;
@@ -172,7 +172,7 @@ namespace EvriRen.Modules.LanraVexNews
 					// HideUnlocalizedItems can only be true when the value passed as LocaleCode is
 					// non-empty. With an empty or null value, nothing is hidden, whatever the
 					// module setting says.
-					params_GetArticles.HideUnlocalizedItems = !string.IsNullOrEmpty(this.currentLocaleCode) && NewsSettings.HideUnlocalizedItems;
+					params_GetArticles.HideUnlocalizedItems = !string.IsNullOrEmpty(this.strLocale) && NewsSettings.HideUnlocalizedItems;
 					#endregion
 
 					#region "Misc"
@@ -212,7 +212,7 @@ namespace EvriRen.Modules.LanraVexNews
 					params_GetEvents.FillterSettingsSource = NewsSettings.ArticlePMSource;
 					params_GetEvents.ItemsFrom = filteringWidgetOptions.ItemsFrom;
 					params_GetEvents.ItemsTo = filteringWidgetOptions.ItemsTo;
-					params_GetEvents.LocaleCode = this.currentLocaleCode;
+					params_GetEvents.LocaleCode = this.strLocale;
 					params_GetEvents.ModuleID = NewsSettings.ModuleID;
 					params_GetEvents.UseAndOperator = filteringWidgetOptions.UseAndOperator;
 					params_GetEvents.GoogleMapsFilter = filteringWidgetOptions.GoogleMapsFilter;
@@ -327,7 +327,7 @@ namespace EvriRen.Modules.LanraVexNews
 					params_GetEvents.NewsFilterCategories = filteringWidgetOptions.NewsFilterCategories;
 					params_GetEvents.NewsFilterAuthors = filteringWidgetOptions.NewsFilterAuthors;
 					params_GetEvents.NewsFilterGroups = filteringWidgetOptions.NewsFilterGroups;
-					params_GetEvents.HideUnlocalizedItems = !string.IsNullOrEmpty(this.currentLocaleCode) && NewsSettings.HideUnlocalizedItems;
+					params_GetEvents.HideUnlocalizedItems = !string.IsNullOrEmpty(this.strLocale) && NewsSettings.HideUnlocalizedItems;
 					// The event date limit is only applied when EventsLimitByDays has a value.
 					// Without it, the date range type stays at the constructor default.
 					if (filteringWidgetOptions.EventsLimitByDays.HasValue)
@@ -375,7 +375,7 @@ namespace EvriRen.Modules.LanraVexNews
 					params_GetAllContent.FillterSettingsSource = NewsSettings.ArticlePMSource;
 					params_GetAllContent.ItemsFrom = filteringWidgetOptions.ItemsFrom;
 					params_GetAllContent.ItemsTo = filteringWidgetOptions.ItemsTo;
-					params_GetAllContent.LocaleCode = this.currentLocaleCode;
+					params_GetAllContent.LocaleCode = this.strLocale;
 					params_GetAllContent.ModuleID = NewsSettings.ModuleID;
 					params_GetAllContent.UseAndOperator = filteringWidgetOptions.UseAndOperator;
 					params_GetAllContent.GoogleMapsFilter = filteringWidgetOptions.GoogleMapsFilter;
@@ -487,7 +487,7 @@ namespace EvriRen.Modules.LanraVexNews
 					params_GetAllContent.NewsFilterCategories = filteringWidgetOptions.NewsFilterCategories;
 					params_GetAllContent.NewsFilterAuthors = filteringWidgetOptions.NewsFilterAuthors;
 					params_GetAllContent.NewsFilterGroups = filteringWidgetOptions.NewsFilterGroups;
-					params_GetAllContent.HideUnlocalizedItems = !string.IsNullOrEmpty(this.currentLocaleCode) && NewsSettings.HideUnlocalizedItems;
+					params_GetAllContent.HideUnlocalizedItems = !string.IsNullOrEmpty(this.strLocale) && NewsSettings.HideUnlocalizedItems;
 					if (filteringWidgetOptions.EventsLimitByDays.HasValue)
 					{
 						params_GetAllContent.EventsDateRangeType = EventsDateRangeType.FromDateTime;

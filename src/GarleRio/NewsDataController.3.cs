@@ -128,7 +128,7 @@ namespace EvriRen.Modules.LanraVexNews
             PP1.EditOnlyAsOwner = CombinedNewsSettings.UserCanEditOnlyTheirArticles;
             PP1.UserCanApprove = Permissions.ApproveArticles;
             PP1.Perm_ViewAllCategores = Permissions.ShowAllCategories;
-            PP1.LocaleCode = this.currentLocaleCode;
+            PP1.LocaleCode = this.strLocale;
             PP1.IsSocialInstance = CombinedNewsSettings.IsSocialInstance;
             // Superusers and members of the portal's administrator role are treated alike when the
             // search applies permissions.
@@ -163,7 +163,7 @@ namespace EvriRen.Modules.LanraVexNews
         /// </summary>
         public Article GetArticle( SettingsController.NewsModuleSettings newsModuleSettings, int articleId )
         {
-            return NewsDataDB.GetArticle(newsModuleSettings.ModuleID, articleId, this.currentLocaleCode, newsModuleSettings.IsPortalSharing, this.objPortalSettings, this.daylightSaving);
+            return NewsDataDB.GetArticle(newsModuleSettings.ModuleID, articleId, this.strLocale, newsModuleSettings.IsPortalSharing, this.objPortalSettings, this.daylightSaving);
         }
         
         public Article GetArticle(
@@ -191,10 +191,10 @@ namespace EvriRen.Modules.LanraVexNews
                 // non-recurring article uses the four-part key.
                 if (RecurringID == null || !RecurringID.HasValue)
                     varArticle = DataCache.GetCache(Article.CacheKey(
-                            PortalID, NewsSettings.ModuleID, ArticleID, this.currentLocaleCode)) as Article;
+                            PortalID, NewsSettings.ModuleID, ArticleID, this.strLocale)) as Article;
                 else
                     varArticle = DataCache.GetCache(
-                        Article.CacheKey(PortalID, NewsSettings.ModuleID, ArticleID, this.currentLocaleCode, RecurringID)) as Article;
+                        Article.CacheKey(PortalID, NewsSettings.ModuleID, ArticleID, this.strLocale, RecurringID)) as Article;
 
                 // A cache miss falls through to a fresh load; the result is then stored under the
                 // same condition that allowed the cache read.
@@ -203,7 +203,7 @@ namespace EvriRen.Modules.LanraVexNews
             }
 
             var PP1 = new NewsDataController.Params_GetItemByPermission();
-            PP1.LocaleCode = this.currentLocaleCode;
+            PP1.LocaleCode = this.strLocale;
             PP1.PortalID = PortalID;
             PP1.ModuleID = NewsSettings.ModuleID;
             PP1.UserID = objCurrentUser.UserID;
@@ -237,7 +237,7 @@ namespace EvriRen.Modules.LanraVexNews
                 if (objCurrentUser.UserID == -1 || (!NewsSettings.QueryModulePermissions && !NewsSettings.QueryPermissionsPerArticles))
                 {
                     edsCacheManager.SetCache(Article.CacheKey(PortalID,
-                        NewsSettings.ModuleID, ArticleID, this.currentLocaleCode), varArticle);
+                        NewsSettings.ModuleID, ArticleID, this.strLocale), varArticle);
                 }
             }
             

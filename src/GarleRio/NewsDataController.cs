@@ -186,7 +186,7 @@ namespace EvriRen.Modules.LanraVexNews
             strParams.FillterSettingsSource = false;
             strParams.ItemsFrom = cfso.ItemsFrom;
             strParams.ItemsTo = cfso.ItemsTo;
-            strParams.LocaleCode = _LocaleCode;
+            strParams.LocaleCode = strLocale;
             strParams.ModuleID = NewsSettings.ModuleID;
             strParams.Perm_EditAllCategores = UserPermissions.AddArticleToAll;
             strParams.Perm_ViewAllCategores = UserPermissions.ShowAllCategories;
@@ -194,7 +194,7 @@ namespace EvriRen.Modules.LanraVexNews
             strParams.UserCanApprove = UserPermissions.ApproveArticles;
             // Hiding unlocalized items needs a current locale; with an empty locale code, nothing
             // is hidden whatever the setting says.
-            strParams.HideUnlocalizedItems = NewsSettings.HideUnlocalizedItems && !string.IsNullOrEmpty(_LocaleCode);
+            strParams.HideUnlocalizedItems = NewsSettings.HideUnlocalizedItems && !string.IsNullOrEmpty(strLocale);
             strParams.DaylightSavingTime = _DaylightSavingTime;
 
             // Social Groups
@@ -290,7 +290,7 @@ namespace EvriRen.Modules.LanraVexNews
             strParams.IsSocialInstance = NewsSettings.IsSocialInstance;
             strParams.ItemsFrom = itemsFrom;
             strParams.ItemsTo = itemsTo;
-            strParams.LocaleCode = _LocaleCode;
+            strParams.LocaleCode = strLocale;
             strParams.ModuleID = NewsSettings.ModuleID;
 
             // order by custom field
@@ -337,7 +337,7 @@ namespace EvriRen.Modules.LanraVexNews
 
             // Hiding unlocalized items needs a current locale; with an empty locale code, nothing
             // is hidden whatever the setting says.
-            strParams.HideUnlocalizedItems = NewsSettings.HideUnlocalizedItems && !string.IsNullOrEmpty(_LocaleCode);
+            strParams.HideUnlocalizedItems = NewsSettings.HideUnlocalizedItems && !string.IsNullOrEmpty(strLocale);
             strParams.RestrictionByDateRange = NewsSettings.RestrictionByDateRange;
             // Future posts are shown only when the setting is on and the current user is an admin
             // or superuser, so the setting alone never exposes them.
@@ -392,7 +392,7 @@ namespace EvriRen.Modules.LanraVexNews
             }
 
             strParams.IsSocialInstance = NewsSettings.IsSocialInstance;
-            strParams.LocaleCode = _LocaleCode;
+            strParams.LocaleCode = strLocale;
             strParams.ModuleID = NewsSettings.ModuleID;
 
             // order by custom field
@@ -435,7 +435,7 @@ namespace EvriRen.Modules.LanraVexNews
                 strParams.EventsDateRangeType = EventsDateRangeType.OnlyPastEvents;
             }
 
-            strParams.HideUnlocalizedItems = NewsSettings.HideUnlocalizedItems && !string.IsNullOrEmpty(_LocaleCode);
+            strParams.HideUnlocalizedItems = NewsSettings.HideUnlocalizedItems && !string.IsNullOrEmpty(strLocale);
 
             strParams.RestrictionByDateRange = NewsSettings.RestrictionByDateRange;
             // Future posts are shown only when the setting is on and the current user is an admin
@@ -656,13 +656,13 @@ namespace EvriRen.Modules.LanraVexNews
             strParams.SimpleSearchFindCondition = cFilter.SearchFieldValue;
             strParams.EditOnlyAsOwner = NewsSettings.UserCanEditOnlyTheirArticles;
             strParams.FillterSettingsSource = false;
-            strParams.LocaleCode = _LocaleCode;
+            strParams.LocaleCode = strLocale;
             strParams.ModuleID = NewsSettings.ModuleID;
             strParams.Perm_EditAllCategores = UserPermissions.AddArticleToAll;
             strParams.Perm_ViewAllCategores = UserPermissions.ShowAllCategories;
             strParams.PermissionSettingsSource = NewsSettings.PermissionsPMSource;
             strParams.UserCanApprove = UserPermissions.ApproveArticles;
-            strParams.HideUnlocalizedItems = NewsSettings.HideUnlocalizedItems && !string.IsNullOrEmpty(_LocaleCode);
+            strParams.HideUnlocalizedItems = NewsSettings.HideUnlocalizedItems && !string.IsNullOrEmpty(strLocale);
             strParams.DaylightSavingTime = _DaylightSavingTime;
             strParams.ItemsFrom = cfso.ItemsFrom;
             strParams.ItemsTo = cfso.ItemsTo;

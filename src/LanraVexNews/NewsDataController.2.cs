@@ -129,7 +129,7 @@ namespace EvriRen.Modules.LanraVexNews
             searchParameters.FillterSettingsSource = false;
             searchParameters.ItemsFrom = advancedSearch.ItemsFrom;
             searchParameters.ItemsTo = advancedSearch.ItemsTo;
-            searchParameters.LocaleCode = currentLocaleCode;
+            searchParameters.LocaleCode = strLocale;
             searchParameters.ModuleID = newsSettings.ModuleID;
             // Ordering rule shared by every query here: a custom field order wins and clears the
             // column name. Otherwise "mprank" orders by EntryDate with no direction, an empty
@@ -172,7 +172,7 @@ namespace EvriRen.Modules.LanraVexNews
             searchParameters.UserCanApprove = userPermissions.ApproveArticles;
             // Unlocalized items can only be hidden when a locale code is set. With an empty code
             // the setting is ignored and every item is returned.
-            searchParameters.HideUnlocalizedItems = !string.IsNullOrEmpty(currentLocaleCode) &&
+            searchParameters.HideUnlocalizedItems = !string.IsNullOrEmpty(strLocale) &&
                                                     newsSettings.HideUnlocalizedItems;
             searchParameters.DaylightSavingTime = daylightSaving;
 
@@ -272,7 +272,7 @@ namespace EvriRen.Modules.LanraVexNews
             parameters.IsSocialInstance = NewsSettings.IsSocialInstance;
             parameters.ItemsFrom = itemsFrom;
             parameters.ItemsTo = itemsTo;
-            parameters.LocaleCode = currentLocaleCode;
+            parameters.LocaleCode = strLocale;
             parameters.ModuleID = NewsSettings.ModuleID;
 
             if (NewsSettings.OrderByCustomFieldID != null)
@@ -304,7 +304,7 @@ namespace EvriRen.Modules.LanraVexNews
             parameters.Perm_ViewAllCategores = UserPermissions.ShowAllCategories;
             parameters.PermissionSettingsSource = NewsSettings.PermissionsPMSource;
             parameters.UserCanApprove = UserPermissions.ApproveArticles;
-            parameters.HideUnlocalizedItems = !string.IsNullOrEmpty(currentLocaleCode) && NewsSettings.HideUnlocalizedItems;
+            parameters.HideUnlocalizedItems = !string.IsNullOrEmpty(strLocale) && NewsSettings.HideUnlocalizedItems;
             parameters.RestrictionByDateRange = NewsSettings.RestrictionByDateRange;
             // Future posts stay hidden unless the setting is on and the current user is an
             // administrator or superuser, so turning the setting on does not affect other users.
@@ -369,7 +369,7 @@ namespace EvriRen.Modules.LanraVexNews
             parameters.FilterByDNNUserID = dnnUserId;
             parameters.ItemsFrom = itemsFrom;
             parameters.ItemsTo = itemsTo;
-            parameters.LocaleCode = currentLocaleCode;
+            parameters.LocaleCode = strLocale;
             parameters.ModuleID = newsModuleSettings.ModuleID;
             // The order column and direction are used as given, with no mprank or custom-field
             // mapping.
@@ -379,7 +379,7 @@ namespace EvriRen.Modules.LanraVexNews
             parameters.Perm_ViewAllCategores = permissions.ShowAllCategories;
             parameters.PermissionSettingsSource = newsModuleSettings.PermissionsPMSource;
             parameters.UserCanApprove = permissions.ApproveArticles;
-            parameters.HideUnlocalizedItems = !string.IsNullOrEmpty(currentLocaleCode) &&
+            parameters.HideUnlocalizedItems = !string.IsNullOrEmpty(strLocale) &&
                                               commonModuleParameters.HideUnlocalizedItems;
             parameters.RestrictionByDateRange = commonModuleParameters.RestrictionByDateRange;
             parameters.DaylightSavingTime = daylightSaving;
@@ -442,7 +442,7 @@ namespace EvriRen.Modules.LanraVexNews
             }
 
             parameters.IsSocialInstance = NewsSettings.IsSocialInstance;
-            parameters.LocaleCode = currentLocaleCode;
+            parameters.LocaleCode = strLocale;
             parameters.ModuleID = NewsSettings.ModuleID;
 
             if (NewsSettings.OrderByCustomFieldID != null)
@@ -474,7 +474,7 @@ namespace EvriRen.Modules.LanraVexNews
             parameters.Perm_ViewAllCategores = UserPermissions.ShowAllCategories;
             parameters.PermissionSettingsSource = NewsSettings.PermissionsPMSource;
             parameters.UserCanApprove = UserPermissions.ApproveArticles;
-            parameters.HideUnlocalizedItems = !string.IsNullOrEmpty(currentLocaleCode) && NewsSettings.HideUnlocalizedItems;
+            parameters.HideUnlocalizedItems = !string.IsNullOrEmpty(strLocale) && NewsSettings.HideUnlocalizedItems;
             parameters.RestrictionByDateRange = NewsSettings.RestrictionByDateRange;
             parameters.AdminFuturePostsVisible = NewsSettings.AdminFuturePostsVisible && parameters.AdminOrSuperUser;
             parameters.DaylightSavingTime = daylightSaving;
@@ -676,13 +676,13 @@ namespace EvriRen.Modules.LanraVexNews
             // The filters come from the search request, so the settings-based filter source is
             // turned off.
             searchParameters.FillterSettingsSource = false;
-            searchParameters.LocaleCode = currentLocaleCode;
+            searchParameters.LocaleCode = strLocale;
             searchParameters.ModuleID = newsSettings.ModuleID;
             searchParameters.Perm_EditAllCategores = userPermissions.AddArticleToAll;
             searchParameters.Perm_ViewAllCategores = userPermissions.ShowAllCategories;
             searchParameters.PermissionSettingsSource = newsSettings.PermissionsPMSource;
             searchParameters.UserCanApprove = userPermissions.ApproveArticles;
-            searchParameters.HideUnlocalizedItems = !string.IsNullOrEmpty(currentLocaleCode) &&
+            searchParameters.HideUnlocalizedItems = !string.IsNullOrEmpty(strLocale) &&
                                                     newsSettings.HideUnlocalizedItems;
             searchParameters.DaylightSavingTime = daylightSaving;
             searchParameters.ItemsFrom = advancedSearch.ItemsFrom;

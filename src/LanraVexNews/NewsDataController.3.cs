@@ -145,7 +145,7 @@ namespace EvriRen.Modules.LanraVexNews
             oParams.ItemsFrom = searchOptions.ItemsFrom;
             oParams.ItemsTo = searchOptions.ItemsTo;
 
-            oParams.LocaleCode = localeCode;
+            oParams.LocaleCode = strLocale;
             // Settings
             oParams.ModuleID = newsSettings.ModuleID;
             oParams.Perm_EditAllCategores = permissions.AddArticleToAll;
@@ -154,7 +154,7 @@ namespace EvriRen.Modules.LanraVexNews
             oParams.UserCanApprove = permissions.ApproveArticles;
             // Unlocalized items are hidden only when a locale code is present. With an empty or
             // null locale, the setting is ignored.
-            oParams.HideUnlocalizedItems = !string.IsNullOrEmpty(localeCode) && newsSettings.HideUnlocalizedItems;
+            oParams.HideUnlocalizedItems = !string.IsNullOrEmpty(strLocale) && newsSettings.HideUnlocalizedItems;
             oParams.DaylightSavingTime = IsDaylightSavingTime;
             if (newsSettings.IsSocialInstance)
             {
@@ -280,7 +280,7 @@ namespace EvriRen.Modules.LanraVexNews
                         oParams.IsSocialInstance = newsModuleSettings.IsSocialInstance;
                         oParams.ItemsFrom = itemsFrom;
                         oParams.ItemsTo = itemsTo;
-                        oParams.LocaleCode = localeCode;
+                        oParams.LocaleCode = strLocale;
                         oParams.ModuleID = newsModuleSettings.ModuleID;
                         if (newsModuleSettings.OrderByCustomFieldID != null)
                         {
@@ -295,7 +295,7 @@ namespace EvriRen.Modules.LanraVexNews
                         oParams.Perm_ViewAllCategores = UserPermissions.ShowAllCategories;
                         oParams.PermissionSettingsSource = newsModuleSettings.PermissionsPMSource;
                         oParams.UserCanApprove = UserPermissions.ApproveArticles;
-                        oParams.HideUnlocalizedItems = !string.IsNullOrEmpty(localeCode) && newsModuleSettings.HideUnlocalizedItems;
+                        oParams.HideUnlocalizedItems = !string.IsNullOrEmpty(strLocale) && newsModuleSettings.HideUnlocalizedItems;
                         // categoryId limits the list to that one category, in addition to the
                         // category filter type set above.
                         oParams.OnlyOneCategory = categoryId;
@@ -334,7 +334,7 @@ namespace EvriRen.Modules.LanraVexNews
                         oParams.IsSocialInstance = newsModuleSettings.IsSocialInstance;
                         oParams.ItemsFrom = itemsFrom;
                         oParams.ItemsTo = itemsTo;
-                        oParams.LocaleCode = localeCode;
+                        oParams.LocaleCode = strLocale;
                         oParams.ModuleID = newsModuleSettings.ModuleID;
                         if (newsModuleSettings.OrderByCustomFieldID != null)
                         {
@@ -349,7 +349,7 @@ namespace EvriRen.Modules.LanraVexNews
                         oParams.Perm_ViewAllCategores = UserPermissions.ShowAllCategories;
                         oParams.PermissionSettingsSource = newsModuleSettings.PermissionsPMSource;
                         oParams.UserCanApprove = UserPermissions.ApproveArticles;
-                        oParams.HideUnlocalizedItems = !string.IsNullOrEmpty(localeCode) && newsModuleSettings.HideUnlocalizedItems;
+                        oParams.HideUnlocalizedItems = !string.IsNullOrEmpty(strLocale) && newsModuleSettings.HideUnlocalizedItems;
 
                         // When limiting to past days, the explicit day count wins. A null count
                         // falls back to the module's PastEventsLimitDays, so this path always sets
@@ -408,7 +408,7 @@ namespace EvriRen.Modules.LanraVexNews
                         oParams.IsSocialInstance = newsModuleSettings.IsSocialInstance;
                         oParams.ItemsFrom = itemsFrom;
                         oParams.ItemsTo = itemsTo;
-                        oParams.LocaleCode = localeCode;
+                        oParams.LocaleCode = strLocale;
                         oParams.ModuleID = newsModuleSettings.ModuleID;
                         if (newsModuleSettings.OrderByCustomFieldID != null)
                         {
@@ -446,7 +446,7 @@ namespace EvriRen.Modules.LanraVexNews
 
                         // In the combined list, hiding unlocalized items is set after the date
                         // range, with the same rule: it applies only when a locale code exists.
-                        oParams.HideUnlocalizedItems = !string.IsNullOrEmpty(localeCode) && newsModuleSettings.HideUnlocalizedItems;
+                        oParams.HideUnlocalizedItems = !string.IsNullOrEmpty(strLocale) && newsModuleSettings.HideUnlocalizedItems;
                         oParams.OnlyOneCategory = categoryId;
                         oParams.IsPortalSharing = newsModuleSettings.IsPortalSharing;
                         oParams.QueryPermissionsPerArticles = newsModuleSettings.QueryPermissionsPerArticles;

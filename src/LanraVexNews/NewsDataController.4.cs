@@ -64,7 +64,7 @@ namespace EvriRen.Modules.LanraVexNews
                     paramsArticles.ItemsFrom = itemsFrom;
                     paramsArticles.ItemsTo = itemsTo;
 
-                    paramsArticles.LocaleCode = this._activeLanguageCode;
+                    paramsArticles.LocaleCode = this.strLocale;
 
                     // A custom field sort takes precedence over OrderPosts. OrderByColumnName is
                     // cleared so that only the custom field ID drives the order, while
@@ -115,7 +115,7 @@ namespace EvriRen.Modules.LanraVexNews
                     // Unlocalized items are hidden only when a language code is active. With a
                     // null or empty code the setting has no effect, because there is no locale to
                     // compare against.
-                    paramsArticles.HideUnlocalizedItems = !String.IsNullOrEmpty(this._activeLanguageCode) && NewsSettings.HideUnlocalizedItems;
+                    paramsArticles.HideUnlocalizedItems = !String.IsNullOrEmpty(this.strLocale) && NewsSettings.HideUnlocalizedItems;
                     paramsArticles.DaylightSavingTime = this._daylightSavingTime;
                     paramsArticles.IsPortalSharing = NewsSettings.IsPortalSharing;
                     paramsArticles.QueryPermissionsPerArticles = NewsSettings.QueryPermissionsPerArticles;
@@ -156,7 +156,7 @@ namespace EvriRen.Modules.LanraVexNews
                     paramsEvents.ItemsFrom = itemsFrom;
                     paramsEvents.ItemsTo = itemsTo;
 
-                    paramsEvents.LocaleCode = this._activeLanguageCode;
+                    paramsEvents.LocaleCode = this.strLocale;
 
                     if (NewsSettings.OrderByCustomFieldID != null)
                     {
@@ -186,7 +186,7 @@ namespace EvriRen.Modules.LanraVexNews
                     paramsEvents.PermissionSettingsSource = NewsSettings.PermissionsPMSource;
                     paramsEvents.UserCanApprove = UserPermissions.ApproveArticles;
 
-                    paramsEvents.HideUnlocalizedItems = !String.IsNullOrEmpty(this._activeLanguageCode) && NewsSettings.HideUnlocalizedItems;
+                    paramsEvents.HideUnlocalizedItems = !String.IsNullOrEmpty(this.strLocale) && NewsSettings.HideUnlocalizedItems;
                     paramsEvents.DaylightSavingTime = this._daylightSavingTime;
                     paramsEvents.IsPortalSharing = NewsSettings.IsPortalSharing;
                     paramsEvents.QueryPermissionsPerArticles = NewsSettings.QueryPermissionsPerArticles;
@@ -226,7 +226,7 @@ namespace EvriRen.Modules.LanraVexNews
                     paramsAllContent.ItemsFrom = itemsFrom;
                     paramsAllContent.ItemsTo = itemsTo;
 
-                    paramsAllContent.LocaleCode = this._activeLanguageCode;
+                    paramsAllContent.LocaleCode = this.strLocale;
 
                     if (NewsSettings.OrderByCustomFieldID != null)
                     {
@@ -256,7 +256,7 @@ namespace EvriRen.Modules.LanraVexNews
                     paramsAllContent.PermissionSettingsSource = NewsSettings.PermissionsPMSource;
                     paramsAllContent.UserCanApprove = UserPermissions.ApproveArticles;
 
-                    paramsAllContent.HideUnlocalizedItems = !String.IsNullOrEmpty(this._activeLanguageCode) && NewsSettings.HideUnlocalizedItems;
+                    paramsAllContent.HideUnlocalizedItems = !String.IsNullOrEmpty(this.strLocale) && NewsSettings.HideUnlocalizedItems;
                     paramsAllContent.DaylightSavingTime = this._daylightSavingTime;
                     paramsAllContent.IsPortalSharing = NewsSettings.IsPortalSharing;
                     paramsAllContent.QueryPermissionsPerArticles = NewsSettings.QueryPermissionsPerArticles;
@@ -312,7 +312,7 @@ namespace EvriRen.Modules.LanraVexNews
                     paramsArticles.ItemsFrom = itemsFrom;
                     paramsArticles.ItemsTo = itemsTo;
 
-                    paramsArticles.LocaleCode = this._activeLanguageCode;
+                    paramsArticles.LocaleCode = this.strLocale;
 
                     if (NewsSettings.OrderByCustomFieldID != null)
                     {
@@ -347,7 +347,7 @@ namespace EvriRen.Modules.LanraVexNews
                     paramsArticles.PermissionSettingsSource = NewsSettings.PermissionsPMSource;
                     paramsArticles.UserCanApprove = UserPermissions.ApproveArticles;
 
-                    paramsArticles.HideUnlocalizedItems = !String.IsNullOrEmpty(this._activeLanguageCode) && NewsSettings.HideUnlocalizedItems;
+                    paramsArticles.HideUnlocalizedItems = !String.IsNullOrEmpty(this.strLocale) && NewsSettings.HideUnlocalizedItems;
                     paramsArticles.DaylightSavingTime = this._daylightSavingTime;
                     paramsArticles.IsPortalSharing = NewsSettings.IsPortalSharing;
                     paramsArticles.QueryPermissionsPerArticles = NewsSettings.QueryPermissionsPerArticles;
@@ -384,7 +384,7 @@ namespace EvriRen.Modules.LanraVexNews
                     paramsEvents.ItemsFrom = itemsFrom;
                     paramsEvents.ItemsTo = itemsTo;
 
-                    paramsEvents.LocaleCode = this._activeLanguageCode;
+                    paramsEvents.LocaleCode = this.strLocale;
 
                     if (NewsSettings.OrderByCustomFieldID != null)
                     {
@@ -414,7 +414,7 @@ namespace EvriRen.Modules.LanraVexNews
                     paramsEvents.PermissionSettingsSource = NewsSettings.PermissionsPMSource;
                     paramsEvents.UserCanApprove = UserPermissions.ApproveArticles;
 
-                    paramsEvents.HideUnlocalizedItems = !String.IsNullOrEmpty(this._activeLanguageCode) && NewsSettings.HideUnlocalizedItems;
+                    paramsEvents.HideUnlocalizedItems = !String.IsNullOrEmpty(this.strLocale) && NewsSettings.HideUnlocalizedItems;
                     // This archive flag is the only thing that separates an archive events query
                     // from the calendar one.
                     paramsEvents.ListArchive = true;
@@ -454,7 +454,7 @@ namespace EvriRen.Modules.LanraVexNews
                     paramsAllContent.ItemsFrom = itemsFrom;
                     paramsAllContent.ItemsTo = itemsTo;
 
-                    paramsAllContent.LocaleCode = this._activeLanguageCode;
+                    paramsAllContent.LocaleCode = this.strLocale;
 
                     if (NewsSettings.OrderByCustomFieldID != null)
                     {
@@ -484,7 +484,7 @@ namespace EvriRen.Modules.LanraVexNews
                     paramsAllContent.PermissionSettingsSource = NewsSettings.PermissionsPMSource;
                     paramsAllContent.UserCanApprove = UserPermissions.ApproveArticles;
 
-                    paramsAllContent.HideUnlocalizedItems = !String.IsNullOrEmpty(this._activeLanguageCode) && NewsSettings.HideUnlocalizedItems;
+                    paramsAllContent.HideUnlocalizedItems = !String.IsNullOrEmpty(this.strLocale) && NewsSettings.HideUnlocalizedItems;
                     // The archive flag is set for the combined listing as well as for events.
                     paramsAllContent.ListArchive = true;
                     paramsAllContent.DaylightSavingTime = this._daylightSavingTime;
@@ -510,7 +510,7 @@ namespace EvriRen.Modules.LanraVexNews
             paramsRelatedArticlesData.PortalID = portalId;
             paramsRelatedArticlesData.ArticleID = articleId;
             paramsRelatedArticlesData.UserID = this.objCurrentUser.UserID;
-            paramsRelatedArticlesData.LocaleCode = this._activeLanguageCode;
+            paramsRelatedArticlesData.LocaleCode = this.strLocale;
             // Super users and portal administrators are flagged so the data layer can treat them
             // as admins when it builds the related list.
             paramsRelatedArticlesData.AdminOrSuperUser = (this.objCurrentUser.IsSuperUser || this.objCurrentUser.IsInRole(this.objPortalSettings.AdministratorRoleName));
@@ -536,7 +536,7 @@ namespace EvriRen.Modules.LanraVexNews
             paramsRelatedArticlesData.FillterSettingsSource = newsModuleSettings.ArticlePMSource; //source/owner of the permission
 
             // As in the list queries, hiding unlocalized items needs an active language code.
-            paramsRelatedArticlesData.HideUnlocalizedItems = !String.IsNullOrEmpty(this._activeLanguageCode) && newsModuleSettings.HideUnlocalizedItems;
+            paramsRelatedArticlesData.HideUnlocalizedItems = !String.IsNullOrEmpty(this.strLocale) && newsModuleSettings.HideUnlocalizedItems;
             paramsRelatedArticlesData.NumberOfItems = newsModuleSettings.NumberOfRelatedArticles;
             paramsRelatedArticlesData.FilterRelatedArticlesBy = newsModuleSettings.FilterRelatedArticlesBy;
             paramsRelatedArticlesData.UserCanApprove = userPermissions.ApproveArticles;
@@ -594,7 +594,7 @@ namespace EvriRen.Modules.LanraVexNews
             paramsAllContent.ItemsFrom = itemsFrom;
             paramsAllContent.ItemsTo = itemsTo;
 
-            paramsAllContent.LocaleCode = this._activeLanguageCode;
+            paramsAllContent.LocaleCode = this.strLocale;
             paramsAllContent.ModuleID = NewsSettings.ModuleID;
 
             // The sort precedence is custom field, then rank, then the published date default,
@@ -627,7 +627,7 @@ namespace EvriRen.Modules.LanraVexNews
             paramsAllContent.UserCanApprove = UserPermissions.ApproveArticles;
 
 
-            paramsAllContent.HideUnlocalizedItems = !String.IsNullOrEmpty(this._activeLanguageCode) && NewsSettings.HideUnlocalizedItems;
+            paramsAllContent.HideUnlocalizedItems = !String.IsNullOrEmpty(this.strLocale) && NewsSettings.HideUnlocalizedItems;
             paramsAllContent.DaylightSavingTime = this._daylightSavingTime;
             paramsAllContent.IsPortalSharing = NewsSettings.IsPortalSharing;
             paramsAllContent.QueryPermissionsPerArticles = NewsSettings.QueryPermissionsPerArticles;
@@ -678,7 +678,7 @@ namespace EvriRen.Modules.LanraVexNews
             paramsAllContent.ItemsFrom = itemsFrom;
             paramsAllContent.ItemsTo = itemsTo;
 
-            paramsAllContent.LocaleCode = this._activeLanguageCode;
+            paramsAllContent.LocaleCode = this.strLocale;
             paramsAllContent.ModuleID = NewsSettings.ModuleID;
 
             if (NewsSettings.OrderByCustomFieldID != null)
@@ -710,7 +710,7 @@ namespace EvriRen.Modules.LanraVexNews
 
 
             // Hiding unlocalized items again depends on an active language code being present.
-            paramsAllContent.HideUnlocalizedItems = !String.IsNullOrEmpty(this._activeLanguageCode) && NewsSettings.HideUnlocalizedItems;
+            paramsAllContent.HideUnlocalizedItems = !String.IsNullOrEmpty(this.strLocale) && NewsSettings.HideUnlocalizedItems;
             paramsAllContent.DaylightSavingTime = this._daylightSavingTime;
             paramsAllContent.IsPortalSharing = NewsSettings.IsPortalSharing;
             paramsAllContent.QueryPermissionsPerArticles = NewsSettings.QueryPermissionsPerArticles;

@@ -63,7 +63,7 @@ namespace EvriRen.Modules.LanraVexNews
             data.IsSocialInstance = NewsSettings.IsSocialInstance;
             data.ItemsFrom = itemsFrom;
             data.ItemsTo = itemsTo;
-            data.LocaleCode = this.currentLocaleCode;
+            data.LocaleCode = this.strLocale;
             data.ModuleID = NewsSettings.ModuleID;
             //orderby
             if (NewsSettings.OrderByCustomFieldID.HasValue)
@@ -99,7 +99,7 @@ namespace EvriRen.Modules.LanraVexNews
             data.UserCanApprove = UserPermissions.ApproveArticles;
             // Hiding unlocalized items only applies when a locale is set; with no locale every
             // item is kept, whatever the setting.
-            data.HideUnlocalizedItems = !string.IsNullOrEmpty(this.currentLocaleCode) && NewsSettings.HideUnlocalizedItems;
+            data.HideUnlocalizedItems = !string.IsNullOrEmpty(this.strLocale) && NewsSettings.HideUnlocalizedItems;
             data.DaylightSavingTime = this.daylightSaving;
             data.IsPortalSharing = NewsSettings.IsPortalSharing;
             data.QueryPermissionsPerArticles = NewsSettings.QueryPermissionsPerArticles;

@@ -43,7 +43,7 @@ namespace EvriRen.Modules.LanraVexNews
                     paramsGetArticles.IsSocialInstance = newsModuleSettings.IsSocialInstance;
                     paramsGetArticles.ItemsFrom = itemsFrom;
                     paramsGetArticles.ItemsTo = itemsTo;
-                    paramsGetArticles.LocaleCode = this.portalUICulture;
+                    paramsGetArticles.LocaleCode = this.strLocale;
                     paramsGetArticles.ModuleID = newsModuleSettings.ModuleID;
                     // A custom-field sort wins over the column in OrderPosts. The column name is
                     // cleared so the sort comes from the field id alone. The branches are tested
@@ -84,7 +84,7 @@ namespace EvriRen.Modules.LanraVexNews
                     paramsGetArticles.PermissionSettingsSource = newsModuleSettings.PermissionsPMSource;
                     // Hiding unlocalized items needs a current UI culture. Without one, the flag
                     // is forced off so that no item is hidden.
-                    paramsGetArticles.HideUnlocalizedItems = String.IsNullOrEmpty(this.portalUICulture) ? false : onlyLocalized;
+                    paramsGetArticles.HideUnlocalizedItems = String.IsNullOrEmpty(this.strLocale) ? false : onlyLocalized;
                     paramsGetArticles.DaylightSavingTime = this.portalDaylightSavingTime;
                     paramsGetArticles.IsPortalSharing = newsModuleSettings.IsPortalSharing;
                     paramsGetArticles.QueryPermissionsPerArticles = newsModuleSettings.QueryPermissionsPerArticles;
@@ -109,7 +109,7 @@ namespace EvriRen.Modules.LanraVexNews
                     paramsGetEvents.IsSocialInstance = newsModuleSettings.IsSocialInstance;
                     paramsGetEvents.ItemsFrom = itemsFrom;
                     paramsGetEvents.ItemsTo = itemsTo;
-                    paramsGetEvents.LocaleCode = this.portalUICulture;
+                    paramsGetEvents.LocaleCode = this.strLocale;
                     paramsGetEvents.ModuleID = newsModuleSettings.ModuleID;
                     // This sort chain has no single-"$" branch, so "$$" is the first special value
                     // tested here.
@@ -137,7 +137,7 @@ namespace EvriRen.Modules.LanraVexNews
                     paramsGetEvents.Perm_EditAllCategores = userPermissions.AddArticleToAll;
                     paramsGetEvents.Perm_ViewAllCategores = userPermissions.ShowAllCategories;
                     paramsGetEvents.PermissionSettingsSource = newsModuleSettings.PermissionsPMSource;
-                    paramsGetEvents.HideUnlocalizedItems = String.IsNullOrEmpty(this.portalUICulture) ? false : onlyLocalized;
+                    paramsGetEvents.HideUnlocalizedItems = String.IsNullOrEmpty(this.strLocale) ? false : onlyLocalized;
                     paramsGetEvents.DaylightSavingTime = this.portalDaylightSavingTime;
                     // Only LimitToNumberOfDaysInPast and ShowOnlyPastEvents change the date range.
                     // Any other filter type keeps the constructor's default range.
@@ -186,7 +186,7 @@ namespace EvriRen.Modules.LanraVexNews
                     paramsGetAllContent.IsSocialInstance = newsModuleSettings.IsSocialInstance;
                     paramsGetAllContent.ItemsFrom = itemsFrom;
                     paramsGetAllContent.ItemsTo = itemsTo;
-                    paramsGetAllContent.LocaleCode = this.portalUICulture;
+                    paramsGetAllContent.LocaleCode = this.strLocale;
                     paramsGetAllContent.ModuleID = newsModuleSettings.ModuleID;
                     if (newsModuleSettings.OrderByCustomFieldID != null)
                     {
@@ -212,7 +212,7 @@ namespace EvriRen.Modules.LanraVexNews
                     paramsGetAllContent.Perm_EditAllCategores = userPermissions.AddArticleToAll;
                     paramsGetAllContent.Perm_ViewAllCategores = userPermissions.ShowAllCategories;
                     paramsGetAllContent.PermissionSettingsSource = newsModuleSettings.PermissionsPMSource;
-                    paramsGetAllContent.HideUnlocalizedItems = String.IsNullOrEmpty(this.portalUICulture) ? false : onlyLocalized;
+                    paramsGetAllContent.HideUnlocalizedItems = String.IsNullOrEmpty(this.strLocale) ? false : onlyLocalized;
                     paramsGetAllContent.DaylightSavingTime = this.portalDaylightSavingTime;
                     // Same date-range rules as the events branch above.
                     if (eventsFilterType == EventsFilterType.LimitToNumberOfDaysInPast)
@@ -267,7 +267,7 @@ namespace EvriRen.Modules.LanraVexNews
             {
                 paramsTagCloud.FilterByDnnGroupId = dnnGroupId;
             }
-            paramsTagCloud.LocaleCode = this.portalUICulture;
+            paramsTagCloud.LocaleCode = this.strLocale;
             if (categoryId.HasValue && categoryId.Value > 0)
             {
                 paramsTagCloud.FilterByCategoryId = categoryId;
@@ -315,7 +315,7 @@ namespace EvriRen.Modules.LanraVexNews
             {
                 paramsTagCloud.CategoryFilterType = 1;
             }
-            paramsTagCloud.HideUnlocalizedItems = (!String.IsNullOrEmpty(this.portalUICulture) && tagCloudSettings.HideUnlocalizedItems);
+            paramsTagCloud.HideUnlocalizedItems = (!String.IsNullOrEmpty(this.strLocale) && tagCloudSettings.HideUnlocalizedItems);
             paramsTagCloud.FilterByArticles = tagCloudSettings.FilterByArticles;
             paramsTagCloud.FilterByEvents = tagCloudSettings.FilterByEvents;
 
@@ -344,7 +344,7 @@ namespace EvriRen.Modules.LanraVexNews
             {
                 paramsCUE.FilterByDnnGroupId = dnnGroupId;
             }
-            paramsCUE.LocaleCode = this.portalUICulture;
+            paramsCUE.LocaleCode = this.strLocale;
             paramsCUE.RowCount = calSettings.NumberOfEventsToShow;
 
             switch (calSettings.PermissionSource)
@@ -380,7 +380,7 @@ namespace EvriRen.Modules.LanraVexNews
                     paramsCUE.CategoryFilterType = CategoryFilterType.Selection;
                 }
             }
-            paramsCUE.HideUnlocalizedItems = (!String.IsNullOrEmpty(this.portalUICulture) && calSettings.HideUnlocalizedItems);
+            paramsCUE.HideUnlocalizedItems = (!String.IsNullOrEmpty(this.strLocale) && calSettings.HideUnlocalizedItems);
             if (filterCategoryId != null) paramsCUE.FilterCategoryId = filterCategoryId;
 
             paramsCUE.IsPortalSharing = calSettings.IsPortalSharing;
@@ -420,7 +420,7 @@ namespace EvriRen.Modules.LanraVexNews
             {
                 paramsCUE.FilterByDnnGroupId = dnnGroupId;
             }
-            paramsCUE.LocaleCode = this.portalUICulture;
+            paramsCUE.LocaleCode = this.strLocale;
 
             switch (calSettings.PermissionSource)
             {
@@ -451,7 +451,7 @@ namespace EvriRen.Modules.LanraVexNews
                     paramsCUE.CategoryFilterType = CategoryFilterType.Selection;
                 }
             }
-            paramsCUE.HideUnlocalizedItems = (!String.IsNullOrEmpty(this.portalUICulture) && calSettings.HideUnlocalizedItems);
+            paramsCUE.HideUnlocalizedItems = (!String.IsNullOrEmpty(this.strLocale) && calSettings.HideUnlocalizedItems);
             if (filterCategoryId != null) paramsCUE.FilterCategoryId = filterCategoryId;
 
             paramsCUE.IsPortalSharing = calSettings.IsPortalSharing;
@@ -487,7 +487,7 @@ namespace EvriRen.Modules.LanraVexNews
             {
                 paramsCUE.FilterByDnnGroupId = dnnGroupId;
             }
-            paramsCUE.LocaleCode = this.portalUICulture;
+            paramsCUE.LocaleCode = this.strLocale;
             paramsCUE.RowCount = calSettings.NumberOfEventsToShow;
 
             switch (calSettings.PermissionSource)
@@ -519,7 +519,7 @@ namespace EvriRen.Modules.LanraVexNews
                     paramsCUE.CategoryFilterType = CategoryFilterType.Selection;
                 }
             }
-            paramsCUE.HideUnlocalizedItems = (!String.IsNullOrEmpty(this.portalUICulture) && calSettings.HideUnlocalizedItems);
+            paramsCUE.HideUnlocalizedItems = (!String.IsNullOrEmpty(this.strLocale) && calSettings.HideUnlocalizedItems);
             if (filterCategoryId != null) paramsCUE.FilterCategoryId = filterCategoryId;
 
             paramsCUE.DaylightSavingTime = this.portalDaylightSavingTime;
@@ -546,7 +546,7 @@ namespace EvriRen.Modules.LanraVexNews
             {
                 paramsCalendarArchive.FilterByDnnGroupId = dnnGroupId;
             }
-            paramsCalendarArchive.LocaleCode = this.portalUICulture;
+            paramsCalendarArchive.LocaleCode = this.strLocale;
 
             // Only the whole hours of the portal's current UTC offset are passed. For example, a
             // +05:30 zone gives 5 and a -03:30 zone gives -3. The offset is taken at the current
@@ -583,7 +583,7 @@ namespace EvriRen.Modules.LanraVexNews
                     paramsCalendarArchive.CategoryFilterType = CategoryFilterType.Selection;
                 }
             }
-            paramsCalendarArchive.HideUnlocalizedItems = (!String.IsNullOrEmpty(this.portalUICulture) && calendarSettings.HideUnlocalizedItems);
+            paramsCalendarArchive.HideUnlocalizedItems = (!String.IsNullOrEmpty(this.strLocale) && calendarSettings.HideUnlocalizedItems);
             paramsCalendarArchive.OnlyArticles = calendarSettings.ArchiveOnlyArticles;
             paramsCalendarArchive.OnlyEvents = calendarSettings.ArchiveOnlyEvents;
             if (filterCategoryId != null) paramsCalendarArchive.FilterCategoryId = filterCategoryId;
@@ -610,7 +610,7 @@ namespace EvriRen.Modules.LanraVexNews
             {
                 paramsCalendarData.FilterByDnnGroupId = dnnGroupId;
             }
-            paramsCalendarData.LocaleCode = this.portalUICulture;
+            paramsCalendarData.LocaleCode = this.strLocale;
 
             switch (calendarSettings.PermissionSource)
             {
@@ -675,7 +675,7 @@ namespace EvriRen.Modules.LanraVexNews
             {
                 paramsCalendarData.CalendarDisplayDataType = CalendarDisplayDataType.Articles;
             }
-            paramsCalendarData.HideUnlocalizedItems = (!String.IsNullOrEmpty(this.portalUICulture) && calendarSettings.HideUnlocalizedItems);
+            paramsCalendarData.HideUnlocalizedItems = (!String.IsNullOrEmpty(this.strLocale) && calendarSettings.HideUnlocalizedItems);
             if (filterCategoryId != null) paramsCalendarData.FilterCategoryId = filterCategoryId;
 
             paramsCalendarData.IsPortalSharing = calendarSettings.IsPortalSharing;

@@ -17,12 +17,6 @@ namespace EvriRen.Modules.LanraVexNews
         /// </summary>
         private int? timeZoneOffset;
 
-        private string portalUICulture { get { return strLocale; } }
-        private string _activeLanguageCode { get { return strLocale; } }
-        private string _LocaleCode { get { return strLocale; } }
-        private string localeCode { get { return strLocale; } }
-        private string currentLocaleCode { get { return strLocale; } }
-
         private bool _daylightSavingTime { get { return DaylightSavingTime; } }
         private bool portalDaylightSavingTime { get { return DaylightSavingTime; } }
         private bool _DaylightSavingTime { get { return DaylightSavingTime; } }
