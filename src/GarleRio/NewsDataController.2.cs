@@ -176,7 +176,7 @@ namespace EvriRen.Modules.LanraVexNews
 					#endregion
 
 					#region "Misc"
-					params_GetArticles.DaylightSavingTime = this.daylightSaving;
+					params_GetArticles.DaylightSavingTime = this.DaylightSavingTime;
 					params_GetArticles.Featured = NewsSettings.FeaturedArticles;
 					// FirstOrderBy is only assigned when FeaturedOnTop is on. Otherwise it keeps
 					// its constructed value, and featured items are not pulled up front.
@@ -342,7 +342,7 @@ namespace EvriRen.Modules.LanraVexNews
 					#endregion
 
 					#region "Misc"
-					params_GetEvents.DaylightSavingTime = this.daylightSaving;
+					params_GetEvents.DaylightSavingTime = this.DaylightSavingTime;
 					params_GetEvents.Featured = NewsSettings.FeaturedArticles;
 					if (NewsSettings.FeaturedOnTop)
 						params_GetEvents.FirstOrderBy = "a.IsFeatured DESC";
@@ -500,7 +500,7 @@ namespace EvriRen.Modules.LanraVexNews
 					#endregion
 
 					#region "Misc"
-					params_GetAllContent.DaylightSavingTime = this.daylightSaving;
+					params_GetAllContent.DaylightSavingTime = this.DaylightSavingTime;
 					params_GetAllContent.Featured = NewsSettings.FeaturedArticles;
 					if (NewsSettings.FeaturedOnTop)
 						params_GetAllContent.FirstOrderBy = "a.IsFeatured DESC";

@@ -141,7 +141,7 @@ namespace EvriRen.Modules.LanraVexNews
             // Module permissions are not searched here; access comes from the flags set above.
             PP1.SearchModulePermissions = false;
             PP1.HideUnlocalizedItems = CombinedNewsSettings.HideUnlocalizedItems;
-            PP1.DaylightSavingTime = this.daylightSaving;
+            PP1.DaylightSavingTime = this.DaylightSavingTime;
             PP1.PermissionSettingsSource = CombinedNewsSettings.PermissionsPMSource;
 
             // Only whether EventsLimitByDays has a value matters; the number of days comes from
@@ -163,7 +163,7 @@ namespace EvriRen.Modules.LanraVexNews
         /// </summary>
         public Article GetArticle( SettingsController.NewsModuleSettings newsModuleSettings, int articleId )
         {
-            return NewsDataDB.GetArticle(newsModuleSettings.ModuleID, articleId, this.strLocale, newsModuleSettings.IsPortalSharing, this.objPortalSettings, this.daylightSaving);
+            return NewsDataDB.GetArticle(newsModuleSettings.ModuleID, articleId, this.strLocale, newsModuleSettings.IsPortalSharing, this.objPortalSettings, this.DaylightSavingTime);
         }
         
         public Article GetArticle(
@@ -227,7 +227,7 @@ namespace EvriRen.Modules.LanraVexNews
                 varArticle = GetArticle(NewsSettings, ArticleID);
             }
             else {
-                varArticle = NewsDataDB.GetArticle(PP1, this.objPortalSettings, this.daylightSaving);
+                varArticle = NewsDataDB.GetArticle(PP1, this.objPortalSettings, this.DaylightSavingTime);
             }
 
             if (varArticle != null)

@@ -195,7 +195,7 @@ namespace EvriRen.Modules.LanraVexNews
             // Hiding unlocalized items needs a current locale; with an empty locale code, nothing
             // is hidden whatever the setting says.
             strParams.HideUnlocalizedItems = NewsSettings.HideUnlocalizedItems && !string.IsNullOrEmpty(strLocale);
-            strParams.DaylightSavingTime = _DaylightSavingTime;
+            strParams.DaylightSavingTime = DaylightSavingTime;
 
             // Social Groups
             if (NewsSettings.IsSocialInstance)
@@ -342,7 +342,7 @@ namespace EvriRen.Modules.LanraVexNews
             // Future posts are shown only when the setting is on and the current user is an admin
             // or superuser, so the setting alone never exposes them.
             strParams.AdminFuturePostsVisible = NewsSettings.AdminFuturePostsVisible && strParams.AdminOrSuperUser;
-            strParams.DaylightSavingTime = _DaylightSavingTime;
+            strParams.DaylightSavingTime = DaylightSavingTime;
 
             // CF
             strParams.FilterByCustomFields = NewsSettings.FilterByCustomFields;
@@ -441,7 +441,7 @@ namespace EvriRen.Modules.LanraVexNews
             // Future posts are shown only when the setting is on and the current user is an admin
             // or superuser, so the setting alone never exposes them.
             strParams.AdminFuturePostsVisible = NewsSettings.AdminFuturePostsVisible && strParams.AdminOrSuperUser;
-            strParams.DaylightSavingTime = _DaylightSavingTime;
+            strParams.DaylightSavingTime = DaylightSavingTime;
 
             // CF
             strParams.FilterByCustomFields = NewsSettings.FilterByCustomFields;
@@ -663,7 +663,7 @@ namespace EvriRen.Modules.LanraVexNews
             strParams.PermissionSettingsSource = NewsSettings.PermissionsPMSource;
             strParams.UserCanApprove = UserPermissions.ApproveArticles;
             strParams.HideUnlocalizedItems = NewsSettings.HideUnlocalizedItems && !string.IsNullOrEmpty(strLocale);
-            strParams.DaylightSavingTime = _DaylightSavingTime;
+            strParams.DaylightSavingTime = DaylightSavingTime;
             strParams.ItemsFrom = cfso.ItemsFrom;
             strParams.ItemsTo = cfso.ItemsTo;
 

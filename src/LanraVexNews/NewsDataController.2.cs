@@ -174,7 +174,7 @@ namespace EvriRen.Modules.LanraVexNews
             // the setting is ignored and every item is returned.
             searchParameters.HideUnlocalizedItems = !string.IsNullOrEmpty(strLocale) &&
                                                     newsSettings.HideUnlocalizedItems;
-            searchParameters.DaylightSavingTime = daylightSaving;
+            searchParameters.DaylightSavingTime = DaylightSavingTime;
 
             // Social settings
             if (newsSettings.IsSocialInstance)
@@ -309,7 +309,7 @@ namespace EvriRen.Modules.LanraVexNews
             // Future posts stay hidden unless the setting is on and the current user is an
             // administrator or superuser, so turning the setting on does not affect other users.
             parameters.AdminFuturePostsVisible = NewsSettings.AdminFuturePostsVisible && parameters.AdminOrSuperUser;
-            parameters.DaylightSavingTime = daylightSaving;
+            parameters.DaylightSavingTime = DaylightSavingTime;
             parameters.FilterByCustomFields = NewsSettings.FilterByCustomFields;
             // Only these two filter types change the date range. Every other type keeps the
             // default range of the parameter object.
@@ -382,7 +382,7 @@ namespace EvriRen.Modules.LanraVexNews
             parameters.HideUnlocalizedItems = !string.IsNullOrEmpty(strLocale) &&
                                               commonModuleParameters.HideUnlocalizedItems;
             parameters.RestrictionByDateRange = commonModuleParameters.RestrictionByDateRange;
-            parameters.DaylightSavingTime = daylightSaving;
+            parameters.DaylightSavingTime = DaylightSavingTime;
             // Any filter type other than AllEvents, including the past-day limit, becomes current
             // and upcoming events. Past events are therefore never listed here.
             if (commonModuleParameters.EventsFilterType == EventsFilterType.AllEvents)
@@ -477,7 +477,7 @@ namespace EvriRen.Modules.LanraVexNews
             parameters.HideUnlocalizedItems = !string.IsNullOrEmpty(strLocale) && NewsSettings.HideUnlocalizedItems;
             parameters.RestrictionByDateRange = NewsSettings.RestrictionByDateRange;
             parameters.AdminFuturePostsVisible = NewsSettings.AdminFuturePostsVisible && parameters.AdminOrSuperUser;
-            parameters.DaylightSavingTime = daylightSaving;
+            parameters.DaylightSavingTime = DaylightSavingTime;
             parameters.FilterByCustomFields = NewsSettings.FilterByCustomFields;
             // When a category is given, the neighbours are searched only within that category, so
             // navigation stays inside the category the visitor came from.
@@ -684,7 +684,7 @@ namespace EvriRen.Modules.LanraVexNews
             searchParameters.UserCanApprove = userPermissions.ApproveArticles;
             searchParameters.HideUnlocalizedItems = !string.IsNullOrEmpty(strLocale) &&
                                                     newsSettings.HideUnlocalizedItems;
-            searchParameters.DaylightSavingTime = daylightSaving;
+            searchParameters.DaylightSavingTime = DaylightSavingTime;
             searchParameters.ItemsFrom = advancedSearch.ItemsFrom;
             searchParameters.ItemsTo = advancedSearch.ItemsTo;
 

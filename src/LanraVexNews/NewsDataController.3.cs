@@ -155,7 +155,7 @@ namespace EvriRen.Modules.LanraVexNews
             // Unlocalized items are hidden only when a locale code is present. With an empty or
             // null locale, the setting is ignored.
             oParams.HideUnlocalizedItems = !string.IsNullOrEmpty(strLocale) && newsSettings.HideUnlocalizedItems;
-            oParams.DaylightSavingTime = IsDaylightSavingTime;
+            oParams.DaylightSavingTime = DaylightSavingTime;
             if (newsSettings.IsSocialInstance)
             {
                 if (searchOptions.DNNGroupID != 0)
@@ -299,7 +299,7 @@ namespace EvriRen.Modules.LanraVexNews
                         // categoryId limits the list to that one category, in addition to the
                         // category filter type set above.
                         oParams.OnlyOneCategory = categoryId;
-                        oParams.DaylightSavingTime = IsDaylightSavingTime;
+                        oParams.DaylightSavingTime = DaylightSavingTime;
                         oParams.IsPortalSharing = newsModuleSettings.IsPortalSharing;
                         oParams.QueryPermissionsPerArticles = newsModuleSettings.QueryPermissionsPerArticles;
                         oParams.QueryModulePermissions = newsModuleSettings.QueryModulePermissions;
@@ -374,7 +374,7 @@ namespace EvriRen.Modules.LanraVexNews
                         }
 
                         oParams.OnlyOneCategory = categoryId;
-                        oParams.DaylightSavingTime = IsDaylightSavingTime;
+                        oParams.DaylightSavingTime = DaylightSavingTime;
                         oParams.IsPortalSharing = newsModuleSettings.IsPortalSharing;
                         oParams.QueryPermissionsPerArticles = newsModuleSettings.QueryPermissionsPerArticles;
                         oParams.QueryModulePermissions = newsModuleSettings.QueryModulePermissions;

@@ -116,7 +116,7 @@ namespace EvriRen.Modules.LanraVexNews
                     // null or empty code the setting has no effect, because there is no locale to
                     // compare against.
                     paramsArticles.HideUnlocalizedItems = !String.IsNullOrEmpty(this.strLocale) && NewsSettings.HideUnlocalizedItems;
-                    paramsArticles.DaylightSavingTime = this._daylightSavingTime;
+                    paramsArticles.DaylightSavingTime = this.DaylightSavingTime;
                     paramsArticles.IsPortalSharing = NewsSettings.IsPortalSharing;
                     paramsArticles.QueryPermissionsPerArticles = NewsSettings.QueryPermissionsPerArticles;
                     paramsArticles.QueryModulePermissions = NewsSettings.QueryModulePermissions;
@@ -187,7 +187,7 @@ namespace EvriRen.Modules.LanraVexNews
                     paramsEvents.UserCanApprove = UserPermissions.ApproveArticles;
 
                     paramsEvents.HideUnlocalizedItems = !String.IsNullOrEmpty(this.strLocale) && NewsSettings.HideUnlocalizedItems;
-                    paramsEvents.DaylightSavingTime = this._daylightSavingTime;
+                    paramsEvents.DaylightSavingTime = this.DaylightSavingTime;
                     paramsEvents.IsPortalSharing = NewsSettings.IsPortalSharing;
                     paramsEvents.QueryPermissionsPerArticles = NewsSettings.QueryPermissionsPerArticles;
                     paramsEvents.QueryModulePermissions = NewsSettings.QueryModulePermissions;
@@ -257,7 +257,7 @@ namespace EvriRen.Modules.LanraVexNews
                     paramsAllContent.UserCanApprove = UserPermissions.ApproveArticles;
 
                     paramsAllContent.HideUnlocalizedItems = !String.IsNullOrEmpty(this.strLocale) && NewsSettings.HideUnlocalizedItems;
-                    paramsAllContent.DaylightSavingTime = this._daylightSavingTime;
+                    paramsAllContent.DaylightSavingTime = this.DaylightSavingTime;
                     paramsAllContent.IsPortalSharing = NewsSettings.IsPortalSharing;
                     paramsAllContent.QueryPermissionsPerArticles = NewsSettings.QueryPermissionsPerArticles;
                     paramsAllContent.QueryModulePermissions = NewsSettings.QueryModulePermissions;
@@ -348,7 +348,7 @@ namespace EvriRen.Modules.LanraVexNews
                     paramsArticles.UserCanApprove = UserPermissions.ApproveArticles;
 
                     paramsArticles.HideUnlocalizedItems = !String.IsNullOrEmpty(this.strLocale) && NewsSettings.HideUnlocalizedItems;
-                    paramsArticles.DaylightSavingTime = this._daylightSavingTime;
+                    paramsArticles.DaylightSavingTime = this.DaylightSavingTime;
                     paramsArticles.IsPortalSharing = NewsSettings.IsPortalSharing;
                     paramsArticles.QueryPermissionsPerArticles = NewsSettings.QueryPermissionsPerArticles;
                     paramsArticles.QueryModulePermissions = NewsSettings.QueryModulePermissions;
@@ -418,7 +418,7 @@ namespace EvriRen.Modules.LanraVexNews
                     // This archive flag is the only thing that separates an archive events query
                     // from the calendar one.
                     paramsEvents.ListArchive = true;
-                    paramsEvents.DaylightSavingTime = this._daylightSavingTime;
+                    paramsEvents.DaylightSavingTime = this.DaylightSavingTime;
                     paramsEvents.IsPortalSharing = NewsSettings.IsPortalSharing;
                     paramsEvents.QueryPermissionsPerArticles = NewsSettings.QueryPermissionsPerArticles;
                     paramsEvents.QueryModulePermissions = NewsSettings.QueryModulePermissions;
@@ -487,7 +487,7 @@ namespace EvriRen.Modules.LanraVexNews
                     paramsAllContent.HideUnlocalizedItems = !String.IsNullOrEmpty(this.strLocale) && NewsSettings.HideUnlocalizedItems;
                     // The archive flag is set for the combined listing as well as for events.
                     paramsAllContent.ListArchive = true;
-                    paramsAllContent.DaylightSavingTime = this._daylightSavingTime;
+                    paramsAllContent.DaylightSavingTime = this.DaylightSavingTime;
                     paramsAllContent.IsPortalSharing = NewsSettings.IsPortalSharing;
                     paramsAllContent.QueryPermissionsPerArticles = NewsSettings.QueryPermissionsPerArticles;
                     paramsAllContent.QueryModulePermissions = NewsSettings.QueryModulePermissions;
@@ -628,7 +628,7 @@ namespace EvriRen.Modules.LanraVexNews
 
 
             paramsAllContent.HideUnlocalizedItems = !String.IsNullOrEmpty(this.strLocale) && NewsSettings.HideUnlocalizedItems;
-            paramsAllContent.DaylightSavingTime = this._daylightSavingTime;
+            paramsAllContent.DaylightSavingTime = this.DaylightSavingTime;
             paramsAllContent.IsPortalSharing = NewsSettings.IsPortalSharing;
             paramsAllContent.QueryPermissionsPerArticles = NewsSettings.QueryPermissionsPerArticles;
             paramsAllContent.QueryModulePermissions = NewsSettings.QueryModulePermissions;
@@ -711,7 +711,7 @@ namespace EvriRen.Modules.LanraVexNews
 
             // Hiding unlocalized items again depends on an active language code being present.
             paramsAllContent.HideUnlocalizedItems = !String.IsNullOrEmpty(this.strLocale) && NewsSettings.HideUnlocalizedItems;
-            paramsAllContent.DaylightSavingTime = this._daylightSavingTime;
+            paramsAllContent.DaylightSavingTime = this.DaylightSavingTime;
             paramsAllContent.IsPortalSharing = NewsSettings.IsPortalSharing;
             paramsAllContent.QueryPermissionsPerArticles = NewsSettings.QueryPermissionsPerArticles;
             paramsAllContent.QueryModulePermissions = NewsSettings.QueryModulePermissions;

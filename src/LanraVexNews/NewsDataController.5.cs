@@ -100,7 +100,7 @@ namespace EvriRen.Modules.LanraVexNews
             // Hiding unlocalized items only applies when a locale is set; with no locale every
             // item is kept, whatever the setting.
             data.HideUnlocalizedItems = !string.IsNullOrEmpty(this.strLocale) && NewsSettings.HideUnlocalizedItems;
-            data.DaylightSavingTime = this.daylightSaving;
+            data.DaylightSavingTime = this.DaylightSavingTime;
             data.IsPortalSharing = NewsSettings.IsPortalSharing;
             data.QueryPermissionsPerArticles = NewsSettings.QueryPermissionsPerArticles;
             data.QueryModulePermissions = NewsSettings.QueryModulePermissions;

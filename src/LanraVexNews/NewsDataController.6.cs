@@ -85,7 +85,7 @@ namespace EvriRen.Modules.LanraVexNews
                     // Hiding unlocalized items needs a current UI culture. Without one, the flag
                     // is forced off so that no item is hidden.
                     paramsGetArticles.HideUnlocalizedItems = String.IsNullOrEmpty(this.strLocale) ? false : onlyLocalized;
-                    paramsGetArticles.DaylightSavingTime = this.portalDaylightSavingTime;
+                    paramsGetArticles.DaylightSavingTime = this.DaylightSavingTime;
                     paramsGetArticles.IsPortalSharing = newsModuleSettings.IsPortalSharing;
                     paramsGetArticles.QueryPermissionsPerArticles = newsModuleSettings.QueryPermissionsPerArticles;
                     paramsGetArticles.QueryModulePermissions = newsModuleSettings.QueryModulePermissions;
@@ -138,7 +138,7 @@ namespace EvriRen.Modules.LanraVexNews
                     paramsGetEvents.Perm_ViewAllCategores = userPermissions.ShowAllCategories;
                     paramsGetEvents.PermissionSettingsSource = newsModuleSettings.PermissionsPMSource;
                     paramsGetEvents.HideUnlocalizedItems = String.IsNullOrEmpty(this.strLocale) ? false : onlyLocalized;
-                    paramsGetEvents.DaylightSavingTime = this.portalDaylightSavingTime;
+                    paramsGetEvents.DaylightSavingTime = this.DaylightSavingTime;
                     // Only LimitToNumberOfDaysInPast and ShowOnlyPastEvents change the date range.
                     // Any other filter type keeps the constructor's default range.
                     if(eventsFilterType == EventsFilterType.LimitToNumberOfDaysInPast)
@@ -213,7 +213,7 @@ namespace EvriRen.Modules.LanraVexNews
                     paramsGetAllContent.Perm_ViewAllCategores = userPermissions.ShowAllCategories;
                     paramsGetAllContent.PermissionSettingsSource = newsModuleSettings.PermissionsPMSource;
                     paramsGetAllContent.HideUnlocalizedItems = String.IsNullOrEmpty(this.strLocale) ? false : onlyLocalized;
-                    paramsGetAllContent.DaylightSavingTime = this.portalDaylightSavingTime;
+                    paramsGetAllContent.DaylightSavingTime = this.DaylightSavingTime;
                     // Same date-range rules as the events branch above.
                     if (eventsFilterType == EventsFilterType.LimitToNumberOfDaysInPast)
                     {
@@ -522,7 +522,7 @@ namespace EvriRen.Modules.LanraVexNews
             paramsCUE.HideUnlocalizedItems = (!String.IsNullOrEmpty(this.strLocale) && calSettings.HideUnlocalizedItems);
             if (filterCategoryId != null) paramsCUE.FilterCategoryId = filterCategoryId;
 
-            paramsCUE.DaylightSavingTime = this.portalDaylightSavingTime;
+            paramsCUE.DaylightSavingTime = this.DaylightSavingTime;
 
             paramsCUE.IsPortalSharing = calSettings.IsPortalSharing;
 

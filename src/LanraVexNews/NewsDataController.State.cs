@@ -17,12 +17,6 @@ namespace EvriRen.Modules.LanraVexNews
         /// </summary>
         private int? timeZoneOffset;
 
-        private bool _daylightSavingTime { get { return DaylightSavingTime; } }
-        private bool portalDaylightSavingTime { get { return DaylightSavingTime; } }
-        private bool _DaylightSavingTime { get { return DaylightSavingTime; } }
-        private bool IsDaylightSavingTime { get { return DaylightSavingTime; } }
-        private bool daylightSaving { get { return DaylightSavingTime; } }
-
         private int? _UserOffset { get { return timeZoneOffset; } }
         private int? ForceModuleId { get { return timeZoneOffset; } }
         private int? timeOffsetMinutes { get { return timeZoneOffset; } }
