@@ -150,7 +150,7 @@ namespace EvriRen.Modules.LanraVexNews
             {
                 // DateRangeType 2 together with StartDate limits how far back past events reach.
                 PP1.DateRangeType = 2;
-                PP1.StartDate = DateTimeHelper.CreateStartDate(CombinedNewsSettings.PastEventsLimitDays, this.objPortalSettings, this.timeOffsetMinutes);
+                PP1.StartDate = DateTimeHelper.CreateStartDate(CombinedNewsSettings.PastEventsLimitDays, this.objPortalSettings, this.timeZoneOffset);
             }
 
             // Recurring events are not expanded into separate occurrences in these results.

@@ -93,7 +93,7 @@ namespace EvriRen.Modules.LanraVexNews
             else if (searchSettings.EventsFilterType == EventsFilterType.LimitToNumberOfDaysInPast && searchSettings.SearchEventsLimitByDays != null)
             {
                 strParams.EventsDateRangeType = EventsDateRangeType.FromDateTime;
-                strParams.StartDate = CommonHelper.DateTimeHelper.CreateStartDate((int)searchSettings.SearchEventsLimitByDays, objPortalSettings, _UserOffset);
+                strParams.StartDate = CommonHelper.DateTimeHelper.CreateStartDate((int)searchSettings.SearchEventsLimitByDays, objPortalSettings, timeZoneOffset);
             }
 
             #region advanced search
@@ -328,7 +328,7 @@ namespace EvriRen.Modules.LanraVexNews
                 strParams.EventsDateRangeType = EventsDateRangeType.FromDateTime;
                 // PastEventsLimitDays is converted to a start date using the portal settings and
                 // the user's offset, so the cut-off follows the user's time zone.
-                strParams.StartDate = CommonHelper.DateTimeHelper.CreateStartDate(NewsSettings.PastEventsLimitDays, objPortalSettings, _UserOffset);
+                strParams.StartDate = CommonHelper.DateTimeHelper.CreateStartDate(NewsSettings.PastEventsLimitDays, objPortalSettings, timeZoneOffset);
             }
             else if (NewsSettings.EventsFilterType == EventsFilterType.ShowOnlyPastEvents)
             {
@@ -428,7 +428,7 @@ namespace EvriRen.Modules.LanraVexNews
             if (NewsSettings.EventsFilterType == EventsFilterType.LimitToNumberOfDaysInPast)
             {
                 strParams.EventsDateRangeType = EventsDateRangeType.FromDateTime;
-                strParams.StartDate = CommonHelper.DateTimeHelper.CreateStartDate(NewsSettings.PastEventsLimitDays, objPortalSettings, _UserOffset);
+                strParams.StartDate = CommonHelper.DateTimeHelper.CreateStartDate(NewsSettings.PastEventsLimitDays, objPortalSettings, timeZoneOffset);
             }
             else if (NewsSettings.EventsFilterType == EventsFilterType.ShowOnlyPastEvents)
             {
@@ -541,7 +541,7 @@ namespace EvriRen.Modules.LanraVexNews
             else if (searchSettings.EventsFilterType == EventsFilterType.LimitToNumberOfDaysInPast && searchSettings.SearchEventsLimitByDays != null)
             {
                 strParams.EventsDateRangeType = EventsDateRangeType.FromDateTime;
-                strParams.StartDate = CommonHelper.DateTimeHelper.CreateStartDate((int)searchSettings.SearchEventsLimitByDays, objPortalSettings, _UserOffset);
+                strParams.StartDate = CommonHelper.DateTimeHelper.CreateStartDate((int)searchSettings.SearchEventsLimitByDays, objPortalSettings, timeZoneOffset);
             }
 
             #endregion

@@ -318,7 +318,7 @@ namespace EvriRen.Modules.LanraVexNews
                 parameters.EventsDateRangeType = EventsDateRangeType.FromDateTime;
                 // The start date is derived from the number of past days and the two context
                 // values, so events that ended before it are dropped.
-                parameters.StartDate = DateTimeHelper.CreateStartDate(NewsSettings.PastEventsLimitDays, objPortalSettings, timeOffsetMinutes);
+                parameters.StartDate = DateTimeHelper.CreateStartDate(NewsSettings.PastEventsLimitDays, objPortalSettings, timeZoneOffset);
             }
             if (NewsSettings.EventsFilterType == EventsFilterType.ShowOnlyPastEvents)
             {
@@ -489,7 +489,7 @@ namespace EvriRen.Modules.LanraVexNews
             {
                 parameters.EventsDateRangeType = EventsDateRangeType.FromDateTime;
                 parameters.StartDate = DateTimeHelper.CreateStartDate(NewsSettings.PastEventsLimitDays, objPortalSettings,
-                                                                      timeOffsetMinutes);
+                                                                      timeZoneOffset);
             }
             if (NewsSettings.EventsFilterType == EventsFilterType.ShowOnlyPastEvents)
             {
@@ -574,7 +574,7 @@ namespace EvriRen.Modules.LanraVexNews
                 searchParameters.EventsDateRangeType = EventsDateRangeType.FromDateTime;
 
                 searchParameters.StartDate = DateTimeHelper.CreateStartDate(
-                    searchSettings.SearchEventsLimitByDays.Value, objPortalSettings, timeOffsetMinutes);
+                    searchSettings.SearchEventsLimitByDays.Value, objPortalSettings, timeZoneOffset);
 
             }
             if (searchSettings.SearchType == SearchType.Advanced)

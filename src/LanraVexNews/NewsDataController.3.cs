@@ -67,7 +67,7 @@ namespace EvriRen.Modules.LanraVexNews
                 if (searchSettings.SearchEventsLimitByDays != null)
                 {
                     oParams.EventsDateRangeType = EventsDateRangeType.FromDateTime;
-                    oParams.StartDate = DateTimeHelper.CreateStartDate(searchSettings.SearchEventsLimitByDays.Value, objPortalSettings, ForceModuleId);
+                    oParams.StartDate = DateTimeHelper.CreateStartDate(searchSettings.SearchEventsLimitByDays.Value, objPortalSettings, timeZoneOffset);
                 }
             }
             #endregion
@@ -360,12 +360,12 @@ namespace EvriRen.Modules.LanraVexNews
                             if (eventsLimitByDays != null)
                             {
                                 oParams.EventsDateRangeType = EventsDateRangeType.FromDateTime;
-                                oParams.StartDate = DateTimeHelper.CreateStartDate(eventsLimitByDays.Value, objPortalSettings, ForceModuleId);
+                                oParams.StartDate = DateTimeHelper.CreateStartDate(eventsLimitByDays.Value, objPortalSettings, timeZoneOffset);
                             }
                             else
                             {
                                 oParams.EventsDateRangeType = EventsDateRangeType.FromDateTime;
-                                oParams.StartDate = DateTimeHelper.CreateStartDate(newsModuleSettings.PastEventsLimitDays, objPortalSettings, ForceModuleId);
+                                oParams.StartDate = DateTimeHelper.CreateStartDate(newsModuleSettings.PastEventsLimitDays, objPortalSettings, timeZoneOffset);
                             }
                         }
                         else if (eventsFilterType == EventsFilterType.ShowOnlyPastEvents)
@@ -431,12 +431,12 @@ namespace EvriRen.Modules.LanraVexNews
                             if (eventsLimitByDays != null)
                             {
                                 oParams.EventsDateRangeType = EventsDateRangeType.FromDateTime;
-                                oParams.StartDate = DateTimeHelper.CreateStartDate(eventsLimitByDays.Value, objPortalSettings, ForceModuleId);
+                                oParams.StartDate = DateTimeHelper.CreateStartDate(eventsLimitByDays.Value, objPortalSettings, timeZoneOffset);
                             }
                             else
                             {
                                 oParams.EventsDateRangeType = EventsDateRangeType.FromDateTime;
-                                oParams.StartDate = DateTimeHelper.CreateStartDate(newsModuleSettings.PastEventsLimitDays, objPortalSettings, ForceModuleId);
+                                oParams.StartDate = DateTimeHelper.CreateStartDate(newsModuleSettings.PastEventsLimitDays, objPortalSettings, timeZoneOffset);
                             }
                         }
                         else if (eventsFilterType == EventsFilterType.ShowOnlyPastEvents)

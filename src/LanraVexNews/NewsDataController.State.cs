@@ -1,13 +1,10 @@
 using System;
-using DotNetNuke.Entities.Portals;
-using DotNetNuke.Entities.Users;
 
 namespace EvriRen.Modules.LanraVexNews
 {
     /// <summary>
-    /// The files of this class read the state that the constructor sets (NewsDataController.cs:
-    /// portal, user, locale, daylight saving) under several names; these give each name the one
-    /// value.
+    /// The event time offset and the fields behind the properties of Params_GetArticles; the
+    /// portal, user, locale and daylight saving state is in NewsDataController.cs.
     /// </summary>
     public sealed partial class NewsDataController
     {
@@ -16,10 +13,6 @@ namespace EvriRen.Modules.LanraVexNews
         /// the portal's time zone is used (DateTimeHelper.CreateStartDate).
         /// </summary>
         private int? timeZoneOffset;
-
-        private int? _UserOffset { get { return timeZoneOffset; } }
-        private int? ForceModuleId { get { return timeZoneOffset; } }
-        private int? timeOffsetMinutes { get { return timeZoneOffset; } }
 
         /// <summary>
         /// The fields behind the properties of Params_GetArticles (NewsDataController.7.cs).
