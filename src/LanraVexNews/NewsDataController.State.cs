@@ -15,7 +15,7 @@ namespace EvriRen.Modules.LanraVexNews
         private int? timeZoneOffset;
 
         /// <summary>
-        /// The fields behind the properties of Params_GetArticles (NewsDataController.7.cs).
+        /// The fields behind the properties of Params_GetArticles (NewsDataController.ListParameters.cs).
         /// </summary>
         public partial class Params_GetArticles
         {

@@ -13,7 +13,7 @@ namespace EvriRen.Modules.LanraVexNews
         /// </summary>
         public static bool SettingsRecordExist(int portalId)
         {
-            // GetNewsPortalSettings (SettingsDB.2.cs) returns null when the portal has no row.
+            // GetNewsPortalSettings (SettingsDB.PortalSettingsRead.cs) returns null when the portal has no row.
             return GetNewsPortalSettings(portalId) != null;
         }
 
@@ -21,7 +21,7 @@ namespace EvriRen.Modules.LanraVexNews
         // InsertUpdateNewsModuleSettings stand in the other SettingsDB files, which hold their SQL.
 
         /// <summary>
-        /// Returns null when no row exists (GetNewsModuleSettings in SettingsDB.2.cs), so a copy can
+        /// Returns null when no row exists (GetNewsModuleSettings in SettingsDB.ModuleSettingsRead.cs), so a copy can
         /// tell a missing source apart.
         /// </summary>
         public static SettingsController.NewsModuleSettings GetNewsModuleSettingsForCopy(int moduleId)
@@ -42,6 +42,6 @@ namespace EvriRen.Modules.LanraVexNews
 
 
 
-        // Filter by article: its seven members stand in LanraVexNews/SettingsDB.3.cs.
+        // Filter by article: its seven members stand in SettingsDB.ArticleFiltersAndEmails.cs.
     }
 }
