@@ -630,7 +630,7 @@ namespace EvriRen.Modules.LanraVexNews
                     // The command is disposed here whether the mapping completes or throws. By the
                     // time this runs, the reader's own using block has already closed the reader.
                     if (command != null)
-                        ((System.IDisposable)command).Dispose();
+                        command.Dispose();
                 }
             }
             // The result is either a fully mapped object or null. A conversion failure on any

@@ -42,7 +42,7 @@ namespace EvriRen.Modules.LanraVexNews
                         mySqlCommand.Parameters.Add("@PortalID", SqlDbType.Int).Value = PortalID;
                         mySqlCommand.ExecuteNonQuery();
                     }
-                    finally { if (mySqlCommand != null) ((IDisposable)mySqlCommand).Dispose(); }
+                    finally { if (mySqlCommand != null) mySqlCommand.Dispose(); }
                 }
             }
             catch (Exception e) { DataAccess.LogException(e, "InsertPortalSharing()", 1, PortalController.GetCurrentPortalSettings()); }
@@ -71,7 +71,7 @@ namespace EvriRen.Modules.LanraVexNews
                     }
                     finally { if (dr != null)   ((IDisposable)dr).Dispose(); }
                 }
-                finally { if (mySqlCommand != null)   ((IDisposable)mySqlCommand).Dispose(); }
+                finally { if (mySqlCommand != null)   mySqlCommand.Dispose(); }
             }
             return PortalIDs;
         }
@@ -97,7 +97,7 @@ namespace EvriRen.Modules.LanraVexNews
                     }
                     finally { if (dr != null) ((IDisposable)dr).Dispose(); }
                 }
-                finally { if (mySqlCommand != null) ((IDisposable)mySqlCommand).Dispose(); }
+                finally { if (mySqlCommand != null) mySqlCommand.Dispose(); }
             }
             return PortalIDs;
         }
@@ -147,7 +147,7 @@ namespace EvriRen.Modules.LanraVexNews
                     }
                     finally
                     {
-                         if (mySqlCommand != null)  ((IDisposable)mySqlCommand).Dispose();
+                         if (mySqlCommand != null)  mySqlCommand.Dispose();
                     }
                 }
             }
@@ -202,7 +202,7 @@ namespace EvriRen.Modules.LanraVexNews
                         }
                         finally { if (myReader != null) ((IDisposable)myReader).Dispose(); }
                     }
-                    finally { if (mySqlCommand != null) ((IDisposable)mySqlCommand).Dispose(); }
+                    finally { if (mySqlCommand != null) mySqlCommand.Dispose(); }
                 }
             }
             catch
@@ -234,9 +234,9 @@ namespace EvriRen.Modules.LanraVexNews
                         }
                         finally { if (myReader != null) ((IDisposable)myReader).Dispose(); }
                     }
-                    finally { if (mySqlCommand != null) ((IDisposable)mySqlCommand).Dispose(); }
+                    finally { if (mySqlCommand != null) mySqlCommand.Dispose(); }
                 }
-                finally { if (myConnection != null) ((IDisposable)myConnection).Dispose(); }
+                finally { if (myConnection != null) myConnection.Dispose(); }
             }
             return moduleInstances;
         }

@@ -1237,7 +1237,7 @@ namespace EvriRen.Modules.LanraVexNews
                 {
                     // Disposes the command on every path out of the try. The connection is
                     // released afterwards by the enclosing using block.
-                    if (cmd != null) ((IDisposable)cmd).Dispose();
+                    if (cmd != null) cmd.Dispose();
                 }
 
             }

@@ -204,7 +204,7 @@ namespace EvriRen.Modules.LanraVexNews.Authors
 		            // The command is disposed explicitly here because it is not declared in a
 		            // using block. The connection is disposed by its own using.
 		            if (cmd != null)
-                     ((IDisposable)cmd).Dispose();
+                     cmd.Dispose();
 	            }
             }
             return authorProfileMeta;
@@ -286,7 +286,7 @@ namespace EvriRen.Modules.LanraVexNews.Authors
 	            finally
 	            {
 		            if (cmd != null)
-                     ((IDisposable)cmd).Dispose();
+                     cmd.Dispose();
 	            }
             }
             return authorProfileList;
@@ -699,7 +699,7 @@ namespace EvriRen.Modules.LanraVexNews.Authors
 	            finally
 	            {
 		            if (cmd != null)
-                     ((IDisposable)cmd).Dispose();
+                     cmd.Dispose();
 	            }
             }
         }

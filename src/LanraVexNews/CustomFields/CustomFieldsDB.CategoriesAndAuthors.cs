@@ -54,7 +54,7 @@ namespace EvriRen.Modules.LanraVexNews.CustomFields
                     {
                         // The command is disposed here; the connection is disposed by the using
                         // block around it.
-                        if (cmd != null) ((IDisposable)cmd).Dispose();
+                        if (cmd != null) cmd.Dispose();
                     }
                 }
             }
@@ -225,7 +225,7 @@ namespace EvriRen.Modules.LanraVexNews.CustomFields
                 }
                 finally
                 {
-                    if (cmd != null) ((IDisposable)cmd).Dispose();
+                    if (cmd != null) cmd.Dispose();
                 }
             }
             return ret;
@@ -322,7 +322,7 @@ namespace EvriRen.Modules.LanraVexNews.CustomFields
                 }
                 finally
                 {
-                    if (cmd != null) ((IDisposable)cmd).Dispose();
+                    if (cmd != null) cmd.Dispose();
                 }
             }
             return ret;
@@ -395,7 +395,7 @@ namespace EvriRen.Modules.LanraVexNews.CustomFields
                 }
                 finally
                 {
-                    if (cmd != null) ((IDisposable)cmd).Dispose();
+                    if (cmd != null) cmd.Dispose();
                 }
             }
             return ret;
@@ -429,7 +429,7 @@ namespace EvriRen.Modules.LanraVexNews.CustomFields
                     }
                     finally
                     {
-                        if (cmd != null) ((IDisposable)cmd).Dispose();
+                        if (cmd != null) cmd.Dispose();
                     }
                 }
             }
@@ -465,7 +465,7 @@ namespace EvriRen.Modules.LanraVexNews.CustomFields
                     }
                     finally
                     {
-                        if (cmd != null) ((IDisposable)cmd).Dispose();
+                        if (cmd != null) cmd.Dispose();
                     }
                 }
             }
@@ -508,7 +508,7 @@ namespace EvriRen.Modules.LanraVexNews.CustomFields
                 }
                 finally
                 {
-                    if (cmd != null) ((IDisposable)cmd).Dispose();
+                    if (cmd != null) cmd.Dispose();
                 }
             }
             return ret;
@@ -538,7 +538,7 @@ namespace EvriRen.Modules.LanraVexNews.CustomFields
                 }
                 finally
                 {
-                    if (cmd != null) ((IDisposable)cmd).Dispose();
+                    if (cmd != null) cmd.Dispose();
                 }
             }
             return ret;

@@ -71,13 +71,13 @@ namespace EvriRen.Modules.LanraVexNews.CustomFields
                     finally
                     {
                         if (adpt != null)
-                            ((IDisposable)adpt).Dispose();
+                            adpt.Dispose();
                     }
                 }
                 finally
                 {
                     if (Comm != null)
-                        ((IDisposable)Comm).Dispose();
+                        Comm.Dispose();
                 }
             }
 
@@ -143,7 +143,7 @@ namespace EvriRen.Modules.LanraVexNews.CustomFields
                 finally
                 {
                     if (Comm != null)
-                        ((IDisposable)Comm).Dispose();
+                        Comm.Dispose();
                 }
             }
 
@@ -263,7 +263,7 @@ namespace EvriRen.Modules.LanraVexNews.CustomFields
                 finally
                 {
                     if (Comm != null)
-                        ((IDisposable)Comm).Dispose();
+                        Comm.Dispose();
                 }
             }
 
@@ -305,7 +305,7 @@ namespace EvriRen.Modules.LanraVexNews.CustomFields
                 finally
                 {
                     if (Comm != null)
-                        ((IDisposable)Comm).Dispose();
+                        Comm.Dispose();
                 }
             }
         }
@@ -388,7 +388,7 @@ namespace EvriRen.Modules.LanraVexNews.CustomFields
                     finally
                     {
                         if (Comm != null)
-                            ((IDisposable)Comm).Dispose();
+                            Comm.Dispose();
                     }
                 }
             }
@@ -543,7 +543,7 @@ namespace EvriRen.Modules.LanraVexNews.CustomFields
                 finally
                 {
                     if (Comm != null)
-                        ((IDisposable)Comm).Dispose();
+                        Comm.Dispose();
                 }
             }
         }
@@ -638,7 +638,7 @@ namespace EvriRen.Modules.LanraVexNews.CustomFields
                     finally
                     {
                         if (Comm != null)
-                            ((IDisposable)Comm).Dispose();
+                            Comm.Dispose();
                     }
                 }
             }

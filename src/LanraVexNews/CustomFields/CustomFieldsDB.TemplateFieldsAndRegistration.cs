@@ -158,7 +158,7 @@ namespace EvriRen.Modules.LanraVexNews.CustomFields
                     {
                         if (adapter != null)
                         {
-                            ((IDisposable)adapter).Dispose();
+                            adapter.Dispose();
                         }
                     }
                 }
@@ -166,7 +166,7 @@ namespace EvriRen.Modules.LanraVexNews.CustomFields
                 {
                     if (command != null)
                     {
-                        ((IDisposable)command).Dispose();
+                        command.Dispose();
                     }
                 }
             }
@@ -198,7 +198,7 @@ namespace EvriRen.Modules.LanraVexNews.CustomFields
                     {
                         if (adapter != null)
                         {
-                            ((IDisposable)adapter).Dispose();
+                            adapter.Dispose();
                         }
                     }
                 }
@@ -206,7 +206,7 @@ namespace EvriRen.Modules.LanraVexNews.CustomFields
                 {
                     if (command != null)
                     {
-                        ((IDisposable)command).Dispose();
+                        command.Dispose();
                     }
                 }
             }
@@ -246,7 +246,7 @@ namespace EvriRen.Modules.LanraVexNews.CustomFields
                     {
                         if (adapter != null)
                         {
-                            ((IDisposable)adapter).Dispose();
+                            adapter.Dispose();
                         }
                     }
                 }
@@ -254,7 +254,7 @@ namespace EvriRen.Modules.LanraVexNews.CustomFields
                 {
                     if (command != null)
                     {
-                        ((IDisposable)command).Dispose();
+                        command.Dispose();
                     }
                 }
             }
@@ -288,7 +288,7 @@ namespace EvriRen.Modules.LanraVexNews.CustomFields
                     {
                         if (dataAdapter != null)
                         {
-                            ((IDisposable)dataAdapter).Dispose();
+                            dataAdapter.Dispose();
                         }
                     }
                 }
@@ -296,7 +296,7 @@ namespace EvriRen.Modules.LanraVexNews.CustomFields
                 {
                     if (command != null)
                     {
-                        ((IDisposable)command).Dispose();
+                        command.Dispose();
                     }
                 }
             }
@@ -578,7 +578,7 @@ namespace EvriRen.Modules.LanraVexNews.CustomFields
                     {
                         if (command != null)
                         {
-                            ((IDisposable)command).Dispose();
+                            command.Dispose();
                         }
                     }
                 }

@@ -128,7 +128,7 @@ namespace EvriRen.Modules.LanraVexNews.Events
                     {
                         if (command != null)
                         {
-                            ((IDisposable)command).Dispose();
+                            command.Dispose();
                         }
                     }
                 }
@@ -172,7 +172,7 @@ namespace EvriRen.Modules.LanraVexNews.Events
                     {
                         if (command != null)
                         {
-                            ((IDisposable)command).Dispose();
+                            command.Dispose();
                         }
                     }
 
@@ -286,7 +286,7 @@ namespace EvriRen.Modules.LanraVexNews.Events
                     {
                         if (command != null)
                         {
-                            ((IDisposable)command).Dispose();
+                            command.Dispose();
                         }
                     }
                 }
@@ -337,7 +337,7 @@ namespace EvriRen.Modules.LanraVexNews.Events
                     {
                         if (adapter != null)
                         {
-                            ((IDisposable)adapter).Dispose();
+                            adapter.Dispose();
                         }
                     }
                 }
@@ -345,7 +345,7 @@ namespace EvriRen.Modules.LanraVexNews.Events
                 {
                     if (command != null)
                     {
-                        ((IDisposable)command).Dispose();
+                        command.Dispose();
                     }
                 }
             }
@@ -411,7 +411,7 @@ namespace EvriRen.Modules.LanraVexNews.Events
                         {
                             if (adapter != null)
                             {
-                                ((IDisposable)adapter).Dispose();
+                                adapter.Dispose();
                             }
                         }
                     }
@@ -419,7 +419,7 @@ namespace EvriRen.Modules.LanraVexNews.Events
                     {
                         if (command != null)
                         {
-                            ((IDisposable)command).Dispose();
+                            command.Dispose();
                         }
                     }
                 }
