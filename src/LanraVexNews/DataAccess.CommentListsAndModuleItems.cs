@@ -124,12 +124,12 @@ namespace EvriRen.Modules.LanraVexNews
                 {
                     // @CategoryID is always added, but the SQL text refers to it only when
                     // categoryId is not -1. An unused parameter is ignored by the server.
-                    cmd.Parameters.Add("@CategoryID", SqlDbType.Int).Value = (int)categoryId;
+                    cmd.Parameters.Add("@CategoryID", SqlDbType.Int).Value = categoryId;
                     // The page is the IDs from @Lower to @Upper inclusive. With startRowIndex 20
                     // and maximumRows 10, @Lower is 21 and @Upper is 30, which gives the 21st to
                     // 30th newest comments. startRowIndex is therefore zero-based.
-                    cmd.Parameters.Add("@Upper", SqlDbType.Int).Value = (int)(startRowIndex + maximumRows);
-                    cmd.Parameters.Add("@Lower", SqlDbType.Int).Value = (int)(startRowIndex + 1);
+                    cmd.Parameters.Add("@Upper", SqlDbType.Int).Value = startRowIndex + maximumRows;
+                    cmd.Parameters.Add("@Lower", SqlDbType.Int).Value = startRowIndex + 1;
                     // The SQL text refers to @PortalId only when portalIds is null or empty, so
                     // the parameter is added only in that case. When a list is given, the IDs are
                     // written inline through ToSafeIdList.
@@ -192,11 +192,11 @@ namespace EvriRen.Modules.LanraVexNews
 
                 try
                 {
-                    cmd.Parameters.Add("@ArticleID", SqlDbType.Int).Value = (int)ArticleID;
+                    cmd.Parameters.Add("@ArticleID", SqlDbType.Int).Value = ArticleID;
                     // Same inclusive range as above. startRowIndex 0 with maximumRows 5 returns
                     // IDs 1 to 5.
-                    cmd.Parameters.Add("@Upper", SqlDbType.Int).Value = (int)(startRowIndex + maximumRows);
-                    cmd.Parameters.Add("@Lower", SqlDbType.Int).Value = (int)(startRowIndex + 1);
+                    cmd.Parameters.Add("@Upper", SqlDbType.Int).Value = startRowIndex + maximumRows;
+                    cmd.Parameters.Add("@Lower", SqlDbType.Int).Value = startRowIndex + 1;
 
                     using (SqlDataAdapter sqlDA = new SqlDataAdapter(cmd))
                     {
@@ -228,7 +228,7 @@ namespace EvriRen.Modules.LanraVexNews
                 using (SqlCommand cmd = new SqlCommand("SELECT count(*) FROM " + ownerAndQualifier + "QuasaRia_ArticleComments " +
                     "WHERE ArticleID = @ArticleID", conn))
                 {
-                    cmd.Parameters.Add("@ArticleID", SqlDbType.Int).Value = (int)ArticleID;
+                    cmd.Parameters.Add("@ArticleID", SqlDbType.Int).Value = ArticleID;
                     // COUNT(*) returns an int in SQL Server, so the direct cast holds.
                     numberOfRows = (int)cmd.ExecuteScalar();
                 }
@@ -326,9 +326,9 @@ namespace EvriRen.Modules.LanraVexNews
 
                 try
                 {
-                    cmd.Parameters.Add("@CategoryID", SqlDbType.Int).Value = (int)CategoryID;
-                    cmd.Parameters.Add("@Upper", SqlDbType.Int).Value = (int)(startRowIndex + maximumRows);
-                    cmd.Parameters.Add("@Lower", SqlDbType.Int).Value = (int)(startRowIndex + 1);
+                    cmd.Parameters.Add("@CategoryID", SqlDbType.Int).Value = CategoryID;
+                    cmd.Parameters.Add("@Upper", SqlDbType.Int).Value = startRowIndex + maximumRows;
+                    cmd.Parameters.Add("@Lower", SqlDbType.Int).Value = startRowIndex + 1;
 
                     using (SqlDataAdapter sqlDA = new SqlDataAdapter(cmd))
                     {
@@ -365,8 +365,8 @@ namespace EvriRen.Modules.LanraVexNews
                             "Select @@Identity", conn);
                     try
                     {
-                        cmd.Parameters.Add("@ModuleID", SqlDbType.Int).Value = (int)ModuleID;
-                        cmd.Parameters.Add("@CategoryID", SqlDbType.Int).Value = (int)CategoryID;
+                        cmd.Parameters.Add("@ModuleID", SqlDbType.Int).Value = ModuleID;
+                        cmd.Parameters.Add("@CategoryID", SqlDbType.Int).Value = CategoryID;
 
                         // @@Identity is read in the same batch as the INSERT, so it comes from
                         // this insert on this connection.
@@ -435,7 +435,7 @@ namespace EvriRen.Modules.LanraVexNews
                                                        "WHERE " +
                                                        "[ModuleId] = @ModuleID", conn))
                 {
-                    cmd.Parameters.Add("@ModuleID", SqlDbType.Int).Value = (int)ModuleID;
+                    cmd.Parameters.Add("@ModuleID", SqlDbType.Int).Value = ModuleID;
                     cmd.ExecuteNonQuery();
                 }
             }
@@ -456,8 +456,8 @@ namespace EvriRen.Modules.LanraVexNews
                     using (SqlCommand cmd = new SqlCommand(QuasaRiaConnectionManager.GetOwnerAndQualifier() + "QuasaRia_CategoriesToDisplayAutoAdd", conn))
                     {
                         cmd.CommandType = CommandType.StoredProcedure;
-                        cmd.Parameters.Add("@PortalID", SqlDbType.Int).Value = (int)PortalID;
-                        cmd.Parameters.Add("@ModuleID", SqlDbType.Int).Value = (int)ModuleID;
+                        cmd.Parameters.Add("@PortalID", SqlDbType.Int).Value = PortalID;
+                        cmd.Parameters.Add("@ModuleID", SqlDbType.Int).Value = ModuleID;
                         using (SqlDataAdapter sqlDA = new SqlDataAdapter(cmd))
                         {
                             sqlDA.Fill(ds, "QuasaRia_GetCategoriesToDisplayAutoAdd");
@@ -498,8 +498,8 @@ namespace EvriRen.Modules.LanraVexNews
                                                        "END", conn);
                 try
                 {
-                    cmd.Parameters.Add("@ModuleID", SqlDbType.Int).Value = (int)ModuleID;
-                    cmd.Parameters.Add("@UserID", SqlDbType.Int).Value = (int)UserID;
+                    cmd.Parameters.Add("@ModuleID", SqlDbType.Int).Value = ModuleID;
+                    cmd.Parameters.Add("@UserID", SqlDbType.Int).Value = UserID;
                     cmd.ExecuteNonQuery();
                 }
                 finally
@@ -522,8 +522,8 @@ namespace EvriRen.Modules.LanraVexNews
                                                        "([ModuleId], [GroupId] ) " +
                                                        "VALUES (@ModuleID, @GroupId)", conn))
                 {
-                    cmd.Parameters.Add("@ModuleID", SqlDbType.Int).Value = (int)ModuleID;
-                    cmd.Parameters.Add("@GroupId", SqlDbType.Int).Value = (int)GroupID;
+                    cmd.Parameters.Add("@ModuleID", SqlDbType.Int).Value = ModuleID;
+                    cmd.Parameters.Add("@GroupId", SqlDbType.Int).Value = GroupID;
                     cmd.ExecuteNonQuery();
                 }
             }
@@ -542,8 +542,8 @@ namespace EvriRen.Modules.LanraVexNews
                                                         "([PortalId] ,[UserId]) " +
                                                         "VALUES(@PortalID, @UserID) ", conn))
                 {
-                    cmd.Parameters.Add("@PortalID", SqlDbType.Int).Value = (int)PortalID;
-                    cmd.Parameters.Add("@UserID", SqlDbType.Int).Value = (int)UserID;
+                    cmd.Parameters.Add("@PortalID", SqlDbType.Int).Value = PortalID;
+                    cmd.Parameters.Add("@UserID", SqlDbType.Int).Value = UserID;
                     cmd.ExecuteNonQuery();
                 }
             }
@@ -558,8 +558,8 @@ namespace EvriRen.Modules.LanraVexNews
                                                        "([PortalID], [GroupID] ) " +
 										               "VALUES (@PortalID, @GroupId)", conn))
                 {
-                    cmd.Parameters.Add("@PortalID", SqlDbType.Int).Value = (int)PortalID;
-                    cmd.Parameters.Add("@GroupId", SqlDbType.Int).Value = (int)GroupID;
+                    cmd.Parameters.Add("@PortalID", SqlDbType.Int).Value = PortalID;
+                    cmd.Parameters.Add("@GroupId", SqlDbType.Int).Value = GroupID;
                     cmd.ExecuteNonQuery();
                 }
             }

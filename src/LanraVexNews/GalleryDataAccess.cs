@@ -537,7 +537,7 @@ namespace EvriRen.Modules.LanraVexNews
                 command.Parameters.Add(ssU9ILleUQ(20846), SqlDbType.Int).Value = PortalID;
                 // This returns the number of rows the batch reported affected, not a new id. SET
                 // NOCOUNT or triggers in the SQL change this count.
-                returnValue = (int)command.ExecuteNonQuery();
+                returnValue = command.ExecuteNonQuery();
                 command.Dispose();
             }
 

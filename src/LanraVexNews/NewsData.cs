@@ -664,7 +664,7 @@ namespace EvriRen.Modules.LanraVexNews
                 {
                     // Example: "photo.png", 400x400, TopLeft-style mode, quality 90 gives
                     // "photo_400_400_T_90", with the extension or ".webp" added at save time.
-                    string thumbPath = newDirectory + @"Images\" + fileNameNoExtension + "_" + ThumbWidth + "_" + ThumbHeight + "_" + ((CropResizeMode)CropResizeMode).ToString()[0] + "_" + (createWebp ? webpImageQuality : quality);
+                    string thumbPath = newDirectory + @"Images\" + fileNameNoExtension + "_" + ThumbWidth + "_" + ThumbHeight + "_" + CropResizeMode.ToString()[0] + "_" + (createWebp ? webpImageQuality : quality);
                     decimal sourceRatio = (decimal)bitmap.Width / (decimal)bitmap.Height;
                     decimal targetRatio = (decimal)ThumbWidth / (decimal)ThumbHeight;
                     if (bitmap.Width >= ThumbWidth || bitmap.Height >= ThumbHeight)

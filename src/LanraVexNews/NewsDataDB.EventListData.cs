@@ -50,35 +50,35 @@ namespace EvriRen.Modules.LanraVexNews
                             cmd.Parameters.Add("@FilterByEventRangeDateEnd", SqlDbType.DateTime).Value = p_ifld.ToDate;
                         }
 
-                        if (p_ifld.OuterModuleID != 0) cmd.Parameters.Add("@OuterModuleID", SqlDbType.Int).Value = (int)p_ifld.OuterModuleID;
+                        if (p_ifld.OuterModuleID != 0) cmd.Parameters.Add("@OuterModuleID", SqlDbType.Int).Value = p_ifld.OuterModuleID;
                         if (p_ifld.OnlyOneCategory != null) cmd.Parameters.Add("@OnlyOneCategory", SqlDbType.Int).Value = (int)p_ifld.OnlyOneCategory;
-                        if (p_ifld.Featured) cmd.Parameters.Add("@Featured", SqlDbType.Bit).Value = (bool)p_ifld.Featured;
+                        if (p_ifld.Featured) cmd.Parameters.Add("@Featured", SqlDbType.Bit).Value = p_ifld.Featured;
                         // This flag is sent only when it is false, as an Int holding the bool.
                         // Leaving it true omits the parameter.
                         if (!p_ifld.ShowAllAuthors) cmd.Parameters.Add("@ShowAllAuthors", SqlDbType.Int).Value = p_ifld.ShowAllAuthors;
-                        if (p_ifld.FilterByAuthor != 0) cmd.Parameters.Add("@FilterByAuthor", SqlDbType.Int).Value = (int)p_ifld.FilterByAuthor;
-                        if (p_ifld.FilterByGroupID != 0) cmd.Parameters.Add("@FilterByGroupID", SqlDbType.Int).Value = (int)p_ifld.FilterByGroupID;
-                        if (p_ifld.FilterByTags) cmd.Parameters.Add("@FilterByTags", SqlDbType.Bit).Value = (bool)p_ifld.FilterByTags;
-                        if (p_ifld.FilterByDNNUserID != 0) cmd.Parameters.Add("@FilterUserID", SqlDbType.Int).Value = (int)p_ifld.FilterByDNNUserID;
-                        if (p_ifld.FilterByDNNGroupID != 0) cmd.Parameters.Add("@FilterGroupID", SqlDbType.Int).Value = (int)p_ifld.FilterByDNNGroupID;
-                        if (p_ifld.EditOnlyAsOwner) cmd.Parameters.Add("@EditOnlyAsOwner", SqlDbType.Bit).Value = (bool)p_ifld.EditOnlyAsOwner;
-                        if (p_ifld.UserCanApprove) cmd.Parameters.Add("@UserCanApprove", SqlDbType.Bit).Value = (bool)p_ifld.UserCanApprove;
-                        if (!string.IsNullOrEmpty(p_ifld.LocaleCode)) cmd.Parameters.Add("@LocaleCode", SqlDbType.NVarChar, 20).Value = (string)p_ifld.LocaleCode;
-                        if (p_ifld.IsSocialInstance) cmd.Parameters.Add("@IsSocialInstance", SqlDbType.Bit).Value = (bool)p_ifld.IsSocialInstance;
-                        if (!string.IsNullOrEmpty(p_ifld.FirstOrderBy)) cmd.Parameters.Add("@FirstOrderBy", SqlDbType.NVarChar, 20).Value = (string)p_ifld.FirstOrderBy;
-                        if (p_ifld.Perm_ViewAllCategores) cmd.Parameters.Add("@Perm_ViewAllCategores", SqlDbType.Bit).Value = (bool)p_ifld.Perm_ViewAllCategores;
-                        if (p_ifld.Perm_EditAllCategores) cmd.Parameters.Add("@Perm_EditAllCategores", SqlDbType.Bit).Value = (bool)p_ifld.Perm_EditAllCategores;
-                        if (p_ifld.AdminOrSuperUser) cmd.Parameters.Add("@AdminOrSuperUser", SqlDbType.Bit).Value = (bool)p_ifld.AdminOrSuperUser;
+                        if (p_ifld.FilterByAuthor != 0) cmd.Parameters.Add("@FilterByAuthor", SqlDbType.Int).Value = p_ifld.FilterByAuthor;
+                        if (p_ifld.FilterByGroupID != 0) cmd.Parameters.Add("@FilterByGroupID", SqlDbType.Int).Value = p_ifld.FilterByGroupID;
+                        if (p_ifld.FilterByTags) cmd.Parameters.Add("@FilterByTags", SqlDbType.Bit).Value = p_ifld.FilterByTags;
+                        if (p_ifld.FilterByDNNUserID != 0) cmd.Parameters.Add("@FilterUserID", SqlDbType.Int).Value = p_ifld.FilterByDNNUserID;
+                        if (p_ifld.FilterByDNNGroupID != 0) cmd.Parameters.Add("@FilterGroupID", SqlDbType.Int).Value = p_ifld.FilterByDNNGroupID;
+                        if (p_ifld.EditOnlyAsOwner) cmd.Parameters.Add("@EditOnlyAsOwner", SqlDbType.Bit).Value = p_ifld.EditOnlyAsOwner;
+                        if (p_ifld.UserCanApprove) cmd.Parameters.Add("@UserCanApprove", SqlDbType.Bit).Value = p_ifld.UserCanApprove;
+                        if (!string.IsNullOrEmpty(p_ifld.LocaleCode)) cmd.Parameters.Add("@LocaleCode", SqlDbType.NVarChar, 20).Value = p_ifld.LocaleCode;
+                        if (p_ifld.IsSocialInstance) cmd.Parameters.Add("@IsSocialInstance", SqlDbType.Bit).Value = p_ifld.IsSocialInstance;
+                        if (!string.IsNullOrEmpty(p_ifld.FirstOrderBy)) cmd.Parameters.Add("@FirstOrderBy", SqlDbType.NVarChar, 20).Value = p_ifld.FirstOrderBy;
+                        if (p_ifld.Perm_ViewAllCategores) cmd.Parameters.Add("@Perm_ViewAllCategores", SqlDbType.Bit).Value = p_ifld.Perm_ViewAllCategores;
+                        if (p_ifld.Perm_EditAllCategores) cmd.Parameters.Add("@Perm_EditAllCategores", SqlDbType.Bit).Value = p_ifld.Perm_EditAllCategores;
+                        if (p_ifld.AdminOrSuperUser) cmd.Parameters.Add("@AdminOrSuperUser", SqlDbType.Bit).Value = p_ifld.AdminOrSuperUser;
                         // A value of 1 is treated as the default filter type and is not sent. Any
                         // other value is narrowed to a byte, so values above 255 would fail the
                         // cast or be truncated depending on its type.
                         if (p_ifld.CategoryFilterType != 1) cmd.Parameters.Add("@CategoryFilterType", SqlDbType.TinyInt).Value = (byte)p_ifld.CategoryFilterType;
-                        if (p_ifld.PermissionSettingsSource) cmd.Parameters.Add("@PermissionSettingsSource", SqlDbType.Bit).Value = (bool)p_ifld.PermissionSettingsSource;
-                        if (p_ifld.FillterSettingsSource) cmd.Parameters.Add("@FillterSettingsSource", SqlDbType.Bit).Value = (bool)p_ifld.FillterSettingsSource;
+                        if (p_ifld.PermissionSettingsSource) cmd.Parameters.Add("@PermissionSettingsSource", SqlDbType.Bit).Value = p_ifld.PermissionSettingsSource;
+                        if (p_ifld.FillterSettingsSource) cmd.Parameters.Add("@FillterSettingsSource", SqlDbType.Bit).Value = p_ifld.FillterSettingsSource;
 
                         if(p_ifld.StartDate!=null)cmd.Parameters.Add("@StartDate", SqlDbType.DateTime).Value = (DateTime)p_ifld.StartDate;
-                        if (p_ifld.HideUnlocalizedItems) cmd.Parameters.Add("@HideUnlocalizedItems", SqlDbType.Bit).Value = (bool)p_ifld.HideUnlocalizedItems;
-                        if (p_ifld.ListArchive) cmd.Parameters.Add("@FilterByArchive", SqlDbType.Bit).Value = (bool)p_ifld.ListArchive;
+                        if (p_ifld.HideUnlocalizedItems) cmd.Parameters.Add("@HideUnlocalizedItems", SqlDbType.Bit).Value = p_ifld.HideUnlocalizedItems;
+                        if (p_ifld.ListArchive) cmd.Parameters.Add("@FilterByArchive", SqlDbType.Bit).Value = p_ifld.ListArchive;
 
                         if (!string.IsNullOrEmpty(p_ifld.NewsFilterCategories)) cmd.Parameters.Add("@FilterByCategories", SqlDbType.NVarChar, 1000).Value = p_ifld.NewsFilterCategories;
                         if (!string.IsNullOrEmpty(p_ifld.NewsFilterAuthors)) cmd.Parameters.Add("@FilterByAuthors", SqlDbType.NVarChar, 1000).Value = p_ifld.NewsFilterAuthors;
@@ -89,33 +89,33 @@ namespace EvriRen.Modules.LanraVexNews
                         // RestrictionByDateRange is narrowed to a SmallInt, so it must fit in a
                         // short, that is -32768 to 32767 days.
                         if (p_ifld.RestrictionByDateRange != null) cmd.Parameters.Add("@MaximumDaysPast", SqlDbType.SmallInt).Value = (short)p_ifld.RestrictionByDateRange;
-                        if(p_ifld.AdminFuturePostsVisible)cmd.Parameters.Add("@AdminFuturePostsVisible", SqlDbType.Bit).Value = (bool)p_ifld.AdminFuturePostsVisible;
-                        if (p_ifld.UseAndOperator) cmd.Parameters.Add("@UseAndOperator", SqlDbType.Bit).Value = (bool)p_ifld.UseAndOperator;
+                        if(p_ifld.AdminFuturePostsVisible)cmd.Parameters.Add("@AdminFuturePostsVisible", SqlDbType.Bit).Value = p_ifld.AdminFuturePostsVisible;
+                        if (p_ifld.UseAndOperator) cmd.Parameters.Add("@UseAndOperator", SqlDbType.Bit).Value = p_ifld.UseAndOperator;
 
                         // Zero turns off map location filtering. A nonzero value is sent as a
                         // TinyInt and so must fit in a byte.
                         if (p_ifld.GoogleMapsFilter != 0) cmd.Parameters.Add("@FilterMapLocations", SqlDbType.TinyInt).Value = (byte)p_ifld.GoogleMapsFilter;
-                        if (p_ifld.FilterByCustomFields) cmd.Parameters.Add("@FiltertByCustoms", SqlDbType.Bit).Value = (bool)p_ifld.FilterByCustomFields;
+                        if (p_ifld.FilterByCustomFields) cmd.Parameters.Add("@FiltertByCustoms", SqlDbType.Bit).Value = p_ifld.FilterByCustomFields;
 
                         // Portals sharing
                         if (p_ifld.IsPortalSharing)
                         {
-                            cmd.Parameters.Add("@IsPortalSharing", SqlDbType.Bit).Value = (bool)p_ifld.IsPortalSharing;
+                            cmd.Parameters.Add("@IsPortalSharing", SqlDbType.Bit).Value = p_ifld.IsPortalSharing;
                         }
                         if (p_ifld.CanEditAllContent)
                         {
-                            cmd.Parameters.Add("@CanEditAllContent", SqlDbType.Bit).Value = (bool)p_ifld.CanEditAllContent;
+                            cmd.Parameters.Add("@CanEditAllContent", SqlDbType.Bit).Value = p_ifld.CanEditAllContent;
                         }
 
                         // These two flags are sent only when false, so the procedure's defaults
                         // apply whenever they are true.
                         if (p_ifld.QueryPermissionsPerArticles == false)
                         {
-                            cmd.Parameters.Add("@QueryPermissionsPerArticles", SqlDbType.Bit).Value = (bool)p_ifld.QueryPermissionsPerArticles;
+                            cmd.Parameters.Add("@QueryPermissionsPerArticles", SqlDbType.Bit).Value = p_ifld.QueryPermissionsPerArticles;
                         }
                         if (p_ifld.QueryModulePermissions == false)
                         {
-                            cmd.Parameters.Add("@QueryModulePermissions", SqlDbType.Bit).Value = (bool)p_ifld.QueryModulePermissions;
+                            cmd.Parameters.Add("@QueryModulePermissions", SqlDbType.Bit).Value = p_ifld.QueryModulePermissions;
                         }
 
                         // SingleResult makes the reader expose only the first result set, so every

@@ -131,7 +131,7 @@ namespace EvriRen.Modules.LanraVexNews
                 fileKey = file.TrimStart('~');
                 file = page.Request.ApplicationPath.TrimEnd('/') + fileKey;
             }
-            ((Page)((CDefault)page)).ClientScript.RegisterClientScriptInclude(fileKey, file);
+            ((CDefault)page).ClientScript.RegisterClientScriptInclude(fileKey, file);
         }
         public static void RegisterScriptWithoutCheckup(Page page, string file, int priority)
         {
@@ -381,7 +381,7 @@ namespace EvriRen.Modules.LanraVexNews
         }
         public void loadEdsJs(EdsJs.EdsJsSettings initSettings)
         {
-            loadEdsJs((string)null, initSettings);
+            loadEdsJs(null, initSettings);
         }
 
         public static void setScriptControl(Page page, string controlId, string scriptPath, int minorVersion)

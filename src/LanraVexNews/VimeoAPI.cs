@@ -216,7 +216,7 @@ namespace EvriRen.Modules.LanraVexNews
                     }
                     request.ContentLength = lengthRead;
                     var streamOut = request.GetRequestStream();
-                    streamOut.Write(buffer, 0, (int)lengthRead);
+                    streamOut.Write(buffer, 0, lengthRead);
                     streamOut.Close();
                     HttpWebResponse webResponse = request.GetResponse() as HttpWebResponse;
                     var _statusCode = webResponse.StatusCode;

@@ -227,7 +227,7 @@ namespace EvriRen.Modules.LanraVexNews.Events
                 // Any exception is logged and swallowed. If it happens after eventData is
                 // assigned, for example in a cast or an XML parse further down, the caller gets
                 // that partly filled object rather than null.
-                DataAccess.LogException(exc, "EventsDataDB", (int)DataAccess.WhereLog.DALViewOrList, PortalController.GetCurrentPortalSettings());
+                DataAccess.LogException(exc, "EventsDataDB", DataAccess.WhereLog.DALViewOrList, PortalController.GetCurrentPortalSettings());
             }
 
             return eventData;
@@ -267,7 +267,7 @@ namespace EvriRen.Modules.LanraVexNews.Events
             }
             catch (Exception exc)
             {
-                DataAccess.LogException(exc, "EventsDataDB", (int)DataAccess.WhereLog.DALViewOrList, PortalController.GetCurrentPortalSettings());
+                DataAccess.LogException(exc, "EventsDataDB", DataAccess.WhereLog.DALViewOrList, PortalController.GetCurrentPortalSettings());
             }
 
             return eventSummary;
@@ -314,7 +314,7 @@ namespace EvriRen.Modules.LanraVexNews.Events
             }
             catch (Exception exc)
             {
-                DataAccess.LogException(exc, "EventsDataDB", (int)DataAccess.WhereLog.DALViewOrList, PortalController.GetCurrentPortalSettings());
+                DataAccess.LogException(exc, "EventsDataDB", DataAccess.WhereLog.DALViewOrList, PortalController.GetCurrentPortalSettings());
             }
 
             return eventData;
@@ -393,7 +393,7 @@ namespace EvriRen.Modules.LanraVexNews.Events
             }
             catch (Exception exc)
             {
-                DataAccess.LogException(exc, "EventsDataDB", (int)DataAccess.WhereLog.DALViewOrList, PortalController.GetCurrentPortalSettings());
+                DataAccess.LogException(exc, "EventsDataDB", DataAccess.WhereLog.DALViewOrList, PortalController.GetCurrentPortalSettings());
             }
 
             return ds;

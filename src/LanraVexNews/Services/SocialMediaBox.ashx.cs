@@ -742,7 +742,7 @@ namespace EvriRen.Modules.LanraVexNews.Services
                     {
                         if (_context.Session["mediaRating" + entry.ToString()] == null)
                         {
-                            if (GravityGalleryController.UpdateMediaRating(_currentUser.UserID, entry, (decimal)rating) != -1)
+                            if (GravityGalleryController.UpdateMediaRating(_currentUser.UserID, entry, rating) != -1)
                             {
                                 var absLocation = System.Web.VirtualPathUtility.ToAbsolute(
                                     "~/" + DotNetNuke.Common.Globals.glbImagePath + "spacer.gif");

@@ -193,7 +193,7 @@ namespace EvriRen.Modules.LanraVexnews.Administration.Services
             try
             {
                 categoryDto =
-                DataContractHelper.Deserialize<CategoryDto>(_Context.Request["categoryDto"] as string);
+                DataContractHelper.Deserialize<CategoryDto>(_Context.Request["categoryDto"]);
             }
             catch (Exception ex)
             {
@@ -472,7 +472,7 @@ namespace EvriRen.Modules.LanraVexnews.Administration.Services
             try
             {
                 categoryMoveDto =
-                DataContractHelper.Deserialize<CategoryMoveDto>(_Context.Request["categoryMoveDto"] as string);
+                DataContractHelper.Deserialize<CategoryMoveDto>(_Context.Request["categoryMoveDto"]);
             }
             catch (Exception ex)
             {
@@ -577,7 +577,7 @@ namespace EvriRen.Modules.LanraVexnews.Administration.Services
             try
             {
                 categoryLocaleDto =
-                DataContractHelper.Deserialize<CategoryLocaleDto>(_Context.Request["categoryLocaleDto"] as string);
+                DataContractHelper.Deserialize<CategoryLocaleDto>(_Context.Request["categoryLocaleDto"]);
             }
             catch (Exception ex)
             {
@@ -712,7 +712,7 @@ namespace EvriRen.Modules.LanraVexnews.Administration.Services
             try
             {
                 categoryLocaleDto =
-                DataContractHelper.Deserialize<CategoryLocaleDto>(_Context.Request["categoryLocaleDto"] as string);
+                DataContractHelper.Deserialize<CategoryLocaleDto>(_Context.Request["categoryLocaleDto"]);
             }
             catch (Exception ex)
             {
