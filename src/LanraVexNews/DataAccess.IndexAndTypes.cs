@@ -24,7 +24,7 @@ namespace EvriRen.Modules.LanraVexNews
       {
         using (SqlCommand sqlCommand = new SqlCommand("SELECT * FROM " + QuasaRiaConnectionManager.GetOwnerAndQualifier() + "zenvelio_news_PortalFilterCategories WHERE PortalID=@PortalID", dbConnection))
         {
-          sqlCommand.Parameters.Add("@PortalID", SqlDbType.Int).Value = (object) portalId;
+          sqlCommand.Parameters.Add("@PortalID", SqlDbType.Int).Value = portalId;
           using (SqlDataReader sqlDataReader = sqlCommand.ExecuteReader(CommandBehavior.SingleResult))
           {
             // Read() alone would also return false when there are no rows. This check only skips
@@ -49,7 +49,7 @@ namespace EvriRen.Modules.LanraVexNews
       {
         using (SqlCommand sqlCommand = new SqlCommand("DELETE FROM " + QuasaRiaConnectionManager.GetOwnerAndQualifier() + "zenvelio_news_PortalFilterCategories WHERE PortalID=@PortalID", dbConnection))
         {
-          sqlCommand.Parameters.Add("@PortalID", SqlDbType.Int).Value = (object) PortalID;
+          sqlCommand.Parameters.Add("@PortalID", SqlDbType.Int).Value = PortalID;
           sqlCommand.ExecuteNonQuery();
         }
       }
@@ -66,7 +66,7 @@ namespace EvriRen.Modules.LanraVexNews
       {
         using (SqlCommand selectCommand = new SqlCommand("SELECT * FROM " + QuasaRiaConnectionManager.GetOwnerAndQualifier() + "zenvelio_news_ArticleGalleries_Settings WHERE ArticleID=@ArticleID", dbConnection))
         {
-          selectCommand.Parameters.Add("@ArticleID", SqlDbType.Int).Value = (object) ArticleID;
+          selectCommand.Parameters.Add("@ArticleID", SqlDbType.Int).Value = ArticleID;
           using (SqlDataAdapter sqlDataAdapter = new SqlDataAdapter(selectCommand))
             sqlDataAdapter.Fill(dataSet, "ArticleGalleries_Settings");
         }
@@ -86,7 +86,7 @@ namespace EvriRen.Modules.LanraVexNews
         // TOP 1 keeps the result to a single value even if a portal has duplicate settings rows.
         using (SqlCommand sqlCommand = new SqlCommand("SELECT TOP 1 IsDST FROM " + QuasaRiaConnectionManager.GetOwnerAndQualifier() + "zenvelio_news_GeneralSettings WHERE PortalID = @PortalID", dbConnection))
         {
-          sqlCommand.Parameters.Add("@PortalID", SqlDbType.Int).Value = (object) PortalID;
+          sqlCommand.Parameters.Add("@PortalID", SqlDbType.Int).Value = PortalID;
           // DBNull and null both become an empty string here, and TryParse of an empty string
           // fails and leaves result false.
           bool.TryParse(Convert.ToString(sqlCommand.ExecuteScalar()), out result);
@@ -101,7 +101,7 @@ namespace EvriRen.Modules.LanraVexNews
       {
         using (SqlCommand sqlCommand = new SqlCommand("DELETE FROM " + QuasaRiaConnectionManager.GetOwnerAndQualifier() + "zenvelio_news_Articles_Indexed WHERE ArticleID=@ArticleID", dbConnection))
         {
-          sqlCommand.Parameters.Add("@ArticleID", SqlDbType.Int).Value = (object) ArticleID;
+          sqlCommand.Parameters.Add("@ArticleID", SqlDbType.Int).Value = ArticleID;
           sqlCommand.ExecuteNonQuery();
         }
       }
@@ -130,7 +130,7 @@ namespace EvriRen.Modules.LanraVexNews
             // The parameter is added only in the portal branch, because the unfiltered statement
             // has no @PortalID placeholder.
             if (PortalID.HasValue)
-              sqlCommand.Parameters.Add("@PortalID", SqlDbType.Int).Value = (object) PortalID;
+              sqlCommand.Parameters.Add("@PortalID", SqlDbType.Int).Value = PortalID;
             sqlCommand.ExecuteNonQuery();
           }
         }
@@ -151,8 +151,8 @@ namespace EvriRen.Modules.LanraVexNews
       {
         using (SqlCommand sqlCommand = new SqlCommand("UPDATE " + QuasaRiaConnectionManager.GetOwnerAndQualifier() + "zenvelio_news_Articles SET SimpleForumTopicId=@SimpleForumTopicId WHERE ArticleID=@ArticleID", dbConnection))
         {
-          sqlCommand.Parameters.Add("@ArticleID", SqlDbType.Int).Value = (object) ArticleID;
-          sqlCommand.Parameters.Add("@SimpleForumTopicId", SqlDbType.Int).Value = (object) SimpleForumTopicId;
+          sqlCommand.Parameters.Add("@ArticleID", SqlDbType.Int).Value = ArticleID;
+          sqlCommand.Parameters.Add("@SimpleForumTopicId", SqlDbType.Int).Value = SimpleForumTopicId;
           sqlCommand.ExecuteNonQuery();
         }
       }

@@ -34,36 +34,36 @@ namespace EvriRen.Modules.LanraVexNews
                         "HtmTemplate = @HtmTemplate, HideUnlocalizedItems = @HideUnlocalizedItems, Imported = @Imported, TemplateGroup = @TemplateGroup, FilterByArticles = @FilterByArticles, FilterByEvents = @FilterByEvents, FilterByEventsLimitByDays = @FilterByEventsLimitByDays, Visibility = @Visibility, EventsFilterType=@EventsFilterType Where ModuleId = @ModuleID; IF @@ROWCOUNT=0 insert Into " + owner + "LanraVexNews_TagCloud (ModuleID,ShowTagCount,TagsByCategory,DisplayAllAuthors,DisplayHeader,PermissionSourceID,PermissionSource,DisplayStyle,AutoAddChildCategories,WhereToOpen,NumberOfTags,Sorting,OpenInModule,TagsTheme,ShowAllCategories,IsSocialInstance,HtmTemplate,HideUnlocalizedItems,Imported,TemplateGroup,FilterByArticles,FilterByEvents,FilterByEventsLimitByDays,Visibility,EventsFilterType) Values (@ModuleID,@ShowTagCount,@TagsByCategory,@DisplayAllAuthors,@DisplayHeader,@PermissionSourceID,@PermissionSource,@DisplayStyle,@AutoAddChildCategories,@WhereToOpen,@NumberOfTags,@Sorting,@OpenInModule,@TagsTheme,@ShowAllCategories,@IsSocialInstance,@HtmTemplate,@HideUnlocalizedItems,@Imported,@TemplateGroup,@FilterByArticles,@FilterByEvents,@FilterByEventsLimitByDays,@Visibility,@EventsFilterType);", oConnection))
                     {
                         oCommand.Parameters.Add("@ModuleID", System.Data.SqlDbType.Int).Value = tagCloudSettings.ModuleID;
-                        oCommand.Parameters.Add("@ShowTagCount", System.Data.SqlDbType.Bit).Value = (object)tagCloudSettings.ShowTagCount;
-                        oCommand.Parameters.Add("@TagsByCategory", System.Data.SqlDbType.Bit).Value = (object)tagCloudSettings.TagsByCategory;
-                        oCommand.Parameters.Add("@DisplayAllAuthors", System.Data.SqlDbType.Bit).Value = (object)tagCloudSettings.DisplayAllAuthors;
-                        oCommand.Parameters.Add("@DisplayHeader", System.Data.SqlDbType.Bit).Value = (object)tagCloudSettings.DisplayHeader;
-                        oCommand.Parameters.Add("@PermissionSourceID", System.Data.SqlDbType.Int).Value = (object)tagCloudSettings.PermissionSourceID;
-                        oCommand.Parameters.Add("@PermissionSource", System.Data.SqlDbType.Int).Value = (object)tagCloudSettings.PermissionSource;
-                        oCommand.Parameters.Add("@DisplayStyle", System.Data.SqlDbType.NVarChar, 50).Value = (object)tagCloudSettings.DisplayStyle;
-                        oCommand.Parameters.Add("@AutoAddChildCategories", System.Data.SqlDbType.Bit).Value = (object)tagCloudSettings.AutoAddChildCategories;
-                        oCommand.Parameters.Add("@WhereToOpen", System.Data.SqlDbType.NVarChar, 50).Value = (object)tagCloudSettings.WhereToOpen;
-                        oCommand.Parameters.Add("@NumberOfTags", System.Data.SqlDbType.Int).Value = (object)tagCloudSettings.NumberOfTags;
-                        oCommand.Parameters.Add("@Sorting", System.Data.SqlDbType.NVarChar, 50).Value = (object)tagCloudSettings.Sorting;
-                        oCommand.Parameters.Add("@OpenInModule", System.Data.SqlDbType.NVarChar, 50).Value = (object)tagCloudSettings.OpenInModule;
-                        oCommand.Parameters.Add("@TagsTheme", System.Data.SqlDbType.NVarChar, 50).Value = (object)tagCloudSettings.TagsTheme;
-                        oCommand.Parameters.Add("@ShowAllCategories", System.Data.SqlDbType.Bit).Value = (object)tagCloudSettings.ShowAllCategories;
-                        oCommand.Parameters.Add("@IsSocialInstance", System.Data.SqlDbType.Bit).Value = (object)tagCloudSettings.IsSocialInstance;
-                        oCommand.Parameters.Add("@HtmTemplate", System.Data.SqlDbType.NVarChar, 50).Value = (object)tagCloudSettings.HtmTemplate;
-                        oCommand.Parameters.Add("@HideUnlocalizedItems", System.Data.SqlDbType.Bit).Value = (object)tagCloudSettings.HideUnlocalizedItems;
-                        oCommand.Parameters.Add("@Imported", System.Data.SqlDbType.Bit).Value = (object)tagCloudSettings.Imported;
+                        oCommand.Parameters.Add("@ShowTagCount", System.Data.SqlDbType.Bit).Value = tagCloudSettings.ShowTagCount;
+                        oCommand.Parameters.Add("@TagsByCategory", System.Data.SqlDbType.Bit).Value = tagCloudSettings.TagsByCategory;
+                        oCommand.Parameters.Add("@DisplayAllAuthors", System.Data.SqlDbType.Bit).Value = tagCloudSettings.DisplayAllAuthors;
+                        oCommand.Parameters.Add("@DisplayHeader", System.Data.SqlDbType.Bit).Value = tagCloudSettings.DisplayHeader;
+                        oCommand.Parameters.Add("@PermissionSourceID", System.Data.SqlDbType.Int).Value = tagCloudSettings.PermissionSourceID;
+                        oCommand.Parameters.Add("@PermissionSource", System.Data.SqlDbType.Int).Value = tagCloudSettings.PermissionSource;
+                        oCommand.Parameters.Add("@DisplayStyle", System.Data.SqlDbType.NVarChar, 50).Value = tagCloudSettings.DisplayStyle;
+                        oCommand.Parameters.Add("@AutoAddChildCategories", System.Data.SqlDbType.Bit).Value = tagCloudSettings.AutoAddChildCategories;
+                        oCommand.Parameters.Add("@WhereToOpen", System.Data.SqlDbType.NVarChar, 50).Value = tagCloudSettings.WhereToOpen;
+                        oCommand.Parameters.Add("@NumberOfTags", System.Data.SqlDbType.Int).Value = tagCloudSettings.NumberOfTags;
+                        oCommand.Parameters.Add("@Sorting", System.Data.SqlDbType.NVarChar, 50).Value = tagCloudSettings.Sorting;
+                        oCommand.Parameters.Add("@OpenInModule", System.Data.SqlDbType.NVarChar, 50).Value = tagCloudSettings.OpenInModule;
+                        oCommand.Parameters.Add("@TagsTheme", System.Data.SqlDbType.NVarChar, 50).Value = tagCloudSettings.TagsTheme;
+                        oCommand.Parameters.Add("@ShowAllCategories", System.Data.SqlDbType.Bit).Value = tagCloudSettings.ShowAllCategories;
+                        oCommand.Parameters.Add("@IsSocialInstance", System.Data.SqlDbType.Bit).Value = tagCloudSettings.IsSocialInstance;
+                        oCommand.Parameters.Add("@HtmTemplate", System.Data.SqlDbType.NVarChar, 50).Value = tagCloudSettings.HtmTemplate;
+                        oCommand.Parameters.Add("@HideUnlocalizedItems", System.Data.SqlDbType.Bit).Value = tagCloudSettings.HideUnlocalizedItems;
+                        oCommand.Parameters.Add("@Imported", System.Data.SqlDbType.Bit).Value = tagCloudSettings.Imported;
                         // The cast to object lets a null TemplateGroup become DBNull, which stores
                         // a SQL NULL instead of failing at execution.
                         oCommand.Parameters.Add("@TemplateGroup", System.Data.SqlDbType.NVarChar, 150).Value = (object)tagCloudSettings.TemplateGroup ?? DBNull.Value;
-                        oCommand.Parameters.Add("@FilterByArticles", System.Data.SqlDbType.Bit).Value = (object)tagCloudSettings.FilterByArticles;
-                        oCommand.Parameters.Add("@FilterByEvents", System.Data.SqlDbType.Bit).Value = (object)tagCloudSettings.FilterByEvents;
+                        oCommand.Parameters.Add("@FilterByArticles", System.Data.SqlDbType.Bit).Value = tagCloudSettings.FilterByArticles;
+                        oCommand.Parameters.Add("@FilterByEvents", System.Data.SqlDbType.Bit).Value = tagCloudSettings.FilterByEvents;
                         // A missing day limit is stored as NULL. GetTagCloudSettings leaves the
                         // property at its default when it reads that NULL back.
                         oCommand.Parameters.Add("@FilterByEventsLimitByDays", System.Data.SqlDbType.Int).Value = (object)tagCloudSettings.FilterByEventsLimitByDays ?? DBNull.Value;
                         // Visibility goes to a TinyInt column as a byte, so its numeric values
                         // must fit 0 to 255. GetTagCloudSettings casts the byte back to the enum.
-                        oCommand.Parameters.Add("@Visibility", System.Data.SqlDbType.TinyInt).Value = (object)(byte)tagCloudSettings.Visibility;
-                        oCommand.Parameters.Add("@EventsFilterType", System.Data.SqlDbType.TinyInt).Value = (object)(byte)tagCloudSettings.EventsFilterType;
+                        oCommand.Parameters.Add("@Visibility", System.Data.SqlDbType.TinyInt).Value = (byte)tagCloudSettings.Visibility;
+                        oCommand.Parameters.Add("@EventsFilterType", System.Data.SqlDbType.TinyInt).Value = (byte)tagCloudSettings.EventsFilterType;
                         oCommand.ExecuteNonQuery();
                     }
 

@@ -240,22 +240,22 @@ namespace EvriRen.Modules.LanraVexNews.CustomFields
                         cmd.Parameters.Add("@DefRichText", System.Data.SqlDbType.NVarChar, -1).Value = !string.IsNullOrEmpty(cf.DefRichText) ? (object)cf.DefRichText : DBNull.Value;
                         cmd.Parameters.Add("@DefDecimal", System.Data.SqlDbType.Decimal).Value = (!cf.DefDecimal.HasValue ? DBNull.Value : (object)cf.DefDecimal);
                         cmd.Parameters.Add("@DefInteger", System.Data.SqlDbType.Int).Value = (!cf.DefInteger.HasValue ? DBNull.Value : (object)cf.DefInteger);
-                        cmd.Parameters.Add("@DefBool", System.Data.SqlDbType.Bit).Value = (object)cf.DefBool;
+                        cmd.Parameters.Add("@DefBool", System.Data.SqlDbType.Bit).Value = cf.DefBool;
                         cmd.Parameters.Add("@DefDtime", System.Data.SqlDbType.DateTime).Value = (!cf.DefDtime.HasValue ? DBNull.Value : (object)cf.DefDtime);
-                        cmd.Parameters.Add("@ShowLabel", System.Data.SqlDbType.Bit).Value = (object)cf.ShowLabel;
+                        cmd.Parameters.Add("@ShowLabel", System.Data.SqlDbType.Bit).Value = cf.ShowLabel;
                         // Label, validation and required text values are passed as they are; a
                         // null here leaves the parameter without a value and the command fails,
                         // rather than storing NULL.
-                        cmd.Parameters.Add("@LabelValue", System.Data.SqlDbType.NVarChar, 500).Value = (object)cf.LabelValue;
-                        cmd.Parameters.Add("@LabelHelp", System.Data.SqlDbType.NVarChar, 500).Value = (object)cf.LabelHelp;
-                        cmd.Parameters.Add("@IsPublished", System.Data.SqlDbType.Bit).Value = (object)cf.IsPublished;
-                        cmd.Parameters.Add("@IsHidden", System.Data.SqlDbType.Bit).Value = (object)cf.IsHidden;
-                        cmd.Parameters.Add("@IsSearchable", System.Data.SqlDbType.Bit).Value = (object)cf.IsSearchable;
-                        cmd.Parameters.Add("@IsRequired", System.Data.SqlDbType.Bit).Value = (object)cf.IsRequired;
-                        cmd.Parameters.Add("@ValidationType", System.Data.SqlDbType.Int).Value = (object)cf.ValidationType;
-                        cmd.Parameters.Add("@RegularExpression", System.Data.SqlDbType.NVarChar, 500).Value = (object)cf.RegularExpression;
-                        cmd.Parameters.Add("@ValidationErrorMsg", System.Data.SqlDbType.NVarChar, 300).Value = (object)cf.ValidationErrorMsg;
-                        cmd.Parameters.Add("@ValidationFocusOnError", System.Data.SqlDbType.Bit).Value = (object)cf.ValidationFocusOnError;
+                        cmd.Parameters.Add("@LabelValue", System.Data.SqlDbType.NVarChar, 500).Value = cf.LabelValue;
+                        cmd.Parameters.Add("@LabelHelp", System.Data.SqlDbType.NVarChar, 500).Value = cf.LabelHelp;
+                        cmd.Parameters.Add("@IsPublished", System.Data.SqlDbType.Bit).Value = cf.IsPublished;
+                        cmd.Parameters.Add("@IsHidden", System.Data.SqlDbType.Bit).Value = cf.IsHidden;
+                        cmd.Parameters.Add("@IsSearchable", System.Data.SqlDbType.Bit).Value = cf.IsSearchable;
+                        cmd.Parameters.Add("@IsRequired", System.Data.SqlDbType.Bit).Value = cf.IsRequired;
+                        cmd.Parameters.Add("@ValidationType", System.Data.SqlDbType.Int).Value = cf.ValidationType;
+                        cmd.Parameters.Add("@RegularExpression", System.Data.SqlDbType.NVarChar, 500).Value = cf.RegularExpression;
+                        cmd.Parameters.Add("@ValidationErrorMsg", System.Data.SqlDbType.NVarChar, 300).Value = cf.ValidationErrorMsg;
+                        cmd.Parameters.Add("@ValidationFocusOnError", System.Data.SqlDbType.Bit).Value = cf.ValidationFocusOnError;
                         cmd.Parameters.Add("@RangeSource", System.Data.SqlDbType.Bit).Value = (!cf.RangeSource.HasValue ? (object)DBNull.Value : (object)cf.RangeSource);
                         cmd.Parameters.Add("@FromLabel", System.Data.SqlDbType.NVarChar, 250).Value = (!string.IsNullOrEmpty(cf.FromLabel) ? (object)cf.FromLabel : DBNull.Value);
                         cmd.Parameters.Add("@FromValue", System.Data.SqlDbType.NVarChar, 100).Value = (!string.IsNullOrEmpty(cf.FromValue) ? (object)cf.FromValue : DBNull.Value);
@@ -267,10 +267,10 @@ namespace EvriRen.Modules.LanraVexNews.CustomFields
                         cmd.Parameters.Add("@DisplayFormat", System.Data.SqlDbType.NVarChar, 10).Value = (!string.IsNullOrEmpty(cf.ACode) ? (object)cf.DisplayFormat : DBNull.Value);
                         // CommonDataID is compared with null, so a missing id is stored as NULL.
                         cmd.Parameters.Add("@CommonDataID", System.Data.SqlDbType.Int).Value = (cf.CommonDataID == null ? DBNull.Value : (object)cf.CommonDataID);
-                        cmd.Parameters.Add("@ShowAllMultiElements", System.Data.SqlDbType.Bit).Value = (object)cf.ShowAllMultiElements;
-                        cmd.Parameters.Add("@IsChilde", System.Data.SqlDbType.Bit).Value = (object)cf.IsChilde;
-                        cmd.Parameters.Add("@SearchLogicalOperator", System.Data.SqlDbType.TinyInt).Value = (object)cf.SearchLogicalOperator;
-                        cmd.Parameters.Add("@IsOrderable", System.Data.SqlDbType.Bit).Value = (object)cf.IsOrderable;
+                        cmd.Parameters.Add("@ShowAllMultiElements", System.Data.SqlDbType.Bit).Value = cf.ShowAllMultiElements;
+                        cmd.Parameters.Add("@IsChilde", System.Data.SqlDbType.Bit).Value = cf.IsChilde;
+                        cmd.Parameters.Add("@SearchLogicalOperator", System.Data.SqlDbType.TinyInt).Value = cf.SearchLogicalOperator;
+                        cmd.Parameters.Add("@IsOrderable", System.Data.SqlDbType.Bit).Value = cf.IsOrderable;
                         // The XML options are streamed through a reader over cf.Options; null
                         // options are stored as NULL.
                         cmd.Parameters.Add("@Options", System.Data.SqlDbType.Xml).Value = ((cf.Options != null) ? (object)new SqlXml(cf.Options.CreateReader()) : DBNull.Value);

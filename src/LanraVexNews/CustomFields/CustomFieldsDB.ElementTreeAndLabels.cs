@@ -375,11 +375,11 @@ namespace EvriRen.Modules.LanraVexNews.CustomFields
                         // Null strings must be mapped to DBNull, because a parameter whose Value
                         // is null is treated as not supplied and the command fails.
                         if (LabelValue == null)
-                            dbCommand.Parameters.Add("@LabelVal", SqlDbType.NVarChar, 500).Value = (object)DBNull.Value;
+                            dbCommand.Parameters.Add("@LabelVal", SqlDbType.NVarChar, 500).Value = DBNull.Value;
                         else
                             dbCommand.Parameters.Add("@LabelVal", SqlDbType.NVarChar, 500).Value = LabelValue;
                         if (LabelHelp == null)
-                            dbCommand.Parameters.Add("@LabelHelp", SqlDbType.NVarChar, 500).Value = (object)DBNull.Value;
+                            dbCommand.Parameters.Add("@LabelHelp", SqlDbType.NVarChar, 500).Value = DBNull.Value;
                         else
                             dbCommand.Parameters.Add("@LabelHelp", SqlDbType.NVarChar, 500).Value = LabelHelp;
 
@@ -418,7 +418,7 @@ namespace EvriRen.Modules.LanraVexNews.CustomFields
                         dbCommand.Parameters.Add("@CustomFieldID", SqlDbType.Int).Value = CustomFieldID;
                         dbCommand.Parameters.Add("@LocaleCode", SqlDbType.NVarChar, 20).Value = LocaleCode;
                         if (ValidationErrorMsg == null)
-                            dbCommand.Parameters.Add("@ValidationErrorMsg", SqlDbType.NVarChar, 500).Value = (object)DBNull.Value;
+                            dbCommand.Parameters.Add("@ValidationErrorMsg", SqlDbType.NVarChar, 500).Value = DBNull.Value;
                         else
                             dbCommand.Parameters.Add("@ValidationErrorMsg", SqlDbType.NVarChar, 500).Value = ValidationErrorMsg;
 

@@ -117,26 +117,26 @@ namespace EvriRen.Modules.LanraVexNews.Events
                         }
                         else
                         {
-                            cmd.Parameters.Add("RecurringType", SqlDbType.TinyInt).Value = (object)DBNull.Value;
-                            cmd.Parameters.Add("RecurringDay", SqlDbType.Int).Value = (object)DBNull.Value;
-                            cmd.Parameters.Add("RecurringWeek", SqlDbType.Int).Value = (object)DBNull.Value;
-                            cmd.Parameters.Add("RecurringWeekDays", SqlDbType.NVarChar, 20).Value = (object)DBNull.Value;
-                            cmd.Parameters.Add("RecurringMonthType", SqlDbType.TinyInt).Value = (object)DBNull.Value;
-                            cmd.Parameters.Add("RecurringMonthDay", SqlDbType.TinyInt).Value = (object)DBNull.Value;
-                            cmd.Parameters.Add("RecurringMonthDayOfWeek", SqlDbType.TinyInt).Value = (object)DBNull.Value;
-                            cmd.Parameters.Add("RecurringMonth", SqlDbType.Int).Value = (object)DBNull.Value;
-                            cmd.Parameters.Add("RecurringYearType", SqlDbType.TinyInt).Value = (object)DBNull.Value;
-                            cmd.Parameters.Add("RecurringYearMonthDay", SqlDbType.TinyInt).Value = (object)DBNull.Value;
-                            cmd.Parameters.Add("RecurringYearDayOfWeek", SqlDbType.TinyInt).Value = (object)DBNull.Value;
-                            cmd.Parameters.Add("RecurringYearMonth", SqlDbType.TinyInt).Value = (object)DBNull.Value;
-                            cmd.Parameters.Add("RecurringYear", SqlDbType.Int).Value = (object)DBNull.Value;
-                            cmd.Parameters.Add("RecurringEndType", SqlDbType.TinyInt).Value = (object)DBNull.Value;
-                            cmd.Parameters.Add("RecurringEndByDate", SqlDbType.DateTime).Value = (object)DBNull.Value;
-                            cmd.Parameters.Add("EndsAfterOccurrences", SqlDbType.Int).Value = (object)DBNull.Value;
-                            cmd.Parameters.Add("UpcomingOccurrences", SqlDbType.Int).Value = (object)DBNull.Value;
-                            cmd.Parameters.Add("StartDateOffsetByDay", SqlDbType.Bit).Value = (object)DBNull.Value;
-                            cmd.Parameters.Add("EndDateOffsetByDay", SqlDbType.Bit).Value = (object)DBNull.Value;
-                            cmd.Parameters.Add("ReccuringInEditMode", SqlDbType.Bit).Value = (object)DBNull.Value;
+                            cmd.Parameters.Add("RecurringType", SqlDbType.TinyInt).Value = DBNull.Value;
+                            cmd.Parameters.Add("RecurringDay", SqlDbType.Int).Value = DBNull.Value;
+                            cmd.Parameters.Add("RecurringWeek", SqlDbType.Int).Value = DBNull.Value;
+                            cmd.Parameters.Add("RecurringWeekDays", SqlDbType.NVarChar, 20).Value = DBNull.Value;
+                            cmd.Parameters.Add("RecurringMonthType", SqlDbType.TinyInt).Value = DBNull.Value;
+                            cmd.Parameters.Add("RecurringMonthDay", SqlDbType.TinyInt).Value = DBNull.Value;
+                            cmd.Parameters.Add("RecurringMonthDayOfWeek", SqlDbType.TinyInt).Value = DBNull.Value;
+                            cmd.Parameters.Add("RecurringMonth", SqlDbType.Int).Value = DBNull.Value;
+                            cmd.Parameters.Add("RecurringYearType", SqlDbType.TinyInt).Value = DBNull.Value;
+                            cmd.Parameters.Add("RecurringYearMonthDay", SqlDbType.TinyInt).Value = DBNull.Value;
+                            cmd.Parameters.Add("RecurringYearDayOfWeek", SqlDbType.TinyInt).Value = DBNull.Value;
+                            cmd.Parameters.Add("RecurringYearMonth", SqlDbType.TinyInt).Value = DBNull.Value;
+                            cmd.Parameters.Add("RecurringYear", SqlDbType.Int).Value = DBNull.Value;
+                            cmd.Parameters.Add("RecurringEndType", SqlDbType.TinyInt).Value = DBNull.Value;
+                            cmd.Parameters.Add("RecurringEndByDate", SqlDbType.DateTime).Value = DBNull.Value;
+                            cmd.Parameters.Add("EndsAfterOccurrences", SqlDbType.Int).Value = DBNull.Value;
+                            cmd.Parameters.Add("UpcomingOccurrences", SqlDbType.Int).Value = DBNull.Value;
+                            cmd.Parameters.Add("StartDateOffsetByDay", SqlDbType.Bit).Value = DBNull.Value;
+                            cmd.Parameters.Add("EndDateOffsetByDay", SqlDbType.Bit).Value = DBNull.Value;
+                            cmd.Parameters.Add("ReccuringInEditMode", SqlDbType.Bit).Value = DBNull.Value;
                         }
 
                         // EventType gates the whole registration group. With no EventType, tickets
@@ -162,18 +162,18 @@ namespace EvriRen.Modules.LanraVexNews.Events
                         }
                         else
                         {
-                            cmd.Parameters.Add("EventType", SqlDbType.TinyInt).Value = (object)DBNull.Value;
-                            cmd.Parameters.Add("MaxNumberOfTickets", SqlDbType.Int).Value = (object)DBNull.Value;
-                            cmd.Parameters.Add("EnableDaysBeforeStartDate", SqlDbType.Int).Value = (object)DBNull.Value;
-                            cmd.Parameters.Add("DisableDaysBeforeStartDate", SqlDbType.Int).Value = (object)DBNull.Value;
-                            cmd.Parameters.Add("EventRegisterMinTickets", SqlDbType.Int).Value = (object)DBNull.Value;
-                            cmd.Parameters.Add("EventRegisterMaxTickets", SqlDbType.Int).Value = (object)DBNull.Value;
-                            cmd.Parameters.Add("RegistrationType", SqlDbType.TinyInt).Value = (object)DBNull.Value;
-                            cmd.Parameters.Add("RegistrationTypeRole", SqlDbType.Int).Value = (object)DBNull.Value;
-                            cmd.Parameters.Add("RegistrationApproval", SqlDbType.Bit).Value = (object)DBNull.Value;
-                            cmd.Parameters.Add("DisableFurtherRegistration", SqlDbType.Bit).Value = (object)DBNull.Value;
-                            cmd.Parameters.Add("ShowRegistredUsersRole", SqlDbType.Int).Value = (object)DBNull.Value;
-                            cmd.Parameters.Add("ShowRegistredUsersTo", SqlDbType.Int).Value = (object)DBNull.Value;
+                            cmd.Parameters.Add("EventType", SqlDbType.TinyInt).Value = DBNull.Value;
+                            cmd.Parameters.Add("MaxNumberOfTickets", SqlDbType.Int).Value = DBNull.Value;
+                            cmd.Parameters.Add("EnableDaysBeforeStartDate", SqlDbType.Int).Value = DBNull.Value;
+                            cmd.Parameters.Add("DisableDaysBeforeStartDate", SqlDbType.Int).Value = DBNull.Value;
+                            cmd.Parameters.Add("EventRegisterMinTickets", SqlDbType.Int).Value = DBNull.Value;
+                            cmd.Parameters.Add("EventRegisterMaxTickets", SqlDbType.Int).Value = DBNull.Value;
+                            cmd.Parameters.Add("RegistrationType", SqlDbType.TinyInt).Value = DBNull.Value;
+                            cmd.Parameters.Add("RegistrationTypeRole", SqlDbType.Int).Value = DBNull.Value;
+                            cmd.Parameters.Add("RegistrationApproval", SqlDbType.Bit).Value = DBNull.Value;
+                            cmd.Parameters.Add("DisableFurtherRegistration", SqlDbType.Bit).Value = DBNull.Value;
+                            cmd.Parameters.Add("ShowRegistredUsersRole", SqlDbType.Int).Value = DBNull.Value;
+                            cmd.Parameters.Add("ShowRegistredUsersTo", SqlDbType.Int).Value = DBNull.Value;
                         }
                         // Written in both branches, so this flag is stored even when EventType is
                         // null.
