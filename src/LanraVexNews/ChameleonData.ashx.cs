@@ -585,7 +585,7 @@ namespace EvriRen.Modules.LanraVexNews
                                             if (!string.IsNullOrEmpty(itemImg.Description) && itemImg.Description != "No description available")
                                             {
                                                 portalStrBuilder.Append("\"moreInfo\" : \"");
-                                                portalStrBuilder.Append(CreateValidJsonString(("{\"description\":\"" + System.Web.HttpUtility.HtmlDecode(itemImg.Description) + "\"}")));
+                                                portalStrBuilder.Append(CreateValidJsonString("{\"description\":\"" + System.Web.HttpUtility.HtmlDecode(itemImg.Description) + "\"}"));
                                                 portalStrBuilder.Append("\",");
                                             }
 
@@ -703,7 +703,7 @@ namespace EvriRen.Modules.LanraVexNews
                                             if (!string.IsNullOrEmpty(itemImg.Description) && itemImg.Description != "No description available")
                                             {
                                                 portalStrBuilder.Append("\"moreInfo\" : \"");
-                                                portalStrBuilder.Append(CreateValidJsonString(("{\"description\":\"" + System.Web.HttpUtility.HtmlDecode(itemImg.Description) + "\"}")));
+                                                portalStrBuilder.Append(CreateValidJsonString("{\"description\":\"" + System.Web.HttpUtility.HtmlDecode(itemImg.Description) + "\"}"));
                                                 portalStrBuilder.Append("\",");
                                             }
 
@@ -770,7 +770,7 @@ namespace EvriRen.Modules.LanraVexNews
                                             if (!string.IsNullOrEmpty(itemImg.Description) && itemImg.Description != "No description available")
                                             {
                                                 portalStrBuilder.Append("\"moreInfo\" : \"");
-                                                portalStrBuilder.Append(CreateValidJsonString(("{\"description\":\"" + System.Web.HttpUtility.HtmlDecode(itemImg.Description) + "\"}")));
+                                                portalStrBuilder.Append(CreateValidJsonString("{\"description\":\"" + System.Web.HttpUtility.HtmlDecode(itemImg.Description) + "\"}"));
                                                 portalStrBuilder.Append("\",");
                                             }
 
@@ -870,7 +870,7 @@ namespace EvriRen.Modules.LanraVexNews
                                             if (!string.IsNullOrEmpty(itemImg.Description) && itemImg.Description != "No description available")
                                             {
                                                 portalStrBuilder.Append("\"moreInfo\" : \"");
-                                                portalStrBuilder.Append(CreateValidJsonString(("{\"description\":\"" + System.Web.HttpUtility.HtmlDecode(itemImg.Description) + "\"}")));
+                                                portalStrBuilder.Append(CreateValidJsonString("{\"description\":\"" + System.Web.HttpUtility.HtmlDecode(itemImg.Description) + "\"}"));
                                                 portalStrBuilder.Append("\",");
                                             }
 
@@ -1089,7 +1089,7 @@ namespace EvriRen.Modules.LanraVexNews
                                                 if (!string.IsNullOrEmpty(itemImg.Description) && itemImg.Description != "No description available")
                                                 {
                                                     portalStrBuilder.Append("\"moreInfo\" : \"");
-                                                    portalStrBuilder.Append(CreateValidJsonString(("{\"description\":\"" + System.Web.HttpUtility.HtmlDecode(itemImg.Description) + "\"}")));
+                                                    portalStrBuilder.Append(CreateValidJsonString("{\"description\":\"" + System.Web.HttpUtility.HtmlDecode(itemImg.Description) + "\"}"));
                                                     portalStrBuilder.Append("\",");
                                                 }
 
@@ -1207,7 +1207,7 @@ namespace EvriRen.Modules.LanraVexNews
                                                 if (!string.IsNullOrEmpty(itemImg.Description) && itemImg.Description != "No description available")
                                                 {
                                                     portalStrBuilder.Append("\"moreInfo\" : \"");
-                                                    portalStrBuilder.Append(CreateValidJsonString(("{\"description\":\"" + System.Web.HttpUtility.HtmlDecode(itemImg.Description) + "\"}")));
+                                                    portalStrBuilder.Append(CreateValidJsonString("{\"description\":\"" + System.Web.HttpUtility.HtmlDecode(itemImg.Description) + "\"}"));
                                                     portalStrBuilder.Append("\",");
                                                 }
 
@@ -1269,7 +1269,7 @@ namespace EvriRen.Modules.LanraVexNews
                                                 if (!string.IsNullOrEmpty(itemImg.Description) && itemImg.Description != "No description available")
                                                 {
                                                     portalStrBuilder.Append("\"moreInfo\" : \"");
-                                                    portalStrBuilder.Append(CreateValidJsonString(("{\"description\":\"" + System.Web.HttpUtility.HtmlDecode(itemImg.Description) + "\"}")));
+                                                    portalStrBuilder.Append(CreateValidJsonString("{\"description\":\"" + System.Web.HttpUtility.HtmlDecode(itemImg.Description) + "\"}"));
                                                     portalStrBuilder.Append("\",");
                                                 }
 
@@ -1365,7 +1365,7 @@ namespace EvriRen.Modules.LanraVexNews
                                                 if (!string.IsNullOrEmpty(itemImg.Description) && itemImg.Description != "No description available")
                                                 {
                                                     portalStrBuilder.Append("\"moreInfo\" : \"");
-                                                    portalStrBuilder.Append(CreateValidJsonString(("{\"description\":\"" + System.Web.HttpUtility.HtmlDecode(itemImg.Description) + "\"}")));
+                                                    portalStrBuilder.Append(CreateValidJsonString("{\"description\":\"" + System.Web.HttpUtility.HtmlDecode(itemImg.Description) + "\"}"));
                                                     portalStrBuilder.Append("\",");
                                                 }
 
@@ -1444,7 +1444,7 @@ namespace EvriRen.Modules.LanraVexNews
 
                                                     if (!string.IsNullOrEmpty(mediaUrlCurrentPage))
                                                     {
-                                                        mediaUrlCurrentPage = "?" + mediaUrlCurrentPage.Remove((mediaUrlCurrentPage.Length - 1));
+                                                        mediaUrlCurrentPage = "?" + mediaUrlCurrentPage.Remove(mediaUrlCurrentPage.Length - 1);
                                                         mediaUrlCurrentPage = mediaUrlCurrentPage.Replace("&", "?");
                                                     }
                                                     mediaUrlCurrentPage = DotNetNuke.Services.Url.FriendlyUrl.FriendlyUrlProvider.Instance().FriendlyUrl(new DotNetNuke.Entities.Tabs.TabController().GetTab(tabID, portalID, false), "?tabid=" + tabID.ToString() + mediaUrlCurrentPage);

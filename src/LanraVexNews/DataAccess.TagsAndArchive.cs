@@ -151,7 +151,7 @@ namespace EvriRen.Modules.LanraVexNews
                         command.Parameters.Add("@TagID", SqlDbType.Int).Value = TagID;
                         command.Parameters.Add("@Localized", SqlDbType.NVarChar).Value = Localized;
                         command.Parameters.Add("@Name", SqlDbType.NVarChar, 50).Value = Name.Trim();
-                        returnValue = ((int)command.ExecuteScalar());
+                        returnValue = (int)command.ExecuteScalar();
                     }
                 }
             }
@@ -292,7 +292,7 @@ namespace EvriRen.Modules.LanraVexNews
                     , connection))
                 {
                     command.Parameters.Add("@ArticleID", SqlDbType.Int).Value = ArticleID;
-                    returnTagsNumber = ((int)command.ExecuteScalar());
+                    returnTagsNumber = (int)command.ExecuteScalar();
                 }
             }
 

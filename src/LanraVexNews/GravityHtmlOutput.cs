@@ -240,7 +240,7 @@ namespace EvriRen.Modules.LanraVexNews
                 }
                 // Count of items after the current page, clamped below at 0: 30 items, page 2, 12
                 // per page gives 30 - 24 = 6.
-                mediaRemaining = mediatoDisplay.Count - (page) * gravitySettings.ItemsPerPage;
+                mediaRemaining = mediatoDisplay.Count - page * gravitySettings.ItemsPerPage;
                 if (mediaRemaining < 0) mediaRemaining = 0;
                 totalMedia = mediatoDisplay.Count;
                 if (mediatoDisplay.Count > gravitySettings.ItemsPerPage && gravitySettings.EnablePagination)

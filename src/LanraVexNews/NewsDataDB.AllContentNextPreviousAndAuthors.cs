@@ -105,7 +105,7 @@ namespace EvriRen.Modules.LanraVexNews
 
                         // Both settings sources are sent only when false, for the same reason as
                         // ShowAllAuthors.
-                        if (!(p_ifld.PermissionSettingsSource))
+                        if (!p_ifld.PermissionSettingsSource)
                             cmd.Parameters.Add("@PermissionSettingsSource", SqlDbType.Bit).Value = p_ifld.PermissionSettingsSource;
 
                         if (p_ifld.FillterSettingsSource == false)

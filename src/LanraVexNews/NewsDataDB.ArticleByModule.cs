@@ -134,8 +134,8 @@ namespace EvriRen.Modules.LanraVexNews
                                 SetLocaleProperties(article, reader["ArticleLocale"].ToString());
                                 // The column is compared as text, so a DBNull becomes an empty
                                 // string and counts as false rather than throwing.
-                                article.UserCanApprove = (reader["UserCanApprove"].ToString()) == "1";
-                                article.UserCanPublish = (reader["UserCanPublish"].ToString()) == "1";
+                                article.UserCanApprove = reader["UserCanApprove"].ToString() == "1";
+                                article.UserCanPublish = reader["UserCanPublish"].ToString() == "1";
                                 if (reader["MediaType"] != DBNull.Value)
                                     article.DetailMediaType = (string)reader["MediaType"];
                                 if (reader["MediaData"] != DBNull.Value)

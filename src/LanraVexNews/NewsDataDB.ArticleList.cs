@@ -258,8 +258,8 @@ namespace EvriRen.Modules.LanraVexNews
 
                                 // The value is compared through its string form to "1". Any other
                                 // value, including DBNull (whose ToString is empty), yields false.
-                                Ai.UserCanApprove = ((myReader[Key.GetStringValue(3, 833544)].ToString() == "1"));
-                                Ai.UserCanPublish = ((myReader[Key.GetStringValue(3, 833562)].ToString() == "1"));
+                                Ai.UserCanApprove = (myReader[Key.GetStringValue(3, 833544)].ToString() == "1");
+                                Ai.UserCanPublish = (myReader[Key.GetStringValue(3, 833562)].ToString() == "1");
 
                                 // A DBNull column reaches SetPermissionsBy as an empty string, not
                                 // null.
@@ -268,7 +268,7 @@ namespace EvriRen.Modules.LanraVexNews
                                 // AddCategoryToArticle never receives DBNull.
                                 AddCategoryToArticle(Ai, Convert.ToString(myReader[Key.GetStringValue(3, 833606)])); // "CategoryId_can_do_permisions"]));
 
-                                Ai.UserCanEdit = ((myReader[Key.GetStringValue(3, 833636)].ToString() == "1"));
+                                Ai.UserCanEdit = (myReader[Key.GetStringValue(3, 833636)].ToString() == "1");
 
                                 if (myReader[Key.GetStringValue(3, 833654)] != DBNull.Value)// "ContactEmail"] != DBNull.Value)
                                     Ai.ContactEmail = (string)myReader[Key.GetStringValue(3, 833654)];// "ContactEmail"];

@@ -372,14 +372,14 @@ namespace EvriRen.Modules.LanraVexNews
                 if (ratio < ratio2)
                 {
                     decimal Ratio = ((decimal)bitmap.Width / (decimal)ThumbWidth);
-                    NewWidth = (int)(((decimal)bitmap.Width / Ratio));
-                    NewHeight = (int)(((decimal)bitmap.Height / Ratio));
+                    NewWidth = (int)((decimal)bitmap.Width / Ratio);
+                    NewHeight = (int)((decimal)bitmap.Height / Ratio);
                 }
                 else
                 {
                     decimal RatioHeight = ((decimal)bitmap.Height / (decimal)ThumbHeight);
-                    NewWidth = (int)(((decimal)bitmap.Width / RatioHeight));
-                    NewHeight = (int)(((decimal)bitmap.Height / RatioHeight));
+                    NewWidth = (int)((decimal)bitmap.Width / RatioHeight);
+                    NewHeight = (int)((decimal)bitmap.Height / RatioHeight);
                 }
 
                 // Decimal division followed by an int cast truncates, so a scaled edge can land
@@ -465,14 +465,14 @@ namespace EvriRen.Modules.LanraVexNews
                 if (ratio < ratio2)
                 {
                     decimal Ratio = ((decimal)bitmap.Width / (decimal)ThumbWidth);
-                    NewWidth = (int)(((decimal)bitmap.Width / Ratio));
-                    NewHeight = (int)(((decimal)bitmap.Height / Ratio));
+                    NewWidth = (int)((decimal)bitmap.Width / Ratio);
+                    NewHeight = (int)((decimal)bitmap.Height / Ratio);
                 }
                 else
                 {
                     decimal RatioHeight = ((decimal)bitmap.Height / (decimal)ThumbHeight);
-                    NewWidth = (int)(((decimal)bitmap.Width / RatioHeight));
-                    NewHeight = (int)(((decimal)bitmap.Height / RatioHeight));
+                    NewWidth = (int)((decimal)bitmap.Width / RatioHeight);
+                    NewHeight = (int)((decimal)bitmap.Height / RatioHeight);
                 }
 
                 if (NewWidth + 1 == ThumbWidth) { NewWidth = ThumbWidth; }

@@ -395,15 +395,15 @@ namespace EvriRen.Modules.LanraVexNews
                                 link.PortalID = (int)idr["PortalID"];
                                 // UserID, ArticleID and TabID are only assigned when not NULL,
                                 // leaving the Link defaults in place otherwise.
-                                if (!(Convert.IsDBNull(idr["UserID"]))) link.UserID = (int)idr["UserID"];
+                                if (!Convert.IsDBNull(idr["UserID"])) link.UserID = (int)idr["UserID"];
                                 link.Type = (LinkType)(byte)idr["Type"];
                                 link.Title = idr["Title"].ToString();
                                 link.Description = idr["Description"].ToString();
                                 link.Target = (LinkTarget)(byte)idr["Target"];
                                 link.URL = idr["URL"].ToString();
                                 link.Protocol = idr["Protocol"].ToString();
-                                if (!(Convert.IsDBNull(idr["ArticleID"]))) link.ArticleID = (int)idr["ArticleID"];
-                                if (!(Convert.IsDBNull(idr["TabID"]))) link.TabID = (int)idr["TabID"];
+                                if (!Convert.IsDBNull(idr["ArticleID"])) link.ArticleID = (int)idr["ArticleID"];
+                                if (!Convert.IsDBNull(idr["TabID"])) link.TabID = (int)idr["TabID"];
                                 link.AllLanguages = (bool)idr["AllLanguages"];
                                 link.Position = (int)idr["Position"];
                             }
@@ -457,9 +457,9 @@ namespace EvriRen.Modules.LanraVexNews
                                 link.Target = (LinkTarget)(byte)idr["Target"];
                                 link.URL = idr["URL"].ToString();
                                 link.Protocol = idr["Protocol"].ToString();
-                                if (!(Convert.IsDBNull(idr["ArticleID"]))) link.ArticleID = Convert.ToInt32(idr["ArticleID"]);
-                                if (!(Convert.IsDBNull(idr["ExistingArticleData"]))) link.ExistingArticleData = idr["ExistingArticleData"].ToString();
-                                if (!(Convert.IsDBNull(idr["TabID"]))) link.TabID = (int)idr["TabID"];
+                                if (!Convert.IsDBNull(idr["ArticleID"])) link.ArticleID = Convert.ToInt32(idr["ArticleID"]);
+                                if (!Convert.IsDBNull(idr["ExistingArticleData"])) link.ExistingArticleData = idr["ExistingArticleData"].ToString();
+                                if (!Convert.IsDBNull(idr["TabID"])) link.TabID = (int)idr["TabID"];
                             }
                         }
                     }
@@ -500,16 +500,16 @@ namespace EvriRen.Modules.LanraVexNews
                             {
                                link.LinkID = (int)idr["LinkID"];
                                 link.PortalID = (int)idr["PortalID"];
-                                if (!(Convert.IsDBNull(idr["UserID"]))) link.UserID = (int)idr["UserID"];
+                                if (!Convert.IsDBNull(idr["UserID"])) link.UserID = (int)idr["UserID"];
                                 link.Type = (LinkType)(byte)idr["Type"];
                                 link.Title = idr["Title"].ToString();
                                 link.Description = idr["Description"].ToString();
                                 link.Target = (LinkTarget)(byte)idr["Target"];
                                 link.URL = idr["URL"].ToString();
                                 link.Protocol = idr["Protocol"].ToString();
-                                if (!(Convert.IsDBNull(idr["ArticleID"]))) link.ArticleID = Convert.ToInt32(idr["ArticleID"]);
-                                if (!(Convert.IsDBNull(idr["ExistingArticleData"]))) link.ExistingArticleData = idr["ExistingArticleData"].ToString();
-                                if (!(Convert.IsDBNull(idr["TabID"]))) link.TabID = (int)idr["TabID"];
+                                if (!Convert.IsDBNull(idr["ArticleID"])) link.ArticleID = Convert.ToInt32(idr["ArticleID"]);
+                                if (!Convert.IsDBNull(idr["ExistingArticleData"])) link.ExistingArticleData = idr["ExistingArticleData"].ToString();
+                                if (!Convert.IsDBNull(idr["TabID"])) link.TabID = (int)idr["TabID"];
                             }
                         }
                     }

@@ -45,12 +45,12 @@ namespace EvriRen.Modules.LanraVexNews
             if (_ObjectQualifier == null)
             {
                 ProviderConfiguration _providerConfiguration = ProviderConfiguration.GetProviderConfiguration("data");
-                Provider objProvider = ((Provider)(_providerConfiguration.Providers[_providerConfiguration.DefaultProvider]));
+                Provider objProvider = (Provider)_providerConfiguration.Providers[_providerConfiguration.DefaultProvider];
 
                 string _objectQualifier = objProvider.Attributes["objectQualifier"];
                 // The underscore is added only when the qualifier is non-empty, so a blank
                 // qualifier adds no prefix.
-                if ((!String.IsNullOrEmpty(_objectQualifier) && !_objectQualifier.EndsWith("_")))
+                if (!String.IsNullOrEmpty(_objectQualifier) && !_objectQualifier.EndsWith("_"))
                 {
                     _objectQualifier += "_";
                 }
@@ -65,7 +65,7 @@ namespace EvriRen.Modules.LanraVexNews
             if (_ObjectOwner == null)
             {
                 ProviderConfiguration _providerConfiguration = ProviderConfiguration.GetProviderConfiguration("data");
-                Provider objProvider = ((Provider)(_providerConfiguration.Providers[_providerConfiguration.DefaultProvider]));
+                Provider objProvider = (Provider)_providerConfiguration.Providers[_providerConfiguration.DefaultProvider];
 
                 string _owner = objProvider.Attributes["databaseOwner"];
                 if (!string.IsNullOrEmpty(_owner) && !_owner.EndsWith("."))
@@ -79,7 +79,7 @@ namespace EvriRen.Modules.LanraVexNews
                 if (_ObjectQualifier == null)
                 {
                     string _objectQualifier = objProvider.Attributes["objectQualifier"];
-                    if ((!String.IsNullOrEmpty(_objectQualifier) && !_objectQualifier.EndsWith("_")))
+                    if (!String.IsNullOrEmpty(_objectQualifier) && !_objectQualifier.EndsWith("_"))
                     {
                         _objectQualifier += "_";
                     }

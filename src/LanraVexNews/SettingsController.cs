@@ -1028,51 +1028,51 @@ namespace EvriRen.Modules.LanraVexNews
                         {
                             // Enum names are matched without regard to case. An unknown name
                             // throws, and the outer catch then skips this property.
-                            p.SetValue(settings, (ResizeMethod)(System.Enum.Parse(typeof(ResizeMethod), settingsNode.SelectSingleNode(p.Name).InnerText, true)), null);
+                            p.SetValue(settings, (ResizeMethod)System.Enum.Parse(typeof(ResizeMethod), settingsNode.SelectSingleNode(p.Name).InnerText, true), null);
                         }
                         else if (p.PropertyType == typeof(MainNewsPaginationType))
                         {
-                            p.SetValue(settings, (MainNewsPaginationType)(System.Enum.Parse(typeof(MainNewsPaginationType), settingsNode.SelectSingleNode(p.Name).InnerText, true)), null);
+                            p.SetValue(settings, (MainNewsPaginationType)System.Enum.Parse(typeof(MainNewsPaginationType), settingsNode.SelectSingleNode(p.Name).InnerText, true), null);
                         }
                         else if (p.PropertyType == typeof(EventRecurringType))
                         {
-                            p.SetValue(settings, (EventRecurringType)(System.Enum.Parse(typeof(EventRecurringType), settingsNode.SelectSingleNode(p.Name).InnerText, true)), null);
+                            p.SetValue(settings, (EventRecurringType)System.Enum.Parse(typeof(EventRecurringType), settingsNode.SelectSingleNode(p.Name).InnerText, true), null);
                         }
                         else if (p.PropertyType == typeof(Visibility))
                         {
-                            p.SetValue(settings, (Visibility)(System.Enum.Parse(typeof(Visibility), settingsNode.SelectSingleNode(p.Name).InnerText, true)), null);
+                            p.SetValue(settings, (Visibility)System.Enum.Parse(typeof(Visibility), settingsNode.SelectSingleNode(p.Name).InnerText, true), null);
                         }
                         else if (p.PropertyType == typeof(CropResizeMode))
                         {
-                            p.SetValue(settings, (CropResizeMode)(System.Enum.Parse(typeof(CropResizeMode), settingsNode.SelectSingleNode(p.Name).InnerText, true)), null);
+                            p.SetValue(settings, (CropResizeMode)System.Enum.Parse(typeof(CropResizeMode), settingsNode.SelectSingleNode(p.Name).InnerText, true), null);
                         }
                         else if (p.PropertyType == typeof(FilterRelatedArticlesBy))
                         {
-                            p.SetValue(settings, (FilterRelatedArticlesBy)(System.Enum.Parse(typeof(FilterRelatedArticlesBy), settingsNode.SelectSingleNode(p.Name).InnerText, true)), null);
+                            p.SetValue(settings, (FilterRelatedArticlesBy)System.Enum.Parse(typeof(FilterRelatedArticlesBy), settingsNode.SelectSingleNode(p.Name).InnerText, true), null);
                         }
                         else if (p.PropertyType == typeof(PaymentType))
                         {
-                            p.SetValue(settings, (PaymentType)(System.Enum.Parse(typeof(PaymentType), settingsNode.SelectSingleNode(p.Name).InnerText, true)), null);
+                            p.SetValue(settings, (PaymentType)System.Enum.Parse(typeof(PaymentType), settingsNode.SelectSingleNode(p.Name).InnerText, true), null);
                         }
                         else if (p.PropertyType == typeof(PaymentTaxType))
                         {
-                            p.SetValue(settings, (PaymentTaxType)(System.Enum.Parse(typeof(PaymentTaxType), settingsNode.SelectSingleNode(p.Name).InnerText, true)), null);
+                            p.SetValue(settings, (PaymentTaxType)System.Enum.Parse(typeof(PaymentTaxType), settingsNode.SelectSingleNode(p.Name).InnerText, true), null);
                         }
                         else if (p.PropertyType == typeof(EventsAddEditFormDefault))
                         {
-                            p.SetValue(settings, (EventsAddEditFormDefault)(System.Enum.Parse(typeof(EventsAddEditFormDefault), settingsNode.SelectSingleNode(p.Name).InnerText, true)), null);
+                            p.SetValue(settings, (EventsAddEditFormDefault)System.Enum.Parse(typeof(EventsAddEditFormDefault), settingsNode.SelectSingleNode(p.Name).InnerText, true), null);
                         }
                         else if (p.PropertyType == typeof(ListContent.ContentFilterType))
                         {
-                            p.SetValue(settings, (ListContent.ContentFilterType)(System.Enum.Parse(typeof(ListContent.ContentFilterType), settingsNode.SelectSingleNode(p.Name).InnerText, true)), null);
+                            p.SetValue(settings, (ListContent.ContentFilterType)System.Enum.Parse(typeof(ListContent.ContentFilterType), settingsNode.SelectSingleNode(p.Name).InnerText, true), null);
                         }
                         else if (p.PropertyType == typeof(EventsFilterType))
                         {
-                            p.SetValue(settings, (EventsFilterType)(System.Enum.Parse(typeof(EventsFilterType), settingsNode.SelectSingleNode(p.Name).InnerText, true)), null);
+                            p.SetValue(settings, (EventsFilterType)System.Enum.Parse(typeof(EventsFilterType), settingsNode.SelectSingleNode(p.Name).InnerText, true), null);
                         }
                         else if (p.PropertyType == typeof(PaymentByType))
                         {
-                            p.SetValue(settings, (PaymentByType)(System.Enum.Parse(typeof(PaymentByType), settingsNode.SelectSingleNode(p.Name).InnerText, true)), null);
+                            p.SetValue(settings, (PaymentByType)System.Enum.Parse(typeof(PaymentByType), settingsNode.SelectSingleNode(p.Name).InnerText, true), null);
                         }
                         else if (p.PropertyType == typeof(SearchType))
                         {
@@ -1092,7 +1092,7 @@ namespace EvriRen.Modules.LanraVexNews
                                 default: searchTypeError = true;
                                     // Values that are not in the mapping are parsed directly. On
                                     // failure the outer catch leaves the property unchanged.
-                                    p.SetValue(settings, (SearchType)(System.Enum.Parse(typeof(SearchType), settingsNode.SelectSingleNode(p.Name).InnerText, true)), null);
+                                    p.SetValue(settings, (SearchType)System.Enum.Parse(typeof(SearchType), settingsNode.SelectSingleNode(p.Name).InnerText, true), null);
                                     break;
                             }
 

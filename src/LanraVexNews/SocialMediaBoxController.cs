@@ -462,7 +462,7 @@ namespace EvriRen.Modules.LanraVexNews
                             // Each likeUserID node must carry a Value attribute holding an
                             // integer. A missing attribute or a non-numeric value throws and stops
                             // the whole script.
-                            var userIDLiked = (Convert.ToInt32(xn.Attributes["Value"].Value.ToString()));
+                            var userIDLiked = Convert.ToInt32(xn.Attributes["Value"].Value.ToString());
                             if (userIDLiked == initOptions.userIDVisitor)
                             {
                                 bVisitorLikedBefore = true;

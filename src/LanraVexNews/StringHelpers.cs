@@ -438,7 +438,7 @@ namespace EvriRen.Modules.LanraVexNews
 				if (j == -1)
 					break;
 
-				content = content.Remove(i, (j + (endTokenToFind.Length)) - i);
+				content = content.Remove(i, (j + endTokenToFind.Length) - i);
 
 				i = content.IndexOf(beginTokenToFind);
 			}
@@ -454,7 +454,7 @@ namespace EvriRen.Modules.LanraVexNews
 				if (j == -1)
 					break;
 
-				content = content.Remove(i, (j + (endTokenToFind.Length)) - i);
+				content = content.Remove(i, (j + endTokenToFind.Length) - i);
 
 				i = content.IndexOf(beginTokenToFind, StringComparison.OrdinalIgnoreCase);
 			}
@@ -503,7 +503,7 @@ namespace EvriRen.Modules.LanraVexNews
 				if (j == -1)
 					break;
 
-				content = content.Remove(i, (j + (endTokenToFind.Length)) - i);
+				content = content.Remove(i, (j + endTokenToFind.Length) - i);
 
 				i = content.IndexOf(beginTokenToFind, i);
 			}
@@ -550,7 +550,7 @@ namespace EvriRen.Modules.LanraVexNews
 				if (j == -1)
 					break;
 
-				string dateFormat = content.Substring(i, (j + (endTokenToFind.Length)) - i);
+				string dateFormat = content.Substring(i, (j + endTokenToFind.Length) - i);
 				content = content.Replace(dateFormat, dateValue.ToString(content.Substring(
 					i + beginTokenToFind.Length, j - (i + beginTokenToFind.Length))));
 
@@ -614,15 +614,15 @@ namespace EvriRen.Modules.LanraVexNews
 			{
 				case "vimeo":
 					match = System.Text.RegularExpressions.Regex.Match(url, @"(https?:\/\/)?(www\.)?(player\.)?vimeo\.com\/([a-z]*\/)*([0-9]{6,11})[?]?.*");
-					if ((match.Success))
-						if ((match.Groups.Count == 6))
+					if (match.Success)
+						if (match.Groups.Count == 6)
 							VideoID = match.Groups[5].Value;
 					break;
 				case "youtube":
 					match = System.Text.RegularExpressions.Regex.Match(url, @"(?:https?:\/\/)?(?:[0-9A-Z-]+\.)?(?:youtu\.be\/|youtube.com\S*[^\w\-\s])([\w\-]{11})(?=[^\w\-]|$)(?![?=&+%\w.-]*(?:['""][^<>]*>|<\/a>))[?=&+%\w.-]*");
-					if ((!match.Success))
+					if (!match.Success)
 						match = System.Text.RegularExpressions.Regex.Match(url, @"(?:https?:\/\/)?(?:[0-9A-Z-]+\.)?(?:youtu\.be\/|youtube.com\S*[^\w\-\s])([\w\-]{11})[?=&+%\w.-]*");
-					if ((match.Success))
+					if (match.Success)
 						VideoID = match.Groups[1].Value;
 					break;
 				case "azure":
@@ -1277,7 +1277,7 @@ namespace EvriRen.Modules.LanraVexNews
 					sbReplacedPara.Append(Text.Substring(0, iStartTagIndex) + System.Environment.NewLine);
 				}
 
-				while ((iStartTagIndex != -1))
+				while (iStartTagIndex != -1)
 				{
 					int iEndTagIndex = Text.IndexOf(encPTagEnd, iStartTagIndex + encPTagStart.Length);
 					if (iEndTagIndex != -1) // escape not required
@@ -1289,7 +1289,7 @@ namespace EvriRen.Modules.LanraVexNews
 						{
 							// <p>string</p>||end
 							string mLastData = Text.Substring(iEndTagIndex + encPTagEnd.Length);
-							if (!(string.IsNullOrEmpty(mLastData)))
+							if (!string.IsNullOrEmpty(mLastData))
 							{
 								sbReplacedPara.Append(mLastData);
 							}
@@ -1301,7 +1301,7 @@ namespace EvriRen.Modules.LanraVexNews
 							{
 								//if there exists char between two p tag then append them back
 								string mCharBetweenTwoParaTag = Text.Substring(iEndTagIndex + encPTagEnd.Length, iStartTagIndex - (iEndTagIndex + encPTagEnd.Length));
-								if (!(string.IsNullOrEmpty(mCharBetweenTwoParaTag)))
+								if (!string.IsNullOrEmpty(mCharBetweenTwoParaTag))
 								{
 									sbReplacedPara.Append(mCharBetweenTwoParaTag + System.Environment.NewLine);
 								}
@@ -1422,7 +1422,7 @@ namespace EvriRen.Modules.LanraVexNews
 			int id;
 			foreach (string value in stringSplit)
 			{
-				if (Int32.TryParse(value, out id) && !(intList.Contains(id)))
+				if (Int32.TryParse(value, out id) && !intList.Contains(id))
 					intList.Add(id);
 			}
 
@@ -1445,7 +1445,7 @@ namespace EvriRen.Modules.LanraVexNews
 
 			foreach (string value in stringSplit)
 			{
-				if (!(stringList.Contains(value.Trim())))
+				if (!stringList.Contains(value.Trim()))
 					stringList.Add(value.Trim());
 			}
 

@@ -98,9 +98,9 @@ namespace EvriRen.Modules.LanraVexNews
 
             try
             {
-                user = ((UserInfo)context.Items["UserInfo"]);
+                user = (UserInfo)context.Items["UserInfo"];
 
-                portalSettings = ((PortalSettings)context.Items["PortalSettings"]);
+                portalSettings = (PortalSettings)context.Items["PortalSettings"];
 
                 // Without the user and portal settings that the platform places in the request
                 // items, nothing is written.

@@ -12,11 +12,11 @@ namespace ProxyDelegates
         /// </summary>
         internal static void InitializeDelegates(int typeToken)
         {
-            Type type = module.ResolveType((33554432 + typeToken));
-            FieldInfo[] fields = (type.GetFields());
+            Type type = module.ResolveType(33554432 + typeToken);
+            FieldInfo[] fields = type.GetFields();
             foreach (FieldInfo fieldInfo in fields)
             {
-                MethodInfo methodInfo = (MethodInfo)module.ResolveMethod((fieldInfo.MetadataToken + 100663296));
+                MethodInfo methodInfo = (MethodInfo)module.ResolveMethod(fieldInfo.MetadataToken + 100663296);
                 // SetValue with a null target only works for static fields. An instance field on
                 // the type would throw here.
                 fieldInfo.SetValue(null, (MulticastDelegate)Delegate.CreateDelegate(type, methodInfo));
@@ -27,7 +27,7 @@ namespace ProxyDelegates
         {
             // Everything is resolved against this assembly's own manifest module, so the tokens
             // only hold for this build.
-            module = (typeof(DelegateResolver).Assembly.ManifestModule);
+            module = typeof(DelegateResolver).Assembly.ManifestModule;
         }
 
         internal static Module module;

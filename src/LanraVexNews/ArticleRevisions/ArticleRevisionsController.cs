@@ -114,7 +114,7 @@ namespace EvriRen.Modules.LanraVexNews.ArticleRevisions
                 // Returns without saving when the item is already first and asked to move up
                 // (commandType 1), or when it is the only item. Any other commandType value is
                 // treated as a move down.
-                if (galleryMediaRevisionIndex == 0 && commandType == 1 || galleryMediaRevisionIndex == 0 && ((galleryMediaRevisionList.Count) - 1) == 0)
+                if (galleryMediaRevisionIndex == 0 && commandType == 1 || galleryMediaRevisionIndex == 0 && (galleryMediaRevisionList.Count - 1) == 0)
                     return;
 
                 // Kept before the swap because the first assignment overwrites this item's
@@ -259,7 +259,7 @@ namespace EvriRen.Modules.LanraVexNews.ArticleRevisions
 
                 // Same guard as the gallery: item at index 0 cannot move up (commandType 1), and a
                 // single item is left alone. Nothing is written in that case.
-                if (revisionDocumentIndex == 0 && commandType == 1 || revisionDocumentIndex == 0 && ((documemtsRevision.Count) - 1) == 0)
+                if (revisionDocumentIndex == 0 && commandType == 1 || revisionDocumentIndex == 0 && (documemtsRevision.Count - 1) == 0)
                     return;
 
                 // Saved first because the next assignment replaces this document's Position with
@@ -403,7 +403,7 @@ namespace EvriRen.Modules.LanraVexNews.ArticleRevisions
 
                 // Same guard as gallery and documents: first item cannot move up, and a single
                 // link never moves.
-                if (revisionLinkIndex == 0 && commandType == 1 || revisionLinkIndex == 0 && ((linksRevision.Count) - 1) == 0)
+                if (revisionLinkIndex == 0 && commandType == 1 || revisionLinkIndex == 0 && (linksRevision.Count - 1) == 0)
                     return;
 
                 // Held before the swap because the first assignment overwrites it.

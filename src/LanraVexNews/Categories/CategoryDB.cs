@@ -1005,16 +1005,16 @@ namespace EvriRen.Modules.LanraVexNews.Categories
                                                        CategoryID = (int)reader["CategoryID"],
                                                        PortalID = (int)reader["PortalID"],
                                                        CategoryName = reader["CategoryName"].ToString(),
-                                                       Position = (int)(reader["Position"]),
-                                                       ParentCategoryID = (int)(reader["ParentCategory"]),
+                                                       Position = (int)reader["Position"],
+                                                       ParentCategoryID = (int)reader["ParentCategory"],
                                                        Level = ((int)reader["Level"]),
-                                                       CategoryURL = (reader["CategoryURL"].ToString()),
-                                                       CategoryImage = (reader["CategoryImage"].ToString()),
-                                                       CategoryText = (reader["CategoryText"].ToString()),
-                                                       Show = (bool)(reader["Show"]),
+                                                       CategoryURL = reader["CategoryURL"].ToString(),
+                                                       CategoryImage = reader["CategoryImage"].ToString(),
+                                                       CategoryText = reader["CategoryText"].ToString(),
+                                                       Show = (bool)reader["Show"],
                                                        NewsModuleID = (int)reader["NewsModuleID"],
-                                                       TabID = (int)(reader["DefaultTabID"]),
-                                                       Count = (int)(reader["ArticleCount"])
+                                                       TabID = (int)reader["DefaultTabID"],
+                                                       Count = (int)reader["ArticleCount"]
                                                    });
                                 }
                             }
@@ -1099,16 +1099,16 @@ namespace EvriRen.Modules.LanraVexNews.Categories
                                                        CategoryID = (int)reader["CategoryID"],
                                                        PortalID = (int)reader["PortalID"],
                                                        CategoryName = reader["CategoryName"].ToString(),
-                                                       Position = (int)(reader["Position"]),
-                                                       ParentCategoryID = (int)(reader["ParentCategory"]),
+                                                       Position = (int)reader["Position"],
+                                                       ParentCategoryID = (int)reader["ParentCategory"],
                                                        Level = ((int)reader["Level"]),
-                                                       CategoryURL = (reader["CategoryURL"].ToString()),
-                                                       CategoryImage = (reader["CategoryImage"].ToString()),
-                                                       CategoryText = (reader["CategoryText"].ToString()),
-                                                       Show = (bool)(reader["Show"]),
+                                                       CategoryURL = reader["CategoryURL"].ToString(),
+                                                       CategoryImage = reader["CategoryImage"].ToString(),
+                                                       CategoryText = reader["CategoryText"].ToString(),
+                                                       Show = (bool)reader["Show"],
                                                        NewsModuleID = (int)reader["NewsModuleID"],
-                                                       TabID = (int)(reader["DefaultTabID"]),
-                                                       Count = (int)(reader["ArticleCount"])
+                                                       TabID = (int)reader["DefaultTabID"],
+                                                       Count = (int)reader["ArticleCount"]
                                                    });
                                 }
                             }
@@ -1629,7 +1629,7 @@ namespace EvriRen.Modules.LanraVexNews.Categories
                                 objInfo.PortalID = (int)objDR["PortalID"];
                                 objInfo.CategoryName = objDR["CategoryName"].ToString();
                                 objInfo.ParentCategoryID = (int)objDR["ParentCategory"];
-                                objInfo.Level = ((int)objDR["Level"]);
+                                objInfo.Level = (int)objDR["Level"];
                                 categories.Add(objInfo);
                             }
                         }
@@ -1683,7 +1683,7 @@ namespace EvriRen.Modules.LanraVexNews.Categories
                                 objInfo.PortalID = (int)objDR["PortalID"];
                                 objInfo.CategoryName = objDR["CategoryName"].ToString();
                                 objInfo.ParentCategoryID = (int)objDR["ParentCategory"];
-                                objInfo.Level = ((int)objDR["Level"]);
+                                objInfo.Level = (int)objDR["Level"];
                                 categories.Add(objInfo);
                             }
                         }
@@ -1716,7 +1716,7 @@ namespace EvriRen.Modules.LanraVexNews.Categories
                                 objInfo.PortalID = (int)objDR["PortalID"];
                                 objInfo.CategoryName = objDR["CategoryName"].ToString();
                                 objInfo.ParentCategoryID = (int)objDR["ParentCategory"];
-                                objInfo.Level = ((int)objDR["Level"]);
+                                objInfo.Level = (int)objDR["Level"];
                                 categories.Add(objInfo);
                             }
                         }

@@ -781,34 +781,34 @@ namespace EvriRen.Modules.LanraVexNews.Comments
             {
                 switch (locKey)
                 {
-                    case ("ARTICLE_ID"):
+                    case "ARTICLE_ID":
                         inputHtml = inputHtml.Replace("[ARTICLE_ID]", _article.ArticleID.ToString());
                         break;
 
-                    case ("COMMENT_ID"):
+                    case "COMMENT_ID":
                         inputHtml = inputHtml.Replace("[COMMENT_ID]", comment.CommentID.ToString());
                         break;
-                    case ("MODULE_ID"):
+                    case "MODULE_ID":
                         inputHtml = inputHtml.Replace("[MODULE_ID]", _moduleId.ToString());
                         break;
-                    case ("PORTAL_ID"):
+                    case "PORTAL_ID":
                         inputHtml = inputHtml.Replace("[PORTAL_ID]", _portalSettings.PortalId.ToString());
                         break;
-                    case ("COMMENT_UPVOTES"):
+                    case "COMMENT_UPVOTES":
                         inputHtml = inputHtml.Replace("[COMMENT_UPVOTES]", comment.GoodVotes.ToString());
                         break;
-                    case ("COMMENT_DOWNVOTES"):
+                    case "COMMENT_DOWNVOTES":
                         inputHtml = inputHtml.Replace("[COMMENT_DOWNVOTES]", comment.BadVotes.ToString());
                         break;
-                    case ("AUTHOR_NAME"):
+                    case "AUTHOR_NAME":
                         // The author name is HTML-encoded because it is user input. It must not be
                         // null, since ToString is called on it.
                         inputHtml = inputHtml.Replace("[AUTHOR_NAME]", HttpUtility.HtmlEncode(comment.AnonymName.ToString()));
                         break;
-                    case ("COMMENT_DATE"):
+                    case "COMMENT_DATE":
                         inputHtml = inputHtml.Replace("[COMMENT_DATE]", DateTimeHelper.ConvertDateTimeFromUTC(comment.DateAdded, _portalSettings, _offsetMinutes).ToString());
                         break;
-                    case ("COMMENT_TEXT"):
+                    case "COMMENT_TEXT":
                         string commentText = string.Empty;
                         // A deleted comment shows the localized notice, not its text. The comment
                         // is still rendered, with the "deleted" class.
@@ -834,7 +834,7 @@ namespace EvriRen.Modules.LanraVexNews.Comments
 
                         inputHtml = inputHtml.Replace("[COMMENT_TEXT]", "<div class=\"text\">" + commentText + "</div>");
                         break;
-                    case ("AVATAR"):
+                    case "AVATAR":
                         // The Gravatar path is used whenever Gravatar is the provider, or when the
                         // commenter, or the current reader on the form, is anonymous. Only
                         // registered users have a profile picture to link to.
@@ -860,7 +860,7 @@ namespace EvriRen.Modules.LanraVexNews.Comments
                             inputHtml = inputHtml.Replace("[AVATAR]", "<a href='" + DotNetNuke.Common.Globals.UserProfileURL(comment == null ? _userId : comment.UserID) + "'><img alt=\"\" src=\"" + FrameworkHelpers.ProfilePictureHandler.GetProfilePictureHandler() + "?userId=" + (comment == null ? _userId : comment.UserID) + "\" /></a>");
                         }
                         break;
-                    case ("COMMENTERLINK"):
+                    case "COMMENTERLINK":
 
                         // With Gravatar as provider, this branch uses comment.UserID directly, so
                         // the form's null-comment case only works with the other providers.
@@ -879,7 +879,7 @@ namespace EvriRen.Modules.LanraVexNews.Comments
                         }
 
                         break;
-                    case ("ISSPAM"):
+                    case "ISSPAM":
                         // Registered commenters get their profile URL here. Anonymous ones get an
                         // empty string.
                         if (comment.UserID != -1)
@@ -891,7 +891,7 @@ namespace EvriRen.Modules.LanraVexNews.Comments
                             inputHtml = inputHtml.Replace("[ISSPAM]", "");
                         }
                         break;
-                    case ("COMMENT_OPTIONS"):
+                    case "COMMENT_OPTIONS":
                         string _options = "";
                         // A deleted comment gets no respond, edit or delete links.
                         if (!comment.IsDeleted)
@@ -923,7 +923,7 @@ namespace EvriRen.Modules.LanraVexNews.Comments
 
 
 
-                    case ("HTML_VOTE_YES"):
+                    case "HTML_VOTE_YES":
                         // Both the opening and the closing token must be present. Otherwise the
                         // block is left as it is.
                         if (inputHtml.Contains("[HTML_VOTE_YES]") && inputHtml.Contains("[/HTML_VOTE_YES]"))
@@ -944,7 +944,7 @@ namespace EvriRen.Modules.LanraVexNews.Comments
                         }
                         break;
 
-                    case ("HTML_VOTE_NO"):
+                    case "HTML_VOTE_NO":
                         if (inputHtml.Contains("[HTML_VOTE_NO]") && inputHtml.Contains("[/HTML_VOTE_NO]"))
                         {
                             if (_httpContext.Session["CommentVote" + comment.CommentID.ToString()] != null)
@@ -958,7 +958,7 @@ namespace EvriRen.Modules.LanraVexNews.Comments
                             StringHelpers.RemovePartTokens("[HTML_VOTE_NO]", "[/HTML_VOTE_NO]", ref inputHtml);
                         }
                         break;
-                    case ("HTML_APPROVED"):
+                    case "HTML_APPROVED":
                         if (inputHtml.Contains("[HTML_APPROVED]") && inputHtml.Contains("[/HTML_APPROVED]"))
                         {
                             // Moderators see the approve block, but only on comments that are not
@@ -981,7 +981,7 @@ namespace EvriRen.Modules.LanraVexNews.Comments
                             }
                         }
                         break;
-                    case ("HTML_RATING"):
+                    case "HTML_RATING":
                         if (inputHtml.Contains("[HTML_RATING]") && inputHtml.Contains("[/HTML_RATING]"))
                         {
                             // When rating is off, the rating block is removed, cut by a fixed
@@ -1000,7 +1000,7 @@ namespace EvriRen.Modules.LanraVexNews.Comments
                             }
                         }
                         break;
-                    case ("HTML_USE_CAPTCHA"):
+                    case "HTML_USE_CAPTCHA":
                         // The captcha needs both the setting and a configured reCAPTCHA site key.
                         // Without a key it is left out even when enabled.
                         if (_combinedNewsSettings.EnableCAPTCHA && !string.IsNullOrEmpty(_newsPortalSettings.GoogleRecaptchaSiteKey))
@@ -1013,7 +1013,7 @@ namespace EvriRen.Modules.LanraVexNews.Comments
                         }
 
                         break;
-                    case ("HTML_SHOW_CAPTCHA"):
+                    case "HTML_SHOW_CAPTCHA":
                         if (_combinedNewsSettings.EnableCAPTCHA && !string.IsNullOrEmpty(_newsPortalSettings.GoogleRecaptchaSiteKey))
                         {
                             inputHtml = inputHtml.Replace("[HTML_SHOW_CAPTCHA]", "");
@@ -1031,7 +1031,7 @@ namespace EvriRen.Modules.LanraVexNews.Comments
                         }
                         break;
 
-                    case ("HTML_USE_GDPR"):
+                    case "HTML_USE_GDPR":
                         // The GDPR agreement block stays only when the setting is on, and is
                         // removed with the same reversed, fixed-length cut.
                         if (_combinedNewsSettings.ShowCommentsGDPRComplianceAgreement)

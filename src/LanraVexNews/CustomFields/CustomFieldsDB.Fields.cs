@@ -293,7 +293,7 @@ namespace EvriRen.Modules.LanraVexNews.CustomFields
 
                                 // For NULL columns the property is reassigned its own default,
                                 // which keeps the object's initial value.
-                                result.DefInteger = ((dr["DefInteger"] != DBNull.Value)) ? (Int32?)dr["DefInteger"] : result.DefInteger;
+                                result.DefInteger = (dr["DefInteger"] != DBNull.Value) ? (Int32?)dr["DefInteger"] : result.DefInteger;
                                 result.DefBool = (Boolean)dr["DefBool"];
                                 result.ShowLabel = (Boolean)dr["ShowLabel"];
                                 result.LabelValue = (String)dr["LabelValue"];
@@ -309,15 +309,15 @@ namespace EvriRen.Modules.LanraVexNews.CustomFields
                                 result.ValidationErrorMsg = (dr["ValidationErrorMsg"] != DBNull.Value) ? (String)dr["ValidationErrorMsg"] : "";
                                 // A NULL focus flag defaults to true, not false.
                                 result.ValidationFocusOnError = (dr["ValidationFocusOnError"] != DBNull.Value) ? (Boolean)dr["ValidationFocusOnError"] : true;
-                                result.RangeSource = ((dr["RangeSource"] != DBNull.Value)) ? (Boolean?)dr["RangeSource"] : result.RangeSource;
-                                result.FromLabel = ((dr["FromLabel"] != DBNull.Value)) ? (String)dr["FromLabel"] : result.FromLabel;
+                                result.RangeSource = (dr["RangeSource"] != DBNull.Value) ? (Boolean?)dr["RangeSource"] : result.RangeSource;
+                                result.FromLabel = (dr["FromLabel"] != DBNull.Value) ? (String)dr["FromLabel"] : result.FromLabel;
                                 // FromValue and ToValue use ToString rather than a cast, so a
                                 // non-string column value is still accepted.
-                                result.FromValue = ((dr["FromValue"] != DBNull.Value)) ? dr["FromValue"].ToString() : result.FromValue;
-                                result.ToLabel = ((dr["ToLabel"] != DBNull.Value)) ? (String)dr["ToLabel"] : result.ToLabel;
-                                result.ToValue = ((dr["ToValue"] != DBNull.Value)) ? dr["ToValue"].ToString() : result.ToValue;
-                                result.ACode = ((dr["ACode"] != DBNull.Value)) ? (String)dr["ACode"] : result.ACode;
-                                result.DisplayFormat = ((dr["DisplayFormat"] != DBNull.Value)) ? (String)dr["DisplayFormat"] : result.DisplayFormat;
+                                result.FromValue = (dr["FromValue"] != DBNull.Value) ? dr["FromValue"].ToString() : result.FromValue;
+                                result.ToLabel = (dr["ToLabel"] != DBNull.Value) ? (String)dr["ToLabel"] : result.ToLabel;
+                                result.ToValue = (dr["ToValue"] != DBNull.Value) ? dr["ToValue"].ToString() : result.ToValue;
+                                result.ACode = (dr["ACode"] != DBNull.Value) ? (String)dr["ACode"] : result.ACode;
+                                result.DisplayFormat = (dr["DisplayFormat"] != DBNull.Value) ? (String)dr["DisplayFormat"] : result.DisplayFormat;
                                 result.ShowAllMultiElements = (Boolean)dr["ShowAllMultiElements"];
                                 result.IsChilde = (Boolean)dr["IsChilde"];
                                 // This cast requires the column to come back as a byte, matching

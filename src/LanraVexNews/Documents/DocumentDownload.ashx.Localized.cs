@@ -47,7 +47,7 @@ namespace EvriRen.Modules.LanraVexNews.Documents
                         int Tab_Id;
                         int ArticleId;
                         int DocEntryId;
-                        if ((int.TryParse(context.Request["PortalId"], out Portal_Id) && int.TryParse(context.Request["TabId"], out Tab_Id) && int.TryParse(context.Request["ArticleId"], out ArticleId) && int.TryParse(context.Request["DocEntryID"], out DocEntryId)))
+                        if (int.TryParse(context.Request["PortalId"], out Portal_Id) && int.TryParse(context.Request["TabId"], out Tab_Id) && int.TryParse(context.Request["ArticleId"], out ArticleId) && int.TryParse(context.Request["DocEntryID"], out DocEntryId))
                         {
                             string CurrentCulture = string.Empty;
                             // If a language was requested through the querystring lets see if the language file exists.
@@ -72,7 +72,7 @@ namespace EvriRen.Modules.LanraVexNews.Documents
                                 Thread.CurrentThread.CurrentCulture = new CultureInfo(PortalSettings.DefaultLanguage);
                             }
                             string _appPath = context.Request.ApplicationPath;
-                            if ((_appPath.Length > 1))
+                            if (_appPath.Length > 1)
                             {
                                 _appPath = (_appPath + "/");
                             }
@@ -93,7 +93,7 @@ namespace EvriRen.Modules.LanraVexNews.Documents
 
                             NewsDataController controller = new NewsDataController(PortalSettings, UserInfo, portalSettings.DaylightSavingTime);
                             Article article = controller.GetArticle(Portal_Id, newsSettings, permissions, ArticleId);
-                            if ((article != null))
+                            if (article != null)
                             {
                                 ArticleDocumentShortData document = DocumentController.GetDocumentShortDataByDocumentID(DocEntryId, UserInfo.UserID);
                                 bool hasDocPermissions = false;
@@ -124,7 +124,7 @@ namespace EvriRen.Modules.LanraVexNews.Documents
                                 if (!hasDocPermissions)
                                 {
                                     string strMessage = string.Empty;
-                                    if ((UserInfo.UserID == -1)) // we try to give feedback to anonymous users!
+                                    if (UserInfo.UserID == -1) // we try to give feedback to anonymous users!
                                     {
                                         strMessage = Localization.GetString("ContentLocked.ErrorMsg", LocalResourceFile);
                                         if (!string.IsNullOrEmpty(strMessage))
@@ -179,7 +179,7 @@ namespace EvriRen.Modules.LanraVexNews.Documents
 
                                         string strUseragent = context.Request.UserAgent;
                                         string strFileName1;
-                                        if ((strbrowser == "ie" || strbrowser == "internetexplorer" || context.Request.Browser.Id == "IE" || Regex.IsMatch(strUseragent, @"MSIE")))
+                                        if (strbrowser == "ie" || strbrowser == "internetexplorer" || context.Request.Browser.Id == "IE" || Regex.IsMatch(strUseragent, @"MSIE"))
                                         {
                                             strFileName1 = HttpUtility.UrlEncode(document.FileName + "." + document.Extension);
 
@@ -222,7 +222,7 @@ namespace EvriRen.Modules.LanraVexNews.Documents
             }
             catch (Exception exc)
             {
-                if ((PortalSettings != null))
+                if (PortalSettings != null)
                 {
                     DataAccess.LogException(exc, "Events.DocumentDownload", 1, PortalSettings);
                 }

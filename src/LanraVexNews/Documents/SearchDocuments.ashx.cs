@@ -107,7 +107,7 @@ namespace EvriRen.Modules.LanraVexNews.Documents
                     {
                         // Each match becomes a three-element array: an anchor markup string, the
                         // extension, and the path, each JSON-encoded.
-                        sb.Append("[" + new JavaScriptSerializer().Serialize(("<a href=\"" + dr["Path"].ToString() + "\">" + dr["FileName"].ToString() + dr["Extension"].ToString() + "</a>")) + "," +
+                        sb.Append("[" + new JavaScriptSerializer().Serialize("<a href=\"" + dr["Path"].ToString() + "\">" + dr["FileName"].ToString() + dr["Extension"].ToString() + "</a>") + "," +
                             new JavaScriptSerializer().Serialize(dr["Extension"].ToString()) + "," + new JavaScriptSerializer().Serialize(dr["Path"].ToString()) + "],");
                     }
                     // Removes the trailing comma left by the last row.

@@ -1269,7 +1269,7 @@ namespace EvriRen.Modules.LanraVexNews.Services
 
                 //Get user permissions
                PermissionsController objPermissions = new PermissionsController();
-                if ((_currentUser.UserID == -1))
+                if (_currentUser.UserID == -1)
                 {
                     if (_settings.PermissionsPMSource)
                         edsCacheManager.GetUnregisteredUserPortalPermissionsFromCache(_portalSettings.PortalId, objPermissions, ref permissions, _currentUser, _portalSettings);

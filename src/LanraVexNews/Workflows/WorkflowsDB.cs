@@ -70,29 +70,29 @@ namespace EvriRen.Modules.LanraVexNews.Workflows
                             {
                                 WorkflowViewMeta w = new WorkflowViewMeta();
 
-                                w.Id = ((int)(myreader["Id"]));
+                                w.Id = (int)myreader["Id"];
                                 // PortalId may be NULL in the table. The field then keeps its
                                 // default value.
                                 if (myreader["PortalId"] != DBNull.Value)
                                 {
-                                    w.PortalId = ((int)(myreader["PortalId"]));
+                                    w.PortalId = (int)myreader["PortalId"];
                                 }
 
-                                w.Name = ((string)(myreader["Name"]));
+                                w.Name = (string)myreader["Name"];
                                 if (myreader["Description"] != DBNull.Value)
                                 {
-                                    w.Description = ((string)(myreader["Description"]));
+                                    w.Description = (string)myreader["Description"];
                                 }
 
-                                w.CreatedDate = ((DateTime)(myreader["CreatedDate"]));
-                                w.WorkflowType = (Workflowtype)(((int)(myreader["WorkflowType"])));
+                                w.CreatedDate = (DateTime)myreader["CreatedDate"];
+                                w.WorkflowType = (Workflowtype)((int)myreader["WorkflowType"]);
                                 // InUse is true for any workflow that is not user-defined, and for
                                 // a user-defined one referenced by a non-deleted article, a
                                 // category or an article state row. For example, a user-defined
                                 // workflow with 0 articles, 0 categories and 0 state rows gives
                                 // false.
-                                w.InUse = w.WorkflowType != Workflowtype.UserDefind || ((int)(myreader["ArticleCount"])) > 0 || ((int)(myreader["CategoryCount"])) > 0 || ((int)(myreader["ArticleStateCount"])) > 0;
-                                w.NumberOfStates = ((int)(myreader["NumberOfStates"]));
+                                w.InUse = w.WorkflowType != Workflowtype.UserDefind || ((int)myreader["ArticleCount"]) > 0 || ((int)myreader["CategoryCount"]) > 0 || ((int)myreader["ArticleStateCount"]) > 0;
+                                w.NumberOfStates = (int)myreader["NumberOfStates"];
 
                                 meta.Add(w);
                             }
@@ -169,22 +169,22 @@ namespace EvriRen.Modules.LanraVexNews.Workflows
                                 // one would win.
                                 meta = new WorkflowViewMeta();
 
-                                meta.Id = ((int)(myreader["Id"]));
+                                meta.Id = (int)myreader["Id"];
                                 if (myreader["PortalId"] != DBNull.Value)
                                 {
-                                    meta.PortalId = ((int)(myreader["PortalId"]));
+                                    meta.PortalId = (int)myreader["PortalId"];
                                 }
 
-                                meta.Name = ((string)(myreader["Name"]));
+                                meta.Name = (string)myreader["Name"];
                                 if (myreader["Description"] != DBNull.Value)
                                 {
-                                    meta.Description = ((string)(myreader["Description"]));
+                                    meta.Description = (string)myreader["Description"];
                                 }
 
-                                meta.CreatedDate = ((DateTime)(myreader["CreatedDate"]));
-                                meta.WorkflowType = (Workflowtype)(((int)(myreader["WorkflowType"])));
-                                meta.InUse = meta.WorkflowType != Workflowtype.UserDefind || ((int)(myreader["ArticleCount"])) > 0 || ((int)(myreader["CategoryCount"])) > 0 || ((int)(myreader["ArticleStateCount"])) > 0;
-                                meta.NumberOfStates = ((int)(myreader["NumberOfStates"]));
+                                meta.CreatedDate = (DateTime)myreader["CreatedDate"];
+                                meta.WorkflowType = (Workflowtype)((int)myreader["WorkflowType"]);
+                                meta.InUse = meta.WorkflowType != Workflowtype.UserDefind || ((int)myreader["ArticleCount"]) > 0 || ((int)myreader["CategoryCount"]) > 0 || ((int)myreader["ArticleStateCount"]) > 0;
+                                meta.NumberOfStates = (int)myreader["NumberOfStates"];
                             }
                         }
                     }
@@ -221,20 +221,20 @@ namespace EvriRen.Modules.LanraVexNews.Workflows
                             {
                                 meta = new Workflow();
 
-                                meta.Id = ((int)(myreader["Id"]));
+                                meta.Id = (int)myreader["Id"];
                                 if (myreader["PortalId"] != DBNull.Value)
                                 {
-                                    meta.PortalId = ((int)(myreader["PortalId"]));
+                                    meta.PortalId = (int)myreader["PortalId"];
                                 }
 
-                                meta.Name = ((string)(myreader["Name"]));
+                                meta.Name = (string)myreader["Name"];
                                 if (myreader["Description"] != DBNull.Value)
                                 {
-                                    meta.Description = ((string)(myreader["Description"]));
+                                    meta.Description = (string)myreader["Description"];
                                 }
 
-                                meta.CreatedDate = ((DateTime)(myreader["CreatedDate"]));
-                                meta.WorkflowType = (Workflowtype)(((int)(myreader["WorkflowType"])));
+                                meta.CreatedDate = (DateTime)myreader["CreatedDate"];
+                                meta.WorkflowType = (Workflowtype)((int)myreader["WorkflowType"]);
                             }
                         }
                     }
@@ -366,15 +366,15 @@ namespace EvriRen.Modules.LanraVexNews.Workflows
                             {
                                 WorkflowStateViewMeta smeta = new WorkflowStateViewMeta();
 
-                                smeta.StateId = ((int)(myreader["StateId"]));
-                                smeta.WorkflowId = ((int)(myreader["WorkflowId"]));
+                                smeta.StateId = (int)myreader["StateId"];
+                                smeta.WorkflowId = (int)myreader["WorkflowId"];
 
-                                smeta.Title = ((string)(myreader["Title"]));
-                                smeta.Position = ((int)(myreader["Position"]));
-                                smeta.WorkflowStateType = (WorkflowStateType)(((int)(myreader["StateType"])));
+                                smeta.Title = (string)myreader["Title"];
+                                smeta.Position = (int)myreader["Position"];
+                                smeta.WorkflowStateType = (WorkflowStateType)((int)myreader["StateType"]);
 
-                                smeta.WorkflowInUse = ((int)(myreader["WFInUse"])) > 0;
-                                smeta.WorkflowStateInUse = ((int)(myreader["WorkflowStateCount"])) > 0;
+                                smeta.WorkflowInUse = ((int)myreader["WFInUse"]) > 0;
+                                smeta.WorkflowStateInUse = ((int)myreader["WorkflowStateCount"]) > 0;
                                 meta.Add(smeta);
                             }
                         }
@@ -740,21 +740,21 @@ namespace EvriRen.Modules.LanraVexNews.Workflows
                                 // smeta.Id keeps its default value.
                                 if (myreader["Id"] != DBNull.Value)
                                 {
-                                    smeta.Id = ((int)(myreader["Id"]));
+                                    smeta.Id = (int)myreader["Id"];
                                 }
 
-                                smeta.StateId = ((int)(myreader["StateId"]));
-                                smeta.WorkflowId = ((int)(myreader["WorkflowId"]));
+                                smeta.StateId = (int)myreader["StateId"];
+                                smeta.WorkflowId = (int)myreader["WorkflowId"];
 
-                                smeta.Title = ((string)(myreader["Title"]));
-                                smeta.Position = ((int)(myreader["Position"]));
-                                smeta.AllUserEdit = ((bool)(myreader["AllRolesApprove"]));
-                                smeta.WorkflowStateType = (WorkflowStateType)(((int)(myreader["StateType"])));
+                                smeta.Title = (string)myreader["Title"];
+                                smeta.Position = (int)myreader["Position"];
+                                smeta.AllUserEdit = (bool)myreader["AllRolesApprove"];
+                                smeta.WorkflowStateType = (WorkflowStateType)((int)myreader["StateType"]);
                                 // StateStatus is null for states the article has not reached. In
                                 // that case Status keeps its default value.
                                 if (myreader["StateStatus"] != DBNull.Value)
                                 {
-                                    smeta.Status = (ArticleWorkflowStateStatus)(((int)(myreader["StateStatus"])));
+                                    smeta.Status = (ArticleWorkflowStateStatus)((int)myreader["StateStatus"]);
                                 }
 
                                 // Convert.ToString turns DBNull into an empty string, so a state
@@ -911,7 +911,7 @@ namespace EvriRen.Modules.LanraVexNews.Workflows
                                 ApproveRoleData meta1 = new ApproveRoleData();
 
 
-                                meta1.RoleId = ((int)(myreader["RoleId"]));
+                                meta1.RoleId = (int)myreader["RoleId"];
                                 meta1.Selected = true;
 
                                 meta.Add(meta1);
@@ -959,7 +959,7 @@ namespace EvriRen.Modules.LanraVexNews.Workflows
                             while (myreader.Read())
                             {
                                 ApproveUserData meta1 = new ApproveUserData();
-                                meta1.UserID = ((int)(myreader["UserId"]));
+                                meta1.UserID = (int)myreader["UserId"];
                                 meta1.UserName = Convert.ToString(myreader["Username"]);
                                 meta1.DisplayName = Convert.ToString(myreader["DisplayName"]);
 
@@ -1008,16 +1008,16 @@ namespace EvriRen.Modules.LanraVexNews.Workflows
                             while (myreader.Read())
                             {
                                 meta = new WorkflowStateViewMeta();
-                                meta.StateId = ((int)(myreader["StateId"]));
-                                meta.WorkflowId = ((int)(myreader["WorkflowId"]));
+                                meta.StateId = (int)myreader["StateId"];
+                                meta.WorkflowId = (int)myreader["WorkflowId"];
 
-                                meta.Title = ((string)(myreader["Title"]));
-                                meta.Position = ((int)(myreader["Position"]));
-                                meta.WorkflowStateType = (WorkflowStateType)(((int)(myreader["StateType"])));
+                                meta.Title = (string)myreader["Title"];
+                                meta.Position = (int)myreader["Position"];
+                                meta.WorkflowStateType = (WorkflowStateType)((int)myreader["StateType"]);
 
 
-                                meta.WorkflowStateInUse = ((int)(myreader["WorkflowStateCount"])) > 0;
-                                meta.AllUserEdit = ((bool)(myreader["AllRolesApprove"]));
+                                meta.WorkflowStateInUse = ((int)myreader["WorkflowStateCount"]) > 0;
+                                meta.AllUserEdit = (bool)myreader["AllRolesApprove"];
                             }
                         }
                     }

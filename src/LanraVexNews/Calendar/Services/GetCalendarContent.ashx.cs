@@ -548,7 +548,7 @@ namespace EvriRen.Modules.LanraVexNews.Calendar.Services
                 {
                     // Only the outer bounds are checked: ToDate against SQL max and FromDate
                     // against SQL min, since those are the values that can overflow.
-                    var result = SqlDateTime.MaxValue >= (SqlDateTime)(ToDate) && SqlDateTime.MinValue <= (SqlDateTime)(FromDate);
+                    var result = SqlDateTime.MaxValue >= (SqlDateTime)ToDate && SqlDateTime.MinValue <= (SqlDateTime)FromDate;
                     return result.IsTrue;
                 }
             }

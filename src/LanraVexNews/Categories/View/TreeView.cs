@@ -166,7 +166,7 @@ namespace EvriRen.Modules.LanraVexNews.Categories.View
                                             moduleIDToOpenResult +
                                             (displayAllAuthors ? "" : (CommonKeys.QS_Author + moduleID)) +
                                             (displayAllAuthors ? "" : "&" + CommonKeys.QS_AuthorDisplay + "=" + CommonKeys.AuthorDisplay_One) +
-                                            (eventsQueryString) +
+                                            eventsQueryString +
                                             (hideUnlocalizedItems ? "&" + CommonKeys.QS_LocalizedView + "=" + CommonKeys.LocalizedView_Yes : "") +
                                             (string.IsNullOrEmpty(socialParams) ? "" : "&" + socialParams) +
                                             CommonKeys.QS_Category + categoryID +
@@ -181,7 +181,7 @@ namespace EvriRen.Modules.LanraVexNews.Categories.View
                                                             (displayAllAuthors ? "" : CommonKeys.QS_AuthorDisplay + "=" + CommonKeys.AuthorDisplay_One),
                                                             (string.IsNullOrEmpty(eventsQueryString) ? "" : eventsQueryString.Replace(Globals.QueryStringAmp, "")),
                                                             (hideUnlocalizedItems ? CommonKeys.QS_LocalizedViewAmp_Yes : ""),
-                                                            (socialParams),
+                                                            socialParams,
                                                             CommonKeys.QS_Category + categoryID,
                                                             CommonKeys.QS_CategoryName + StringHelpers.CleanNameForURLQuery(name));
             }

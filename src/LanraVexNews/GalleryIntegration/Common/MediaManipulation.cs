@@ -156,7 +156,7 @@ namespace EvriRen.Modules.LanraVexNews.GalleryIntegration.Common
             string VideoHeight = "0";
 
             // Find VideoID:
-            if ((WistiaCode.Contains("wistia_async_")))
+            if (WistiaCode.Contains("wistia_async_"))
             {
                 // The id is cut at the first double quote, so the class attribute holding the
                 // marker must be quoted.
@@ -166,7 +166,7 @@ namespace EvriRen.Modules.LanraVexNews.GalleryIntegration.Common
                 // The test is on the whole embed code, not the id, so the next line runs whenever
                 // any '?' appears anywhere; IndexOf then returns -1 for an id without '?' and
                 // Substring throws.
-                if ((WistiaCode.Contains("?")))
+                if (WistiaCode.Contains("?"))
                 {
                     VideoID = VideoID.Substring(0, VideoID.IndexOf('?'));
                 }

@@ -508,7 +508,7 @@ namespace EvriRen.Modules.LanraVexNews.ThemeSelection.Services
                         {
                             savedListData.selectedDisplayStyleTemplate = themeData.DisplayStyleData.FirstOrDefault(x => x.Value == newsModuleSettings.ArticleListDisplayStyle);
                         }
-                        else if ((themeData.DisplayStyleData != null && themeData.DisplayStyleData.Count > 0))
+                        else if (themeData.DisplayStyleData != null && themeData.DisplayStyleData.Count > 0)
                         {
                             savedListData.selectedDisplayStyleTemplate = themeData.DisplayStyleData[0];
                         }
@@ -554,7 +554,7 @@ namespace EvriRen.Modules.LanraVexNews.ThemeSelection.Services
                         {
                             savedDetailsData.selectedDisplayStyleTemplate = themeData.DisplayStyleData.FirstOrDefault(x => x.Value == newsModuleSettings.ArticleDetailsDisplayStyle);
                         }
-                        else if ((themeData.DisplayStyleData != null && themeData.DisplayStyleData.Count > 0))
+                        else if (themeData.DisplayStyleData != null && themeData.DisplayStyleData.Count > 0)
                         {
                             savedDetailsData.selectedDisplayStyleTemplate = themeData.DisplayStyleData[0];
                         }
