@@ -70,7 +70,7 @@ namespace EvriRen.Modules.LanraVexNews
                             // An absent or empty element falls back to 500. A present but
                             // non-numeric value leaves MainImageHeight at whatever the settings
                             // object starts with, not 500.
-                            if ((node.SelectSingleNode("MainImageHeight")) != null && node.SelectSingleNode("MainImageHeight").HasChildNodes)
+                            if (node.SelectSingleNode("MainImageHeight") != null && node.SelectSingleNode("MainImageHeight").HasChildNodes)
                             {
                                 if (int.TryParse(node.SelectSingleNode("MainImageHeight").ChildNodes[0].Value, out iTmp))
                                 {
@@ -84,7 +84,7 @@ namespace EvriRen.Modules.LanraVexNews
 
                             // Same rule as the height: absent or empty gives 620, present but
                             // non-numeric leaves the initial value.
-                            if ((node.SelectSingleNode("MainImageWidth")) != null && node.SelectSingleNode("MainImageWidth").HasChildNodes)
+                            if (node.SelectSingleNode("MainImageWidth") != null && node.SelectSingleNode("MainImageWidth").HasChildNodes)
                             {
                                 if (int.TryParse(node.SelectSingleNode("MainImageWidth").ChildNodes[0].Value, out iTmp))
                                 {
@@ -99,7 +99,7 @@ namespace EvriRen.Modules.LanraVexNews
 
                             // An absent or empty element gives the fixed defaults Winter,
                             // BoogieBox and blue for Template, Theme and ThemeStyle.
-                            if ((node.SelectSingleNode("Template")) != null && node.SelectSingleNode("Template").HasChildNodes)
+                            if (node.SelectSingleNode("Template") != null && node.SelectSingleNode("Template").HasChildNodes)
                             {
                                 cs.Template = node.SelectSingleNode("Template").ChildNodes[0].Value;
                             }
@@ -110,7 +110,7 @@ namespace EvriRen.Modules.LanraVexNews
 
 
 
-                            if ((node.SelectSingleNode("Theme")) != null && node.SelectSingleNode("Theme").HasChildNodes)
+                            if (node.SelectSingleNode("Theme") != null && node.SelectSingleNode("Theme").HasChildNodes)
                             {
                                 cs.Theme = node.SelectSingleNode("Theme").ChildNodes[0].Value;
                             }
@@ -119,7 +119,7 @@ namespace EvriRen.Modules.LanraVexNews
                                 cs.Theme = "BoogieBox";
                             }
 
-                            if ((node.SelectSingleNode("ThemeStyle")) != null && node.SelectSingleNode("ThemeStyle").HasChildNodes)
+                            if (node.SelectSingleNode("ThemeStyle") != null && node.SelectSingleNode("ThemeStyle").HasChildNodes)
                             {
                                 cs.ThemeStyle = node.SelectSingleNode("ThemeStyle").ChildNodes[0].Value;
                             }
@@ -133,7 +133,7 @@ namespace EvriRen.Modules.LanraVexNews
                             // text, such as "False" or "no", turns it on. A missing element also
                             // means false. This differs from the Boolean.TryParse checks further
                             // down, which ignore case.
-                            if ((node.SelectSingleNode("Responsive")) != null && node.SelectSingleNode("Responsive").HasChildNodes)
+                            if (node.SelectSingleNode("Responsive") != null && node.SelectSingleNode("Responsive").HasChildNodes)
                             {
                                 if (node.SelectSingleNode("Responsive").ChildNodes[0].Value == "false")
                                 {
@@ -235,7 +235,7 @@ namespace EvriRen.Modules.LanraVexNews
                                         xConfig.Load(xfile);
                                         XmlNode node = xConfig.DocumentElement;
 
-                                        if ((node.SelectSingleNode("CSSThemeDisplayStyle")) != null && node.SelectSingleNode("CSSThemeDisplayStyle").HasChildNodes)
+                                        if (node.SelectSingleNode("CSSThemeDisplayStyle") != null && node.SelectSingleNode("CSSThemeDisplayStyle").HasChildNodes)
                                         {
                                             // From here on, string settings keep whatever text the
                                             // element has, and an absent or empty element leaves
@@ -244,12 +244,12 @@ namespace EvriRen.Modules.LanraVexNews
                                         }
 
 
-                                        if ((node.SelectSingleNode("AudioPlayPlace")) != null && node.SelectSingleNode("AudioPlayPlace").HasChildNodes)
+                                        if (node.SelectSingleNode("AudioPlayPlace") != null && node.SelectSingleNode("AudioPlayPlace").HasChildNodes)
                                         {
                                             cs.AudioPlayPlace = node.SelectSingleNode("AudioPlayPlace").ChildNodes[0].Value;
                                         }
 
-                                        if ((node.SelectSingleNode("VideoPlayPlace")) != null && node.SelectSingleNode("VideoPlayPlace").HasChildNodes)
+                                        if (node.SelectSingleNode("VideoPlayPlace") != null && node.SelectSingleNode("VideoPlayPlace").HasChildNodes)
                                         {
                                             cs.VideoPlayPlace = node.SelectSingleNode("VideoPlayPlace").ChildNodes[0].Value;
                                         }
@@ -257,7 +257,7 @@ namespace EvriRen.Modules.LanraVexNews
                                         // Boolean elements use Boolean.TryParse, so any case of
                                         // true or false is accepted. Other text leaves the current
                                         // value unchanged.
-                                        if ((node.SelectSingleNode("NothngOnClick")) != null && node.SelectSingleNode("NothngOnClick").HasChildNodes)
+                                        if (node.SelectSingleNode("NothngOnClick") != null && node.SelectSingleNode("NothngOnClick").HasChildNodes)
                                         {
                                             if (Boolean.TryParse(node.SelectSingleNode("NothngOnClick").ChildNodes[0].Value, out bFound))
                                             {
@@ -265,7 +265,7 @@ namespace EvriRen.Modules.LanraVexNews
                                             }
                                         }
 
-                                        if ((node.SelectSingleNode("ShowGalleryTitle")) != null && node.SelectSingleNode("ShowGalleryTitle").HasChildNodes)
+                                        if (node.SelectSingleNode("ShowGalleryTitle") != null && node.SelectSingleNode("ShowGalleryTitle").HasChildNodes)
                                         {
                                             if (Boolean.TryParse(node.SelectSingleNode("ShowGalleryTitle").ChildNodes[0].Value, out bFound))
                                             {
@@ -273,7 +273,7 @@ namespace EvriRen.Modules.LanraVexNews
                                             }
                                         }
 
-                                        if ((node.SelectSingleNode("ShowGalleryDescription")) != null && node.SelectSingleNode("ShowGalleryDescription").HasChildNodes)
+                                        if (node.SelectSingleNode("ShowGalleryDescription") != null && node.SelectSingleNode("ShowGalleryDescription").HasChildNodes)
                                         {
                                             if (Boolean.TryParse(node.SelectSingleNode("ShowGalleryDescription").ChildNodes[0].Value, out bFound))
                                             {
@@ -282,7 +282,7 @@ namespace EvriRen.Modules.LanraVexNews
                                         }
 
 
-                                        if ((node.SelectSingleNode("ShowNavigation")) != null && node.SelectSingleNode("ShowNavigation").HasChildNodes)
+                                        if (node.SelectSingleNode("ShowNavigation") != null && node.SelectSingleNode("ShowNavigation").HasChildNodes)
                                         {
                                             if (Boolean.TryParse(node.SelectSingleNode("ShowNavigation").ChildNodes[0].Value, out bFound))
                                             {
@@ -290,7 +290,7 @@ namespace EvriRen.Modules.LanraVexNews
                                             }
                                         }
 
-                                        if ((node.SelectSingleNode("ShowPlayPause")) != null && node.SelectSingleNode("ShowPlayPause").HasChildNodes)
+                                        if (node.SelectSingleNode("ShowPlayPause") != null && node.SelectSingleNode("ShowPlayPause").HasChildNodes)
                                         {
                                             if (Boolean.TryParse(node.SelectSingleNode("ShowPlayPause").ChildNodes[0].Value, out bFound))
                                             {
@@ -298,22 +298,22 @@ namespace EvriRen.Modules.LanraVexNews
                                             }
                                         }
 
-                                        if ((node.SelectSingleNode("ThumbDirection")) != null && node.SelectSingleNode("ThumbDirection").HasChildNodes)
+                                        if (node.SelectSingleNode("ThumbDirection") != null && node.SelectSingleNode("ThumbDirection").HasChildNodes)
                                         {
                                             cs.ThumbDirection = node.SelectSingleNode("ThumbDirection").ChildNodes[0].Value;
                                         }
 
-                                        if ((node.SelectSingleNode("CategoryDirection")) != null && node.SelectSingleNode("CategoryDirection").HasChildNodes)
+                                        if (node.SelectSingleNode("CategoryDirection") != null && node.SelectSingleNode("CategoryDirection").HasChildNodes)
                                         {
                                             cs.CategoryDirection = node.SelectSingleNode("CategoryDirection").ChildNodes[0].Value;
                                         }
 
-                                        if ((node.SelectSingleNode("ThumbPanelInOut")) != null && node.SelectSingleNode("ThumbPanelInOut").HasChildNodes)
+                                        if (node.SelectSingleNode("ThumbPanelInOut") != null && node.SelectSingleNode("ThumbPanelInOut").HasChildNodes)
                                         {
                                             cs.ThumbPanelInOut = node.SelectSingleNode("ThumbPanelInOut").ChildNodes[0].Value;
                                         }
 
-                                        if ((node.SelectSingleNode("ThumbPanelLRTB")) != null && node.SelectSingleNode("ThumbPanelLRTB").HasChildNodes)
+                                        if (node.SelectSingleNode("ThumbPanelLRTB") != null && node.SelectSingleNode("ThumbPanelLRTB").HasChildNodes)
                                         {
                                             cs.ThumbPanelLRTB = node.SelectSingleNode("ThumbPanelLRTB").ChildNodes[0].Value;
                                         }
@@ -321,7 +321,7 @@ namespace EvriRen.Modules.LanraVexNews
 
                                         // Integer elements that fail to parse, such as "12.5" or
                                         // "12px", leave the current value unchanged.
-                                        if ((node.SelectSingleNode("CategoryHeight")) != null && node.SelectSingleNode("CategoryHeight").HasChildNodes)
+                                        if (node.SelectSingleNode("CategoryHeight") != null && node.SelectSingleNode("CategoryHeight").HasChildNodes)
                                         {
                                             if (int.TryParse(node.SelectSingleNode("CategoryHeight").ChildNodes[0].Value, out iTmp))
                                             {
@@ -329,7 +329,7 @@ namespace EvriRen.Modules.LanraVexNews
                                             }
                                         }
 
-                                        if ((node.SelectSingleNode("CategoryWidth")) != null && node.SelectSingleNode("CategoryWidth").HasChildNodes)
+                                        if (node.SelectSingleNode("CategoryWidth") != null && node.SelectSingleNode("CategoryWidth").HasChildNodes)
                                         {
                                             if (int.TryParse(node.SelectSingleNode("CategoryWidth").ChildNodes[0].Value, out iTmp))
                                             {
@@ -337,7 +337,7 @@ namespace EvriRen.Modules.LanraVexNews
                                             }
                                         }
 
-                                        if ((node.SelectSingleNode("CategoryY")) != null && node.SelectSingleNode("CategoryY").HasChildNodes)
+                                        if (node.SelectSingleNode("CategoryY") != null && node.SelectSingleNode("CategoryY").HasChildNodes)
                                         {
                                             if (int.TryParse(node.SelectSingleNode("CategoryY").ChildNodes[0].Value, out iTmp))
                                             {
@@ -345,7 +345,7 @@ namespace EvriRen.Modules.LanraVexNews
                                             }
                                         }
 
-                                        if ((node.SelectSingleNode("CategoryX")) != null && node.SelectSingleNode("CategoryX").HasChildNodes)
+                                        if (node.SelectSingleNode("CategoryX") != null && node.SelectSingleNode("CategoryX").HasChildNodes)
                                         {
                                             if (int.TryParse(node.SelectSingleNode("CategoryX").ChildNodes[0].Value, out iTmp))
                                             {
@@ -354,19 +354,19 @@ namespace EvriRen.Modules.LanraVexNews
                                         }
 
 
-                                        if ((node.SelectSingleNode("CategoryInOut")) != null && node.SelectSingleNode("CategoryInOut").HasChildNodes)
+                                        if (node.SelectSingleNode("CategoryInOut") != null && node.SelectSingleNode("CategoryInOut").HasChildNodes)
                                         {
                                             cs.CategoryInOut = node.SelectSingleNode("CategoryInOut").ChildNodes[0].Value;
                                         }
 
 
-                                        if ((node.SelectSingleNode("CategoryLRTB")) != null && node.SelectSingleNode("CategoryLRTB").HasChildNodes)
+                                        if (node.SelectSingleNode("CategoryLRTB") != null && node.SelectSingleNode("CategoryLRTB").HasChildNodes)
                                         {
                                             cs.CategoryLRTB = node.SelectSingleNode("CategoryLRTB").ChildNodes[0].Value;
                                         }
 
 
-                                        if ((node.SelectSingleNode("GalleryCaptionHeight")) != null && node.SelectSingleNode("GalleryCaptionHeight").HasChildNodes)
+                                        if (node.SelectSingleNode("GalleryCaptionHeight") != null && node.SelectSingleNode("GalleryCaptionHeight").HasChildNodes)
                                         {
                                             if (int.TryParse(node.SelectSingleNode("GalleryCaptionHeight").ChildNodes[0].Value, out iTmp))
                                             {
@@ -374,7 +374,7 @@ namespace EvriRen.Modules.LanraVexNews
                                             }
                                         }
 
-                                        if ((node.SelectSingleNode("GalleryCaptionWidth")) != null && node.SelectSingleNode("GalleryCaptionWidth").HasChildNodes)
+                                        if (node.SelectSingleNode("GalleryCaptionWidth") != null && node.SelectSingleNode("GalleryCaptionWidth").HasChildNodes)
                                         {
                                             if (int.TryParse(node.SelectSingleNode("GalleryCaptionWidth").ChildNodes[0].Value, out iTmp))
                                             {
@@ -382,7 +382,7 @@ namespace EvriRen.Modules.LanraVexNews
                                             }
                                         }
 
-                                        if ((node.SelectSingleNode("GalleryCaptionY")) != null && node.SelectSingleNode("GalleryCaptionY").HasChildNodes)
+                                        if (node.SelectSingleNode("GalleryCaptionY") != null && node.SelectSingleNode("GalleryCaptionY").HasChildNodes)
                                         {
                                             if (int.TryParse(node.SelectSingleNode("GalleryCaptionY").ChildNodes[0].Value, out iTmp))
                                             {
@@ -390,7 +390,7 @@ namespace EvriRen.Modules.LanraVexNews
                                             }
                                         }
 
-                                        if ((node.SelectSingleNode("GalleryCaptionX")) != null && node.SelectSingleNode("GalleryCaptionX").HasChildNodes)
+                                        if (node.SelectSingleNode("GalleryCaptionX") != null && node.SelectSingleNode("GalleryCaptionX").HasChildNodes)
                                         {
                                             if (int.TryParse(node.SelectSingleNode("GalleryCaptionX").ChildNodes[0].Value, out iTmp))
                                             {
@@ -399,19 +399,19 @@ namespace EvriRen.Modules.LanraVexNews
                                         }
 
 
-                                        if ((node.SelectSingleNode("GalleryCaptionInOut")) != null && node.SelectSingleNode("GalleryCaptionInOut").HasChildNodes)
+                                        if (node.SelectSingleNode("GalleryCaptionInOut") != null && node.SelectSingleNode("GalleryCaptionInOut").HasChildNodes)
                                         {
                                             cs.GalleryCaptionInOut = node.SelectSingleNode("GalleryCaptionInOut").ChildNodes[0].Value;
                                         }
 
 
-                                        if ((node.SelectSingleNode("GalleryCaptionLRTB")) != null && node.SelectSingleNode("GalleryCaptionLRTB").HasChildNodes)
+                                        if (node.SelectSingleNode("GalleryCaptionLRTB") != null && node.SelectSingleNode("GalleryCaptionLRTB").HasChildNodes)
                                         {
                                             cs.GalleryCaptionLRTB = node.SelectSingleNode("GalleryCaptionLRTB").ChildNodes[0].Value;
                                         }
 
 
-                                        if ((node.SelectSingleNode("CaptionHeight")) != null && node.SelectSingleNode("CaptionHeight").HasChildNodes)
+                                        if (node.SelectSingleNode("CaptionHeight") != null && node.SelectSingleNode("CaptionHeight").HasChildNodes)
                                         {
                                             if (int.TryParse(node.SelectSingleNode("CaptionHeight").ChildNodes[0].Value, out iTmp))
                                             {
@@ -419,7 +419,7 @@ namespace EvriRen.Modules.LanraVexNews
                                             }
                                         }
 
-                                        if ((node.SelectSingleNode("CaptionWidth")) != null && node.SelectSingleNode("CaptionWidth").HasChildNodes)
+                                        if (node.SelectSingleNode("CaptionWidth") != null && node.SelectSingleNode("CaptionWidth").HasChildNodes)
                                         {
                                             if (int.TryParse(node.SelectSingleNode("CaptionWidth").ChildNodes[0].Value, out iTmp))
                                             {
@@ -427,7 +427,7 @@ namespace EvriRen.Modules.LanraVexNews
                                             }
                                         }
 
-                                        if ((node.SelectSingleNode("CaptionY")) != null && node.SelectSingleNode("CaptionY").HasChildNodes)
+                                        if (node.SelectSingleNode("CaptionY") != null && node.SelectSingleNode("CaptionY").HasChildNodes)
                                         {
                                             if (int.TryParse(node.SelectSingleNode("CaptionY").ChildNodes[0].Value, out iTmp))
                                             {
@@ -435,7 +435,7 @@ namespace EvriRen.Modules.LanraVexNews
                                             }
                                         }
 
-                                        if ((node.SelectSingleNode("CaptionX")) != null && node.SelectSingleNode("CaptionX").HasChildNodes)
+                                        if (node.SelectSingleNode("CaptionX") != null && node.SelectSingleNode("CaptionX").HasChildNodes)
                                         {
                                             if (int.TryParse(node.SelectSingleNode("CaptionX").ChildNodes[0].Value, out iTmp))
                                             {
@@ -444,19 +444,19 @@ namespace EvriRen.Modules.LanraVexNews
                                         }
 
 
-                                        if ((node.SelectSingleNode("CaptionInOut")) != null && node.SelectSingleNode("CaptionInOut").HasChildNodes)
+                                        if (node.SelectSingleNode("CaptionInOut") != null && node.SelectSingleNode("CaptionInOut").HasChildNodes)
                                         {
                                             cs.CaptionInOut = node.SelectSingleNode("CaptionInOut").ChildNodes[0].Value;
                                         }
 
 
-                                        if ((node.SelectSingleNode("CaptionLRTB")) != null && node.SelectSingleNode("CaptionLRTB").HasChildNodes)
+                                        if (node.SelectSingleNode("CaptionLRTB") != null && node.SelectSingleNode("CaptionLRTB").HasChildNodes)
                                         {
                                             cs.CaptionLRTB = node.SelectSingleNode("CaptionLRTB").ChildNodes[0].Value;
                                         }
 
 
-                                        if ((node.SelectSingleNode("ImapgePanelTopY")) != null && node.SelectSingleNode("ImapgePanelTopY").HasChildNodes)
+                                        if (node.SelectSingleNode("ImapgePanelTopY") != null && node.SelectSingleNode("ImapgePanelTopY").HasChildNodes)
                                         {
                                             if (int.TryParse(node.SelectSingleNode("ImapgePanelTopY").ChildNodes[0].Value, out iTmp))
                                             {
@@ -464,7 +464,7 @@ namespace EvriRen.Modules.LanraVexNews
                                             }
                                         }
 
-                                        if ((node.SelectSingleNode("ImapgePanelTopX")) != null && node.SelectSingleNode("ImapgePanelTopX").HasChildNodes)
+                                        if (node.SelectSingleNode("ImapgePanelTopX") != null && node.SelectSingleNode("ImapgePanelTopX").HasChildNodes)
                                         {
                                             if (int.TryParse(node.SelectSingleNode("ImapgePanelTopX").ChildNodes[0].Value, out iTmp))
                                             {
@@ -472,7 +472,7 @@ namespace EvriRen.Modules.LanraVexNews
                                             }
                                         }
 
-                                        if ((node.SelectSingleNode("ImapgePanelWidth")) != null && node.SelectSingleNode("ImapgePanelWidth").HasChildNodes)
+                                        if (node.SelectSingleNode("ImapgePanelWidth") != null && node.SelectSingleNode("ImapgePanelWidth").HasChildNodes)
                                         {
                                             if (int.TryParse(node.SelectSingleNode("ImapgePanelWidth").ChildNodes[0].Value, out iTmp))
                                             {
@@ -480,7 +480,7 @@ namespace EvriRen.Modules.LanraVexNews
                                             }
                                         }
 
-                                        if ((node.SelectSingleNode("ImapgePanelHeight")) != null && node.SelectSingleNode("ImapgePanelHeight").HasChildNodes)
+                                        if (node.SelectSingleNode("ImapgePanelHeight") != null && node.SelectSingleNode("ImapgePanelHeight").HasChildNodes)
                                         {
                                             if (int.TryParse(node.SelectSingleNode("ImapgePanelHeight").ChildNodes[0].Value, out iTmp))
                                             {
@@ -488,7 +488,7 @@ namespace EvriRen.Modules.LanraVexNews
                                             }
                                         }
 
-                                        if ((node.SelectSingleNode("ThumbPanelWidth")) != null && node.SelectSingleNode("ThumbPanelWidth").HasChildNodes)
+                                        if (node.SelectSingleNode("ThumbPanelWidth") != null && node.SelectSingleNode("ThumbPanelWidth").HasChildNodes)
                                         {
                                             if (int.TryParse(node.SelectSingleNode("ThumbPanelWidth").ChildNodes[0].Value, out iTmp))
                                             {
@@ -496,7 +496,7 @@ namespace EvriRen.Modules.LanraVexNews
                                             }
                                         }
 
-                                        if ((node.SelectSingleNode("ThumbPanelHeight")) != null && node.SelectSingleNode("ThumbPanelHeight").HasChildNodes)
+                                        if (node.SelectSingleNode("ThumbPanelHeight") != null && node.SelectSingleNode("ThumbPanelHeight").HasChildNodes)
                                         {
                                             if (int.TryParse(node.SelectSingleNode("ThumbPanelHeight").ChildNodes[0].Value, out iTmp))
                                             {
@@ -504,7 +504,7 @@ namespace EvriRen.Modules.LanraVexNews
                                             }
                                         }
 
-                                        if ((node.SelectSingleNode("ThumbPanelY")) != null && node.SelectSingleNode("ThumbPanelY").HasChildNodes)
+                                        if (node.SelectSingleNode("ThumbPanelY") != null && node.SelectSingleNode("ThumbPanelY").HasChildNodes)
                                         {
                                             if (int.TryParse(node.SelectSingleNode("ThumbPanelY").ChildNodes[0].Value, out iTmp))
                                             {
@@ -512,7 +512,7 @@ namespace EvriRen.Modules.LanraVexNews
                                             }
                                         }
 
-                                        if ((node.SelectSingleNode("ThumbPanelX")) != null && node.SelectSingleNode("ThumbPanelX").HasChildNodes)
+                                        if (node.SelectSingleNode("ThumbPanelX") != null && node.SelectSingleNode("ThumbPanelX").HasChildNodes)
                                         {
                                             if (int.TryParse(node.SelectSingleNode("ThumbPanelX").ChildNodes[0].Value, out iTmp))
                                             {
@@ -520,7 +520,7 @@ namespace EvriRen.Modules.LanraVexNews
                                             }
                                         }
 
-                                        if ((node.SelectSingleNode("ShowTwitter")) != null && node.SelectSingleNode("ShowTwitter").HasChildNodes)
+                                        if (node.SelectSingleNode("ShowTwitter") != null && node.SelectSingleNode("ShowTwitter").HasChildNodes)
                                         {
                                             if (Boolean.TryParse(node.SelectSingleNode("ShowTwitter").ChildNodes[0].Value, out bFound))
                                             {
@@ -528,7 +528,7 @@ namespace EvriRen.Modules.LanraVexNews
                                             }
                                         }
 
-                                        if ((node.SelectSingleNode("ShowGooglePlus")) != null && node.SelectSingleNode("ShowGooglePlus").HasChildNodes)
+                                        if (node.SelectSingleNode("ShowGooglePlus") != null && node.SelectSingleNode("ShowGooglePlus").HasChildNodes)
                                         {
                                             if (Boolean.TryParse(node.SelectSingleNode("ShowGooglePlus").ChildNodes[0].Value, out bFound))
                                             {
@@ -536,7 +536,7 @@ namespace EvriRen.Modules.LanraVexNews
                                             }
                                         }
 
-                                        if ((node.SelectSingleNode("ShowFacebook")) != null && node.SelectSingleNode("ShowFacebook").HasChildNodes)
+                                        if (node.SelectSingleNode("ShowFacebook") != null && node.SelectSingleNode("ShowFacebook").HasChildNodes)
                                         {
                                             if (Boolean.TryParse(node.SelectSingleNode("ShowFacebook").ChildNodes[0].Value, out bFound))
                                             {
@@ -544,16 +544,16 @@ namespace EvriRen.Modules.LanraVexNews
                                             }
                                         }
 
-                                        if ((node.SelectSingleNode("NestedSortingType")) != null && node.SelectSingleNode("NestedSortingType").HasChildNodes)
+                                        if (node.SelectSingleNode("NestedSortingType") != null && node.SelectSingleNode("NestedSortingType").HasChildNodes)
                                         {
                                             cs.NestedSortingType = node.SelectSingleNode("NestedSortingType").ChildNodes[0].Value;
                                         }
 
-                                        if ((node.SelectSingleNode("NestedSorting")) != null && node.SelectSingleNode("NestedSorting").HasChildNodes)
+                                        if (node.SelectSingleNode("NestedSorting") != null && node.SelectSingleNode("NestedSorting").HasChildNodes)
                                         {
                                             cs.NestedSorting = node.SelectSingleNode("NestedSorting").ChildNodes[0].Value;
                                         }
-                                        if ((node.SelectSingleNode("SocialSharingButtons")) != null && node.SelectSingleNode("SocialSharingButtons").HasChildNodes)
+                                        if (node.SelectSingleNode("SocialSharingButtons") != null && node.SelectSingleNode("SocialSharingButtons").HasChildNodes)
                                         {
                                             if (Boolean.TryParse(node.SelectSingleNode("SocialSharingButtons").ChildNodes[0].Value, out bFound))
                                             {
@@ -561,7 +561,7 @@ namespace EvriRen.Modules.LanraVexNews
                                             }
                                         }
 
-                                        if ((node.SelectSingleNode("LightboxSocialSharing")) != null && node.SelectSingleNode("LightboxSocialSharing").HasChildNodes)
+                                        if (node.SelectSingleNode("LightboxSocialSharing") != null && node.SelectSingleNode("LightboxSocialSharing").HasChildNodes)
                                         {
                                             if (Boolean.TryParse(node.SelectSingleNode("LightboxSocialSharing").ChildNodes[0].Value, out bFound))
                                             {
@@ -569,7 +569,7 @@ namespace EvriRen.Modules.LanraVexNews
                                             }
                                         }
 
-                                        if ((node.SelectSingleNode("LightboxShowPrint")) != null && node.SelectSingleNode("LightboxShowPrint").HasChildNodes)
+                                        if (node.SelectSingleNode("LightboxShowPrint") != null && node.SelectSingleNode("LightboxShowPrint").HasChildNodes)
                                         {
                                             if (Boolean.TryParse(node.SelectSingleNode("LightboxShowPrint").ChildNodes[0].Value, out bFound))
                                             {
@@ -577,7 +577,7 @@ namespace EvriRen.Modules.LanraVexNews
                                             }
                                         }
 
-                                        if ((node.SelectSingleNode("LightboxShowEmail")) != null && node.SelectSingleNode("LightboxShowEmail").HasChildNodes)
+                                        if (node.SelectSingleNode("LightboxShowEmail") != null && node.SelectSingleNode("LightboxShowEmail").HasChildNodes)
                                         {
                                             if (Boolean.TryParse(node.SelectSingleNode("LightboxShowEmail").ChildNodes[0].Value, out bFound))
                                             {
@@ -585,7 +585,7 @@ namespace EvriRen.Modules.LanraVexNews
                                             }
                                         }
 
-                                        if ((node.SelectSingleNode("LightboxTitle")) != null && node.SelectSingleNode("LightboxTitle").HasChildNodes)
+                                        if (node.SelectSingleNode("LightboxTitle") != null && node.SelectSingleNode("LightboxTitle").HasChildNodes)
                                         {
                                             if (Boolean.TryParse(node.SelectSingleNode("LightboxTitle").ChildNodes[0].Value, out bFound))
                                             {
@@ -593,7 +593,7 @@ namespace EvriRen.Modules.LanraVexNews
                                             }
                                         }
 
-                                        if ((node.SelectSingleNode("LightboxDescription")) != null && node.SelectSingleNode("LightboxDescription").HasChildNodes)
+                                        if (node.SelectSingleNode("LightboxDescription") != null && node.SelectSingleNode("LightboxDescription").HasChildNodes)
                                         {
                                             if (Boolean.TryParse(node.SelectSingleNode("LightboxDescription").ChildNodes[0].Value, out bFound))
                                             {
@@ -601,7 +601,7 @@ namespace EvriRen.Modules.LanraVexNews
                                             }
                                         }
 
-                                        if ((node.SelectSingleNode("LightboxOpacity")) != null && node.SelectSingleNode("LightboxOpacity").HasChildNodes)
+                                        if (node.SelectSingleNode("LightboxOpacity") != null && node.SelectSingleNode("LightboxOpacity").HasChildNodes)
                                         {
                                             if (int.TryParse(node.SelectSingleNode("LightboxOpacity").ChildNodes[0].Value, out iTmp))
                                             {
@@ -609,7 +609,7 @@ namespace EvriRen.Modules.LanraVexNews
                                             }
                                         }
 
-                                        if ((node.SelectSingleNode("LightboxPadding")) != null && node.SelectSingleNode("LightboxPadding").HasChildNodes)
+                                        if (node.SelectSingleNode("LightboxPadding") != null && node.SelectSingleNode("LightboxPadding").HasChildNodes)
                                         {
                                             if (int.TryParse(node.SelectSingleNode("LightboxPadding").ChildNodes[0].Value, out iTmp))
                                             {
@@ -617,7 +617,7 @@ namespace EvriRen.Modules.LanraVexNews
                                             }
                                         }
 
-                                        if ((node.SelectSingleNode("OverlayGallery")) != null && node.SelectSingleNode("OverlayGallery").HasChildNodes)
+                                        if (node.SelectSingleNode("OverlayGallery") != null && node.SelectSingleNode("OverlayGallery").HasChildNodes)
                                         {
                                             if (Boolean.TryParse(node.SelectSingleNode("OverlayGallery").ChildNodes[0].Value, out bFound))
                                             {
@@ -625,7 +625,7 @@ namespace EvriRen.Modules.LanraVexNews
                                             }
                                         }
 
-                                        if ((node.SelectSingleNode("ShowTitle")) != null && node.SelectSingleNode("ShowTitle").HasChildNodes)
+                                        if (node.SelectSingleNode("ShowTitle") != null && node.SelectSingleNode("ShowTitle").HasChildNodes)
                                         {
                                             if (Boolean.TryParse(node.SelectSingleNode("ShowTitle").ChildNodes[0].Value, out bFound))
                                             {
@@ -633,7 +633,7 @@ namespace EvriRen.Modules.LanraVexNews
                                             }
                                         }
 
-                                        if ((node.SelectSingleNode("ShowDescription")) != null && node.SelectSingleNode("ShowDescription").HasChildNodes)
+                                        if (node.SelectSingleNode("ShowDescription") != null && node.SelectSingleNode("ShowDescription").HasChildNodes)
                                         {
                                             if (Boolean.TryParse(node.SelectSingleNode("ShowDescription").ChildNodes[0].Value, out bFound))
                                             {
@@ -641,7 +641,7 @@ namespace EvriRen.Modules.LanraVexNews
                                             }
                                         }
 
-                                        if ((node.SelectSingleNode("ShowMediaTitle")) != null && node.SelectSingleNode("ShowMediaTitle").HasChildNodes)
+                                        if (node.SelectSingleNode("ShowMediaTitle") != null && node.SelectSingleNode("ShowMediaTitle").HasChildNodes)
                                         {
                                             if (Boolean.TryParse(node.SelectSingleNode("ShowMediaTitle").ChildNodes[0].Value, out bFound))
                                             {
@@ -649,7 +649,7 @@ namespace EvriRen.Modules.LanraVexNews
                                             }
                                         }
 
-                                        if ((node.SelectSingleNode("ShowMediaDescription")) != null && node.SelectSingleNode("ShowMediaDescription").HasChildNodes)
+                                        if (node.SelectSingleNode("ShowMediaDescription") != null && node.SelectSingleNode("ShowMediaDescription").HasChildNodes)
                                         {
                                             if (Boolean.TryParse(node.SelectSingleNode("ShowMediaDescription").ChildNodes[0].Value, out bFound))
                                             {
@@ -657,7 +657,7 @@ namespace EvriRen.Modules.LanraVexNews
                                             }
                                         }
 
-                                        if ((node.SelectSingleNode("ShowMediaTitleThumbnail")) != null && node.SelectSingleNode("ShowMediaTitleThumbnail").HasChildNodes)
+                                        if (node.SelectSingleNode("ShowMediaTitleThumbnail") != null && node.SelectSingleNode("ShowMediaTitleThumbnail").HasChildNodes)
                                         {
                                             if (Boolean.TryParse(node.SelectSingleNode("ShowMediaTitleThumbnail").ChildNodes[0].Value, out bFound))
                                             {
@@ -665,7 +665,7 @@ namespace EvriRen.Modules.LanraVexNews
                                             }
                                         }
 
-                                        if ((node.SelectSingleNode("OpenMediaUrl")) != null && node.SelectSingleNode("OpenMediaUrl").HasChildNodes)
+                                        if (node.SelectSingleNode("OpenMediaUrl") != null && node.SelectSingleNode("OpenMediaUrl").HasChildNodes)
                                         {
                                             if (Boolean.TryParse(node.SelectSingleNode("OpenMediaUrl").ChildNodes[0].Value, out bFound))
                                             {
@@ -673,7 +673,7 @@ namespace EvriRen.Modules.LanraVexNews
                                             }
                                         }
 
-                                        if ((node.SelectSingleNode("NewWindow")) != null && node.SelectSingleNode("NewWindow").HasChildNodes)
+                                        if (node.SelectSingleNode("NewWindow") != null && node.SelectSingleNode("NewWindow").HasChildNodes)
                                         {
                                             if (Boolean.TryParse(node.SelectSingleNode("NewWindow").ChildNodes[0].Value, out bFound))
                                             {
@@ -681,7 +681,7 @@ namespace EvriRen.Modules.LanraVexNews
                                             }
                                         }
 
-                                        if ((node.SelectSingleNode("ASSInterval")) != null && node.SelectSingleNode("ASSInterval").HasChildNodes)
+                                        if (node.SelectSingleNode("ASSInterval") != null && node.SelectSingleNode("ASSInterval").HasChildNodes)
                                         {
                                             if (int.TryParse(node.SelectSingleNode("ASSInterval").ChildNodes[0].Value, out iTmp))
                                             {
@@ -689,7 +689,7 @@ namespace EvriRen.Modules.LanraVexNews
                                             }
                                         }
 
-                                        if ((node.SelectSingleNode("RandomizeMedia")) != null && node.SelectSingleNode("RandomizeMedia").HasChildNodes)
+                                        if (node.SelectSingleNode("RandomizeMedia") != null && node.SelectSingleNode("RandomizeMedia").HasChildNodes)
                                         {
                                             if (Boolean.TryParse(node.SelectSingleNode("RandomizeMedia").ChildNodes[0].Value, out bFound))
                                             {
@@ -697,7 +697,7 @@ namespace EvriRen.Modules.LanraVexNews
                                             }
                                         }
 
-                                        if ((node.SelectSingleNode("SSImageWidth")) != null && node.SelectSingleNode("SSImageWidth").HasChildNodes)
+                                        if (node.SelectSingleNode("SSImageWidth") != null && node.SelectSingleNode("SSImageWidth").HasChildNodes)
                                         {
                                             // SSImageWidth is read as a decimal, unlike the other
                                             // sizes, so fractional values like 33.5 are kept.
@@ -712,7 +712,7 @@ namespace EvriRen.Modules.LanraVexNews
 
                                         // The height is read as an int, so a fractional value here
                                         // fails to parse and leaves the current value unchanged.
-                                        if ((node.SelectSingleNode("SSImageHeight")) != null && node.SelectSingleNode("SSImageHeight").HasChildNodes)
+                                        if (node.SelectSingleNode("SSImageHeight") != null && node.SelectSingleNode("SSImageHeight").HasChildNodes)
                                         {
                                             if (int.TryParse(node.SelectSingleNode("SSImageHeight").ChildNodes[0].Value, out iTmp))
                                             {
@@ -720,7 +720,7 @@ namespace EvriRen.Modules.LanraVexNews
                                             }
                                         }
 
-                                        if ((node.SelectSingleNode("SSThumbImageWidth")) != null && node.SelectSingleNode("SSThumbImageWidth").HasChildNodes)
+                                        if (node.SelectSingleNode("SSThumbImageWidth") != null && node.SelectSingleNode("SSThumbImageWidth").HasChildNodes)
                                         {
                                             if (int.TryParse(node.SelectSingleNode("SSThumbImageWidth").ChildNodes[0].Value, out iTmp))
                                             {
@@ -728,7 +728,7 @@ namespace EvriRen.Modules.LanraVexNews
                                             }
                                         }
 
-                                        if ((node.SelectSingleNode("SSThumbImageHeight")) != null && node.SelectSingleNode("SSThumbImageHeight").HasChildNodes)
+                                        if (node.SelectSingleNode("SSThumbImageHeight") != null && node.SelectSingleNode("SSThumbImageHeight").HasChildNodes)
                                         {
                                             if (int.TryParse(node.SelectSingleNode("SSThumbImageHeight").ChildNodes[0].Value, out iTmp))
                                             {
@@ -736,12 +736,12 @@ namespace EvriRen.Modules.LanraVexNews
                                             }
                                         }
 
-                                        if ((node.SelectSingleNode("SliderEffect")) != null && node.SelectSingleNode("SliderEffect").HasChildNodes)
+                                        if (node.SelectSingleNode("SliderEffect") != null && node.SelectSingleNode("SliderEffect").HasChildNodes)
                                         {
                                             cs.SliderEffect = node.SelectSingleNode("SliderEffect").ChildNodes[0].Value;
                                         }
 
-                                        if ((node.SelectSingleNode("SSAutoSlide")) != null && node.SelectSingleNode("SSAutoSlide").HasChildNodes)
+                                        if (node.SelectSingleNode("SSAutoSlide") != null && node.SelectSingleNode("SSAutoSlide").HasChildNodes)
                                         {
                                             if (Boolean.TryParse(node.SelectSingleNode("SSAutoSlide").ChildNodes[0].Value, out bFound))
                                             {
@@ -749,13 +749,13 @@ namespace EvriRen.Modules.LanraVexNews
                                             }
                                         }
 
-                                        if ((node.SelectSingleNode("SSAutoSlidePause")) != null && node.SelectSingleNode("SSAutoSlidePause").HasChildNodes)
+                                        if (node.SelectSingleNode("SSAutoSlidePause") != null && node.SelectSingleNode("SSAutoSlidePause").HasChildNodes)
                                         {
                                             cs.SSAutoSlidePause = node.SelectSingleNode("SSAutoSlidePause").ChildNodes[0].Value;
                                         }
 
 
-                                        if ((node.SelectSingleNode("OverlayColor")) != null && node.SelectSingleNode("OverlayColor").HasChildNodes)
+                                        if (node.SelectSingleNode("OverlayColor") != null && node.SelectSingleNode("OverlayColor").HasChildNodes)
                                         {
                                             if (Boolean.TryParse(node.SelectSingleNode("OverlayColor").ChildNodes[0].Value, out bFound))
                                             {
@@ -763,7 +763,7 @@ namespace EvriRen.Modules.LanraVexNews
                                             }
                                         }
 
-                                        if ((node.SelectSingleNode("TGImageWidth")) != null && node.SelectSingleNode("TGImageWidth").HasChildNodes)
+                                        if (node.SelectSingleNode("TGImageWidth") != null && node.SelectSingleNode("TGImageWidth").HasChildNodes)
                                         {
                                             if (int.TryParse(node.SelectSingleNode("TGImageWidth").ChildNodes[0].Value, out iTmp))
                                             {
@@ -771,7 +771,7 @@ namespace EvriRen.Modules.LanraVexNews
                                             }
                                         }
 
-                                        if ((node.SelectSingleNode("TGImageHeight")) != null && node.SelectSingleNode("TGImageHeight").HasChildNodes)
+                                        if (node.SelectSingleNode("TGImageHeight") != null && node.SelectSingleNode("TGImageHeight").HasChildNodes)
                                         {
                                             if (int.TryParse(node.SelectSingleNode("TGImageHeight").ChildNodes[0].Value, out iTmp))
                                             {
@@ -779,12 +779,12 @@ namespace EvriRen.Modules.LanraVexNews
                                             }
                                         }
 
-                                        if ((node.SelectSingleNode("TGCSSFile")) != null && node.SelectSingleNode("TGCSSFile").HasChildNodes)
+                                        if (node.SelectSingleNode("TGCSSFile") != null && node.SelectSingleNode("TGCSSFile").HasChildNodes)
                                         {
                                             cs.TGCSSFile = node.SelectSingleNode("TGCSSFile").ChildNodes[0].Value;
                                         }
 
-                                        if ((node.SelectSingleNode("NGShowName")) != null && node.SelectSingleNode("NGShowName").HasChildNodes)
+                                        if (node.SelectSingleNode("NGShowName") != null && node.SelectSingleNode("NGShowName").HasChildNodes)
                                         {
                                             if (Boolean.TryParse(node.SelectSingleNode("NGShowName").ChildNodes[0].Value, out bFound))
                                             {
@@ -792,7 +792,7 @@ namespace EvriRen.Modules.LanraVexNews
                                             }
                                         }
 
-                                        if ((node.SelectSingleNode("NGShowdescription")) != null && node.SelectSingleNode("NGShowdescription").HasChildNodes)
+                                        if (node.SelectSingleNode("NGShowdescription") != null && node.SelectSingleNode("NGShowdescription").HasChildNodes)
                                         {
                                             if (Boolean.TryParse(node.SelectSingleNode("NGShowdescription").ChildNodes[0].Value, out bFound))
                                             {
@@ -800,7 +800,7 @@ namespace EvriRen.Modules.LanraVexNews
                                             }
                                         }
 
-                                        if ((node.SelectSingleNode("NGThumbWidth")) != null && node.SelectSingleNode("NGThumbWidth").HasChildNodes)
+                                        if (node.SelectSingleNode("NGThumbWidth") != null && node.SelectSingleNode("NGThumbWidth").HasChildNodes)
                                         {
                                             if (int.TryParse(node.SelectSingleNode("NGThumbWidth").ChildNodes[0].Value, out iTmp))
                                             {
@@ -808,7 +808,7 @@ namespace EvriRen.Modules.LanraVexNews
                                             }
                                         }
 
-                                        if ((node.SelectSingleNode("NGThumbHeight")) != null && node.SelectSingleNode("NGThumbHeight").HasChildNodes)
+                                        if (node.SelectSingleNode("NGThumbHeight") != null && node.SelectSingleNode("NGThumbHeight").HasChildNodes)
                                         {
                                             if (int.TryParse(node.SelectSingleNode("NGThumbHeight").ChildNodes[0].Value, out iTmp))
                                             {
@@ -816,12 +816,12 @@ namespace EvriRen.Modules.LanraVexNews
                                             }
                                         }
 
-                                        if ((node.SelectSingleNode("VGSkin")) != null && node.SelectSingleNode("VGSkin").HasChildNodes)
+                                        if (node.SelectSingleNode("VGSkin") != null && node.SelectSingleNode("VGSkin").HasChildNodes)
                                         {
                                             cs.VGSkin = node.SelectSingleNode("VGSkin").ChildNodes[0].Value;
                                         }
 
-                                        if ((node.SelectSingleNode("PlayOnLoad")) != null && node.SelectSingleNode("PlayOnLoad").HasChildNodes)
+                                        if (node.SelectSingleNode("PlayOnLoad") != null && node.SelectSingleNode("PlayOnLoad").HasChildNodes)
                                         {
                                             if (Boolean.TryParse(node.SelectSingleNode("PlayOnLoad").ChildNodes[0].Value, out bFound))
                                             {
@@ -829,7 +829,7 @@ namespace EvriRen.Modules.LanraVexNews
                                             }
                                         }
 
-                                        if ((node.SelectSingleNode("AudioPlayOnLoad")) != null && node.SelectSingleNode("AudioPlayOnLoad").HasChildNodes)
+                                        if (node.SelectSingleNode("AudioPlayOnLoad") != null && node.SelectSingleNode("AudioPlayOnLoad").HasChildNodes)
                                         {
                                             if (Boolean.TryParse(node.SelectSingleNode("AudioPlayOnLoad").ChildNodes[0].Value, out bFound))
                                             {
@@ -837,18 +837,18 @@ namespace EvriRen.Modules.LanraVexNews
                                             }
                                         }
 
-                                        if ((node.SelectSingleNode("MediaSorting")) != null && node.SelectSingleNode("MediaSorting").HasChildNodes)
+                                        if (node.SelectSingleNode("MediaSorting") != null && node.SelectSingleNode("MediaSorting").HasChildNodes)
                                         {
                                             cs.MediaSorting = node.SelectSingleNode("MediaSorting").ChildNodes[0].Value;
                                         }
 
-                                        if ((node.SelectSingleNode("MediaSortingAscType")) != null && node.SelectSingleNode("MediaSortingAscType").HasChildNodes)
+                                        if (node.SelectSingleNode("MediaSortingAscType") != null && node.SelectSingleNode("MediaSortingAscType").HasChildNodes)
                                         {
                                             cs.MediaSortingAscType = node.SelectSingleNode("MediaSortingAscType").ChildNodes[0].Value;
                                         }
 
 
-                                        if ((node.SelectSingleNode("UseFlowPlayer")) != null && node.SelectSingleNode("UseFlowPlayer").HasChildNodes)
+                                        if (node.SelectSingleNode("UseFlowPlayer") != null && node.SelectSingleNode("UseFlowPlayer").HasChildNodes)
                                         {
                                             if (Boolean.TryParse(node.SelectSingleNode("UseFlowPlayer").ChildNodes[0].Value, out bFound))
                                             {
@@ -862,7 +862,7 @@ namespace EvriRen.Modules.LanraVexNews
                                         // These flags accompany the matching size and position
                                         // values above. They are read independently, so one may be
                                         // set without the other.
-                                        if ((node.SelectSingleNode("CategoryHeightResponsive")) != null && node.SelectSingleNode("CategoryHeightResponsive").HasChildNodes)
+                                        if (node.SelectSingleNode("CategoryHeightResponsive") != null && node.SelectSingleNode("CategoryHeightResponsive").HasChildNodes)
                                         {
                                             if (Boolean.TryParse(node.SelectSingleNode("CategoryHeightResponsive").ChildNodes[0].Value, out bFound))
                                             {
@@ -870,7 +870,7 @@ namespace EvriRen.Modules.LanraVexNews
                                             }
                                         }
 
-                                        if ((node.SelectSingleNode("CategoryWidthResponsive")) != null && node.SelectSingleNode("CategoryWidthResponsive").HasChildNodes)
+                                        if (node.SelectSingleNode("CategoryWidthResponsive") != null && node.SelectSingleNode("CategoryWidthResponsive").HasChildNodes)
                                         {
                                             if (Boolean.TryParse(node.SelectSingleNode("CategoryWidthResponsive").ChildNodes[0].Value, out bFound))
                                             {
@@ -878,7 +878,7 @@ namespace EvriRen.Modules.LanraVexNews
                                             }
                                         }
 
-                                        if ((node.SelectSingleNode("CategoryYResponsive")) != null && node.SelectSingleNode("CategoryYResponsive").HasChildNodes)
+                                        if (node.SelectSingleNode("CategoryYResponsive") != null && node.SelectSingleNode("CategoryYResponsive").HasChildNodes)
                                         {
                                             if (Boolean.TryParse(node.SelectSingleNode("CategoryYResponsive").ChildNodes[0].Value, out bFound))
                                             {
@@ -886,7 +886,7 @@ namespace EvriRen.Modules.LanraVexNews
                                             }
                                         }
 
-                                        if ((node.SelectSingleNode("CategoryXResponsive")) != null && node.SelectSingleNode("CategoryXResponsive").HasChildNodes)
+                                        if (node.SelectSingleNode("CategoryXResponsive") != null && node.SelectSingleNode("CategoryXResponsive").HasChildNodes)
                                         {
                                             if (Boolean.TryParse(node.SelectSingleNode("CategoryXResponsive").ChildNodes[0].Value, out bFound))
                                             {
@@ -895,7 +895,7 @@ namespace EvriRen.Modules.LanraVexNews
                                         }
 
 
-                                        if ((node.SelectSingleNode("GalleryCaptionHeightResponsive")) != null && node.SelectSingleNode("GalleryCaptionHeightResponsive").HasChildNodes)
+                                        if (node.SelectSingleNode("GalleryCaptionHeightResponsive") != null && node.SelectSingleNode("GalleryCaptionHeightResponsive").HasChildNodes)
                                         {
                                             if (Boolean.TryParse(node.SelectSingleNode("GalleryCaptionHeightResponsive").ChildNodes[0].Value, out bFound))
                                             {
@@ -904,7 +904,7 @@ namespace EvriRen.Modules.LanraVexNews
                                         }
 
 
-                                        if ((node.SelectSingleNode("GalleryCaptionWidthResponsive")) != null && node.SelectSingleNode("GalleryCaptionWidthResponsive").HasChildNodes)
+                                        if (node.SelectSingleNode("GalleryCaptionWidthResponsive") != null && node.SelectSingleNode("GalleryCaptionWidthResponsive").HasChildNodes)
                                         {
                                             if (Boolean.TryParse(node.SelectSingleNode("GalleryCaptionWidthResponsive").ChildNodes[0].Value, out bFound))
                                             {
@@ -912,7 +912,7 @@ namespace EvriRen.Modules.LanraVexNews
                                             }
                                         }
 
-                                        if ((node.SelectSingleNode("GalleryCaptionYResponsive")) != null && node.SelectSingleNode("GalleryCaptionYResponsive").HasChildNodes)
+                                        if (node.SelectSingleNode("GalleryCaptionYResponsive") != null && node.SelectSingleNode("GalleryCaptionYResponsive").HasChildNodes)
                                         {
                                             if (Boolean.TryParse(node.SelectSingleNode("GalleryCaptionYResponsive").ChildNodes[0].Value, out bFound))
                                             {
@@ -920,7 +920,7 @@ namespace EvriRen.Modules.LanraVexNews
                                             }
                                         }
 
-                                        if ((node.SelectSingleNode("GalleryCaptionXResponsive")) != null && node.SelectSingleNode("GalleryCaptionXResponsive").HasChildNodes)
+                                        if (node.SelectSingleNode("GalleryCaptionXResponsive") != null && node.SelectSingleNode("GalleryCaptionXResponsive").HasChildNodes)
                                         {
                                             if (Boolean.TryParse(node.SelectSingleNode("GalleryCaptionXResponsive").ChildNodes[0].Value, out bFound))
                                             {
@@ -929,7 +929,7 @@ namespace EvriRen.Modules.LanraVexNews
                                         }
 
 
-                                        if ((node.SelectSingleNode("CaptionHeightResponsive")) != null && node.SelectSingleNode("CaptionHeightResponsive").HasChildNodes)
+                                        if (node.SelectSingleNode("CaptionHeightResponsive") != null && node.SelectSingleNode("CaptionHeightResponsive").HasChildNodes)
                                         {
                                             if (Boolean.TryParse(node.SelectSingleNode("CaptionHeightResponsive").ChildNodes[0].Value, out bFound))
                                             {
@@ -937,7 +937,7 @@ namespace EvriRen.Modules.LanraVexNews
                                             }
                                         }
 
-                                        if ((node.SelectSingleNode("CaptionHeightResponsive")) != null && node.SelectSingleNode("CaptionHeightResponsive").HasChildNodes)
+                                        if (node.SelectSingleNode("CaptionHeightResponsive") != null && node.SelectSingleNode("CaptionHeightResponsive").HasChildNodes)
                                         {
                                             if (Boolean.TryParse(node.SelectSingleNode("CaptionHeightResponsive").ChildNodes[0].Value, out bFound))
                                             {
@@ -945,7 +945,7 @@ namespace EvriRen.Modules.LanraVexNews
                                             }
                                         }
 
-                                        if ((node.SelectSingleNode("CaptionHeightResponsive")) != null && node.SelectSingleNode("CaptionHeightResponsive").HasChildNodes)
+                                        if (node.SelectSingleNode("CaptionHeightResponsive") != null && node.SelectSingleNode("CaptionHeightResponsive").HasChildNodes)
                                         {
                                             if (Boolean.TryParse(node.SelectSingleNode("CaptionHeightResponsive").ChildNodes[0].Value, out bFound))
                                             {
@@ -953,7 +953,7 @@ namespace EvriRen.Modules.LanraVexNews
                                             }
                                         }
 
-                                        if ((node.SelectSingleNode("CaptionYResponsive")) != null && node.SelectSingleNode("CaptionYResponsive").HasChildNodes)
+                                        if (node.SelectSingleNode("CaptionYResponsive") != null && node.SelectSingleNode("CaptionYResponsive").HasChildNodes)
                                         {
                                             if (Boolean.TryParse(node.SelectSingleNode("CaptionYResponsive").ChildNodes[0].Value, out bFound))
                                             {
@@ -961,7 +961,7 @@ namespace EvriRen.Modules.LanraVexNews
                                             }
                                         }
 
-                                        if ((node.SelectSingleNode("CaptionXResponsive")) != null && node.SelectSingleNode("CaptionXResponsive").HasChildNodes)
+                                        if (node.SelectSingleNode("CaptionXResponsive") != null && node.SelectSingleNode("CaptionXResponsive").HasChildNodes)
                                         {
                                             if (Boolean.TryParse(node.SelectSingleNode("CaptionXResponsive").ChildNodes[0].Value, out bFound))
                                             {
@@ -969,7 +969,7 @@ namespace EvriRen.Modules.LanraVexNews
                                             }
                                         }
 
-                                        if ((node.SelectSingleNode("ImapgePanelTopYResponsive")) != null && node.SelectSingleNode("ImapgePanelTopYResponsive").HasChildNodes)
+                                        if (node.SelectSingleNode("ImapgePanelTopYResponsive") != null && node.SelectSingleNode("ImapgePanelTopYResponsive").HasChildNodes)
                                         {
                                             if (Boolean.TryParse(node.SelectSingleNode("ImapgePanelTopYResponsive").ChildNodes[0].Value, out bFound))
                                             {
@@ -977,7 +977,7 @@ namespace EvriRen.Modules.LanraVexNews
                                             }
                                         }
 
-                                        if ((node.SelectSingleNode("ImapgePanelTopXResponsive")) != null && node.SelectSingleNode("ImapgePanelTopXResponsive").HasChildNodes)
+                                        if (node.SelectSingleNode("ImapgePanelTopXResponsive") != null && node.SelectSingleNode("ImapgePanelTopXResponsive").HasChildNodes)
                                         {
                                             if (Boolean.TryParse(node.SelectSingleNode("ImapgePanelTopXResponsive").ChildNodes[0].Value, out bFound))
                                             {
@@ -985,7 +985,7 @@ namespace EvriRen.Modules.LanraVexNews
                                             }
                                         }
 
-                                        if ((node.SelectSingleNode("ImapgePanelWidthResponsive")) != null && node.SelectSingleNode("ImapgePanelWidthResponsive").HasChildNodes)
+                                        if (node.SelectSingleNode("ImapgePanelWidthResponsive") != null && node.SelectSingleNode("ImapgePanelWidthResponsive").HasChildNodes)
                                         {
                                             if (Boolean.TryParse(node.SelectSingleNode("ImapgePanelWidthResponsive").ChildNodes[0].Value, out bFound))
                                             {
@@ -993,7 +993,7 @@ namespace EvriRen.Modules.LanraVexNews
                                             }
                                         }
 
-                                        if ((node.SelectSingleNode("ImapgePanelHeightResponsive")) != null && node.SelectSingleNode("ImapgePanelHeightResponsive").HasChildNodes)
+                                        if (node.SelectSingleNode("ImapgePanelHeightResponsive") != null && node.SelectSingleNode("ImapgePanelHeightResponsive").HasChildNodes)
                                         {
                                             if (Boolean.TryParse(node.SelectSingleNode("ImapgePanelHeightResponsive").ChildNodes[0].Value, out bFound))
                                             {
@@ -1001,7 +1001,7 @@ namespace EvriRen.Modules.LanraVexNews
                                             }
                                         }
 
-                                        if ((node.SelectSingleNode("ThumbPanelWidthResponsive")) != null && node.SelectSingleNode("ThumbPanelWidthResponsive").HasChildNodes)
+                                        if (node.SelectSingleNode("ThumbPanelWidthResponsive") != null && node.SelectSingleNode("ThumbPanelWidthResponsive").HasChildNodes)
                                         {
                                             if (Boolean.TryParse(node.SelectSingleNode("ThumbPanelWidthResponsive").ChildNodes[0].Value, out bFound))
                                             {
@@ -1009,7 +1009,7 @@ namespace EvriRen.Modules.LanraVexNews
                                             }
                                         }
 
-                                        if ((node.SelectSingleNode("ThumbPanelHeightResponsive")) != null && node.SelectSingleNode("ThumbPanelHeightResponsive").HasChildNodes)
+                                        if (node.SelectSingleNode("ThumbPanelHeightResponsive") != null && node.SelectSingleNode("ThumbPanelHeightResponsive").HasChildNodes)
                                         {
                                             if (Boolean.TryParse(node.SelectSingleNode("ThumbPanelHeightResponsive").ChildNodes[0].Value, out bFound))
                                             {
@@ -1017,7 +1017,7 @@ namespace EvriRen.Modules.LanraVexNews
                                             }
                                         }
 
-                                        if ((node.SelectSingleNode("ThumbPanelYResponsive")) != null && node.SelectSingleNode("ThumbPanelYResponsive").HasChildNodes)
+                                        if (node.SelectSingleNode("ThumbPanelYResponsive") != null && node.SelectSingleNode("ThumbPanelYResponsive").HasChildNodes)
                                         {
                                             if (Boolean.TryParse(node.SelectSingleNode("ThumbPanelYResponsive").ChildNodes[0].Value, out bFound))
                                             {
@@ -1025,7 +1025,7 @@ namespace EvriRen.Modules.LanraVexNews
                                             }
                                         }
 
-                                        if ((node.SelectSingleNode("ThumbPanelXResponsive")) != null && node.SelectSingleNode("ThumbPanelXResponsive").HasChildNodes)
+                                        if (node.SelectSingleNode("ThumbPanelXResponsive") != null && node.SelectSingleNode("ThumbPanelXResponsive").HasChildNodes)
                                         {
                                             if (Boolean.TryParse(node.SelectSingleNode("ThumbPanelXResponsive").ChildNodes[0].Value, out bFound))
                                             {
@@ -1033,7 +1033,7 @@ namespace EvriRen.Modules.LanraVexNews
                                             }
                                         }
 
-                                        if ((node.SelectSingleNode("SSImageWidthResponsive")) != null && node.SelectSingleNode("SSImageWidthResponsive").HasChildNodes)
+                                        if (node.SelectSingleNode("SSImageWidthResponsive") != null && node.SelectSingleNode("SSImageWidthResponsive").HasChildNodes)
                                         {
                                             if (Boolean.TryParse(node.SelectSingleNode("SSImageWidthResponsive").ChildNodes[0].Value, out bFound))
                                             {
@@ -1042,7 +1042,7 @@ namespace EvriRen.Modules.LanraVexNews
                                         }
 
 
-                                        if ((node.SelectSingleNode("SSImageHeightResponsive")) != null && node.SelectSingleNode("SSImageHeightResponsive").HasChildNodes)
+                                        if (node.SelectSingleNode("SSImageHeightResponsive") != null && node.SelectSingleNode("SSImageHeightResponsive").HasChildNodes)
                                         {
                                             if (Boolean.TryParse(node.SelectSingleNode("SSImageHeightResponsive").ChildNodes[0].Value, out bFound))
                                             {
@@ -1056,7 +1056,7 @@ namespace EvriRen.Modules.LanraVexNews
 
                                         // This value is not part of cs. It is handed to
                                         // InsertUpdateSettings as a separate argument.
-                                        if ((node.SelectSingleNode("CropImages")) != null && node.SelectSingleNode("CropImages").HasChildNodes)
+                                        if (node.SelectSingleNode("CropImages") != null && node.SelectSingleNode("CropImages").HasChildNodes)
                                         {
                                             if (Boolean.TryParse(node.SelectSingleNode("CropImages").ChildNodes[0].Value, out bFound))
                                             {
@@ -1068,7 +1068,7 @@ namespace EvriRen.Modules.LanraVexNews
                                         // matches neither test below, so the result is Crop.
                                         string ir = "NoResize";
 
-                                        if ((node.SelectSingleNode("MainImageResizeMode")) != null && node.SelectSingleNode("MainImageResizeMode").HasChildNodes)
+                                        if (node.SelectSingleNode("MainImageResizeMode") != null && node.SelectSingleNode("MainImageResizeMode").HasChildNodes)
                                         {
                                             ir = node.SelectSingleNode("MainImageResizeMode").ChildNodes[0].Value;
                                         }
@@ -1141,7 +1141,7 @@ namespace EvriRen.Modules.LanraVexNews
                                 // An absent, empty or non-numeric element leaves the value the
                                 // settings object starts with. No fallback numbers are applied in
                                 // this branch.
-                                if ((node.SelectSingleNode("ThumbWidth")) != null && node.SelectSingleNode("ThumbWidth").HasChildNodes)
+                                if (node.SelectSingleNode("ThumbWidth") != null && node.SelectSingleNode("ThumbWidth").HasChildNodes)
                                 {
                                     int iTmp;
                                     if (Int32.TryParse(node.SelectSingleNode("ThumbWidth").ChildNodes[0].Value, out iTmp))
@@ -1150,7 +1150,7 @@ namespace EvriRen.Modules.LanraVexNews
                                     }
                                 }
 
-                                if ((node.SelectSingleNode("ThumbHeight")) != null && node.SelectSingleNode("ThumbHeight").HasChildNodes)
+                                if (node.SelectSingleNode("ThumbHeight") != null && node.SelectSingleNode("ThumbHeight").HasChildNodes)
                                 {
                                     int iTmp;
                                     if (Int32.TryParse(node.SelectSingleNode("ThumbHeight").ChildNodes[0].Value, out iTmp))
@@ -1159,7 +1159,7 @@ namespace EvriRen.Modules.LanraVexNews
                                     }
                                 }
 
-                                if ((node.SelectSingleNode("ItemsPerPage")) != null && node.SelectSingleNode("ItemsPerPage").HasChildNodes)
+                                if (node.SelectSingleNode("ItemsPerPage") != null && node.SelectSingleNode("ItemsPerPage").HasChildNodes)
                                 {
                                     int iTmp;
                                     if (Int32.TryParse(node.SelectSingleNode("ItemsPerPage").ChildNodes[0].Value, out iTmp))
@@ -1168,7 +1168,7 @@ namespace EvriRen.Modules.LanraVexNews
                                     }
                                 }
 
-                                if ((node.SelectSingleNode("NumOfColumns")) != null && node.SelectSingleNode("NumOfColumns").HasChildNodes)
+                                if (node.SelectSingleNode("NumOfColumns") != null && node.SelectSingleNode("NumOfColumns").HasChildNodes)
                                 {
                                     int iTmp;
                                     if (Int32.TryParse(node.SelectSingleNode("NumOfColumns").ChildNodes[0].Value, out iTmp))
@@ -1177,12 +1177,12 @@ namespace EvriRen.Modules.LanraVexNews
                                     }
                                 }
 
-                                if ((node.SelectSingleNode("GalleryTheme")) != null && node.SelectSingleNode("GalleryTheme").HasChildNodes)
+                                if (node.SelectSingleNode("GalleryTheme") != null && node.SelectSingleNode("GalleryTheme").HasChildNodes)
                                 {
                                     ls.GalleryTheme = node.SelectSingleNode("GalleryTheme").ChildNodes[0].Value;
                                 }
 
-                                if ((node.SelectSingleNode("ShowTitle")) != null && node.SelectSingleNode("ShowTitle").HasChildNodes)
+                                if (node.SelectSingleNode("ShowTitle") != null && node.SelectSingleNode("ShowTitle").HasChildNodes)
                                 {
                                     // Only the exact text "false" changes these flags. Any other
                                     // text, including "False", leaves the initial value, so this
@@ -1193,7 +1193,7 @@ namespace EvriRen.Modules.LanraVexNews
                                     }
                                 }
 
-                                if ((node.SelectSingleNode("ShowDescription")) != null && node.SelectSingleNode("ShowDescription").HasChildNodes)
+                                if (node.SelectSingleNode("ShowDescription") != null && node.SelectSingleNode("ShowDescription").HasChildNodes)
                                 {
                                     if (node.SelectSingleNode("ShowDescription").ChildNodes[0].Value == "false")
                                     {
@@ -1201,7 +1201,7 @@ namespace EvriRen.Modules.LanraVexNews
                                     }
                                 }
 
-                                if ((node.SelectSingleNode("ShowLightBoxTitle")) != null && node.SelectSingleNode("ShowLightBoxTitle").HasChildNodes)
+                                if (node.SelectSingleNode("ShowLightBoxTitle") != null && node.SelectSingleNode("ShowLightBoxTitle").HasChildNodes)
                                 {
                                     if (node.SelectSingleNode("ShowLightBoxTitle").ChildNodes[0].Value == "false")
                                     {
@@ -1209,7 +1209,7 @@ namespace EvriRen.Modules.LanraVexNews
                                     }
                                 }
 
-                                if ((node.SelectSingleNode("ShowLightBoxDescription")) != null && node.SelectSingleNode("ShowLightBoxDescription").HasChildNodes)
+                                if (node.SelectSingleNode("ShowLightBoxDescription") != null && node.SelectSingleNode("ShowLightBoxDescription").HasChildNodes)
                                 {
                                     if (node.SelectSingleNode("ShowLightBoxDescription").ChildNodes[0].Value == "false")
                                     {
@@ -1220,7 +1220,7 @@ namespace EvriRen.Modules.LanraVexNews
                                 // Unlike the Chameleon branch, a missing element leaves the
                                 // initial value rather than forcing false. Any text other than the
                                 // exact "false" sets true.
-                                if ((node.SelectSingleNode("Responsive")) != null && node.SelectSingleNode("Responsive").HasChildNodes)
+                                if (node.SelectSingleNode("Responsive") != null && node.SelectSingleNode("Responsive").HasChildNodes)
                                 {
                                     if (node.SelectSingleNode("Responsive").ChildNodes[0].Value == "false")
                                     {
@@ -1277,7 +1277,7 @@ namespace EvriRen.Modules.LanraVexNews
 
                                 // An absent, empty or non-numeric element leaves the initial
                                 // value. There is no fallback number.
-                                if ((node.SelectSingleNode("ThumbWidth")) != null && node.SelectSingleNode("ThumbWidth").HasChildNodes)
+                                if (node.SelectSingleNode("ThumbWidth") != null && node.SelectSingleNode("ThumbWidth").HasChildNodes)
                                 {
                                     int iTmp;
                                     if (Int32.TryParse(node.SelectSingleNode("ThumbWidth").ChildNodes[0].Value, out iTmp))
@@ -1286,7 +1286,7 @@ namespace EvriRen.Modules.LanraVexNews
                                     }
                                 }
 
-                                if ((node.SelectSingleNode("ThumbHeight")) != null && node.SelectSingleNode("ThumbHeight").HasChildNodes)
+                                if (node.SelectSingleNode("ThumbHeight") != null && node.SelectSingleNode("ThumbHeight").HasChildNodes)
                                 {
                                     int iTmp;
                                     if (Int32.TryParse(node.SelectSingleNode("ThumbHeight").ChildNodes[0].Value, out iTmp))
@@ -1295,7 +1295,7 @@ namespace EvriRen.Modules.LanraVexNews
                                     }
                                 }
 
-                                if ((node.SelectSingleNode("ItemsPerPage")) != null && node.SelectSingleNode("ItemsPerPage").HasChildNodes)
+                                if (node.SelectSingleNode("ItemsPerPage") != null && node.SelectSingleNode("ItemsPerPage").HasChildNodes)
                                 {
                                     int iTmp;
                                     if (Int32.TryParse(node.SelectSingleNode("ItemsPerPage").ChildNodes[0].Value, out iTmp))
@@ -1304,7 +1304,7 @@ namespace EvriRen.Modules.LanraVexNews
                                     }
                                 }
 
-                                if ((node.SelectSingleNode("NumOfColumns")) != null && node.SelectSingleNode("NumOfColumns").HasChildNodes)
+                                if (node.SelectSingleNode("NumOfColumns") != null && node.SelectSingleNode("NumOfColumns").HasChildNodes)
                                 {
                                     int iTmp;
                                     if (Int32.TryParse(node.SelectSingleNode("NumOfColumns").ChildNodes[0].Value, out iTmp))
@@ -1313,12 +1313,12 @@ namespace EvriRen.Modules.LanraVexNews
                                     }
                                 }
 
-                                if ((node.SelectSingleNode("GalleryTheme")) != null && node.SelectSingleNode("GalleryTheme").HasChildNodes)
+                                if (node.SelectSingleNode("GalleryTheme") != null && node.SelectSingleNode("GalleryTheme").HasChildNodes)
                                 {
                                     ls.GalleryTheme = node.SelectSingleNode("GalleryTheme").ChildNodes[0].Value;
                                 }
 
-                                if ((node.SelectSingleNode("ShowTitle")) != null && node.SelectSingleNode("ShowTitle").HasChildNodes)
+                                if (node.SelectSingleNode("ShowTitle") != null && node.SelectSingleNode("ShowTitle").HasChildNodes)
                                 {
                                     // Only the exact text "false" clears the flag. Other text
                                     // leaves it as it was.
@@ -1328,7 +1328,7 @@ namespace EvriRen.Modules.LanraVexNews
                                     }
                                 }
 
-                                if ((node.SelectSingleNode("ShowDescription")) != null && node.SelectSingleNode("ShowDescription").HasChildNodes)
+                                if (node.SelectSingleNode("ShowDescription") != null && node.SelectSingleNode("ShowDescription").HasChildNodes)
                                 {
                                     if (node.SelectSingleNode("ShowDescription").ChildNodes[0].Value == "false")
                                     {
@@ -1378,7 +1378,7 @@ namespace EvriRen.Modules.LanraVexNews
 
                                 // An absent, empty or non-numeric element leaves the initial
                                 // value.
-                                if ((node.SelectSingleNode("ThumbWidth")) != null && node.SelectSingleNode("ThumbWidth").HasChildNodes)
+                                if (node.SelectSingleNode("ThumbWidth") != null && node.SelectSingleNode("ThumbWidth").HasChildNodes)
                                 {
                                     int iTmp;
                                     if (Int32.TryParse(node.SelectSingleNode("ThumbWidth").ChildNodes[0].Value, out iTmp))
@@ -1387,7 +1387,7 @@ namespace EvriRen.Modules.LanraVexNews
                                     }
                                 }
 
-                                if ((node.SelectSingleNode("ThumbHeight")) != null && node.SelectSingleNode("ThumbHeight").HasChildNodes)
+                                if (node.SelectSingleNode("ThumbHeight") != null && node.SelectSingleNode("ThumbHeight").HasChildNodes)
                                 {
                                     int iTmp;
                                     if (Int32.TryParse(node.SelectSingleNode("ThumbHeight").ChildNodes[0].Value, out iTmp))
@@ -1396,7 +1396,7 @@ namespace EvriRen.Modules.LanraVexNews
                                     }
                                 }
 
-                                if ((node.SelectSingleNode("ItemsPerPage")) != null && node.SelectSingleNode("ItemsPerPage").HasChildNodes)
+                                if (node.SelectSingleNode("ItemsPerPage") != null && node.SelectSingleNode("ItemsPerPage").HasChildNodes)
                                 {
                                     int iTmp;
                                     if (Int32.TryParse(node.SelectSingleNode("ItemsPerPage").ChildNodes[0].Value, out iTmp))
@@ -1405,7 +1405,7 @@ namespace EvriRen.Modules.LanraVexNews
                                     }
                                 }
 
-                                if ((node.SelectSingleNode("NumOfColumns")) != null && node.SelectSingleNode("NumOfColumns").HasChildNodes)
+                                if (node.SelectSingleNode("NumOfColumns") != null && node.SelectSingleNode("NumOfColumns").HasChildNodes)
                                 {
                                     int iTmp;
                                     if (Int32.TryParse(node.SelectSingleNode("NumOfColumns").ChildNodes[0].Value, out iTmp))
@@ -1414,12 +1414,12 @@ namespace EvriRen.Modules.LanraVexNews
                                     }
                                 }
 
-                                if ((node.SelectSingleNode("GalleryTheme")) != null && node.SelectSingleNode("GalleryTheme").HasChildNodes)
+                                if (node.SelectSingleNode("GalleryTheme") != null && node.SelectSingleNode("GalleryTheme").HasChildNodes)
                                 {
                                     ls.GalleryTheme = node.SelectSingleNode("GalleryTheme").ChildNodes[0].Value;
                                 }
 
-                                if ((node.SelectSingleNode("ShowTitle")) != null && node.SelectSingleNode("ShowTitle").HasChildNodes)
+                                if (node.SelectSingleNode("ShowTitle") != null && node.SelectSingleNode("ShowTitle").HasChildNodes)
                                 {
                                     // Only the exact text "false" clears the flag.
                                     if (node.SelectSingleNode("ShowTitle").ChildNodes[0].Value == "false")
@@ -1428,7 +1428,7 @@ namespace EvriRen.Modules.LanraVexNews
                                     }
                                 }
 
-                                if ((node.SelectSingleNode("ShowDescription")) != null && node.SelectSingleNode("ShowDescription").HasChildNodes)
+                                if (node.SelectSingleNode("ShowDescription") != null && node.SelectSingleNode("ShowDescription").HasChildNodes)
                                 {
                                     if (node.SelectSingleNode("ShowDescription").ChildNodes[0].Value == "false")
                                     {
