@@ -103,8 +103,7 @@ namespace EvriRen.Modules.LanraVexNews
                                 var foreignPortalSetting = new PortalSettings(tabId, foreignPortalAlias);
                                 if (foreignPortalSetting != null)
                                 {
-                                    var cUrl = FriendlyUrlProvider.Instance().FriendlyUrl(new TabController().GetTab(tabId, articlePortalId, false), "~/tabId/" + tabId, "", foreignPortalSetting);
-                                    return cUrl;
+                                    return FriendlyUrlProvider.Instance().FriendlyUrl(new TabController().GetTab(tabId, articlePortalId, false), "~/tabId/" + tabId, "", foreignPortalSetting);
                                 }
                             }
                             catch

@@ -423,8 +423,7 @@ namespace EvriRen.Modules.LanraVexNews.CustomFields
 
         public static int IUMultiControlElementNEKORISTITI(int CustomFieldID, int FieldElementID, int? FEParentID, string Text, bool DefSelected, int Position)
         {
-            int output = 0;
-            return output;
+            return 0;
         }
 
         /// <summary>

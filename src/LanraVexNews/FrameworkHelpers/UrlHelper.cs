@@ -13,8 +13,7 @@ namespace EvriRen.Modules.LanraVexNews.FrameworkHelpers
             // Combining the request URL with an empty relative part gives the current page
             // address.
             Uri defaultPageUri = new Uri(httpContext.Request.Url, string.Empty);
-            string absoluteUri = defaultPageUri.AbsoluteUri;
-            return absoluteUri;
+            return defaultPageUri.AbsoluteUri;
 
         }
 
@@ -22,8 +21,7 @@ namespace EvriRen.Modules.LanraVexNews.FrameworkHelpers
         {
 
             Uri defaultPageUri = new Uri(httpContext.Request.Url, relativeUri);
-            string absoluteUri = defaultPageUri.AbsoluteUri;
-            return absoluteUri;
+            return defaultPageUri.AbsoluteUri;
 
         }
 
@@ -31,8 +29,7 @@ namespace EvriRen.Modules.LanraVexNews.FrameworkHelpers
         {
             // Always uses http, whatever scheme the site is served on.
             Uri defaultPageUri = new Uri("http://" + portalSettings.DefaultPortalAlias);
-            string absoluteUri = defaultPageUri.AbsoluteUri;
-            return absoluteUri;
+            return defaultPageUri.AbsoluteUri;
         }
 
         public static string GetResourceAbsoluteUrl(PortalSettings portalSettings, string relativeUri)
