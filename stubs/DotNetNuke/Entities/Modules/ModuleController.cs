@@ -27,7 +27,7 @@ namespace DotNetNuke.Entities.Modules
 
         public ModuleInfo GetModule(int moduleId)
         {
-            return GetModule(moduleId, -1);
+            return GetModule(moduleId, DotNetNuke.Common.Utilities.Null.NullInteger);
         }
 
         /// <summary>The module on that page; with a tabId below 0 (Null.NullInteger), on any page.</summary>
