@@ -88,7 +88,7 @@ namespace EvriRen.Modules.LanraVexNews
                         }
 
                         // The enum value 0 means no category filtering, so nothing is sent for it.
-                        if ((int)p_tc.CategoryFilterType != 0)
+                        if (p_tc.CategoryFilterType != 0)
                         {
                             cmd.Parameters.Add("@CategoryFilterType", SqlDbType.TinyInt).Value = p_tc.CategoryFilterType;
                         }
@@ -98,7 +98,7 @@ namespace EvriRen.Modules.LanraVexNews
                             cmd.Parameters.Add("@FilterByCategoryId", SqlDbType.Int).Value = p_tc.FilterByCategoryId.Value;
                         }
 
-                        if ((int)p_tc.PermissionSettingsSource != 0)
+                        if (p_tc.PermissionSettingsSource != 0)
                         {
                             cmd.Parameters.Add("@PermissionSettingsSource", SqlDbType.TinyInt).Value = p_tc.PermissionSettingsSource;
                         }
