@@ -96,7 +96,7 @@ namespace EvriRen.Modules.LanraVexNews
                 // Skipped when GetAlreadyIndexedContent is set, so the table of indexed articles
                 // is written only on a pass that is not re-reading already indexed content. This
                 // step runs even when building the entries above failed and was logged, so the
-                // articles in Articles are still recorded for the module.
+                // articles in the Articles list are still recorded for the module.
                 if (!_settings.GetAlreadyIndexedContent)
                 {
                     try
