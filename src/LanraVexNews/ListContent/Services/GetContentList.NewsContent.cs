@@ -35,7 +35,7 @@ namespace EvriRen.Modules.LanraVexNews.ListContent.Services {
 		}
 	    }
 
-	    if (this.NewsModuleSettings.OpenArticleLinkInListMode && !string.IsNullOrEmpty(request.QueryString["articleId"]) && request.QueryString["list_mod_id"] != null && request.QueryString["list_mod_id"] == this.curmoduleid.ToString() && StringHelpers.ConvertToIntSql(request.QueryString["articleId"], out this.iArticleId)) {
+	    if (this.NewsModuleSettings.OpenArticleLinkInListMode && !string.IsNullOrEmpty(request.QueryString["articleId"]) && request.QueryString["list_mod_id"] != null && request.QueryString["list_mod_id"] == this.currentModuleId.ToString() && StringHelpers.ConvertToIntSql(request.QueryString["articleId"], out this.iArticleId)) {
 		recommendArticles = true;
 		int item;
 		if (request.QueryString["item"] != null && int.TryParse(request.QueryString["item"], out item) && item > 0)
@@ -118,9 +118,9 @@ namespace EvriRen.Modules.LanraVexNews.ListContent.Services {
 
 			    if (StringHelpers.CheckSQLDateTimeRange(toDate) && StringHelpers.CheckSQLDateTimeRange(fromDate)) {
 				try {
-				    list = dbcon.DisplayListByCalendarDateRange(portalSettings.PortalId, NewsModuleSettings, permissions, this.ItemsFrom, this.ItemsFrom + itemsNumber - 1, this.portaluserid, this.groupId, eventsFilterType, hideNonLocalized, showOnlyFeaturedItems, dateType, fromDate, toDate, (DisplayListType)displayType, archivedParentCategoryId);
+				    list = dbcon.DisplayListByCalendarDateRange(portalSettings.PortalId, NewsModuleSettings, permissions, this.ItemsFrom, this.ItemsFrom + itemsNumber - 1, this.socialUserId, this.socialGroupId, eventsFilterType, hideNonLocalized, showOnlyFeaturedItems, dateType, fromDate, toDate, (DisplayListType)displayType, archivedParentCategoryId);
 				} catch (Exception ex) {
-				    DataAccess.LogMessage("GetNewsContentList in GetContentList.cs: " + ex.Message + " Inner info: " + ex.InnerException + " .", "ID = 193", this.userInfo.UserID, this.curmoduleid, portalSettings);
+				    DataAccess.LogMessage("GetNewsContentList in GetContentList.cs: " + ex.Message + " Inner info: " + ex.InnerException + " .", "ID = 193", this.userInfo.UserID, this.currentModuleId, portalSettings);
 				}
 			    }
 
@@ -199,11 +199,11 @@ namespace EvriRen.Modules.LanraVexNews.ListContent.Services {
 			    }
 
 				if (StringHelpers.CheckSQLDateTimeRange(toDate) && StringHelpers.CheckSQLDateTimeRange(fromDate)) {
-				    list = dbcon.DisplayListByArchiveDateRange(portalSettings.PortalId, NewsModuleSettings, permissions, this.ItemsFrom, this.ItemsFrom + itemsNumber - 1, this.portaluserid, this.groupId, eventsFilterType, hideNonLocalized, showOnlyFeaturedItems, dateType, fromDate, toDate, (DisplayListType)displayType, archivedParentCategoryId);
+				    list = dbcon.DisplayListByArchiveDateRange(portalSettings.PortalId, NewsModuleSettings, permissions, this.ItemsFrom, this.ItemsFrom + itemsNumber - 1, this.socialUserId, this.socialGroupId, eventsFilterType, hideNonLocalized, showOnlyFeaturedItems, dateType, fromDate, toDate, (DisplayListType)displayType, archivedParentCategoryId);
 				}
 			    }
 			} catch (Exception ex) {
-			    DataAccess.LogMessage("GetNewsContentList in GetContentList.cs: " + ex.Message + " Inner info: " + ex.InnerException + " .", "ID = 211", this.userInfo.UserID, this.curmoduleid, portalSettings);
+			    DataAccess.LogMessage("GetNewsContentList in GetContentList.cs: " + ex.Message + " Inner info: " + ex.InnerException + " .", "ID = 211", this.userInfo.UserID, this.currentModuleId, portalSettings);
 			}
 		    }
 		}
@@ -274,11 +274,11 @@ namespace EvriRen.Modules.LanraVexNews.ListContent.Services {
 			}
 
 			    if (StringHelpers.CheckSQLDateTimeRange(toDate) && StringHelpers.CheckSQLDateTimeRange(fromDate)) {
-				list = dbcon.DisplayListByArchiveDateRange(portalSettings.PortalId, NewsModuleSettings, permissions, this.ItemsFrom, this.ItemsFrom + itemsNumber - 1, this.portaluserid, this.groupId, eventsFilterType, hideNonLocalized, showOnlyFeaturedItems, dateType, fromDate, toDate, (DisplayListType)displayType, archivedParentCategoryId);
+				list = dbcon.DisplayListByArchiveDateRange(portalSettings.PortalId, NewsModuleSettings, permissions, this.ItemsFrom, this.ItemsFrom + itemsNumber - 1, this.socialUserId, this.socialGroupId, eventsFilterType, hideNonLocalized, showOnlyFeaturedItems, dateType, fromDate, toDate, (DisplayListType)displayType, archivedParentCategoryId);
 			    }
 			}
 		    } catch (Exception ex) {
-			DataAccess.LogMessage("GetNewsContentList in GetContentList.cs: " + ex.Message + " Inner info: " + ex.InnerException + " .", "ID = 211", this.userInfo.UserID, this.curmoduleid, portalSettings);
+			DataAccess.LogMessage("GetNewsContentList in GetContentList.cs: " + ex.Message + " Inner info: " + ex.InnerException + " .", "ID = 211", this.userInfo.UserID, this.currentModuleId, portalSettings);
 		    }
 		}
 	    }
@@ -329,17 +329,17 @@ namespace EvriRen.Modules.LanraVexNews.ListContent.Services {
 		    // Filtrowanie pobieranych danych listy w oparciu o klasyfikacje artykułów. 
 		    try {
 			if (NewsModuleSettings.IsSocialInstance) {
-			    if (groupId != 0) {
-				list = dbcon.DisplayListByCategoryMenu(NewsModuleSettings, permissions, this.ItemsFrom, this.ItemsFrom + itemsNumber - 1, 0, this.groupId, showOnlyFeaturedItems, catID, (DisplayListType)displayType, eventsFilterType, archivedParentCategoryId);
-			    } else if (portaluserid != 0) {
-				list = dbcon.DisplayListByCategoryMenu(NewsModuleSettings, permissions, this.ItemsFrom, this.ItemsFrom + itemsNumber - 1, this.portaluserid, 0, showOnlyFeaturedItems, catID, (DisplayListType)displayType, eventsFilterType, archivedParentCategoryId);
+			    if (socialGroupId != 0) {
+				list = dbcon.DisplayListByCategoryMenu(NewsModuleSettings, permissions, this.ItemsFrom, this.ItemsFrom + itemsNumber - 1, 0, this.socialGroupId, showOnlyFeaturedItems, catID, (DisplayListType)displayType, eventsFilterType, archivedParentCategoryId);
+			    } else if (socialUserId != 0) {
+				list = dbcon.DisplayListByCategoryMenu(NewsModuleSettings, permissions, this.ItemsFrom, this.ItemsFrom + itemsNumber - 1, this.socialUserId, 0, showOnlyFeaturedItems, catID, (DisplayListType)displayType, eventsFilterType, archivedParentCategoryId);
 			    }
 			}
 			else {
 			    list = dbcon.DisplayListByCategoryMenu(NewsModuleSettings, permissions, this.ItemsFrom, this.ItemsFrom + itemsNumber - 1, 0, 0, showOnlyFeaturedItems, catID, (DisplayListType)displayType, eventsFilterType, archivedParentCategoryId);
 			}
 		    } catch (Exception ex) {
-			DataAccess.LogMessage("GetNewsContentList in GetContentList.cs: " + ex.Message + " Inner info: " + ex.InnerException + " .", "ID = 281", this.userInfo.UserID, this.curmoduleid, portalSettings);
+			DataAccess.LogMessage("GetNewsContentList in GetContentList.cs: " + ex.Message + " Inner info: " + ex.InnerException + " .", "ID = 281", this.userInfo.UserID, this.currentModuleId, portalSettings);
 		    }
 		}
 	    } else if (request.QueryString["tag_id"] != null) {
@@ -396,10 +396,10 @@ namespace EvriRen.Modules.LanraVexNews.ListContent.Services {
 		try {
 		    if (int.TryParse(request.QueryString["tag_id"], out catID) && tagID > 0) {
 			if (NewsModuleSettings.IsSocialInstance) {
-			    if (groupId != 0) {
-				list = dbcon.DisplayListByTagId(NewsModuleSettings, permissions, this.ItemsFrom, this.ItemsFrom + itemsNumber - 1, 0, this.groupId, tagID, hideNonLocalized, showOnlyFeaturedItems, showAllCategories, catID, (DisplayListType)displayType, eventsFilterType, archivedParentCategoryId);
-			    } else if (portaluserid != 0) {
-				list = dbcon.DisplayListByTagId(NewsModuleSettings, permissions, this.ItemsFrom, this.ItemsFrom + itemsNumber - 1, this.portaluserid, 0, tagID, hideNonLocalized, showOnlyFeaturedItems, showAllCategories, catID, (DisplayListType)displayType, eventsFilterType, archivedParentCategoryId);
+			    if (socialGroupId != 0) {
+				list = dbcon.DisplayListByTagId(NewsModuleSettings, permissions, this.ItemsFrom, this.ItemsFrom + itemsNumber - 1, 0, this.socialGroupId, tagID, hideNonLocalized, showOnlyFeaturedItems, showAllCategories, catID, (DisplayListType)displayType, eventsFilterType, archivedParentCategoryId);
+			    } else if (socialUserId != 0) {
+				list = dbcon.DisplayListByTagId(NewsModuleSettings, permissions, this.ItemsFrom, this.ItemsFrom + itemsNumber - 1, this.socialUserId, 0, tagID, hideNonLocalized, showOnlyFeaturedItems, showAllCategories, catID, (DisplayListType)displayType, eventsFilterType, archivedParentCategoryId);
 			    }
 			}
 			else {
@@ -415,10 +415,10 @@ namespace EvriRen.Modules.LanraVexNews.ListContent.Services {
 			    showAllCategories = 1;
 			}
 			if (NewsModuleSettings.IsSocialInstance) {
-			    if (groupId != 0) {
-				list = dbcon.DisplayListByTagId(NewsModuleSettings, permissions, this.ItemsFrom, this.ItemsFrom + itemsNumber - 1, 0, this.groupId, 0, NewsModuleSettings.ShowAllAuthors, showOnlyFeaturedItems, showAllCategories, catID, (DisplayListType)displayType, eventsFilterType, archivedParentCategoryId);
-			    } else if (portaluserid != 0) {
-				list = dbcon.DisplayListByTagId(NewsModuleSettings, permissions, this.ItemsFrom, this.ItemsFrom + itemsNumber - 1, this.portaluserid, 0, 0, NewsModuleSettings.ShowAllAuthors, showOnlyFeaturedItems, showAllCategories, catID, (DisplayListType)displayType, eventsFilterType, archivedParentCategoryId);
+			    if (socialGroupId != 0) {
+				list = dbcon.DisplayListByTagId(NewsModuleSettings, permissions, this.ItemsFrom, this.ItemsFrom + itemsNumber - 1, 0, this.socialGroupId, 0, NewsModuleSettings.ShowAllAuthors, showOnlyFeaturedItems, showAllCategories, catID, (DisplayListType)displayType, eventsFilterType, archivedParentCategoryId);
+			    } else if (socialUserId != 0) {
+				list = dbcon.DisplayListByTagId(NewsModuleSettings, permissions, this.ItemsFrom, this.ItemsFrom + itemsNumber - 1, this.socialUserId, 0, 0, NewsModuleSettings.ShowAllAuthors, showOnlyFeaturedItems, showAllCategories, catID, (DisplayListType)displayType, eventsFilterType, archivedParentCategoryId);
 			    }
 			}
 			else {
@@ -426,7 +426,7 @@ namespace EvriRen.Modules.LanraVexNews.ListContent.Services {
 			}
 		    }
 		} catch (Exception ex) {
-		    DataAccess.LogMessage("GetNewsContentList in GetContentList.cs: " + ex.Message + " Inner info: " + ex.InnerException + " .", "ID = 345", this.userInfo.UserID, this.curmoduleid, portalSettings);
+		    DataAccess.LogMessage("GetNewsContentList in GetContentList.cs: " + ex.Message + " Inner info: " + ex.InnerException + " .", "ID = 345", this.userInfo.UserID, this.currentModuleId, portalSettings);
 		}
 	    }
 	    else if (request.QueryString["ascua"] != null) {
@@ -435,10 +435,10 @@ namespace EvriRen.Modules.LanraVexNews.ListContent.Services {
 		try {
 		    if (int.TryParse(request.QueryString["ascua"], out authorID)) {
 			if (NewsModuleSettings.IsSocialInstance) {
-			    if (groupId != 0) {
-				list = dbcon.NewsArticlesByAuthor(portalSettings.PortalId, NewsModuleSettings, permissions, this.ItemsFrom, this.ItemsFrom + itemsNumber - 1, 0, this.groupId, authorID);
-			    } else if (portaluserid != 0) {
-				list = dbcon.NewsArticlesByAuthor(portalSettings.PortalId, NewsModuleSettings, permissions, this.ItemsFrom, this.ItemsFrom + itemsNumber - 1, this.portaluserid, 0, authorID);
+			    if (socialGroupId != 0) {
+				list = dbcon.NewsArticlesByAuthor(portalSettings.PortalId, NewsModuleSettings, permissions, this.ItemsFrom, this.ItemsFrom + itemsNumber - 1, 0, this.socialGroupId, authorID);
+			    } else if (socialUserId != 0) {
+				list = dbcon.NewsArticlesByAuthor(portalSettings.PortalId, NewsModuleSettings, permissions, this.ItemsFrom, this.ItemsFrom + itemsNumber - 1, this.socialUserId, 0, authorID);
 			    }
 			}
 			else {
@@ -446,7 +446,7 @@ namespace EvriRen.Modules.LanraVexNews.ListContent.Services {
 			}
 		    }
 		} catch (Exception ex) {
-		    DataAccess.LogMessage("GetNewsContentList in GetContentList.cs: " + ex.Message + " Inner info: " + ex.InnerException + " .", "ID = 378", this.userInfo.UserID, this.curmoduleid, portalSettings);
+		    DataAccess.LogMessage("GetNewsContentList in GetContentList.cs: " + ex.Message + " Inner info: " + ex.InnerException + " .", "ID = 378", this.userInfo.UserID, this.currentModuleId, portalSettings);
 		}
 	    }
 	    else if (request.QueryString["ascag"] != null) {
@@ -457,7 +457,7 @@ namespace EvriRen.Modules.LanraVexNews.ListContent.Services {
 			list = dbcon.NewsArticlesByAuthorGroup(portalSettings.PortalId, NewsModuleSettings, permissions, this.ItemsFrom, this.ItemsFrom + itemsNumber - 1, authorGroupID);
 		    }
 		} catch (Exception ex) {
-		    DataAccess.LogMessage("GetNewsContentList in GetContentList.cs: " + ex.Message + " Inner info: " + ex.InnerException + " .", "ID = 393", this.userInfo.UserID, this.curmoduleid, portalSettings);
+		    DataAccess.LogMessage("GetNewsContentList in GetContentList.cs: " + ex.Message + " Inner info: " + ex.InnerException + " .", "ID = 393", this.userInfo.UserID, this.currentModuleId, portalSettings);
 		}
 
 	    }
@@ -499,11 +499,11 @@ namespace EvriRen.Modules.LanraVexNews.ListContent.Services {
 				    searchOptions.LocaleCode = currentCulture;
 				    searchOptions.DaylightSavingTime = NewsPortalSettings.DaylightSavingTime;
 
-				    if (portaluserid > 0) {
-					searchOptions.DNNUserID = portaluserid;
+				    if (socialUserId > 0) {
+					searchOptions.DNNUserID = socialUserId;
 				    }
-				    if (groupId > 0) {
-					searchOptions.DNNGroupID = groupId;
+				    if (socialGroupId > 0) {
+					searchOptions.DNNGroupID = socialGroupId;
 				    }
 
 				    if (searchSettings.SearchType == SearchType.ByLetter) {
@@ -562,7 +562,7 @@ namespace EvriRen.Modules.LanraVexNews.ListContent.Services {
 					}
 				    }
 				} catch (Exception ex) {
-				    DataAccess.LogMessage("GetNewsContentList in GetContentList.cs: " + ex.Message + " Inner info: " + ex.InnerException + " .", "ID = 479", this.userInfo.UserID, this.curmoduleid, portalSettings);
+				    DataAccess.LogMessage("GetNewsContentList in GetContentList.cs: " + ex.Message + " Inner info: " + ex.InnerException + " .", "ID = 479", this.userInfo.UserID, this.currentModuleId, portalSettings);
 				}
 			    }
 			}
@@ -1065,11 +1065,11 @@ namespace EvriRen.Modules.LanraVexNews.ListContent.Services {
 				searchOptions.NumberOfItemsToList = itemsNumber;
 				searchOptions.LocaleCode = currentCulture;
 				searchOptions.DaylightSavingTime = NewsPortalSettings.DaylightSavingTime;
-				if (portaluserid > 0) {
-				    searchOptions.DNNUserID = portaluserid;
+				if (socialUserId > 0) {
+				    searchOptions.DNNUserID = socialUserId;
 				}
-				if (groupId > 0) {
-				    searchOptions.DNNGroupID = groupId;
+				if (socialGroupId > 0) {
+				    searchOptions.DNNGroupID = socialGroupId;
 				}
 
 				list = dbcon.SearchNewsContent(portalSettings.PortalId, NewsModuleSettings, permissions, searchSettings, advancedSearchFilters, searchOptions);
@@ -1078,7 +1078,7 @@ namespace EvriRen.Modules.LanraVexNews.ListContent.Services {
 		    }
 		}
 	    } else {
-		if (request.QueryString["damp"] != null && request.QueryString["list_mod_id"] != null && request.QueryString["list_mod_id"] == this.curmoduleid.ToString() && (request.QueryString["damc"] != null || request.QueryString["damg"] != null || request.QueryString["dama"] != null || request.QueryString["damo"] != null)) {
+		if (request.QueryString["damp"] != null && request.QueryString["list_mod_id"] != null && request.QueryString["list_mod_id"] == this.currentModuleId.ToString() && (request.QueryString["damc"] != null || request.QueryString["damg"] != null || request.QueryString["dama"] != null || request.QueryString["damo"] != null)) {
 		    try {
 			int parsedInt;
 			if (int.TryParse(request.QueryString["damp"], out parsedInt)) {
@@ -1133,11 +1133,11 @@ namespace EvriRen.Modules.LanraVexNews.ListContent.Services {
 			    }
 			}
 		    } catch (Exception ex) {
-			DataAccess.LogMessage("GetNewsContentList in GetContentList.cs: " + ex.Message + " Inner info: " + ex.InnerException + " .", "ID = 914", this.userInfo.UserID, this.curmoduleid, portalSettings);
+			DataAccess.LogMessage("GetNewsContentList in GetContentList.cs: " + ex.Message + " Inner info: " + ex.InnerException + " .", "ID = 914", this.userInfo.UserID, this.currentModuleId, portalSettings);
 		    }
 
 		} else {
-		    if (DisplayMode == NewsControlType.Catalog && NewsModuleSettings.ModuleBoundToCategory != -1) {
+		    if (controlType == NewsControlType.Catalog && NewsModuleSettings.ModuleBoundToCategory != -1) {
 			DisplayListType _paramDisplayType = DisplayListType.AllContent;
 			Nullable<int> _paramEventsLimitByDays = null;
 			EventsFilterType _paramEventsFilterType = NewsModuleSettings.EventsFilterType;
@@ -1155,17 +1155,17 @@ namespace EvriRen.Modules.LanraVexNews.ListContent.Services {
 
 			try {
 			    if (NewsModuleSettings.IsSocialInstance) {
-				if (groupId != 0) {
-				    list = dbcon.DisplayListByCategoryMenu(NewsModuleSettings, permissions, this.ItemsFrom, this.ItemsFrom + itemsNumber - 1, 0, this.groupId, NewsModuleSettings.HideUnlocalizedItems, NewsModuleSettings.ModuleBoundToCategory, _paramDisplayType, _paramEventsFilterType, _paramEventsLimitByDays);
-				} else if (portaluserid != 0) {
-				    list = dbcon.DisplayListByCategoryMenu(NewsModuleSettings, permissions, this.ItemsFrom, this.ItemsFrom + itemsNumber - 1, this.portaluserid, 0, NewsModuleSettings.HideUnlocalizedItems, NewsModuleSettings.ModuleBoundToCategory, _paramDisplayType, _paramEventsFilterType, _paramEventsLimitByDays);
+				if (socialGroupId != 0) {
+				    list = dbcon.DisplayListByCategoryMenu(NewsModuleSettings, permissions, this.ItemsFrom, this.ItemsFrom + itemsNumber - 1, 0, this.socialGroupId, NewsModuleSettings.HideUnlocalizedItems, NewsModuleSettings.ModuleBoundToCategory, _paramDisplayType, _paramEventsFilterType, _paramEventsLimitByDays);
+				} else if (socialUserId != 0) {
+				    list = dbcon.DisplayListByCategoryMenu(NewsModuleSettings, permissions, this.ItemsFrom, this.ItemsFrom + itemsNumber - 1, this.socialUserId, 0, NewsModuleSettings.HideUnlocalizedItems, NewsModuleSettings.ModuleBoundToCategory, _paramDisplayType, _paramEventsFilterType, _paramEventsLimitByDays);
 				}
 			    }
 			    else {
 				list = dbcon.DisplayListByCategoryMenu(NewsModuleSettings, permissions, this.ItemsFrom, this.ItemsFrom + itemsNumber - 1, 0, 0, NewsModuleSettings.HideUnlocalizedItems, NewsModuleSettings.ModuleBoundToCategory, _paramDisplayType, _paramEventsFilterType, _paramEventsLimitByDays);
 			    }
 			} catch (Exception ex) {
-			    DataAccess.LogMessage("GetNewsContentList in GetContentList.cs: " + ex.Message + " Inner info: " + ex.InnerException + " .", "ID = 281", this.userInfo.UserID, this.curmoduleid, portalSettings);
+			    DataAccess.LogMessage("GetNewsContentList in GetContentList.cs: " + ex.Message + " Inner info: " + ex.InnerException + " .", "ID = 281", this.userInfo.UserID, this.currentModuleId, portalSettings);
 			}
 		    } else {
 			GetPaginatedArticles(dbcon, ref list, ref itemsFrom, ref itemsNumber);

@@ -29,7 +29,7 @@ namespace EvriRen.Modules.LanraVexNews.ListContent.Services
         private int listModuleId;
         private string extraWhere;
         private int socialGroupId;
-        private int userModuleId;
+        private int socialUserId;
         private string mActionString;
         private bool addLinksToDetailItems;
         private int pageIndex;
@@ -71,10 +71,6 @@ namespace EvriRen.Modules.LanraVexNews.ListContent.Services
 
         // The other files of this class name some of these fields differently.
         private int ItemsFrom { get => itemsFrom; set => itemsFrom = value; }
-        private int curmoduleid => currentModuleId;
-        private int portaluserid => userModuleId;
-        private int groupId => socialGroupId;
-        private NewsControlType DisplayMode => controlType;
         private int CurrentArticleId => iArticleId;
         private int? ExcludedRecurringId { get => excludedArticleId; set => excludedArticleId = value; }
         private string CultureName { get => currentCulture; set => currentCulture = value; }
@@ -165,8 +161,8 @@ namespace EvriRen.Modules.LanraVexNews.ListContent.Services
                     // and allArticles keeps whatever the caller passed in by ref.
                     if (socialGroupId != 0)
                         allArticles = LanraVexNewsController.DisplayListOnlyArticles(portalSettings.PortalId, NewsModuleSettings, permissions, startRow, startRow + pageSize - 1, 0, socialGroupId);
-                    else if (userModuleId != 0)
-                        allArticles = LanraVexNewsController.DisplayListOnlyArticles(portalSettings.PortalId, NewsModuleSettings, permissions, startRow, startRow + pageSize - 1, userModuleId, 0);
+                    else if (socialUserId != 0)
+                        allArticles = LanraVexNewsController.DisplayListOnlyArticles(portalSettings.PortalId, NewsModuleSettings, permissions, startRow, startRow + pageSize - 1, socialUserId, 0);
                     }else allArticles = LanraVexNewsController.DisplayListOnlyArticles(portalSettings.PortalId, NewsModuleSettings, permissions, startRow, startRow + pageSize - 1, 0, 0);
                 }
                 else if (!NewsModuleSettings.ShowArticles && NewsModuleSettings.ShowOnlyEvents)
@@ -176,8 +172,8 @@ namespace EvriRen.Modules.LanraVexNews.ListContent.Services
                     if (NewsModuleSettings.IsSocialInstance) { 
                     if (socialGroupId != 0)
                         allArticles = LanraVexNewsController.DisplayListOnlyEvents(portalSettings.PortalId, NewsModuleSettings, permissions, startRow, startRow + pageSize - 1, 0, socialGroupId);
-                    else if (userModuleId != 0)
-                        allArticles = LanraVexNewsController.DisplayListOnlyEvents(portalSettings.PortalId, NewsModuleSettings, permissions, startRow, startRow + pageSize - 1, userModuleId, 0);
+                    else if (socialUserId != 0)
+                        allArticles = LanraVexNewsController.DisplayListOnlyEvents(portalSettings.PortalId, NewsModuleSettings, permissions, startRow, startRow + pageSize - 1, socialUserId, 0);
                     }
                     else  allArticles = LanraVexNewsController.DisplayListOnlyEvents(portalSettings.PortalId, NewsModuleSettings, permissions, startRow, startRow + pageSize - 1, 0, 0);
                 }
@@ -188,8 +184,8 @@ namespace EvriRen.Modules.LanraVexNews.ListContent.Services
                     // events together, with the same group, user and no-filter rules.
                     if (socialGroupId != 0)
                         allArticles = LanraVexNewsController.DisplayListAllContent(portalSettings.PortalId, NewsModuleSettings, permissions, startRow, startRow + pageSize - 1, 0, socialGroupId);
-                    else if (userModuleId != 0)
-                        allArticles = LanraVexNewsController.DisplayListAllContent(portalSettings.PortalId, NewsModuleSettings, permissions, startRow, startRow + pageSize - 1, userModuleId, 0);
+                    else if (socialUserId != 0)
+                        allArticles = LanraVexNewsController.DisplayListAllContent(portalSettings.PortalId, NewsModuleSettings, permissions, startRow, startRow + pageSize - 1, socialUserId, 0);
                 }
                 else allArticles = LanraVexNewsController.DisplayListAllContent(portalSettings.PortalId, NewsModuleSettings, permissions, startRow, startRow + pageSize - 1, 0, 0);
                     
