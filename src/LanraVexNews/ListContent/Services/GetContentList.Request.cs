@@ -287,7 +287,7 @@ namespace EvriRen.Modules.LanraVexNews.ListContent.Services
                             // The excluded article is preferred as the item to drop, so it never
                             // shows in the list; otherwise the current article, otherwise simply
                             // the first item.
-                            if (excludedArticleId.HasValue && articles.listArticle.Any(IsListToDisplay))
+                            if (excludedRecurringId.HasValue && articles.listArticle.Any(IsListToDisplay))
                             {
                                 articles.listArticle.Remove(articles.listArticle.FirstOrDefault(IsListToRemove));
                                 // The trailing extra item is removed after the leading one, so

@@ -42,7 +42,7 @@ namespace EvriRen.Modules.LanraVexNews.ListContent.Services
         private int articleId;
         private int eventId;
         private int iArticleId;
-        private int? excludedArticleId;
+        private int? excludedRecurringId;
         private int EntryNumber;
         private string ShowDescriptionMode;
         private int? ci_TimeZoneID;
@@ -72,7 +72,7 @@ namespace EvriRen.Modules.LanraVexNews.ListContent.Services
         // The other files of this class name some of these fields differently.
         private int ItemsFrom { get => itemsFrom; set => itemsFrom = value; }
         private int CurrentArticleId => iArticleId;
-        private int? ExcludedRecurringId { get => excludedArticleId; set => excludedArticleId = value; }
+        private int? ExcludedRecurringId { get => excludedRecurringId; set => excludedRecurringId = value; }
         private string CultureName { get => currentCulture; set => currentCulture = value; }
         private string LocalResourceFile { get => localResourceFile; set => localResourceFile = value; }
                 
