@@ -93,7 +93,8 @@ namespace EvriRen.Modules.LanraVexNews.Documents
 
                             NewsDataController controller = new NewsDataController(PortalSettings, UserInfo, portalSettings.DaylightSavingTime);
                             Article article = controller.GetArticle(Portal_Id, newsSettings, permissions, ArticleId);
-                            if (article != null)
+                            // Only a document of the named article is judged by that article's permissions.
+                            if (article != null && DocumentDataDB.GetDocument(ArticleId, DocEntryId) != null)
                             {
                                 ArticleDocumentShortData document = DocumentController.GetDocumentShortDataByDocumentID(DocEntryId, UserInfo.UserID);
                                 bool hasDocPermissions = false;
