@@ -18,8 +18,8 @@ namespace EvriRen.Modules.LanraVexNews.Events.Services
 {
     /// <summary>
     /// HTTP handler that writes an event article's registrations to a semicolon-separated file
-    /// under the portal home directory and sends it as a download. Failures are reported as "-1" in
-    /// the response body, and a non-event article as "-2".
+    /// under the portal home directory, sends it as a download and deletes it. Failures are
+    /// reported as "-1" in the response body, and a non-event article as "-2".
     /// </summary>
     public class GetRegistratedUsersExcel : IHttpHandler
     {
@@ -260,7 +260,7 @@ namespace EvriRen.Modules.LanraVexNews.Events.Services
                     {
                         context.Response.Clear();
                         // Content-Length is taken from the file on disk, which matches the bytes
-                        // TransmitFile sends.
+                        // written below.
                         context.Response.AddHeader("Content-Length", toDownload.Length.ToString());
                         context.Response.ContentType = "text/csv";
                         try
@@ -268,14 +268,19 @@ namespace EvriRen.Modules.LanraVexNews.Events.Services
                             context.Response.Charset = Encoding.UTF8.EncodingName;
                             context.Response.ContentEncoding = Encoding.UTF8;
                             context.Response.AddHeader("content-disposition", "attachment;filename=" + fileName);
-                            // Headers are flushed before TransmitFile streams the file.
+                            // Headers are flushed before the file's bytes are written.
                             // CompleteRequest then ends the pipeline so no further output is
                             // appended.
                             context.Response.Flush();
-                            context.Response.TransmitFile(toDownload.FullName);
+                            context.Response.BinaryWrite(File.ReadAllBytes(toDownload.FullName));
                             context.ApplicationInstance.CompleteRequest();
                         }
                         catch { }
+                        finally
+                        {
+                            // The file is in a served folder, so it is not left there.
+                            toDownload.Delete();
+                        }
                     }
                     else
                     {
