@@ -102,6 +102,26 @@ namespace Tests
             Assert.Equal(string.Empty, TestSite.Request("DesktopModules/LanraVexNews/" + request));
         }
 
+        [Fact]
+        public void SitemapEntryKeepsCaptionAndTitleInTheImageAndPriorityInTheUrl()
+        {
+            // The forum-mode entry as the handler writes it for each article; its tag lookup
+            // reaches SQL after the url-level elements are written.
+            var text = new StringWriter();
+            var writer = new System.Xml.XmlTextWriter(text);
+            writer.WriteStartDocument();
+            writer.WriteStartElement("urlset");
+            writer.WriteAttributeString("xmlns:image", "http://www.sitemaps.org/schemas/sitemap-image/1.1");
+            typeof(SitemapHandler).GetMethod("WriteSingleItemWithImage", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(new SitemapHandler(),
+                new object[] { writer, 1, "Story", "http://localhost/story", new DateTime(2024, 1, 5), "Caption", "0.8", "daily", "", false, "Title" });
+            writer.WriteEndDocument();
+
+            var url = System.Xml.Linq.XElement.Parse(text.ToString()).Elements("url").Single();
+            var image = url.Elements().Single(e => e.Name.LocalName == "image");
+            Assert.Equal(new[] { "loc", "caption", "title" }, image.Elements().Select(e => e.Name.LocalName));
+            Assert.Equal("0.8", (string)url.Element("priority"));
+        }
+
         // Feeds: the import's own reading code, with the Argotic stand-in underneath
 
         [Theory]

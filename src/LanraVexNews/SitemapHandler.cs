@@ -87,12 +87,11 @@ namespace EvriRen.Modules.LanraVexNews
                 x.WriteStartElement("url");
                 x.WriteElementString("loc", url);
 
-                // This image:image element and the image:loc element inside it are opened here,
-                // but only image:loc is closed by the next WriteEndElement. The caption and title
-                // therefore sit inside image:loc, and the later url-level elements are written
-                // inside image:image.
+                // The image:image element holds an empty image:loc, then the caption and title;
+                // it is closed before the url-level elements.
                 x.WriteStartElement("image:image");
                 x.WriteStartElement("image:loc");
+                x.WriteEndElement();
                 x.WriteElementString("image:caption", caption);
                 x.WriteElementString("image:title", tag);
                 x.WriteEndElement();
@@ -126,8 +125,6 @@ namespace EvriRen.Modules.LanraVexNews
                     }
                     x.WriteElementString("category", strTags);
                 }
-                // This closes the image:image element opened above.
-                x.WriteEndElement();
 
                 // The main image entry is written only when the flag is set, the file name is not
                 // empty, and the thumbnail file exists on disk. In any other case no second image
