@@ -216,8 +216,8 @@ namespace EvriRen.Modules.LanraVexNews
                                     
                                     if (aesd != null)
                                     {
-                                        DateTime start = aesd.StartDate;
-                                        DateTime end = aesd.EndDate;
+                                        DateTime start = DateTimeHelper.ConvertDateTimeToUTC(aesd.StartDate, portalSettings, null);
+                                        DateTime end = DateTimeHelper.ConvertDateTimeToUTC(aesd.EndDate, portalSettings, null);
 
                                         context.Response.Write("BEGIN:VCALENDAR");
                                         context.Response.Write("\r\n");
@@ -276,9 +276,8 @@ namespace EvriRen.Modules.LanraVexNews
                                         context.Response.Write("\r\n");
                                         context.Response.Write("TRANSP:OPAQUE");
                                         context.Response.Write("\r\n");
-                                        // start and end come straight from the event data and are
-                                        // marked UTC without conversion, unlike the category
-                                        // branch.
+                                        // start and end are the event's portal-local times
+                                        // converted to UTC, as in the category branch.
                                         context.Response.Write("DTSTART:" + getShortDistinctDateString(start) + "T" + getDayTimeString(start, true));
                                         context.Response.Write("\r\n");
                                         context.Response.Write("DTEND:" + getShortDistinctDateString(end) + "T" + getDayTimeString(end, true));
