@@ -238,9 +238,8 @@ namespace EvriRen.Modules.LanraVexNews
                                         context.Response.Write("\r\n");
                                         context.Response.Write("UID:" + a.ArticleID.ToString());
                                         context.Response.Write("\r\n");
-                                        // DTSTAMP is the current portal local time, but the "Z"
-                                        // suffix labels it as UTC.
-                                        context.Response.Write("DTSTAMP:" + getShortDistinctDateString(System.TimeZoneInfo.ConvertTimeFromUtc(DateTime.UtcNow, portalSettings.TimeZone)) + "T" + getDayTimeString(System.TimeZoneInfo.ConvertTimeFromUtc(DateTime.UtcNow, portalSettings.TimeZone), true));
+                                        // DTSTAMP is the current UTC time, with the "Z" suffix.
+                                        context.Response.Write("DTSTAMP:" + getShortDistinctDateString(DateTime.UtcNow) + "T" + getDayTimeString(DateTime.UtcNow, true));
                                         context.Response.Write("\r\n");
                                         context.Response.Write("SUMMARY;LANGUAGE=en-US:" + cleanCalendarText(StringHelpers.DecodeAndCleanHtml(a.Title)));
                                         context.Response.Write("\r\n");
@@ -374,7 +373,7 @@ namespace EvriRen.Modules.LanraVexNews
                                         }
 
                                         context.Response.Write("\r\n");
-                                        context.Response.Write("DTSTAMP:" + getShortDistinctDateString(System.TimeZoneInfo.ConvertTimeFromUtc(DateTime.UtcNow, portalSettings.TimeZone)) + "T" + getDayTimeString(System.TimeZoneInfo.ConvertTimeFromUtc(DateTime.UtcNow, portalSettings.TimeZone), true));
+                                        context.Response.Write("DTSTAMP:" + getShortDistinctDateString(DateTime.UtcNow) + "T" + getDayTimeString(DateTime.UtcNow, true));
                                         context.Response.Write("\r\n");
                                         context.Response.Write("SUMMARY;LANGUAGE=en-US:" + cleanCalendarText(StringHelpers.DecodeAndCleanHtml(e.Title)));
                                         context.Response.Write("\r\n");
