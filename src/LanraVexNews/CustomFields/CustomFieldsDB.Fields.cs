@@ -78,7 +78,7 @@ namespace EvriRen.Modules.LanraVexNews.CustomFields
                         // only when it is neither NULL nor empty.
                         cmd.Parameters.Add("@Options", SqlDbType.Xml).Value = cf.Options != null ? new SqlXml(cf.Options.CreateReader()) : (object)DBNull.Value;
 
-                        result = Convert.ToBoolean(cmd.ExecuteScalar());
+                        result = cmd.ExecuteNonQuery() > 0;
                     }
                 }
             }
