@@ -26,7 +26,7 @@ namespace EvriRen.Modules.LanraVexNews
                     // column is null, so portal-wide, module-wide and article settings each get
                     // their own row; the same WHERE appears in the UPDATE so it hits the row the
                     // EXISTS test found.
-                    SqlCommand ECS_dbCommand = new SqlCommand("IF NOT EXISTS (SELECT AudioGalleryID FROM " + owner + "LanraVexNewsAudioGallery WHERE PortalID = @PortalID AND ((@ArticleID IS NULL AND ArticleID IS NULL) OR (ArticleID = @ArticleID)) AND ((@ModuleID IS NULL AND ModuleID IS NULL) OR (ModuleID = @ModuleID))) INSERT INTO " + owner + "LanraVexNewsAudioGallery (PortalID, ModuleID, ArticleID, ThumbWidth, ThumbHeight, ItemsPerPage, NumOfColumns, GalleryTheme, DefaultAll, ShowTitle, ShowDescription) VALUES (@PortalID, @ModuleID, @ArticleID_AllowNull, @ThumbWidth, @ThumbHeight, @ItemsPerPage, @NumOfColumns, @GalleryTheme, @DefaultAll, @ShowTitle, @ShowDescription) ELSE UPDATE " + owner + "LanraVexNewsAudioGallery SET ThumbWidth = @ThumbWidth, ThumbHeight = @ThumbHeight, ItemsPerPage = @ItemsPerPage, NumOfColumns = @NumOfColumns, GalleryTheme = @GalleryTheme, ShowTitle = @ShowTitle, ShowDescription = @ShowDescription WHERE PortalID = @PortalID AND ((@ArticleID IS NULL AND ArticleID IS NULL) OR (ArticleID = @ArticleID)) AND ((@ModuleID IS NULL AND ModuleID IS NULL) OR (ModuleID = @ModuleID))", ECS_dbConnection);
+                    SqlCommand ECS_dbCommand = new SqlCommand("IF NOT EXISTS (SELECT AudioGalleryID FROM " + owner + "LanraVexNewsAudioGallery WHERE PortalID = @PortalID AND ((@ArticleID IS NULL AND ArticleID IS NULL) OR (ArticleID = @ArticleID)) AND ((@ModuleID IS NULL AND ModuleID IS NULL) OR (ModuleID = @ModuleID))) INSERT INTO " + owner + "LanraVexNewsAudioGallery (PortalID, ModuleID, ArticleID, ThumbWidth, ThumbHeight, ItemsPerPage, NumOfColumns, GalleryTheme, DefaultAll, ShowTitle, ShowDescription) VALUES (@PortalID, @ModuleID, @ArticleID, @ThumbWidth, @ThumbHeight, @ItemsPerPage, @NumOfColumns, @GalleryTheme, @DefaultAll, @ShowTitle, @ShowDescription) ELSE UPDATE " + owner + "LanraVexNewsAudioGallery SET ThumbWidth = @ThumbWidth, ThumbHeight = @ThumbHeight, ItemsPerPage = @ItemsPerPage, NumOfColumns = @NumOfColumns, GalleryTheme = @GalleryTheme, ShowTitle = @ShowTitle, ShowDescription = @ShowDescription WHERE PortalID = @PortalID AND ((@ArticleID IS NULL AND ArticleID IS NULL) OR (ArticleID = @ArticleID)) AND ((@ModuleID IS NULL AND ModuleID IS NULL) OR (ModuleID = @ModuleID))", ECS_dbConnection);
                     ECS_dbCommand.Parameters.Add("@PortalID", SqlDbType.Int).Value = Settings.PortalID;
 
                     // DefaultAll is 1 only when no module is given, and it is written only on
@@ -42,9 +42,8 @@ namespace EvriRen.Modules.LanraVexNews
                         ECS_dbCommand.Parameters.Add("@DefaultAll", SqlDbType.Int).Value = 0;
                     }
 
-                    // The inserted ArticleID column takes @ArticleID_AllowNull, which holds 1 or 0
-                    // rather than the article id, while lookups compare the column against
-                    // @ArticleID.
+                    // The inserted ArticleID column takes @ArticleID, the id or NULL, as the lookups
+                    // compare the column against it; @ArticleID_AllowNull (1 or 0) is not used.
                     if (!Settings.ArticleID.HasValue)
                     {
                         ECS_dbCommand.Parameters.Add("@ArticleID", SqlDbType.Int).Value = DBNull.Value;
