@@ -616,11 +616,11 @@ namespace EvriRen.Modules.LanraVexNews
                         SELECT 
                         Name, 
                         Description 
-                        " + owner + @"Taxonomy_Terms AS Item 
+                        FROM " + owner + @"Taxonomy_Terms AS Item 
                         WHERE (VocabularyID = 2) AND
                         TermID IN (  SELECT ParentTermID FROM " + owner + @"Taxonomy_Terms WHERE TermID=" + owner + @"Taxonomy_Terms.TermID)
                         FOR XML AUTO, TYPE, ELEMENTS, ROOT ('ParrentTerm')
-                        ) for XML PATH ('Category'), ROOT ('Categories')
+                        )
 			
                     FROM 
                         " + owner + @"Taxonomy_Terms INNER JOIN
@@ -628,7 +628,7 @@ namespace EvriRen.Modules.LanraVexNews
                         " + owner + @"Taxonomy_Terms.TermID = " + owner + @"LanraVexnewsTermSettings.TermID RIGHT OUTER JOIN
                         " + owner + @"TermsView ON " + owner + @"Taxonomy_Terms.TermID = " + owner + @"TermsView.TermID
                     WHERE Taxonomy_Terms.VocabularyID = @PortalId " + (string.IsNullOrEmpty(categoriesToExport) ? "" : "AND Taxonomy_Terms.TermID IN(" + safeCategoriesToExport + ")" ) +
-                    " order by TermPath",
+                    " order by TermPath for XML PATH ('Category'), ROOT ('Categories')",
                 sqlconn))
                     {
                         sqlcomm.Parameters.Add("@PortalId", SqlDbType.Int).Value = portalId;
