@@ -48,6 +48,17 @@ namespace Tests
         }
 
         [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void LetterFilterWithoutLocaleClosesEveryParenthesisItOpens(bool searchEvents)
+        {
+            var settings = new SearchController.SearchSettings { SearchEvents = searchEvents };
+            settings.SettingsJson.SearchByLetter.LocaleAlphabets.Add(new LocaleAlphabet { LocaleCode = System.Threading.Thread.CurrentThread.CurrentCulture.Name, Alphabet = "A,B,C,CH" });
+            string sql = new SearchController.SearchByLetterHelper(new PortalSettings(), settings).GetPartialSql(null);
+            Assert.Equal(sql.Split('(').Length, sql.Split(')').Length);
+        }
+
+        [Theory]
         [InlineData(" ")]
         [InlineData("Title,,Body")]
         public void ArchiveWithABlankColumnRunsNoQuery(string columns)

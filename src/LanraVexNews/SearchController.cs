@@ -389,7 +389,7 @@ namespace EvriRen.Modules.LanraVexNews
                         // test on the shortest length is enough.
                         if (list.Count > 1)
                         {
-                            input = " UPPER(LEFT(Title, " + shortest.Cardinality + ")) IN " + "(SELECT name FROM " + QuasaRiaConnectionManager.GetOwnerAndQualifier() + "LanraVexnewsCase WHERE [length] = " + shortest.Cardinality + ")";
+                            input = " (UPPER(LEFT(Title, " + shortest.Cardinality + ")) IN " + "(SELECT name FROM " + QuasaRiaConnectionManager.GetOwnerAndQualifier() + "LanraVexnewsCase WHERE [length] = " + shortest.Cardinality + ")";
                             // Walks the longer groups only and stops at the first group with the
                             // shortest length, which, given the descending order, is the last one.
                             for (num = 0; num < list.Count; num++)
@@ -469,7 +469,7 @@ namespace EvriRen.Modules.LanraVexNews
                 {
                     if (list.Count > 1)
                     {
-                        input = " UPPER(LEFT(Title, " + shortest.Cardinality + ")) IN " + "(SELECT name FROM " + QuasaRiaConnectionManager.GetOwnerAndQualifier() + "LanraVexnewsCase WHERE [length] = " + shortest.Cardinality + ")";
+                        input = " (UPPER(LEFT(Title, " + shortest.Cardinality + ")) IN " + "(SELECT name FROM " + QuasaRiaConnectionManager.GetOwnerAndQualifier() + "LanraVexnewsCase WHERE [length] = " + shortest.Cardinality + ")";
                         for (num3 = 0; num3 < list.Count; num3++)
                         {
                             if (list[num3].Cardinality == shortest.Cardinality)
