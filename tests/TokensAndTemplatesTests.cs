@@ -117,6 +117,17 @@ namespace Tests
             Assert.Equal("<em>Sports</em>", html);
         }
 
+        [Fact]
+        public void CategoryLinkToAnAddressWritesTheAddressAndTheNameEncoded()
+        {
+            string html = "[CATEGORIES]";
+            var links = new EvriRen.Modules.LanraVexNews.Categories.CategoryLink(new DotNetNuke.Entities.Portals.PortalSettings(),
+                new SettingsController.NewsModuleSettings { OpenInTab = "-1", OpenLinksInPage = "-1" }, 1, 1, false, "", "", new Dictionary<string, string>());
+            TokenReplace.Categories(ref html, 1, links, new List<Article.Category> { new Article.Category(3, 0, "fish & chips", "https://example.com/menu?day=1&lang=en", "#f00", "", "") },
+                new Dictionary<int, SharingInfo>(), "/");
+            Assert.Equal("<a href='https://example.com/menu?day=1&amp;lang=en' class='fish   chips' style='background-color:#f00' >fish &amp; chips</a>", html);
+        }
+
         [Theory]
         [InlineData("<h2>News</h2>[StaticListMaskStart:head]<div id='x'>lblDisplayFilteredResults</div>[StaticListMaskEnd]", "<div id='x'>lblDisplayFilteredResults")]
         [InlineData("<h2>News</h2>[StaticListNoEntriesMaskStart:foot]<div id='x'>lblDisplayAllResults3</div>[StaticListNoEntriesMaskEnd]", "<div id='x'>lblDisplayAllResults3")]

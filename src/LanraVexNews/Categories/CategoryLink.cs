@@ -118,6 +118,7 @@ namespace EvriRen.Modules.LanraVexNews.Categories
             }
             string categoryName = category.Name;
             string color = System.Web.HttpUtility.HtmlAttributeEncode(category.Color);
+            string categoryNameHtml = System.Web.HttpUtility.HtmlEncode(categoryName);
             string url = category.URL;
             string link = string.Empty;
 
@@ -152,7 +153,7 @@ namespace EvriRen.Modules.LanraVexNews.Categories
                             link =
                       "<a href='" +
                       FriendlyUrlProvider.Instance().FriendlyUrl(new TabController().GetTab(CategoryDetailsTabId, portalId, false), "~/tabid/" + CategoryDetailsTabId + "/ArticleID/" + CategoryDetailsModuleID + contentFilterQueryString + "/Cat/" + category.Id + "/" + categoryNameLink + (string.IsNullOrEmpty(socialParameters) ? "" : "?" + socialParameters)) +
-                      "' class='" + StringHelpers.CleanCssClassName(categoryName) + "' style='background-color:" + color + "' " + (showImage && string.IsNullOrEmpty(showImageTemplate) ? "" : "") + ">" + categoryName + (showImage ? showImageTemplate : "") + "</a>";
+                      "' class='" + StringHelpers.CleanCssClassName(categoryName) + "' style='background-color:" + color + "' " + (showImage && string.IsNullOrEmpty(showImageTemplate) ? "" : "") + ">" + categoryNameHtml + (showImage ? showImageTemplate : "") + "</a>";
                     }
                     else
                     {
@@ -161,7 +162,7 @@ namespace EvriRen.Modules.LanraVexNews.Categories
                         link =
                         "<a href='" +
                         Globals.NavigateURL(CategoryDetailsTabId, "", "ArticleID=" + CategoryDetailsModuleID, string.IsNullOrEmpty(contentFilterQueryString) ? "" : contentFilterQueryString.Replace("?", ""), socialParameters, "Cat=" + category.Id, "CategoryName=" + categoryNameLink) +
-                        "' class='" + StringHelpers.CleanCssClassName(categoryName) + "' style='background-color:" + color + "' " + ">" + categoryName + (showImage ? showImageTemplate : "") + "</a>";
+                        "' class='" + StringHelpers.CleanCssClassName(categoryName) + "' style='background-color:" + color + "' " + ">" + categoryNameHtml + (showImage ? showImageTemplate : "") + "</a>";
                     }
                 }
                 else
@@ -173,14 +174,14 @@ namespace EvriRen.Modules.LanraVexNews.Categories
                         link =
                     "<a href='" +
                     FriendlyUrlProvider.Instance().FriendlyUrl(new TabController().GetTab(objOpen.TabId, portalId, false), "~/tabid/" + objOpen.TabId + "/ArticleID/" + objOpen.ModuleId + contentFilterQueryString + "/Cat/" + category.Id + "/" + categoryNameLink + (string.IsNullOrEmpty(socialParameters) ? "" : "?" + socialParameters)) +
-                    "' class='" + StringHelpers.CleanCssClassName(categoryName) + "' style='background-color:" + color + "' " + ">" + categoryName + (showImage ? showImageTemplate : "") + "</a>";
+                    "' class='" + StringHelpers.CleanCssClassName(categoryName) + "' style='background-color:" + color + "' " + ">" + categoryNameHtml + (showImage ? showImageTemplate : "") + "</a>";
                     }
                     else
                     {
                         link =
                         "<a href='" +
                         Globals.NavigateURL(objOpen.TabId, "", "ArticleID=" + objOpen.ModuleId, string.IsNullOrEmpty(contentFilterQueryString) ? "" : contentFilterQueryString.Replace("?", ""), socialParameters, "Cat=" + category.Id, "CategoryName=" + categoryNameLink) +
-                        "' class='" + StringHelpers.CleanCssClassName(categoryName) + "' style='background-color:" + color + "' " + ">" + categoryName + (showImage ? showImageTemplate : "") + "</a>";
+                        "' class='" + StringHelpers.CleanCssClassName(categoryName) + "' style='background-color:" + color + "' " + ">" + categoryNameHtml + (showImage ? showImageTemplate : "") + "</a>";
                     }
                 }
             }
@@ -192,18 +193,18 @@ namespace EvriRen.Modules.LanraVexNews.Categories
                 {
                     if (useFriendlyUrls)
                     {
-                        link = "<a href='" + FriendlyUrlProvider.Instance().FriendlyUrl(new TabController().GetTab(TabID, portalId, false), "~/tabid/" + TabID.ToString() + contentFilterQueryString + (string.IsNullOrEmpty(socialParameters) ? "" : "?" + socialParameters)) + "' class='" + StringHelpers.CleanCssClassName(categoryName) + "' style='background-color:" + color + "' " + ">" + categoryName + (showImage ? showImageTemplate : "") + "</a>";
+                        link = "<a href='" + FriendlyUrlProvider.Instance().FriendlyUrl(new TabController().GetTab(TabID, portalId, false), "~/tabid/" + TabID.ToString() + contentFilterQueryString + (string.IsNullOrEmpty(socialParameters) ? "" : "?" + socialParameters)) + "' class='" + StringHelpers.CleanCssClassName(categoryName) + "' style='background-color:" + color + "' " + ">" + categoryNameHtml + (showImage ? showImageTemplate : "") + "</a>";
                     }
                     else
                     {
                         // This branch emits no class or style attribute, unlike the other link
                         // forms.
-                        link = "<a href='" + Globals.NavigateURL(TabID, "", string.IsNullOrEmpty(contentFilterQueryString) ? "" : contentFilterQueryString.Replace("?", ""), socialParameters) + "' " + ">" + categoryName + (showImage ? showImageTemplate : "") + "</a>";
+                        link = "<a href='" + Globals.NavigateURL(TabID, "", string.IsNullOrEmpty(contentFilterQueryString) ? "" : contentFilterQueryString.Replace("?", ""), socialParameters) + "' " + ">" + categoryNameHtml + (showImage ? showImageTemplate : "") + "</a>";
                     }
                 }
                 else
                 {
-                    link = "<a href='" + url + "' class='" + StringHelpers.CleanCssClassName(categoryName) + "' style='background-color:" + color + "' " + ">" + categoryName + (showImage ? showImageTemplate : "") + "</a>";
+                    link = "<a href='" + System.Web.HttpUtility.HtmlAttributeEncode(url) + "' class='" + StringHelpers.CleanCssClassName(categoryName) + "' style='background-color:" + color + "' " + ">" + categoryNameHtml + (showImage ? showImageTemplate : "") + "</a>";
                 }
             }
             // The indexer overwrites, so a repeated category ID never throws.
