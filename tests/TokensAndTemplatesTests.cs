@@ -118,6 +118,15 @@ namespace Tests
         }
 
         [Fact]
+        public void TokenReplaceWritesACategoryNameAsTextInAPlainList()
+        {
+            string html = "[CATEGORIES|plain]";
+            TokenReplace.Categories(ref html, 1, null, new List<Article.Category> { new Article.Category(3, 0, "fish & chips", "", "#f00", "", "") },
+                new Dictionary<int, SharingInfo>(), "/");
+            Assert.Equal("<span class='fish   chips' style='background-color:#f00'>fish &amp; chips</span>", html);
+        }
+
+        [Fact]
         public void CategoryLinkToAnAddressWritesTheAddressAndTheNameEncoded()
         {
             string html = "[CATEGORIES]";

@@ -347,11 +347,11 @@ namespace EvriRen.Modules.LanraVexNews.Tokens
                                 }
                                 else if (Token.Contains(StringHelpers.CategoryNameParam))
                                 {
-                                    imageTokenResult = categoryObj.Name;
+                                    imageTokenResult = HttpUtility.HtmlEncode(categoryObj.Name);
                                 }
                                 else
                                 {
-                                    imageTokenResult = StringHelpers.CategorySpanStart + StringHelpers.CleanCssClassName(categoryObj.Name) + StringHelpers.CategoryStyleAttribute + HttpUtility.HtmlAttributeEncode(categoryObj.Color) + StringHelpers.AttributeEnd + categoryObj.Name + StringHelpers.CategorySpanEnd;
+                                    imageTokenResult = StringHelpers.CategorySpanStart + StringHelpers.CleanCssClassName(categoryObj.Name) + StringHelpers.CategoryStyleAttribute + HttpUtility.HtmlAttributeEncode(categoryObj.Color) + StringHelpers.AttributeEnd + HttpUtility.HtmlEncode(categoryObj.Name) + StringHelpers.CategorySpanEnd;
                                 }
                             }
                             else
@@ -364,17 +364,17 @@ namespace EvriRen.Modules.LanraVexNews.Tokens
                                         category.ImageTokenReplace(ref strReplaceWith, StringHelpers.CategoriesToken, ModuleID, diPortalSharing, ApplicationPath);
                                         if (!string.IsNullOrEmpty(strReplaceWith))
                                         {
-                                            strReplaceWith = StringHelpers.CategoryImageStart + strReplaceWith + StringHelpers.CategoryImageTitle + category.Name + StringHelpers.CategoryImageEnd;
+                                            strReplaceWith = StringHelpers.CategoryImageStart + strReplaceWith + StringHelpers.CategoryImageTitle + HttpUtility.HtmlAttributeEncode(category.Name) + StringHelpers.CategoryImageEnd;
                                         }
-                                        imageTokenResult += StringHelpers.CategorySpanStart + StringHelpers.CleanCssClassName(category.Name) + StringHelpers.CategoryStyleAttribute + HttpUtility.HtmlAttributeEncode(category.Color) + StringHelpers.AttributeEnd + category.Name + strReplaceWith + StringHelpers.CategorySpanEnd + strSeparator;
+                                        imageTokenResult += StringHelpers.CategorySpanStart + StringHelpers.CleanCssClassName(category.Name) + StringHelpers.CategoryStyleAttribute + HttpUtility.HtmlAttributeEncode(category.Color) + StringHelpers.AttributeEnd + HttpUtility.HtmlEncode(category.Name) + strReplaceWith + StringHelpers.CategorySpanEnd + strSeparator;
                                     }
                                     else if (Token.Contains(StringHelpers.CategoryNameParam))
                                     {
-                                        imageTokenResult = imageTokenResult + category.Name + strSeparator;
+                                        imageTokenResult = imageTokenResult + HttpUtility.HtmlEncode(category.Name) + strSeparator;
                                     }
                                     else
                                     {
-                                        imageTokenResult += StringHelpers.CategorySpanStart + StringHelpers.CleanCssClassName(category.Name) + StringHelpers.CategoryStyleAttribute + HttpUtility.HtmlAttributeEncode(category.Color) + StringHelpers.AttributeEnd + category.Name + StringHelpers.CategorySpanEnd + strSeparator;
+                                        imageTokenResult += StringHelpers.CategorySpanStart + StringHelpers.CleanCssClassName(category.Name) + StringHelpers.CategoryStyleAttribute + HttpUtility.HtmlAttributeEncode(category.Color) + StringHelpers.AttributeEnd + HttpUtility.HtmlEncode(category.Name) + StringHelpers.CategorySpanEnd + strSeparator;
                                     }
                                 }
                                 if (strSeparator.Length > 0 && imageTokenResult.Length > strSeparator.Length)
@@ -394,7 +394,7 @@ namespace EvriRen.Modules.LanraVexNews.Tokens
                                 // Name
                                 else if (Token.Contains(StringHelpers.CategoryNameParam))
                                 {
-                                    imageTokenResult = categories.Last().Name;
+                                    imageTokenResult = HttpUtility.HtmlEncode(categories.Last().Name);
                                 }
                                 else
                                 {
@@ -404,7 +404,7 @@ namespace EvriRen.Modules.LanraVexNews.Tokens
                                         categories.Last().ImageTokenReplace(ref strReplaceWith, StringHelpers.CategoriesToken, ModuleID, diPortalSharing, ApplicationPath);
                                         if (!string.IsNullOrEmpty(strReplaceWith))
                                         {
-                                            strReplaceWith = StringHelpers.CategoryImageStart + strReplaceWith + StringHelpers.CategoryImageTitle + categories.Last().Name + StringHelpers.CategoryImageEnd;
+                                            strReplaceWith = StringHelpers.CategoryImageStart + strReplaceWith + StringHelpers.CategoryImageTitle + HttpUtility.HtmlAttributeEncode(categories.Last().Name) + StringHelpers.CategoryImageEnd;
                                         }
                                     }
                                     imageTokenResult = categoryLinkClass.GetCategoryFullLink(categories.Last(), isImageToken, strReplaceWith);
@@ -420,13 +420,13 @@ namespace EvriRen.Modules.LanraVexNews.Tokens
                                         category.ImageTokenReplace(ref strReplaceWith, StringHelpers.CategoriesToken, ModuleID, diPortalSharing, ApplicationPath);
                                         if (!string.IsNullOrEmpty(strReplaceWith))
                                         {
-                                            strReplaceWith = StringHelpers.CategoryImageStart + strReplaceWith + StringHelpers.CategoryImageTitle + category.Name + StringHelpers.CategoryImageEnd;
+                                            strReplaceWith = StringHelpers.CategoryImageStart + strReplaceWith + StringHelpers.CategoryImageTitle + HttpUtility.HtmlAttributeEncode(category.Name) + StringHelpers.CategoryImageEnd;
                                         }
                                     }
                                     
                                     if (Token.Contains(StringHelpers.CategoryNameParam))
                                     {
-                                        imageTokenResult = imageTokenResult + category.Name + strSeparator;
+                                        imageTokenResult = imageTokenResult + HttpUtility.HtmlEncode(category.Name) + strSeparator;
                                     }
                                     else
                                     {
