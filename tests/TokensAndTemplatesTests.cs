@@ -267,6 +267,14 @@ namespace Tests
         }
 
         [Fact]
+        public void ChameleonPresetParserPlacesAnInsideRightThumbnailPanelAtTheImagesRightEdge()
+        {
+            ChameleonController.ChameleonSettings settings = CalculatePreset(Preset.Replace("outside", "inside").Replace("</GallerySettings>",
+                "<DisplayNestedGalleries>True</DisplayNestedGalleries><CategoryInOut>outside</CategoryInOut><CategoryLRTB>left</CategoryLRTB><CategoryWidth>100</CategoryWidth></GallerySettings>"));
+            Assert.Equal(new object[] { 100, 700, 650 }, new object[] { settings.ImapgePanelTopX, settings.ImapgePanelWidth, settings.ThumbPanelX });
+        }
+
+        [Fact]
         public void ChameleonPresetParserRefusesASizeThatIsNotAWholeNumber()
         {
             Assert.Throws<FormatException>(() => CalculatePreset(Preset.Replace("150", "150px")));

@@ -571,9 +571,10 @@ namespace EvriRen.Modules.LanraVexNews
                 {
                     if (thumbSide == SideRight)
                     {
-                        // The x position is taken from the reduced width minus the panel width.
-                        // For example, with imageWidth 650 and a 150 wide panel, thumbX is 500.
-                        thumbX = imageWidth - ToInt(thumbWidth);
+                        // An inside right panel is aligned to the image's right edge. For
+                        // example, with imageX 100, imageWidth 650 and a 150 wide panel, thumbX
+                        // is 600.
+                        thumbX = imageX + imageWidth - ToInt(thumbWidth);
                     }
                     if (displayNested && categoryInOut == PanelInside)
                     {
