@@ -193,6 +193,21 @@ namespace Tests
         }
 
         [Fact]
+        public void CFTokenReplacerTestsNumbersForEqualityWithEqualsAndNotEquals()
+        {
+            Assert.Equal("a|b", site.Value.Run(() =>
+            {
+                DataCache.SetCache("cf-43", new List<Field>
+                {
+                    new Field { Token = "Seats", ControlTypeId = (int)CFControlType.Integer, Int = 5, Position = 1 },
+                    new Field { Token = "Price", ControlTypeId = (int)CFControlType.Decimal, Decimal = 3.5m, Position = 2 }
+                }, TimeSpan.FromHours(1));
+                return new CFTokenReplacer(NewsViewMode.List, SiteSetup.Portal, "", false, "/").ArticleTokenReplace(
+                    "[IF Seats:equals:5]a[/IF]Seats]|[IF Price:notequals:4]b[/IF]Price]", 43, 1, new SharingInfo(0), "cf-43");
+            }));
+        }
+
+        [Fact]
         public void ArticleDetailsTokensRendersTheArticleIntoTheTemplate()
         {
             Assert.Equal("42|Spring &lt;fair&gt;|Anonymous|2024-05-01|",

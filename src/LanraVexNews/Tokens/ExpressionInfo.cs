@@ -181,10 +181,10 @@ namespace EvriRen.Modules.LanraVexNews.Tokens
                 return valueToCompare != intValue;
             } else if (this.Operator == "equals")
             {
-                return valueToCompare > intValue;
+                return valueToCompare == intValue;
             } else if (this.Operator == "notequals")
             {
-                return valueToCompare >= intValue;
+                return valueToCompare != intValue;
             } else if (this.Operator == "lessthen")
             {
                 return valueToCompare < intValue;
@@ -217,10 +217,10 @@ namespace EvriRen.Modules.LanraVexNews.Tokens
                     return valueToCompare[0] != intValue;
                 } else if (this.Operator == "equals")
                 {
-                    return valueToCompare[0] > intValue;
+                    return valueToCompare[0] == intValue;
                 } else if (this.Operator == "notequals")
                 {
-                    return valueToCompare[0] >= intValue;
+                    return valueToCompare[0] != intValue;
                 } else if (this.Operator == "lessthen")
                 {
                     return valueToCompare[0] < intValue;
@@ -242,11 +242,11 @@ namespace EvriRen.Modules.LanraVexNews.Tokens
                     return !valueToCompare.Contains(intValue);
                 } else if (this.Operator == "equals")
                 {
-                    return valueToCompare.Any(i => i > intValue);
+                    return valueToCompare.Any(i => i == intValue);
                 }
                 else if (this.Operator == "notequals")
                 {
-                    return valueToCompare.Any(i => i >= intValue);
+                    return valueToCompare.Any(i => i != intValue);
                 }
                 else if (this.Operator == "lessthen")
                 {
@@ -279,10 +279,10 @@ namespace EvriRen.Modules.LanraVexNews.Tokens
                 return valueToCompare != intValue;
             } else if (this.Operator == "equals")
             {
-                return valueToCompare > intValue;
+                return valueToCompare == intValue;
             } else if (this.Operator == "notequals")
             {
-                return valueToCompare >= intValue;
+                return valueToCompare != intValue;
             } else if (this.Operator == "lessthen")
             {
                 return valueToCompare < intValue;
@@ -322,10 +322,10 @@ namespace EvriRen.Modules.LanraVexNews.Tokens
                 return valueToCompare != dateValue;
             } else if (this.Operator == "equals")
             {
-                return valueToCompare > dateValue;
+                return valueToCompare == dateValue;
             } else if (this.Operator == "notequals")
             {
-                return valueToCompare >= dateValue;
+                return valueToCompare != dateValue;
             } else if (this.Operator == "lessthen")
             {
                 return valueToCompare < dateValue;
