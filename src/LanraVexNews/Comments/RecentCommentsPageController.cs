@@ -220,13 +220,13 @@ namespace EvriRen.Modules.LanraVexNews.Comments
             // active block are removed.
             if (this.recentCommentsSettings.IsPaginationEnabled)
             {
-                StringHelpers.RemovePartTokens("<!--Show:ModuleIsPaged-->", "<!--End:IfModuleIsPaged-->", ref html);
-                StringHelpers.RemoveOnlyTokens("<!--Show:ModuleIsntPaged-->", "<!--End:IfModuleIsPaged-->", ref html);
+                StringHelpers.RemovePartTokens("<!--Show:ModuleIsntPaged-->", "<!--End:IfModuleIsPaged-->", ref html);
+                StringHelpers.RemoveOnlyTokens("<!--Show:ModuleIsPaged-->", "<!--End:IfModuleIsPaged-->", ref html);
             }
             else
             {
-                StringHelpers.RemovePartTokens("<!--Show:ModuleIsntPaged-->", "<!--End:IfModuleIsPaged-->", ref html);
-                StringHelpers.RemoveOnlyTokens("<!--Show:ModuleIsPaged-->", "<!--End:IfModuleIsPaged-->", ref html);
+                StringHelpers.RemovePartTokens("<!--Show:ModuleIsPaged-->", "<!--End:IfModuleIsPaged-->", ref html);
+                StringHelpers.RemoveOnlyTokens("<!--Show:ModuleIsntPaged-->", "<!--End:IfModuleIsPaged-->", ref html);
             }
 
             if (this.recentCommentsSettings.DisplayHeader)
