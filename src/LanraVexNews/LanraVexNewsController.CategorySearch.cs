@@ -262,8 +262,8 @@ namespace EvriRen.Modules.LanraVexNews
 
 
             /// <summary>
-            /// Article keys and links reuse the category pattern, "catid" carries the article id,
-            /// and the empty LocaleCode is appended straight after "page=br".
+            /// Article keys and links take the entry form that BuildSearchDocuments gives the same
+            /// articles, so they stay apart from the category keys and link to the article.
             /// </summary>
             public SearchItemInfoCollection GetArticleSearchItems()
             {
@@ -274,9 +274,7 @@ namespace EvriRen.Modules.LanraVexNews
                     {
                         foreach (ModuleSearchInfo article in Articles)
                         {
-                            // Because the id goes into the "catid" parameter, an article and a
-                            // category that share an id produce the same key.
-                            SearchItemInfo searchItem = new SearchItemInfo(article.Name, (string.IsNullOrEmpty(article.Description)) ? string.Empty : HttpUtility.HtmlDecode(article.Description), -1, DateTime.UtcNow, _settings.SourceModuleId, "catid=" + article.Id + "&locale=" + _settings.SourcePortalId + "&portalid=0&tmid=" + _settings.SourceModuleId + "&page=br" + article.LocaleCode, article.SearchableText, "articlecat/" + _settings.SourceModuleId + "/n?catid=" + article.Id + "&parentcatname=" + StringHelpers.CleanNameForURLQuery(article.Name), Null.NullInteger, _settings.SourcePortalId);
+                            SearchItemInfo searchItem = new SearchItemInfo(article.Name, (string.IsNullOrEmpty(article.Description)) ? string.Empty : HttpUtility.HtmlDecode(article.Description), -1, DateTime.UtcNow, _settings.SourceModuleId, string.Concat("entry_", article.Id, "_portal_", _settings.SourcePortalId, "_module_", _settings.SourceModuleId, "_loc_", article.LocaleCode), article.SearchableText, string.Concat("mid=", _settings.SourceModuleId, "&EntryId=", article.Id, "&ptitle=", StringHelpers.CleanNameForURLQuery(article.Name)), Null.NullInteger, _settings.SourcePortalId);
                             searchItems.Add(searchItem);
                         }
                     }
@@ -284,7 +282,7 @@ namespace EvriRen.Modules.LanraVexNews
                     {
                         foreach (ModuleSearchInfo article in Articles)
                         {
-                            SearchItemInfo searchItem = new SearchItemInfo(article.Name, (string.IsNullOrEmpty(article.Description)) ? string.Empty : HttpUtility.HtmlDecode(article.Description), -1, DateTime.UtcNow, _settings.ModuleId, "catid=" + article.Id + "&tmid=" + _settings.ModuleId + "&page=br" + article.LocaleCode, article.SearchableText, "articlecat/" + _settings.ModuleId + "/n?catid=" + article.Id + "&parentcatname=" + StringHelpers.CleanNameForURLQuery(article.Name), Null.NullInteger);
+                            SearchItemInfo searchItem = new SearchItemInfo(article.Name, (string.IsNullOrEmpty(article.Description)) ? string.Empty : HttpUtility.HtmlDecode(article.Description), -1, DateTime.UtcNow, _settings.ModuleId, string.Concat("entry_", article.Id, "_portal_", 0, "_module_", _settings.ModuleId, "_loc_", article.LocaleCode), article.SearchableText, string.Concat("mid=", _settings.ModuleId, "&EntryId=", article.Id, "&ptitle=", StringHelpers.CleanNameForURLQuery(article.Name)), Null.NullInteger);
                             searchItems.Add(searchItem);
                         }
                     }
