@@ -25,7 +25,7 @@ namespace EvriRen.Modules.LanraVexNews
         private static string GetGalleryPictureFolderNameBySecurityLevel(string pictureFileName, string embedUrl, string mediaType)
         {
             // Only "picture" returns the stored file name; every other media type returns the
-            // embed url, which may be null when the item has no embed row.
+            // embed url, which is empty when the item has no embed row.
             if (mediaType == "picture")
             {
                 return pictureFileName;
