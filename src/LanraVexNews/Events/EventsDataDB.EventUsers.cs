@@ -84,8 +84,8 @@ namespace EvriRen.Modules.LanraVexNews.Events
             {
                 using (SqlConnection OpenCon = QuasaRiaConnectionManager.GetDBConnection())
                 {
-                    // The reader returns only the first result set, the guest row's ID and
-                    // ActivationCode; the sign-up ID selected later in the batch is not read here.
+                    // The first result set holds the guest row's ID and ActivationCode; the next
+                    // one holds the sign-up item's ID (EUID).
                     using (SqlCommand cmd = new SqlCommand("INSERT INTO " + ownerQualifier + "[EasyDNNNews_EmailAuthenticatedUser] " +
                         "([PortalID], [Email], [FirstName], [LastName], [IPAddress]) VALUES " +
                         "(@PortalID, @Email, @FirstName, @LastName, @IPAddress); " +
@@ -122,18 +122,18 @@ namespace EvriRen.Modules.LanraVexNews.Events
                         cmd.Parameters.Add(@"IPAddress", SqlDbType.NVarChar, 50).Value = user.IPAddress;
                         cmd.Parameters.Add(@"DoubleOptIn", SqlDbType.Bit).Value = newsPortalSettings.DoubleOptInUserVerification;
                         cmd.Parameters.Add(@"LimitExceeded", SqlDbType.Bit).Value = false;
-                        // SingleRow keeps the read to the first row of the first result set.
+                        // SingleRow keeps the read to the first row of each result set.
                         using (SqlDataReader rdr = cmd.ExecuteReader(CommandBehavior.SingleRow))
                         {
                             if (rdr.HasRows)
                             {
                                 rdr.Read();
-                                // ID and ActivationCode are each copied only when non-NULL, so a
+                                // EUID and ActivationCode are each copied only when non-NULL, so a
                                 // missing value leaves the default (0 or Guid.Empty).
-                                if (rdr["ID"] != DBNull.Value)
-                                    eventUser.EventUserItemID = (int)rdr["ID"];
                                 if (rdr["ActivationCode"] != DBNull.Value)
                                     eventUser.ActivationCode = (Guid)rdr["ActivationCode"];
+                                if (rdr.NextResult() && rdr.Read() && rdr["EUID"] != DBNull.Value)
+                                    eventUser.EventUserItemID = Convert.ToInt32(rdr["EUID"]);
                             }
                         }
                     }
