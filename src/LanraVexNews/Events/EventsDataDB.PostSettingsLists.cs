@@ -484,10 +484,15 @@ namespace EvriRen.Modules.LanraVexNews.Events
                                     TempInfo.SendToEventAtendees = Convert.ToBoolean(sdar["Send_To_Event_Atendees"]);
                                     TempInfo.EmailSubject = sdar["Event_Post_Email_Subject"].ToString();
                                     TempInfo.Template = sdar["Event_Post_Template"].ToString();
-                                    TempInfo.ArticleID = Convert.ToInt32(sdar["Article_ID"]);
+                                    // A site-wide row has no article; ArticleID then keeps its
+                                    // default value.
+                                    if (sdar["Article_ID"] != DBNull.Value)
+                                    {
+                                        TempInfo.ArticleID = Convert.ToInt32(sdar["Article_ID"]);
+                                    }
 
-                                    // Only the recurring ID is checked for null; when the column
-                                    // is null, RecurringID keeps its default value.
+                                    // When the recurring ID column is null, RecurringID keeps its
+                                    // default value.
                                     if (sdar["Article_Recurring_ID"] != DBNull.Value)
                                     {
                                         TempInfo.RecurringID = Convert.ToInt32(sdar["Article_Recurring_ID"]);
