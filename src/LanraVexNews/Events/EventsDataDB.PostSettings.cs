@@ -579,7 +579,7 @@ namespace EvriRen.Modules.LanraVexNews.Events
                 using (SqlCommand cmd = new SqlCommand(@"SELECT [UserSubscriptionID]
                                                               ,EPSU.[PortalID]
                                                               ,A.[Id] AS ArticleID
-	                                                          ,DisplayName AS ArticleTitle
+	                                                          ,A.Title AS ArticleTitle
 	                                                          ,A.BeginDate
 	                                                          ,us.UserID 
 	                                                          ,us.DisplayName  AS UserName
