@@ -122,8 +122,8 @@ namespace EvriRen.Modules.LanraVexNews.Events
                         cmd.Parameters.Add(@"IPAddress", SqlDbType.NVarChar, 50).Value = user.IPAddress;
                         cmd.Parameters.Add(@"DoubleOptIn", SqlDbType.Bit).Value = newsPortalSettings.DoubleOptInUserVerification;
                         cmd.Parameters.Add(@"LimitExceeded", SqlDbType.Bit).Value = false;
-                        // SingleRow keeps the read to the first row of each result set.
-                        using (SqlDataReader rdr = cmd.ExecuteReader(CommandBehavior.SingleRow))
+                        // Each result set holds one row; the reader walks both.
+                        using (SqlDataReader rdr = cmd.ExecuteReader())
                         {
                             if (rdr.HasRows)
                             {
