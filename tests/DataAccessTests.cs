@@ -59,6 +59,17 @@ namespace Tests
         }
 
         [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void LetterFilterWithLocaleClosesEveryParenthesisItOpens(bool searchEvents)
+        {
+            var settings = new SearchController.SearchSettings { SearchEvents = searchEvents };
+            settings.SettingsJson.SearchByLetter.LocaleAlphabets.Add(new LocaleAlphabet { LocaleCode = System.Threading.Thread.CurrentThread.CurrentCulture.Name, Alphabet = "A,B,C,CH" });
+            string sql = new SearchController.SearchByLetterHelper(new PortalSettings(), settings).GetPartialSql("en-US");
+            Assert.Equal(sql.Split('(').Length, sql.Split(')').Length);
+        }
+
+        [Theory]
         [InlineData(" ")]
         [InlineData("Title,,Body")]
         public void ArchiveWithABlankColumnRunsNoQuery(string columns)

@@ -458,7 +458,7 @@ namespace EvriRen.Modules.LanraVexNews
                                 ")) IS NULL"
                             });
                         }
-                        input += "))";
+                        input += ")";
                     }
                     else
                     {
@@ -528,7 +528,7 @@ namespace EvriRen.Modules.LanraVexNews
                             ")) IS NULL"
                         });
                     }
-                    input += "))";
+                    input += ")";
                 }
                 else
                 {
