@@ -137,13 +137,13 @@ namespace EvriRen.Modules.LanraVexNews
                         {
                             sstype = sstype + "Everyone";
                         }
-                        else if (sss.Contains("Friends"))
-                        {
-                            sstype = sstype + "Friends";
-                        }
                         else if (sss.Contains("FriendsOfFriends"))
                         {
                             sstype = sstype + "FriendsOfFriends";
+                        }
+                        else if (sss.Contains("Friends"))
+                        {
+                            sstype = sstype + "Friends";
                         }
                     }
 
@@ -155,13 +155,13 @@ namespace EvriRen.Modules.LanraVexNews
                     {
                         sstype = "Everyone";
                     }
-                    else if (sstype.Contains("Friends"))
-                    {
-                        sstype = "Friends";
-                    }
                     else if (sstype.Contains("FriendsOfFriends"))
                     {
                         sstype = "FriendsOfFriends";
+                    }
+                    else if (sstype.Contains("Friends"))
+                    {
+                        sstype = "Friends";
                     }
                     else
                     {
