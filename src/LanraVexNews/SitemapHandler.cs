@@ -80,8 +80,8 @@ namespace EvriRen.Modules.LanraVexNews
         {
             // Writes one url element into the urlset opened by StartWriterDocument. The caller
             // passes its own request values here: caption receives the "parameter" query value,
-            // priority the "forumCategoryID" value, changeFrequency the "forumTopicID" value, and
-            // tag the page priority.
+            // priority the page priority, changeFrequency the "forumTopicID" value, and tag the
+            // "forumCategoryID" value.
             try
             {
                 x.WriteStartElement("url");
@@ -506,8 +506,8 @@ namespace EvriRen.Modules.LanraVexNews
                                                             string link = GetArticleFullLink(articleLogActionUrl, useFriendlyUrls, openInTabIdParameter, openInModIdParameter, charactersToReplace, aItem, useId, category);
 
                                                             this.WriteSingleItemWithImage(writer, aItem.ArticleID, aItem.Title, link, aItem.PublishDate,
-                                                                                          context.Request.QueryString["parameter"], context.Request.QueryString["forumCategoryID"], context.Request.QueryString["forumTopicID"],
-                                                                                          aItem.ArticleImage, aItem.ShowMainImageFront, pagePriority);
+                                                                                          context.Request.QueryString["parameter"], pagePriority, context.Request.QueryString["forumTopicID"],
+                                                                                          aItem.ArticleImage, aItem.ShowMainImageFront, context.Request.QueryString["forumCategoryID"]);
                                                         }
                                                     }
 
@@ -527,8 +527,8 @@ namespace EvriRen.Modules.LanraVexNews
                                                                 openInModIdParameter, openInTabIdParameter, articleLogActionUrl + useId, catParameter);
 
                                                 this.WriteSingleItemWithImage(writer, aItem.ArticleID, aItem.Title, Newlink, aItem.PublishDate,
-                                                              context.Request.QueryString["parameter"], context.Request.QueryString["forumCategoryID"], context.Request.QueryString["forumTopicID"],
-                                                              aItem.ArticleImage, aItem.ShowMainImageFront, pagePriority);
+                                                              context.Request.QueryString["parameter"], pagePriority, context.Request.QueryString["forumTopicID"],
+                                                              aItem.ArticleImage, aItem.ShowMainImageFront, context.Request.QueryString["forumCategoryID"]);
                                             }
                                         }
                                     }
