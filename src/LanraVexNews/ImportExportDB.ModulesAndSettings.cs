@@ -1820,8 +1820,8 @@ where Modules.PortalId = @PortalId", sqlconn))
         }
 
         /// <summary>
-        /// Writes the tab to 'openInTab' and the module to 'openInModule'. These are not the
-        /// 'openInTabId' name the values were read from. Errors are logged, not thrown.
+        /// Writes the tab to 'openInTabId', the setting it was read from, and the module to
+        /// 'openInModule'. Errors are logged, not thrown.
         /// </summary>
         public static void UpdateWidgetLatestArticlesWhereToOpen(WhereToOpenModuleDetails whereToOpenModuleDetails) {
             try
@@ -1830,7 +1830,7 @@ where Modules.PortalId = @PortalId", sqlconn))
                 {
                     // The ELSE branch is reached only by 'openInModule'. The WHERE limits the
                     // names to these two.
-                    using (SqlCommand sqlcomm = new SqlCommand("UPDATE " + QuasaRiaConnectionManager.GetOwnerAndQualifier() + "LanraVexnewsModuleSubSettings SET ModuleSubSettingValue = CASE ModuleSubSettingName WHEN 'openInTab' THEN CONVERT(nvarchar(50), @OpenInTabId) ELSE CONVERT(nvarchar(50), @OpenInModuleId) END WHERE ModuleSubSettingName IN ('openInTab', 'openInModule') and ModuleId = @ModuleId", sqlconn))
+                    using (SqlCommand sqlcomm = new SqlCommand("UPDATE " + QuasaRiaConnectionManager.GetOwnerAndQualifier() + "LanraVexnewsModuleSubSettings SET ModuleSubSettingValue = CASE ModuleSubSettingName WHEN 'openInTabId' THEN CONVERT(nvarchar(50), @OpenInTabId) ELSE CONVERT(nvarchar(50), @OpenInModuleId) END WHERE ModuleSubSettingName IN ('openInTabId', 'openInModule') and ModuleId = @ModuleId", sqlconn))
                     {
                         sqlcomm.Parameters.Add("@ModuleId", SqlDbType.Int).Value = whereToOpenModuleDetails.SettingsModuleId;
                         sqlcomm.Parameters.Add("@OpenInTabId", SqlDbType.Int).Value = whereToOpenModuleDetails.OpenInTabId;
