@@ -1342,7 +1342,13 @@ namespace EvriRen.Modules.LanraVexNews.CustomFields
                 converted = GetDecimalFormat(amount, displayFormat, decimalPlaces, cultureCode);
             }
 
-            // This block assigns converted on every path, so its result decides what is returned.
+            // A target currency given as a parameter decides the result above; the language's
+            // currency applies only without one.
+            if (!String.IsNullOrEmpty(selectedCurrenyCode))
+            {
+                return converted;
+            }
+
             // With no selected language, the stored amount is formatted as it is.
             if (string.IsNullOrEmpty(_selectedLang))
             {
