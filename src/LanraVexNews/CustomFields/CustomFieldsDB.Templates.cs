@@ -402,9 +402,9 @@ namespace EvriRen.Modules.LanraVexNews.CustomFields
                 {
                     cmd.Parameters.Add("@PortalID", System.Data.SqlDbType.Int).Value = PortalID;
 
-                    // ExecuteScalar reads the first column of the first row. The cast requires
-                    // that value to be an int.
-                    result = (int)cmd.ExecuteScalar();
+                    // ExecuteScalar reads the first column of the first row, and gives null when
+                    // no template has such a field; Convert turns that into 0.
+                    result = Convert.ToInt32(cmd.ExecuteScalar());
 
                 }
 
