@@ -68,7 +68,7 @@ namespace EvriRen.Modules.LanraVexNews.CustomFields
                         cmd.Parameters.Add("@ToLabel", SqlDbType.NVarChar, 250).Value = !String.IsNullOrEmpty(cf.ToLabel) ? cf.ToLabel : (object)DBNull.Value;
                         cmd.Parameters.Add("@ToValue", SqlDbType.NVarChar, 100).Value = !String.IsNullOrEmpty(cf.ToValue) ? cf.ToValue : (object)DBNull.Value;
                         cmd.Parameters.Add("@ACode", SqlDbType.NVarChar, 5).Value = !String.IsNullOrEmpty(cf.ACode) ? cf.ACode : (object)DBNull.Value;
-                        cmd.Parameters.Add("@DisplayFormat", SqlDbType.NVarChar, 10).Value = !String.IsNullOrEmpty(cf.ACode) ? cf.DisplayFormat : (object)DBNull.Value;
+                        cmd.Parameters.Add("@DisplayFormat", SqlDbType.NVarChar, 10).Value = !String.IsNullOrEmpty(cf.ACode) && cf.DisplayFormat != null ? cf.DisplayFormat : (object)DBNull.Value;
                         cmd.Parameters.Add("@CommonDataID", SqlDbType.Int).Value = cf.CommonDataID == null ? DBNull.Value : (object)cf.CommonDataID;
                         cmd.Parameters.Add("@ShowAllMultiElements", SqlDbType.Bit).Value = cf.ShowAllMultiElements;
                         cmd.Parameters.Add("@SearchLogicalOperator", SqlDbType.TinyInt).Value = cf.SearchLogicalOperator;
