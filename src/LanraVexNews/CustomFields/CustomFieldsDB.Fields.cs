@@ -196,7 +196,7 @@ namespace EvriRen.Modules.LanraVexNews.CustomFields
             {
                 // CFParentCnt is computed the same way as in GetCustomFields, so both lists report
                 // the same child count for a field.
-                using (SqlCommand cmd = new SqlCommand("SELECT A.CustomFieldID, A.Name, B.Default_IsTextField, ISNULL(C.CFParentCnt, 0) AS CFParentCnt FROM" + sOwnerAndQualifier + "garratra_News_CustomFields A INNER JOIN " + sOwnerAndQualifier + "garratra_News_CustomFieldTypes B ON A.ControlTypeID = B.CFTypeID LEFT OUTER JOIN (SELECT CFParent, COUNT(CustomFieldID) AS CFParentCnt FROM " + sOwnerAndQualifier + "garratra_News_CustomFieldsAssigned WHERE CFParent IS NOT NULL GROUP BY CFParent) C ON A.CustomFieldID = C.CFParent WHERE A.PortalID = @PortalID AND A.CustomFieldID < > @CurrentCFId AND A.ControlTypeID = @ControlTypeID AND A.Active = 1 ORDER BY A.Name", cn))
+                using (SqlCommand cmd = new SqlCommand("SELECT A.CustomFieldID, A.Name, B.Default_IsTextField, ISNULL(C.CFParentCnt, 0) AS CFParentCnt FROM " + sOwnerAndQualifier + "garratra_News_CustomFields A INNER JOIN " + sOwnerAndQualifier + "garratra_News_CustomFieldTypes B ON A.ControlTypeID = B.CFTypeID LEFT OUTER JOIN (SELECT CFParent, COUNT(CustomFieldID) AS CFParentCnt FROM " + sOwnerAndQualifier + "garratra_News_CustomFieldsAssigned WHERE CFParent IS NOT NULL GROUP BY CFParent) C ON A.CustomFieldID = C.CFParent WHERE A.PortalID = @PortalID AND A.CustomFieldID < > @CurrentCFId AND A.ControlTypeID = @ControlTypeID AND A.Active = 1 ORDER BY A.Name", cn))
                 {
                     cmd.Parameters.Add("@PortalID", SqlDbType.Int).Value = PortalID;
                     cmd.Parameters.Add("@ControlTypeID", SqlDbType.Int).Value = ControlTypeID;
