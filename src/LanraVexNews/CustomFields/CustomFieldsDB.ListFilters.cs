@@ -44,8 +44,8 @@ namespace EvriRen.Modules.LanraVexNews.CustomFields
                     INNER JOIN " + DatabaseOwner + @"[CustomFieldOrderByItemLocalizeds] CFLOC
                     ON CF.OrderByItemID = CFLOC.CustomFieldOrderByItemID
                     WHERE CF.CustomFieldID = @CustomFieldID AND CFLOC.Locale = @LocaleCode)
-                    THEN (SELECT
-                    CFLOC.Locale
+                    THEN (SELECT TOP 1
+                    CFLOC.[Name]
 	                FROM " + DatabaseOwner + @"[CustomFieldOrderByItems] CF
                     INNER JOIN " + DatabaseOwner + @"[CustomFieldOrderByItemLocalizeds] CFLOC
                     ON CF.OrderByItemID = CFLOC.CustomFieldOrderByItemID
