@@ -13,8 +13,8 @@ namespace EvriRen.Modules.LanraVexNews.CustomFields
     {
         /// <summary>
         /// Returns the sort options of one custom field. With no locale, each option's stored name
-        /// is returned; with a locale, the query picks a localized value when any option of the
-        /// field has one for that locale, and otherwise the default name.
+        /// is returned; with a locale, each option gets its localized name when it has one for
+        /// that locale, and otherwise its default name.
         /// </summary>
         public static List<CfOrderByItem> OrderByItems(int CustomFieldID, string LocaleCode)
         {
@@ -43,7 +43,7 @@ namespace EvriRen.Modules.LanraVexNews.CustomFields
                     CASE WHEN EXISTS(SELECT * FROM  " + DatabaseOwner + @"CustomFieldOrderByItems CF
                     INNER JOIN " + DatabaseOwner + @"[CustomFieldOrderByItemLocalizeds] CFLOC
                     ON CF.OrderByItemID = CFLOC.CustomFieldOrderByItemID
-                    WHERE CF.CustomFieldID = @CustomFieldID AND CFLOC.Locale = @LocaleCode)
+                    WHERE CF.OrderByItemID = CFO.OrderByItemID AND CFLOC.Locale = @LocaleCode)
                     THEN (SELECT TOP 1
                     CFLOC.[Name]
 	                FROM " + DatabaseOwner + @"[CustomFieldOrderByItems] CF
