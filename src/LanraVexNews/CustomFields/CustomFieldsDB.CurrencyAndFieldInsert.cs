@@ -264,7 +264,7 @@ namespace EvriRen.Modules.LanraVexNews.CustomFields
                         cmd.Parameters.Add("@ACode", System.Data.SqlDbType.NVarChar, 5).Value = (!string.IsNullOrEmpty(cf.ACode) ? (object)cf.ACode : DBNull.Value);
                         // DisplayFormat is written only when ACode is non-empty; without a
                         // currency code the display format is stored as NULL even if one was set.
-                        cmd.Parameters.Add("@DisplayFormat", System.Data.SqlDbType.NVarChar, 10).Value = (!string.IsNullOrEmpty(cf.ACode) ? (object)cf.DisplayFormat : DBNull.Value);
+                        cmd.Parameters.Add("@DisplayFormat", System.Data.SqlDbType.NVarChar, 10).Value = (!string.IsNullOrEmpty(cf.ACode) && cf.DisplayFormat != null ? (object)cf.DisplayFormat : DBNull.Value);
                         // CommonDataID is compared with null, so a missing id is stored as NULL.
                         cmd.Parameters.Add("@CommonDataID", System.Data.SqlDbType.Int).Value = (cf.CommonDataID == null ? DBNull.Value : (object)cf.CommonDataID);
                         cmd.Parameters.Add("@ShowAllMultiElements", System.Data.SqlDbType.Bit).Value = cf.ShowAllMultiElements;
