@@ -190,6 +190,16 @@ namespace Tests
         }
 
         [Fact]
+        public void LightboxEmbeddedVideoTakesItsSizeWhenTheHeightComesBeforeTheWidth()
+        {
+            var media = new GalleryMedia { MediaType = "embedded_video", Info = "vimeo", ShortEmbedUrl = "https://vimeo.com/123456789",
+                FileName = "<iframe src=\"https://player.vimeo.com/video/123456789\" height=\"360\" width=\"640\"></iframe>" };
+            var item = SocialMediaBoxLiteController.GenerateSmbLightItem(media, false, false, "", "/Portals/0/");
+            Assert.Equal(640, item.width);
+            Assert.Equal(360, item.height);
+        }
+
+        [Fact]
         public void LightboxCaptionShowsTheTitleAsText()
         {
             var media = new GalleryMedia { MediaType = "image", FileName = "a.jpg", Title = "Fish & Chips <small>" };

@@ -68,9 +68,9 @@ namespace EvriRen.Modules.LanraVexNews.SocialMediaBoxLite
             if (embedCode.Contains("width=\"") && embedCode.Contains("height=\""))
             {
                 string startsWithWidth = embedCode.Substring(embedCode.IndexOf("width=\"") + 7);
-                // Height is searched only after the width text, so an embed that lists height
-                // before width yields false or wrong values.
-                string startsWithHeight = startsWithWidth.Substring(startsWithWidth.IndexOf("height=\"") + 8);
+                // Height is searched in the whole embed code, so it is found whether it comes
+                // before or after the width.
+                string startsWithHeight = embedCode.Substring(embedCode.IndexOf("height=\"") + 8);
 
                 return _setVideoDimensions(startsWithWidth, startsWithHeight);
             }
