@@ -290,6 +290,23 @@ namespace Tests
         }
 
         [Fact]
+        public void ChameleonPresetParserKeepsTheResponsiveWidthUnderACommaCulture()
+        {
+            System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.CurrentCulture;
+            try
+            {
+                System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+                ChameleonController.ChameleonSettings settings = CalculatePreset(Preset.Replace("800", "850").Replace("</GallerySettings>",
+                    "<FixedResponsiveLayoutTypeSelect>responsive</FixedResponsiveLayoutTypeSelect></GallerySettings>"));
+                Assert.Equal(8.5m, settings.SSImageWidth);
+            }
+            finally
+            {
+                System.Globalization.CultureInfo.CurrentCulture = culture;
+            }
+        }
+
+        [Fact]
         public void ChameleonPresetParserRefusesASizeThatIsNotAWholeNumber()
         {
             Assert.Throws<FormatException>(() => CalculatePreset(Preset.Replace("150", "150px")));

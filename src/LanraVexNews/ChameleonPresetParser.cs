@@ -1743,8 +1743,8 @@ namespace EvriRen.Modules.LanraVexNews
             chameleonSettings.SSImageHeight = ToInt(myappSettings.SSImageHeight);
             chameleonSettings.SSImageHeightResponsive = Convert.ToBoolean(myappSettings.SSImageHeightResponsive);
             // This is parsed as a decimal because responsive mode stores the width divided by 100,
-            // such as "8.5".
-            chameleonSettings.SSImageWidth = Convert.ToDecimal(myappSettings.SSImageWidth);
+            // such as "8.5", always with a dot, so it is read with the invariant culture.
+            chameleonSettings.SSImageWidth = Convert.ToDecimal(myappSettings.SSImageWidth, System.Globalization.CultureInfo.InvariantCulture);
             chameleonSettings.SSImageWidthResponsive = Convert.ToBoolean(myappSettings.SSImageWidthResponsive);
             chameleonSettings.SSThumbImageHeight = ToInt(myappSettings.SSThumbImageHeight);
             chameleonSettings.SSThumbImageWidth = ToInt(myappSettings.SSThumbImageWidth);
