@@ -487,11 +487,13 @@ namespace EvriRen.Modules.LanraVexNews
                             {
                                 var galleryMediaInstance = new GalleryMedia();
                                 // PictureID, UploaderUserID, PictureUrl and PictureThumbnailUrl
-                                // come from a LEFT JOIN and are cast directly, so an item without
-                                // a picture row throws an InvalidCastException on DBNull.
-                                galleryMediaInstance.PictureID = (int)reader["PictureID"];
-                                galleryMediaInstance.UploaderUserID = (int)reader["UploaderUserID"];
-                                galleryMediaInstance.FileName = (string)reader["PictureUrl"];
+                                // come from a LEFT JOIN, so an item without a picture row keeps
+                                // 0 and empty strings for them.
+                                if (reader["PictureID"] != System.DBNull.Value)
+                                    galleryMediaInstance.PictureID = (int)reader["PictureID"];
+                                if (reader["UploaderUserID"] != System.DBNull.Value)
+                                    galleryMediaInstance.UploaderUserID = (int)reader["UploaderUserID"];
+                                galleryMediaInstance.FileName = Convert.ToString(reader["PictureUrl"]);
                                 if (reader["ContentTitle"] != System.DBNull.Value)
                                     galleryMediaInstance.Title = (string)reader["ContentTitle"];
                                 if (reader["ContentDescription"] != System.DBNull.Value)
@@ -508,14 +510,14 @@ namespace EvriRen.Modules.LanraVexNews
 
                                 // Overwrites the FileName set above: for non-picture items it
                                 // becomes the embed url without its scheme.
-                                galleryMediaInstance.FileName = GetGalleryPictureFolderNameBySecurityLevel((string)reader["PictureUrl"], galleryMediaInstance.ShortEmbedUrl, galleryMediaInstance.MediaType);
+                                galleryMediaInstance.FileName = GetGalleryPictureFolderNameBySecurityLevel(Convert.ToString(reader["PictureUrl"]), galleryMediaInstance.ShortEmbedUrl, galleryMediaInstance.MediaType);
                                 if (createWebp)
                                 {
-                                    galleryMediaInstance.ThumbUrl = CreatePictureFolderByWidthAndHeight(portalHomePath, portalHomeMapPath, moduleId, articleId, (string)reader["PictureThumbnailUrl"], galleryMediaInstance.MediaType, galleryMediaInstance.FileName, jpegQuality, cropResizeMode, createWebp, webpImageQuality);
+                                    galleryMediaInstance.ThumbUrl = CreatePictureFolderByWidthAndHeight(portalHomePath, portalHomeMapPath, moduleId, articleId, Convert.ToString(reader["PictureThumbnailUrl"]), galleryMediaInstance.MediaType, galleryMediaInstance.FileName, jpegQuality, cropResizeMode, createWebp, webpImageQuality);
                                 }
                                 else
                                 {
-                                    galleryMediaInstance.ThumbUrl = CreatePictureFolderByWidthAndHeight(portalHomePath, portalHomeMapPath, moduleId, articleId, (string)reader["PictureThumbnailUrl"], galleryMediaInstance.MediaType, galleryMediaInstance.FileName, jpegQuality, cropResizeMode, false, 95);
+                                    galleryMediaInstance.ThumbUrl = CreatePictureFolderByWidthAndHeight(portalHomePath, portalHomeMapPath, moduleId, articleId, Convert.ToString(reader["PictureThumbnailUrl"]), galleryMediaInstance.MediaType, galleryMediaInstance.FileName, jpegQuality, cropResizeMode, false, 95);
                                 }
                                 EvriRen.Modules.LanraVexNews.SocialMediaBoxLite.Item smbi = SocialMediaBoxLiteController.GenerateSmbLightItem(galleryMediaInstance, true, true, "", portalHomePath);
                                 // The serialized JSON has its single quotes turned into &#39; so
