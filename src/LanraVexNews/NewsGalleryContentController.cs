@@ -275,7 +275,7 @@ namespace EvriRen.Modules.LanraVexNews
                                     HasPicture = Convert.ToBoolean(rdr["CountPictures"]),
                                     HasAudio = Convert.ToBoolean(rdr["CountAudios"]),
                                     HasVideo = Convert.ToBoolean(rdr["CountVideos"]),
-                                    GalleryLightbox = Convert.ToByte(rdr["ArticleGalleryLightbox"])
+                                    GalleryLightbox = rdr["ArticleGalleryLightbox"] != DBNull.Value ? Convert.ToByte(rdr["ArticleGalleryLightbox"]) : (byte)0
                                 };
                             }
                         }
