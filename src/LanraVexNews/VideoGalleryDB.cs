@@ -19,9 +19,9 @@ namespace EvriRen.Modules.LanraVexNews
     {
 
         /// <summary>
-        /// Adds a settings row and moves the portal's default flags to it. ModuleGallerySetting is
-        /// 1 only when ModuleID is null, and ArticleGallerySetting is 1 only when ArticleID is
-        /// null.
+        /// Adds a settings row and takes the flags off the earlier rows of the same module and
+        /// article. ModuleGallerySetting is 1 only when ModuleID is null, and ArticleGallerySetting
+        /// is 1 only when ArticleID is null.
         /// </summary>
         public static void InsertUpdateSettings(VideoGalleryController.VideoGallerySettings Settings)
         {
@@ -31,9 +31,10 @@ namespace EvriRen.Modules.LanraVexNews
                 using (SqlConnection conn = QuasaRiaConnectionManager.GetDBConnection())
                 {
                     // The two updates run before the insert, in the same batch, so that after a
-                    // save no other row in the portal keeps either flag at 1.
-                    SqlCommand cmd = new SqlCommand("Update " + owner + "LanraVexNews_VideoGallery_Settings Set ModuleGallerySetting=0 where ([PortalID]=@PortalID) " +
-                                                    "Update " + owner + "LanraVexNews_VideoGallery_Settings Set ArticleGallerySetting=0 where ([PortalID]=@PortalID) " +
+                    // save no earlier row of the same module and article keeps either flag at 1;
+                    // the rows of the portal default and of other modules and articles keep theirs.
+                    SqlCommand cmd = new SqlCommand("Update " + owner + "LanraVexNews_VideoGallery_Settings Set ModuleGallerySetting=0 where ([PortalID]=@PortalID) and ((ModuleID=@ModuleID) or (ModuleID is null and @ModuleID is null)) and ((ArticleID=@ArticleID) or (ArticleID is null and @ArticleID is null)) " +
+                                                    "Update " + owner + "LanraVexNews_VideoGallery_Settings Set ArticleGallerySetting=0 where ([PortalID]=@PortalID) and ((ModuleID=@ModuleID) or (ModuleID is null and @ModuleID is null)) and ((ArticleID=@ArticleID) or (ArticleID is null and @ArticleID is null)) " +
                                                     "INSERT INTO " + owner + "LanraVexNews_VideoGallery_Settings ([PortalID], [ModuleID], [ArticleID], [ThumbWidth], [ThumbHeight], [ItemsPerPage], [NumOfColumns], [GalleryTheme], [ShowTitle], [ShowDescription], [ModuleGallerySetting], [ArticleGallerySetting]) " +
                                                     "VALUES (@PortalID, @ModuleID, @ArticleID, @ThumbWidth, @ThumbHeight, @ItemsPerPage, @NumOfColumns, @GalleryTheme, @ShowTitle, @ShowDescription, @ModuleGallerySetting, @ArticleGallerySetting) ", conn);
 
