@@ -48,24 +48,15 @@ namespace Tests
         }
 
         [Theory]
-        [InlineData(false)]
-        [InlineData(true)]
-        public void LetterFilterWithoutLocaleClosesEveryParenthesisItOpens(bool searchEvents)
+        [InlineData(false, null)]
+        [InlineData(true, null)]
+        [InlineData(false, "en-US")]
+        [InlineData(true, "en-US")]
+        public void LetterFilterClosesEveryParenthesisItOpens(bool searchEvents, string localeCode)
         {
             var settings = new SearchController.SearchSettings { SearchEvents = searchEvents };
             settings.SettingsJson.SearchByLetter.LocaleAlphabets.Add(new LocaleAlphabet { LocaleCode = System.Threading.Thread.CurrentThread.CurrentCulture.Name, Alphabet = "A,B,C,CH" });
-            string sql = new SearchController.SearchByLetterHelper(new PortalSettings(), settings).GetPartialSql(null);
-            Assert.Equal(sql.Split('(').Length, sql.Split(')').Length);
-        }
-
-        [Theory]
-        [InlineData(false)]
-        [InlineData(true)]
-        public void LetterFilterWithLocaleClosesEveryParenthesisItOpens(bool searchEvents)
-        {
-            var settings = new SearchController.SearchSettings { SearchEvents = searchEvents };
-            settings.SettingsJson.SearchByLetter.LocaleAlphabets.Add(new LocaleAlphabet { LocaleCode = System.Threading.Thread.CurrentThread.CurrentCulture.Name, Alphabet = "A,B,C,CH" });
-            string sql = new SearchController.SearchByLetterHelper(new PortalSettings(), settings).GetPartialSql("en-US");
+            string sql = new SearchController.SearchByLetterHelper(new PortalSettings(), settings).GetPartialSql(localeCode);
             Assert.Equal(sql.Split('(').Length, sql.Split(')').Length);
         }
 
