@@ -288,7 +288,7 @@ namespace EvriRen.Modules.LanraVexNews.Events
                 From = portalSettings.PortalName + " <" + Host.HostEmail + ">";
 
             if (string.IsNullOrEmpty(subject))
-                subject = Translate.Key("ET_EMAIL_CONFIRM) ") + portalSettings.PortalName;
+                subject = Translate.Key("ET_EMAIL_CONFIRM") + portalSettings.PortalName;
 
             if (string.IsNullOrEmpty(template))
                 template = Translate.Key("ET_EMAIL_CONFIRM");
@@ -467,7 +467,7 @@ namespace EvriRen.Modules.LanraVexNews.Events
 
             string localSubject = settingsEvents.SubjectConfirm;
             if (String.IsNullOrEmpty(localSubject))
-                localSubject = Translate.Key("ET_EMAIL_CONFIRM) ") + article.Title;
+                localSubject = Translate.Key("ET_EMAIL_CONFIRM") + article.Title;
             else
             {
                 ProcessPaymentStatusToken(ref localSubject, null);
@@ -512,7 +512,7 @@ namespace EvriRen.Modules.LanraVexNews.Events
 
             string localSubject = settingsEvents.SubjectConfirm;
             if (String.IsNullOrEmpty(localSubject))
-                localSubject = Translate.Key("ET_EMAIL_CONFIRM) ") + article.Title;
+                localSubject = Translate.Key("ET_EMAIL_CONFIRM") + article.Title;
             else
             {
                 ProcessPaymentStatusToken(ref localSubject, eventPayment.PaymentXML, eventPayment.PaymentStatus);
