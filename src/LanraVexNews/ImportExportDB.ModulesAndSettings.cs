@@ -1422,6 +1422,7 @@ namespace EvriRen.Modules.LanraVexNews
                 using (SqlCommand sqlcomm = new SqlCommand("Select Modules.ModuleId, LanraVexnewsModuleMapper.NewModuleID, LanraVexnewsModuleMapper.OldModuleID, ModuleSettings.SettingValue, ModuleSubSettings.ModuleSubSettingValue from " + owner + @"Modules 
 join LanraVexnewsModuleMapper on " + owner + @"Modules.ModuleID = LanraVexnewsModuleMapper.NewModuleID
 join LanraVexnewsModuleSettings on " + owner + @"Modules.ModuleId = LanraVexnewsModuleSettings.ModuleID
+join " + owner + @"ModuleSettings on " + owner + @"Modules.ModuleId = ModuleSettings.ModuleID
 join ModuleSubSettings on ModuleSubSettings.ModuleSubSettingName = 'openDetailsIn' and ModuleSubSettings.ModuleId = LanraVexnewsModuleSettings.ModuleId
 JOIN LanraVexnewsModuleSubSettings ON LanraVexnewsModuleSubSettings.ModuleSubSettingName = 'openInTab' and LanraVexnewsModuleSubSettings.ModuleId = LanraVexnewsModuleSettings.ModuleId
 where ModuleSettings.SettingName = 'NewsModuleType' and ModuleSettings.SettingValue = 'Category Content' and Modules.PortalId = @PortalId", sqlconn))
@@ -1472,6 +1473,7 @@ where ModuleSettings.SettingName = 'NewsModuleType' and ModuleSettings.SettingVa
                 using (SqlCommand sqlcomm = new SqlCommand("Select Modules.ModuleId, LanraVexnewsModuleMapper.NewModuleID, LanraVexnewsModuleMapper.OldModuleID, ModuleSubSettings.ModuleSubSettingValue from " + owner + @"Modules 
 join LanraVexnewsModuleMapper on " + owner + @"Modules.ModuleID = LanraVexnewsModuleMapper.NewModuleID
 join LanraVexnewsModuleSettings on " + owner + @"Modules.ModuleId = LanraVexnewsModuleSettings.ModuleID
+join " + owner + @"ModuleSettings on " + owner + @"Modules.ModuleId = ModuleSettings.ModuleID
 join ModuleSubSettings on ModuleSubSettings.ModuleSubSettingName = 'openDetailsIn' and ModuleSubSettings.ModuleId = LanraVexnewsModuleSettings.ModuleId
 JOIN LanraVexnewsModuleSubSettings ON LanraVexnewsModuleSubSettings.ModuleSubSettingName = 'openInTab' and LanraVexnewsModuleSubSettings.ModuleId = LanraVexnewsModuleSettings.ModuleId
 
@@ -1530,6 +1532,7 @@ where ModuleSettings.SettingName = 'NewsModuleType' and ModuleSettings.SettingVa
                 using (SqlCommand sqlcomm = new SqlCommand("Select Modules.ModuleId, LanraVexnewsModuleMapper.NewModuleID, LanraVexnewsModuleMapper.OldModuleID, ModuleSettings.SettingValue, ModuleSubSettings.ModuleSubSettingValue from " + owner + @"Modules 
 join LanraVexnewsModuleMapper on " + owner + @"Modules.ModuleID = LanraVexnewsModuleMapper.NewModuleID
 join LanraVexnewsModuleSettings on " + owner + @"Modules.ModuleId = LanraVexnewsModuleSettings.ModuleID
+join " + owner + @"ModuleSettings on " + owner + @"Modules.ModuleId = ModuleSettings.ModuleID
 JOIN LanraVexnewsModuleSettings as [LanraVexnewsModuleSettings1] ON LanraVexnewsModuleSettings1.ModuleId = [LanraVexnewsModuleMapper].OldModuleID
 join ModuleSubSettings on ModuleSubSettings.ModuleSubSettingName = 'detailsModule' and ModuleSubSettings.ModuleId = LanraVexnewsModuleSettings.ModuleId
 where ModuleSettings.SettingName = 'NewsModuleType' and ModuleSettings.SettingValue = 'Custom Fields Module' and Modules.PortalId = @PortalId
@@ -1537,6 +1540,7 @@ union
 Select Modules.ModuleId, LanraVexnewsModuleMapper.NewModuleID, LanraVexnewsModuleMapper.OldModuleID, ModuleSettings.SettingValue, ModuleSubSettings.ModuleSubSettingValue from " + owner + @"Modules 
 join LanraVexnewsModuleMapper on " + owner + @"Modules.ModuleID = LanraVexnewsModuleMapper.NewModuleID
 join LanraVexnewsModuleSettings on " + owner + @"Modules.ModuleId = LanraVexnewsModuleSettings.ModuleID
+join " + owner + @"ModuleSettings on " + owner + @"Modules.ModuleId = ModuleSettings.ModuleID
 JOIN LanraVexnewsModuleSettings as [LanraVexnewsModuleSettings1] ON LanraVexnewsModuleSettings1.ModuleId = [LanraVexnewsModuleMapper].OldModuleID
 join ModuleSubSettings on ModuleSubSettings.ModuleSubSettingName = 'openDetailsIn' and ModuleSubSettings.ModuleId = LanraVexnewsModuleSettings.ModuleId
 where ModuleSettings.SettingName = 'NewsModuleType' and ModuleSettings.SettingValue = 'Category Content' and Modules.PortalId = @PortalId"
@@ -1585,6 +1589,7 @@ where ModuleSettings.SettingName = 'NewsModuleType' and ModuleSettings.SettingVa
                 using (SqlCommand sqlcomm = new SqlCommand("Select Modules.ModuleId, LanraVexnewsModuleMapper.NewModuleID, LanraVexnewsModuleMapper.OldModuleID, ModuleSettings.SettingValue, ModuleSubSettings.ModuleSubSettingValue from " + owner + @"Modules 
 join LanraVexnewsModuleMapper on " + owner + @"Modules.ModuleID = LanraVexnewsModuleMapper.NewModuleID
 join LanraVexnewsModuleSettings on " + owner + @"Modules.ModuleId = LanraVexnewsModuleSettings.ModuleID
+join " + owner + @"ModuleSettings on " + owner + @"Modules.ModuleId = ModuleSettings.ModuleID
 join ModuleSubSettings on ModuleSubSettings.ModuleSubSettingName = 'displayResults' and ModuleSubSettings.ModuleId = LanraVexnewsModuleSettings.ModuleId
 where ModuleSettings.SettingName = 'NewsModuleType' and ModuleSettings.SettingValue = 'Search' and Modules.PortalId = @PortalId", sqlconn))
                 {
@@ -1630,6 +1635,7 @@ where ModuleSettings.SettingName = 'NewsModuleType' and ModuleSettings.SettingVa
                 using (SqlCommand sqlcomm = new SqlCommand("Select Modules.ModuleId, LanraVexnewsModuleMapper.NewModuleID, LanraVexnewsModuleMapper.OldModuleID, ModuleSettings.SettingValue, ModuleSubSettings.ModuleSubSettingValue from " + owner + @"Modules 
 join LanraVexnewsModuleMapper on " + owner + @"Modules.ModuleID = LanraVexnewsModuleMapper.NewModuleID
 join LanraVexnewsModuleSettings on " + owner + @"Modules.ModuleId = LanraVexnewsModuleSettings.ModuleID
+join " + owner + @"ModuleSettings on " + owner + @"Modules.ModuleId = ModuleSettings.ModuleID
 JOIN LanraVexnewsModuleSettings as [LanraVexnewsModuleSettings1] ON LanraVexnewsModuleSettings1.ModuleId = [LanraVexnewsModuleMapper].OldModuleID
 join ModuleSubSettings on ModuleSubSettings.ModuleSubSettingName = 'openInModule' and ModuleSubSettings.ModuleId = LanraVexnewsModuleSettings.ModuleId
 where ModuleSettings.SettingName = 'NewsModuleType' and ModuleSettings.SettingValue = 'Tag Cloud' and Modules.PortalId = @PortalId", sqlconn))
