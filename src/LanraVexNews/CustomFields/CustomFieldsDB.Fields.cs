@@ -280,7 +280,7 @@ namespace EvriRen.Modules.LanraVexNews.CustomFields
                                 // The decimal is read through text with invariant culture. If
                                 // parsing fails, DefDecimal keeps its default rather than raising
                                 // an error.
-                                if (dr["DefDecimal"] != DBNull.Value && Decimal.TryParse(dr["DefDecimal"].ToString(), System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out decimalvalue))
+                                if (dr["DefDecimal"] != DBNull.Value && Decimal.TryParse(Convert.ToString(dr["DefDecimal"], System.Globalization.CultureInfo.InvariantCulture), System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out decimalvalue))
                                 {
                                     result.DefDecimal = decimalvalue;
                                 }
