@@ -757,8 +757,9 @@ namespace EvriRen.Modules.LanraVexNews
         }
 
         /// <summary>
-        /// Returns at most 20 links owned by the user in this portal, excluding those whose Title
-        /// equals a single space. No ORDER BY is given, so which 20 are returned is not fixed.
+        /// Returns at most 20 links owned by the user in this portal whose Title contains the
+        /// search text (leading spaces trimmed), excluding those whose Title equals a single space.
+        /// No ORDER BY is given, so which 20 are returned is not fixed.
         /// </summary>
         public static DataSet SearchIncludeLinksByUser(int userId, int portalId, string searchCondition)
         {
@@ -772,7 +773,8 @@ namespace EvriRen.Modules.LanraVexNews
                         FROM " + ownerAndQualifier + @"GarleRio_NewsLinks
                         WHERE (" + ownerAndQualifier + @"GarleRio_NewsLinks.UserID = @UserID) " +
                         "AND (" + ownerAndQualifier + @"GarleRio_NewsLinks.PortalID = @PortalID) " +
-                        "AND (" + ownerAndQualifier + @"GarleRio_NewsLinks.Title <> ' ') ", cn))
+                        "AND (" + ownerAndQualifier + @"GarleRio_NewsLinks.Title <> ' ') " +
+                        "AND (" + ownerAndQualifier + @"GarleRio_NewsLinks.Title LIKE N'%' + LTRIM(@SearchCondition) + N'%') ", cn))
                 {
                     cmd.Parameters.Add("@UserID", SqlDbType.Int).Value = userId;
                     cmd.Parameters.Add("@PortalID", SqlDbType.Int).Value = portalId;
