@@ -181,7 +181,8 @@ namespace EvriRen.Modules.LanraVexNews.Events
                 @"SELECT * FROM {0}[EasyDNNNewsArticle] a 
                 LEFT OUTER JOIN  {0}EasyDNNNewsEventPostSettings e ON a.ArticleID = e.ArticleID 
                 LEFT OUTER JOIN  {0}EasyDNNNewsRecurringDates r ON a.ArticleID = r.ArticleID
-                WHERE a.ArticleID = @ArticleID AND (r.RecurringID = @RecurringID OR @RecurringID IS NULL)";
+                WHERE a.ArticleID = @ArticleID AND (r.RecurringID = @RecurringID OR @RecurringID IS NULL)
+                AND (e.ArticleID IS NOT NULL OR r.ArticleID IS NOT NULL)";
             
             // No try block here, so database errors reach the caller, unlike the logging methods
             // in this class.
@@ -190,8 +191,8 @@ namespace EvriRen.Modules.LanraVexNews.Events
                 using (SqlCommand command = new SqlCommand(String.Format(cmdText, qualifier), conn))
                 {
                     command.Parameters.Add("@ArticleID", SqlDbType.Int).Value = articleId;
-                    // DBNull makes the "@RecurringID IS NULL" branch true, so any row for the
-                    // article qualifies. A given value must match a recurrence row exactly.
+                    // DBNull makes the "@RecurringID IS NULL" branch true, so any event row for
+                    // the article qualifies. A given value must match a recurrence row exactly.
                     command.Parameters.Add("@RecurringID", SqlDbType.Int).Value = (recurringId.HasValue) ? (object)recurringId.Value : DBNull.Value;
                 
                     // Only the first joined row is read. When the article has several recurrences
@@ -202,9 +203,8 @@ namespace EvriRen.Modules.LanraVexNews.Events
                         {
                             reader.Read();
 
-                            // Any returned row counts as an event. Because of the outer joins,
-                            // with a null recurring ID a plain article with no event settings or
-                            // dates also returns a row.
+                            // A row comes back only when the article has event settings or
+                            // recurrence dates, so a plain article is not counted as an event.
                             eventCheck.IsEvent = true;
 
                             // RecurringID is DBNull when the article has no recurrence row, so the
