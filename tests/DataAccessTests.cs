@@ -85,7 +85,7 @@ namespace Tests
             Assert.Empty(found.listArticle);
         }
 
-        // Error path: the permission read when the database can't be reached
+        // Error path: the permission read and the registration save when the database can't be reached
 
         [Theory]
         [InlineData(true, true)]
@@ -93,6 +93,13 @@ namespace Tests
         public void DocumentDownloadIsAllowedToAdminsOnlyWithoutTheDatabase(bool isAdmin, bool expected)
         {
             Assert.Equal(expected, PermissionsDB.HasDocumentDownloadPermissionsByArtilcePermissions(0, 1, 2, isAdmin));
+        }
+
+        [Fact]
+        public void RegistrationSaveReportsFailureWithoutTheDatabase()
+        {
+            Assert.False(EvriRen.Modules.LanraVexNews.Events.EventsDataDB.UpdateRegisterUserToEvent(
+                new EvriRen.Modules.LanraVexNews.Events.EventUserItem { ArticleID = 1, EventUserID = 2 }));
         }
     }
 }

@@ -88,7 +88,7 @@ namespace EvriRen.Modules.LanraVexNews.Events
 
 
 
-        public static void UpdateRegisterUserToEvent(EventUserItem eventUserItem)
+        public static bool UpdateRegisterUserToEvent(EventUserItem eventUserItem)
         {
             try
             {
@@ -135,10 +135,12 @@ namespace EvriRen.Modules.LanraVexNews.Events
             }
             catch (Exception ex)
             {
-                // Failures are logged only; the caller is not told whether the registration was
-                // saved.
+                // Failures are logged and reported as false, so the caller knows the registration
+                // was not saved.
                 DataAccess.LogException(ex, "LanraVexNews.Events.EventsDataDB.UpdateRegisterUserToEvent", 1, DotNetNuke.Entities.Portals.PortalController.GetCurrentPortalSettings());
+                return false;
             }
+            return true;
         }
 
 
