@@ -1289,19 +1289,19 @@ namespace EvriRen.Modules.LanraVexNews
                         + " WHERE ([PermissionSettings].PortalID = @PortalID OR ([PermissionSettings].PortalID = -1 AND [PermissionSettings].ModuleID = -1)) AND Art_ArticleID = @ArticleID AND ((Anonymous = 1 AND @UserID = -1) OR ((Anonymous = 0) AND (Users.UserID = @UserID))) "
                         + " UNION "
                         + " SELECT Prem_ViewEventRegistrations FROM " + OwnerPlusQualifier + "[Articles] INNER JOIN " + OwnerPlusQualifier + "Users ON " + OwnerPlusQualifier + "Users.UserID = " + OwnerPlusQualifier + "Articles.UserID, "
-                        + "(SELECT Prem_ViewEventRegistrations FROM " + OwnerPlusQualifier + "[PermissionSettings] WHERE PortalID = @PortalID AND ModuleID = -1) "
+                        + "(SELECT Prem_ViewEventRegistrations FROM " + OwnerPlusQualifier + "[PermissionSettings] WHERE PortalID = @PortalID AND ModuleID = -1) AS PortalPermissions "
                         + " WHERE ArticleID = @ArticleID AND Published = 1 AND Deleted = 0 AND ((PortalSpecific = 0 AND " + OwnerPlusQualifier + "Users.UserID = @UserID) OR ((PortalSpecific = 1 OR Anonymous = 1) AND @UserID = -1)) "
                         + " UNION SELECT Prem_ViewEventRegistrations FROM " + OwnerPlusQualifier + "[Articles] "
                         + " INNER JOIN " + OwnerPlusQualifier + "[PermissionSettings] ON [PermissionSettings].UserID = [Articles].UserID "
-                        + " WHERE [Articles].[PortalID] = @PortalID and (Articles.Anonymous = 1 OR (Articles.Anonymous = 0 AND [PermissionSettings].UserID = @UserID)) AND [ArticleID] = @ArticleID ", connection))
+                        + " WHERE [Articles].[PortalID] = @PortalID and (Articles.Anonymous = 1 OR (Articles.Anonymous = 0 AND [PermissionSettings].UserID = @UserID)) AND [ArticleID] = @ArticleID ORDER BY Prem_ViewEventRegistrations DESC", connection))
                     {
                         command.Parameters.Add("@PortalID", SqlDbType.Int).Value = PortalID;
                         command.Parameters.Add("@ArticleID", SqlDbType.Int).Value = ArticleID;
                         command.Parameters.Add("@UserID", SqlDbType.Int).Value = UserID;
                         // ExecuteScalar takes the first column of the first row of the UNION only.
-                        // UNION gives no guaranteed order, so with both true and false rows
-                        // present either value may be used. With no rows the cast of null throws,
-                        // which is caught and yields false.
+                        // The ORDER BY puts a true row first, so any source that grants the
+                        // permission grants it. With no rows the cast of null throws, which is
+                        // caught and yields false.
                         HasPermission = (bool)command.ExecuteScalar();
                     }
                 }
@@ -1340,18 +1340,18 @@ namespace EvriRen.Modules.LanraVexNews
                         + " UNION "
                         + " SELECT Prem_DocumentDownload FROM " + OwnerPlusQualifier + "[Articles] INNER JOIN " + OwnerPlusQualifier + "[Users] ON " + OwnerPlusQualifier 
                         + "[Users].UserID = " + OwnerPlusQualifier + "[Articles].UserID, "
-                        + "(SELECT Prem_DocumentDownload FROM " + OwnerPlusQualifier + "[PermissionSettings] WHERE PortalID = @PortalID AND ModuleID = -1) "
+                        + "(SELECT Prem_DocumentDownload FROM " + OwnerPlusQualifier + "[PermissionSettings] WHERE PortalID = @PortalID AND ModuleID = -1) AS PortalPermissions "
                         + " WHERE ArticleID = @ArticleID AND Published = 1 AND Deleted = 0 AND ((PortalSpecific = 0 AND " + OwnerPlusQualifier + "Users.UserID = @UserID) OR ((PortalSpecific = 1 OR Anonymous = 1) AND @UserID = -1)) "
                         + " UNION SELECT Prem_DocumentDownload FROM " + OwnerPlusQualifier + "[Articles] "
                         + " INNER JOIN " + OwnerPlusQualifier + "[PermissionSettings] ON [PermissionSettings].UserID = [Articles].UserID "
-                        + " WHERE [Articles].[PortalID] = @PortalID and (Articles.Anonymous = 1 OR (Articles.Anonymous = 0 AND [PermissionSettings].UserID = @UserID)) AND [ArticleID] = @ArticleID ", connection))
+                        + " WHERE [Articles].[PortalID] = @PortalID and (Articles.Anonymous = 1 OR (Articles.Anonymous = 0 AND [PermissionSettings].UserID = @UserID)) AND [ArticleID] = @ArticleID ORDER BY Prem_DocumentDownload DESC", connection))
                     {
                         command.Parameters.Add("@PortalID", SqlDbType.Int).Value = PortalID;
                         command.Parameters.Add("@ArticleID", SqlDbType.Int).Value = ArticleID;
                         command.Parameters.Add("@UserID", SqlDbType.Int).Value = UserID;
-                        // Only the first row of the UNION decides the answer, and row order is not
-                        // fixed. No rows means the null cast throws, and the catch turns that into
-                        // false.
+                        // Only the first row of the UNION decides the answer, and the ORDER BY
+                        // puts a true row first, so any source that grants it wins. No rows means
+                        // the null cast throws, and the catch turns that into false.
                         HasPermission = (bool)command.ExecuteScalar();
                     }
                 }
