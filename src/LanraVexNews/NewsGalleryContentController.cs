@@ -148,12 +148,12 @@ namespace EvriRen.Modules.LanraVexNews
             {
                 using (SqlConnection cn = QuasaRiaConnectionManager.GetDBConnection())
                 {
-                    string query = @"SELECT " + QuasaRiaConnectionManager.GetOwnerAndQualifier() + @"nwb_gallery2article.[GalleryID], COUNT(" + QuasaRiaConnectionManager.GetOwnerAndQualifier() + @"nwb_galleries.[GalleryID]) AS [Count] FROM " + QuasaRiaConnectionManager.GetOwnerAndQualifier() + @"nwb_gallery2article INNER JOIN " + QuasaRiaConnectionManager.GetOwnerAndQualifier() + @"nwb_galleries ON " + QuasaRiaConnectionManager.GetOwnerAndQualifier() + @"nwb_gallery2article.[GalleryID]=" + QuasaRiaConnectionManager.GetOwnerAndQualifier() + @"nwb_galleries.[GalleryID] WHERE " + QuasaRiaConnectionManager.GetOwnerAndQualifier() + @"nwb_gallery2article.[ArticleID] = @ArticleID GROUP BY " + QuasaRiaConnectionManager.GetOwnerAndQualifier() + @"nwb_gallery2article.[GalleryID] ";
+                    string query = @"SELECT " + QuasaRiaConnectionManager.GetOwnerAndQualifier() + @"nwb_gallery2article.[GalleryID], COUNT(" + QuasaRiaConnectionManager.GetOwnerAndQualifier() + @"nwb_gallery2article.[GalleryID]) OVER () AS [Count] FROM " + QuasaRiaConnectionManager.GetOwnerAndQualifier() + @"nwb_gallery2article INNER JOIN " + QuasaRiaConnectionManager.GetOwnerAndQualifier() + @"nwb_galleries ON " + QuasaRiaConnectionManager.GetOwnerAndQualifier() + @"nwb_gallery2article.[GalleryID]=" + QuasaRiaConnectionManager.GetOwnerAndQualifier() + @"nwb_galleries.[GalleryID] WHERE " + QuasaRiaConnectionManager.GetOwnerAndQualifier() + @"nwb_gallery2article.[ArticleID] = @ArticleID GROUP BY " + QuasaRiaConnectionManager.GetOwnerAndQualifier() + @"nwb_gallery2article.[GalleryID] ";
                     using (SqlCommand command = new SqlCommand(query, cn))
                     {
                         command.Parameters.Add("@ArticleID", SqlDbType.Int).Value = articleId;
-                        // SingleRow means only the first gallery's group is read; GaleriesCount is
-                        // the content count of that one gallery, not the number of galleries.
+                        // Each row is one gallery of the article and its Count, taken over all the
+                        // groups, is the number of the article's galleries; SingleRow reads the first.
                         using (SqlDataReader rdr = command.ExecuteReader(CommandBehavior.SingleRow))
                         {
                             if (rdr.HasRows)
@@ -617,7 +617,7 @@ namespace EvriRen.Modules.LanraVexNews
         public class ArticleGalleryCount
         {
             /// <summary>
-            /// Count of content in the first gallery group read, not the number of galleries.
+            /// Number of galleries linked to the article.
             /// </summary>
             public int GaleriesCount;
             public int GalleryID;
