@@ -462,9 +462,9 @@ namespace EvriRen.Modules.LanraVexNews
         /// <param name="webpImageQuality">The quality of the image in case where a Webp compression is generated</param>       
         public static List<GalleryMedia> GetArticleGalleryContent(int portalId, string portalHomePath, string portalHomeMapPath, int moduleId, int articleId, int galleryId, string localeCode, int jpegQuality, CropResizeMode cropResizeMode, bool createWebp, int webpImageQuality = 95)
         {
-            // The key does not include galleryId, so every gallery of the same article, module,
-            // format and locale shares one cached list.
-            string cacheKey = "NEDNG-ArticleGalleryContent-" + portalId + "-" + articleId + "-" + moduleId.ToString() + "-" + createWebp.ToString().ToLowerInvariant() + "-" + localeCode;
+            // The key includes galleryId, so each gallery of the same article, module, format and
+            // locale is cached apart.
+            string cacheKey = "NEDNG-ArticleGalleryContent-" + portalId + "-" + articleId + "-" + galleryId + "-" + moduleId.ToString() + "-" + createWebp.ToString().ToLowerInvariant() + "-" + localeCode;
             List<GalleryMedia> result = (List<GalleryMedia>)DataCache.GetCache(cacheKey);
             if (result == null)
             {
