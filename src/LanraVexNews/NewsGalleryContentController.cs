@@ -549,11 +549,11 @@ namespace EvriRen.Modules.LanraVexNews
             var articleIntegratedGalleries = new List<ArticleIntegratedGallery>();
             using (SqlConnection cn = QuasaRiaConnectionManager.GetDBConnection())
             {
-                // GalleryID is not used as a filter, so this returns every gallery linked to the
-                // article, the same as GetArticleGaleriesForEditArticle(int).
-                string query = @"SELECT " + owner + "nwb_gallery2article.ArticleID, " + owner + "nwb_gallery2article.GalleryID, " + owner + "nwb_galleries.GalleryName FROM " + owner + "nwb_gallery2article INNER JOIN " + owner + "nwb_galleries ON " + owner + "nwb_gallery2article.GalleryID=" + owner + "nwb_galleries.GalleryID WHERE ArticleID=@ArticleID ORDER BY " + owner + "nwb_gallery2article.GalleryOrder";
+                // Returns the link of the given gallery to the article, if there is one.
+                string query = @"SELECT " + owner + "nwb_gallery2article.ArticleID, " + owner + "nwb_gallery2article.GalleryID, " + owner + "nwb_galleries.GalleryName FROM " + owner + "nwb_gallery2article INNER JOIN " + owner + "nwb_galleries ON " + owner + "nwb_gallery2article.GalleryID=" + owner + "nwb_galleries.GalleryID WHERE ArticleID=@ArticleID AND " + owner + "nwb_gallery2article.GalleryID=@GalleryID ORDER BY " + owner + "nwb_gallery2article.GalleryOrder";
                 SqlCommand command = new SqlCommand(query, cn);
                 command.Parameters.Add("@ArticleID", SqlDbType.Int).Value = ArticleID;
+                command.Parameters.Add("@GalleryID", SqlDbType.Int).Value = GalleryID;
                 using (SqlDataReader rdr = command.ExecuteReader())
                 {
                     if (rdr.HasRows)
