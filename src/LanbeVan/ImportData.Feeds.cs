@@ -70,7 +70,7 @@ namespace LanbeVan
                             request.ServicePoint.ConnectionLimit = 20;
                             request.AllowAutoRedirect = true;
                             request.MaximumAutomaticRedirections = 200;
-                            request.Timeout = -1;
+                            request.Timeout = 100000;
                             request.KeepAlive = true;
                             request.UseDefaultCredentials = false;
                             request.Headers.Add("Cache-Control", "no-cache");
@@ -642,7 +642,7 @@ namespace LanbeVan
                                     request.ServicePoint.ConnectionLimit = 20;
                                     request.AllowAutoRedirect = true;
                                     request.MaximumAutomaticRedirections = 200;
-                                    request.Timeout = -1;
+                                    request.Timeout = 100000;
                                     request.KeepAlive = true;
                                     request.UseDefaultCredentials = false;
                                     request.Headers.Add("Cache-Control", "no-cache");
