@@ -1238,7 +1238,7 @@ namespace EvriRen.Modules.LanraVexNews.Services
                 SettingsController.NewsPortalSettings _mainSettings = objSettings.GetPortalSettings(_portalSettings.PortalId);
                 _settings = objSettings.GetModuleSettings(_mainSettings, moduleId);
 
-                string localResourcePath = this.applicationPath + _settings.ControlsPath + ControlConstants.LocalResourceFileLocation;
+                string localResourcePath = this.applicationPath + _settings.ControlsPath;
 
                 // Enable localization system with current culture.
                 if (context.Request[GarratraStrings.Culture] != null)
@@ -1247,22 +1247,22 @@ namespace EvriRen.Modules.LanraVexNews.Services
                     if (cultures.Any(culture => culture.Name == _context.Request[GarratraStrings.Culture].ToString()))
                     {
                         Thread.CurrentThread.CurrentCulture = new CultureInfo(_context.Request[GarratraStrings.Culture]);
-                        if (File.Exists(DotNetNuke.Common.Globals.ApplicationMapPath + "/" + ControlConstants.LocalResourceFileLocation + _context.Request[GarratraStrings.Culture] + ".resx"))
+                        if (File.Exists(DotNetNuke.Common.Globals.ApplicationMapPath + "/" + _settings.ControlsPath + ControlConstants.LocalResourceFileLocation + _context.Request[GarratraStrings.Culture] + ".resx"))
                             LocalResourceFile = localResourcePath + ControlConstants.LocalResourceFileLocation + _context.Request[GarratraStrings.Culture] + ".resx";
-                        else if (File.Exists(DotNetNuke.Common.Globals.ApplicationMapPath + "/" + ControlConstants.LocalResourceFileLocation + _portalSettings.DefaultLanguage + ".resx"))
+                        else if (File.Exists(DotNetNuke.Common.Globals.ApplicationMapPath + "/" + _settings.ControlsPath + ControlConstants.LocalResourceFileLocation + _portalSettings.DefaultLanguage + ".resx"))
                             LocalResourceFile = localResourcePath + ControlConstants.LocalResourceFileLocation + _portalSettings.DefaultLanguage + ".resx";
                     }
                     else
                     {
                         Thread.CurrentThread.CurrentCulture = new CultureInfo(_portalSettings.DefaultLanguage);
-                        if (File.Exists(DotNetNuke.Common.Globals.ApplicationMapPath + "/" + ControlConstants.LocalResourceFileLocation + _portalSettings.DefaultLanguage + ".resx"))
+                        if (File.Exists(DotNetNuke.Common.Globals.ApplicationMapPath + "/" + _settings.ControlsPath + ControlConstants.LocalResourceFileLocation + _portalSettings.DefaultLanguage + ".resx"))
                             LocalResourceFile = localResourcePath + ControlConstants.LocalResourceFileLocation + _portalSettings.DefaultLanguage + ".resx";
                     }
                 }
                 else
                 {
                     Thread.CurrentThread.CurrentCulture = new CultureInfo(_portalSettings.DefaultLanguage);
-                    if (File.Exists(DotNetNuke.Common.Globals.ApplicationMapPath + "/" + ControlConstants.LocalResourceFileLocation + _portalSettings.DefaultLanguage + ".resx"))
+                    if (File.Exists(DotNetNuke.Common.Globals.ApplicationMapPath + "/" + _settings.ControlsPath + ControlConstants.LocalResourceFileLocation + _portalSettings.DefaultLanguage + ".resx"))
                         LocalResourceFile = localResourcePath + ControlConstants.LocalResourceFileLocation + _portalSettings.DefaultLanguage + ".resx";
                 }
                 LocalResourceFile = LocalizationHelper.GetResxFile(LocalResourceFile, this._settings.CustomResxFolder);
